@@ -1,0 +1,235 @@
+using MiniJSON;
+using P31RestKit;
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.Globalization;
+using System.Text;
+using UnityEngine;
+
+namespace ALNOMEX
+{
+	internal class StartupLogger
+	{
+		private static bool mDone;
+
+		/// <summary>
+		/// Runs as one coroutine through four phases: obtain a start id, send step logs until Done,
+		/// send "Success", then send finish.
+		/// </summary>
+		private static IEnumerator getSession()
+		{
+			long startId = 0L;
+			// Retries every 5 seconds until the server returns a non-zero game_start_id; offline,
+			// HTTP errors and missing key all just wait.
+			while (startId == 0L)
+			{
+				if (Application.internetReachability == NetworkReachability.NotReachable)
+				{
+					yield return new WaitForSeconds(5f);
+				}
+				else
+				{
+					long startCommandId;
+					WWW request = StartupLogger.createStartRequest(out startCommandId);
+					yield return request;
+					if (!request.error.IsNullOrEmpty())
+					{
+						yield return new WaitForSeconds(5f);
+					}
+					else
+					{
+						// Throws if the response or command failed, which ends the whole coroutine
+						// rather than retrying.
+						CommandResult data = StartupLogger.extractCommandResult(request, startCommandId);
+						JsonObject data_data = data.data;
+						object game_start_id_key = "game_start_id";
+						if (data_data == null || !data_data.Contains(game_start_id_key))
+						{
+							yield return new WaitForSeconds(5f);
+						}
+						else
+						{
+							startId = (long)data_data[game_start_id_key];
+						}
+					}
+				}
+			}
+			// Only the latest Log text is sent; messages logged between polls overwrite each
+			// other.
+			while (!StartupLogger.mDone)
+			{
+				if (StartupLogger.mLog.IsNullOrEmpty())
+				{
+					yield return new WaitForEndOfFrame();
+				}
+				else if (Application.internetReachability == NetworkReachability.NotReachable)
+				{
+					yield return new WaitForEndOfFrame();
+				}
+				else
+				{
+					string log = StartupLogger.mLog;
+					// Cleared before sending so a new Log during the request is kept; on failure
+					// the old text is restored only if nothing newer arrived.
+					StartupLogger.mLog = null;
+					long logCmdId;
+					WWW logRequest = StartupLogger.createRequest("systemCommands.gameLoading.step", new rd<long, string>(startId, log), out logCmdId);
+					yield return logRequest;
+					if (!logRequest.error.IsNullOrEmpty())
+					{
+						if (StartupLogger.mLog == null)
+						{
+							StartupLogger.mLog = log;
+						}
+					}
+				}
+			}
+			// Retries until "Success" is accepted, one frame apart, with no limit.
+			while (true)
+			{
+				if (Application.internetReachability == NetworkReachability.NotReachable)
+				{
+					yield return new WaitForEndOfFrame();
+					continue;
+				}
+				string log = "Success";
+				long logCmdId;
+				WWW logRequest = StartupLogger.createRequest("systemCommands.gameLoading.step", new rd<long, string>(startId, log), out logCmdId);
+				yield return logRequest;
+				if (!logRequest.error.IsNullOrEmpty())
+				{
+					continue;
+				}
+				break;
+			}
+			while (true)
+			{
+				if (Application.internetReachability == NetworkReachability.NotReachable)
+				{
+					yield return new WaitForEndOfFrame();
+					continue;
+				}
+				long unused;
+				WWW finish = StartupLogger.createRequest("systemCommands.gameLoading.finish", new re<long>(startId), out unused);
+				yield return finish;
+				if (!finish.error.IsNullOrEmpty())
+				{
+					continue;
+				}
+				// Throws if the finish command was not SUCCESS, after the request already went
+				// through.
+				StartupLogger.extractCommandResult(finish, unused);
+				break;
+			}
+		}
+
+		/// <summary>
+		/// Returns the result for the given command id, throwing on transport error, empty or
+		/// unparseable body, fatal error, missing id or non-success code.
+		/// </summary>
+		private static CommandResult extractCommandResult(WWW www, long id)
+		{
+			if (www == null)
+			{
+				throw new ArgumentNullException("www");
+			}
+			if (!www.error.IsNullOrEmpty())
+			{
+				throw new ArgumentException(www.error, "www");
+			}
+			string text = www.text;
+			if (text.IsNullOrEmpty())
+			{
+				throw new ArgumentException("JSON data not available", "www");
+			}
+			System.Collections.IDictionary dictionary = (System.Collections.IDictionary)Json.Deserialize(text);
+			if (dictionary == null)
+			{
+				throw new ArgumentException("Parser return null for JSON:\n" + text, "www");
+			}
+			BackEndResult backEndResult = new BackEndResult(dictionary);
+			if (backEndResult.fatalError != null)
+			{
+				throw new InvalidOperationException(backEndResult.fatalError.ToString());
+			}
+			CommandResult resultById = backEndResult.result.GetResultById(id);
+			if (resultById == null)
+			{
+				throw new ArgumentException("id");
+			}
+			if (resultById.Code != CommandCode.SUCCESS)
+			{
+				throw new InvalidOperationException(resultById.ToString());
+			}
+			return resultById;
+		}
+
+		private static WWW createRequest(string name, object data, out long id)
+		{
+			Command command = new Command(name, data);
+			id = command.Id;
+			CommandsPack data2 = new CommandsPack(new Command[]
+			{
+				command
+			});
+			JsonObject jsonObject = new JsonObject();
+			// Local time in round-trip ("o") format with invariant formatting.
+			jsonObject["time"] = DateTime.Now.ToString("o", NumberFormatInfo.InvariantInfo);
+			jsonObject["commands"] = data2;
+			string s = jsonObject.ToString();
+			byte[] bytes = Encoding.UTF8.GetBytes(s);
+			WWW result = new WWW(GameInfo.Api2Url, bytes);
+			return result;
+		}
+
+		private static string GetInternetState()
+		{
+			switch (Application.internetReachability)
+			{
+			case NetworkReachability.ReachableViaCarrierDataNetwork:
+				return "mobile";
+			case NetworkReachability.ReachableViaLocalAreaNetwork:
+				return "local";
+			default:
+				return "none";
+			}
+		}
+
+		/// <summary>
+		/// Sends device, graphics, OS, build version and connection type; the order must match the
+		/// generic argument list.
+		/// </summary>
+		private static WWW createStartRequest(out long id)
+		{
+			rg<string, string, string, string, string, string, string, string, int, int, int, bool, int, string, int, bool, int, string, string> data = new rg<string, string, string, string, string, string, string, string, int, int, int, bool, int, string, int, bool, int, string, string>(DeviceId.id, SystemInfo.deviceModel, SystemInfo.graphicsDeviceName, SystemInfo.graphicsDeviceVendor, SystemInfo.graphicsDeviceVersion, SystemInfo.operatingSystem, Application.platform.ToString(), Application.unityVersion, SystemInfo.graphicsMemorySize, SystemInfo.graphicsShaderLevel, SystemInfo.maxTextureSize, SystemInfo.npotSupport != NPOTSupport.None, SystemInfo.processorCount, SystemInfo.processorType, SystemInfo.supportedRenderTargetCount, SystemInfo.supports3DTextures, SystemInfo.systemMemorySize, GeneratedVersion.VERSION.ToString(3), StartupLogger.GetInternetState());
+			return StartupLogger.createRequest("systemCommands.gameLoading.start", data, out id);
+		}
+
+		/// <summary>
+		/// Calls are compiled away unless the UNUSED symbol is defined.
+		/// </summary>
+		[Conditional("UNUSED")]
+		private static void trace(string text, params object[] a)
+		{
+			ALNOMEX.Log.Trace("### StartupLogger:\t" + text, a);
+		}
+
+		public static void Init()
+		{
+			CoroutineHelper.StartCoroutineWrapper(StartupLogger.getSession());
+		}
+
+		public static void Log(string text, params object[] a)
+		{
+			StartupLogger.mLog = string.Format(text, a);
+		}
+
+		public static void Done()
+		{
+			StartupLogger.mDone = true;
+		}
+
+		private static string mLog = null;
+	}
+}

@@ -1,0 +1,20 @@
+public enum CurrencyType
+{
+    /// <summary>
+    /// NONE is zero, so a default CurrencyType value is NONE.
+    /// </summary>
+    NONE,
+    CURRENCY_RUBIES,
+    CURRENCY_COINS,
+    CURRENCY_SPINS,
+    CURRENCY_STORAGE_CELLS,
+    CURRENCY_PROTECT,
+    CURRENCY_TOOLS,
+    CURRENCY_TERRITORY,
+    CURRENCY_HOLIDAY,
+    CURRENCY_HOLIDAY_BUILDING,
+    CURRENCY_DOLPHIN_ACTION,
+    CURRENCY_EVENT_PACK,
+    CURRENCY_GEM,
+    CURRENCY_PROMO_PACK
+}

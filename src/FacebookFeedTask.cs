@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using Facebook;
+
+public class FacebookFeedTask : FacebookTask
+{
+    private Dictionary<string, string> feedParameters;
+
+    public void SetParameters(Dictionary<string, string> parameters)
+    {
+        this.feedParameters = parameters;
+    }
+
+    /// <summary>
+    /// Passes the stored parameters as they are, null if SetParameters was never called.
+    /// </summary>
+    protected override void DoPost()
+    {
+        this.Provider.ShowFeedDialog(this.feedParameters);
+    }
+}

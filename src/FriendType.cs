@@ -1,0 +1,9 @@
+/// <summary>
+/// Filter passed to the ISocialGraph friend queries.
+/// </summary>
+public enum FriendType
+{
+	AppUser,
+	NotUseApp,
+	Both
+}

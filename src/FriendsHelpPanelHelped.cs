@@ -1,0 +1,25 @@
+using UnityEngine;
+using DI;
+
+public class FriendsHelpPanelHelped : FriendsHelpPanelCommon
+{
+	public void UpdateProgress(int progress)
+	{
+		askFriendData.progress = progress;
+		
+		StartCoroutine(RunHelpAnimation());
+		RefreshProgress();
+
+		// The profile is refreshed without callbacks, so any failure is ignored here.
+		GameFriendsManager.GetUserProfile(true, null, null);
+	}
+
+	public bool isRepaired
+	{
+		get
+		{
+			// Exact equality: progress that goes past need does not count as repaired.
+			return askFriendData.progress == askFriendData.need;
+		}
+	}
+}

@@ -1,0 +1,75 @@
+using System;
+using com.gallaren.ets.dispatcher.protocol;
+using UnityEngine;
+
+public class GUIWndActionProtect : ActionsRoundaboutItem
+{
+    public interface IParams : IActionWndParams
+    {
+        string targetBuildingName { get; }
+    }
+
+    public tk2dTextMesh lblPrice;
+    public GameObject redLine;
+    public tk2dTextMesh lblBuyBtn;
+    public GameObject buildPositor;
+    public tk2dTextMesh lblDiscount;
+    Action onBuy;
+
+    public override void SetData(object param)
+    {
+        var gParams = param as IParams;
+
+        isMomental = true;
+
+        MakeBuildImage(gParams.targetBuildingName);
+        // Handlers accumulate, so calling SetData twice makes Buy fire both.
+        onBuy += gParams.onBuy;
+
+        Utilities.setText(lblBuyBtn, Localize.Text("Protect for") + " " + GUIWndBankCard.fixupPriceString(gParams.discountPriceDisplayed));
+
+        string s = GUIWndBankCard.fixupPriceString(gParams.totalPriceDisplayed);
+        // Short price strings get padded with spaces inside the parentheses.
+        if (s.Length <= 5)
+            Utilities.setText(lblPrice, " ( " + s + " )");
+        else
+            Utilities.setText(lblPrice, "(" + s + ")");
+
+        float f = GetPriceValue(gParams.totalPriceDisplayed);
+        float d = GetPriceValue(gParams.discountPriceDisplayed);
+        // The saving is shown as a negative percentage. For example, total 10 and discount 7 give
+        // (7-10)/10 = -0.3, shown as "-30 %" or similar depending on culture.
+        Utilities.setText(lblDiscount, ((d-f) / f).ToString("P0"));
+
+        // Renderer bounds reflect the new label text only after a frame, so the strike line is
+        // placed then: at the price label's left edge, slightly in front on z.
+        Timer.WaitForEndOfFrame(() =>
+        {
+            redLine.transform.localPosition = lblPrice.transform.localPosition + new Vector3(-lblPrice.GetComponent<Renderer>().bounds.size.x/2, 0, -0.01f);
+        });
+    }
+
+    private void MakeBuildImage(string buildName)
+    {
+        var go = AqBuildingsManager.Instance.SpawnBuilding(buildName);
+
+        go.RootGameObject.transform.parent = buildPositor.transform;
+        // The building is fitted into the renderer bounds of buildPositor's parent.
+        go.EncapsulateInsideBounds(go.transform.parent.parent.GetComponent<Renderer>().bounds);
+        go.SetAnimatorParam(AqBuilding.AnimationParamsEnum.BreakdownProtected, 2);
+
+        UnityExtension.SetLayerRecursively(go.RootGameObject, LayerMask.NameToLayer("GUI"));
+    }
+
+    void Buy()
+    {
+        onBuy.Fire();
+    }
+
+    protected override void MomentalActionClosed()
+    {
+        base.MomentalActionClosed();
+
+        Analytics.ActionProtectClosed();
+    }
+}

@@ -1,0 +1,7 @@
+public interface IBaloonStateResolver
+{
+	/// <summary>
+	/// Returns a BaloonState, the same type IBaloon.Setup accepts.
+	/// </summary>
+	BaloonState GetBaloonState();
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Extends IConsumableDisplay with the BuildingTypeEnum it is tied to.
+/// </summary>
+interface IConsumableBuildDisplay : IConsumableDisplay
+{
+	BuildingTypeEnum buildingType { get; }
+}

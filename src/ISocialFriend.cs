@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public interface ISocialFriend : ISocialUser
+{
+    ISocialGraph provider { get; }
+
+    /// <summary>
+    /// Settable, unlike the inherited ISocialUser fields, which are read-only.
+    /// </summary>
+    bool invited { get; set; }
+}

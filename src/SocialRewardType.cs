@@ -1,0 +1,10 @@
+/// <summary>
+/// Login is zero, so it is the default value.
+/// </summary>
+public enum SocialRewardType
+{
+	Login,
+	LevelupPost,
+	QuestPost,
+	FriendInvite,
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Not in touch order: Moved is zero and Began is two.
+/// </summary>
+public enum iPhoneTouchPhase
+{
+    Moved,
+    Ended,
+    Began
+}
