@@ -1,0 +1,49 @@
+// The start: plays the part of the engine's player. It loads scene 0 through the engine stand-in's
+// scene hook, runs frames of a fixed length, and takes one command a line on standard input:
+//   wait SECONDS   run the frames of that much game time
+//   quit           quit the application (the end of input does the same)
+using System;
+using System.Globalization;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+static class Program
+{
+    static int Main()
+    {
+        SceneManager.ScenesInBuild.AddRange(Scenes.Names);
+        SceneManager.SceneBuilder = Scenes.Build;
+        SceneManager.LoadScene(0);
+        EngineLoop.Frame();
+
+        string line;
+        while (!EngineLoop.QuitRequested && (line = Console.ReadLine()) != null)
+        {
+            string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) continue;
+            switch (words[0])
+            {
+                case "wait":
+                    if (words.Length > 1 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
+                        Run(seconds);
+                    else
+                        Console.WriteLine("wait SECONDS");
+                    break;
+                case "quit":
+                    Application.Quit();
+                    break;
+                default:
+                    Console.WriteLine("unknown command: " + words[0]);
+                    break;
+            }
+        }
+        if (!EngineLoop.QuitRequested) Application.Quit();
+        return 0;
+    }
+
+    static void Run(float seconds)
+    {
+        for (float t = 0; t < seconds && !EngineLoop.QuitRequested; t += EngineLoop.FrameTime)
+            EngineLoop.Frame();
+    }
+}

@@ -1,0 +1,31 @@
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one static world: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class ComixTests
+{
+    public ComixTests() => EngineLoop.Reset();
+
+    [Fact]
+    public void OscillatorSwingsAroundThePositionItHadAtStart()
+    {
+        var go = new GameObject("comix_cloud");
+        go.transform.localPosition = new Vector3(10, 5, 1);
+        var osc = go.AddComponent<ComixOscillator>();
+        osc.oscillationXType = ComixOscillator.OscillationType.sine;
+        osc.amplitudeX = 4;
+        osc.periodX = 4;
+        osc.oscillationYType = ComixOscillator.OscillationType.square;
+        osc.amplitudeY = 2;
+        osc.periodY = 4;
+
+        for (int i = 0; i < 30; i++) EngineLoop.Frame(); // one second: a quarter of the sine's period
+
+        Vector3 p = go.transform.localPosition;
+        Assert.Equal(12f, p.x, 2);
+        Assert.Equal(4f, p.y, 2);
+        Assert.Equal(1f, p.z);
+    }
+}
