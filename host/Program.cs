@@ -1,5 +1,7 @@
 // The start: plays the part of the engine's player. It loads scene 0 through the engine stand-in's
 // scene hook, runs frames of a fixed length, and takes one command a line on standard input:
+//   tap X Y        touch the screen at that point (pixels from the bottom left) and let go
+//   key NAME       press and release a key (a UnityEngine.KeyCode name, e.g. Escape)
 //   wait SECONDS   run the frames of that much game time
 //   quit           quit the application (the end of input does the same)
 using System;
@@ -23,8 +25,30 @@ static class Program
             if (words.Length == 0) continue;
             switch (words[0])
             {
+                case "tap":
+                    if (words.Length > 2 && TryNumber(words[1], out float x) && TryNumber(words[2], out float y))
+                    {
+                        Input.TouchDown(0, new Vector2(x, y));
+                        EngineLoop.Frame();
+                        Input.TouchUp(0);
+                        EngineLoop.Frame();
+                    }
+                    else
+                        Console.WriteLine("tap X Y");
+                    break;
+                case "key":
+                    if (words.Length > 1 && Enum.TryParse(words[1], true, out KeyCode key))
+                    {
+                        Input.KeyDown(key);
+                        EngineLoop.Frame();
+                        Input.KeyUp(key);
+                        EngineLoop.Frame();
+                    }
+                    else
+                        Console.WriteLine("key NAME");
+                    break;
                 case "wait":
-                    if (words.Length > 1 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
+                    if (words.Length > 1 && TryNumber(words[1], out float seconds))
                         Run(seconds);
                     else
                         Console.WriteLine("wait SECONDS");
@@ -40,6 +64,8 @@ static class Program
         if (!EngineLoop.QuitRequested) Application.Quit();
         return 0;
     }
+
+    static bool TryNumber(string text, out float value) => float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 
     static void Run(float seconds)
     {

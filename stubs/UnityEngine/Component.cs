@@ -15,6 +15,7 @@ namespace UnityEngine
         internal override string GetName() => m_GameObject?.name;
         internal override void SetName(string value) { if (!(m_GameObject is null)) m_GameObject.name = value; }
         public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
+        public Renderer renderer => GetComponent<Renderer>();
         public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
 
         public Component GetComponent(Type type) => m_GameObject.GetComponent(type);

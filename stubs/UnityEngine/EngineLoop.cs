@@ -33,6 +33,7 @@ namespace UnityEngine
                 var b = behaviours[i];
                 if (b.started && Runnable(b)) Send(b, "Update");
             }
+            Networking.UnityWebRequest.PumpAll();
             Scheduler.Poll();
             Scheduler.RunInvokes();
             n = behaviours.Count;
@@ -43,6 +44,7 @@ namespace UnityEngine
             }
             Scheduler.EndOfFrame();
             ProcessDestroys();
+            Input.EndFrame();
         }
 
         static bool Runnable(MonoBehaviour b) => !b.destroyed && b.m_Enabled && b.onEnableCalled && b.m_GameObject.activeInHierarchy;
@@ -101,6 +103,7 @@ namespace UnityEngine
             Scheduler.Reset();
             SceneManager.Reset();
             Time.Reset();
+            Input.Reset();
             QuitRequested = false;
         }
 

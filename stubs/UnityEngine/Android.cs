@@ -1,0 +1,43 @@
+// Stand-in for the Unity engine: the Android Java bridge (AndroidJavaObject/Class, AndroidJNIHelper, AndroidJavaRunnable) —
+// no Java runs; calls return default values (a placeholder object where an AndroidJavaObject is wanted).
+using System;
+
+namespace UnityEngine
+{
+    public delegate void AndroidJavaRunnable();
+
+    public class AndroidJavaObject : IDisposable
+    {
+        public AndroidJavaObject(string className, params object[] args) { this.className = className; }
+
+        public string className { get; }
+
+        T Answer<T>(string member, object[] args)
+        {
+            if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject(className + "." + member);
+            return default(T);
+        }
+
+        public void Call(string methodName, params object[] args) => Answer<object>(methodName, args);
+        public T Call<T>(string methodName, params object[] args) => Answer<T>(methodName, args);
+        public void CallStatic(string methodName, params object[] args) => Answer<object>(methodName, args);
+        public T CallStatic<T>(string methodName, params object[] args) => Answer<T>(methodName, args);
+        public T Get<T>(string fieldName) => Answer<T>(fieldName, null);
+        public T GetStatic<T>(string fieldName) => Answer<T>(fieldName, null);
+        public void Set<T>(string fieldName, T val) => Answer<object>(fieldName, new object[] { val });
+        public void SetStatic<T>(string fieldName, T val) => Answer<object>(fieldName, new object[] { val });
+        public IntPtr GetRawObject() => IntPtr.Zero;
+        public void Dispose() { }
+    }
+
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className) : base(className) { }
+    }
+
+    public static class AndroidJNIHelper
+    {
+        public static ArrayType ConvertFromJNIArray<ArrayType>(IntPtr array) =>
+            typeof(ArrayType).IsArray ? (ArrayType)(object)Array.CreateInstance(typeof(ArrayType).GetElementType(), 0) : default(ArrayType);
+    }
+}

@@ -1,0 +1,87 @@
+// Stand-in for the Unity engine: SystemInfo (a fixed Android phone), Handheld, TouchScreenKeyboard, Social, UnityException.
+using System;
+
+namespace UnityEngine
+{
+    public enum DeviceType { Unknown, Handheld, Console, Desktop }
+    public enum NPOTSupport { None = 0, Restricted = 1, Full = 2 }
+    public enum FullScreenMovieControlMode { Full = 0, Minimal = 1, CancelOnInput = 2, Hidden = 3 }
+    public enum FullScreenMovieScalingMode { None = 0, AspectFit = 1, AspectFill = 2, Fill = 3 }
+    public enum TouchScreenKeyboardType { Default = 0, ASCIICapable = 1, NumbersAndPunctuation = 2, URL = 3, NumberPad = 4, PhonePad = 5, NamePhonePad = 6, EmailAddress = 7 }
+
+    // Values of a mid-range Android phone; settable so that tests can vary them.
+    public static class SystemInfo
+    {
+        public static string operatingSystem { get; set; } = "Android OS 8.0.0 / API-26";
+        public static string deviceModel { get; set; } = "StandIn Phone";
+        public static string deviceName { get; set; } = "<unknown>";
+        public static DeviceType deviceType { get; set; } = DeviceType.Handheld;
+        public static string deviceUniqueIdentifier { get; set; } = "0123456789abcdef0123456789abcdef";
+        public static string graphicsDeviceName { get; set; } = "Adreno (TM) 506";
+        public static string graphicsDeviceVendor { get; set; } = "Qualcomm";
+        public static string graphicsDeviceVersion { get; set; } = "OpenGL ES 3.2";
+        public static int graphicsDeviceID { get; set; }
+        public static int graphicsDeviceVendorID { get; set; }
+        public static int graphicsMemorySize { get; set; } = 512;
+        public static int graphicsShaderLevel { get; set; } = 45;
+        public static int maxTextureSize { get; set; } = 16384;
+        public static NPOTSupport npotSupport { get; set; } = NPOTSupport.Full;
+        public static int processorCount { get; set; } = 8;
+        public static int processorFrequency { get; set; } = 2000;
+        public static string processorType { get; set; } = "ARMv7 VFPv3 NEON";
+        public static int systemMemorySize { get; set; } = 3072;
+        public static int supportedRenderTargetCount { get; set; } = 4;
+        public static bool supports3DTextures { get; set; } = true;
+        public static bool supportsAccelerometer { get; set; } = true;
+        public static bool supportsComputeShaders { get; set; } = true;
+        public static bool supportsGyroscope { get; set; } = true;
+        public static bool supportsImageEffects { get; set; } = true;
+        public static bool supportsInstancing { get; set; } = true;
+        public static bool supportsLocationService { get; set; } = true;
+        public static bool supportsRenderToCubemap { get; set; } = true;
+        public static bool supportsShadows { get; set; } = true;
+        public static bool supportsSparseTextures { get; set; }
+        public static bool SupportsTextureFormat(TextureFormat format) => true;
+    }
+
+    public static class Handheld
+    {
+        // No video is shown; the call returns at once, as when the movie ends.
+        public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode) => true;
+        public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode, FullScreenMovieScalingMode scalingMode) => true;
+    }
+
+    // Nothing appears on screen: the keyboard stays open until the host (or a test) calls Submit or Cancel on it.
+    public class TouchScreenKeyboard
+    {
+        public static TouchScreenKeyboard current { get; private set; }   // not Unity API: the last one opened
+
+        public string text { get; set; }
+        public TouchScreenKeyboardType type { get; private set; }
+        public bool active { get; set; }
+        public bool done { get; private set; }
+        public bool wasCanceled { get; private set; }
+
+        public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default,
+            bool autocorrection = true, bool multiline = false, bool secure = false, bool alert = false, string textPlaceholder = "")
+        {
+            return current = new TouchScreenKeyboard { text = text ?? "", type = keyboardType, active = true };
+        }
+
+        public void Submit(string text) { this.text = text; done = true; active = false; }   // not Unity API
+        public void Cancel() { wasCanceled = true; active = false; }                          // not Unity API
+    }
+
+    public static class Social
+    {
+        // No Game Center / Play Games here: the report fails.
+        public static void ReportProgress(string achievementID, double progress, Action<bool> callback) => callback?.Invoke(false);
+    }
+
+    public class UnityException : Exception
+    {
+        public UnityException() { }
+        public UnityException(string message) : base(message) { }
+        public UnityException(string message, Exception innerException) : base(message, innerException) { }
+    }
+}
