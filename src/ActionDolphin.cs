@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using SelnoMex;
+using ALNOMEX;
 
 public sealed class ActionDolphin : AqAction
 {
@@ -207,7 +208,7 @@ public sealed class ActionDolphin : AqAction
 
             BackEndRequest.CallWithSession(
                 "promos.subscription.receiveDaily", 
-                new hn<int, List<object>>(mInfo.day, items),
+                new { day = mInfo.day, items = items },
                 (x) => {
                     // After a success, is_progress restarts the action for the next day; otherwise
                     // can_buy offers the subscription proposal.

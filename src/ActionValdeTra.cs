@@ -1,5 +1,7 @@
 using UnityEngine;
 using SelnoMex;
+using ALNOMEX;
+using dlc;
 
 public class ActionValdeTra : AqAction 
 {

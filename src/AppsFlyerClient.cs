@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using CGInfoLoader;
-using RestKit;
 
 public class AppsFlyerClient : MonoBehaviour, ITracker {
 

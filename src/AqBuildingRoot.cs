@@ -1,6 +1,5 @@
 using UnityEngine;
 using ALNOMEX;
-using UnityEngine.UI;
 
 public class AqBuildingRoot : MonoBehaviour {
 	AqBuilding mAqBuildingRef;

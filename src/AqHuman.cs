@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using AquariumEvents;
 using UnityEngine;
 using System.IO;
 using System.Linq;

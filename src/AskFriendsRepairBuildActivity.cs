@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CGInfoLoader;
 
 /// <summary>
 /// Posts the "helpfix_need" card for the building named in parameters["building"].

@@ -1,4 +1,3 @@
-using CGFL;
 
 public static class AssembliesReloadBug
 {

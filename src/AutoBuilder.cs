@@ -39,7 +39,7 @@ public class AutoBuilder
 			if(kvp.Value.BuildType == BuildingTypeEnum.BUSINESS
 				|| kvp.Value.BuildType == BuildingTypeEnum.DECOR
 				|| kvp.Value.BuildType == BuildingTypeEnum.PRODUCTION
-				|| kvp.Value.BuildType == BuildingTypeEnum.RESIDENTIAL
+				|| kvp.Value.BuildType == BuildingTypeEnum.RESIDENCE
 				|| kvp.Value.BuildType == BuildingTypeEnum.VIP
 				)
 			{
@@ -233,7 +233,7 @@ public class AutoBuilder
 					buildOk		= true;
 
 					// включаем ренту
-					if(building.BuildType == BuildingTypeEnum.RESIDENTIAL)
+					if(building.BuildType == BuildingTypeEnum.RESIDENCE)
 					{
 						building.StartRentCollection();
 					}
@@ -277,7 +277,7 @@ public class AutoBuilder
 						buildOk		= true;
 
 						// включаем ренту
-						if(building.BuildType == BuildingTypeEnum.RESIDENTIAL)
+						if(building.BuildType == BuildingTypeEnum.RESIDENCE)
 						{
 							building.StartRentCollection();
 						}

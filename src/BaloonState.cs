@@ -7,7 +7,7 @@ using Object = UnityEngine.Object;
 [DebuggerDisplay("{type} {iconName}")]
 public class BaloonState
 {
-    public BaloonType type;
+    public BaloonTypeEnum type;
     public System.Action onClick;
     public string iconName;
     /// <summary>
@@ -25,7 +25,7 @@ public class BaloonState
 
     public void Clear()
     {
-        this.type = BaloonType.Empty;
+        this.type = BaloonTypeEnum.Empty;
         this.onClick = null;
         this.iconName = null;
         this.forceVisible = false;

@@ -1,11 +1,9 @@
 using UnityEngine;
-using CGInfoLoader;
 using System;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using RestKit;
 
 /// <summary>
 /// One store offer parsed from server data. Local price fields fall back to a per-product static

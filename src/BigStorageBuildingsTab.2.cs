@@ -163,10 +163,3 @@ public class BuildingStorageCard : MonoBehaviour
     parent.SelectBuilding(itemIndex);
   }
 }
-
-
-public interface IStorageTab
-{
-  void ActivateTab();
-  void DeactivateTab();
-}

@@ -6,7 +6,6 @@ using System.IO;
 using UnityEngine;
 
 using ALNOMEX;
-using ALNOMEX.FB;
 
 public struct BuffData
 {

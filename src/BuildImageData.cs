@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using ALNOMEX;
-using ALNOMEX.FB;
 
 public class BuildImageData
 {

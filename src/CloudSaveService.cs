@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZalnoRo;
 using ALNOMEX;
 
 internal class SaveConflictResolver : ISaveConflictResolver

@@ -144,7 +144,7 @@ public class DailyBonusLoader : MonoBehaviour
 
 	public static void TestNextDays(int days)
 	{
-		BackEndRequest.CallWithSession("test.bonus.dailyNextDays", new rm<int>(days), delegate(JsonObject Json)
+		BackEndRequest.CallWithSession("test.bonus.dailyNextDays", new { days = days }, delegate(JsonObject Json)
 		{
 			Debug.LogWarning("DBNextDays days = " + days + " successfull:" + Json);
 	        

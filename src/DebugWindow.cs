@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using API;
 using UnityEngine.SceneManagement;
 
 /// <summary>

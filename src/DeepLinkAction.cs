@@ -54,7 +54,7 @@ public abstract class DeepLinkAction
     {
         if(string.IsNullOrEmpty(promo_id))
             return;
-        BackEndRequest.Call("promos.deepLinking.get", new so<string>(promo_id), (scPromos) =>
+        BackEndRequest.Call("promos.deepLinking.get", new { promo_id = promo_id }, (scPromos) =>
         {
             // Success is signalled before the profile refresh starts, so callers must not expect
             // updated profile data yet.

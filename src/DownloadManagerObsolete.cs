@@ -5,7 +5,6 @@ using System.Collections;
 using UnityEngine;
 
 using ALNOMEX;
-using CGFL;
 
 [Obsolete]
 class DownloadManagerObsolete

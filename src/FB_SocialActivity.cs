@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Core;
-using Core.Analytics;
 using UnityEngine;
 
 /// <summary>
@@ -50,7 +48,7 @@ public abstract class FB_SocialActivity : SocialActivity
             FacebookFeedTask postTask = ScriptableObject.CreateInstance<FacebookFeedTask>();
             postTask.SetParameters(facebookParams);
             postTask.Finish += OnFinishInternal;
-            TaskManager.AddToQueue(postTask, 1);
+            Core.TaskManager.AddToQueue(postTask, 1);
         }
         else
         {

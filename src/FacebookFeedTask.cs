@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Facebook;
 
 public class FacebookFeedTask : FacebookTask
 {

@@ -1,4 +1,3 @@
-using Facebook;
 using System.Collections.Generic;
 
 public class FacebookGraphTask : FacebookTask

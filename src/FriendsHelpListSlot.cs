@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using DI;
-using DistributedProducts;
 
 /// <summary>
 /// One row of the friends list. At most one of confirm help, confirm gift, reply and holiday give

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using DI;
 
 public partial class FriendsHelpPanel : FriendsHelpPanelCommon
 {

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using DI;
+using ALNOMEX;
 
 public class FriendsHelpPanelCommon : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DI;
 
 public class FriendsHelpPanelHelped : FriendsHelpPanelCommon
 {

@@ -84,7 +84,7 @@ public class GUIErrorPopup : GUIWindow
 
     public static void ShowLoadingError()
     {
-        if (NetworkService.isServerMaintenance)
+        if (ALNOMEX.NetworkService.isServerMaintenance)
         {
             Show("server_maintenance_error");
         }

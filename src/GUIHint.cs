@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Spine;
 
 /// <summary>
 /// Corner pop-up hint; only one is kept alive at a time through the static currentHint, and a new

@@ -1,4 +1,3 @@
-using Mediation;
 using System.Collections;
 using UnityEngine;
 

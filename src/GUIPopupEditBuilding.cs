@@ -1,6 +1,6 @@
 using System;
 using ALNOMEX;
-using Tutorials;
+using static Tutorials;
 using UnityEngine;
 
 /// <summary>

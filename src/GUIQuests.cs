@@ -7,7 +7,6 @@ using Random = UnityEngine.Random;
 using Object = UnityEngine.Object;
 
 using TimerCtrl = Timer.IControl;
-using TimeScale = Timer.Scale;
 using TaskType = TaskData.eTaskType;
 
 /// <summary>

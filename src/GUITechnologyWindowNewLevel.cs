@@ -1,8 +1,4 @@
-using Aqua;
 using UnityEngine;
-using FacebookMiniJSON;
-using P31RestKit;
-using P31RestKit.Modules;
 
 public class GUITechnologyWindowNewLevel : GUIWindow
 { 

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System;
-using TileHighwayCommon;
-using DeepCore;
 
 public class GUIUFOButton : MonoBehaviour, ISpecialQuestButton
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DeepCore;
 
 public class GUIUFOCargoBay : MonoBehaviour
 {

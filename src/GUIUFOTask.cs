@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using TileHighwayCommon;
 
 public class GUIUFOTask : MonoBehaviour
 {

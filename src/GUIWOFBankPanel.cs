@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using ALNOMEX;
 
 /// <summary>
 /// Loads spin packs from the store and handles buying spins with real money or gems; the spin count

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Lib;
 
 /**
  * Класс анимирует показ и закрытие окна в виде слоев, которые по очереди выезжают снизу вверх.

@@ -3,8 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Holidays;
-using P31RestKit;
 
 public class GUIWndAchievements : GUIWindow
 {

@@ -1,5 +1,4 @@
 using System;
-using com.gallaren.ets.dispatcher.protocol;
 using UnityEngine;
 
 public class GUIWndActionProtect : ActionsRoundaboutItem

@@ -1,8 +1,5 @@
 using System;
-using P31.CGWebAd;
-using GT.InputControllers;
 using UnityEngine;
-using TimeScale = Timer.Scale;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 

@@ -5,7 +5,6 @@ using System.Linq;
 
 using Random = UnityEngine.Random;
 
-using MiniQuestModel = MiniQuestController.QuestInfo;
 
 public class GUIWndAllQuest : GUIWindow
 {

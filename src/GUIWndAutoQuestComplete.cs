@@ -1,10 +1,8 @@
 using System;
 using System.Text;
-using GT.InputControllers;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using TimerCtrl = Timer.IControl;
-using TimeScale = Timer.Scale;
 
 public class GUIWndAutoQuestComplete : GUIWindow 
 {

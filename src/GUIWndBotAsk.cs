@@ -46,7 +46,7 @@ public class GUIWndBotAsk : GUIWindow
 
 		if (building == null)
 		{
-			LayerBuilding buildings = Render.Getlayer_Buildings();
+			TileLayerBuildings buildings = Render.Getlayer_Buildings();
 			building = buildings.FindCheapestBrokenBuilding();
 			if (building == null)
 			{

@@ -360,7 +360,7 @@ public class GUIWndBuildGroupSel : GUIWindow
 
 	private void ShowLevelAlert()
 	{
-		WindowsController.EnqueueWindow(WindowsController.Prefabs.WndInfoLevelNeed, BuildingTypeEnum.BUSINESS, WindowsController.QueueFlags.IgnoreGameState);
+		WindowsController.EnqueueWindow(Prefabs.WndInfoLevelNeed, BuildingTypeEnum.BUSINESS, WindowsController.QueueFlags.IgnoreGameState);
 	}
 
 	public override void WindowIsInactive()
@@ -414,7 +414,7 @@ public class GUIWndBuildGroupSel : GUIWindow
 			{
 				// Only the coin branch sets busy. The ruby branch leaves busy as it was.
 				busy = true;
-				WindowsController.EnqueueWindow(WindowsController.Prefabs.wndNotEnoughMoney, new GUIWndNotEnoughMoney.NotEnoughValue(MoneyType.COINS, deficit), WindowsController.QueueFlags.IgnoreGameState);
+				WindowsController.EnqueueWindow(Prefabs.wndNotEnoughMoney, new GUIWndNotEnoughMoney.NotEnoughValue(MoneyType.COINS, deficit), WindowsController.QueueFlags.IgnoreGameState);
 				return false;
 			}
 		}
@@ -423,7 +423,7 @@ public class GUIWndBuildGroupSel : GUIWindow
 			int deficit2 = buildPrice.GetDeficit();
 			if (deficit2 > 0)
 			{
-				WindowsController.EnqueueWindow(WindowsController.Prefabs.wndNotEnoughMoney, new GUIWndNotEnoughMoney.NotEnoughValue(MoneyType.RUBIES, deficit2), WindowsController.QueueFlags.IgnoreGameState);
+				WindowsController.EnqueueWindow(Prefabs.wndNotEnoughMoney, new GUIWndNotEnoughMoney.NotEnoughValue(MoneyType.RUBIES, deficit2), WindowsController.QueueFlags.IgnoreGameState);
 				return false;
 			}
 		}
@@ -435,7 +435,7 @@ public class GUIWndBuildGroupSel : GUIWindow
 		if (dataCore.level < bData.MinLevel)
 		{
 			busy = true;
-			WindowsController.EnqueueWindow(WindowsController.Prefabs.WndInfoLevelNeed, bData, WindowsController.QueueFlags.IgnoreGameState);
+			WindowsController.EnqueueWindow(Prefabs.WndInfoLevelNeed, bData, WindowsController.QueueFlags.IgnoreGameState);
 			return false;
 		}
 		return true;

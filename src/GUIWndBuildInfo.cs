@@ -72,7 +72,7 @@ public class GUIWndBuildInfo : GUIWindow
         Utilities.setText( lblLevel, (tile.Level + 1).ToString());
     	
     	//fill descriptions
-        if(tile.BuildType == BuildingTypeEnum.HOUSE && (tile.BuildData.Upgrades.Count-1) > tile.Level)
+        if(tile.BuildType == BuildingTypeEnum.RESIDENCE && (tile.BuildData.Upgrades.Count-1) > tile.Level)
         {
 	        Utilities.setText(lblNextLevelProfit, tile.BuildData.EarnSilverProduction[tile.Level + 1].ToString());
 	        Utilities.setText(lblNextLevelTime, Utilities.timeFromIntLetters(tile.BuildData.ProductionTime));
@@ -81,7 +81,7 @@ public class GUIWndBuildInfo : GUIWindow
         }
         
         //icons
-        if(tile.BuildType == BuildingTypeEnum.HOUSE)
+        if(tile.BuildType == BuildingTypeEnum.RESIDENCE)
         {
         	// Five icon slots; a slot is shown only if the building has an item for it and the
         	// item is unlocked at the current level or below.
@@ -191,7 +191,7 @@ public class GUIWndBuildInfo : GUIWindow
 			// An upgrade may be gated by player level; the button and cost are then swapped for a
 			// label naming the required level. This only applies to houses with the upgrade
 			// section visible.
-			if(tile.BuildType == BuildingTypeEnum.HOUSE && sectionToUpgrade.activeSelf && tile.BuildData.UpgradesLvl[tile.Level + 1] > dataCore.level)
+			if(tile.BuildType == BuildingTypeEnum.RESIDENCE && sectionToUpgrade.activeSelf && tile.BuildData.UpgradesLvl[tile.Level + 1] > dataCore.level)
 			{
 				btnUpgradeNow.SetActive(false);
 				upgradeCostContainer.SetActive(false);

@@ -168,7 +168,7 @@ public class GUIWndCollections : GUIWindow
             }
         }
 
-        WindowsController.EnqueueWindow<GUIWindow>(WindowsController.Prefabs.WndCollectionBuy,
+        WindowsController.EnqueueWindow<GUIWindow>(Prefabs.WndCollectionBuy,
 			delegate(GUIWindow wnd) {
 				((GUICollectionItemBuy) wnd).SetCollection(DataCore.Instance.collectionData[itemKey], this);
 		}, WindowsController.QueueFlags.IgnoreGameState)

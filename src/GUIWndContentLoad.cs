@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using dlc;
+using ALNOMEX;
 
 /// <summary>
 /// Modal window that asks to download missing bundles, shows progress and errors; an IClient drives

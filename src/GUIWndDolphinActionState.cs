@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Core;
-using RED;
 using UnityEngine;
 using Res = Prefabs;
 
@@ -263,7 +261,7 @@ public class GUIWndDolphinActionState : GUIWindow
 
 	private void ShowHelpHint()
 	{
-		GUIHint.ShowHintLocal(friendHelpIcon.gameObject, new Vector2(-0.05f, 0.05f), Localize.Text("action_help_hint", new aau<int>(mAction.friendsHelp)), GUIHint.Corners.BottomLeft);
+		GUIHint.ShowHintLocal(friendHelpIcon.gameObject, new Vector2(-0.05f, 0.05f), Localize.Text("action_help_hint", new { friendsHelp = mAction.friendsHelp }), GUIHint.Corners.BottomLeft);
 	}
 
 	public void GetToolsAnimation()

@@ -1,6 +1,4 @@
-using Core;
-using CustomMath;
-using RED;
+using ALNOMEX;
 using UnityEngine;
 
 public class GUIWndDolphinInfo : GUIWindow

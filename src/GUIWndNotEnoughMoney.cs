@@ -323,7 +323,7 @@ public class GUIWndNotEnoughMoney : GUIWindow
                 {
                     // Offers a house only when its rent, at the current happiness, is ready to
                     // collect and covers the whole shortfall.
-                    if (building.BuildType == BuildingTypeEnum.HOUSE &&
+                    if (building.BuildType == BuildingTypeEnum.RESIDENCE &&
                         building.BuildState == BuildingState.RENT_COLLECTION_COMPLETE &&
                         Utilities.GetRentForHappiness(building.Happiness, building) >= notEnough.count)
                     {

@@ -97,6 +97,6 @@ public class GUIWndProduction : GUIWindow
 
   void Upgrade()
   {
-    WindowsController.EnqueueWindow(WindowsController.Prefabs.WndProductBuildingUpgrade, this.TileSprite);
+    WindowsController.EnqueueWindow(Prefabs.WndProductBuildingUpgrade, this.TileSprite);
   }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using ALNOMEX;
 
 /// <summary>
 /// Window that protects a production building from breakdowns, either for rubies or by spending a
@@ -65,7 +66,7 @@ public class GUIWndProductionUpgrade : GUIWindow
         {
             BackEndRequest.CallWithSession(
                 "promos.subscription.buildingProtect",
-                new aga<string>(this.mTile.Name),
+                new { building = this.mTile.Name },
                 delegate(ALNOMEX.JsonObject x)
                 {
                     if (x.Contains("state") && x.GetString("state").ToLower() == "true")

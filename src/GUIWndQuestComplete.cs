@@ -1,7 +1,6 @@
 using System;
-using Cloud;
+using ALNOMEX;
 using UnityEngine;
-using Core.State;
 
 /// <summary>
 /// Quest completion window: shows the reward and XP, and grants them when it closes.

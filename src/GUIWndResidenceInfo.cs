@@ -209,7 +209,7 @@ public class GUIWndResidenceInfo : GUIWindow
 		sectionToUpgrade.SetActive(tile.BuildData.Upgrades.Count - 1 > tile.Level);
         // A house whose next upgrade needs a higher player level shows the required level in place
         // of the upgrade button.
-        if (tile.BuildType == BuildingTypeEnum.HOUSE && sectionToUpgrade.activeSelf && tile.BuildData.UpgradesLvl[tile.Level + 1] > dataCore.level)
+        if (tile.BuildType == BuildingTypeEnum.RESIDENCE && sectionToUpgrade.activeSelf && tile.BuildData.UpgradesLvl[tile.Level + 1] > dataCore.level)
         {
             btnUpgradeNow.SetActive(false);
             upgradeCanBeAtGo.SetActive(true);

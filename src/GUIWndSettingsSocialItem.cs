@@ -1,7 +1,5 @@
 using System;
 using System.Diagnostics;
-using GameScene.Components;
-using KnowledgeBase;
 using UnityEngine;
 
 /// <summary>

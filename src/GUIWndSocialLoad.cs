@@ -1,8 +1,5 @@
 using System;
-using Core;
-using Core.Facebook;
 using UnityEngine;
-using Core.Cloud;
 
 /// <summary>
 /// Window for loading a save from a social account; the local side always shows the device's

@@ -160,7 +160,7 @@ public class GUIWndStorage : GUIWindow
 	public static void ShowProductWnd(string productName)
 	{
 		// Highlights the product once the queued window opens.
-		WindowsController.EnqueueWindow<GUIWindow>(WindowsController.Prefabs.WndStorage, wnd => ((GUIWndStorage) wnd).ShowProductArrow(productName));
+		WindowsController.EnqueueWindow<GUIWindow>(Prefabs.WndStorage, wnd => ((GUIWndStorage) wnd).ShowProductArrow(productName));
 	}
 
 	public void ShowProductArrow(string productName)
@@ -183,7 +183,7 @@ public class GUIWndStorage : GUIWindow
 				if (productInfo.productData.Name == productName)
 				{
 					WindowsController.EnqueueWindow(
-						WindowsController.Prefabs.WndProductSell,
+						Prefabs.WndProductSell,
 						new GUIWndProductionSell.DataParam(productInfo.productData, productInfo.nProducts),
 						WindowsController.QueueFlags.IgnoreGameState
 						);

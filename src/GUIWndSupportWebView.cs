@@ -1,6 +1,4 @@
-using Aqua;
 using ALNOMEX;
-using P31RestKit;
 using System.Collections;
 using UnityEngine;
 

@@ -45,7 +45,7 @@ public class GUIWndUpdate : GUIWindow
 		
         if (DataCore.tutorialFinished)
         {
-            WindowsController.EnqueueWindow(WindowsController.Prefabs.WndUpdateGame, ctx);
+            WindowsController.EnqueueWindow(Prefabs.WndUpdateGame, ctx);
         }
 	}
 	
@@ -91,7 +91,7 @@ public class GUIWndUpdate : GUIWindow
 
 			if (showContext.bUpdateRequired)
 			{
-				WindowsController.EnqueueWindow(WindowsController.Prefabs.WndUpdateGame, showContext);
+				WindowsController.EnqueueWindow(Prefabs.WndUpdateGame, showContext);
 			}
 			
 			//// Hide image until it is retrieved

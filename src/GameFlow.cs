@@ -266,21 +266,21 @@ public class GameFlow : ScriptableObject
                 {
                     Dictionary<string, string> Parameters = new Dictionary<string, string>();
                     Parameters.Add("quest", eventParam);
-                    TryStartSocialActivity(SocialActivityType.MainQuest, Parameters);
+                    TryStartSocialActivity(SocialActivityType.MainQuestComplete, Parameters);
                 }
                 break;
             case GFActionType.PostResearchComplete:
                 {
                     Dictionary<string, string> Parameters = new Dictionary<string, string>();
                     Parameters.Add("technology", eventParam);
-                    TryStartSocialActivity(SocialActivityType.ResearchComplete, Parameters);
+                    TryStartSocialActivity(SocialActivityType.TechResearchComplete, Parameters);
                 }
                 break;
             case GFActionType.PostNewBuildingComplete:
                 {
                     Dictionary<string, string> Parameters = new Dictionary<string, string>();
                     Parameters.Add("building", eventParam);
-                    TryStartSocialActivity(SocialActivityType.NewBuilding, Parameters);
+                    TryStartSocialActivity(SocialActivityType.NewBuildingComplete, Parameters);
                 }
                 break;
             case GFActionType.PostProductionBuildingComplete:

@@ -1,9 +1,6 @@
 using UnityEngine;
 
-using P31.SceneManagement;
-using DG.Tweening;
 using System;
-using P31;
 
 public class GameStatePlay : GameStatePlayBase
 {

@@ -1,11 +1,8 @@
 using UnityEngine;
 
-using P31.SceneManagement;
-using DG.Tweening;
 using System;
 using System.Collections.Generic;
 using System.Text;
-using P31;
 
 public abstract class GameStatePlayBase : GameState
 {

@@ -1,6 +1,5 @@
 using System;
 
-using ZalnoRo;
 
 public static class GameplayUtilities
 {

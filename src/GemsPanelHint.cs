@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Linq;
-using Tutorials;
+using static Tutorials;
 
 public class GemsPanelHint : MonoBehaviour
 {

@@ -121,7 +121,7 @@ public class HolidayShopSlot : MonoBehaviour
         {
 			// Outside a started holiday the whole real-money price block, two parents up, is
 			// hidden.
-			if(HolidayEvent.CurrentStatus == HolidayEvent.HolidayStatus.STARTED)
+			if(HolidayEvent.CurrentStatus == HolidayEvent.Status.Started)
 			{
 				try
 				{

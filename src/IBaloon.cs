@@ -14,5 +14,5 @@ public interface IBaloon
 	GameObject gameObject { get; }
 	bool canClick { get; }
 	void Show(bool show);
-	void StartBaloonEffect(BaloonType type, float wait, float fix);
+	void StartBaloonEffect(BaloonTypeEnum type, float wait, float fix);
 }

@@ -5,11 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using ALNOMEX.Tasks;
-using ALNOMEX.GameFriends;
-using Json = JsonExt.Json;
-using ALNOMEX.Analytics;
-using ALNOMEX.Network;
+using ALNOMEX;
 
 internal static class MacroClass
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 
 using ALNOMEX;
-using ALNOMEX.FB;
 
 public struct MovePointData
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CGInfoLoader;
 
 /// <summary>
 /// Chooses between the decoration card and the generic built card, then inserts the building name.

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine.SceneManagement;
+using ALNOMEX;
 
 public class NewGameService : INewGameService
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Core;
+using static Core;
 using UnityEngine;
 using System;
 
@@ -347,8 +347,8 @@ public class NotEnoughMoneyCard : MonoBehaviour
                 Utilities.setText(lblButtonDescr, Localize.Text("wnd_not_enough_login"));
 
                 SocialProvider provider = providerStringParam == "fb"
-                    ? SocialManager.GetProvider<FacebookProvider>()
-                    : SocialManager.GetProvider<VkontakteProvider>();
+                    ? Core.SocialManager.GetProvider<FacebookProvider>()
+                    : Core.SocialManager.GetProvider<VkontakteProvider>();
 
                 onBtnPressed = () =>
                 {

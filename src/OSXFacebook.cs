@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using Facebook.Unity;
 using Facebook.Unity.Editor;
-using Facebook.Unity.Mobile;
-using Facebook.Unity.Mobile.Android;
-using Facebook.Unity.Mobile.IOS;
 
 /// <summary>
 /// Desktop Facebook implementation that sends login through the browser flow instead of the native

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CGInfoLoader;
 
 /// <summary>
 /// Posts the "build" card for a finished production building and inserts its localized name.

@@ -6,13 +6,8 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 
-using Data;
-using TileEntity;
-using Core.Cheats;
-using Core.Notification;
 
 using DateTime = System.DateTime;
-using HK = Bang.StateMachine.HierarchyKey;
 
 using eState = QuestManager.eState;
 
@@ -33,7 +28,7 @@ public partial class QuestManager
                     // Candidates are residential, at most half happy, not under construction, and
                     // not already the arrow target of any quest. The reference comparison avoids
                     // targeting one home twice.
-                    if(building != null && building.BuildType == BuildingTypeEnum.RESIDENTAIL && building.Happiness <= 0.5f && !building.IsConstructingOrUpgrading &&
+                    if(building != null && building.BuildType == BuildingTypeEnum.RESIDENCE && building.Happiness <= 0.5f && !building.IsConstructingOrUpgrading &&
                         !DataCore.Instance.questManager.quests.Exists(q => (object)q.ArrowTarget == (object)building))
                     {
                         yield return building;
@@ -96,7 +91,7 @@ public partial class QuestManager
 
                     // Only fully unhappy homes qualify (happiness near 0). The small threshold
                     // allows for float rounding.
-                    if (building != null && building.BuildType == BuildingTypeEnum.RESIDENTAIL && building.Happiness <= 0.001f && !building.IsConstructingOrUpgrading &&
+                    if (building != null && building.BuildType == BuildingTypeEnum.RESIDENCE && building.Happiness <= 0.001f && !building.IsConstructingOrUpgrading &&
                         !DataCore.Instance.questManager.quests.Exists(q => (object)q.ArrowTarget == (object)building))
                     {
                         yield return building;

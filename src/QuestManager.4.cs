@@ -3,10 +3,6 @@ using System;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using IL;
-using Domain.People.HelperClasses;
-using AssemblyCSharp.Domain.ServerCalendar;
-using Err = Domain.ServerCalendar.EventErrorCodes;
 
 public partial class QuestManager {
 	private partial class CancelableQuest : AutoQuest, ICancelableQuest, IOldQuestLoadable {
@@ -678,7 +674,7 @@ public partial class QuestManager {
         }
 
         private void ShowReachHappinessDestination() {
-            var house = Render.Getlayer_Buildings().FindFirstTile<ITileBuilding>(tile => tile.BuildType == BuildingTypeEnum.HOUSE && tile.CheckId(task.destID));
+            var house = Render.Getlayer_Buildings().FindFirstTile<ITileBuilding>(tile => tile.BuildType == BuildingTypeEnum.RESIDENCE && tile.CheckId(task.destID));
             if (house != null) {
                 task.quest.ArrowTarget = house;
                 ShowAndMarkOnMap(house);
@@ -689,7 +685,7 @@ public partial class QuestManager {
 
         private bool CanReachHappiness() {
             return !task.isComplete && Render.Getlayer_Buildings().FindFirstTile<ITileBuilding>(tile =>
-                tile.BuildType == BuildingTypeEnum.HOUSE && tile.CheckId(task.destID)
+                tile.BuildType == BuildingTypeEnum.RESIDENCE && tile.CheckId(task.destID)
                 && tile.BuildState == BuildingState.RENT_COLLECTION_COMPLETE) != null;
         }
 

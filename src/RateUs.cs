@@ -1,6 +1,4 @@
 using UnityEngine;
-using Core;
-using Core.Interfaces;
 
 public class RateUs : ScriptableObject
 {
@@ -13,7 +11,7 @@ public class RateUs : ScriptableObject
     {
         if (showRateUs)
         {
-            TaskManager.AddToQueue(ScriptableObject.CreateInstance<RateUsTask>(), TaskManager.Priority.HIGH);
+            Core.TaskManager.AddToQueue(ScriptableObject.CreateInstance<RateUsTask>(), TaskManager.Priority.HIGH);
         }
     }
 

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Core;
-using MSA.Hosted;
 
 public class RateUsTask : Task
 {

@@ -841,7 +841,7 @@ public class Render
             {
                 if (needHappines && item.Happiness <= 0.0f)
                 {
-                    (item as TileBuilding).StartBaloonEffect(BaloonType.Happiness);
+                    (item as TileBuilding).StartBaloonEffect(BaloonTypeEnum.Happiness);
                     needShow = true;
                 }
                 else
@@ -851,7 +851,7 @@ public class Render
                     needShow = (GameState.active is GameStatePlay || item.IsProductionBroken) && !SceneControl.Instance.mainUIController.isHidedBuildingsMode;
                     if (needShow)
                     {
-                        (item as TileBuilding).StartBaloonEffect(BaloonType.Empty, 0f, 0f);
+                        (item as TileBuilding).StartBaloonEffect(BaloonTypeEnum.Empty, 0f, 0f);
                     }
                 }                
                 item.baloon.Show(needShow);

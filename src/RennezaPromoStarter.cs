@@ -1,9 +1,10 @@
 using System;
 using System.Collections;
-using ALNOMEX.JSON;
+using ALNOMEX;
 using UnityEngine;
 using ValdeTra;
 using SelnoMex;
+using dlc;
 
 public class RennezaPromoStarter : MonoBehaviour
 {

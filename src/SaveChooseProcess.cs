@@ -1,6 +1,4 @@
 using System;
-using Core;
-using Core.Facebook;
 
 /// <summary>
 /// Immutable bundle passed to a save-choice window: both save summaries, the callback that receives

@@ -1,10 +1,5 @@
 using System;
 using ALNOMEX;
-using ALNOMEX.JSON;
-using ALNOMEX.Randomization;
-using ALNOMEX.Net;
-using ALNOMEX.Misc;
-using ALNOMEX.Collections;
 
 
 public class SaveFileCloudStorage

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using P31;
-using GameParamsStore;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
 using ALNOMEX;
-using ALNOMEX.BackendProvider;
 
 public class SaveFixManager
 {

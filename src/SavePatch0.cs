@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using ALNOMEX.Misc;
-using ALNOMEX.Collections;
 
 public class SavePatch0 : AbstractSavePatch
 {

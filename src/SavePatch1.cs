@@ -1,5 +1,3 @@
-using ALNOMEX.Misc;
-using ALNOMEX.Collections;
 
 public class SavePatch1 : AbstractSavePatch
 {

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using ALNOMEX.Collections;
-using ALNOMEX.Misc;
 
 public static class SavePatchProcessor
 {

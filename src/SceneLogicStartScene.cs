@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 using ALNOMEX;
+using dlc;
 
 /// <summary>
 /// First scene: initializes core services, picks the sprite resolution and continues to the comic

@@ -1,4 +1,3 @@
-using NorleTia.Collections;
 
 static class SecretLaboratoryDebugMenu
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CGInfoLoader;
 
 /// <summary>
 /// Posts the "helpfix_done" card once a building has been repaired.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using ALNOMEX;
 
 /// <summary>
 /// Share card data as returned by the backend "notice" entry.

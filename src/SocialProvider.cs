@@ -4,7 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using ExitGames.Client.Photon;
+using ALNOMEX;
 using UnityEngine;
 
 	#region SocialProvider
@@ -482,7 +482,7 @@ using UnityEngine;
 			// Empty or null e-mail sends nothing, but the pending flag has already been cleared.
 			if (!string.IsNullOrEmpty(email))
 			BackEndRequest.WaitForSessionStart(()=>
-			BackEndRequest.Call("user.setSocialEmail",new yg<string,string>(providerId, email), 
+			BackEndRequest.Call("user.setSocialEmail",new { providerId = providerId, email = email }, 
                 success: a =>
                 {
                     ALNOMEX.Log.Write("SendUserEmail", infoStr + " Success");

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using ALNOMEX;
-using CGFUNITY;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

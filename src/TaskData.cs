@@ -1,5 +1,4 @@
 using ALNOMEX;
-using ALNOMEX.Domain;
 using System.IO;
 using System.Collections.Generic;
 using System.Collections;

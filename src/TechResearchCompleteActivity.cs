@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CGInfoLoader;
 
 /// <summary>
 /// Posts the "technology" card and inserts the localized technology name.

@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Assets.Scripts.UI;
 using ALNOMEX;
-using ALNOMEX.MapMagic;
 using UnityEngine;
 
 /// <summary>

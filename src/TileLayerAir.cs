@@ -1,6 +1,5 @@
 using ALNOMEX;
 using UnityEngine;
-using ALNOMEX.MapMagic;
 
 /// <summary>
 /// Layer for air tiles. Since the loader skips AIR, loaded tiles are destroyed and not kept.

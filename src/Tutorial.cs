@@ -1139,7 +1139,7 @@ public class Tutorial : MonoBehaviour
 
 	public static void UpgradedBuild(string destId)
 	{
-		ITileBuilding b = Render.Getlayer_Buildings().FindFirstTile<ITileBuilding>(tile => { return tile.BuildType == BuildingTypeEnum.HOUSE && tile.CheckId(destId); } );
+		ITileBuilding b = Render.Getlayer_Buildings().FindFirstTile<ITileBuilding>(tile => { return tile.BuildType == BuildingTypeEnum.RESIDENCE && tile.CheckId(destId); } );
 
 		if( b != null && b == SceneControl.Instance.tutorial.zeroHappyTile)
 		{			

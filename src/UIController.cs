@@ -6,8 +6,7 @@ using System.Text;
 
 using UnityEngine;
 
-using Boomlagoon.JSON;
-using Spine;
+using ALNOMEX;
 
 
 /// <summary>
@@ -828,7 +827,7 @@ public class UIController : MonoBehaviour, IMouseOver
 				// show happy baloons over all houses
 				foreach (TileBuilding house in Render.Getlayer_Buildings().FindTiles<TileBuilding>(x => x.BuildType == BuildingTypeEnum.RESIDENCE))
 				{
-					house.StartBaloonEffect(BaloonType.Happiness, 0.0f, 5.0f);
+					house.StartBaloonEffect(BaloonTypeEnum.Happiness, 0.0f, 5.0f);
 				}
 
 				// Above 50 happiness the hint is plain; at 50 or below it adds a button that opens

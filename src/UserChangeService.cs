@@ -1,4 +1,5 @@
 using System;
+using ALNOMEX;
 
 public class UserChangeService : IUserChangeSevice
 {

@@ -1,9 +1,5 @@
 using UnityEngine;
 
-public enum UtilGizmoTypeEnum
-{
-    Default,
-}
 class UtilGizmo : MonoBehaviour {
 
     public UtilGizmoTypeEnum GizmoType;

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Core;
-using Core.Analytics;
 using UnityEngine;
 
 /// <summary>
@@ -45,7 +43,7 @@ public abstract class VK_SocialActivity : SocialActivity
             VkontaktePostTask postTask = ScriptableObject.CreateInstance<VkontaktePostTask>();
             postTask.SetParameters(vkontakteParams);
             postTask.Finish += OnFinishInternal;
-            TaskManager.AddToQueue(postTask, 1);
+            Core.TaskManager.AddToQueue(postTask, 1);
         }
         else
         {

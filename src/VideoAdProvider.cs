@@ -1,19 +1,6 @@
 using System;
 using UnityEngine;
 
-/// <summary>
-/// Contract every video ad network implements; the manager only ever talks to providers through
-/// these three calls.
-/// </summary>
-public interface IVideoAdProvider
-{
-    bool IsAdAvailable();
-
-    void FetchAd();
-
-    void ShowAd(Action<bool> onComplete);
-}
-
 public abstract class VideoAdProvider : ScriptableObject, IVideoAdProvider
 {
 

@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityVKPluginNS;
 using System.Linq;
+using ALNOMEX;
 using VkontakteLib = SocialPlugins.Vkontakte;
 using VkontakteUser = SocialPlugins.Vkontakte.VkUser;
 
@@ -139,7 +140,7 @@ public class VkontakteProvider : SocialProvider, ISocialGraph
         // The native-app check is cached and reported to the backend before any SDK work, so it is
         // sent even when VK init is skipped below.
         isNativeAppInstalledCached = checkPackageAppIsPresent("com.vkontakte.android");
-        BackEndRequest.CallOneWay("user.setOption", new vt<string, string>("vk.app", isNativeAppInstalledCached.ToString()));
+        BackEndRequest.CallOneWay("user.setOption", new { option = "vk.app", value = isNativeAppInstalledCached.ToString() });
 
         // On WebGL the SDK is initialised only when the page was launched by the vk provider; on
         // every other platform it is always initialised.

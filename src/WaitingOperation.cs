@@ -1,5 +1,4 @@
 using System;
-using Lib;
 
 public class WaitingOperation : ICancelable
 {

@@ -1,5 +1,4 @@
 using System;
-using P31RestKit;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ALNOMEX;
-using P31RestKit;
 using UnityEngine;
 
-using Soomla;
 
 using Object = UnityEngine.Object;
 

@@ -1,5 +1,4 @@
 using MiniJSON;
-using P31RestKit;
 using System;
 using System.Collections;
 using System.Diagnostics;
@@ -74,7 +73,7 @@ namespace ALNOMEX
 					// the old text is restored only if nothing newer arrived.
 					StartupLogger.mLog = null;
 					long logCmdId;
-					WWW logRequest = StartupLogger.createRequest("systemCommands.gameLoading.step", new rd<long, string>(startId, log), out logCmdId);
+					WWW logRequest = StartupLogger.createRequest("systemCommands.gameLoading.step", new { startId = startId, log = log }, out logCmdId);
 					yield return logRequest;
 					if (!logRequest.error.IsNullOrEmpty())
 					{
@@ -95,7 +94,7 @@ namespace ALNOMEX
 				}
 				string log = "Success";
 				long logCmdId;
-				WWW logRequest = StartupLogger.createRequest("systemCommands.gameLoading.step", new rd<long, string>(startId, log), out logCmdId);
+				WWW logRequest = StartupLogger.createRequest("systemCommands.gameLoading.step", new { startId = startId, log = log }, out logCmdId);
 				yield return logRequest;
 				if (!logRequest.error.IsNullOrEmpty())
 				{
@@ -111,7 +110,7 @@ namespace ALNOMEX
 					continue;
 				}
 				long unused;
-				WWW finish = StartupLogger.createRequest("systemCommands.gameLoading.finish", new re<long>(startId), out unused);
+				WWW finish = StartupLogger.createRequest("systemCommands.gameLoading.finish", new { startId = startId }, out unused);
 				yield return finish;
 				if (!finish.error.IsNullOrEmpty())
 				{
@@ -202,7 +201,7 @@ namespace ALNOMEX
 		/// </summary>
 		private static WWW createStartRequest(out long id)
 		{
-			rg<string, string, string, string, string, string, string, string, int, int, int, bool, int, string, int, bool, int, string, string> data = new rg<string, string, string, string, string, string, string, string, int, int, int, bool, int, string, int, bool, int, string, string>(DeviceId.id, SystemInfo.deviceModel, SystemInfo.graphicsDeviceName, SystemInfo.graphicsDeviceVendor, SystemInfo.graphicsDeviceVersion, SystemInfo.operatingSystem, Application.platform.ToString(), Application.unityVersion, SystemInfo.graphicsMemorySize, SystemInfo.graphicsShaderLevel, SystemInfo.maxTextureSize, SystemInfo.npotSupport != NPOTSupport.None, SystemInfo.processorCount, SystemInfo.processorType, SystemInfo.supportedRenderTargetCount, SystemInfo.supports3DTextures, SystemInfo.systemMemorySize, GeneratedVersion.VERSION.ToString(3), StartupLogger.GetInternetState());
+			var data = new { deviceId = DeviceId.id, deviceModel = SystemInfo.deviceModel, graphicsDeviceName = SystemInfo.graphicsDeviceName, graphicsDeviceVendor = SystemInfo.graphicsDeviceVendor, graphicsDeviceVersion = SystemInfo.graphicsDeviceVersion, operatingSystem = SystemInfo.operatingSystem, platform = Application.platform.ToString(), unityVersion = Application.unityVersion, graphicsMemorySize = SystemInfo.graphicsMemorySize, graphicsShaderLevel = SystemInfo.graphicsShaderLevel, maxTextureSize = SystemInfo.maxTextureSize, npotSupport = SystemInfo.npotSupport != NPOTSupport.None, processorCount = SystemInfo.processorCount, processorType = SystemInfo.processorType, supportedRenderTargetCount = SystemInfo.supportedRenderTargetCount, supports3DTextures = SystemInfo.supports3DTextures, systemMemorySize = SystemInfo.systemMemorySize, version = GeneratedVersion.VERSION.ToString(3), internetState = StartupLogger.GetInternetState() };
 			return StartupLogger.createRequest("systemCommands.gameLoading.start", data, out id);
 		}
 

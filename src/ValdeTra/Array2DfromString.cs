@@ -1,5 +1,4 @@
 using System;
-using ALNOMEX.JSON;
 using UnityEngine;
 
 namespace ValdeTra

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ALNOMEX.JSON;
 using SelnoMex;
 using ValdeTra;
 using UnityEngine;

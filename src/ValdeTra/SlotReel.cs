@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ALNOMEX.JSON;
 using UnityEngine;
 
 namespace ValdeTra

@@ -7,9 +7,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using MiniJSON;
 
-#if UNITY_EDITOR
-using UnityEditor;
-#endif
 
 namespace dlc
 {

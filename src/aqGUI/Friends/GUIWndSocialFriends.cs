@@ -2,20 +2,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using ALNOMEX;
-using Core;
-using eshop;
-using GameComponents;
-using GameComponents.MiniGames;
-using GameComponents.Quests;
-using GUIDataEntities;
 using JetBrains.Annotations;
-using Location;
-using persons;
-using Social;
-using Social.GameFriends;
-using SocialFriends;
 using UnityEngine;
-using Timer = GameComponents.Timer;
 using Random = UnityEngine.Random;
 
 namespace aqGUI.Friends
