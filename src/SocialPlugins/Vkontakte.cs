@@ -8,6 +8,7 @@ namespace SocialPlugins
 	using System.Collections;
 	using System.Collections.Generic;
 	using UnityEngine;
+	using Object = System.Object;
 	using UnityVKPluginNS;
 
 	/// <summary>
