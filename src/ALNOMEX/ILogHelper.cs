@@ -1,0 +1,7 @@
+// Marks a class whose log lines carry its own type name (through LogHelperExtenstion).
+namespace ALNOMEX
+{
+	public interface ILogHelper
+	{
+	}
+}

@@ -1,0 +1,7 @@
+// Marks a property that the custom inspector of Aq* components shows and edits.
+using System;
+
+[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+public class ExposedPropertyAttribute : Attribute
+{
+}
