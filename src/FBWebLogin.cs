@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using ALNOMEX;
 using UnityEngine;
+using PlayerPrefs = UnityEngine.PlayerPrefs;
 using Debug = UnityEngine.Debug;
 using MiniJSON;
 

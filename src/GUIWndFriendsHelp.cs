@@ -1,5 +1,6 @@
 using ALNOMEX;
 using UnityEngine;
+using PlayerPrefs = UnityEngine.PlayerPrefs;
 
 /// <summary>
 /// Shows friends' help flying into the building and switches to the repaired window once the repair

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using ALNOMEX;
 using SocialPlugins;
 using UnityEngine;
+using PlayerPrefs = UnityEngine.PlayerPrefs;
 
 public class GUIWndSettings : GUIWindow
 {

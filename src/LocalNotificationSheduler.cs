@@ -12,6 +12,7 @@ using SelnoMex;
 using ALNOMEX;
 
 using UnityEngine;
+using PlayerPrefs = UnityEngine.PlayerPrefs;
 
 using Log = ALNOMEX.Log;
 

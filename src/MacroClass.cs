@@ -4,6 +4,7 @@ using System.Text;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using PlayerPrefs = UnityEngine.PlayerPrefs;
 
 using ALNOMEX;
 

@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using PlayerPrefs = UnityEngine.PlayerPrefs;
 using UnityEngine.SceneManagement;
 using ALNOMEX;
 

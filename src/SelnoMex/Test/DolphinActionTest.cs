@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using PlayerPrefs = UnityEngine.PlayerPrefs;
 using ALNOMEX;
 using Log = ALNOMEX.Log;
 
