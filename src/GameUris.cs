@@ -5,8 +5,9 @@ public static class GameUris
 {
     public static readonly string DefaultScheme = Uri.UriSchemeHttp;
 
-    public static readonly string API2_RELEASE = CompleteScheme("api.game-backend.example/api/v2_0_0/call", Schemes.ValidOrDefault);
-    public static readonly string API2_DEBUG = CompleteScheme("dev.game-backend.example/api/v2_0_0/call/index", Schemes.ValidOrDefault);
+    private static readonly string API2_SETTING = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+    public static readonly string API2_RELEASE = CompleteScheme(API2_SETTING ?? "api.game-backend.example/api/v2_0_0/call", Schemes.ValidOrDefault);
+    public static readonly string API2_DEBUG = CompleteScheme(API2_SETTING ?? "dev.game-backend.example/api/v2_0_0/call/index", Schemes.ValidOrDefault);
     public static readonly string IMAGES_RELEASE = CompleteScheme("api.game-backend.example/img/", Schemes.ValidOrDefault);
     public static readonly string IMAGES_DEBUG = CompleteScheme("dev.game-backend.example/img/", Schemes.ValidOrDefault);
 

@@ -347,7 +347,7 @@ public class NotEnoughMoneyCard : MonoBehaviour
                 Utilities.setText(lblButtonDescr, Localize.Text("wnd_not_enough_login"));
 
                 SocialProvider provider = providerStringParam == "fb"
-                    ? Core.SocialManager.GetProvider<FacebookProvider>()
+                    ? (SocialProvider)Core.SocialManager.GetProvider<FacebookProvider>()
                     : Core.SocialManager.GetProvider<VkontakteProvider>();
 
                 onBtnPressed = () =>

@@ -483,11 +483,11 @@ using UnityEngine;
 			if (!string.IsNullOrEmpty(email))
 			BackEndRequest.WaitForSessionStart(()=>
 			BackEndRequest.Call("user.setSocialEmail",new { providerId = providerId, email = email }, 
-                success: a =>
+                onRequest: a =>
                 {
                     ALNOMEX.Log.Write("SendUserEmail", infoStr + " Success");
                 },
-                error: (r) =>
+                onError: (r) =>
                 {
                     ALNOMEX.Log.Write("SendUserEmail", infoStr + " Failed with:" + r.fatalError.Message);
                 })

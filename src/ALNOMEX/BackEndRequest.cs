@@ -488,7 +488,7 @@ namespace ALNOMEX
         }
         
         // Simple Request with Session mechanism
-        public static void CallWithSession( string command, System.Object args, Action<JsonObject> onRequest = null, Action<BackEndResult> onError = null )
+        public static void CallWithSession( string command, System.Object args = null, Action<JsonObject> onRequest = null, Action<BackEndResult> onError = null )
         {
             // Checked before the default handler is applied, so a null onError means maintenance
             // is reported to nobody.

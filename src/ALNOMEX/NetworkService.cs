@@ -110,6 +110,11 @@ namespace ALNOMEX
 			}
 		}
 
+		public static string sessionId
+		{
+			get { return _backend != null ? _backend.SessionIdentifier : null; }
+		}
+
 		public static bool IsInitialized
 		{
 			get

@@ -10,6 +10,8 @@ using UnityEngine;
 
 namespace Facebook.Unity
 {
+    public delegate void InitDelegate();
+
     public static class FB
     {
         internal static AccessToken currentToken;
@@ -17,6 +19,49 @@ namespace Facebook.Unity
         static int lastId;
 
         internal static string NewId() => (++lastId).ToString();
+
+        // Sign-in, requests and shares go to the platform's implementation; on a device without one (Android here)
+        // Init makes the desktop one. The local user's sign-in is remembered between runs, as the native SDK does.
+        static Editor.EditorFacebook Implementation =>
+            implementation ?? (implementation = new Editor.EditorFacebook(new Editor.EditorWrapper(null), new CallbackManager()));
+
+        public static bool IsInitialized => implementation != null;
+        public static bool IsLoggedIn => currentToken != null;
+
+        public static void Init(InitDelegate onInitComplete = null)
+        {
+            implementation = Implementation;
+            if (currentToken == null && LocalUser.IsSignedIn("facebook"))
+                currentToken = new AccessToken(LocalUser.Token("facebook"), LocalUser.UserId, DateTime.UtcNow.AddDays(60), new[] { "public_profile" }, DateTime.UtcNow);
+            SdkCallbacks.Later(() => onInitComplete?.Invoke());
+        }
+
+        public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
+        {
+            Implementation.LogInWithPublishPermissions(permissions, result =>
+            {
+                LocalUser.SetSignedIn("facebook", currentToken != null);
+                callback?.Invoke(result);
+            });
+        }
+
+        public static void LogOut()
+        {
+            Implementation.LogOut();
+            LocalUser.SetSignedIn("facebook", false);
+        }
+
+        public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null,
+            int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
+        {
+            Implementation.AppRequest(message, null, null, to, filters, excludeIds, maxRecipients, data, title, callback);
+        }
+
+        public static void FeedShare(string toId = "", Uri link = null, string linkName = "", string linkCaption = "", string linkDescription = "",
+            Uri picture = null, string mediaSource = "", FacebookDelegate<IShareResult> callback = null)
+        {
+            Implementation.FeedShare(toId, link, linkName, linkCaption, linkDescription, picture, mediaSource, callback);
+        }
 
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback, IDictionary<string, string> formData = null)
         {

@@ -57,8 +57,10 @@ namespace Facebook.Unity
 
     public class AccessToken
     {
-        internal string TokenString { get; }
-        internal string UserId { get; }
+        public static AccessToken CurrentAccessToken => FB.currentToken;
+
+        public string TokenString { get; }
+        public string UserId { get; }
         internal DateTime ExpirationTime { get; }
         internal List<string> Permissions { get; }
         internal DateTime? LastRefresh { get; }
