@@ -95,8 +95,7 @@ public class GUIActionsIcons : MonoBehaviour
 	
 	public GameObject AddItemWithName(string itemName, bool allwaysShown = false)
 	{
-		var asLoader = ALNOMEX.AssetBundleLoader;
-		var item = asLoader.TryLoadAsset<GameObject>(itemName + (Utilities.isDevicePhone() ? "_phone" : ""));
+		var item = ALNOMEX.AssetBundleLoader.TryLoadAsset<GameObject>(itemName + (Utilities.isDevicePhone() ? "_phone" : ""));
 		GameObject iconItem = Instantiate(item) as GameObject;
 		return AddItem(iconItem, allwaysShown);
 	}

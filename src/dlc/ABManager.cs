@@ -24,6 +24,64 @@ namespace dlc
 
         public static ABManager instance { get; private set; }
 
+        // The API of the manager's callers: the manager made on first use, with the bundle config of the game server.
+        private BundleConfig mKnownConfig;
+
+        public static ABManager dlcManager
+        {
+            get
+            {
+                if (instance == null)
+                {
+                    Initialize(new OnUpdateEventDispatcher(), new RemoteStorageInfo(GameInfo.AppContentVersionDefault.ToString(), GameInfo.PlatformOSName));
+                    instance.mConfigCache.Changed += config => instance.mKnownConfig = config;
+                }
+                return instance;
+            }
+        }
+
+        // Once a bundle config is there, downloads the bundles that are neither cached nor unknown, with no client.
+        public static void PendPreloadBundles(string[] bundleNames)
+        {
+            var man = dlcManager;
+            WaitForConfig(config => man.CheckBundles(bundleNames, result =>
+            {
+                foreach (var info in result.GetInfos())
+                {
+                    if (info.status == BundleCheckStatus.Undefined || info.status == BundleCheckStatus.UpToDate) result.RemoveBundle(info.name);
+                }
+                if (result.GetStatus() != BundleCheckResultStatus.CanProcess)
+                {
+                    result.Dispose();
+                    return;
+                }
+                foreach (var info in result.GetInfos()) info.background = true;
+                result.Process();
+            }));
+        }
+
+        // Once a bundle config is there, loads these assets from the bundles that hold them and hands them to client.
+        public static void PendPreloadAssets(string[] assetNames, ILoadingBundleClient client)
+        {
+            var man = dlcManager;
+            WaitForConfig(config => man.LoadAssets(assetNames, client));
+        }
+
+        // "ufo" gives "ufo@2x" when the config has a bundle per sprite platform; a name with a platform stays as it is.
+        public static string ToPlatformSpecificBundleName(string bundleName)
+        {
+            if (bundleName.IndexOf(tk2dABSpriteCollectionData.PlatformSeparator) >= 0 || !HasPlatfomForBundle(bundleName)) return bundleName;
+            return tk2dABSpriteCollectionData.ToCurrentPlatformSpecificName(bundleName);
+        }
+
+        public static bool HasPlatfomForBundle(string bundleName)
+        {
+            var man = dlcManager;
+            var config = man.mKnownConfig ?? man.mLocalConfig;
+            var name = tk2dABSpriteCollectionData.ToCurrentPlatformSpecificName(tk2dABSpriteCollectionData.ToPlatformIndependentName(bundleName));
+            return config != null && config.entires.ContainsKey(name);
+        }
+
         private ABManager(IOnUpdateEventDispatcher onUpdateDispatcher, BundleConfig localConfig, IRemoteStorageInfo storage, IBundleConfigCacheStorage configCacheStorage)
         {
 
@@ -162,6 +220,7 @@ namespace dlc
         public enum BundleCheckResultStatus
         {
             CanProcess = 0x0,
+            OK = CanProcess,
             HasUndefined = 0x1,
             CanNotLoad = 0x2,
             NoConfig = 0x4
@@ -339,6 +398,7 @@ namespace dlc
         public enum BundleLoadProcessStates
         {
             Loading,
+            InProgress = Loading,
             FatalError,
             Finalized
         }
