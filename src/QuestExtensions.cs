@@ -222,7 +222,7 @@ public static class QuestExtensions
 		
 		if (quest.isUFOQuest)
 		{
-			if (quest.state == Quest.State.Awaiting)
+			if (quest.state == QuestManager.eState.DEFAULT)
 			{
 				UFOUtility.ShowUFOBayWin(quest);
 			}

@@ -363,7 +363,7 @@ partial class QuestManager
                     // buildings making it; later ones ask for 1 to 3n.
                     int productCount = UnityEngine.Random.Range(cnt == 0 ? 2 * buildCounts[product] + 1 : 1, 3 * buildCounts[product] + 1);
 
-                    var miniQuest = manager.GetRandomProductionMiniQuestData(product);
+                    var miniQuest = manager.GetRandomProductionMiniQuestData(new[] { product });
                     int reditedProductCount = (productCount + buildCounts[product] - 1) / buildCounts[product];
                     int reditedProductCountPerBuilding = reditedProductCount * product.BuildingTime;
 

@@ -1,0 +1,5 @@
+// A float game constant.
+public class GSDataFloat : GameSettingsDataItem
+{
+	public float dataValue;
+}

@@ -1,0 +1,5 @@
+// An integer game constant.
+public class GSDataInt : GameSettingsDataItem
+{
+	public int dataValue;
+}

@@ -1,0 +1,5 @@
+// A string game constant.
+public class GSDataString : GameSettingsDataItem
+{
+	public string dataValue;
+}
