@@ -16,6 +16,7 @@ public struct BuffData
 		PRODUCTION_BREAK_TIMEOUT,
 		AUTO_FEE_COLLECT,
 		COLLECTION_DROP_INCREASE,
+		INSTANT_RW_REWARD_INCREASE,
 	}
 	
 	public string name;

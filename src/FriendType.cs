@@ -5,5 +5,6 @@ public enum FriendType
 {
 	AppUser,
 	NotUseApp,
-	Both
+	Both,
+	UseApp = AppUser
 }

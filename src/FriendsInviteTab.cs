@@ -152,6 +152,11 @@ public class FriendsInviteTab : MonoBehaviour
       }
   }
 
+  public void Connect()
+  {
+      provider.Login(OnLogin);
+  }
+
   void OnLogin(bool succeeded)
   {
       if (succeeded)

@@ -17,6 +17,11 @@ public class GUIProgressBar : MonoBehaviour
     /// minMaxSizes.y is the width at full, e.g. x = 20, y = 200, n = 0.05 gives 20, not 10. The
     /// value is stored even when the sprite cannot resize yet, and Start applies it again.
     /// </summary>
+    public void setProgressInt(tk2dTextMesh txtValue, int value, int maxValue)
+    {
+        Utilities.setProgressInt(this, txtValue, value, maxValue);
+    }
+
     public void setValue(float n)
     {
         if (progressBarHeart != null)

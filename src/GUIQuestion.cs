@@ -5,7 +5,8 @@ public class GUIQuestion : GUIWindow
     public enum Results
     {
         Ok,
-        Cancel
+        Cancel,
+        Yes
     }
 
     public tk2dTextMesh txtMessage;
@@ -34,7 +35,7 @@ public class GUIQuestion : GUIWindow
         WindowsController.EnqueueWithInitHandler<GUIQuestion>(Prefabs.GUIQuestion,
                                                               (wnd) => { Utilities.setText(wnd.txtMessage, message); },
                                                               true,
-                                                              (wnd) => { onClose(wnd.result); });
+                                                              (wnd) => { onClose(((GUIQuestion)wnd).result); });
     }
 
     public static void ShowAskUserChangeSocial(string oldProviderId, string newProviderId, System.Action<Results> onClose)

@@ -10,6 +10,8 @@ using System.Linq;
 /// lookup.
 /// </summary>
 public class SocialManager : ScriptableObject {
+	public enum Activity { INVITE }
+	public static class ActivityKind { public const uint requestForHelp = (uint)SocialActivityType.AskFriendsRepairBuild; }
 	
 	#region Providers
 	private List<SocialProvider> providers = new List<SocialProvider>();

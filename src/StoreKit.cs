@@ -213,6 +213,11 @@ public class StoreKit : UnityEngine.MonoBehaviour
         StoreKitProvider.storeKit.Purchase(productId, dSuccess, dFailed);
     }
 
+    public void UpdateCardsData(System.Action onSuccess = null, System.Action onFail = null)
+    {
+        BankCardsInfo.UpdateCards(info => onSuccess.Fire(), error => onFail.Fire());
+    }
+
     public static void ProvideContent(string productId, float priceValue, string currencyCode)
     {
         BankCardsInfo.ProvideContent(productId, priceValue, currencyCode);

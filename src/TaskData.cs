@@ -82,7 +82,8 @@ public class TaskData : IQuestTaskData, IInfo, IStateLoadable, IStateWritable {
 		miniQuestEcoPerfect = 267,
 		miniQuestEcoCleanup = 268,
 		miniQuestEcoDisaster = 269,
-		miniQuestWatchVideoAD = 270
+		miniQuestWatchVideoAD = 270,
+		NONE = -1
 	}
 	
 	public static Dictionary<string, TaskData> ParseTasks(Hashtable plist)

@@ -7,6 +7,8 @@ using UnityEngine;
 /// </summary>
 public class TaskManager : ScriptableObject
 {
+	public static class Priority { public const int HIGH = 2; }
+
 	private bool isRunning = false;
 
 	private PriorityQueue tasks = new PriorityQueue();

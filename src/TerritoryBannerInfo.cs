@@ -66,6 +66,20 @@ internal class TerritoryBannerInfo : IEnumerable<KeyValuePair<int, Vector2>>
 		Load(SecurityParser.LoadAndGetXml(textAsset.text));
 	}
 
+	// Writes the positions in the layout Load reads, to the data folder (the billboard editor's output).
+	public void Save()
+	{
+		var root = new SecurityElement("banners");
+		foreach (var kv in _bannerPosition)
+		{
+			var banner = new SecurityElement("banner");
+			banner.AddAttribute("territoryId", StringConverter.ToString(kv.Key));
+			banner.AddAttribute("position", StringConverter.ToString(kv.Value.x) + "," + StringConverter.ToString(kv.Value.y));
+			root.AddChild(banner);
+		}
+		System.IO.File.WriteAllText(System.IO.Path.Combine(Application.persistentDataPath, FileName + ".xml"), root.ToString());
+	}
+
 	#region IEnumerable implementation
 
 	public IEnumerator<KeyValuePair<int, Vector2>> GetEnumerator()

@@ -5,5 +5,6 @@ public enum UserGender
 {
     Undefined,
     Male,
-    Female
+    Female,
+    Unknown = Undefined
 }
