@@ -12,35 +12,35 @@ namespace UnityEngine
     // Values of a mid-range Android phone; settable so that tests can vary them.
     public static class SystemInfo
     {
-        public static string operatingSystem { get; set; } = "Android OS 8.0.0 / API-26";
-        public static string deviceModel { get; set; } = "StandIn Phone";
-        public static string deviceName { get; set; } = "<unknown>";
-        public static DeviceType deviceType { get; set; } = DeviceType.Handheld;
-        public static string deviceUniqueIdentifier { get; set; } = "0123456789abcdef0123456789abcdef";
-        public static string graphicsDeviceName { get; set; } = "Adreno (TM) 506";
-        public static string graphicsDeviceVendor { get; set; } = "Qualcomm";
-        public static string graphicsDeviceVersion { get; set; } = "OpenGL ES 3.2";
-        public static int graphicsDeviceID { get; set; }
-        public static int graphicsDeviceVendorID { get; set; }
-        public static int graphicsMemorySize { get; set; } = 512;
-        public static int graphicsShaderLevel { get; set; } = 45;
-        public static int maxTextureSize { get; set; } = 16384;
-        public static NPOTSupport npotSupport { get; set; } = NPOTSupport.Full;
-        public static int processorCount { get; set; } = 8;
-        public static int processorFrequency { get; set; } = 2000;
-        public static string processorType { get; set; } = "ARMv7 VFPv3 NEON";
-        public static int systemMemorySize { get; set; } = 3072;
-        public static int supportedRenderTargetCount { get; set; } = 4;
-        public static bool supports3DTextures { get; set; } = true;
-        public static bool supportsAccelerometer { get; set; } = true;
-        public static bool supportsComputeShaders { get; set; } = true;
-        public static bool supportsGyroscope { get; set; } = true;
-        public static bool supportsImageEffects { get; set; } = true;
-        public static bool supportsInstancing { get; set; } = true;
-        public static bool supportsLocationService { get; set; } = true;
-        public static bool supportsRenderToCubemap { get; set; } = true;
-        public static bool supportsShadows { get; set; } = true;
-        public static bool supportsSparseTextures { get; set; }
+        public static string operatingSystem { get; } = "Android OS 8.0.0 / API-26";
+        public static string deviceModel { get; } = "StandIn Phone";
+        public static string deviceName { get; } = "<unknown>";
+        public static DeviceType deviceType { get; } = DeviceType.Handheld;
+        public static string deviceUniqueIdentifier { get; } = "0123456789abcdef0123456789abcdef";
+        public static string graphicsDeviceName { get; } = "Adreno (TM) 506";
+        public static string graphicsDeviceVendor { get; } = "Qualcomm";
+        public static string graphicsDeviceVersion { get; } = "OpenGL ES 3.2";
+        public static int graphicsDeviceID { get; }
+        public static int graphicsDeviceVendorID { get; }
+        public static int graphicsMemorySize { get; } = 512;
+        public static int graphicsShaderLevel { get; } = 45;
+        public static int maxTextureSize { get; } = 16384;
+        public static NPOTSupport npotSupport { get; } = NPOTSupport.Full;
+        public static int processorCount { get; } = 8;
+        public static int processorFrequency { get; } = 2000;
+        public static string processorType { get; } = "ARMv7 VFPv3 NEON";
+        public static int systemMemorySize { get; } = 3072;
+        public static int supportedRenderTargetCount { get; } = 4;
+        public static bool supports3DTextures { get; } = true;
+        public static bool supportsAccelerometer { get; } = true;
+        public static bool supportsComputeShaders { get; } = true;
+        public static bool supportsGyroscope { get; } = true;
+        public static bool supportsImageEffects { get; } = true;
+        public static bool supportsInstancing { get; } = true;
+        public static bool supportsLocationService { get; } = true;
+        public static bool supportsRenderToCubemap { get; } = true;
+        public static bool supportsShadows { get; } = true;
+        public static bool supportsSparseTextures { get; }
         public static bool SupportsTextureFormat(TextureFormat format) => true;
     }
 

@@ -3,10 +3,9 @@ namespace UnityEngine
 {
     public static class Screen
     {
-        // Settable so that tests can try other phones; Unity's own are read-only.
-        public static int width { get; set; } = 1280;
-        public static int height { get; set; } = 720;
-        public static float dpi { get; set; } = 320;
+        public static int width { get; } = 1280;
+        public static int height { get; } = 720;
+        public static float dpi { get; } = 320;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
     }
 
