@@ -9,7 +9,7 @@ namespace UnityEngine
     public enum FullScreenMovieScalingMode { None = 0, AspectFit = 1, AspectFill = 2, Fill = 3 }
     public enum TouchScreenKeyboardType { Default = 0, ASCIICapable = 1, NumbersAndPunctuation = 2, URL = 3, NumberPad = 4, PhonePad = 5, NamePhonePad = 6, EmailAddress = 7 }
 
-    // Values of a mid-range Android phone; settable so that tests can vary them.
+    // Values of a mid-range Android phone; fixed.
     public static class SystemInfo
     {
         public static string operatingSystem { get; } = "Android OS 8.0.0 / API-26";
