@@ -46,7 +46,7 @@ public class GUIWndHintBuilding : MonoBehaviour, IBaloonProgress
 	public void Buy()
 	{
 		// Only acts in editor mode; in every other mode the tap is ignored.
-		if (DataCore.Instance.currentMode != Mode.EDITOR)
+		if (DataCore.Instance.currentMode != DataCore.Mode.EDITOR)
 			return;
 
 		GameStatePlay.ShowBuildProduction(this.mHolder, string.Empty);

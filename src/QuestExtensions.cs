@@ -273,7 +273,7 @@ public static class QuestExtensions
 	
 	public static void ShowTasksWindow(this IQuest quest)
 	{
-		if (DataCore.Instance.currentMode == eMode.NORMAL && quest.visible)
+		if (DataCore.Instance.currentMode == DataCore.eModes.NORMAL && quest.visible)
 		{
 			if (quest.isSecretLabQuest)
 			{

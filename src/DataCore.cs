@@ -1,0 +1,933 @@
+// The game's central model: the player's money, experience and level, the map fill, the storages, the config records and the save.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ALNOMEX;
+using UnityEngine;
+
+public class DataCore
+{
+    public enum Mode { NONE, PLAY, NEW_BUILD, EDIT_BUILD, MOVE_BUILD, NEW_ROAD, EDIT_ROADS, EDIT_TERRITORY, World = PLAY, NORMAL = PLAY, EDITOR = PLAY }
+    public static class eModes { public const Mode NORMAL = Mode.PLAY; }
+
+    public enum Layer { GROUND, BUILDINGS, PICKUPS, HUMANS, AIR }
+
+    public class LayerAttr
+    {
+        public readonly string ShortName, FriendlyName;
+        public readonly float zDepth;
+        public LayerAttr(string shortName, string friendlyName, float z) { ShortName = shortName; FriendlyName = friendlyName; zDepth = z; }
+    }
+
+    public static readonly Dictionary<Layer, LayerAttr> LayerAttrs = new Dictionary<Layer, LayerAttr>
+    {
+        { Layer.GROUND, new LayerAttr("gr", "Ground", 40f) },
+        { Layer.BUILDINGS, new LayerAttr("bl", "Buildings", 30f) },
+        { Layer.PICKUPS, new LayerAttr("pk", "Pickups", 20f) },
+        { Layer.HUMANS, new LayerAttr("hm", "Humans", 25f) },
+        { Layer.AIR, new LayerAttr("ai", "Air", 10f) },
+    };
+
+    public class GemStoreEntry
+    {
+        public GemStone stone;
+        public bool bought;
+        public GemStoreEntry(GemStone stone, bool bought = false) { this.stone = stone; this.bought = bought; }
+    }
+
+    public class StorageUpgradeItem
+    {
+        public int nCells;
+        public bool isPriceInRubies;
+        public int nPrice;
+        public StorageUpgradeItem(int cells, bool inRubies, int price) { nCells = cells; isPriceInRubies = inRubies; nPrice = price; }
+    }
+
+    public class BuildingStorageEntry
+    {
+        public string buildName;
+        public int count;
+        public int newCount;
+    }
+
+    public class BuildingStorage : List<BuildingStorageEntry>
+    {
+        public bool ContainsKey(string name) { return Exists(e => e.buildName == name && e.count > 0); }
+        public int this[string name] { get { var e = Find(x => x.buildName == name); return e == null ? 0 : e.count; } }
+    }
+
+    // The "ConfigCustom" XML document: the save patch and the hidden buildings' texts.
+    public class ConfigCustom
+    {
+        public ConfigCustomModel.SavePatch0Model savePathc0;
+        public ConfigCustomModel.HiddenBuildings hiddenBuildings;
+        public ConfigCustom(System.Security.SecurityElement doc)
+        {
+            savePathc0 = new ConfigCustomModel.SavePatch0Model(doc);
+            hiddenBuildings = new ConfigCustomModel.HiddenBuildings(doc);
+        }
+    }
+
+    public class SellResult
+    {
+        public int count;
+        public int coins;
+    }
+
+    public const int MAP_SIZE = 100;
+    public const int SECONDS_IN_DAY = 24 * 60 * 60;
+    public const int MAX_SHOW_GEMS = 6;
+    const int GEM_STORE_SIZE = 6;
+
+    public static DataCore Instance { get; private set; }
+    public static bool isDataCoreCreated() { return Instance != null; }
+    public static void ShutdownInstance()
+    {
+        if (Instance != null && Instance.questManager != null)
+            Instance.questManager.Shutdown();
+        Instance = null;
+    }
+
+    // Static state that the code reads through the class.
+    public static bool tutorialFinished;
+    public static bool tutorialButtonsLocked;
+    public static bool AllDataIsActual = true;
+    public static bool isPayer;
+    public static bool isTester;
+    public static event Action<bool> ApplicationPaused;
+    public static bool PlayerMadeLoginToGPGS, PlayerMadeLoginToVK, PlayerMadeLoginToKakao;
+    public static int RubiesToCoins = 100;
+    public static string questBeforeRating;
+    public static int HolidayToCoins = 10;
+    public static int HolidayToRubies = 1;
+    public static Tutorials tutorials = new Tutorials();
+    public static QuestManager questCore { get { return Instance == null ? null : Instance.questManager; } }
+
+    public static void SetMoneyExchangeValues(int coinsPerRuby, int coinsPerHolidayToken, int rubiesPerHolidayToken)
+    {
+        if (coinsPerRuby > 0) RubiesToCoins = coinsPerRuby;
+        if (coinsPerHolidayToken > 0) HolidayToCoins = coinsPerHolidayToken;
+        if (rubiesPerHolidayToken > 0) HolidayToRubies = rubiesPerHolidayToken;
+    }
+
+    public static void MarkPlayerAsPayer() { isPayer = true; }
+
+    // The player's figures; negative money means "not set yet" (SettingData fills in the defaults).
+    public int coins = -1;
+    public int rubies = -1;
+    public int holidayMoney = -1;
+    public int wheelSpins;
+    public int xp;
+    public int level = 1;
+    public int ecology = -1;
+    public int happiness;
+    public bool playerBoughtRubies;
+    public bool playerUsedRubiesAfterBought;
+    public Mode currentMode = Mode.PLAY;
+    public DateTime RemindHelpStamp = DateTime.MinValue;
+    public Contract Contract;
+    public SaveInfo saveInfo { get { return new SaveInfo(DateTime.UtcNow, level, coins, rubies, xp); } }
+
+    public event Action LevelUp;
+    public event Action<MoneyType> MoneyChanged;
+    public event Action<string, int> CollectionStorageChanged;
+    public event Action GemsAvailabilityUpdated;
+
+    // Config records.
+    public Dictionary<string, BuildingData> buildData = new Dictionary<string, BuildingData>();
+    public List<BuildingData> orderedBuildData = new List<BuildingData>();
+    public Dictionary<string, ProductData> productData = new Dictionary<string, ProductData>();
+    public Dictionary<string, CollectionData> collectionData = new Dictionary<string, CollectionData>();
+    public Dictionary<string, DialogData> dialogData = new Dictionary<string, DialogData>();
+    public Dictionary<string, TechnologyData> technologyData = new Dictionary<string, TechnologyData>();
+    public Dictionary<string, BuffData> buffData = new Dictionary<string, BuffData>();
+    public Dictionary<string, BreakdownData> breakdownData = new Dictionary<string, BreakdownData>();
+    public Dictionary<string, QuestBuildingData> hiddenBuildData = new Dictionary<string, QuestBuildingData>();
+    public Dictionary<int, TerritoryData> territories = new Dictionary<int, TerritoryData>();
+    public List<int> territoriesNearInitialSpot = new List<int>();
+    public List<int> levelsXP = new List<int>();
+    public List<int> levelsCoinsRewards = new List<int>();
+    public List<int> levelsRubiesRewards = new List<int>();
+    public List<int> daylyRewards = new List<int>();
+    public List<int> productionMiniQuestsPerLevel = new List<int>();
+    public List<StorageUpgradeItem> storageUpgradeItems = new List<StorageUpgradeItem>();
+    public Dictionary<TaskData.eTaskType, int> questTaskRepeatTimes = new Dictionary<TaskData.eTaskType, int>();
+    public Dictionary<string, tk2dSpriteCollectionData> bImagesSCDictionary = new Dictionary<string, tk2dSpriteCollectionData>();
+    public Dictionary<string, int> bImagesSpriteIdsDictionary = new Dictionary<string, int>();
+    public ConfigCustom configCustom;
+    public HiddenBuildingsTextObserver hiddenBuildingsTextObserver;
+    public Dictionary<string, object> hiddenBuildingLocaleParams
+    {
+        get { return new Dictionary<string, object> { { "level", level }, { "coins", coins }, { "rubies", rubies }, { "holidayMoney", holidayMoney } }; }
+    }
+    public int roadId { get { BuildingData road; return buildData.TryGetValue("Road", out road) ? road.Id : -1; } }
+
+    // Balance values (SettingData.Init).
+    public int FLOWER_GENERATION_TIMER_SECONDS_PERIOD, FLOWER_GENERATION_MAX_DAYS_TIMEOUT;
+    public float collectionDropFactor = 1f;
+    public int aqMaxSeconds;
+    public float aqSellDropFactor, aqProfitFromBusinessDropFactor, aqHappyMaxDropFactor, aqHappyAnyDropFactor,
+        aqDestroyGarbageDropFactor, aqCollectFlowersDropFactor, aqClickDropFactor, aqUpgradeHouseDropFactor, aqMQUnusedProduction,
+        aqEcoBeautyDropFactor, aqEcoProgressDropFactor, aqEcoPerfectDropFactor, aqEcoCleanupDropFactor, aqEcoDisasterDropFactor;
+    public int aqMQUnusedProductionMinimalProductPrice, aqMQUnusedProductionMinutesSinceLastProduct;
+    public float happinessBalanceFactor = 10f, happinessBalanceFactorAfterFirstUnhappy = 3f;
+    public int secondsAssumeBuildingIdle;
+    public int cancelMiniQuestRubies = 1;
+    public int regenMiniQuestWaitMinutes = 5;
+    public float productionQuestTimeMultiplier = 3f;
+    public int minBusinessBuildingLevel = 1;
+    public bool gemsOFF;
+    public int gemsAvailLevel = 10;
+    public int gemsMaxLevel = int.MaxValue;
+    public int activeBreakdownLevel = 3;
+    public bool isLowEcology { get { return ecology < 0; } }
+    public bool isGemsAvailable { get { return !gemsOFF && level >= gemsAvailLevel; } }
+
+    // Storages.
+    public Inventory<string> productStorage = new Inventory<string>();
+    public Dictionary<string, int> collectionStorage = new Dictionary<string, int>();
+    public BuildingStorage buildingStorage = new BuildingStorage();
+    public EncodedInt32 availibleStorageCells;
+    public int availibleStorageCellsOnStart;
+    public List<string> newBuildingsKeys = new List<string>();
+    public Dictionary<string, int> additionalBuildings = new Dictionary<string, int>();
+    public List<GemStone> gemStonesStorage = new List<GemStone>();
+    public List<GemStoreEntry> gemStoreData = new List<GemStoreEntry>();
+    public DateTime gemStoreDay = DateTime.MinValue;
+    public bool gemStoreRefreshed;
+    public bool gemStonePropertyTutor;
+
+    // Game parts.
+    public QuestManager questManager = new QuestManager();
+    public Dictionary<string, Technology> technologies = new Dictionary<string, Technology>();
+    public PromoActions promos;
+    public MiniEvent miniEvent = new MiniEvent();
+    public AutoPromoActions autoPromoActions = new AutoPromoActions();
+    public BlackFridayEvent blackFridayEvent = new BlackFridayEvent();
+    public AskFriendData askFriendData;
+    public string askFriendDataBuildGUID;
+    public MapInfo mapInfo;
+
+    // The map: one building id per cell, row by row, -1 where empty.
+    public int[] tilesFill = Enumerable.Repeat(-1, MAP_SIZE * MAP_SIZE).ToArray();
+    public Rect MapRect = new Rect(0, 0, MAP_SIZE, MAP_SIZE);
+
+    readonly Dictionary<Guid, RewardItem> pendingRewards = new Dictionary<Guid, RewardItem>();
+    float gemStoreCheckTimer;
+
+    public DataCore()
+    {
+        Instance = this;
+        promos = new PromoActions(this);
+    }
+
+    #region Config
+    public void LoadConfig(Hashtable plist)
+    {
+        buildData = BuildingData.ParseBuildings(plist);
+        orderedBuildData = buildData.Values.OrderBy(b => b.Id).ToList();
+        productData = ProductData.ParseProducts(plist);
+        collectionData = CollectionData.ParseCollections(plist);
+        dialogData = DialogData.ParseDialogs(plist);
+        hiddenBuildData = QuestBuildingData.ParseQuestBuildings(plist);
+        technologyData = TechnologyData.ParseTechnologies(plist);
+        buffData = BuffData.ParseBuffs(plist);
+        breakdownData = BreakdownData.ParseBreakdowns(plist, collectionData);
+        territories = ParseTerritories(plist);
+        levelsXP = IntList(plist, "LevelsXP");
+        technologies = technologyData.Values.ToDictionary(t => t.name, t => new Technology(t));
+        questManager.LoadData(plist);
+        mapInfo = new MapInfo(this);
+        SettingData.Init(plist);
+        TextAsset custom = AssetBundleLoader.LoadTextAsset("ConfigCustom");
+        if (custom != null)
+        {
+            configCustom = new ConfigCustom(Mono.Xml.SecurityParser.LoadAndGetXml(custom.text));
+            hiddenBuildingsTextObserver = new HiddenBuildingsTextObserver(configCustom.hiddenBuildings);
+        }
+    }
+
+    static List<int> IntList(Hashtable plist, string key)
+    {
+        var list = new List<int>();
+        var arr = plist == null ? null : plist[key] as IList;
+        if (arr != null)
+            foreach (var v in arr) list.Add(Convert.ToInt32(v));
+        return list;
+    }
+
+    // "Territories": id -> { Level, CostCoins, CostRubies, Lands: ["x,y", ...] }
+    static Dictionary<int, TerritoryData> ParseTerritories(Hashtable plist)
+    {
+        var result = new Dictionary<int, TerritoryData>();
+        var table = plist == null ? null : plist["Territories"] as Hashtable;
+        if (table == null) return result;
+        foreach (DictionaryEntry kv in table)
+        {
+            var d = (Hashtable)kv.Value;
+            var t = new TerritoryData { id = Convert.ToInt32(kv.Key) };
+            t.level = d.ContainsKey("Level") ? Convert.ToInt32(d["Level"]) : 0;
+            t.costCoins = d.ContainsKey("CostCoins") ? Convert.ToInt32(d["CostCoins"]) : 0;
+            t.costRubies = d.ContainsKey("CostRubies") ? Convert.ToInt32(d["CostRubies"]) : 0;
+            t.purchased = d.ContainsKey("Purchased") && Convert.ToBoolean(d["Purchased"]);
+            var lands = d["Lands"] as IList;
+            if (lands != null)
+                foreach (var l in lands)
+                {
+                    var p = l.ToString().Split(',');
+                    t.lands.Add(new Vector2(float.Parse(p[0].Trim(), System.Globalization.CultureInfo.InvariantCulture), float.Parse(p[1].Trim(), System.Globalization.CultureInfo.InvariantCulture)));
+                }
+            result[t.id] = t;
+        }
+        return result;
+    }
+
+    public void AddSpriteCollection(string name, tk2dSpriteCollectionData collection)
+    {
+        var defs = collection.inst.spriteDefinitions;
+        for (int i = 0; i < defs.Length; i++)
+        {
+            if (string.IsNullOrEmpty(defs[i].name)) continue;
+            bImagesSCDictionary[defs[i].name] = collection;
+            bImagesSpriteIdsDictionary[defs[i].name] = i;
+        }
+    }
+    #endregion
+
+    #region Money
+    static void NotifyMoney(MoneyType type)
+    {
+        if (Instance != null && Instance.MoneyChanged != null) Instance.MoneyChanged(type);
+    }
+
+    static void ShowMoneyEffect(ResourceFlyEffect.ResourceType type, int amount, Vector2? from)
+    {
+        if (from.HasValue && amount > 0 && EffectsManager.instance != null)
+            ResourceFlyEffect.StartEffect(from.Value, type, amount);
+    }
+
+    public static void AddCoins(float amount) { AddCoins((int)amount, null, false); }
+    public static void AddCoins(int amount) { AddCoins(amount, null, false); }
+    public static void AddCoins(int amount, Vector2? effectFrom, bool playEffect = false)
+    {
+        var dc = Instance;
+        if (dc == null) return;
+        dc.coins += amount;
+        if (playEffect) ShowMoneyEffect(ResourceFlyEffect.ResourceType.coin, amount, effectFrom);
+        if (dc.questManager != null && amount > 0) dc.questManager.ReachCoins(dc.coins);
+        NotifyMoney(MoneyType.COINS);
+    }
+
+    public static void AddRubies(int amount) { AddRubies(amount, false, null); }
+    public static void AddRubies(int amount, bool bought, Vector2? effectFrom = null)
+    {
+        var dc = Instance;
+        if (dc == null) return;
+        dc.rubies += amount;
+        if (bought && amount > 0) { dc.playerBoughtRubies = true; dc.playerUsedRubiesAfterBought = false; }
+        ShowMoneyEffect(ResourceFlyEffect.ResourceType.rubie, amount, effectFrom);
+        NotifyMoney(MoneyType.RUBIES);
+    }
+
+    public static void AddHolidayMoney(int amount) { AddHolidayMoney(amount, null, false); }
+    public static void AddHolidayMoney(int amount, Vector2? effectFrom, bool playEffect)
+    {
+        var dc = Instance;
+        if (dc == null) return;
+        dc.holidayMoney += amount;
+        if (playEffect) ShowMoneyEffect(ResourceFlyEffect.ResourceType.holiday, amount, effectFrom);
+        NotifyMoney(MoneyType.HOLIDAY);
+    }
+
+    public static void AddWheelSpins(int amount) { if (Instance != null) Instance.wheelSpins += amount; }
+
+    public static void AddDebugCoins(int amount) { AddCoins(amount); }
+    public static void AddDebugRubies(int amount) { AddRubies(amount); }
+    public static void AddDebugHolidayMoney(int amount) { AddHolidayMoney(amount); }
+
+    // Spending fails (and changes nothing) when the player holds less than the amount.
+    public static bool UseCoins(int amount)
+    {
+        var dc = Instance;
+        if (dc == null || amount > dc.coins) return false;
+        dc.coins -= amount;
+        NotifyMoney(MoneyType.COINS);
+        return true;
+    }
+
+    public static bool CanUseRubies(int amount) { return Instance != null && amount <= Instance.rubies; }
+
+    public static bool UseRubies(int amount, bool showBank = false)
+    {
+        var dc = Instance;
+        if (dc == null) return false;
+        if (amount > dc.rubies)
+        {
+            if (showBank) WindowsController.EnqueueWindow(Prefabs.wndNotEnoughMoney, new Price(MoneyType.RUBIES, amount - dc.rubies));
+            return false;
+        }
+        dc.rubies -= amount;
+        if (dc.playerBoughtRubies && amount > 0) dc.playerUsedRubiesAfterBought = true;
+        NotifyMoney(MoneyType.RUBIES);
+        return true;
+    }
+
+    public static bool UseHolidayMoney(int amount)
+    {
+        var dc = Instance;
+        if (dc == null || amount > dc.holidayMoney) return false;
+        dc.holidayMoney -= amount;
+        NotifyMoney(MoneyType.HOLIDAY);
+        return true;
+    }
+
+    public void ResetCoinsToZero() { coins = 0; NotifyMoney(MoneyType.COINS); }
+    public void ResetRubiesToZero() { rubies = 0; NotifyMoney(MoneyType.RUBIES); }
+    public void ResetHolidayMoneyToZero() { holidayMoney = 0; NotifyMoney(MoneyType.HOLIDAY); }
+
+    // A quest's reward is held under a guid from Begin and granted once, on Commit (or CommitAll); Rollback drops it.
+    public Guid RewardTransactions_Begin(RewardItem reward)
+    {
+        var guid = Guid.NewGuid();
+        if (reward != null) pendingRewards[guid] = reward;
+        return guid;
+    }
+
+    public void RewardTransactions_Commit(Guid guid)
+    {
+        RewardItem reward;
+        if (!pendingRewards.TryGetValue(guid, out reward)) return;
+        pendingRewards.Remove(guid);
+        GrantReward(reward);
+    }
+
+    public void RewardTransactions_Rollback(Guid guid) { pendingRewards.Remove(guid); }
+
+    public void RewardTransactions_CommitAll()
+    {
+        foreach (var guid in pendingRewards.Keys.ToList()) RewardTransactions_Commit(guid);
+    }
+
+    public static void GrantReward(RewardItem reward)
+    {
+        switch (reward.type)
+        {
+            case QItemType.Coins: AddCoins(reward.count); break;
+            case QItemType.Rubies: AddRubies(reward.count); break;
+            case QItemType.Spins: AddWheelSpins(reward.count); break;
+            case QItemType.HolidayMoney: AddHolidayMoney(reward.count); break;
+            case QItemType.Product: AddProductToStorage(reward.name, reward.count); break;
+            case QItemType.Inventory: AddCollectionItemToCollectionStorage(reward.name, reward.count); break;
+        }
+    }
+
+    public Price GetRewardForSocialPost(SocialRewardType type)
+    {
+        return type == SocialRewardType.Login ? new Price(MoneyType.RUBIES, 5) : new Price(MoneyType.COINS, 100 * Math.Max(1, level));
+    }
+
+    public int GetRewardForSocialLogin() { return GetRewardForSocialPost(SocialRewardType.Login).amount; }
+
+    // Grants a consumable: money, spins, experience, a gem, products, collection items, buildings or a bank card's content.
+    public static void Consume(BaseConsumable item) { Consume(item, false, null); }
+    public static void Consume(BaseConsumable item, bool playEffect, Vector2? effectStartPos)
+    {
+        var dc = Instance;
+        if (dc == null || item == null) return;
+        var resource = item as ConsumableResource;
+        var named = item as Consumable;
+        if (resource != null)
+        {
+            switch (resource.resourceValue)
+            {
+                case ConsumableResource.ResourceValues.money: AddCoins(item.count); break;
+                case ConsumableResource.ResourceValues.rubies: AddRubies(item.count); break;
+                case ConsumableResource.ResourceValues.holiday_money: AddHolidayMoney(item.count); break;
+                case ConsumableResource.ResourceValues.wheel_spins: AddWheelSpins(item.count); break;
+                case ConsumableResource.ResourceValues.exp: dc.xp += item.count; break;
+                case ConsumableResource.ResourceValues.gem:
+                    var gem = item as ConsumableGem;
+                    if (gem != null) dc.AddGemStoneToStorage(GemStone.GenerateGemStone(gem.gemClass, gem.gemType));
+                    break;
+            }
+        }
+        else if (named != null)
+        {
+            switch (item.type)
+            {
+                case BaseConsumable.Types.product: AddProductToStorage(named.value, item.count); break;
+                case BaseConsumable.Types.inventory: AddCollectionItemToCollectionStorage(named.value, item.count); break;
+                case BaseConsumable.Types.building: AddBuildingToStorage(named.value, item.count); break;
+                case BaseConsumable.Types.bankcard:
+                    var card = item as ConsumableBankCard;
+                    var data = card == null ? null : card.GetCard();
+                    if (data != null) data.ProvideContent();
+                    break;
+            }
+        }
+        if (playEffect && effectStartPos.HasValue)
+            ResourceFlyEffect.StartEffect(effectStartPos.Value, item.resType, item.count, item.resName);
+    }
+    #endregion
+
+    #region Level
+    public int LevelFromXp(int experience)
+    {
+        int lvl = 1;
+        while (lvl - 1 < levelsXP.Count && experience >= levelsXP[lvl - 1]) lvl++;
+        return lvl;
+    }
+
+    // Raises the level once the experience reaches the config's threshold for the current level, and shows the level-up window.
+    public void CheckNewLevel()
+    {
+        if (level - 1 >= levelsXP.Count || xp < levelsXP[level - 1]) return;
+        level++;
+        if (questManager != null) questManager.AddNewQuests();
+        if (LevelUp != null) LevelUp();
+        if (SceneControl.Instance != null)
+            WindowsController.EnqueueWindow(Prefabs.WindowNewLevel, level.ToString());
+    }
+
+    public void ShownNewLevel()
+    {
+        UpdateTechLock();
+        if (GemsAvailabilityUpdated != null) GemsAvailabilityUpdated();
+    }
+    #endregion
+
+    #region Storages
+    public int StorageCellsInUse()
+    {
+        int used = 0;
+        foreach (var kv in productStorage) used += kv.Value;
+        return used;
+    }
+
+    public bool IsStorageFull() { return StorageCellsInUse() >= availibleStorageCells; }
+
+    public int CurrentStorageUpgradeItemIndex()
+    {
+        int cells = availibleStorageCellsOnStart;
+        for (int i = 0; i < storageUpgradeItems.Count; i++)
+        {
+            if (cells >= availibleStorageCells) return i;
+            cells += storageUpgradeItems[i].nCells;
+        }
+        return cells >= availibleStorageCells ? storageUpgradeItems.Count : -1;
+    }
+
+    public static void AddProductToStorage(string name) { AddProductToStorage(name, 1); }
+    public static void AddProductToStorage(string name, int count)
+    {
+        var dc = Instance;
+        if (dc == null || count <= 0) return;
+        dc.productStorage.Add(name, count);
+        if (dc.questManager != null) dc.questManager.ProductStorageUpdated(name);
+    }
+
+    public static SellResult SellProduct(string name, int count)
+    {
+        var result = new SellResult();
+        var dc = Instance;
+        ProductData data;
+        if (dc == null || !dc.productData.TryGetValue(name, out data) || !dc.productStorage.ContainsKey(name)) return result;
+        result.count = Math.Min(count, dc.productStorage[name]);
+        result.coins = result.count * data.getSellPrice();
+        dc.productStorage.Remove(name, result.count);
+        AddCoins(result.coins);
+        if (dc.questManager != null)
+        {
+            dc.questManager.SellProduct(name, result.count);
+            dc.questManager.ProductStorageUpdated(name);
+        }
+        return result;
+    }
+
+    public Dictionary<string, int> GetInsufficientProductsFor(ProductData product)
+    {
+        var result = new Dictionary<string, int>();
+        foreach (var ing in product.Ingredients)
+        {
+            string name = ing.Product.Name;
+            int have = productStorage.ContainsKey(name) ? productStorage[name] : 0;
+            if (have < ing.Count) result[name] = ing.Count - have;
+        }
+        return result;
+    }
+
+    public int GetProductComponentsCount(ProductData product)
+    {
+        int count = 0;
+        foreach (var ing in product.Ingredients) count += ing.Count;
+        return count;
+    }
+
+    public bool CanProduseProduct(ProductData product)
+    {
+        return product != null && GetInsufficientProductsFor(product).Count == 0 && CanProduseProductByTech(product);
+    }
+
+    public bool CanProduseProductByTech(ProductData product)
+    {
+        if (product == null) return false;
+        Technology tech;
+        return string.IsNullOrEmpty(product.Technology) || !technologies.TryGetValue(product.Technology, out tech) || !tech.locked;
+    }
+
+    public ProductData GetTechnologyProductData(string name)
+    {
+        ProductData data;
+        return productData.TryGetValue(name, out data) ? data : null;
+    }
+
+    public static void AddCollectionItemToCollectionStorage(string name) { AddCollectionItemToCollectionStorage(name, 1); }
+    public static void AddCollectionItemToCollectionStorage(string name, int count)
+    {
+        var dc = Instance;
+        if (dc == null || count == 0) return;
+        int have;
+        dc.collectionStorage.TryGetValue(name, out have);
+        dc.collectionStorage[name] = have + count;
+        if (dc.CollectionStorageChanged != null) dc.CollectionStorageChanged(name, have + count);
+    }
+
+    public static int CountCollectionItemInStorage(string name)
+    {
+        int have = 0;
+        if (Instance != null) Instance.collectionStorage.TryGetValue(name, out have);
+        return have;
+    }
+
+    public int GetCollectionCount(string name) { return CountCollectionItemInStorage(name); }
+
+    public static bool UseCollectionItem(string name, int count)
+    {
+        var dc = Instance;
+        if (dc == null || CountCollectionItemInStorage(name) < count) return false;
+        dc.collectionStorage[name] -= count;
+        if (dc.CollectionStorageChanged != null) dc.CollectionStorageChanged(name, dc.collectionStorage[name]);
+        return true;
+    }
+
+    public float CollectionDropPercent() { return collectionDropFactor * 100f; }
+
+    public static void AddBuildingToStorage(string name, int count) { AddBuildingToStorage(name, count, true); }
+    public static void AddBuildingToStorage(string name, int count, bool markNew)
+    {
+        var dc = Instance;
+        if (dc == null || count <= 0) return;
+        var entry = dc.buildingStorage.Find(e => e.buildName == name);
+        if (entry == null) dc.buildingStorage.Add(entry = new BuildingStorageEntry { buildName = name });
+        entry.count += count;
+        if (markNew) entry.newCount += count;
+    }
+
+    public static bool IsBuildingInStorage(string name) { return Instance != null && Instance.buildingStorage.ContainsKey(name); }
+
+    public static bool TakeBuildingFromStorage(string name)
+    {
+        var dc = Instance;
+        var entry = dc == null ? null : dc.buildingStorage.Find(e => e.buildName == name);
+        if (entry == null || entry.count <= 0) return false;
+        entry.count--;
+        entry.newCount = Math.Min(entry.newCount, entry.count);
+        if (entry.count == 0) dc.buildingStorage.Remove(entry);
+        return true;
+    }
+
+    public int CountNewBuildingsInStorage { get { return buildingStorage.Sum(e => e.newCount); } }
+    public void ResetNewBuildingsInStorage() { buildingStorage.ForEach(e => e.newCount = 0); }
+
+    public static void TestAndRemoveBuildingFromNewList(string name) { if (Instance != null) Instance.newBuildingsKeys.Remove(name); }
+
+    public int GetAdditionalBuildings(string name) { int n; additionalBuildings.TryGetValue(name, out n); return n; }
+    public void AddAdditionalBuilding(string name) { additionalBuildings[name] = GetAdditionalBuildings(name) + 1; }
+
+    public void ProvideHolidayBuilding(int index)
+    {
+        var holidayBuildings = orderedBuildData.Where(b => b.CostHolidayMoney > 0).ToList();
+        if (index >= 0 && index < holidayBuildings.Count) AddBuildingToStorage(holidayBuildings[index].Name, 1);
+    }
+    #endregion
+
+    #region Gems
+    public void AddGemStoneToStorage(GemStone stone) { gemStonesStorage.Add(stone); }
+    public bool TakeGemStoneFromStorage(GemStone stone) { return gemStonesStorage.Remove(stone); }
+    public void ReturnGemStoneToStorage(GemStone stone) { if (!gemStonesStorage.Contains(stone)) gemStonesStorage.Add(stone); }
+    public void ClearGemStoneStorage() { gemStonesStorage.Clear(); }
+    public List<GemStone> MatchGemsFromStorage(TileBuilding building) { return gemStonesStorage.FindAll(s => s.IsMatch(building)); }
+
+    public void AddTutorGemStone()
+    {
+        gemStonePropertyTutor = true;
+        AddGemStoneToStorage(GemStone.GenerateRandomStone());
+    }
+
+    public bool BuyGemStone(GemStoreEntry entry, Price price, Vector2? effectFrom = null)
+    {
+        if (entry == null || entry.bought) return false;
+        bool paid = price.IsRubies() ? UseRubies(price.amount, true) : UseCoins(price.amount);
+        if (!paid) return false;
+        entry.bought = true;
+        AddGemStoneToStorage(entry.stone);
+        return true;
+    }
+
+    // The gem store offers new stones once a day.
+    public void ForeceRefreshGemStoreData()
+    {
+        gemStoreData.Clear();
+        for (int i = 0; i < GEM_STORE_SIZE; i++) gemStoreData.Add(new GemStoreEntry(GemStone.GenerateRandomStone()));
+        gemStoreDay = DateTime.UtcNow.Date;
+        gemStoreRefreshed = true;
+    }
+
+    public bool TrySpawnGemStone(GemsData.GemSpawnEvents spawnEvent) { return SpawnGemStone(spawnEvent, null); }
+
+    public bool SpawnGemStone(GemsData.GemSpawnEvents spawnEvent, Action<GemStone> onComplete)
+    {
+        if (!isGemsAvailable) { onComplete.Fire(null); return false; }
+        var stone = GemStone.GenerateRandomStone();
+        AddGemStoneToStorage(stone);
+        onComplete.Fire(stone);
+        return true;
+    }
+    #endregion
+
+    #region Map
+    static IEnumerable<int> Cells(int x, int y, int w, int h)
+    {
+        for (int j = y; j < y + h; j++)
+            for (int i = x; i < x + w; i++)
+                yield return j * MAP_SIZE + i;
+    }
+
+    bool InMap(int x, int y, int w, int h) { return x >= 0 && y >= 0 && x + w <= MAP_SIZE && y + h <= MAP_SIZE; }
+
+    static IEnumerable<int> TileCells(ITileSprite tile)
+    {
+        return Cells(Mathf.RoundToInt(tile.Position.x), Mathf.RoundToInt(tile.Position.y), Math.Max(1, Mathf.RoundToInt(tile.Size.x)), Math.Max(1, Mathf.RoundToInt(tile.Size.y)));
+    }
+
+    // Fills the tile's cells with its building id; a tile placed by the player (not initial) also leaves the "new" list.
+    public void AddTile(ITileSprite tile, bool initial = false)
+    {
+        if (tile == null || tile.BuildData == null) return;
+        foreach (int c in TileCells(tile))
+            if (c >= 0 && c < tilesFill.Length) tilesFill[c] = tile.BuildData.Id;
+        if (!initial) TestAndRemoveBuildingFromNewList(tile.Name);
+    }
+
+    public void RemoveTile(ITileSprite tile)
+    {
+        if (tile == null || tile.BuildData == null) return;
+        foreach (int c in TileCells(tile))
+            if (c >= 0 && c < tilesFill.Length && tilesFill[c] == tile.BuildData.Id) tilesFill[c] = -1;
+    }
+
+    public bool EmptyCell(int x, int y) { return InMap(x, y, 1, 1) && tilesFill[y * MAP_SIZE + x] == -1; }
+
+    public bool EmptySpaceForHuman(int x, int y)
+    {
+        if (!InMap(x, y, 1, 1)) return false;
+        int id = tilesFill[y * MAP_SIZE + x];
+        if (id == -1) return true;
+        var group = mapInfo == null ? MapInfo.EBuildingGroup.EBG_Unknown : mapInfo.BuildingTypeGroupById(id);
+        return group == MapInfo.EBuildingGroup.EBG_Roads || group == MapInfo.EBuildingGroup.EBG_Flowers;
+    }
+
+    public bool IsMapRectEmpty(int x, int y, int w, int h) { return InMap(x, y, w, h) && IsMapRectEmptyUnsafe(x, y, w, h); }
+    public bool IsMapRectEmptyUnsafe(int x, int y, int w, int h) { return Cells(x, y, w, h).All(c => tilesFill[c] == -1); }
+
+    public bool TestMapRect(int x, int y, int w, int h, Func<int, bool> allowed)
+    {
+        return InMap(x, y, w, h) && Cells(x, y, w, h).All(c => allowed(tilesFill[c]));
+    }
+
+    public bool TestMapRectWithReason(int x, int y, int w, int h, out string reason, ITileSprite tile)
+    {
+        reason = null;
+        if (!InMap(x, y, w, h)) { reason = "OutOfMap"; return false; }
+        foreach (int c in Cells(x, y, w, h))
+        {
+            int id = tilesFill[c];
+            if (id == -1) continue;
+            var group = mapInfo == null ? MapInfo.EBuildingGroup.EBG_Unknown : mapInfo.BuildingTypeGroupById(id);
+            if (group == MapInfo.EBuildingGroup.EBG_Flowers || group == MapInfo.EBuildingGroup.EBG_Roads) continue;
+            if (tile != null && tile.BuildData != null && id == tile.BuildData.Id) continue;
+            reason = (id == int.MaxValue || !IsTerritoryPurchasedAt(c % MAP_SIZE, c / MAP_SIZE)) ? "TerritoryClosed" : "PlaceOccupied";
+            return false;
+        }
+        return true;
+    }
+
+    bool IsTerritoryPurchasedAt(int x, int y)
+    {
+        var cell = new Vector2(x, y);
+        foreach (var t in territories.Values)
+            if (t.lands.Contains(cell)) return t.purchased;
+        return true;
+    }
+
+    public void ClearMapRect(int x, int y, int w, int h)
+    {
+        foreach (int c in Cells(x, y, w, h))
+            if (c >= 0 && c < tilesFill.Length) tilesFill[c] = -1;
+    }
+
+    public bool TestResidencesFactor(int population, int happinessValue) { return happinessValue * happinessBalanceFactor >= population; }
+
+    public void OpenTerritory(int territoryID)
+    {
+        TerritoryData t;
+        if (!territories.TryGetValue(territoryID, out t)) return;
+        t.purchased = true;
+        foreach (var loc in t.lands)
+        {
+            int c = (int)loc.y * MAP_SIZE + (int)loc.x;
+            if (c >= 0 && c < tilesFill.Length) tilesFill[c] = -1;
+        }
+        if (questManager != null) questManager.ExpandTerritory(territoryID);
+        Messenger<int>.Broadcast("OpenTerritory", territoryID, MessengerMode.DONT_REQUIRE_LISTENER);
+    }
+    #endregion
+
+    #region Technologies and quests
+    public void UpdateTechLock()
+    {
+        foreach (var tech in technologies.Values)
+            if (tech.locked && tech.data.level <= level) tech.locked = false;
+    }
+
+    public void IssueLearnTechnology(Technology tech)
+    {
+        tech.locked = false;
+        if (questManager != null) questManager.LearnedTechnology(tech.data.name);
+    }
+
+    public List<QuestData> GetCurrentQuests()
+    {
+        return questManager.questDatas == null ? new List<QuestData>()
+            : questManager.questDatas.Values.Where(q => q.level <= level && !questManager.completeQuests.Contains(q.name)).ToList();
+    }
+
+    public bool IsDiscounted(string name) { return promos != null && promos.IsDiscounted(name); }
+    public bool IsDiscounted(string name, out float discount) { discount = 0f; return promos != null && promos.IsDiscounted(name, out discount); }
+
+    public int BreakdownCounter { get; set; }
+    #endregion
+
+    #region Life cycle
+    public void Update()
+    {
+        if (Contract != null) Contract.UpdateTime(Time.deltaTime);
+        gemStoreCheckTimer -= Time.deltaTime;
+        if (gemStoreCheckTimer <= 0f)
+        {
+            gemStoreCheckTimer = 60f;
+            if (isGemsAvailable && gemStoreDay < DateTime.UtcNow.Date) ForeceRefreshGemStoreData();
+        }
+    }
+
+    public void OnApplicationPause(bool paused) { if (ApplicationPaused != null) ApplicationPaused(paused); }
+
+    public void PostCreate()
+    {
+        UpdateTechLock();
+        if (questManager != null) questManager.AddNewQuests();
+    }
+
+    public void PostLoad()
+    {
+        UpdateTechLock();
+        happiness = Math.Max(0, happiness);
+    }
+
+    public bool Save(IStateWriteFlow flow)
+    {
+        var w = flow.writer;
+        w.Write(coins); w.Write(rubies); w.Write(holidayMoney); w.Write(wheelSpins);
+        w.Write(xp); w.Write(level); w.Write(ecology); w.Write(happiness);
+        w.Write((int)availibleStorageCells);
+        w.Write(isPayer); w.Write(RemindHelpStamp.ToBinary());
+
+        w.Write(productStorage.Count);
+        foreach (var kv in productStorage) { w.Write(kv.Key); w.Write(kv.Value); }
+        w.Write(collectionStorage.Count);
+        foreach (var kv in collectionStorage) { w.Write(kv.Key); w.Write(kv.Value); }
+        w.Write(buildingStorage.Count);
+        foreach (var e in buildingStorage) { w.Write(e.buildName); w.Write(e.count); w.Write(e.newCount); }
+        w.Write(newBuildingsKeys.Count);
+        foreach (var k in newBuildingsKeys) w.Write(k);
+        w.Write(additionalBuildings.Count);
+        foreach (var kv in additionalBuildings) { w.Write(kv.Key); w.Write(kv.Value); }
+
+        w.Write(gemStonesStorage.Count);
+        foreach (var s in gemStonesStorage) w.Write(s.Serialize());
+        w.Write(gemStoreDay.ToBinary());
+        w.Write(gemStoreData.Count);
+        foreach (var e in gemStoreData) { w.Write(e.stone.Serialize()); w.Write(e.bought); }
+
+        w.Write(territories.Count);
+        foreach (var t in territories.Values) { w.Write(t.id); t.Save(w); }
+        w.Write(technologies.Count);
+        foreach (var t in technologies.Values) t.Save(w);
+
+        w.Write(Contract != null);
+        if (Contract != null) { w.Write(Contract.Reward); w.Write(Contract.SecondsLeft); }
+        w.Write(tutorials.Save() ?? string.Empty);
+        Buffs.Instance.Save(w);
+        questManager.Save(w);
+        return true;
+    }
+
+    public void Load(IStateLoadContext context)
+    {
+        if (context == null || context.reader == null) return;
+        var r = context.reader;
+        coins = r.ReadInt32(); rubies = r.ReadInt32(); holidayMoney = r.ReadInt32(); wheelSpins = r.ReadInt32();
+        xp = r.ReadInt32(); level = r.ReadInt32(); ecology = r.ReadInt32(); happiness = r.ReadInt32();
+        availibleStorageCells = r.ReadInt32();
+        isPayer = r.ReadBoolean(); RemindHelpStamp = DateTime.FromBinary(r.ReadInt64());
+
+        productStorage = new Inventory<string>();
+        for (int i = r.ReadInt32(); i > 0; i--) productStorage.Add(r.ReadString(), r.ReadInt32());
+        collectionStorage.Clear();
+        for (int i = r.ReadInt32(); i > 0; i--) collectionStorage[r.ReadString()] = r.ReadInt32();
+        buildingStorage.Clear();
+        for (int i = r.ReadInt32(); i > 0; i--) buildingStorage.Add(new BuildingStorageEntry { buildName = r.ReadString(), count = r.ReadInt32(), newCount = r.ReadInt32() });
+        newBuildingsKeys.Clear();
+        for (int i = r.ReadInt32(); i > 0; i--) newBuildingsKeys.Add(r.ReadString());
+        additionalBuildings.Clear();
+        for (int i = r.ReadInt32(); i > 0; i--) additionalBuildings[r.ReadString()] = r.ReadInt32();
+
+        gemStonesStorage.Clear();
+        for (int i = r.ReadInt32(); i > 0; i--) gemStonesStorage.Add(GemStone.Deserialize(r.ReadString()));
+        gemStoreDay = DateTime.FromBinary(r.ReadInt64());
+        gemStoreData.Clear();
+        for (int i = r.ReadInt32(); i > 0; i--) gemStoreData.Add(new GemStoreEntry(GemStone.Deserialize(r.ReadString()), r.ReadBoolean()));
+
+        for (int i = r.ReadInt32(); i > 0; i--)
+        {
+            int id = r.ReadInt32();
+            TerritoryData t;
+            if (!territories.TryGetValue(id, out t)) territories[id] = t = new TerritoryData { id = id };
+            t.Load(r);
+        }
+        for (int i = r.ReadInt32(); i > 0; i--)
+        {
+            var t = Technology.FromReader(context);
+            if (t != null) technologies[t.data.name] = t;
+        }
+
+        Contract = r.ReadBoolean() ? new Contract(r.ReadInt32(), r.ReadDouble()) : null;
+        var tutorialsJson = r.ReadString();
+        if (tutorialsJson.Length > 0) tutorials.Load(tutorialsJson);
+        Buffs.Instance.Load(r);
+        questManager.Load(context);
+    }
+    #endregion
+}

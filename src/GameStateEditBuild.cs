@@ -1,0 +1,61 @@
+// Edit mode: a tap on a building picks it up to move it (GameStateMoveBuild); back leaves edit mode.
+using UnityEngine;
+
+public class GameStateEditBuild : GameState
+{
+	const float TAP_MAX_MOVE = 20f;
+
+	Vector2 touchStart;
+	bool touchIsTap;
+
+	public GameStateEditBuild()
+	{
+	}
+
+	public void BackPressed()
+	{
+		sceneControl.mainUIController.EnableDisableEditMode();
+	}
+
+	protected override void Activate()
+	{
+		base.Activate();
+		ALNOMEX.Log.Trace("=== GameStateEditBuild.Activate() ===");
+		dataCore.currentMode = DataCore.Mode.EDIT_BUILD;
+		Render.Getlayer_Buildings().SelectTile(null);
+	}
+
+	protected override void Deactivate()
+	{
+		ALNOMEX.Log.Trace("=== GameStateEditBuild.Deactivate() ===");
+		base.Deactivate();
+	}
+
+	public override void OnTouchBegan(Vector2 touchPos)
+	{
+		base.OnTouchBegan(touchPos);
+		touchStart = touchPos;
+		touchIsTap = true;
+	}
+
+	public override void OnTouchMoved(Vector2 touchPos)
+	{
+		base.OnTouchMoved(touchPos);
+		if ((touchPos - touchStart).magnitude > TAP_MAX_MOVE)
+			touchIsTap = false;
+	}
+
+	public override void OnTouchEnded(Vector2 touchPos)
+	{
+		base.OnTouchEnded(touchPos);
+		if (!touchIsTap)
+			return;
+		touchIsTap = false;
+
+		// Only the player's own buildings move; quest buildings and garbage stay where they are.
+		var building = Render.Getlayer_Buildings().TouchedTile(false) as ITileBuilding;
+		if (building == null || building.IsQuestBuilding || building.IsGarbage)
+			return;
+		GameState.switchTo(new GameStateMoveBuild(building));
+	}
+}
