@@ -1,0 +1,452 @@
+// Stands in for the game's server: the answer to each command the game's backend client sends, computed from the
+// request, from what earlier requests stored (users, sessions, saves, settings) and from data/server-data.json
+// (news, notices, bonuses, wheel of fortune). A command not listed here gets a COMMAND_NOT_DEFINED error result.
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	public partial class StandInServer
+	{
+		const int USER_NOT_FOUND = 303;
+		const int USER_TOKEN_WRONG = 454;
+
+		JsonObject Execute(string name, JsonNode data, User user)
+		{
+			switch (name)
+			{
+				case "user.create": return CreateUser(data);
+				case "session.start": return StartSession(data);
+				case "systemCommands.gameLoading.start":
+				case "systemCommands.gameLoading.step":
+				case "systemCommands.gameLoading.finish":
+					return new JsonObject { ["startId"] = Text(data, "startId") ?? Guid.NewGuid().ToString("N") };
+				case "systemCommands.assets.find": return new JsonObject();
+				case "currency.rate": return new JsonObject { ["rate"] = Data("currencyRate")?.DeepClone() ?? 1 };
+				case "promos.deepLinking.get": return new JsonObject();
+				case "test.notify": return new JsonObject();
+			}
+			if (user == null)
+			{
+				throw new CommandError(NOT_AUTHORIZED, name + " needs a session.");
+			}
+			switch (name)
+			{
+				case "user.profile": return Profile(user);
+				case "settings.get": return (JsonObject)Data("settings")?.DeepClone() ?? new JsonObject();
+				case "user.setSettings": return Keep(user.settings, data);
+				case "user.setOption":
+					user.options[Text(data, "option") ?? ""] = Text(data, "value");
+					return new JsonObject();
+				case "user.setSocialEmail":
+					user.email = Text(data, "email");
+					return new JsonObject();
+				case "user.setDevicePush":
+					user.push = Text(data, "reg_id");
+					return new JsonObject();
+				case "user.getFbToken": throw new CommandError(NOT_AUTHORIZED, "No social network is joined to this user.");
+				case "game.save.checkLocalStatus": return CheckLocalStatus(user, data);
+				case "game.save.store": return StoreSave(user, data);
+				case "systemCommands.saves.getByUser": return user.save == null ? new JsonObject() : SaveJson(user.save);
+				case "bank.info": return (JsonObject)Data("bank")?.DeepClone() ?? new JsonObject { ["cards"] = new JsonObject() };
+				case "payment.confirm": return new JsonObject { ["pay"] = "fail", ["info"] = new JsonObject { ["state"] = "unpaid" } };
+				case "news.get": return News(user);
+				case "news.viewed":
+					user.viewedNews = Items("news").Select(n => Number(n, "id")).ToList();
+					return new JsonObject();
+				case "notice.get": return Notice(data);
+				case "support.addTicket": return AddTicket(user, data);
+				case "holiday.complete": return new JsonObject();
+				case "wheelFortune.content": return WheelContent(user);
+				case "wheelFortune.spin": return Spin(user);
+				case "wheelFortune.buySpins":
+					user.wheelSpins += Math.Max(0, Number(data, "wheelSpins"));
+					return new JsonObject { ["wheel_spins"] = user.wheelSpins };
+				case "wheelFortune.needDecorBox": return new JsonObject();
+				case "bonus.invite.accept": return new JsonObject();
+				case "bonus.system.accept":
+				case "bonus.pack.accept":
+					return Accept(user.acceptedBonuses, data, Items("bonuses"));
+				case "promos.deepLinking.accept": return Accept(user.acceptedDeepLinks, data, Items("deepLinkings"));
+				case "bonus.daily.accept": return AcceptDaily(user);
+				case "bonus.rubiesProduction.status": return RubiesProduction(user);
+				case "ads.video.show":
+				case "ads.video.view":
+				case "promos.slots.show":
+				case "promos.subscription.wish":
+					return new JsonObject();
+				case "promos.subscription.infoMain":
+				case "promos.subscription.infoDaily":
+				case "promos.subscription.receiveDaily":
+				case "promos.subscription.buildingProtect":
+					throw new CommandError(CUS_NMCF, "No subscription: the stand-in takes no payments.");
+				case "friends.info":
+				case "friends.invite":
+				case "friends.helpFix.calcHelpsRequired":
+				case "friends.helpFix.request":
+				case "friends.helpFix.requestRemind":
+				case "friends.helpFix.remind":
+				case "friends.helpFix.remove":
+				case "friends.helpFix.confirmFix":
+					return new JsonObject();
+				case "friends.invitedList": return new JsonObject { ["list"] = new JsonArray() };
+				case "friends.bot":
+				case "friends.helpFix.help":
+				case "friends.helpFix.receive":
+				case "friends.holiday.give":
+				case "friends.holiday.giftReceive":
+					throw new CommandError(CLN_NF, "No such friend: friend lists are empty.");
+				case "social.login": return SocialLogin(user, data);
+				case "social.relateAccount":
+				case "social.relateAccount2":
+					return RelateSocial(user, data);
+			}
+			throw new CommandError(COMMAND_NOT_DEFINED, "Unknown command: " + name);
+		}
+
+		const int CLN_NF = 310;
+		const int CUS_NMCF = 324;
+
+		JsonNode Data(string key)
+		{
+			return serverData[key];
+		}
+
+		JsonArray Items(string key)
+		{
+			return serverData[key] as JsonArray ?? new JsonArray();
+		}
+
+		JsonObject CreateUser(JsonNode data)
+		{
+			var user = new User
+			{
+				uid = (++state.lastUser).ToString(CultureInfo.InvariantCulture),
+				token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant(),
+				device = Text(data, "d"),
+				platform = Text(data, "p"),
+				wheelSpins = Number(Data("wheel"), "startSpins"),
+			};
+			state.users[user.uid] = user;
+			return new JsonObject { ["uid"] = user.uid, ["token"] = user.token };
+		}
+
+		// The game proves itself by sending its token followed by its uid as "order".
+		JsonObject StartSession(JsonNode data)
+		{
+			string uid = Text(data, "uid");
+			User user;
+			if (uid == null || !state.users.TryGetValue(uid, out user))
+			{
+				throw new CommandError(USER_NOT_FOUND, "User " + uid + " is not known.");
+			}
+			if (Text(data, "order") != user.token + user.uid)
+			{
+				throw new CommandError(USER_TOKEN_WRONG, "Wrong token for user " + uid + ".");
+			}
+			user.device = Text(data, "d") ?? user.device;
+			user.lang = Text(data, "lang") ?? user.lang;
+			user.sessionsCount++;
+			string sid = Guid.NewGuid().ToString("N");
+			foreach (string old in state.sessions.Where(s => s.Value == uid).Select(s => s.Key).ToList())
+			{
+				state.sessions.Remove(old);
+			}
+			state.sessions[sid] = uid;
+			return new JsonObject { ["sid"] = sid, ["uid"] = uid, ["time_server"] = Now() };
+		}
+
+		JsonObject Profile(User user)
+		{
+			var daily = new JsonArray();
+			int day, nextDay, skipped;
+			if (DailyBonusDue(user, out day, out nextDay, out skipped))
+			{
+				daily.Add(new JsonObject { ["day"] = day, ["nextDay"] = nextDay, ["daysSkipped"] = skipped });
+			}
+			var socials = new JsonObject();
+			foreach (var social in user.socials)
+			{
+				socials[social.Key] = social.Value;
+			}
+			return new JsonObject
+			{
+				["uid"] = user.uid,
+				["exp"] = user.save == null ? 0 : user.save.exp,
+				["money"] = user.save == null ? 0 : user.save.money,
+				["country"] = user.country ?? Text(serverData, "country") ?? "US",
+				["socials"] = socials,
+				["purchases"] = new JsonArray(),
+				["dailyBonuses"] = daily,
+				["dailyBonusDay"] = day,
+				["nextDailyBonusDay"] = nextDay,
+				["isRubiesProductionConstructed"] = false,
+				["systemBonuses"] = NotAccepted(Items("bonuses"), user.acceptedBonuses),
+				["inviteBonuses"] = new JsonArray(),
+				["helpedYouFriends"] = new JsonObject(),
+				["gaveYouFriends"] = new JsonObject(),
+				["wheel_spins"] = user.wheelSpins,
+				["deepLinkings"] = NotAccepted(Items("deepLinkings"), user.acceptedDeepLinks),
+				["BreakdownEnabled"] = Data("breakdownEnabled")?.DeepClone() ?? true,
+				["WOFSpinsDone"] = user.wheelSpinsDone > 0,
+				["ab"] = Data("ab")?.DeepClone() ?? new JsonObject(),
+			};
+		}
+
+		static JsonArray NotAccepted(JsonArray items, System.Collections.Generic.List<int> accepted)
+		{
+			return new JsonArray(items.Where(i => !accepted.Contains(Number(i, "id"))).Select(i => i.DeepClone()).ToArray());
+		}
+
+		static JsonObject Keep(System.Collections.Generic.Dictionary<string, string> store, JsonNode data)
+		{
+			var fields = data as JsonObject;
+			if (fields != null)
+			{
+				foreach (var field in fields)
+				{
+					store[field.Key] = Text(fields, field.Key);
+				}
+			}
+			return new JsonObject();
+		}
+
+		// NONE when the server has no save and the game none worth keeping, or the two agree; STORE_LOCAL when the game's
+		// save is at least as far on (by its session count); LOAD_SAVED when the game has no current save of its own
+		// (it sends -1); ASK_USER when the server's save is further on.
+		JsonObject CheckLocalStatus(User user, JsonNode data)
+		{
+			int level = Number(data, "level", -1);
+			StoredSave save = user.save;
+			string status;
+			if (save == null)
+			{
+				status = level < 0 ? "NONE" : "STORE_LOCAL";
+			}
+			else if (level < 0)
+			{
+				status = "LOAD_SAVED";
+			}
+			else if (level == save.level && Number(data, "exp") == save.exp && Number(data, "money") == save.money && Number(data, "rubies") == save.rubies)
+			{
+				status = "NONE";
+			}
+			else
+			{
+				status = Number(data, "sessions_count") >= save.sessions_count ? "STORE_LOCAL" : "ASK_USER";
+			}
+			var reply = new JsonObject { ["status"] = status };
+			if (status == "LOAD_SAVED" || status == "ASK_USER")
+			{
+				reply["save_last"] = SaveJson(save);
+			}
+			return reply;
+		}
+
+		JsonObject StoreSave(User user, JsonNode data)
+		{
+			string content = Text(data, "save_content") ?? "";
+			string hash = Text(data, "hash");
+			if (hash != null && hash != Md5(content))
+			{
+				throw new CommandError(COMMAND_NOT_DEFINED, "The save's hash does not match its content.");
+			}
+			user.save = new StoredSave
+			{
+				level = Number(data, "level"),
+				exp = Number(data, "exp"),
+				money = Number(data, "money"),
+				rubies = Number(data, "rubies"),
+				pays_count = user.paysCount,
+				sessions_count = user.sessionsCount,
+				save_version = Number(data, "save_version"),
+				save_content = content,
+				hash = Md5(content),
+				save_date = DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture),
+			};
+			return new JsonObject { ["pays_count"] = user.paysCount, ["sessions_count"] = user.sessionsCount, ["save_date"] = user.save.save_date };
+		}
+
+		static JsonObject SaveJson(StoredSave save)
+		{
+			return new JsonObject
+			{
+				["level"] = save.level, ["exp"] = save.exp, ["money"] = save.money, ["rubies"] = save.rubies,
+				["pays_count"] = save.pays_count, ["sessions_count"] = save.sessions_count, ["save_version"] = save.save_version,
+				["save_date"] = save.save_date, ["save_content"] = save.save_content, ["hash"] = save.hash,
+			};
+		}
+
+		// Lower-case hex MD5 of the UTF-8 text, the digest the game sends with its save.
+		static string Md5(string text)
+		{
+			return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
+		}
+
+		JsonObject News(User user)
+		{
+			var news = new JsonArray();
+			foreach (JsonNode item in Items("news"))
+			{
+				var entry = (JsonObject)item.DeepClone();
+				entry["is_new"] = user.viewedNews.Contains(Number(item, "id")) ? 0 : 1;
+				news.Add(entry);
+			}
+			var reply = new JsonObject { ["news"] = news };
+			if (Data("update") is JsonObject)
+			{
+				reply["update"] = Data("update").DeepClone();
+			}
+			return reply;
+		}
+
+		JsonObject Notice(JsonNode data)
+		{
+			string name = Text(data, "name");
+			JsonNode notice = Items("notices").FirstOrDefault(n => Text(n, "name") == name);
+			if (notice == null)
+			{
+				throw new CommandError(COMMAND_NOT_DEFINED, "No notice named " + name + ".");
+			}
+			return new JsonObject { ["notice"] = notice.DeepClone() };
+		}
+
+		JsonObject AddTicket(User user, JsonNode data)
+		{
+			var ticket = new Ticket
+			{
+				id = state.tickets.Count + 1, uid = user.uid, time = DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture),
+				email = Text(data, "email"), description = Text(data, "description"), messageType = Text(data, "messageType"),
+				userLang = Text(data, "userLang"), userName = Text(data, "userName"), saveFileLength = (Text(data, "saveFile64") ?? "").Length,
+			};
+			state.tickets.Add(ticket);
+			return new JsonObject { ["id"] = ticket.id };
+		}
+
+		JsonObject WheelContent(User user)
+		{
+			JsonArray sectors = Data("wheel")?["sectors"] as JsonArray ?? new JsonArray();
+			return new JsonObject { ["sectors"] = sectors.DeepClone(), ["wheel_spins"] = user.wheelSpins };
+		}
+
+		// Picks one sector by its "weight" (1 when absent), spends a spin and adds a spin prize back.
+		JsonObject Spin(User user)
+		{
+			JsonArray sectors = Data("wheel")?["sectors"] as JsonArray;
+			if (sectors == null || sectors.Count == 0)
+			{
+				throw new CommandError(COMMAND_NOT_DEFINED, "The wheel has no sectors.");
+			}
+			if (user.wheelSpins <= 0)
+			{
+				throw new CommandError(CUS_NMCF, "No wheel spins left.");
+			}
+			int total = sectors.Sum(s => Math.Max(0, Number(s, "weight", 1)));
+			int roll = random.Next(Math.Max(1, total));
+			JsonNode picked = sectors[sectors.Count - 1];
+			foreach (JsonNode sector in sectors)
+			{
+				roll -= Math.Max(0, Number(sector, "weight", 1));
+				if (roll < 0)
+				{
+					picked = sector;
+					break;
+				}
+			}
+			user.wheelSpins--;
+			user.wheelSpinsDone++;
+			foreach (JsonNode item in picked["bonus"] as JsonArray ?? new JsonArray())
+			{
+				if (Text(item, "type") == "resource" && Text(item, "value") == "wheel_spins")
+				{
+					user.wheelSpins += Number(item, "count");
+				}
+			}
+			var bonus = new JsonObject { ["sector"] = Number(picked, "number"), ["items"] = picked["bonus"]?.DeepClone() };
+			return new JsonObject { ["bonus"] = bonus, ["wheel_spins"] = user.wheelSpins };
+		}
+
+		static JsonObject Accept(System.Collections.Generic.List<int> accepted, JsonNode data, JsonArray offered)
+		{
+			var ids = data?["ids"] as JsonArray ?? new JsonArray();
+			foreach (JsonNode id in ids)
+			{
+				int number = id == null ? 0 : id.GetValue<int>();
+				if (!offered.Any(o => Number(o, "id") == number))
+				{
+					throw new CommandError(COMMAND_NOT_DEFINED, "Nothing with id " + number + " is offered.");
+				}
+				if (!accepted.Contains(number))
+				{
+					accepted.Add(number);
+				}
+			}
+			return new JsonObject { ["ids"] = ids.DeepClone() };
+		}
+
+		// The daily bonus is due once a calendar day (UTC); the day counter runs on while no day is skipped and wraps
+		// at the number of days in settings.bonusDaily (7 when the list is empty).
+		bool DailyBonusDue(User user, out int day, out int nextDay, out int skipped)
+		{
+			var days = Data("settings")?["bonusDaily"] as JsonArray;
+			int length = days == null || days.Count == 0 ? 7 : days.Count;
+			DateTime today = DateTime.UtcNow.Date;
+			DateTime last = user.lastDailyBonus == null ? DateTime.MinValue : DateTime.ParseExact(user.lastDailyBonus, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+			skipped = user.lastDailyBonus == null ? 0 : Math.Max(0, (int)(today - last).TotalDays - 1);
+			day = skipped > 0 ? 0 : user.dailyStreak % length;
+			nextDay = (day + 1) % length;
+			return last < today;
+		}
+
+		JsonObject AcceptDaily(User user)
+		{
+			int day, nextDay, skipped;
+			if (!DailyBonusDue(user, out day, out nextDay, out skipped))
+			{
+				throw new CommandError(COMMAND_NOT_DEFINED, "Today's daily bonus is already taken.");
+			}
+			user.dailyStreak = day + 1;
+			user.lastDailyBonus = DateTime.UtcNow.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+			return RubiesProduction(user);
+		}
+
+		JsonObject RubiesProduction(User user)
+		{
+			return new JsonObject { ["time_start"] = Now(), ["is_progress"] = false, ["rubiesProduction"] = new JsonObject() };
+		}
+
+		JsonObject RelateSocial(User user, JsonNode data)
+		{
+			string network = Text(data, "network") ?? Text(data, "social_net");
+			string socialId = Text(data, "social_id");
+			if (network != null && socialId != null)
+			{
+				user.socials[network] = socialId;
+			}
+			return new JsonObject { ["uid"] = user.uid };
+		}
+
+		// A social account joined to another user switches the game to that user; otherwise it joins this one.
+		JsonObject SocialLogin(User user, JsonNode data)
+		{
+			string network = Text(data, "social_net");
+			string socialId = Text(data, "social_id");
+			User owner = state.users.Values.FirstOrDefault(u => network != null && u.socials.ContainsKey(network) && u.socials[network] == socialId);
+			if (owner != null && owner != user)
+			{
+				return new JsonObject { ["status"] = "USER_CHANGE", ["uid"] = owner.uid, ["token"] = owner.token };
+			}
+			RelateSocial(user, data);
+			return new JsonObject { ["status"] = "SOCIAL_RELATE", ["uid"] = user.uid, ["token"] = user.token };
+		}
+
+		static long Now()
+		{
+			return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+		}
+	}
+}
