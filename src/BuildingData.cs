@@ -39,6 +39,8 @@ public class BuildingData
 	public List<int> MaxCountLevels { get; private set; }
 	public List<int> MaxCountLevelsValue { get; private set; }
 	public List<int> AdditionalSlotPrices { get; private set; }
+	// Gem stone slots of the building (none unless the config gives some), at most TileBuilding.GEM_SLOTS.
+	public int GemStonesSlots { get; private set; }
 
 	public static BuildingData ObjectByName(string name) { return DataCore.Instance.buildData[name]; }
 
@@ -92,6 +94,7 @@ public class BuildingData
 			b.MaxCountLevels = IntList(d, "MaxCountLevels", 1);
 			b.MaxCountLevelsValue = IntList(d, "MaxCountLevelsValue", 1);
 			b.AdditionalSlotPrices = IntList(d, "AdditionalSlotPrices", 1);
+			b.GemStonesSlots = Math.Max(0, Math.Min(Int(d, "GemStonesSlots", 0), TileBuilding.GEM_SLOTS));
 			items.Add(b.Name, b);
 		}
 		return items;
@@ -105,6 +108,9 @@ public class BuildingData
 	public bool IsStoreVisible() { return StoreVisible && VisibleDateEnd > DateTime.Now && (CostHolidayMoney == 0 || HolidayEvent.isStarted); }
 
 	public bool IsFlag() { return Group == "flag"; }
+
+	// Offered to the player now: the level allows it and the store shows it.
+	public bool CanBuild() { return AllowedByLevel && IsStoreVisible(); }
 
 	// Upgrades[level] is the coin price of the step from level to level + 1 (0 when there is none).
 	public int upgradeGameMoney(int level)
@@ -146,7 +152,7 @@ public class BuildingData
 	}
 
 	// Rubies to finish a wait: one ruby per started ten minutes of the time left.
-	static int SecondsToRubies(float seconds) { return seconds <= 0f ? 0 : (int)Math.Ceiling(seconds / 600f); }
+	internal static int SecondsToRubies(float seconds) { return seconds <= 0f ? 0 : (int)Math.Ceiling(seconds / 600f); }
 	public int BuildAccelerationRealMoneyCost(float secondsLeft) { return SecondsToRubies(secondsLeft); }
 	public int UpgradeAccelerationRealMoneyCost(float secondsLeft) { return SecondsToRubies(secondsLeft); }
 	public int BusinessAccelerationRealMoneyCost(float secondsLeft) { return SecondsToRubies(secondsLeft); }

@@ -151,7 +151,7 @@ public class DataCore
     public List<int> levelsCoinsRewards = new List<int>();
     public List<int> levelsRubiesRewards = new List<int>();
     public List<int> daylyRewards = new List<int>();
-    public List<int> productionMiniQuestsPerLevel = new List<int>();
+    public int[] productionMiniQuestsPerLevel = new int[0];
     public List<StorageUpgradeItem> storageUpgradeItems = new List<StorageUpgradeItem>();
     public Dictionary<TaskData.eTaskType, int> questTaskRepeatTimes = new Dictionary<TaskData.eTaskType, int>();
     public Dictionary<string, tk2dSpriteCollectionData> bImagesSCDictionary = new Dictionary<string, tk2dSpriteCollectionData>();
@@ -197,7 +197,8 @@ public class DataCore
     public List<GemStoreEntry> gemStoreData = new List<GemStoreEntry>();
     public DateTime gemStoreDay = DateTime.MinValue;
     public bool gemStoreRefreshed;
-    public bool gemStonePropertyTutor;
+    // Property of the gem stone that the gems tutorial gives (a production one: the tutorial works on a production building).
+    public GemsData.PropertyType gemStonePropertyTutor = GemsData.PropertyType.DecreaseProductionTime;
 
     // Game parts.
     public QuestManager questManager = new QuestManager();
@@ -546,32 +547,38 @@ public class DataCore
         return result;
     }
 
-    public Dictionary<string, int> GetInsufficientProductsFor(ProductData product)
+    // Ingredients of the named product that the storage holds too few of, with the count missing; an unknown product has none.
+    public Dictionary<ProductData, int> GetInsufficientProductsFor(string productName)
     {
-        var result = new Dictionary<string, int>();
+        var result = new Dictionary<ProductData, int>();
+        ProductData product = GetTechnologyProductData(productName);
+        if (product == null) return result;
         foreach (var ing in product.Ingredients)
         {
             string name = ing.Product.Name;
             int have = productStorage.ContainsKey(name) ? productStorage[name] : 0;
-            if (have < ing.Count) result[name] = ing.Count - have;
+            if (have < ing.Count) result[ing.Product] = ing.Count - have;
         }
         return result;
     }
 
-    public int GetProductComponentsCount(ProductData product)
+    public int GetProductComponentsCount(string productName)
     {
+        ProductData product = GetTechnologyProductData(productName);
         int count = 0;
+        if (product == null) return count;
         foreach (var ing in product.Ingredients) count += ing.Count;
         return count;
     }
 
-    public bool CanProduseProduct(ProductData product)
+    public bool CanProduseProduct(string productName)
     {
-        return product != null && GetInsufficientProductsFor(product).Count == 0 && CanProduseProductByTech(product);
+        return GetTechnologyProductData(productName) != null && GetInsufficientProductsFor(productName).Count == 0 && CanProduseProductByTech(productName);
     }
 
-    public bool CanProduseProductByTech(ProductData product)
+    public bool CanProduseProductByTech(string productName)
     {
+        ProductData product = GetTechnologyProductData(productName);
         if (product == null) return false;
         Technology tech;
         return string.IsNullOrEmpty(product.Technology) || !technologies.TryGetValue(product.Technology, out tech) || !tech.locked;
@@ -644,7 +651,7 @@ public class DataCore
     public static void TestAndRemoveBuildingFromNewList(string name) { if (Instance != null) Instance.newBuildingsKeys.Remove(name); }
 
     public int GetAdditionalBuildings(string name) { int n; additionalBuildings.TryGetValue(name, out n); return n; }
-    public void AddAdditionalBuilding(string name) { additionalBuildings[name] = GetAdditionalBuildings(name) + 1; }
+    public int AddAdditionalBuilding(string name) { return additionalBuildings[name] = GetAdditionalBuildings(name) + 1; }
 
     public void ProvideHolidayBuilding(int index)
     {
@@ -662,8 +669,9 @@ public class DataCore
 
     public void AddTutorGemStone()
     {
-        gemStonePropertyTutor = true;
-        AddGemStoneToStorage(GemStone.GenerateRandomStone());
+        // A random class with the tutorial's property; a random stone when that pair has no data.
+        GemStone stone = GemStone.GenerateGemStone(GemsData.GetRandomClass(), gemStonePropertyTutor) ?? GemStone.GenerateRandomStone();
+        AddGemStoneToStorage(stone);
     }
 
     public bool BuyGemStone(GemStoreEntry entry, Price price, Vector2? effectFrom = null)
@@ -687,12 +695,12 @@ public class DataCore
 
     public bool TrySpawnGemStone(GemsData.GemSpawnEvents spawnEvent) { return SpawnGemStone(spawnEvent, null); }
 
-    public bool SpawnGemStone(GemsData.GemSpawnEvents spawnEvent, Action<GemStone> onComplete)
+    public bool SpawnGemStone(GemsData.GemSpawnEvents spawnEvent, Action onComplete)
     {
-        if (!isGemsAvailable) { onComplete.Fire(null); return false; }
+        if (!isGemsAvailable) { onComplete.Fire(); return false; }
         var stone = GemStone.GenerateRandomStone();
         AddGemStoneToStorage(stone);
-        onComplete.Fire(stone);
+        onComplete.Fire();
         return true;
     }
     #endregion
@@ -778,7 +786,13 @@ public class DataCore
             if (c >= 0 && c < tilesFill.Length) tilesFill[c] = -1;
     }
 
-    public bool TestResidencesFactor(int population, int happinessValue) { return happinessValue * happinessBalanceFactor >= population; }
+    // True while the residence still has to be built or upgraded to the level: no finished and opened one of that name stands at it or above.
+    public bool TestResidencesFactor(string buildingName, int level)
+    {
+        var layer = Render.Getlayer_Buildings();
+        return layer == null || layer.FindFirstTile<ITileBuilding>(t => t.Name == buildingName && t.Level >= level
+            && !t.IsConstructingNotFinished && !t.IsWaitingForOpening) == null;
+    }
 
     public void OpenTerritory(int territoryID)
     {

@@ -201,7 +201,7 @@ public class FriendsList : MonoBehaviour
 
         if (gfriends == null)
         {
-            WindowsController.Instance.CloseAllWindows(noAnimation: false);
+            WindowsController.Instance.CloseAllWindows(false);
             GUIErrorPopup.ShowLoadingError();
         }
         else

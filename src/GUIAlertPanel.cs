@@ -32,7 +32,7 @@ public class GUIAlertPanel : MonoBehaviour
 	/// <summary>
 	/// Creates the panel lazily once and reuses the single instance for every later alert.
 	/// </summary>
-	public static void GUIAlert(string text, bool autohide)
+	public static void GUIAlert(string text, bool autohide = true)
 	{
 		if (null == panelInstance)
 			panelInstance = (Instantiate(CGResourceLoader.Load("GUIWndAlertPanel" + (Utilities.isDevicePhone()?"_phone":""))) as GameObject).GetComponent<GUIAlertPanel>();

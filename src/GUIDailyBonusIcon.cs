@@ -25,7 +25,7 @@ public class GUIDailyBonusIcon : MonoBehaviour
         GUIDailyBonusIcon.instance = this;
     }
 
-    public static void UpdateIconState(bool canShowDB)
+    public static void UpdateIconState(bool canShowDB = true)
     {
         if (GUIDailyBonusIcon.instance)
         {

@@ -237,7 +237,7 @@ public class GUIPopupPlaceBuilding : MonoBehaviour {
 						// retried only if the deficit is zero when that window opens.
 						WindowsController.EnqueueWindow(Prefabs.wndNotEnoughMoney,
 							new GUIWndNotEnoughMoney.NotEnoughValue(price.moneyType, price.GetDeficit()),
-							onOpen: delegate(GUIWindow a) {
+							initHandler: delegate(GUIWindow a) {
 								if (price.GetDeficit() == 0) {
 									okCall();
 								}

@@ -40,7 +40,7 @@ public class GUIQuestion : GUIWindow
 
     public static void ShowAskUserChangeSocial(string oldProviderId, string newProviderId, System.Action<Results> onClose)
     {
-        Show(Localize.Text("social_ask_change_user_confirm", Core.SocialManager.GetProvider(oldProviderId).locName, Core.SocialManager.GetProvider(newProviderId).locName), onClose);
+        Show(Localize.Text("social_ask_change_user_confirm", new StringTemplate.QuickObject<string, string>(Core.SocialManager.GetProvider(oldProviderId).locName, Core.SocialManager.GetProvider(newProviderId).locName)), onClose);
     }
 
     /// <summary>

@@ -257,7 +257,7 @@ public class GUIWndActionTools : ActionsRoundaboutItem
 		for (int i = 0; i < toolIcons.Length; i++)
 		{
 			Vector2 startPosition = AqGameMap.WorldToGameMap(toolIcons[i].transform.position);
-			TilePickup tile = TilePickup.Factory.Create(toolNames[i], toolIcons[i].name, startPosition, TilePickup.eItemType.COLLECTION, 0, "GUI", instantShow: true, null);
+			TilePickup tile = TilePickup.Factory.Create(toolNames[i], toolIcons[i].name, startPosition, TilePickup.eItemType.COLLECTION, 0, "GUI", true, null);
 			Render.Getlayer_Pickups().AddTile(tile);
 			toolIcons[i].SetActive(value: false);
 			yield return new WaitForSeconds(delay);

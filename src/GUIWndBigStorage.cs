@@ -205,7 +205,7 @@ public class GUIWndBigStorage : GUIWindow
 
 	public static void ShowProductWnd(string productName)
 	{
-		WindowsController.EnqueueWithInitHandler(Prefabs.WndBigStorage, wnd => {
+		WindowsController.EnqueueWithInitHandler<GUIWindow>(Prefabs.WndBigStorage, wnd => {
       (wnd as GUIWndBigStorage).ShowItem(productName);
 		});
 	}  
@@ -213,7 +213,7 @@ public class GUIWndBigStorage : GUIWindow
   public static void ShowProductWndQuest()
   {
     if (!string.IsNullOrEmpty(questProductID))
-      WindowsController.EnqueueWithInitHandler(Prefabs.WndBigStorage, wnd =>
+      WindowsController.EnqueueWithInitHandler<GUIWindow>(Prefabs.WndBigStorage, wnd =>
       {
         (wnd as GUIWndBigStorage).ShowItem(questProductID);
       });

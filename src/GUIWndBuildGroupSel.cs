@@ -605,7 +605,7 @@ public class GUIWndBuildGroupSel : GUIWindow
 	{
 		maxBuildingsReachedMessage.SetActive(false);
 		btnAddBuilding.SetActive(false);
-		List<ITileBuilding> list = Render.Getlayer_Buildings().FindTiles((ITileBuilding tile) => tile.Name == bData.Name);
+		List<ITileBuilding> list = new List<ITileBuilding>(Render.Getlayer_Buildings().FindTiles((ITileBuilding tile) => tile.Name == bData.Name));
 		int additionalBuildings = DataCore.Instance.GetAdditionalBuildings(bData.Name);
 		// The limit is the building's maxCount plus the slots bought for it. Reaching it returns
 		// true, which blocks Buy.

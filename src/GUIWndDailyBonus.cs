@@ -120,7 +120,7 @@ public class GUIWndDailyBonus : GUIWindow
 		// flag so it is paid only once.
 		if (DBGetActionInProgress && DBGetActionDayIndex >= 0)
 		{
-			var dbgPrice = new Price((dbData[DBGetActionDayIndex].bonusRubies > 0) ? MoneyType.RubiesFromGoogle : MoneyType.CoinsFromGoogle, dbData[DBGetActionDayIndex].bonusRubies > 0 ? dbData[DBGetActionDayIndex].bonusRubies : dbData[DBGetActionDayIndex].bonusMoney);
+			var dbgPrice = new Price((dbData[DBGetActionDayIndex].bonusRubies > 0) ? MoneyType.RUBIES : MoneyType.COINS, dbData[DBGetActionDayIndex].bonusRubies > 0 ? dbData[DBGetActionDayIndex].bonusRubies : dbData[DBGetActionDayIndex].bonusMoney);
 			dbgPrice.GiveMoneyToPlayer();	
 			
 			DBGetActionInProgress = false;
@@ -140,7 +140,7 @@ public class GUIWndDailyBonus : GUIWindow
 		{
 			if (dbData[i].selected)
 			{
-				reward = new Price((dbData[i].bonusRubies > 0) ? MoneyType.RubiesFromGoogle : MoneyType.CoinsFromGoogle, dbData[i].bonusRubies > 0 ? dbData[i].bonusRubies : dbData[i].bonusMoney);
+				reward = new Price((dbData[i].bonusRubies > 0) ? MoneyType.RUBIES : MoneyType.COINS, dbData[i].bonusRubies > 0 ? dbData[i].bonusRubies : dbData[i].bonusMoney);
 				// With noActiveBonus the period is read from the following day; when there is
 				// none, the day's own boxLocks is used without the -1.
 				if( i + (this.noActiveBonus ? 1 : 0) == dbData.Count ) 

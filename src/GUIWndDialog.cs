@@ -60,7 +60,7 @@ public class GUIWndDialog : GUIWindow
     /// <summary>
     /// Queues every page at once, in order.
     /// </summary>
-    public static void Show(DialogData data, string questId, bool isPostQuest)
+    public static void Show(DialogData data, string questId, bool isPostQuest = false)
     {
         SceneControl.ISceneTimer timer = SceneControl.Instance.CreateTimer();
 

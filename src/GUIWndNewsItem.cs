@@ -173,7 +173,7 @@ public class GUIWndNewsItem : MonoBehaviour
 				case TargetTypes.Bank:
 					// Only the sub target "coins" selects the coin tab; anything else, or none,
 					// opens grass.
-					GUIWndBank.ShowBank(SubTargets.Length > 0 && SubTargets[0] == "coins" ? CurrencyType.Coin : CurrencyType.Grass);
+					GUIWndBank.ShowBank(SubTargets.Length > 0 && SubTargets[0] == "coins" ? CurrencyType.CURRENCY_COINS : CurrencyType.CURRENCY_RUBIES);
 					break;
 				case TargetTypes.Shop:
 					WindowsController.EnqueueWithInitHandler<GUIWindow>( Prefabs.WindowStore, (wnd) => {

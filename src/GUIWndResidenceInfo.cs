@@ -241,7 +241,7 @@ public class GUIWndResidenceInfo : GUIWindow
                     // if it still exists.
                     Timer.Delay(0.5f, () => {
                         if (this != null)
-                            Render.MakeArrowForSprite(btnUpgradeNow, Utilities.isDevicePhone() ? Render.ArrowType.ArrowDown : Render.ArrowType.ArrowUp);
+                            Render.MakeArrowForSprite(btnUpgradeNow, Utilities.isDevicePhone() ? Render.ArrowType.top : Render.ArrowType.bottom);
                     });
                     break;
                 }

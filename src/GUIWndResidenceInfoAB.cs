@@ -79,7 +79,7 @@ public class GUIWndResidenceInfoAB : GUIWindow
 			if (UserProfile.BreakdownEnabled && tile.Level+1 < tile.BuildData.Items.Count)
 			{
 				collectionItemIcon.gameObject.SetActive(true);
-				int newIconIndex = tile.BuildData.Items[tile.Level + 1];
+				string newIconIndex = tile.BuildData.Items[tile.Level + 1];
 				
 				Render.SwitchSprite(collectionItemIcon, DataCore.Instance.collectionData[newIconIndex].Image);
 				Utilities.FixSpriteScaleByValue(collectionItemIcon, 0.15f, 0.15f);
@@ -115,7 +115,7 @@ public class GUIWndResidenceInfoAB : GUIWindow
 					{
 						if (this != null)
 						{
-							Render.MakeArrowForSprite(btnUpgradeNow, Utilities.isDevicePhone() ? Render.ArrowType.ArrowBottomToSprite : Render.ArrowType.ArrowLeftToSprite);
+							Render.MakeArrowForSprite(btnUpgradeNow, Utilities.isDevicePhone() ? Render.ArrowType.bottom : Render.ArrowType.left);
 						}
 					});
 					// One arrow is enough, so the search stops at the first matching quest.

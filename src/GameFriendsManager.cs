@@ -1079,7 +1079,7 @@ public class GameFriendsManager : MonoBehaviour
 		}, onFailed);
 	}
 
-	public static void helpFix_RequestAuto(Action<AskFriendData> onSucceeded, Action onFailed)
+	public static void helpFix_RequestAuto(Action<AskFriendData> onSucceeded, Action onFailed = null)
 	{
 		ITileBuilding build = Render.Getlayer_Buildings().FindCheapestBrokenBuilding();
 		if (build == null)
@@ -1343,7 +1343,7 @@ public class GameFriendsManager : MonoBehaviour
 		});
 	}
 
-	public static void invite(string providerId, string[] ids, string[] tokens, Action onSucceeded, Action onFailed)
+	public static void invite(string providerId, string[] ids, string[] tokens = null, Action onSucceeded = null, Action onFailed = null)
 	{
 		BackEndRequest.CallWithSession("friends.invite", new { network = providerId, ids = ids, tokens = tokens },
 		(result) => {

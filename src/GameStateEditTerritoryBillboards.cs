@@ -61,7 +61,7 @@ class GameStateEditTerritoryBillboards : GameState
     _visuals.Clear();
     foreach (var kvp in dataCore.territories)
     {
-      _visuals.Show(kvp.Key, showLockStub: true);
+      _visuals.Show(kvp.Key, true);
       _visuals.UpdateBanner(kvp.Key, true, TileTerritoryBannerState.UnavailableByLevel);
     }
   }

@@ -18,7 +18,7 @@ public class GemDescriptionCardStore : GemDescriptionCard
 		this.entry = entry;
         // The coin price is rubiesCost times DataCore.RubiesToCoins. For example, 5 rubies at a
         // rate of 100 is 500 coins.
-        price = new Price(forCoins ? MoneyType.Coins : MoneyType.Rubies, forCoins ? entry.stone.rubiesCost * DataCore.RubiesToCoins : entry.stone.rubiesCost);
+        price = new Price(forCoins ? MoneyType.COINS : MoneyType.RUBIES, forCoins ? entry.stone.rubiesCost * DataCore.RubiesToCoins : entry.stone.rubiesCost);
         Utilities.setText(lblStoneCost, price.amount);
 
 		coinIcon.SetActive(forCoins);

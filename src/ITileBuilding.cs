@@ -101,7 +101,7 @@ public interface ITileBuilding : ITileSprite, ITileObject, IHasRect
     /// Takes the elapsed time as a float.
     /// </summary>
     void UpdateBuildProcess(float deltaTime);
-    void FixProductionBreakdown(bool useInventoryItems);
+    void FixProductionBreakdown(bool useInventoryItems = false);
     void UpdateBaloonPosition();
     #endregion
 }

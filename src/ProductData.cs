@@ -83,6 +83,9 @@ public class ProductData
 	// Belongs to a holiday event.
 	public bool IsEventProduct() { return !string.IsNullOrEmpty(HolidayName); }
 
+	// Rubies to finish the production at once, at the rate of the buildings' waits.
+	public int AccelerationRealMoneyCost(float secondsLeft) { return BuildingData.SecondsToRubies(secondsLeft); }
+
 	public int getSellPrice() { return EarnGameMoney; }
 	public int getSellHolidayPrice() { return HolidayEvent.isStarted ? SellHolidayMoney : 0; }
 

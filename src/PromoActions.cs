@@ -528,7 +528,7 @@ public class PromoActions
 			// Shifts the position by the ground layer's offset, so the camera centres on the land
 			// as it is drawn.
 			var diff = new Vector2(layer.transform.localPosition.x, layer.transform.localPosition.y); //layer posGameMap - land posGameMap
-			var pointTarget = AqGameMap.GameMapToWorld(land.centerPos()) + diff;
+			var pointTarget = AqGameMap.GameMapToWorld(land.centerPos()) + (Vector3)diff;
 			SceneControl.Instance.MoveCamToPosition((Vector2)pointTarget, 0);
 
 			Render.Getlayer_Ground().buyLandConfirmed(territoryId);

@@ -139,7 +139,7 @@ public class QuestCollection : IList<IQuest>
 	#endregion
 
 	#region IEnumerable implementation
-	public System.Collections.IEnumerator GetEnumerator ()
+	System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator ()
 	{
 		return _List.GetEnumerator();
 	}
@@ -189,7 +189,7 @@ public class QuestCollection : IList<IQuest>
 	#endregion
 
 	#region IEnumerable<IQuest> implementation
-	System.Collections.Generic.IEnumerator<IQuest> System.Collections.Generic.IEnumerable<IQuest>.GetEnumerator ()
+	public System.Collections.Generic.IEnumerator<IQuest> GetEnumerator ()
 	{
  		return ((System.Collections.Generic.IEnumerable<IQuest>)_List).GetEnumerator();
 	}

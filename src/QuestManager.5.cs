@@ -54,7 +54,7 @@ public partial class QuestManager
 					// Asks friends for help automatically unless the current request is already
 					// for this building.
 					if (GameFriendsManager.CurrentAskFriendData.building != tile)
-						GameFriendsManager.helpFix_RequestAuto();
+						GameFriendsManager.helpFix_RequestAuto(null, null);
 				}
 				// Если выполнялся квест,связанный с ВОФом, обращаемся к классу Wof для показа подсказки
 				if (task.quest.name == WOF_DISCOVER_QUEST)

@@ -54,7 +54,7 @@ partial class QuestManager
         protected override QuestManager.BaseTask CreateTask(TaskData data = null)
         {
             return subDatas != null ?
-                    new AutoTask(this, subDatas[0].taskDatas[0]) :
+                    (QuestManager.BaseTask)new AutoTask(this, subDatas[0].taskDatas[0]) :
                     new MainTask(this, data);
         }
 
@@ -118,7 +118,7 @@ partial class QuestManager
                         t.WOFBreakdown();
                     
                     if(GameFriendsManager.CurrentAskFriendData.building != t)
-                        GameFriendsManager.helpFix_RequestAuto();
+                        GameFriendsManager.helpFix_RequestAuto(null, null);
                 
                     return false;
                 };       
@@ -239,7 +239,7 @@ partial class QuestManager
                     if(!UserProfile.BreakdownEnabled && (name == "l1q3"))
                        return;
                     var diallogData = DataCore.Instance.dialogData[this.dialogEnd];
-                    GUIWndDialog.Show(diallogData, this.name);
+                    GUIWndDialog.Show(diallogData, this.name, true);
                 }
             }
         }
@@ -310,7 +310,7 @@ partial class QuestManager
             if(data.tasks.Count > 1)
                 return null;
 
-            if(manager.questDatas.Values.Any(d => d.root == data.name))
+            if(manager.questDatas.Values.Any(qd => qd.root == data.name))
                 return null;
 
             var fullTask = manager.taskDatas[data.tasks[0]];

@@ -153,7 +153,7 @@ public partial class QuestManager
             
             foreach (var miniQuest in this.quests.GetMiniQuests().Cast<CancelableQuest>())
             {
-                miniQuest.TryRegen(ticks, cleanup: false);
+                miniQuest.TryRegen(ticks);
             }
 
             // Regeneration of existing mini quests runs even when ticks is zero or negative; only
@@ -290,7 +290,7 @@ public partial class QuestManager
 
     public void TutorialGenerateMiniQuest(ITileBuilding zeroHappyTile)
     {
-        StartMiniQuest(new MiniQuestGenerator.TutorialReachAnyHappiness(this, zeroHappyTile).Generate(ticksFromLastOpen: 1));
+        StartMiniQuest(new MiniQuestGenerator.TutorialReachAnyHappiness(this, zeroHappyTile).Generate(1));
     }
 
     public AutoQuestData Debug_GenerateMiniQuest(string name, int ticks)
@@ -607,11 +607,11 @@ public partial class QuestManager
         ProcessEvent(new TileProgressEventArgs { type = TaskData.eTaskType.product, destID = productName, tile = tile });
     }
 
-    public void UFOProductAddedToStorage(string productName, int count)
+    public void UFOProductAddedToStorage(string productName, int count = 1)
     {
         ProcessEvent(new TaskProgressEventArgs( ) { type = TaskData.eTaskType.UFOProduct, destID = productName, progress = count });
     }
-    public void SecretLabProductAddedToStorage(string productName, int count)
+    public void SecretLabProductAddedToStorage(string productName, int count = 1)
     {
         ProcessEvent(new TaskProgressEventArgs() { type = TaskData.eTaskType.SecretLabProduct, destID = productName, progress = count });
     }

@@ -859,7 +859,7 @@ public class Render
         }
     }
 
-    public static void MakeGray(GameObject go,bool gray,List<string> excludeSprites = null)
+    public static void MakeGray(GameObject go,bool gray = true,List<string> excludeSprites = null)
     {
         var mySprites = go.GetComponentsInChildren<tk2dBaseSprite>();
         foreach (var spr in mySprites)

@@ -836,7 +836,7 @@ public class SceneControl : MonoBehaviour
 
         if(context != null)
         {
-            using (var enumerator = CoreLoadStateRoutine(context).GetEnumerator() as IDisposable as IEnumerator)
+            using (var enumerator = CoreLoadStateRoutine(context).GetEnumerator() as IEnumerator<object>)
             {
                 while (enumerator.MoveNext())
                 {

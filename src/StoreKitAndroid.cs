@@ -605,6 +605,7 @@ public class StoreKitAndroid : MonoBehaviour, IStoreKit
 
 		private static class ProvidedTool
 		{
+			static string ToString(GooglePurchase gp) { return StoreKitAndroid.ToString(gp); }
 			public static void AddProvided(GooglePurchase gp)
 			{
 				ProcessStep("addProvided", ToString(gp));

@@ -68,7 +68,7 @@ public class TileBuilding : TileSprite, ITileBuilding
     public bool loaded;
     public static bool enableBaloonUpdate = true;
     public GemStone[] gemStones;
-    public float ActiveProductMultiplier = 1f;
+    public int ActiveProductMultiplier = 1;
     public int rubiesCount;
     public int rubiesCountNextLevel;
     public bool BreakdownProtectBought;

@@ -27,6 +27,7 @@ public class TileLayerBuildings : TileLayer
 	#endregion
 	//--------------------------------------------------------------------------------------------
 	protected TileLayerBuildings(Vector2 Position) : base(Position, DataCore.Layer.BUILDINGS) { }
+	public new IEnumerable<ITileBuilding> AllTiles { get { return System.Linq.Enumerable.Cast<ITileBuilding>(base.AllTiles); } }
 	
 	/// <summary>
 	/// Every tile here is cast to ITileBuilding, so a tile of any other kind would throw here.

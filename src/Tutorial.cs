@@ -699,7 +699,7 @@ public class Tutorial : MonoBehaviour
 				MakeNextStep();
 				DestroyCurrentArrow();
 
-				GameStatePlay.ShowBuildProduction(tileSprite as ITileBuilding);
+				GameStatePlay.ShowBuildProduction(tileSprite as ITileBuilding, string.Empty);
 			}
 			else
 			{
@@ -717,7 +717,7 @@ public class Tutorial : MonoBehaviour
 		{
 			reportEventEndStep();
 			MakeNextStep();
-			GameStatePlay.ShowBuildProduction((ITileBuilding)tileSprite);
+			GameStatePlay.ShowBuildProduction((ITileBuilding)tileSprite, string.Empty);
 		}
 
 		// Tapping the farm itself does the same as tapping its hint balloon. It counts the press,

@@ -407,7 +407,7 @@ public class UIController : MonoBehaviour, IMouseOver
 		foreach (string key in DataCore.Instance.newBuildingsKeys)
 		{
 			BuildingData bdata = DataCore.Instance.buildData[key];
-			if (bdata.Group != null && (bdata.Color != BuildingColor.NONE || bdata.Group.Equals("flag")))
+			if (bdata.Group != null && (bdata.Color != BuildingColorEnum.NONE || bdata.Group.Equals("flag")))
 			{
 				// Coloured or "flag" buildings count once per group, so five new colours of one
 				// group add 1, while other store-visible buildings each add 1.

@@ -1,10 +1,11 @@
-// Engine-side helpers: layers of a whole hierarchy, and the binary save format's fences, vectors and UTF-8 strings.
+// Engine-side helpers: layers and walks of a whole hierarchy, and the binary save format's fences, vectors and UTF-8 strings.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using UnityEngine;
 
-public static class UnityExtension
+public static partial class UnityExtension
 {
 	// Marker written between save records; reading it back checks that the reader is still aligned with the writer.
 	static readonly byte[] DefaultFence = { 0x46, 0x4E, 0x43, 0x45 };
@@ -16,6 +17,34 @@ public static class UnityExtension
 		go.layer = layer;
 		foreach (Transform child in go.transform)
 			SetLayerRecursively(child.gameObject, layer);
+	}
+
+	// Every transform below this one at any depth, parents before their children; with includeSelf this one comes first.
+	// The list is taken before the caller loops, so the caller may change the hierarchy meanwhile.
+	public static List<Transform> AllSubTransforms(this Transform root, bool includeSelf)
+	{
+		var result = new List<Transform>();
+		if (root == null)
+			return result;
+		if (includeSelf)
+			result.Add(root);
+		AddSubTransforms(root, result);
+		return result;
+	}
+
+	static void AddSubTransforms(Transform parent, List<Transform> result)
+	{
+		foreach (Transform child in parent)
+		{
+			result.Add(child);
+			AddSubTransforms(child, result);
+		}
+	}
+
+	// The direct children, as a copy (see GameObjectUtils.GetChildren).
+	public static List<Transform> GetChildren(this Transform parent)
+	{
+		return GameObjectUtils.GetChildren(parent);
 	}
 
 	public static void WriteFence(this BinaryWriter writer)

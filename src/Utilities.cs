@@ -133,7 +133,7 @@ public static class Utilities
             , Mathf.RoundToInt(tile.Size.x), Mathf.RoundToInt(tile.Size.y));
     }
 
-    public static void FixSpriteScaleBasedOnBack(tk2dBaseSprite sprite, tk2dBaseSprite backSprite, float maxPercentX, float maxPercentY)
+    public static void FixSpriteScaleBasedOnBack(tk2dBaseSprite sprite, tk2dBaseSprite backSprite, float maxPercentX = 1f, float maxPercentY = 1f)
     {
         FixSpriteScaleByValue(sprite, backSprite.GetComponent<Renderer>().bounds.size.x * maxPercentX, backSprite.GetComponent<Renderer>().bounds.size.y * maxPercentY);
     }
@@ -1652,7 +1652,7 @@ public static class Utilities
 
             // Only the first building's colour is tested against Blue. Equal groups then count as
             // colour-equal.
-            if (building1.Color != TileColor.Blue &&
+            if (building1.Color != BuildingColorEnum.Blue &&
                 building1.Group != null && building2.Group != null && building1.Group.Equals(building2.Group))
             {
                 return true;

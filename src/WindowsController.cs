@@ -382,7 +382,7 @@ public sealed class WindowsController
 		}
 	}
 
-	public static ALNOMEX.CancelableBunch ShowLoading(bool show, Action onCancel = null)
+	public static ALNOMEX.CancelableBunch ShowLoading(bool show = true, Action onCancel = null)
 	{
 		if (!isCreated)
 		{
