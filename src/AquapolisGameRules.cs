@@ -1,0 +1,160 @@
+// The game's start-up rules: sets up the framework, loads config, texts and data, loads or starts the city and ends the loading screen.
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using ALNOMEX;
+
+public class AquapolisGameRules : GameRules
+{
+    public static class GameMode { public const DataCore.Mode city = DataCore.Mode.PLAY; }
+
+    // True from the start until the city is loaded and playable.
+    public static bool isLoading = true;
+    // True until the post-load processing (OnGameplayStarted) has run.
+    public static bool waitForPostLoadingFinished = true;
+    // Overrides what the VK SDK reports about a catalog install when set.
+    public static bool? forceVKCatalog;
+
+    const string ConfigAsset = "Config";
+    const string AchievementsAsset = "Achievements";
+    const string GameFlowAsset = "GameFlow";
+
+    static Hashtable sConfig;
+    static CoalescedConfig sCoalescedConfig;
+    static bool sListenersStarted;
+
+    public override void SetupFramework()
+    {
+        isLoading = true;
+        waitForPostLoadingFinished = true;
+        StartupLogger.Log("rules.SetupFramework");
+
+        Core.UseTaskManager();
+        Core.UseSocialManager();
+        Core.UseVideoAdManager();
+        Core.UseGameFlow();
+
+        AddSocialProvider(new VkontakteProvider());
+        AddSocialProvider(new OdnoklassnikiProvider());
+        AddSocialProvider(new FacebookProvider());
+        AddSocialProvider(new GooglePlayGamesProvider());
+        AddSocialProvider(new GameCenterProvider());
+    }
+
+    static void AddSocialProvider(SocialProvider provider)
+    {
+        Core.SocialManager.AddProvider(provider);
+        Core.SocialRelationService.AddProvider(provider);
+    }
+
+    public override IEnumerator InitializeFramework()
+    {
+        StartupLogger.Log("rules.InitializeFramework");
+
+        sCoalescedConfig = new CoalescedConfig();
+        sCoalescedConfig.Init();
+        sConfig = new Hashtable();
+        TextAsset config = AssetBundleLoader.LoadTextAsset(ConfigAsset);
+        if (config != null)
+            PListManager.ParsePListFileFromText(config.text, ref sConfig);
+        else
+            Log.Error("Asset with name \"{0}\" doesn't exists", ConfigAsset);
+        SetLoadingPercents(20f);
+        yield return null;
+
+        // The first use loads the CSVs of the saved (or system) language.
+        Log.Write("Rules", "Language: {0}", Localize.Instance.CurrentLanguage);
+        SetLoadingPercents(25f);
+        yield return null;
+
+        if (AssetBundleLoader.ContainsAsset(AchievementsAsset))
+            Achievements.Init();
+        else
+            Log.Error("Asset with name \"{0}\" doesn't exists", AchievementsAsset);
+
+        TextAsset gameFlow = AssetBundleLoader.ContainsAsset(GameFlowAsset) ? AssetBundleLoader.LoadTextAsset(GameFlowAsset) : null;
+        if (gameFlow != null)
+            Core.GameFlow.LoadFromAsset(gameFlow);
+        else
+            Log.Error("Asset with name \"{0}\" doesn't exists", GameFlowAsset);
+        SetLoadingPercents(30f);
+        yield return null;
+    }
+
+    public override IEnumerator InitializeGameplay()
+    {
+        isLoading = true;
+        waitForPostLoadingFinished = true;
+        StartupLogger.Log("rules.InitializeGameplay");
+
+        SceneControl scene = SceneControl.Instance;
+        var dataCore = new DataCore();
+        dataCore.LoadConfig(sConfig ?? new Hashtable());
+        scene.dataCore = dataCore;
+        scene.genericConfig = new GenericConfig();
+        scene.windowsController = WindowsController.Instance;
+        scene.mainUIController = Object.FindObjectOfType<UIController>();
+        scene.audioManager = PersistentGameObject.GetOrAddComponent<AudioManager>();
+        scene.menu = new CCMenu();
+
+        Render.InitInstance();
+        scene.render = Render.Instance;
+        scene.render.Init();
+        scene.InitAllCameras();
+        SetLoadingPercents(35f);
+        yield return null;
+
+        // A context set for this load (debug load, cloud save, new game) wins over the local save;
+        // without either the city starts new.
+        IStateLoadContext context = SceneControl.GetLoadOnceContext() ?? StateLoadContext.GetLocalSave();
+        bool newGame = context == null || context is EmptyStateLoadContext;
+        Log.Write("Rules", "Load state, new game: {0}", newGame);
+
+        float percents = 35f;
+        foreach (object step in scene.LoadStateRoutine(context))
+        {
+            percents = Mathf.Min(90f, percents + 1f);
+            SetLoadingPercents(percents);
+            yield return step;
+        }
+        // The config diff is applied to the first loaded save only: the next save already holds it.
+        if (!newGame && sCoalescedConfig != null)
+        {
+            sCoalescedConfig.ProcessConfigDiff(dataCore);
+            sCoalescedConfig = null;
+        }
+
+        // Finishes the scene for both ways in: ends the loading prefab, turns scene effects on,
+        // refreshes the HUD counters and adds due quests.
+        scene.PostCreate();
+        SetLoadingPercents(95f);
+
+        scene.loadingComplete = true;
+        isLoading = false;
+        scene.StartCoroutine(scene.CheckAndAddXpRoutine());
+        GameState.switchTo(new GameStatePlay());
+
+        SetLoadingPercents(100f);
+        if (SceneLoading.instance != null)
+            SceneLoading.instance.Disapear();
+        StartupLogger.Log("rules.InitializeGameplay done");
+    }
+
+    public override void OnGameplayStarted()
+    {
+        // The listener polls for the rest of the session, so it is started once.
+        if (!sListenersStarted)
+        {
+            sListenersStarted = true;
+            TutorialOnlineListener.Init();
+        }
+        waitForPostLoadingFinished = false;
+        StartupLogger.Log("rules.OnGameplayStarted");
+    }
+
+    static void SetLoadingPercents(float percents)
+    {
+        if (SceneLoading.instance != null)
+            SceneLoading.instance.UpdatePercents(percents);
+    }
+}
