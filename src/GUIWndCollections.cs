@@ -170,7 +170,7 @@ public class GUIWndCollections : GUIWindow
 
         WindowsController.EnqueueWindow<GUIWindow>(Prefabs.WndCollectionBuy,
 			delegate(GUIWindow wnd) {
-				((GUICollectionItemBuy) wnd).SetCollection(DataCore.Instance.collectionData[itemKey], this);
+				((GUICollectionItemBuy) wnd).SetData(DataCore.Instance.collectionData[itemKey]);
 		}, WindowsController.QueueFlags.IgnoreGameState)
 		;
     }

@@ -10,9 +10,9 @@ public class GUIWndUFOPrize : GUIWindow
 
     private Action labelsUpdateUnlocker;
 
-    private GUIWndUFOPrize() : base(Prefabs.WndUFOPrize)
+    private GUIWndUFOPrize()
     {
-
+        prefabID = Prefabs.WndUFOPrize;
     }
 
     /// <summary>

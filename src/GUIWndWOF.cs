@@ -147,7 +147,7 @@ public class GUIWndWOF : GUIWindow
                         GameFriendsManager.helpFix_Request(data.calculationId, data.building, (afd) =>
                         {
                             WindowsController.ShowLoading(false);
-                            WindowsController.EnqueueWindow((GameObject)Prefabs.wndSocialFriends);
+                            WindowsController.EnqueueWindow(Prefabs.wndSocialFriends);
                         }, () =>
                         {
                             WindowsController.ShowLoading(false);
@@ -155,7 +155,7 @@ public class GUIWndWOF : GUIWindow
                     }
                     else 
                     {
-                        WindowsController.EnqueueWindow((GameObject)Prefabs.wndSocialFriends);
+                        WindowsController.EnqueueWindow(Prefabs.wndSocialFriends);
                     }
 				}
 			}
@@ -177,7 +177,7 @@ public class GUIWndWOF : GUIWindow
                     return;
                 }
                 
-                WindowsController.EnqueueWindow((GameObject)Prefabs.wndWOF);
+                WindowsController.EnqueueWindow(Prefabs.wndWOF);
 			}
 		}
 	}

@@ -109,4 +109,7 @@ public enum Prefabs
 	/// The trailing comma lets a member be appended without editing this line.
 	/// </summary>
 	WindowPromoRennezaSlot_Indiana,
+	WndStorage,
+	WndUFOPrize,
+	WndUpdateGame,
 }

@@ -37,6 +37,16 @@ public sealed class WindowsController
 		}
 	}
 
+	/// <summary>
+	/// Flags of the older enqueue forms. This controller never changes the game state when it opens
+	/// a window, so IgnoreGameState asks for what every request already gets.
+	/// </summary>
+	[Flags]
+	public enum QueueFlags
+	{
+		IgnoreGameState = 1
+	}
+
 	public Prefabs previousWindowPrefab;
 
 	private static WindowsController instance;
@@ -149,6 +159,16 @@ public sealed class WindowsController
 	public static void EnqueueWindow(GameObject prefab, object windowParam = null, bool urgent = false, Action<GUIWindow> onClose = null)
 	{
 		Enqueue(Prefabs.None, prefab, windowParam, null, urgent, onClose);
+	}
+
+	public static void EnqueueWindow(Prefabs prefab, object windowParam, QueueFlags flags)
+	{
+		Enqueue(prefab, null, windowParam, null, false, null);
+	}
+
+	public static void EnqueueWindow<T>(Prefabs prefab, Action<T> initHandler, QueueFlags flags = 0) where T : GUIWindow
+	{
+		EnqueueWithInitHandler(prefab, initHandler);
 	}
 
 	public static void EnqueueWithInitHandler<T>(Prefabs prefab, Action<T> initHandler, bool urgent = false, Action<GUIWindow> onClose = null) where T : GUIWindow
