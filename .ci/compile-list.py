@@ -6,14 +6,12 @@ import collections, os, re, subprocess, sys
 
 root = os.path.dirname(os.path.dirname(os.path.abspath(__file__)))
 proj = os.path.join(root, "src", "Game.csproj")
-MISSING = {"CS0246", "CS0234", "CS0103", "CS0117", "CS1061", "CS0426", "CS0115", "CS0305", "CS0308", "CS0400",
-           "CS0538", "CS0539", "CS7036", "CS1501", "CS1503", "CS0012", "CS0122"}
+MISSING = {"CS0246", "CS0234", "CS0103", "CS0117", "CS1061", "CS0426", "CS0400", "CS0538", "CS0012"}
 DUPLICATE = {"CS0101", "CS0111", "CS0102", "CS0579", "CS0756", "CS0260", "CS0263", "CS0229", "CS0121", "CS0104"}
-GROUPS = ["names a type, namespace or member that no file holds yet: a missing class of the game's own or outside code",
+GROUPS = ["names a type, namespace or member that the build does not hold: a class still missing, or one whose file is left out too",
           "declares a name that another file declares too (a duplicate copy)",
-          "names a class as a namespace (`using Core;`, `using Tutorials;`)",
-          "has other compile errors",
-          "uses a class of a file above that is still left out"]
+          "names a class in a `using` directive as if it were a namespace",
+          "calls a member in another form than the one that is written (arguments, conversions)"]
 error = re.compile(r"^src/(.+?)\(\d+,\d+\): error (CS\d+): ")
 
 
@@ -47,7 +45,7 @@ while True:
     removed.update(new)
 groups = collections.OrderedDict((g, []) for g in GROUPS)
 for f, (r, code) in removed.items():
-    g = 4 if r > 1 else 0 if code in MISSING else 1 if code in DUPLICATE else 2 if code == "CS0138" else 3
+    g = 0 if code in MISSING else 1 if code in DUPLICATE else 2 if code == "CS0138" else 3
     groups[GROUPS[g]].append(f)
 write("".join("    <!-- %s -->\n" % g + items(sorted(fs, key=str.lower)) for g, fs in groups.items() if fs))
 print("%d files left out" % len(removed), file=sys.stderr)
