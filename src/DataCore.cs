@@ -102,7 +102,7 @@ public class DataCore
     public static string questBeforeRating;
     public static int HolidayToCoins = 10;
     public static int HolidayToRubies = 1;
-    public static Tutorials tutorials = new Tutorials();
+    public static Tutorials tutorials;
     public static QuestManager questCore { get { return Instance == null ? null : Instance.questManager; } }
 
     public static void SetMoneyExchangeValues(int coinsPerRuby, int coinsPerHolidayToken, int rubiesPerHolidayToken)
@@ -222,6 +222,8 @@ public class DataCore
     {
         Instance = this;
         promos = new PromoActions(this);
+        // The tutorials hook the model's events, so they come after it.
+        tutorials = new Tutorials();
     }
 
     #region Config

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: the Android Java bridge (AndroidJavaObject/Class, AndroidJNIHelper, AndroidJavaRunnable) —
-// no Java runs; calls return default values (a placeholder object where an AndroidJavaObject is wanted).
+// no Java runs; calls return default values (an empty string, or a placeholder object where an AndroidJavaObject is wanted).
 using System;
 
 namespace UnityEngine
@@ -15,6 +15,7 @@ namespace UnityEngine
         T Answer<T>(string member, object[] args)
         {
             if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject(className + "." + member);
+            if (typeof(T) == typeof(string)) return (T)(object)""; // an unset Java string field reads as empty here
             return default(T);
         }
 

@@ -1,0 +1,116 @@
+// Draft tests for issue 10 (DataCore). Needs the first-commit files DataCore uses (QuestManager*.cs, QuestCollection.cs,
+// PromoActions.cs, MiniEvent.cs, Tutorials.cs, Buffs.cs, Technology*.cs, TerritoryData.cs, Contract.cs, GemStone.cs, GemsData.cs,
+// StateWriteFlow.cs, IStateLoadContext.cs, BinarySaveFormat.cs, UnityExtension.cs, Inventory.cs, EncodedInt32.cs, Price.cs, MoneyType.cs)
+// plus src/DataCore.cs; the level-up test also needs WindowsController/Prefabs (the window is only queued when SceneControl.Instance exists).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class DataCoreTests : IDisposable
+{
+    readonly DataCore dc;
+
+    public DataCoreTests()
+    {
+        EngineLoop.Reset();
+        dc = new DataCore();
+        dc.questManager.LoadData(new Hashtable());
+        dc.coins = 100;
+        dc.rubies = 10;
+        dc.holidayMoney = 0;
+    }
+
+    public void Dispose() { DataCore.ShutdownInstance(); }
+
+    [Fact]
+    public void SpendingCoinsAndRubiesFailsWhenThePlayerHoldsTooLittle()
+    {
+        Assert.True(DataCore.UseCoins(60));
+        Assert.Equal(40, dc.coins);
+        Assert.False(DataCore.UseCoins(41));
+        Assert.Equal(40, dc.coins);
+
+        Assert.True(DataCore.UseRubies(10));
+        Assert.Equal(0, dc.rubies);
+        Assert.False(DataCore.UseRubies(1));
+        Assert.Equal(0, dc.rubies);
+
+        DataCore.AddRubies(5);
+        Assert.True(DataCore.CanUseRubies(5));
+        Assert.False(DataCore.CanUseRubies(6));
+    }
+
+    [Fact]
+    public void LevelRisesWhenExperienceCrossesTheConfigThreshold()
+    {
+        dc.levelsXP = new List<int> { 100, 250 };
+        dc.level = 1;
+        int levelUps = 0;
+        dc.LevelUp += () => levelUps++;
+
+        dc.xp = 99;
+        dc.CheckNewLevel();
+        Assert.Equal(1, dc.level);
+
+        dc.xp = 100;
+        dc.CheckNewLevel();
+        Assert.Equal(2, dc.level);
+        Assert.Equal(1, levelUps);
+
+        dc.CheckNewLevel();
+        Assert.Equal(2, dc.level);
+        Assert.Equal(3, dc.LevelFromXp(300));
+    }
+
+    [Fact]
+    public void StorageChecksAndSellingWork()
+    {
+        DataCore.AddProductToStorage("wheat", 3);
+        DataCore.AddCollectionItemToCollectionStorage("hammer", 2);
+        DataCore.AddBuildingToStorage("house", 1);
+        Assert.Equal(3, dc.StorageCellsInUse());
+        Assert.True(DataCore.UseCollectionItem("hammer", 2));
+        Assert.False(DataCore.UseCollectionItem("hammer", 1));
+        Assert.True(DataCore.IsBuildingInStorage("house"));
+        Assert.True(DataCore.TakeBuildingFromStorage("house"));
+        Assert.False(DataCore.IsBuildingInStorage("house"));
+        Assert.False(DataCore.TakeBuildingFromStorage("house"));
+    }
+
+    [Fact]
+    public void RewardIsGrantedOnceOnCommitAndNotOnRollback()
+    {
+        var guid = dc.RewardTransactions_Begin(new RewardItem(QItemType.Coins, 50));
+        Assert.Equal(100, dc.coins);
+        dc.RewardTransactions_Commit(guid);
+        dc.RewardTransactions_Commit(guid);
+        Assert.Equal(150, dc.coins);
+
+        var dropped = dc.RewardTransactions_Begin(new RewardItem(QItemType.Rubies, 5));
+        dc.RewardTransactions_Rollback(dropped);
+        dc.RewardTransactions_CommitAll();
+        Assert.Equal(10, dc.rubies);
+    }
+
+    // The payload that StateWriteFlow.Finish returns, read from position 4 as StateLoadContext does.
+    class MemoryLoadContext : IStateLoadContext
+    {
+        readonly byte[] data;
+        readonly BinaryReader mReader;
+        public MemoryLoadContext(byte[] data)
+        {
+            this.data = data;
+            mReader = new BinaryReader(new MemoryStream(data)) ;
+            mReader.BaseStream.Position = 4;
+        }
+        public DateTime lastSave { get { return DateTime.UtcNow; } }
+        public BinarySaveFormat format { get { return (BinarySaveFormat)100; } }
+        public BinaryReader reader { get { return mReader; } }
+        public byte[] actualData { get { return data; } }
+        public ISaveFileInfo info { get { return null; } }
+        public IStateLoadStringMap stringMap { get { return null; } }
+    }
+}
