@@ -103,4 +103,20 @@ public class ConfigRecordsTests
         Assert.Equal(DateTime.MaxValue, copy.dateEnd);
     }
 
+    [Fact]
+    public void AQuestWhoseLevelIsNotReachedDoesNotRun()
+    {
+        // Needs DataCore: a fresh game at level 1 with this config loaded into its QuestManager.
+        var plist = Parse();
+        // As the game's start-up does: the framework (its social manager and providers) is set up
+        // first (AquapolisGameRules.SetupFramework), then a new DataCore is made.
+        if (Core.SocialManager == null)
+            UnityEngine.ScriptableObject.CreateInstance<AquapolisGameRules>().SetupFramework();
+        new DataCore();
+        var manager = DataCore.Instance.questManager;
+        manager.LoadData(plist);
+        DataCore.Instance.level = 1;
+        Assert.True(manager.questDatas["l1q1"].CanRun(manager));
+        Assert.False(manager.questDatas["l9q1"].CanRun(manager));
+    }
 }

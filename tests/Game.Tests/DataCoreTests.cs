@@ -113,4 +113,44 @@ public class DataCoreTests : IDisposable
         public ISaveFileInfo info { get { return null; } }
         public IStateLoadStringMap stringMap { get { return null; } }
     }
+
+    [Fact]
+    public void SavedAndLoadedModelKeepsItsFigures()
+    {
+        dc.xp = 1234; dc.level = 4; dc.ecology = 17; dc.coins = 555; dc.rubies = 33; dc.holidayMoney = 7;
+        dc.availibleStorageCells = 60;
+        DataCore.AddProductToStorage("wheat", 3);
+        DataCore.AddCollectionItemToCollectionStorage("hammer", 2);
+        DataCore.AddBuildingToStorage("house", 2);
+        dc.newBuildingsKeys.Add("tower");
+
+        byte[] data;
+        using (var flow = new StateWriteFlow())
+        {
+            Assert.True(dc.Save(flow));
+            data = flow.Finish();
+        }
+
+        DataCore.ShutdownInstance();
+        var loaded = new DataCore();
+        loaded.questManager.LoadData(new Hashtable());
+        // The game loads the model from SceneControl's load routine, after coreTime.OnLoad (the
+        // buffs subtract the time spent offline), so the scene object is there as in the game.
+        var context = new MemoryLoadContext(data);
+        var scene = new GameObject("GameScene").AddComponent<SceneControl>();
+        scene.coreTime.OnLoad(context.lastSave);
+        loaded.Load(context);
+
+        Assert.Equal(1234, loaded.xp);
+        Assert.Equal(4, loaded.level);
+        Assert.Equal(17, loaded.ecology);
+        Assert.Equal(555, loaded.coins);
+        Assert.Equal(33, loaded.rubies);
+        Assert.Equal(7, loaded.holidayMoney);
+        Assert.Equal(60, (int)loaded.availibleStorageCells);
+        Assert.Equal(3, loaded.productStorage["wheat"]);
+        Assert.Equal(2, loaded.collectionStorage["hammer"]);
+        Assert.Equal(2, loaded.buildingStorage["house"]);
+        Assert.Contains("tower", loaded.newBuildingsKeys);
+    }
 }
