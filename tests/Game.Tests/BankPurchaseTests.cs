@@ -10,7 +10,7 @@ using Xunit;
 public class BankPurchaseTests : System.IDisposable
 {
     // The game scene as the host builds it for the game: SceneControl on the scene object (its null
-    // serialized references filled in, the menu made as AquapolisGameRules does), a DataCore for a
+    // serialized references filled in, the menu made as the rules class does), a DataCore for a
     // fresh save, and each window name resolved to an object with its window component.
     // SceneControl is disabled so that its Start (the whole start-up) does not run.
     public BankPurchaseTests()

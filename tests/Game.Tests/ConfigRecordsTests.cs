@@ -109,7 +109,7 @@ public class ConfigRecordsTests
         // Needs DataCore: a fresh game at level 1 with this config loaded into its QuestManager.
         var plist = Parse();
         // As the game's start-up does: the framework (its social manager and providers) is set up
-        // first (AquapolisGameRules.SetupFramework), then a new DataCore is made.
+        // first (the rules class's SetupFramework), then a new DataCore is made.
         if (Core.SocialManager == null)
             UnityEngine.ScriptableObject.CreateInstance<AquapolisGameRules>().SetupFramework();
         new DataCore();

@@ -36,7 +36,7 @@ public class TileBuildingTests
 
     static TileLayerBuildings BuildingsLayer()
     {
-        // As the game's start-up does (AquapolisGameRules.InitializeGameplay): a fresh Render,
+        // As the game's start-up does (the rules class's InitializeGameplay): a fresh Render,
         // then Init, which sizes the layer list before any layer registers itself.
         if (Render.IsInitialized) Render.ShutdownInstance();
         Render.InitInstance();
