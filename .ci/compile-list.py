@@ -18,8 +18,10 @@ error = re.compile(r"^src/(.+?)\(\d+,\d+\): error (CS\d+): ")
 def write(text):
     with open(proj) as f:
         xml = f.read()
-    xml = re.sub(r"(<ItemGroup Condition=\"'\$\(AllFiles\)' != 'true'\">\n).*?(  </ItemGroup>)",
-                 lambda m: m.group(1) + text + m.group(2), xml, flags=re.S)
+    # The last such group is the computed list; the one before it (other-version copies) is kept by hand.
+    groups = list(re.finditer(r"(<ItemGroup Condition=\"'\$\(AllFiles\)' != 'true'\">\n).*?(  </ItemGroup>)", xml, flags=re.S))
+    last = groups[-1]
+    xml = xml[:last.start()] + last.group(1) + text + last.group(2) + xml[last.end():]
     with open(proj, "w") as f:
         f.write(xml)
 

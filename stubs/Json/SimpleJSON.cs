@@ -246,12 +246,3 @@ namespace UnityVKPluginNS.SimpleJSON
         public static JSONNode Parse(string aJSON) => JSONNode.Parse(aJSON);
     }
 }
-
-namespace SimpleJSON
-{
-    // The OK SDK's helper over SimpleJSON nodes.
-    public static class JsonUtils
-    {
-        public static bool HasKey(JSONNode node, string key) => node != null && node.HasKey(key);
-    }
-}
