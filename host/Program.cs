@@ -3,6 +3,7 @@
 //   tap X Y        touch the screen at that point (pixels from the bottom left) and let go
 //   key NAME       press and release a key (a UnityEngine.KeyCode name, e.g. Escape)
 //   wait SECONDS   run the frames of that much game time
+//   screen         print the screen as text (windows, labels, buttons with their tap points, buildings in view)
 //   quit           quit the application (the end of input does the same)
 using System;
 using System.Globalization;
@@ -13,8 +14,15 @@ static class Program
 {
     static int Main()
     {
+        // HOST_TRACE=1: print the stack of each logged exception (the engine's console shows them).
+        if (Environment.GetEnvironmentVariable("HOST_TRACE") == "1")
+            Application.logMessageReceived += (text, stack, type) =>
+            {
+                if (type == LogType.Exception) Console.Error.WriteLine(stack);
+            };
         SceneManager.ScenesInBuild.AddRange(Scenes.Names);
         SceneManager.SceneBuilder = Scenes.Build;
+        Resources.PrefabResolver = Prefabs.Resolve;
         SceneManager.LoadScene(0);
         EngineLoop.Frame();
 
@@ -52,6 +60,9 @@ static class Program
                         Run(seconds);
                     else
                         Console.WriteLine("wait SECONDS");
+                    break;
+                case "screen":
+                    Console.Write(ScreenText.Describe());
                     break;
                 case "quit":
                     Application.Quit();

@@ -1,19 +1,129 @@
 // The scenes of the build, which the engine would load from its scene files: the host builds each
-// one's objects in code, by name.
+// one's objects in code, by name (shared/notes/start-and-jobs.md sections 1.1 and 1.2), and then
+// fills the components' null serialized references with placeholders (Placeholders.cs). The
+// stand-in runs Awake/OnEnable only after Build returns, as the engine does after a scene loads.
+using System;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 
 static class Scenes
 {
-    // Build order: the index is the scene's buildIndex.
-    public static readonly string[] Names = { "Start" };
+    // Build order: the index is the scene's buildIndex. The first scene's name is not in the code.
+    public static readonly string[] Names = { "Start", "comix", "Loding_static", "comix2", "Loading", "GameScene", "comix_tutorial_01" };
 
     public static void Build(Scene scene)
     {
         switch (scene.name)
         {
             case "Start":
-                // Empty until the game's start-up compiles.
+                // Its camera passes touches to the buttons of the windows it opens (the notification question).
+                Fill(MainCamera("Main Camera", typeof(CCMenuControl)));
+                Fill(new GameObject("SceneLogic", typeof(SceneLogicStartScene)));
+                break;
+            case "comix":
+            case "comix2":
+            case "comix_tutorial_01":
+                BuildComix(scene.name);
+                break;
+            case "Loding_static":
+                Fill(MainCamera("Main Camera", typeof(StaticSceneAnimation)));
+                break;
+            case "Loading":
+                BuildLoading();
+                break;
+            case "GameScene":
+                BuildGameScene();
                 break;
         }
+    }
+
+    static void Fill(GameObject root) => Placeholders.FillTree(root);
+
+    static GameObject MainCamera(string name, params Type[] components)
+    {
+        var go = new GameObject(name);
+        go.tag = "MainCamera";
+        var cam = go.AddComponent<Camera>();
+        cam.orthographic = true;
+        foreach (var t in components) go.AddComponent(t);
+        return go;
+    }
+
+    // A comic: its driver on the main camera, and one frame (the comic's pictures are art).
+    static void BuildComix(string name)
+    {
+        var cam = MainCamera("Main Camera", typeof(ComixShow));
+        if (name == "comix_tutorial_01") cam.GetComponent<ComixShow>().nextScene = "Loading";
+        var frame = new GameObject("frame_01", typeof(ComixPlayAnimations));
+        Fill(frame);
+        Fill(cam);
+    }
+
+    static void BuildLoading()
+    {
+        var cam = MainCamera("Main Camera");
+        var root = new GameObject("LoadScene");
+        var loading = root.AddComponent<SceneLoading>();
+        loading.rootGameObject = root;
+        var activator = root.AddComponent<LoadingCameraActivator>();
+        Fill(root);
+        Fill(cam);
+    }
+
+    static void BuildGameScene()
+    {
+        // The main camera: SceneControl + Camera + CameraController on one object.
+        var main = MainCamera("SceneControl", typeof(CameraController));
+        int guiLayer = LayerMask.NameToLayer("GUI"), messagesLayer = LayerMask.NameToLayer("messages");
+        main.GetComponent<Camera>().depth = 0;
+        main.GetComponent<Camera>().cullingMask = ~((1 << guiLayer) | (1 << messagesLayer));
+        var control = main.AddComponent<SceneControl>();
+
+        var guiCam = new GameObject("GUICamera");
+        var gui = guiCam.AddComponent<Camera>();
+        gui.orthographic = true;
+        gui.depth = 1;
+        gui.clearFlags = CameraClearFlags.Depth;
+        gui.cullingMask = 1 << guiLayer;
+        guiCam.layer = guiLayer;
+        control.guiCamera = gui;
+
+        var messages = new GameObject("MessagesCamera");
+        var mc = messages.AddComponent<Camera>();
+        mc.orthographic = true;
+        mc.depth = 2;
+        mc.clearFlags = CameraClearFlags.Depth;
+        mc.cullingMask = 1 << messagesLayer;
+        messages.layer = messagesLayer;
+
+        // The HUD sits under the GUI camera; its bars' parents carry GUIAlign.
+        var hud = new GameObject("UI", typeof(GUIAlign), typeof(UIController));
+        hud.layer = guiLayer;
+        var align = hud.GetComponent<GUIAlign>();
+        align.alignHorizontal = GUIAlign.AlignH.center;
+        align.alignVertical = GUIAlign.AlignV.center;
+        hud.transform.SetParent(guiCam.transform, false);
+        hud.transform.localPosition = new Vector3(0, 0, 5);
+
+        var tutorial = new GameObject("Tutorial", typeof(Tutorial));
+        control.tutorial = tutorial.GetComponent<Tutorial>();
+
+        var managers = new GameObject("Managers");
+        foreach (var t in new[] { typeof(AqBuildingsManager), typeof(AqHumansManager), typeof(CharactersPrefabs),
+                                  typeof(TileLayerBuildingsColors), typeof(AqBuildingHighlighter), typeof(AqBaloonsManager),
+                                  typeof(DailyBonusLoader) })
+            new GameObject(t.Name, t).transform.SetParent(managers.transform, false);
+        var map = new GameObject("Map", typeof(AqGameMap), typeof(FloorObjects));
+
+        var camCtl = main.GetComponent<CameraController>();
+        camCtl.zoomPresetValuesPhone = new System.Collections.Generic.List<float> { 5f, 7f, 9f };
+        camCtl.zoomPresetValuesTab = new System.Collections.Generic.List<float> { 6f, 8f, 10f };
+
+        Fill(main);
+        Fill(guiCam);
+        Fill(messages);
+        Fill(tutorial);
+        Fill(managers);
+        Fill(map);
     }
 }

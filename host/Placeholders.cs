@@ -1,0 +1,184 @@
+// Stands in for what the engine's scene and prefab files would hold: each null serialized reference
+// field (public or [SerializeField], of a Component or GameObject type) of a component gets a blank
+// placeholder object of that type, named after the field, as a child of the component's object.
+// Serialized arrays and lists are never null in the engine (empty instead), and serializable plain
+// classes are always instances; the filler does the same. SpriteButtons of one root get their own
+// cells in a grid so that no two of them overlap on screen.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+static class Placeholders
+{
+    const int MaxDepth = 3;
+    const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+    // Abstract component types and the concrete type that stands in for them.
+    static readonly Dictionary<Type, Type> concrete = new Dictionary<Type, Type>();
+
+    sealed class Layout { public int buttons; }
+
+    // Fills every component on root and its children (as found now).
+    public static void FillTree(GameObject root)
+    {
+        var layout = LayoutOf(root);
+        foreach (var c in root.GetComponentsInChildren<Component>(true).ToArray())
+            Fill(c, 0, layout);
+    }
+
+    // A button child of owner, in the next free cell of owner's grid.
+    public static SpriteButton Button(GameObject owner, string name) => (SpriteButton)Make(typeof(SpriteButton), name, owner, 0, LayoutOf(owner));
+
+    static readonly System.Runtime.CompilerServices.ConditionalWeakTable<GameObject, Layout> layouts = new System.Runtime.CompilerServices.ConditionalWeakTable<GameObject, Layout>();
+    static Layout LayoutOf(GameObject root) => layouts.GetValue(root, _ => new Layout());
+
+    public static void Fill(Component c, int depth = 0) => Fill(c, depth, new Layout());
+
+    // A blank material with a blank texture for a placeholder's renderer (the code reads its size).
+    static void GiveMaterial(GameObject go)
+    {
+        Renderer r = go.GetComponent<Renderer>();
+        if (r != null && r.sharedMaterial == null)
+            r.sharedMaterial = new Material((Shader)null) { name = go.name, mainTexture = new Texture2D(64, 64) { name = go.name } };
+    }
+
+    static void Fill(Component c, int depth, Layout layout)
+    {
+        if (c == null || depth > MaxDepth) return;
+        if (!(c is MonoBehaviour)) return;
+        FillObject(c, c.GetType(), c.gameObject, depth, layout, 0);
+    }
+
+    static void FillObject(object target, Type type, GameObject owner, int depth, Layout layout, int plainDepth)
+    {
+        for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(GUIWindow) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(object); t = t.BaseType)
+        {
+            foreach (var f in t.GetFields(Fields))
+            {
+                if (!IsSerialized(f)) continue;
+                Type ft = f.FieldType;
+                object value = f.GetValue(target);
+                try
+                {
+                    if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
+                    {
+                        if (value is Object o && o != null) continue;
+                        Object made = Make(ft, f.Name, owner, depth, layout);
+                        if (made != null) f.SetValue(target, made);
+                    }
+                    else if (ft.IsArray && ft.GetArrayRank() == 1)
+                    {
+                        if (value == null) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+                    }
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+                    {
+                        if (value == null) f.SetValue(target, Activator.CreateInstance(ft));
+                    }
+                    else if (IsPlainSerializable(ft) && plainDepth < 2)
+                    {
+                        if (value == null)
+                        {
+                            value = Activator.CreateInstance(ft, true);
+                            f.SetValue(target, value);
+                        }
+                        FillObject(value, ft, owner, depth, layout, plainDepth + 1);
+                        if (ft.IsValueType) f.SetValue(target, value);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Debug.LogWarning("host: no placeholder for " + type.Name + "." + f.Name + ": " + ex.Message);
+                }
+            }
+        }
+    }
+
+    // The base window's own references (fader, coinsPanel, objectsToAlign) are optional: the code
+    // checks them for null, and a placeholder would change what it does (coinsPanel needs DataCore).
+
+    static bool IsSerialized(FieldInfo f)
+    {
+        if (f.IsStatic || f.IsInitOnly || f.IsLiteral) return false;
+        if (f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
+        // Not settable in the editor, so null in the scene and prefab files: the code sets these itself.
+        if (f.IsDefined(typeof(HideInInspector), false)) return false;
+        return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
+    }
+
+    static bool IsPlainSerializable(Type t) =>
+        t.IsClass && !t.IsAbstract && !typeof(Object).IsAssignableFrom(t) && t != typeof(string) && !t.IsGenericType
+        && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t)
+        && !typeof(IEnumerable).IsAssignableFrom(t) && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+
+    static Object Make(Type type, string name, GameObject owner, int depth, Layout layout)
+    {
+        if (type == typeof(GameObject))
+        {
+            // Such fields hold sprites almost everywhere (arrows, size qualifiers, tiles) and the code reads
+            // their renderer's bounds: a blank sprite gives it one.
+            var go = new GameObject(name);
+            go.layer = owner.layer;
+            go.transform.SetParent(owner.transform, false);
+            Type sprite = FindType("tk2dSprite");
+            if (sprite != null) go.AddComponent(sprite);
+            GiveMaterial(go);
+            return go;
+        }
+        Type ct = Concrete(type);
+        if (ct == null) return null;
+        // Below the top level, a reference to one of the game's own components that the tree already
+        // holds points at that one (such references go back up: a panel's owner, a list's scroll).
+        if (depth >= 1 && ct.Assembly == typeof(SceneControl).Assembly)
+        {
+            Component existing = owner.transform.root.GetComponentInChildren(ct, true);
+            if (existing != null) return existing;
+        }
+        var child = new GameObject(name);
+        child.layer = owner.layer;
+        child.transform.SetParent(owner.transform, false);
+        if (ct == typeof(Transform)) return child.transform;
+        Component comp = child.GetComponent(ct) ?? child.AddComponent(ct);
+        GiveMaterial(child);
+        if (comp is SpriteButton)
+        {
+            // A hit area of its own (a blank placeholder has no sprite to give it one).
+            if (child.GetComponent<Collider>() == null)
+                child.AddComponent<BoxCollider>().size = new Vector3(0.26f, 0.2f, 0.1f);
+            // A grid of cells, one per button of this root, in the root's local units.
+            int n = layout.buttons++;
+            // Cells of 0.3 x 0.25 world units: inside a GUI camera of orthographic size 1.2 (the game's GUI size).
+            Vector3 local = new Vector3(-1.8f + (n % 12) * 0.3f, 0.9f - (n / 12) * 0.25f, 0f);
+            child.transform.position = owner.transform.root.position + local;
+        }
+        Fill(comp, depth + 1, layout);
+        return comp;
+    }
+
+    static Type Concrete(Type type)
+    {
+        if (!type.IsAbstract && !type.IsInterface && !type.ContainsGenericParameters) return type;
+        if (concrete.TryGetValue(type, out Type found)) return found;
+        if (type.Name == "tk2dBaseSprite") found = FindType("tk2dSprite");
+        if (found == null)
+            found = AppDomain.CurrentDomain.GetAssemblies()
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(x => x != null).ToArray(); } })
+                .Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && !t.ContainsGenericParameters)
+                .OrderBy(t => t.FullName, StringComparer.Ordinal).FirstOrDefault();
+        concrete[type] = found;
+        return found;
+    }
+
+    public static Type FindType(string name)
+    {
+        foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
+        {
+            Type t = a.GetType(name, false);
+            if (t != null) return t;
+        }
+        return null;
+    }
+}

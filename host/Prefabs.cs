@@ -1,0 +1,105 @@
+// The prefabs and windows that the engine would load from its asset files, by name
+// (shared/notes/start-and-jobs.md sections 2.1 and 2.2): each is built once, as a prefab (not in any
+// scene), with its component and placeholders for its serialized references; Instantiate makes live
+// copies. Names not listed resolve to nothing, as a missing asset does.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+static class Prefabs
+{
+    // Prefab name -> the name of its main component's class.
+    static readonly Dictionary<string, string> components = new Dictionary<string, string>
+    {
+        ["WndAchievements"] = "GUIWndAchievements", ["wndAdminAward"] = "GUIWndAdminAward",
+        ["WndBank"] = "GUIWndBank", ["WndBank_A"] = "GUIWndBank", ["WndBank_B"] = "GUIWndBank",
+        ["WndBotAsk"] = "GUIWndBotAsk", ["WndBusinessBuildInfo"] = "GUIWndBusinessBuildInfo", ["WndBuildInfo"] = "GUIWndBuildInfo",
+        ["WndBuyLand"] = "GUIWndBuyLand", ["WndChangeBuildingHelp"] = "GUIWndChangeBuildingHelp", ["WndDailyBonus"] = "GUIWndDailyBonus",
+        ["WndDecorInfo"] = "GUIWndDecorationInfo", ["WndResidenceInfo"] = "GUIWndResidenceInfo", ["WndResidenceInfo_A_B"] = "GUIWndResidenceInfoAB",
+        ["WndProductionInfo"] = "GUIWndProductionInfo", ["WndCollectionBuy"] = "GUICollectionItemBuy", ["wndCollectionBuy_A_B"] = "ABTestCollectionItemBuy",
+        ["WndComingSoon"] = "GUIWindow", ["WndConfirmation"] = "GUIWndConfirmation", ["WndContract"] = "GUIWndContract", ["WndDialog"] = "GUIWndDialog",
+        ["wndGetNotificationDlg"] = "GUIWndNotificationConfirmation", ["GUIWndExitFromGameConfirmation"] = "GUIWndExitGameConfirmation",
+        ["GUIErrorPopup"] = "GUIErrorPopup", ["GUIDontShowPopup"] = "GUIDontShowPopup", ["WndHiddenBuildInfo"] = "GUIWndHiddenBuildInfo",
+        ["loading"] = "GUIWindow", ["WindowNewLevel"] = "GUIWindowNewLevel", ["WndNews"] = "GUIWndNews",
+        ["WndInfoCoinsNeed"] = "GUIWndStoreNeedCoins", ["WndInfoLevelNeed"] = "GUIWndStoreNeedLevel", ["WndInfoNoSpace"] = "GUIWndNeedTerritory",
+        ["WndProcessing"] = "GUIWndProcessing", ["WndProcessingResourceNeed"] = "GUIWndProcessingResourceNeed",
+        ["WndProcessing2ResourceNeed"] = "GUIWndProcessing2ResourceNeed", ["WndProductSell"] = "GUIWndProductionSell",
+        ["WndProductBuildingUpgrade"] = "GUIWndProductionUpgrade", ["WndQuestComplete"] = "GUIWndQuestComplete", ["WndQuestCompleteLight"] = "GUIWndQuestComplete",
+        ["WndTasks"] = "GUIWndTasks", ["WndTasksLight"] = "GUIWndTasks", ["GUIWndAutoQuestTasksLight"] = "GUIWndAutoQuestTasks",
+        ["WndAutoQuestCompleteLight"] = "GUIWndAutoQuestComplete", ["GUIWndAutoQuestFailedLight"] = "GUIWndAutoQuestTimeout",
+        ["WndStorageFull"] = "GUIWndStorageFull", ["WndTechnologyNewLevel"] = "GUITechnologyWindowNewLevel",
+        ["wndRepairedByFriends"] = "GUIWndRepairedByFriends", ["wndActionBank100"] = "GUIWndActionBank100", ["wndSettings"] = "GUIWndSettings",
+        ["WndSupport"] = "GUIWndSupport", ["WndSupportWebView"] = "GUIWndSupportWebView", ["wndSocialConnect"] = "GUIWndSocialConnect",
+        ["wndSocialFriends"] = "GUIWndSocialFriends", ["WndSaveConflict"] = "GUIWndSaveConflict", ["wndSocialLoad"] = "GUIWndSocialLoad",
+        ["wndSocialLoad_Confirm"] = "GUIWndSocialLoadConfirm", ["WndTurtleInfo"] = "GUIWndTurtleProgress", ["wndInviteMoreFriends"] = "GuiWndInviteMoreFriends",
+        ["wndNotEnoughMoney"] = "GUIWndNotEnoughMoney", ["wndWOF"] = "GUIWndWOF", ["WndWOFPrize"] = "GUIWndWOFPrize", ["WndAllQuest"] = "GUIWndAllQuest",
+        ["WndProductSellCaution"] = "GUIWndProductSellCaution", ["WndBigStorage"] = "GUIWndBigStorage",
+        ["WndActionDolphinPropose"] = "GUIWndDolphinActionPropose", ["WndActionDolphinState"] = "GUIWndDolphinActionState", ["WndDolphinInfo"] = "GUIWndDolphinInfo",
+        ["WndEventShop"] = "GUIWndHolidayShop", ["WndBankBuySuccess"] = "GUIWndBankBuySuccess", ["WndActionSpin"] = "GUIWndActionSpin",
+        ["GUIWndActionsRoundabout"] = "GUIWndActionsRoundabout", ["GUIWndPromosRoundabout"] = "GUIWndPromosRoundabout", ["WndSnapShot"] = "GUIWndSnapShot",
+        ["WindowStore"] = "GUIWndStore", ["WndGemStore"] = "GUIWndGemStore", ["WndGemFound"] = "GUIWndGemFound",
+        ["WndUFO"] = "GUIWndUFO", ["WndUFOTasks"] = "GUIWndUFOTasks", ["WndUFOSkipConfirm"] = "GUIWndUFOSkipConfirm", ["WndUFOLoad"] = "GUIWndUFOLoad",
+        ["GUIContentLoad"] = "GUIWndContentLoad", ["WndMoneyToUser"] = "GUIWndMoneyToUser", ["WndCardPackShop"] = "GUIWndPackStore", ["WndCardPack"] = "GUIWndPackReceive",
+        ["WndSocialChoice"] = "GUIWndSocialChoice", ["GUIQuestion"] = "GUIQuestion", ["GUIAdminMessage"] = "GUIAdminMessage",
+        ["WndAdminNews"] = "GUIAdminNews", ["WndAdvertisement"] = "GUIWndAdvertisement",
+        ["WndLabaratory"] = "GUIWndSecretLab", ["WndLabTasks"] = "GUIWndSecretLabTasks", ["WndLabLoad"] = "GUIWndLabLoad",
+        ["WndStorage"] = "GUIWndStorage", ["WndUFOPrize"] = "GUIWndUFOPrize", ["WndUpdateGame"] = "GUIWndUpdate",
+        // Section 2.2: other prefabs loaded by name.
+        ["Comix"] = "ShowInternalComix", ["Sprite"] = "tk2dSprite",
+        ["PopupPlaceBuilding"] = "GUIPopupPlaceBuilding", ["PopupEditBuilding"] = "GUIPopupEditBuilding",
+        ["GUIWndGarbageCollect"] = "GUIWndGarbageCollect", ["WndDialogTutorial"] = "GUITutorialDialog", ["GUIWndAlertPanel"] = "GUIAlertPanel",
+        ["GUIHint"] = "GUIHint", ["HintBuilding"] = "GUIWndHintBuilding",
+        ["GUIIconContract"] = "GUIIconContract", ["iconActionBank100"] = "GUIIconBankAction100", ["GUICardPackShop"] = "GUIIconMiniEvent", ["GUIFbAction"] = "GUIFbAction",
+        ["WndActionTerretory"] = "GUIWndActionTerritory",
+        ["FreeClick/FreeClickSprite"] = "FreeClickSprite",
+    };
+
+    // Buttons that a prefab holds without a field pointing at them: name -> the window methods they call
+    // (SpriteButton target = the window, selector = the method), as the code's handlers show.
+    static readonly Dictionary<string, string[]> buttons = new Dictionary<string, string[]>
+    {
+        ["wndGetNotificationDlg"] = new[] { "Yes", "No" },
+    };
+
+    static readonly Dictionary<string, GameObject> built = new Dictionary<string, GameObject>();
+
+    public static Object Resolve(string name, Type type)
+    {
+        if (name == null) return null;
+        if (type != null && type != typeof(Object) && type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return null;
+        GameObject prefab = Get(name);
+        if (prefab == null) return null;
+        if (type == null || type == typeof(Object) || type == typeof(GameObject)) return prefab;
+        return prefab.GetComponent(type);
+    }
+
+    static GameObject Get(string name)
+    {
+        if (built.TryGetValue(name, out GameObject prefab)) return prefab;
+        Type component = null;
+        if (components.TryGetValue(name, out string className))
+        {
+            component = Placeholders.FindType(className);
+            if (component == null) Debug.LogWarning("host: prefab '" + name + "': class " + className + " is not in the build");
+        }
+        if (component != null)
+            prefab = EngineLoop.BuildPrefab(() =>
+            {
+                var go = new GameObject(name);
+                go.layer = LayerMask.NameToLayer("GUI");
+                var main = go.AddComponent(component);
+                if (buttons.TryGetValue(name, out string[] selectors))
+                    foreach (string selector in selectors)
+                    {
+                        var button = Placeholders.Button(go, "btn" + selector);
+                        button.target = go;
+                        button.selector = selector;
+                    }
+                Placeholders.FillTree(go);
+                return go;
+            });
+        built[name] = prefab;
+        return prefab;
+    }
+}

@@ -1,0 +1,86 @@
+// The `screen` command: the screen as text. The open windows with their visible labels and buttons
+// (each button with the screen point, in pixels from the bottom left, that hits it), then the
+// buildings of the map in view with their screen points.
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+static class ScreenText
+{
+    static string F(float v) => Math.Round(v).ToString(CultureInfo.InvariantCulture);
+
+    // The camera that draws this layer: the topmost (highest depth) live camera whose mask has it.
+    static Camera CameraFor(int layer) =>
+        Camera.allCameras.Where(c => c.enabled && c.gameObject.activeInHierarchy && (c.cullingMask & (1 << layer)) != 0)
+                         .OrderByDescending(c => c.depth).FirstOrDefault();
+
+    static bool OnScreen(Vector3 p) => p.x >= 0 && p.y >= 0 && p.x <= Screen.width && p.y <= Screen.height;
+
+    static Bounds ButtonBounds(Component b)
+    {
+        Renderer own = b.GetComponent<Renderer>();
+        if (own != null && own.bounds.size.x > 0 && own.bounds.size.y > 0) return own.bounds;
+        Collider col = b.GetComponent<Collider>();
+        if (col != null) return col.bounds;
+        var bounds = new Bounds(b.transform.position, Vector3.zero);
+        foreach (Renderer r in b.GetComponentsInChildren<Renderer>()) bounds.Encapsulate(r.bounds);
+        return bounds;
+    }
+
+    public static string Describe()
+    {
+        var sb = new StringBuilder();
+        sb.AppendLine("scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name + ", screen " + Screen.width + "x" + Screen.height);
+        var windows = UnityEngine.Object.FindObjectsOfType<GUIWindow>().Where(w => w.gameObject.activeInHierarchy)
+                                   .OrderBy(w => w.transform.position.z).ToArray();
+        if (windows.Length == 0) sb.AppendLine("no window open");
+        foreach (var w in windows)
+        {
+            sb.AppendLine("window " + w.gameObject.name + " (" + w.GetType().Name + ")");
+            Describe(sb, w.gameObject, "  ");
+        }
+        // The HUD and other scene controls that are not in a window.
+        var hud = UnityEngine.Object.FindObjectOfType<UIController>();
+        if (hud != null && hud.gameObject.activeInHierarchy)
+        {
+            sb.AppendLine("hud");
+            Describe(sb, hud.gameObject, "  ");
+        }
+        var buildings = UnityEngine.Object.FindObjectsOfType<AqBuilding>().Where(b => b.gameObject.activeInHierarchy).ToArray();
+        int shown = 0;
+        foreach (var b in buildings)
+        {
+            Camera cam = CameraFor(b.gameObject.layer) ?? Camera.main;
+            if (cam == null) break;
+            Vector3 p = cam.WorldToScreenPoint(b.transform.position);
+            if (!OnScreen(p)) continue;
+            if (shown++ == 0) sb.AppendLine("map");
+            sb.AppendLine("  building " + b.gameObject.name + " at " + F(p.x) + " " + F(p.y));
+        }
+        if (buildings.Length > 0 && shown == 0) sb.AppendLine("map: no building in view (" + buildings.Length + " on the map)");
+        return sb.ToString();
+    }
+
+    static void Describe(StringBuilder sb, GameObject root, string indent)
+    {
+        foreach (var label in root.GetComponentsInChildren<tk2dTextMesh>())
+        {
+            if (!label.gameObject.activeInHierarchy || string.IsNullOrEmpty(label.text)) continue;
+            sb.AppendLine(indent + "label " + label.gameObject.name + ": \"" + label.text.Replace("\n", "\\n") + "\"");
+        }
+        foreach (var button in root.GetComponentsInChildren<SpriteButton>())
+        {
+            if (!button.gameObject.activeInHierarchy) continue;
+            Camera cam = CameraFor(button.gameObject.layer);
+            string where = "not drawn";
+            if (cam != null)
+            {
+                Vector3 p = cam.WorldToScreenPoint(ButtonBounds(button).center);
+                where = OnScreen(p) ? "tap " + F(p.x) + " " + F(p.y) : "off screen (" + F(p.x) + " " + F(p.y) + ")";
+            }
+            sb.AppendLine(indent + "button " + button.gameObject.name + (string.IsNullOrEmpty(button.selector) ? "" : " [" + button.selector + "]") + ": " + where);
+        }
+    }
+}
