@@ -22,7 +22,7 @@ static class Program
             };
         SceneManager.ScenesInBuild.AddRange(Scenes.Names);
         SceneManager.SceneBuilder = Scenes.Build;
-        Resources.PrefabResolver = Prefabs.Resolve;
+        Resources.PrefabResolver = PrefabNames.Resolve;
         SceneManager.LoadScene(0);
         EngineLoop.Frame();
 

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-static class Prefabs
+static class PrefabNames
 {
     // Prefab name -> the name of its main component's class.
     static readonly Dictionary<string, string> components = new Dictionary<string, string>
