@@ -121,9 +121,13 @@ static class Scenes
 
         Fill(main);
         Fill(guiCam);
+        // The HUD waits inactive: it reads the DataCore in Awake, which the rules class creates and then shows it.
+        hud.SetActive(false);
         Fill(messages);
         Fill(tutorial);
         Fill(managers);
+        // The balloon prefab animates with an Animator on its own object (AqBaloon.Awake gets it).
+        managers.GetComponentInChildren<AqBaloonsManager>().BaloonPrefab.gameObject.AddComponent<Animator>();
         Fill(map);
     }
 }

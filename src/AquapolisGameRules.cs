@@ -93,9 +93,13 @@ public class AquapolisGameRules : GameRules
         scene.dataCore = dataCore;
         scene.genericConfig = new GenericConfig();
         scene.windowsController = WindowsController.Instance;
-        scene.mainUIController = Object.FindObjectOfType<UIController>();
         scene.audioManager = PersistentGameObject.GetOrAddComponent<AudioManager>();
         scene.menu = new CCMenu();
+        // The HUD waits inactive in the scene (it reads the DataCore from its Awake on): it is found and shown now.
+        UIController[] huds = Resources.FindObjectsOfTypeAll<UIController>();
+        scene.mainUIController = huds.Length > 0 ? huds[0] : null;
+        if (scene.mainUIController != null)
+            scene.mainUIController.gameObject.SetActive(true);
 
         Render.InitInstance();
         scene.render = Render.Instance;
