@@ -51,25 +51,18 @@ namespace UnityEngine
         public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode, FullScreenMovieScalingMode scalingMode) => true;
     }
 
-    // Nothing appears on screen: the keyboard stays open until the host (or a test) calls Submit or Cancel on it.
+    // Nothing appears on screen and nobody types: the keyboard keeps its text and stays open, as one left untouched.
     public class TouchScreenKeyboard
     {
-        public static TouchScreenKeyboard current { get; private set; }   // not Unity API: the last one opened
-
         public string text { get; set; }
-        public TouchScreenKeyboardType type { get; private set; }
-        public bool active { get; set; }
         public bool done { get; private set; }
         public bool wasCanceled { get; private set; }
 
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default,
             bool autocorrection = true, bool multiline = false, bool secure = false, bool alert = false, string textPlaceholder = "")
         {
-            return current = new TouchScreenKeyboard { text = text ?? "", type = keyboardType, active = true };
+            return new TouchScreenKeyboard { text = text ?? "" };
         }
-
-        public void Submit(string text) { this.text = text; done = true; active = false; }   // not Unity API
-        public void Cancel() { wasCanceled = true; active = false; }                          // not Unity API
     }
 
     public static class Social
