@@ -1,4 +1,5 @@
 // Edit mode: a tap on a building picks it up to move it (GameStateMoveBuild); back leaves edit mode.
+// GameStateEditRoads is the same mode with its own mode value and its own answer to a tap.
 using UnityEngine;
 
 public class GameStateEditBuild : GameState
@@ -20,14 +21,14 @@ public class GameStateEditBuild : GameState
 	protected override void Activate()
 	{
 		base.Activate();
-		ALNOMEX.Log.Trace("=== GameStateEditBuild.Activate() ===");
-		dataCore.currentMode = DataCore.Mode.EDIT_BUILD;
+		ALNOMEX.Log.Trace("=== " + GetType().Name + ".Activate() ===");
+		dataCore.currentMode = EditMode;
 		Render.Getlayer_Buildings().SelectTile(null);
 	}
 
 	protected override void Deactivate()
 	{
-		ALNOMEX.Log.Trace("=== GameStateEditBuild.Deactivate() ===");
+		ALNOMEX.Log.Trace("=== " + GetType().Name + ".Deactivate() ===");
 		base.Deactivate();
 	}
 
@@ -51,7 +52,13 @@ public class GameStateEditBuild : GameState
 		if (!touchIsTap)
 			return;
 		touchIsTap = false;
+		OnTap();
+	}
 
+	protected virtual DataCore.Mode EditMode { get { return DataCore.Mode.EDIT_BUILD; } }
+
+	protected virtual void OnTap()
+	{
 		// Only the player's own buildings move; quest buildings and garbage stay where they are.
 		var building = Render.Getlayer_Buildings().TouchedTile(false) as ITileBuilding;
 		if (building == null || building.IsQuestBuilding || building.IsGarbage)

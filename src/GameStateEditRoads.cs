@@ -1,58 +1,14 @@
 // Road edit mode: a tap on a free cell lays a road for its price, a tap on a road removes it; back leaves edit mode.
 using UnityEngine;
 
-public class GameStateEditRoads : GameState
+public class GameStateEditRoads : GameStateEditBuild
 {
 	const string ROAD_NAME = "Road";
-	const float TAP_MAX_MOVE = 20f;
 
-	Vector2 touchStart;
-	bool touchIsTap;
+	protected override DataCore.Mode EditMode { get { return DataCore.Mode.EDIT_ROADS; } }
 
-	public GameStateEditRoads()
+	protected override void OnTap()
 	{
-	}
-
-	public void BackPressed()
-	{
-		sceneControl.mainUIController.EnableDisableEditMode();
-	}
-
-	protected override void Activate()
-	{
-		base.Activate();
-		ALNOMEX.Log.Trace("=== GameStateEditRoads.Activate() ===");
-		dataCore.currentMode = DataCore.Mode.EDIT_ROADS;
-		Render.Getlayer_Buildings().SelectTile(null);
-	}
-
-	protected override void Deactivate()
-	{
-		ALNOMEX.Log.Trace("=== GameStateEditRoads.Deactivate() ===");
-		base.Deactivate();
-	}
-
-	public override void OnTouchBegan(Vector2 touchPos)
-	{
-		base.OnTouchBegan(touchPos);
-		touchStart = touchPos;
-		touchIsTap = true;
-	}
-
-	public override void OnTouchMoved(Vector2 touchPos)
-	{
-		base.OnTouchMoved(touchPos);
-		if ((touchPos - touchStart).magnitude > TAP_MAX_MOVE)
-			touchIsTap = false;
-	}
-
-	public override void OnTouchEnded(Vector2 touchPos)
-	{
-		base.OnTouchEnded(touchPos);
-		if (!touchIsTap)
-			return;
-		touchIsTap = false;
-
 		TileLayerGround ground = Render.Getlayer_Ground();
 		Vector2dInt cell = AqGameMap.WorldToGameMapInt(sceneControl.touchPosUV);
 		Vector2 pos = new Vector2(cell.x, cell.y);
