@@ -4,6 +4,7 @@
 // copies. Names not listed resolve to nothing, as a missing asset does.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -67,11 +68,31 @@ static class PrefabNames
     public static Object Resolve(string name, Type type)
     {
         if (name == null) return null;
+        if (type == typeof(tk2dSpriteCollectionData)) return SpriteCollection(name);
         if (type != null && type != typeof(Object) && type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return null;
         GameObject prefab = Get(name);
         if (prefab == null) return null;
         if (type == null || type == typeof(Object) || type == typeof(GameObject)) return prefab;
         return prefab.GetComponent(type);
+    }
+
+    // A sprite collection is its list of sprite names in data/ (one a line), each a blank placeholder: the art is missing.
+    static tk2dSpriteCollectionData SpriteCollection(string path)
+    {
+        if (!built.TryGetValue(path, out GameObject prefab))
+        {
+            string file = Path.Combine(Resources.DataFolder, path + ".txt");
+            if (File.Exists(file))
+                prefab = EngineLoop.BuildPrefab(() =>
+                {
+                    var collection = new GameObject(Path.GetFileName(path)).AddComponent<tk2dSpriteCollectionData>();
+                    foreach (string line in File.ReadAllLines(file))
+                        if (line.Trim().Length > 0) collection.AddBlank(line.Trim());
+                    return collection.gameObject;
+                });
+            built[path] = prefab;
+        }
+        return prefab != null ? prefab.GetComponent<tk2dSpriteCollectionData>() : null;
     }
 
     static GameObject Get(string name)

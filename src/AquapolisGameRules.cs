@@ -18,6 +18,7 @@ public class AquapolisGameRules : GameRules
     const string ConfigAsset = "Config";
     const string AchievementsAsset = "Achievements";
     const string GameFlowAsset = "GameFlow";
+    const string SpriteCollectionsFolder = "SpriteCollections";
 
     static Hashtable sConfig;
     static CoalescedConfig sCoalescedConfig;
@@ -28,6 +29,9 @@ public class AquapolisGameRules : GameRules
         isLoading = true;
         waitForPostLoadingFinished = true;
         StartupLogger.Log("rules.SetupFramework");
+        // The scene's buttons join the menu from their Start, which runs beside SceneControl.Start that calls this.
+        if (SceneControl.Instance != null)
+            SceneControl.Instance.menu = new CCMenu();
 
         Core.UseTaskManager();
         Core.UseSocialManager();
@@ -94,7 +98,7 @@ public class AquapolisGameRules : GameRules
         scene.genericConfig = new GenericConfig();
         scene.windowsController = WindowsController.Instance;
         scene.audioManager = PersistentGameObject.GetOrAddComponent<AudioManager>();
-        scene.menu = new CCMenu();
+        scene.menu = scene.menu ?? new CCMenu();
         // The HUD waits inactive in the scene (it reads the DataCore from its Awake on): it is found and shown now.
         UIController[] huds = Resources.FindObjectsOfTypeAll<UIController>();
         scene.mainUIController = huds.Length > 0 ? huds[0] : null;
@@ -104,6 +108,9 @@ public class AquapolisGameRules : GameRules
         Render.InitInstance();
         scene.render = Render.Instance;
         scene.render.Init();
+        // The city's sprite collections ship with the build: each is handed to the render and to the DataCore's sprite lookup.
+        foreach (tk2dSpriteCollectionData collection in Resources.LoadAll<tk2dSpriteCollectionData>(SpriteCollectionsFolder))
+            scene.assetBundlemanager_OnSpriteCollectionAdd(collection.name, collection);
         scene.InitAllCameras();
         SetLoadingPercents(35f);
         yield return null;
@@ -152,6 +159,8 @@ public class AquapolisGameRules : GameRules
             sListenersStarted = true;
             TutorialOnlineListener.Init();
         }
+        // The server's news of this start (shown once the tutorial is over).
+        NewsProcessor.RetrieveNews();
         waitForPostLoadingFinished = false;
         StartupLogger.Log("rules.OnGameplayStarted");
     }

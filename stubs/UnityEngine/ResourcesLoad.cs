@@ -2,6 +2,7 @@
 // everything else (prefabs, textures, fonts ...) from the host's Resources.PrefabResolver.
 using System;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -30,6 +31,17 @@ namespace UnityEngine
             }
             Object found = PrefabResolver?.Invoke(path, type);
             return found != null && type.IsInstanceOfType(found) ? found : null;
+        }
+
+        // The assets of that type in the folder path (one per file name, in name order).
+        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
+
+        public static Object[] LoadAll(string path, Type systemTypeInstance)
+        {
+            string folder = Path.Combine(DataFolder, path ?? "");
+            if (!Directory.Exists(folder)) return new Object[0];
+            return Directory.GetFiles(folder).Select(Path.GetFileNameWithoutExtension).Distinct().OrderBy(n => n, StringComparer.Ordinal)
+                .Select(n => Load(Path.Combine(path ?? "", n), systemTypeInstance)).Where(o => o != null).ToArray();
         }
     }
 }
