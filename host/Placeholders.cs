@@ -55,11 +55,13 @@ static class Placeholders
 
     static void FillObject(object target, Type type, GameObject owner, int depth, Layout layout, int plainDepth)
     {
-        for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(GUIWindow) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(object); t = t.BaseType)
+        for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(object); t = t.BaseType)
         {
             foreach (var f in t.GetFields(Fields))
             {
                 if (!IsSerialized(f)) continue;
+                // The base window's own references stay null (see below); its lists are empty, as in the engine.
+                if (t == typeof(GUIWindow) && !f.FieldType.IsArray && !(f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))) continue;
                 Type ft = f.FieldType;
                 object value = f.GetValue(target);
                 try

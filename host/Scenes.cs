@@ -3,6 +3,7 @@
 // fills the components' null serialized references with placeholders (Placeholders.cs). The
 // stand-in runs Awake/OnEnable only after Build returns, as the engine does after a scene loads.
 using System;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -87,6 +88,15 @@ static class Scenes
         gui.cullingMask = 1 << guiLayer;
         guiCam.layer = guiLayer;
         control.guiCamera = gui;
+        // The shade behind an open window, over the whole screen: it fades in and out, and a tap on it closes
+        // the window (SceneControl.CloseActiveWindow, the close by a tap on the back).
+        var shadow = new GameObject("shadowSurfacePlane", typeof(SpriteFadeInOut), typeof(SpriteButton));
+        shadow.layer = guiLayer;
+        shadow.transform.SetParent(guiCam.transform, false);
+        shadow.AddComponent<BoxCollider>().size = new Vector3(10f, 10f, 0.1f);
+        shadow.GetComponent<SpriteButton>().target = main;
+        shadow.GetComponent<SpriteButton>().selector = "CloseActiveWindow";
+        control.shadowSurface = shadow;
 
         var messages = new GameObject("MessagesCamera");
         var mc = messages.AddComponent<Camera>();
@@ -113,6 +123,8 @@ static class Scenes
                                   typeof(TileLayerBuildingsColors), typeof(AqBuildingHighlighter), typeof(AqBaloonsManager),
                                   typeof(DailyBonusLoader) })
             new GameObject(t.Name, t).transform.SetParent(managers.transform, false);
+        // The residents that the humans layer spawns are scene data (AqHumansManager's registry): one prefab.
+        managers.GetComponentInChildren<AqHumansManager>().HumansRegistry.Add(new AqHumanRegistryEntry { Name = "Resident", Prefab = Resident() });
         var map = new GameObject("Map", typeof(AqGameMap), typeof(FloorObjects));
 
         var camCtl = main.GetComponent<CameraController>();
@@ -130,4 +142,23 @@ static class Scenes
         managers.GetComponentInChildren<AqBaloonsManager>().BaloonPrefab.gameObject.AddComponent<Animator>();
         Fill(map);
     }
+
+    // A resident (a human, so it can carry quests): one blank frame a direction (the art is missing) and an even walking speed.
+    static GameObject Resident() => EngineLoop.BuildPrefab(() =>
+    {
+        var go = new GameObject("Resident", typeof(SpriteRenderer), typeof(AqHuman));
+        var human = go.GetComponent<AqHuman>();
+        var frames = new[] { Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f)) };
+        SetField(human, "mAnimationSpritesUp", frames);
+        SetField(human, "mAnimationSpritesDown", frames);
+        human.SharedData = AqHumanSharedData.Create();
+        SetField(human.SharedData, "mVelocityMultiplierCurve", new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 1)));
+        SetField(human.SharedData, "mAqHumanType", AqHumanTypeEnum.HumanFlag);
+        Fill(go);
+        return go;
+    });
+
+    // A serialized private field, as the prefab file would hold it.
+    static void SetField(object target, string name, object value) =>
+        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 }
