@@ -88,12 +88,14 @@ public class DataCore
         if (Instance != null && Instance.questManager != null)
             Instance.questManager.Shutdown();
         Instance = null;
+        AllDataIsActual = false;
     }
 
     // Static state that the code reads through the class.
     public static bool tutorialFinished;
     public static bool tutorialButtonsLocked;
-    public static bool AllDataIsActual = true;
+    // True once the model's state is created or loaded, false again when it shuts down.
+    public static bool AllDataIsActual;
     public static bool isPayer;
     public static bool isTester;
     public static event Action<bool> ApplicationPaused;
@@ -854,12 +856,14 @@ public class DataCore
     {
         UpdateTechLock();
         if (questManager != null) questManager.AddNewQuests();
+        AllDataIsActual = true;
     }
 
     public void PostLoad()
     {
         UpdateTechLock();
         happiness = Math.Max(0, happiness);
+        AllDataIsActual = true;
     }
 
     public bool Save(IStateWriteFlow flow)
