@@ -27,6 +27,16 @@ public class SpriteButton : CCMenuItem, IControlItem
 	{
 		menu.AddIControl(this);
 		registered = true;
+		Tutorial tutorial = RunningTutorial;
+		tk2dBaseSprite sprite = GetComponent<tk2dBaseSprite>();
+		if (tutorial != null && sprite != null)
+			tutorial.ButtonCreated(sprite);
+	}
+
+	// While the tutorial runs it decides which buttons work, and each press it accepts moves it on a step.
+	static Tutorial RunningTutorial
+	{
+		get { return DataCore.tutorialFinished || SceneControl.Instance == null ? null : SceneControl.Instance.tutorial; }
 	}
 
 	protected virtual void OnDestroy()
@@ -142,6 +152,9 @@ public class SpriteButton : CCMenuItem, IControlItem
 		unselect();
 		if (!inside)
 			return false;
+		Tutorial tutorial = RunningTutorial;
+		if (tutorial != null && !tutorial.ButtonPressed(gameObject))
+			return true;
 		onRelease.Fire();
 		if (target != null && !string.IsNullOrEmpty(selector))
 		{
@@ -151,6 +164,8 @@ public class SpriteButton : CCMenuItem, IControlItem
 				target.SendMessage(selector, param, SendMessageOptions.DontRequireReceiver);
 		}
 		onTouchNormilized.Fire(normalized);
+		if (tutorial != null)
+			Tutorial.MakeNextStep(gameObject);
 		return true;
 	}
 
