@@ -9,10 +9,12 @@ using System.Collections;
 
 public static class LogMonitor
 {
-    private static readonly string GAMESERVER_URL_RELEASE = GameUris.CompleteScheme("reports.example", GameUris.Schemes.ValidOrDefault);
+    // The report service's address is a setting (GAME_REPORTS_URL, e.g. the server stand-in), as the game server's is.
+    private static readonly string REPORTS_SETTING = Environment.GetEnvironmentVariable("GAME_REPORTS_URL");
+    private static readonly string GAMESERVER_URL_RELEASE = GameUris.CompleteScheme(REPORTS_SETTING ?? "reports.example", GameUris.Schemes.ValidOrDefault);
     internal static string UrlSendLog { get { return GameServerUrl + "/service/receiveExceptions.php"; } }
     private static string GameServerUrl { get { return UnityEngine.Debug.isDebugBuild ? GAMESERVER_URL_DEBUG : GAMESERVER_URL_RELEASE; } }
-    private static readonly string GAMESERVER_URL_DEBUG = GameUris.CompleteScheme("test-reports.example", GameUris.Schemes.ValidOrDefault);
+    private static readonly string GAMESERVER_URL_DEBUG = GameUris.CompleteScheme(REPORTS_SETTING ?? "test-reports.example", GameUris.Schemes.ValidOrDefault);
 
     private static readonly string pendingReportFilePrefix = "logMonitor_";
     private static readonly string pendingReportFileMask = "logMonitor_*.bin";

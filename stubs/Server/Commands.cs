@@ -1,6 +1,7 @@
 // Stands in for the game's server: the answer to each command the game's backend client sends, computed from the
 // request, from what earlier requests stored (users, sessions, saves, settings) and from data/server-data.json
-// (news, notices, bonuses, wheel of fortune). A command not listed here gets a COMMAND_NOT_DEFINED error result.
+// (news, notices, bonuses, wheel of fortune, daily bonus days, bank cards). A command not listed here gets a
+// COMMAND_NOT_DEFINED error result.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -52,7 +53,7 @@ namespace GameServer
 				case "game.save.checkLocalStatus": return CheckLocalStatus(user, data);
 				case "game.save.store": return StoreSave(user, data);
 				case "systemCommands.saves.getByUser": return user.save == null ? new JsonObject() : SaveJson(user.save);
-				case "bank.info": return (JsonObject)Data("bank")?.DeepClone() ?? new JsonObject { ["cards"] = new JsonObject() };
+				case "bank.info": return BankInfo(user);
 				case "payment.confirm": return new JsonObject { ["pay"] = "fail", ["info"] = new JsonObject { ["state"] = "unpaid" } };
 				case "news.get": return News(user);
 				case "news.viewed":
@@ -73,7 +74,7 @@ namespace GameServer
 					return Accept(user.acceptedBonuses, data, Items("bonuses"));
 				case "promos.deepLinking.accept": return Accept(user.acceptedDeepLinks, data, Items("deepLinkings"));
 				case "bonus.daily.accept": return AcceptDaily(user);
-				case "bonus.rubiesProduction.status": return RubiesProduction(user);
+				case "bonus.rubiesProduction.status": return RubiesProduction();
 				case "ads.video.show":
 				case "ads.video.view":
 				case "promos.slots.show":
@@ -119,6 +120,11 @@ namespace GameServer
 		JsonArray Items(string key)
 		{
 			return serverData[key] as JsonArray ?? new JsonArray();
+		}
+
+		JsonArray Items(string key, string inner)
+		{
+			return serverData[key]?[inner] as JsonArray ?? new JsonArray();
 		}
 
 		JsonObject CreateUser(JsonNode data)
@@ -168,6 +174,7 @@ namespace GameServer
 			{
 				daily.Add(new JsonObject { ["day"] = day, ["nextDay"] = nextDay, ["daysSkipped"] = skipped });
 			}
+			int length = Items("settings", "bonusDaily").Count;
 			var socials = new JsonObject();
 			foreach (var social in user.socials)
 			{
@@ -182,8 +189,8 @@ namespace GameServer
 				["socials"] = socials,
 				["purchases"] = new JsonArray(),
 				["dailyBonuses"] = daily,
-				["dailyBonusDay"] = day,
-				["nextDailyBonusDay"] = nextDay,
+				["dailyBonusDay"] = user.dailyStreak,
+				["nextDailyBonusDay"] = user.dailyStreak > 0 && length > 0 ? user.dailyStreak % length + 1 : 0,
 				["isRubiesProductionConstructed"] = false,
 				["systemBonuses"] = NotAccepted(Items("bonuses"), user.acceptedBonuses),
 				["inviteBonuses"] = new JsonArray(),
@@ -388,18 +395,18 @@ namespace GameServer
 			return new JsonObject { ["ids"] = ids.DeepClone() };
 		}
 
-		// The daily bonus is due once a calendar day (UTC); the day counter runs on while no day is skipped and wraps
-		// at the number of days in settings.bonusDaily (7 when the list is empty).
+		// The daily bonus is due once a calendar day (UTC) while settings.bonusDaily lists days. Days count from 1, as
+		// the game reads them against that list: the day after the last one taken (user.dailyStreak), wrapping at the
+		// list's length, or day 1 again after a skipped day.
 		bool DailyBonusDue(User user, out int day, out int nextDay, out int skipped)
 		{
-			var days = Data("settings")?["bonusDaily"] as JsonArray;
-			int length = days == null || days.Count == 0 ? 7 : days.Count;
+			int length = Items("settings", "bonusDaily").Count;
 			DateTime today = DateTime.UtcNow.Date;
 			DateTime last = user.lastDailyBonus == null ? DateTime.MinValue : DateTime.ParseExact(user.lastDailyBonus, "yyyy-MM-dd", CultureInfo.InvariantCulture);
 			skipped = user.lastDailyBonus == null ? 0 : Math.Max(0, (int)(today - last).TotalDays - 1);
-			day = skipped > 0 ? 0 : user.dailyStreak % length;
-			nextDay = (day + 1) % length;
-			return last < today;
+			day = length == 0 ? 0 : (skipped > 0 ? 0 : user.dailyStreak % length) + 1;
+			nextDay = length == 0 ? 0 : day % length + 1;
+			return length > 0 && last < today;
 		}
 
 		JsonObject AcceptDaily(User user)
@@ -409,14 +416,29 @@ namespace GameServer
 			{
 				throw new CommandError(COMMAND_NOT_DEFINED, "Today's daily bonus is already taken.");
 			}
-			user.dailyStreak = day + 1;
+			user.dailyStreak = day;
 			user.lastDailyBonus = DateTime.UtcNow.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-			return RubiesProduction(user);
+			// time_start: seconds until the next bonus is due (next UTC midnight); is_progress: the bonus was taken.
+			long next = (long)(DateTime.UtcNow.Date.AddDays(1) - DateTime.UtcNow).TotalSeconds + 1;
+			return new JsonObject { ["time_start"] = next, ["is_progress"] = true, ["rubiesProduction"] = RubiesProduction() };
 		}
 
-		JsonObject RubiesProduction(User user)
+		// The ruby farm's status: the stand-in keeps no farm, so it is producing and has no rubies to collect.
+		static JsonObject RubiesProduction()
 		{
-			return new JsonObject { ["time_start"] = Now(), ["is_progress"] = false, ["rubiesProduction"] = new JsonObject() };
+			return new JsonObject { ["rubies"] = 0, ["rubiesNextLevel"] = 0, ["is_progress"] = true };
+		}
+
+		// The bank's cards from bankCards in the data (each sold for real money through the store, which the stand-in
+		// never confirms), keyed by their short id, and the user's count of payments.
+		JsonObject BankInfo(User user)
+		{
+			var cards = new JsonObject();
+			foreach (JsonNode card in Items("bankCards"))
+			{
+				cards[Text(card, "id")] = card.DeepClone();
+			}
+			return new JsonObject { ["cards"] = cards, ["donate_count"] = user.paysCount };
 		}
 
 		JsonObject RelateSocial(User user, JsonNode data)

@@ -84,6 +84,16 @@ namespace GameServer
 			{
 				body = reader.ReadToEnd();
 			}
+			// The game's error reports (LogMonitor, GAME_REPORTS_URL pointed here) are kept in the state folder.
+			if (context.Request.Url.AbsolutePath.EndsWith("/service/receiveExceptions.php", StringComparison.Ordinal))
+			{
+				lock (gate)
+				{
+					File.AppendAllText(Path.Combine(stateFolder, "reports.log"), body + "\n");
+				}
+				context.Response.Close();
+				return;
+			}
 			JsonObject reply;
 			lock (gate)
 			{
@@ -151,6 +161,8 @@ namespace GameServer
 				result["status"] = "ERROR";
 				result["message"] = e.Message;
 			}
+			// One line a command, as a server's access log.
+			Console.WriteLine(name + " uid=" + (user == null ? "-" : user.uid) + " " + result["status"]);
 			return result;
 		}
 
