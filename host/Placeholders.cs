@@ -66,15 +66,21 @@ static class Placeholders
                 object value = f.GetValue(target);
                 try
                 {
+                    string part = PrefabNames.Part(t, f.Name);
                     if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
                     {
                         if (value is Object o && o != null) continue;
-                        Object made = Make(ft, f.Name, owner, depth, layout);
+                        Object made = part == null ? Make(ft, f.Name, owner, depth, layout) : MakePart(part, ft, f.Name, target, owner, depth, layout);
                         if (made != null) f.SetValue(target, made);
                     }
                     else if (ft.IsArray && ft.GetArrayRank() == 1)
                     {
-                        if (value == null) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+                        if (value != null) continue;
+                        // A part "N" is an array of N placeholders.
+                        int count = part != null ? int.Parse(part) : 0;
+                        Array items = Array.CreateInstance(ft.GetElementType(), count);
+                        for (int i = 0; i < count; i++) items.SetValue(Make(ft.GetElementType(), f.Name + i, owner, depth, layout), i);
+                        f.SetValue(target, items);
                     }
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
                     {
@@ -152,12 +158,32 @@ static class Placeholders
                 child.AddComponent<BoxCollider>().size = new Vector3(0.26f, 0.2f, 0.1f);
             // A grid of cells, one per button of this root, in the root's local units.
             int n = layout.buttons++;
-            // Cells of 0.3 x 0.25 world units: inside a GUI camera of orthographic size 1.2 (the game's GUI size).
-            Vector3 local = new Vector3(-1.8f + (n % 12) * 0.3f, 0.9f - (n / 12) * 0.25f, 0f);
+            // Cells of 0.3 x 0.25 world units from 0.5 down: inside a GUI camera of orthographic size 1.2 (the game's GUI
+            // size), with room above for the windows that move themselves up to fit their content.
+            Vector3 local = new Vector3(-1.8f + (n % 12) * 0.3f, 0.5f - (n / 12) * 0.25f, 0f);
             child.transform.position = owner.transform.root.position + local;
         }
         Fill(comp, depth + 1, layout);
         return comp;
+    }
+
+    // What the prefab holds at a reference field (PrefabNames.Part): "Class" is a child with that component (its own
+    // references filled), "Method()" a button on the owner's object that calls that method of the owner.
+    static Object MakePart(string part, Type type, string name, object owner, GameObject ownerObject, int depth, Layout layout)
+    {
+        if (part.EndsWith("()"))
+        {
+            var button = (SpriteButton)Make(typeof(SpriteButton), name, ownerObject, depth, layout);
+            button.target = ownerObject;
+            button.selector = part.Substring(0, part.Length - 2);
+            return type == typeof(GameObject) ? (Object)button.gameObject : button.GetComponent(type);
+        }
+        var child = new GameObject(name);
+        child.layer = ownerObject.layer;
+        child.transform.SetParent(ownerObject.transform, false);
+        Component comp = child.AddComponent(FindType(part));
+        Fill(comp, depth + 1, layout);
+        return type == typeof(GameObject) ? (Object)child : child.GetComponent(type);
     }
 
     static Type Concrete(Type type)

@@ -63,6 +63,17 @@ static class PrefabNames
         ["wndGetNotificationDlg"] = new[] { "Yes", "No" },
     };
 
+    // What a prefab holds at a reference field that the code needs more of than a blank placeholder ("Class.field"):
+    // a child with a component of a class, a number of placeholders for an array, or "Method()" for a button that
+    // calls that method of the field's owner (as the prefab's button is wired).
+    static readonly Dictionary<string, string> parts = new Dictionary<string, string>
+    {
+        ["GUIWndTasks.taskItem"] = "GUIWndTaskInfo", ["GUIWndTasks.profitIcons"] = "4",
+        ["GUIWndTaskInfo.buttonGo"] = "ShowTaskDestination()",
+    };
+
+    public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;
+
     static readonly Dictionary<string, GameObject> built = new Dictionary<string, GameObject>();
 
     public static Object Resolve(string name, Type type)

@@ -12,7 +12,7 @@ using Xunit;
 
 public class StartTests : IDisposable
 {
-	const string Taps = "wait 1\ntap 510 425\nwait 2\ntap 640 360\nwait 8\nscreen\nquit\n";
+	const string Taps = "wait 1\ntap 510 396\nwait 2\ntap 640 360\nwait 8\nscreen\nquit\n";
 
 	readonly string dataFolder = Path.Combine(Path.GetTempPath(), "start-test-" + Guid.NewGuid().ToString("N"));
 	readonly string stateFolder = Path.Combine(Path.GetTempPath(), "start-test-server-" + Guid.NewGuid().ToString("N"));
