@@ -96,6 +96,42 @@ public class SpriteButtonTests
         Assert.Equal(1, switched);
     }
 
+    [Fact]
+    public void WhileTheTutorialRunsOnlyTheButtonItExpectsWorksAndMovesItOn()
+    {
+        // The game scene's controller and tutorial (neither starts: only the press rules are under test).
+        var sceneObject = new GameObject("SceneControl");
+        var scene = sceneObject.AddComponent<SceneControl>();
+        scene.enabled = false;
+        scene.shadowSurface = new GameObject("shade", typeof(SpriteFadeInOut), typeof(SpriteButton));
+        scene.tutorial = new GameObject("Tutorial").AddComponent<Tutorial>();
+        scene.tutorial.enabled = false;
+        var (cam, button) = Scene();
+        var receiver = new GameObject("window").AddComponent<Receiver>();
+        button.target = receiver.gameObject;
+        button.selector = "OnOk";
+        button.param = "ok";
+        DataCore.tutorialFinished = false;
+        Tutorial.step = 1;
+        try
+        {
+            Tap(cam, new Vector3(2f, 1f, 0));
+            Assert.Null(receiver.got);
+            Assert.Equal(1, Tutorial.step);
+
+            button.gameObject.name = "shadowSurfacePlane"; // the shade that turns the first dialog's pages
+            Tap(cam, new Vector3(2f, 1f, 0));
+            Assert.Equal("ok", receiver.got);
+            Assert.Equal(2, Tutorial.step);
+        }
+        finally
+        {
+            DataCore.tutorialFinished = false;
+            Tutorial.step = 0;
+            WindowsController.Clear();
+        }
+    }
+
     public class Receiver : MonoBehaviour
     {
         public string got;
