@@ -224,6 +224,8 @@ public class DataCore
     {
         Instance = this;
         promos = new PromoActions(this);
+        // The HUD's quest list shows the quests as they start.
+        questManager.QuestsAdded += added => GUIQuests.UpdateQuestList();
         // The tutorials hook the model's events, so they come after it.
         tutorials = new Tutorials();
     }
@@ -588,8 +590,11 @@ public class DataCore
         return string.IsNullOrEmpty(product.Technology) || !technologies.TryGetValue(product.Technology, out tech) || !tech.locked;
     }
 
+    // The product that a technology makes (its callers pass a technology's name), or a product by its own name.
     public ProductData GetTechnologyProductData(string name)
     {
+        TechnologyData tech;
+        if (technologyData.TryGetValue(name, out tech)) name = tech.GetProductIdUsedByTech();
         ProductData data;
         return productData.TryGetValue(name, out data) ? data : null;
     }
@@ -784,10 +789,13 @@ public class DataCore
         return true;
     }
 
+    // Clears what a building may stand on (flowers, roads) from the rect; buildings keep their cells (the place popup
+    // clears the space after it has added the new building).
     public void ClearMapRect(int x, int y, int w, int h)
     {
         foreach (int c in Cells(x, y, w, h))
-            if (c >= 0 && c < tilesFill.Length) tilesFill[c] = -1;
+            if (c >= 0 && c < tilesFill.Length && (mapInfo.BuildingTypeGroupById(tilesFill[c]) == MapInfo.EBuildingGroup.EBG_Flowers
+                || mapInfo.BuildingTypeGroupById(tilesFill[c]) == MapInfo.EBuildingGroup.EBG_Roads)) tilesFill[c] = -1;
     }
 
     // True while the residence still has to be built or upgraded to the level: no finished and opened one of that name stands at it or above.

@@ -627,7 +627,7 @@ public class TileBuilding : TileSprite, ITileBuilding
         int count = 1 + Mathf.RoundToInt(GetGemEffectValue(GemsData.PropertyType.AdditionalProduct));
         for (int i = 0; i < count; i++)
         {
-            TilePickup.Factory.Create(product.Name, product.Image, Position, TilePickup.eItemType.PRODUCT, 0, "Default", true, this);
+            Render.Getlayer_Pickups().AddTile(TilePickup.Factory.Create(product.Name, product.Image, Position, TilePickup.eItemType.PRODUCT, 0, "Default", true, this));
         }
         TryBreakDownAfterProduction();
     }
@@ -742,7 +742,7 @@ public class TileBuilding : TileSprite, ITileBuilding
         {
             return;
         }
-        TilePickup.Factory.Create("coins", "coin_wo_ipad3", Position, TilePickup.eItemType.COINS, costValue, "Default", true, this);
+        Render.Getlayer_Pickups().AddTile(TilePickup.Factory.Create("coins", "coin_wo_ipad3", Position, TilePickup.eItemType.COINS, costValue, "Default", true, this));
     }
 
     // A business building hands its happiness to the residences in its radius.
@@ -1181,6 +1181,7 @@ public class TileBuilding : TileSprite, ITileBuilding
         bool shown = true;
         float progress;
         GameObject marker;
+        BaloonTypeEnum markerType;
 
         public Baloon(TileBuilding owner)
         {
@@ -1247,12 +1248,30 @@ public class TileBuilding : TileSprite, ITileBuilding
             {
                 return;
             }
+            if (marker != null && markerType != state.type)
+            {
+                UnityEngine.Object.Destroy(marker);
+                marker = null;
+            }
             if (marker == null)
             {
-                marker = new GameObject("baloon");
+                // Over a building's art, the game's hint bubbles: a product to collect, a product in progress, or a button to tap.
+                markerType = state.type;
+                if (owner.visual == null)
+                    marker = new GameObject("baloon_" + state.type);
+                else if (state.type == BaloonTypeEnum.CollectProduct && owner.ActiveProduct != null)
+                    marker = HintCollectProducingItem.Show(owner, Click).gameObject;
+                else if (state.type == BaloonTypeEnum.Producing && owner.ActiveProduct != null)
+                    marker = HintProducingItem.Show(owner).gameObject;
+                else if (state.onClick != null)
+                {
+                    marker = new GameObject("button_hint_" + owner.Name, typeof(tk2dSprite), typeof(BoxCollider), typeof(SpriteButton));
+                    marker.GetComponent<SpriteButton>().onRelease = Click;
+                }
+                else
+                    marker = new GameObject("baloon_" + state.type);
                 marker.transform.parent = owner.Transform;
             }
-            marker.name = "baloon_" + state.type;
             marker.SetActive(isVisible);
             UpdatePosition();
         }
