@@ -43,6 +43,9 @@ public class AquapolisGameRules : GameRules
         AddSocialProvider(new FacebookProvider());
         AddSocialProvider(new GooglePlayGamesProvider());
         AddSocialProvider(new GameCenterProvider());
+        // The friends list merges these five by id (GameFriendsManager: fb, vk, ok, spil and stub, the player's own card).
+        AddSocialProvider(new SpilGamesProvider());
+        AddSocialProvider(new StubSocialProvider());
     }
 
     static void AddSocialProvider(SocialProvider provider)
