@@ -14,7 +14,7 @@ using Object = UnityEngine.Object;
 
 static class Placeholders
 {
-    const int MaxDepth = 3;
+    const int MaxDepth = 4;
     const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
     // Abstract component types and the concrete type that stands in for them.
@@ -59,7 +59,8 @@ static class Placeholders
         {
             foreach (var f in t.GetFields(Fields))
             {
-                if (!IsSerialized(f)) continue;
+                // A part is what the prefab holds there, even at a field hidden from the inspector.
+                if (!IsSerialized(f) && PrefabNames.Part(t, f.Name) == null) continue;
                 // The base window's own references stay null (see below); its lists are empty, as in the engine.
                 if (t == typeof(GUIWindow) && !f.FieldType.IsArray && !(f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))) continue;
                 Type ft = f.FieldType;
@@ -122,7 +123,7 @@ static class Placeholders
         && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t)
         && !typeof(IEnumerable).IsAssignableFrom(t) && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
 
-    static Object Make(Type type, string name, GameObject owner, int depth, Layout layout)
+    static Object Make(Type type, string name, GameObject owner, int depth, Layout layout, bool reuse = true)
     {
         if (type == typeof(GameObject))
         {
@@ -140,7 +141,7 @@ static class Placeholders
         if (ct == null) return null;
         // Below the top level, a reference to one of the game's own components that the tree already
         // holds points at that one (such references go back up: a panel's owner, a list's scroll).
-        if (depth >= 1 && ct.Assembly == typeof(SceneControl).Assembly)
+        if (reuse && depth >= 1 && ct.Assembly == typeof(SceneControl).Assembly)
         {
             Component existing = owner.transform.root.GetComponentInChildren(ct, true);
             if (existing != null) return existing;
@@ -168,21 +169,40 @@ static class Placeholders
     }
 
     // What the prefab holds at a reference field (PrefabNames.Part): "Class" is a child with that component (its own
-    // references filled), "Method()" a button on the owner's object that calls that method of the owner.
+    // references filled), "Method()" a button that calls that method of the owner or, if the owner has none, of the
+    // nearest object above it that has one; "name:..." names the child as the prefab does; "^" is the component of
+    // the field's type on the nearest object above (the window that holds the panel).
     static Object MakePart(string part, Type type, string name, object owner, GameObject ownerObject, int depth, Layout layout)
     {
+        if (part == "^")
+        {
+            for (Transform t = ownerObject.transform; t != null; t = t.parent)
+                if (t.GetComponent(type) != null) return t.GetComponent(type);
+            return null;
+        }
+        int colon = part.IndexOf(':');
+        if (colon >= 0)
+        {
+            name = part.Substring(0, colon);
+            part = part.Substring(colon + 1);
+        }
         if (part.EndsWith("()"))
         {
-            var button = (SpriteButton)Make(typeof(SpriteButton), name, ownerObject, depth, layout);
-            button.target = ownerObject;
+            var button = (SpriteButton)Make(typeof(SpriteButton), name, ownerObject, depth, layout, false);
             button.selector = part.Substring(0, part.Length - 2);
-            return type == typeof(GameObject) ? (Object)button.gameObject : button.GetComponent(type);
+            Transform target = ownerObject.transform;
+            while (target.parent != null && !target.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod(button.selector, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null))
+                target = target.parent;
+            button.target = target.gameObject;
+            return type == typeof(GameObject) ? (Object)button.gameObject : button.GetComponent(type) ?? button.gameObject.AddComponent(type);
         }
         var child = new GameObject(name);
         child.layer = ownerObject.layer;
         child.transform.SetParent(ownerObject.transform, false);
-        Component comp = child.AddComponent(FindType(part));
-        Fill(comp, depth + 1, layout);
+        // "A+B": a child with both components (e.g. a sprite that gives it a size, and its script).
+        foreach (string component in part.Split('+'))
+            Fill(child.AddComponent(FindType(component)), depth + 1, layout);
+        GiveMaterial(child);
         return type == typeof(GameObject) ? (Object)child : child.GetComponent(type);
     }
 

@@ -54,22 +54,40 @@ static class PrefabNames
         ["GUIIconContract"] = "GUIIconContract", ["iconActionBank100"] = "GUIIconBankAction100", ["GUICardPackShop"] = "GUIIconMiniEvent", ["GUIFbAction"] = "GUIFbAction",
         ["WndActionTerretory"] = "GUIWndActionTerritory",
         ["FreeClick/FreeClickSprite"] = "FreeClickSprite",
+        ["HintCollectProducingItem"] = "HintCollectProducingItem", ["HintCollectProducingItem_phone"] = "HintCollectProducingItem",
+        ["HintProducingItem"] = "HintProducingItem", ["GuiMarkerNew"] = "GUINewMarker", ["GuiMarkerNew_phone"] = "GUINewMarker",
     };
 
+    // Prefabs shown on the map (over a building), drawn by the main camera: not on the GUI layer.
+    static readonly HashSet<string> onMap = new HashSet<string> { "HintBuilding", "HintCollectProducingItem", "HintCollectProducingItem_phone", "HintProducingItem" };
+
     // Buttons that a prefab holds without a field pointing at them: name -> the window methods they call
-    // (SpriteButton target = the window, selector = the method), as the code's handlers show.
+    // (SpriteButton target = the window, selector = the method), as the code's handlers show; "name:Method" names the button.
     static readonly Dictionary<string, string[]> buttons = new Dictionary<string, string[]>
     {
         ["wndGetNotificationDlg"] = new[] { "Yes", "No" },
+        ["WndQuestComplete"] = new[] { "button_quest_complete:Share" }, ["WndQuestCompleteLight"] = new[] { "button_quest_complete:Share" },
     };
 
     // What a prefab holds at a reference field that the code needs more of than a blank placeholder ("Class.field"):
     // a child with a component of a class, a number of placeholders for an array, or "Method()" for a button that
-    // calls that method of the field's owner (as the prefab's button is wired).
+    // calls that method of the field's owner (as the prefab's button is wired); Placeholders.MakePart has the rest.
     static readonly Dictionary<string, string> parts = new Dictionary<string, string>
     {
         ["GUIWndTasks.taskItem"] = "GUIWndTaskInfo", ["GUIWndTasks.profitIcons"] = "4",
         ["GUIWndTaskInfo.buttonGo"] = "ShowTaskDestination()",
+        ["GUIWndStore.cardInstance"] = "WndStoreCard", ["GUIWndStore.tabsOn"] = "4", ["GUIWndStore.tabsOff"] = "4",
+        ["GUIWndStore.newMarkers"] = "4", ["GUIWndStore.lblNewMarkers"] = "4", ["GUIWndStore.saleMarkers"] = "4",
+        ["WndStoreCard.btnSelect"] = "SelectCard()", ["WndStoreDetails.btnBuyForCoins"] = "button_buy_for_coins:Buy()",
+        ["WndStoreDetails.mainStoreWindow"] = "^",
+        ["GUIPopupPlaceBuilding.buttonOk"] = "place_building_button_ok:okCall()",
+        ["GUIWndQuestComplete.profitIcons"] = "4",
+        ["GUIQuests.clonedItem"] = "GUIQuestInfo", ["GUIQuestInfo.storeQuestBack"] = "ShowWindow()", ["GUIQuestInfo.regularQuestBack"] = "ShowWindow()",
+        ["GUIQuestInfo.attentionAnim"] = "UnityEngine.Animation",
+        ["GUIWndProcessing.cardInstance"] = "GUIProcessingCard", ["GUIWndProcessing.detailsProduction"] = "GUIProductionDetails",
+        ["GUIWndProcessing.detailsProcessing"] = "GUIProductionDetails", ["GUIProductionDetails.btnProduce"] = "BtnProduce:Buy()",
+        ["HintCollectProducingItem.iconBack"] = "Buy()", ["HintProducingItem.iconBack"] = "Buy()",
+        ["GUIWndNews.itemInstance"] = "tk2dSprite+GUIWndNewsItem",
     };
 
     public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;
@@ -119,12 +137,14 @@ static class PrefabNames
             prefab = EngineLoop.BuildPrefab(() =>
             {
                 var go = new GameObject(name);
-                go.layer = LayerMask.NameToLayer("GUI");
+                go.layer = onMap.Contains(name) ? 0 : LayerMask.NameToLayer("GUI");
                 var main = go.AddComponent(component);
                 if (buttons.TryGetValue(name, out string[] selectors))
-                    foreach (string selector in selectors)
+                    foreach (string entry in selectors)
                     {
-                        var button = Placeholders.Button(go, "btn" + selector);
+                        string[] named = entry.Split(':');
+                        string selector = named[named.Length - 1];
+                        var button = Placeholders.Button(go, named.Length > 1 ? named[0] : "btn" + selector);
                         button.target = go;
                         button.selector = selector;
                     }

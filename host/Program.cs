@@ -2,7 +2,8 @@
 // scene hook, runs frames of a fixed length, and takes one command a line on standard input:
 //   tap X Y        touch the screen at that point (pixels from the bottom left) and let go
 //   key NAME       press and release a key (a UnityEngine.KeyCode name, e.g. Escape)
-//   wait SECONDS   run the frames of that much game time
+//   wait SECONDS   run the frames of that much time, at the pace of the clock (the game reads it too: build and
+//                  production timers, server replies)
 //   screen         print the screen as text (windows, labels, buttons with their tap points, buildings in view)
 //   quit           quit the application (the end of input does the same)
 using System;
@@ -80,7 +81,12 @@ static class Program
 
     static void Run(float seconds)
     {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
         for (float t = 0; t < seconds && !EngineLoop.QuitRequested; t += EngineLoop.FrameTime)
+        {
             EngineLoop.Frame();
+            int ahead = (int)((t + EngineLoop.FrameTime) * 1000 - clock.ElapsedMilliseconds);
+            if (ahead > 0) System.Threading.Thread.Sleep(ahead);
+        }
     }
 }

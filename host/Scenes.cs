@@ -125,14 +125,25 @@ static class Scenes
             new GameObject(t.Name, t).transform.SetParent(managers.transform, false);
         // The residents that the humans layer spawns are scene data (AqHumansManager's registry): one prefab.
         managers.GetComponentInChildren<AqHumansManager>().HumansRegistry.Add(new AqHumanRegistryEntry { Name = "Resident", Prefab = Resident() });
+        // The building prefabs (AqBuildingsManager's registry), by the config's names: blank art, a footprint of 2 x 2.
+        var registry = new System.Collections.Generic.List<AqBuildingRegistryEntry>();
+        foreach (string name in new[] { "farm", "residential_house_1", "Residence", "Fishery", "Tree" })
+            registry.Add(new AqBuildingRegistryEntry { OldName = name, BuildingPrefab = Building(name) });
+        SetField(managers.GetComponentInChildren<AqBuildingsManager>(), "buildingsRegistry", registry);
         var map = new GameObject("Map", typeof(AqGameMap), typeof(FloorObjects));
 
         var camCtl = main.GetComponent<CameraController>();
         camCtl.zoomPresetValuesPhone = new System.Collections.Generic.List<float> { 5f, 7f, 9f };
         camCtl.zoomPresetValuesTab = new System.Collections.Generic.List<float> { 6f, 8f, 10f };
+        // The world's bounds, which the camera keeps to: the 100 x 100 map (AqGameMap) spans about 24 x 12 world units about the origin.
+        var worldBounds = new GameObject("GameWorldBounds").AddComponent<BoxCollider>();
+        worldBounds.size = new Vector3(24.5f, 12.5f, 1f);
+        SetField(camCtl, "mGameWorldBoundsCollider", worldBounds);
 
         Fill(main);
         Fill(guiCam);
+        // The quest list runs down the left side below the top bar; its rows fill it from the top.
+        hud.GetComponent<UIController>().guiQuestsScroll.transform.localPosition = new Vector3(0, -0.6f, 0);
         // The HUD waits inactive: it reads the DataCore in Awake, which the rules class creates and then shows it.
         hud.SetActive(false);
         Fill(messages);
@@ -154,6 +165,19 @@ static class Scenes
         human.SharedData = AqHumanSharedData.Create();
         SetField(human.SharedData, "mVelocityMultiplierCurve", new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 1)));
         SetField(human.SharedData, "mAqHumanType", AqHumanTypeEnum.HumanFlag);
+        Fill(go);
+        return go;
+    });
+
+    // A building: one blank sprite, an animator, its footprint and the bounds of its art.
+    static GameObject Building(string name) => EngineLoop.BuildPrefab(() =>
+    {
+        var go = new GameObject(name, typeof(SpriteRenderer), typeof(Animator), typeof(AqBuilding));
+        go.GetComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f));
+        var building = go.GetComponent<AqBuilding>();
+        building.Size = new Vector2dInt(2, 2);
+        SetField(building, "mSharedData", AqBuildingSharedData.Create());
+        building.SharedData.VisualBounds.Add(new Bounds(Vector3.zero, Vector3.one));
         Fill(go);
         return go;
     });

@@ -11,10 +11,11 @@ static class ScreenText
 {
     static string F(float v) => Math.Round(v).ToString(CultureInfo.InvariantCulture);
 
-    // The camera that draws this layer: the topmost (highest depth) live camera whose mask has it.
+    // The camera that draws this layer: the topmost (highest depth) live camera whose mask has it; the game's own
+    // camera (SceneControl's, which the touches go through) before others of its depth.
     static Camera CameraFor(int layer) =>
         Camera.allCameras.Where(c => c.enabled && c.gameObject.activeInHierarchy && (c.cullingMask & (1 << layer)) != 0)
-                         .OrderByDescending(c => c.depth).FirstOrDefault();
+                         .OrderByDescending(c => c.depth).ThenByDescending(c => c.GetComponent<SceneControl>() != null).FirstOrDefault();
 
     static bool OnScreen(Vector3 p) => p.x >= 0 && p.y >= 0 && p.x <= Screen.width && p.y <= Screen.height;
 
@@ -48,6 +49,14 @@ static class ScreenText
             sb.AppendLine("hud");
             Describe(sb, hud.gameObject, "  ");
         }
+        // Buttons on the map and in popups (not in a window or the HUD): balloons, the place-building popup.
+        var others = UnityEngine.Object.FindObjectsOfType<SpriteButton>().Where(b => b.gameObject.activeInHierarchy
+            && b.GetComponentInParent<GUIWindow>() == null && b.GetComponentInParent<UIController>() == null && b.name != "shadowSurfacePlane").ToArray();
+        if (others.Length > 0)
+        {
+            sb.AppendLine("other");
+            foreach (var b in others) Describe(sb, b.gameObject, "  ");
+        }
         var buildings = UnityEngine.Object.FindObjectsOfType<AqBuilding>().Where(b => b.gameObject.activeInHierarchy).ToArray();
         int shown = 0;
         foreach (var b in buildings)
@@ -57,7 +66,7 @@ static class ScreenText
             Vector3 p = cam.WorldToScreenPoint(b.transform.position);
             if (!OnScreen(p)) continue;
             if (shown++ == 0) sb.AppendLine("map");
-            sb.AppendLine("  building " + b.gameObject.name + " at " + F(p.x) + " " + F(p.y));
+            sb.AppendLine("  building " + b.gameObject.name + " at " + F(p.x) + " " + F(p.y) + (b.LegacyBuildingRef != null ? " (" + b.LegacyBuildingRef.BuildState + ")" : ""));
         }
         if (buildings.Length > 0 && shown == 0) sb.AppendLine("map: no building in view (" + buildings.Length + " on the map)");
         return sb.ToString();
