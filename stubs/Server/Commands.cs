@@ -301,6 +301,8 @@ namespace GameServer
 			{
 				var entry = (JsonObject)item.DeepClone();
 				entry["is_new"] = user.viewedNews.Contains(Number(item, "id")) ? 0 : 1;
+				// A picture's name in the data file is served by this stand-in (img/NAME).
+				entry["image"] = Url + "img/" + Text(item, "image");
 				news.Add(entry);
 			}
 			var reply = new JsonObject { ["news"] = news };

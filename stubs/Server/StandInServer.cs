@@ -30,6 +30,7 @@ namespace GameServer
 		readonly HttpListener listener = new HttpListener();
 		readonly string stateFolder;
 		readonly JsonObject serverData;
+		readonly string dataFolder;
 		readonly ServerState state;
 		readonly object gate = new object();
 		readonly Random random = new Random();
@@ -39,6 +40,7 @@ namespace GameServer
 			Url = "http://127.0.0.1:" + port + "/";
 			this.stateFolder = stateFolder;
 			serverData = JsonNode.Parse(File.ReadAllText(dataFile)).AsObject();
+			dataFolder = Path.GetDirectoryName(Path.GetFullPath(dataFile));
 			state = ServerState.Load(stateFolder);
 			listener.Prefixes.Add(Url);
 		}
@@ -83,6 +85,20 @@ namespace GameServer
 			using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
 			{
 				body = reader.ReadToEnd();
+			}
+			// The news pictures (img/NAME): the files beside the data file; the art is missing, they are blank.
+			if (context.Request.Url.AbsolutePath.StartsWith("/img/", StringComparison.Ordinal))
+			{
+				string picture = Path.Combine(dataFolder, Path.GetFileName(context.Request.Url.AbsolutePath));
+				context.Response.StatusCode = File.Exists(picture) ? 200 : 404;
+				if (File.Exists(picture))
+				{
+					byte[] png = File.ReadAllBytes(picture);
+					context.Response.ContentType = "image/png";
+					context.Response.OutputStream.Write(png, 0, png.Length);
+				}
+				context.Response.Close();
+				return;
 			}
 			// The game's error reports (LogMonitor, GAME_REPORTS_URL pointed here) are kept in the state folder.
 			if (context.Request.Url.AbsolutePath.EndsWith("/service/receiveExceptions.php", StringComparison.Ordinal))
