@@ -40,7 +40,7 @@ public class StartTests : IDisposable
 			if (Directory.Exists(folder)) Directory.Delete(folder, true);
 	}
 
-	string Play()
+	string Play(string commands = Taps)
 	{
 		var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
 		{
@@ -51,11 +51,11 @@ public class StartTests : IDisposable
 		start.Environment["GAME_REPORTS_URL"] = reports;
 		using (var host = Process.Start(start))
 		{
-			host.StandardInput.Write(Taps);
+			host.StandardInput.Write(commands);
 			host.StandardInput.Close();
 			var error = host.StandardError.ReadToEndAsync();
 			string output = host.StandardOutput.ReadToEnd();
-			Assert.True(host.WaitForExit(120000));
+			Assert.True(host.WaitForExit(300000));
 			return output + error.Result;
 		}
 	}
@@ -66,6 +66,34 @@ public class StartTests : IDisposable
 		string[] hud = output.Split('\n').SkipWhile(l => l != "hud").ToArray();
 		return new[] { "labelLevel", "labelCoins", "labelRubies" }
 			.Select(name => hud.FirstOrDefault(l => l.Trim().StartsWith("label " + name + ":"))).ToArray();
+	}
+
+	// The tutorial from a new city's start, a tap and the seconds to wait after it each: the notification question,
+	// the comic, then the dialogs' pages (the shade at 1200 700), quest windows (370 630), the store's buy and the
+	// windows' main buttons (100 510), placing the farm and the house, the HUD's quest rows, the hint bubbles.
+	static readonly int[,] TutorialTaps =
+	{
+		{510, 396, 2}, {640, 360, 6}, {1200, 700, 1}, {1200, 700, 1}, {1200, 700, 1}, {1200, 700, 1}, {1200, 700, 1},
+		{370, 630, 2}, {100, 510, 2}, {28, 492, 3}, {640, 395, 2}, {100, 510, 2}, {190, 634, 2}, {1200, 700, 1},
+		{1200, 700, 1}, {1200, 700, 1}, {1200, 700, 1}, {1200, 700, 2}, {370, 630, 2}, {100, 510, 2}, {190, 576, 2},
+		{1200, 700, 1}, {1200, 700, 1}, {1200, 700, 2}, {370, 630, 2}, {100, 510, 2}, {172, 528, 4}, {509, 423, 2},
+		{100, 510, 2}, {1200, 700, 2}, {640, 401, 2}, {100, 510, 2}, {1200, 700, 1}, {1200, 700, 2}, {640, 401, 2},
+	};
+
+	[Fact]
+	public void TheTutorialRunsToItsEndAndTheNextStartShowsTheServersNews()
+	{
+		var commands = new System.Text.StringBuilder("wait 1\n");
+		for (int i = 0; i < TutorialTaps.GetLength(0); i++)
+			commands.Append("tap " + TutorialTaps[i, 0] + " " + TutorialTaps[i, 1] + "\nwait " + TutorialTaps[i, 2] + "\n");
+		string tutorial = Play(commands + "screen\nquit\n");
+		Assert.Contains("building farm", tutorial);
+		Assert.Contains("building residential_house_1", tutorial);
+
+		// The news comes once the tutorial is over.
+		string next = Play("wait 1\ntap 510 396\nwait 6\nscreen\nquit\n");
+		Assert.Contains("window WndNews", next);
+		Assert.Contains("label label: \"Welcome\"", next);
 	}
 
 	[Fact]
