@@ -114,6 +114,24 @@ static class Scenes
         align.alignVertical = GUIAlign.AlignV.center;
         hud.transform.SetParent(guiCam.transform, false);
         hud.transform.localPosition = new Vector3(0, 0, 5);
+        // The HUD's buttons call SceneControl's methods, as the HUD prefab wires them (the bank's say which money); they
+        // sit in a row along the bottom of the screen, out of the way of windows and of the map's popups.
+        var ui = hud.GetComponent<UIController>();
+        int column = 0;
+        foreach (string method in new[] { "ShowBuildDialog", "ShowStorage", "ShowCollections", "ShowTechnologyTree", "ShowSettings", "ShowNews",
+                                          "ShowFriends", "ShowWndWOF", "ShowGemStore", "ShowHolidayShop", "ShowBuffsList", "DoSnapShot", "ShowBank:coins", "ShowBank:rubies" })
+        {
+            string[] call = method.Split(':');
+            var button = Placeholders.Button(hud, call.Length > 1 ? call[0] + "_" + call[1] : method);
+            button.target = main;
+            button.selector = call[0];
+            if (call.Length > 1) button.param = call[1];
+            button.transform.localPosition = new Vector3(-1.9f + 0.29f * column++, -1.05f, 0);
+            if (method == "ShowBuildDialog") ui.buildButton = button;
+            if (method == "ShowSettings") ui.settingsButton = button.gameObject;
+            if (method == "ShowStorage") ui.btnStorageTransform = button.transform;
+            if (method == "ShowCollections") ui.btnCollectionTransform = button.transform;
+        }
 
         var tutorial = new GameObject("Tutorial", typeof(Tutorial));
         control.tutorial = tutorial.GetComponent<Tutorial>();

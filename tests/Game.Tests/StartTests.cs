@@ -103,7 +103,7 @@ public class StartTests : IDisposable
 		Assert.Contains("new game: True", first);
 		string[] figures = Figures(first);
 		Assert.All(figures, Assert.NotNull);
-		Assert.Contains("button buildButton", first);
+		Assert.Contains("button ShowBuildDialog", first);
 		Assert.True(File.Exists(Path.Combine(dataFolder, "Save.dat")));
 
 		string second = Play();
