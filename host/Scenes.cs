@@ -97,6 +97,9 @@ static class Scenes
         shadow.GetComponent<SpriteButton>().target = main;
         shadow.GetComponent<SpriteButton>().selector = "CloseActiveWindow";
         control.shadowSurface = shadow;
+        // Hidden until a window shows: its fade turns it on, and off again after fading out.
+        shadow.GetComponent<SpriteFadeInOut>().switchOffAfterFadeOut = true;
+        shadow.SetActive(false);
 
         var messages = new GameObject("MessagesCamera");
         var mc = messages.AddComponent<Camera>();
