@@ -164,6 +164,9 @@ public class AquapolisGameRules : GameRules
         }
         // The server's news of this start (shown once the tutorial is over).
         NewsProcessor.RetrieveNews();
+        // The territory banners listen for the start of play (SceneControl says when it stops).
+        TerritoryBannerVisuals.Init();
+        GlobalMessenger.Broadcast("GamePlayStarted");
         waitForPostLoadingFinished = false;
         StartupLogger.Log("rules.OnGameplayStarted");
     }
