@@ -226,6 +226,8 @@ public class DataCore
         promos = new PromoActions(this);
         // The HUD's quest list shows the quests as they start.
         questManager.QuestsAdded += added => GUIQuests.UpdateQuestList();
+        // A completed quest's experience is the player's at once (the complete window shows it as its labels unlock).
+        questManager.QuestComplete += quest => xp += quest.earnExp;
         // The tutorials hook the model's events, so they come after it.
         tutorials = new Tutorials();
     }
@@ -306,6 +308,13 @@ public class DataCore
     #region Money
     static void NotifyMoney(MoneyType type)
     {
+        // The HUD's money labels show the change (Render holds them while its labels are locked).
+        if (Render.IsInitialized && SceneControl.Instance != null && SceneControl.Instance.mainUIController != null)
+        {
+            if (type == MoneyType.COINS) Render.Instance.UpdateLblCoins();
+            else if (type == MoneyType.RUBIES) Render.Instance.UpdateLblRubies();
+            else Render.Instance.UpdateLblHoliday();
+        }
         if (Instance != null && Instance.MoneyChanged != null) Instance.MoneyChanged(type);
     }
 
@@ -498,10 +507,12 @@ public class DataCore
             WindowsController.EnqueueWindow(Prefabs.WindowNewLevel, level.ToString());
     }
 
+    // The new level window has been seen: the HUD shows the new level from now on.
     public void ShownNewLevel()
     {
         UpdateTechLock();
         if (GemsAvailabilityUpdated != null) GemsAvailabilityUpdated();
+        if (Render.Instance != null) Render.Instance.UpdateLblLevel();
     }
     #endregion
 

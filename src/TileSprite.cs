@@ -159,15 +159,15 @@ public class TileSprite : TileObject, ITileSprite
         }
     }
 
-    // A screen point hits the tile when it falls on one of the tile's map cells.
-    public virtual bool HitTest(Vector2 screenPoint)
+    // A point of the world (the callers pass SceneControl.touchPosUV) hits the tile when it falls on one of the
+    // tile's map cells (with the half-tile offset that lines map points up with the cells, as TileLayer.TouchedTile has).
+    public virtual bool HitTest(Vector2 worldPoint)
     {
-        Camera cam = Camera.main;
-        if (cam == null || !visible)
+        if (!visible)
         {
             return false;
         }
-        Vector2 mapPos = AqGameMap.WorldToGameMap(cam.ScreenToWorldPoint(screenPoint));
+        Vector2 mapPos = AqGameMap.WorldToGameMap(worldPoint) + new Vector2(0.5f, 0.5f);
         return RectSimple.Contains(mapPos);
     }
 
