@@ -32,6 +32,8 @@ static class Placeholders
 
     // A button child of owner, in the next free cell of owner's grid.
     public static SpriteButton Button(GameObject owner, string name) => (SpriteButton)Make(typeof(SpriteButton), name, owner, 0, LayoutOf(owner));
+    // A blank sprite child of owner (a part the code finds by name).
+    public static GameObject Sprite(GameObject owner, string name) => (GameObject)Make(typeof(GameObject), name, owner, 0, LayoutOf(owner));
 
     static readonly System.Runtime.CompilerServices.ConditionalWeakTable<GameObject, Layout> layouts = new System.Runtime.CompilerServices.ConditionalWeakTable<GameObject, Layout>();
     static Layout LayoutOf(GameObject root) => layouts.GetValue(root, _ => new Layout());
@@ -77,10 +79,30 @@ static class Placeholders
                     else if (ft.IsArray && ft.GetArrayRank() == 1)
                     {
                         if (value != null) continue;
-                        // A part "N" is an array of N placeholders.
-                        int count = part != null ? int.Parse(part) : 0;
+                        // A part "a,b,..." at a string array is its strings (keys the prefab holds).
+                        if (ft.GetElementType() == typeof(string) && part != null) { f.SetValue(target, part.Split(',')); continue; }
+                        // A part "a,b,..." at another array is the objects of the owner's fields a, b, ... (filled before it).
+                        if (part != null && part.Contains(','))
+                        {
+                            Array refs = Array.CreateInstance(ft.GetElementType(), part.Split(',').Length);
+                            for (int i = 0; i < refs.Length; i++)
+                            {
+                                var at = t.GetField(part.Split(',')[i], Fields).GetValue(target) as Component;
+                                refs.SetValue(ft.GetElementType() == typeof(GameObject) ? (object)at.gameObject : at, i);
+                            }
+                            f.SetValue(target, refs);
+                            continue;
+                        }
+                        // A part "N" is an array of N placeholders; "N*Method" makes each a button that sends Method its index (a row of tabs).
+                        string[] each = (part ?? "0").Split('*');
+                        int count = int.Parse(each[0]);
                         Array items = Array.CreateInstance(ft.GetElementType(), count);
-                        for (int i = 0; i < count; i++) items.SetValue(Make(ft.GetElementType(), f.Name + i, owner, depth, layout), i);
+                        for (int i = 0; i < count; i++)
+                        {
+                            Object item = each.Length > 1 ? MakePart(each[1] + "()", ft.GetElementType(), f.Name + i, target, owner, depth, layout) : Make(ft.GetElementType(), f.Name + i, owner, depth, layout);
+                            if (each.Length > 1) (item is GameObject g ? g : ((Component)item).gameObject).GetComponent<SpriteButton>().param = i.ToString();
+                            items.SetValue(item, i);
+                        }
                         f.SetValue(target, items);
                     }
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
@@ -148,7 +170,15 @@ static class Placeholders
         }
         var child = new GameObject(name);
         child.layer = owner.layer;
-        child.transform.SetParent(owner.transform, false);
+        // A label sits on a panel of its own, as in the prefabs (the code shows and hides a label's parent).
+        Transform parent = owner.transform;
+        if (ct.Name == "tk2dTextMesh")
+        {
+            parent = new GameObject(name + "Panel").transform;
+            parent.gameObject.layer = owner.layer;
+            parent.SetParent(owner.transform, false);
+        }
+        child.transform.SetParent(parent, false);
         if (ct == typeof(Transform)) return child.transform;
         Component comp = child.GetComponent(ct) ?? child.AddComponent(ct);
         GiveMaterial(child);
@@ -188,17 +218,26 @@ static class Placeholders
         }
         if (part.EndsWith("()"))
         {
-            var button = (SpriteButton)Make(typeof(SpriteButton), name, ownerObject, depth, layout, false);
+            // A field of a kind of button (a check box) is that button itself.
+            var button = (SpriteButton)Make(typeof(SpriteButton).IsAssignableFrom(type) ? type : typeof(SpriteButton), name, ownerObject, depth, layout, false);
             button.selector = part.Substring(0, part.Length - 2);
             Transform target = ownerObject.transform;
             while (target.parent != null && !target.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod(button.selector, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null))
                 target = target.parent;
             button.target = target.gameObject;
-            return type == typeof(GameObject) ? (Object)button.gameObject : button.GetComponent(type) ?? button.gameObject.AddComponent(type);
+            return type == typeof(GameObject) ? (Object)button.gameObject : button.GetComponent(type) ?? button.gameObject.AddComponent(Concrete(type));
+        }
+        // "panel/name": the child sits on a panel of its own (the code reads its parent's parent).
+        Transform parent = ownerObject.transform;
+        for (int slash; (slash = name.IndexOf('/')) >= 0; name = name.Substring(slash + 1))
+        {
+            var panel = new GameObject(name.Substring(0, slash)) { layer = ownerObject.layer };
+            panel.transform.SetParent(parent, false);
+            parent = panel.transform;
         }
         var child = new GameObject(name);
         child.layer = ownerObject.layer;
-        child.transform.SetParent(ownerObject.transform, false);
+        child.transform.SetParent(parent, false);
         // "A+B": a child with both components (e.g. a sprite that gives it a size, and its script).
         foreach (string component in part.Split('+'))
             Fill(child.AddComponent(FindType(component)), depth + 1, layout);

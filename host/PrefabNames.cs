@@ -54,6 +54,8 @@ static class PrefabNames
         ["GUIIconContract"] = "GUIIconContract", ["iconActionBank100"] = "GUIIconBankAction100", ["GUICardPackShop"] = "GUIIconMiniEvent", ["GUIFbAction"] = "GUIFbAction",
         ["WndActionTerretory"] = "GUIWndActionTerritory",
         ["FreeClick/FreeClickSprite"] = "FreeClickSprite",
+        ["territoryMarkers"] = "TileHiddenTerritoryBannerTriState", ["territoryMarkers_phone"] = "TileHiddenTerritoryBannerTriState",
+        ["SnapShotBaners"] = "SnapShotBanners",
         ["HintCollectProducingItem"] = "HintCollectProducingItem", ["HintCollectProducingItem_phone"] = "HintCollectProducingItem",
         ["HintProducingItem"] = "HintProducingItem", ["GuiMarkerNew"] = "GUINewMarker", ["GuiMarkerNew_phone"] = "GUINewMarker",
     };
@@ -67,16 +69,26 @@ static class PrefabNames
     {
         ["wndGetNotificationDlg"] = new[] { "Yes", "No" },
         ["WndQuestComplete"] = new[] { "button_quest_complete:Share" }, ["WndQuestCompleteLight"] = new[] { "button_quest_complete:Share" },
+        ["wndSettings"] = new[] { "lang_en:SwitchLanguage:en", "lang_ru:SwitchLanguage:ru" },
+        ["GUIWndExitFromGameConfirmation"] = new[] { "button_ok:OkCall", "button_cancel:CloseSelf" },
+        ["WndProductSell"] = new[] { "btnSell:Sell" },
+        ["WndWOFPrize"] = new[] { "TakePrize" },
+    };
+
+    // Children that the code finds by name (transform.Find), not through a field: prefab -> names, each a blank sprite.
+    static readonly Dictionary<string, string[]> foundByName = new Dictionary<string, string[]>
+    {
+        ["WndProductSell"] = new[] { "frame_right" },
     };
 
     // What a prefab holds at a reference field that the code needs more of than a blank placeholder ("Class.field"):
-    // a child with a component of a class, a number of placeholders for an array, or "Method()" for a button that
+    // a child with a component of a class, a number of placeholders for an array ("N*Method": each a button sending Method its index), or "Method()" for a button that
     // calls that method of the field's owner (as the prefab's button is wired); Placeholders.MakePart has the rest.
     static readonly Dictionary<string, string> parts = new Dictionary<string, string>
     {
         ["GUIWndTasks.taskItem"] = "GUIWndTaskInfo", ["GUIWndTasks.profitIcons"] = "4",
         ["GUIWndTaskInfo.buttonGo"] = "ShowTaskDestination()",
-        ["GUIWndStore.cardInstance"] = "WndStoreCard", ["GUIWndStore.tabsOn"] = "4", ["GUIWndStore.tabsOff"] = "4",
+        ["GUIWndStore.cardInstance"] = "WndStoreCard", ["GUIWndStore.tabsOn"] = "4", ["GUIWndStore.tabsOff"] = "4*SelectTab",
         ["GUIWndStore.newMarkers"] = "4", ["GUIWndStore.lblNewMarkers"] = "4", ["GUIWndStore.saleMarkers"] = "4",
         ["WndStoreCard.btnSelect"] = "SelectCard()", ["WndStoreDetails.btnBuyForCoins"] = "button_buy_for_coins:Buy()",
         ["WndStoreDetails.mainStoreWindow"] = "^",
@@ -88,6 +100,20 @@ static class PrefabNames
         ["GUIWndProcessing.detailsProcessing"] = "GUIProductionDetails", ["GUIProductionDetails.btnProduce"] = "BtnProduce:Buy()",
         ["HintCollectProducingItem.iconBack"] = "Buy()", ["HintProducingItem.iconBack"] = "Buy()",
         ["GUIWndNews.itemInstance"] = "tk2dSprite+GUIWndNewsItem",
+        ["GUIWindowNewLevel.cardInstance"] = "GUIWindowNewLevelItem", ["GUIWindowNewLevel.cardTechInstance"] = "GUIWindowNewLevelItem",
+        // An aligner's back is the panel it sits on (it moves itself under it), not a child of its own.
+        ["AlignObjects.back"] = "^",
+        ["SceneControl.longTapPrefab"] = "UnityEngine.Animation",
+        ["GUIWndSettings.settingSoundCheckBox"] = "SoundOnOff()", ["GUIWndSettings.settingMusicCheckBox"] = "MusicOnOff()",
+        ["GUIWndSettings.settingNotificationOnCheckBox"] = "NotificationOnOff()",
+        ["GUIWndBigStorage.captionKeysByType"] = "Storage,Collections,Buildings,Gems", ["GUIWndBigStorage.storageTabs"] = "productionTab,toolsTab,buildingsTab,gemsTab",
+        ["GUIWndBigStorage.tabIconsActive"] = "4", ["GUIWndBigStorage.tabIconsInactive"] = "4*SelectTab",
+        ["BigStorageToolsTab.shelfs"] = "2", ["BigStarageGemsTab.shelfs"] = "2",
+        ["GUIProductionSellPresent.back"] = "Buy()", ["BigStorageProductionTab.btnExpand"] = "ExpandStorage()",
+        ["GUIWndProductionSell.iconCoinLeft"] = "leftPanel/iconCoinLeft:tk2dSprite", ["GUICollectionItem.btn"] = "BuyItem()",
+        ["GUIWndAchievements.card"] = "GUIWndAchievementsItem", ["GUIWndAchievementsItem.btn_Research"] = "Research()", ["GUIWndAchievementsItem.stars"] = "3",
+        ["GUIWndWOF.sectorInstance"] = "GUIWOFSector", ["GUIWndWOF.btnStart"] = "StartWheel()", ["GUIWndWOF.btnStartFree"] = "StartWheelFree()",
+        ["GUIWndWOF.btnStop"] = "StopWheel()", ["GUIWOFBankPanel.bankCards"] = "3", ["GUIWOFBankPanel.wOFWindow"] = "^", ["GUIWOFSector.iconHideAnimation"] = "^",
     };
 
     public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;
@@ -139,15 +165,21 @@ static class PrefabNames
                 var go = new GameObject(name);
                 go.layer = onMap.Contains(name) ? 0 : LayerMask.NameToLayer("GUI");
                 var main = go.AddComponent(component);
+                // A window is built on its layer (the "messages" windows are above the shade that their layer moves up too).
+                if (main is GUIWindow window) go.layer = LayerMask.NameToLayer(window.layer);
                 if (buttons.TryGetValue(name, out string[] selectors))
                     foreach (string entry in selectors)
                     {
                         string[] named = entry.Split(':');
-                        string selector = named[named.Length - 1];
+                        // "name:Method:param": the button sends its param with the message.
+                        string selector = named[named.Length > 2 ? 1 : named.Length - 1];
                         var button = Placeholders.Button(go, named.Length > 1 ? named[0] : "btn" + selector);
                         button.target = go;
                         button.selector = selector;
+                        if (named.Length > 2) button.param = named[2];
                     }
+                if (foundByName.TryGetValue(name, out string[] children))
+                    foreach (string child in children) Placeholders.Sprite(go, child);
                 Placeholders.FillTree(go);
                 return go;
             });
