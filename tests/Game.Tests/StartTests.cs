@@ -89,6 +89,7 @@ public class StartTests : IDisposable
 		string tutorial = Play(commands + "screen\nquit\n");
 		Assert.Contains("building farm", tutorial);
 		Assert.Contains("building residential_house_1", tutorial);
+		Assert.Contains("label labelLevel: \"2\"", tutorial); // its three quests' experience ends level 1
 
 		// The news comes once the tutorial is over.
 		string next = Play("wait 1\ntap 510 396\nwait 6\nscreen\nquit\n");
