@@ -1,6 +1,7 @@
-// The start as the README runs it: the host program (its own scene set-up, prefab resolver and data) in a process of
-// its own, fed the taps the game waits for, against the game server stand-in (the one .ci/run started when
-// GAME_SERVER_URL is set, else one started here); a second start on the same data folder loads the save.
+// The start and the jobs as the README runs them: the host program (its own scene set-up, prefab resolver and data)
+// in a process of its own, fed taps, against the game server stand-in (the one .ci/run started when GAME_SERVER_URL is
+// set, else one started here). The jobs past the tutorial start from a copy of one city taken through it, each against
+// a stand-in of its own (a server that already holds the city's later saves would ask which save to keep).
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -10,19 +11,18 @@ using System.Net.Sockets;
 using GameServer;
 using Xunit;
 
-public class StartTests : IDisposable
+// A game server stand-in and a data folder for the game, both dropped at the end.
+public class Stand : IDisposable
 {
-	const string Taps = "wait 1\ntap 510 396\nwait 2\ntap 640 360\nwait 8\nscreen\nquit\n";
-
-	readonly string dataFolder = Path.Combine(Path.GetTempPath(), "start-test-" + Guid.NewGuid().ToString("N"));
+	public readonly string dataFolder = Path.Combine(Path.GetTempPath(), "start-test-" + Guid.NewGuid().ToString("N"));
 	readonly string stateFolder = Path.Combine(Path.GetTempPath(), "start-test-server-" + Guid.NewGuid().ToString("N"));
 	readonly StandInServer own;
 	readonly string url = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
 	readonly string reports = Environment.GetEnvironmentVariable("GAME_REPORTS_URL");
 
-	public StartTests()
+	public Stand(bool ownServer = false)
 	{
-		if (url != null) return;
+		if (url != null && !ownServer) return;
 		var probe = new TcpListener(IPAddress.Loopback, 0);
 		probe.Start();
 		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -40,7 +40,7 @@ public class StartTests : IDisposable
 			if (Directory.Exists(folder)) Directory.Delete(folder, true);
 	}
 
-	string Play(string commands = Taps)
+	public string Play(string commands)
 	{
 		var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
 		{
@@ -60,17 +60,22 @@ public class StartTests : IDisposable
 		}
 	}
 
-	// The HUD's level, coins and rubies as `screen` prints them.
-	static string[] Figures(string output)
+	// A label of the HUD as `screen` prints it the last time.
+	public static string Hud(string output, string label)
 	{
-		string[] hud = output.Split('\n').SkipWhile(l => l != "hud").ToArray();
-		return new[] { "labelLevel", "labelCoins", "labelRubies" }
-			.Select(name => hud.FirstOrDefault(l => l.Trim().StartsWith("label " + name + ":"))).ToArray();
+		string[] hud = output.Split('\n').Reverse().TakeWhile(l => l != "hud").Reverse().ToArray();
+		return hud.FirstOrDefault(l => l.Trim().StartsWith("label " + label + ":"));
 	}
 
-	// The tutorial from a new city's start, a tap and the seconds to wait after it each: the notification question,
-	// the comic, then the dialogs' pages (the shade at 1200 700), quest windows (370 630), the store's buy and the
-	// windows' main buttons (100 510), placing the farm and the house, the HUD's quest rows, the hint bubbles.
+	public static int Coins(string output) => int.Parse(Hud(output, "labelCoins").Split('"')[1].Replace(",", ""));
+}
+
+// A new city taken through the tutorial, then started once more (the server's news shown and closed).
+public class TutorialCity : IDisposable
+{
+	// A tap and the seconds to wait after it each: the notification question, the comic, then the dialogs' pages (the
+	// shade at 1200 700), quest windows (370 630), the store's buy and the windows' main buttons (100 510), placing
+	// the farm and the house, the HUD's quest rows, the hint bubbles.
 	static readonly int[,] TutorialTaps =
 	{
 		{510, 396, 2}, {640, 360, 6}, {1200, 700, 1}, {1200, 700, 1}, {1200, 700, 1}, {1200, 700, 1}, {1200, 700, 1},
@@ -80,35 +85,96 @@ public class StartTests : IDisposable
 		{100, 510, 2}, {1200, 700, 2}, {640, 401, 2}, {100, 510, 2}, {1200, 700, 1}, {1200, 700, 2}, {640, 401, 2},
 	};
 
-	[Fact]
-	public void TheTutorialRunsToItsEndAndTheNextStartShowsTheServersNews()
+	public readonly Stand stand = new Stand();
+	public readonly string tutorial, next;
+
+	public TutorialCity()
 	{
 		var commands = new System.Text.StringBuilder("wait 1\n");
 		for (int i = 0; i < TutorialTaps.GetLength(0); i++)
 			commands.Append("tap " + TutorialTaps[i, 0] + " " + TutorialTaps[i, 1] + "\nwait " + TutorialTaps[i, 2] + "\n");
-		string tutorial = Play(commands + "screen\nquit\n");
-		Assert.Contains("building farm", tutorial);
-		Assert.Contains("building residential_house_1", tutorial);
-		Assert.Contains("label labelLevel: \"2\"", tutorial); // its three quests' experience ends level 1
-
-		// The news comes once the tutorial is over.
-		string next = Play("wait 1\ntap 510 396\nwait 6\nscreen\nquit\n");
-		Assert.Contains("window WndNews", next);
-		Assert.Contains("label label: \"Welcome\"", next);
+		tutorial = stand.Play(commands + "screen\nquit\n");
+		next = stand.Play("wait 1\ntap 510 396\nwait 6\nscreen\ntap 1200 700\nwait 2\nquit\n");
 	}
 
+	public void Dispose() => stand.Dispose();
+}
+
+public class StartTests
+{
 	[Fact]
 	public void ANewCityIsSavedAndTheNextStartLoadsItWithTheSameFigures()
 	{
-		string first = Play();
-		Assert.Contains("new game: True", first);
-		string[] figures = Figures(first);
-		Assert.All(figures, Assert.NotNull);
-		Assert.Contains("button ShowBuildDialog", first);
-		Assert.True(File.Exists(Path.Combine(dataFolder, "Save.dat")));
+		using (var stand = new Stand())
+		{
+			const string Taps = "wait 1\ntap 510 396\nwait 2\ntap 640 360\nwait 8\nscreen\nquit\n";
+			string first = stand.Play(Taps);
+			Assert.Contains("new game: True", first);
+			string[] figures = { Stand.Hud(first, "labelLevel"), Stand.Hud(first, "labelCoins"), Stand.Hud(first, "labelRubies") };
+			Assert.All(figures, Assert.NotNull);
+			Assert.Contains("button ShowBuildDialog", first);
+			Assert.True(File.Exists(Path.Combine(stand.dataFolder, "Save.dat")));
 
-		string second = Play();
-		Assert.Contains("new game: False", second);
-		Assert.Equal(figures, Figures(second));
+			string second = stand.Play(Taps);
+			Assert.Contains("new game: False", second);
+			Assert.Equal(figures, new[] { Stand.Hud(second, "labelLevel"), Stand.Hud(second, "labelCoins"), Stand.Hud(second, "labelRubies") });
+		}
+	}
+}
+
+public class JobTests : IClassFixture<TutorialCity>
+{
+	readonly TutorialCity city;
+
+	public JobTests(TutorialCity city) => this.city = city;
+
+	// The taps after the start of a copy of the city, against a new stand-in (its news window closed first).
+	string Job(string taps)
+	{
+		using (var stand = new Stand(ownServer: true))
+		{
+			Directory.CreateDirectory(stand.dataFolder);
+			foreach (string file in Directory.GetFiles(city.stand.dataFolder))
+				File.Copy(file, Path.Combine(stand.dataFolder, Path.GetFileName(file)));
+			string output = stand.Play("wait 1\ntap 510 396\nwait 6\nscreen\ntap 1200 700\nwait 2\n" + taps + "screen\nquit\n");
+			Assert.DoesNotContain("Exception", output);
+			return output;
+		}
+	}
+
+	[Fact]
+	public void TheTutorialRunsToItsEndAndTheNextStartShowsTheServersNews()
+	{
+		Assert.Contains("building farm", city.tutorial);
+		Assert.Contains("building residential_house_1", city.tutorial);
+		Assert.Contains("label labelLevel: \"2\"", city.tutorial); // its three quests' experience ends level 1
+		// The news comes once the tutorial is over.
+		Assert.Contains("window WndNews", city.next);
+		Assert.Contains("label label: \"Welcome\"", city.next);
+	}
+
+	[Fact]
+	public void ABankPurchaseStaysUnpaidAndGrantsNothing()
+	{
+		string output = Job("tap 1201 45\nwait 2\ntap 100 510\nwait 3\n");
+		Assert.Contains("window GUIErrorPopup", output);
+		Assert.Equal(Stand.Hud(city.next, "labelRubies"), Stand.Hud(output, "labelRubies"));
+		Assert.Equal(Stand.Coins(city.next), Stand.Coins(output));
+	}
+
+	[Fact]
+	public void ResearchingATechnologySpendsItsCost()
+	{
+		string output = Job("tap 331 45\nwait 3\ntap 100 579\nwait 2\n");
+		Assert.Contains("TechnologyLearn(\"FishPie\")", output);
+		Assert.Equal(Stand.Coins(city.next) - 50, Stand.Coins(output));
+	}
+
+	[Fact]
+	public void AHouseBoughtInTheStoreIsPlacedAndBuilt()
+	{
+		string output = Job("tap 70 45\nwait 2\ntap 370 510\nwait 1\ntap 100 510\nwait 2\ntap 100 528\nwait 2\n");
+		Assert.Equal(Stand.Coins(city.next) - 100, Stand.Coins(output));
+		Assert.Equal(2, output.Split('\n').Reverse().TakeWhile(l => l != "map").Count(l => l.Contains("building residential_house_1")));
 	}
 }
