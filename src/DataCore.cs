@@ -70,10 +70,11 @@ public class DataCore
         }
     }
 
+    // What a sale brings: count is the coins (GUIWndAutoQuestComplete sums it as the products' sale price), sold the items taken.
     public class SellResult
     {
         public int count;
-        public int coins;
+        public int sold;
     }
 
     public const int MAP_SIZE = 100;
@@ -219,6 +220,8 @@ public class DataCore
 
     readonly Dictionary<Guid, RewardItem> pendingRewards = new Dictionary<Guid, RewardItem>();
     float gemStoreCheckTimer;
+    float miniQuestTimer;
+    bool miniQuestsTicked;
 
     public DataCore()
     {
@@ -226,6 +229,8 @@ public class DataCore
         promos = new PromoActions(this);
         // The HUD's quest list shows the quests as they start.
         questManager.QuestsAdded += added => GUIQuests.UpdateQuestList();
+        // A quest gone (done or removed) leaves its resident: the residents keep only the quests still running.
+        questManager.QuestRemoved += removed => { var humans = Render.Getlayer_Humans(); if (humans != null) humans.RefreshMiniQuests(); };
         // A completed quest's experience is the player's at once (the complete window shows it as its labels unlock).
         questManager.QuestComplete += quest => xp += quest.earnExp;
         // The tutorials hook the model's events, so they come after it.
@@ -552,13 +557,13 @@ public class DataCore
         var dc = Instance;
         ProductData data;
         if (dc == null || !dc.productData.TryGetValue(name, out data) || !dc.productStorage.ContainsKey(name)) return result;
-        result.count = Math.Min(count, dc.productStorage[name]);
-        result.coins = result.count * data.getSellPrice();
-        dc.productStorage.Remove(name, result.count);
-        AddCoins(result.coins);
+        result.sold = Math.Min(count, dc.productStorage[name]);
+        result.count = result.sold * data.getSellPrice();
+        dc.productStorage.Remove(name, result.sold);
+        AddCoins(result.count);
         if (dc.questManager != null)
         {
-            dc.questManager.SellProduct(name, result.count);
+            dc.questManager.SellProduct(name, result.sold);
             dc.questManager.ProductStorageUpdated(name);
         }
         return result;
@@ -866,6 +871,13 @@ public class DataCore
         {
             gemStoreCheckTimer = 60f;
             if (isGemsAvailable && gemStoreDay < DateTime.UtcNow.Date) ForeceRefreshGemStoreData();
+        }
+        // Residents' mini quests: a generation tick a minute past the tutorial; the first counts the longest stretch (aqMaxSeconds).
+        if (tutorialFinished && (miniQuestTimer -= Time.deltaTime) <= 0f)
+        {
+            miniQuestTimer = 60f;
+            questManager.GenerateMiniQuests(!miniQuestsTicked, miniQuestsTicked ? 1 : Math.Max(1, aqMaxSeconds / 60));
+            miniQuestsTicked = true;
         }
     }
 

@@ -18,9 +18,11 @@ public partial class QuestManager
         protected static List<ProductData> ProducibleProducts()
         {
             var core = DataCore.Instance;
+            var made = new HashSet<string>(Render.Getlayer_Buildings().AllTiles
+                .Where(t => t.BuildData != null && t.BuildData.Productions != null).SelectMany(t => t.BuildData.Productions));
             return core.productData.Values.Where(p =>
                 string.IsNullOrEmpty(p.HolidayName) &&
-                core.GetProductComponentsCount(p.Name) >= 1 &&
+                made.Contains(p.Name) &&
                 core.CanProduseProductByTech(p.Name)).ToList();
         }
 
