@@ -93,6 +93,14 @@ static class Placeholders
                             f.SetValue(target, refs);
                             continue;
                         }
+                        // A part "name:Class" at an array is one child of that name with that component (a tab the code matches by name).
+                        if (part != null && part.Contains(':') && !part.Contains('*'))
+                        {
+                            Array one = Array.CreateInstance(ft.GetElementType(), 1);
+                            one.SetValue(MakePart(part, ft.GetElementType(), f.Name, target, owner, depth, layout), 0);
+                            f.SetValue(target, one);
+                            continue;
+                        }
                         // A part "N" is an array of N placeholders; "N*Method" makes each a button that sends Method its index (a row of tabs).
                         string[] each = (part ?? "0").Split('*');
                         int count = int.Parse(each[0]);

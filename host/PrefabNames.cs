@@ -72,7 +72,9 @@ static class PrefabNames
         ["wndSettings"] = new[] { "lang_en:SwitchLanguage:en", "lang_ru:SwitchLanguage:ru" },
         ["GUIWndExitFromGameConfirmation"] = new[] { "button_ok:OkCall", "button_cancel:CloseSelf" },
         ["WndProductSell"] = new[] { "btnSell:Sell" },
+        ["WndAutoQuestCompleteLight"] = new[] { "btnSellProducts:Buy" },
         ["WndWOFPrize"] = new[] { "TakePrize" },
+        ["wndAdminAward"] = new[] { "TakeAward" },
     };
 
     // Children that the code finds by name (transform.Find), not through a field: prefab -> names, each a blank sprite.
@@ -94,6 +96,8 @@ static class PrefabNames
         ["WndStoreDetails.mainStoreWindow"] = "^",
         ["GUIPopupPlaceBuilding.buttonOk"] = "place_building_button_ok:okCall()",
         ["GUIWndQuestComplete.profitIcons"] = "4",
+        ["GUIWndAutoQuestTasks.btnOkSell"] = "btnOkSell:OkSell()",
+        ["GUIWndAutoQuestComplete.poductIcons"] = "3",
         ["GUIQuests.clonedItem"] = "GUIQuestInfo", ["GUIQuestInfo.storeQuestBack"] = "ShowWindow()", ["GUIQuestInfo.regularQuestBack"] = "ShowWindow()",
         ["GUIQuestInfo.attentionAnim"] = "UnityEngine.Animation",
         ["GUIWndProcessing.cardInstance"] = "GUIProcessingCard", ["GUIWndProcessing.detailsProduction"] = "GUIProductionDetails",
@@ -114,6 +118,11 @@ static class PrefabNames
         ["GUIWndAchievements.card"] = "GUIWndAchievementsItem", ["GUIWndAchievementsItem.btn_Research"] = "Research()", ["GUIWndAchievementsItem.stars"] = "3",
         ["GUIWndWOF.sectorInstance"] = "GUIWOFSector", ["GUIWndWOF.btnStart"] = "StartWheel()", ["GUIWndWOF.btnStartFree"] = "StartWheelFree()",
         ["GUIWndWOF.btnStop"] = "StopWheel()", ["GUIWOFBankPanel.bankCards"] = "3", ["GUIWOFBankPanel.wOFWindow"] = "^", ["GUIWOFSector.iconHideAnimation"] = "^",
+        ["GUIWndAdminAward.awardItems"] = "1",
+        ["FriendsList.slotProto"] = "tk2dSprite+FriendsListSlot", ["FriendsList.scroll"] = "Scroll",
+        ["GUIWndSocialConnect.btnFBLogin"] = "FBLogin()",
+        ["GUIWndSocialFriends.friendsInviteTabs"] = "fb:FriendsInviteTab", ["FriendsInviteTab.goConnect"] = "Connect()", ["FriendsInviteTab.goInvite"] = "Activate()",
+        ["GUIWndBuyLand.btnCoins"] = "BuyForCoins()", ["GUIWndBuyLand.btnRubies"] = "BuyForRubies()", ["GUIWndBuyLand.btnRubiesUnlockNow"] = "UnlockAndBuy()",
     };
 
     public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;

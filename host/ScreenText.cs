@@ -1,6 +1,6 @@
 // The `screen` command: the screen as text. The open windows with their visible labels and buttons
 // (each button with the screen point, in pixels from the bottom left, that hits it), then the
-// buildings of the map in view with their screen points.
+// buildings of the map in view with their screen points, and the residents that carry a quest.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -69,6 +69,22 @@ static class ScreenText
             sb.AppendLine("  building " + b.gameObject.name + " at " + F(p.x) + " " + F(p.y) + (b.LegacyBuildingRef != null ? " (" + b.LegacyBuildingRef.BuildState + ")" : ""));
         }
         if (buildings.Length > 0 && shown == 0) sb.AppendLine("map: no building in view (" + buildings.Length + " on the map)");
+        // Residents that carry a quest, at their quest balloon (a child sprite of the resident) when it has one.
+        foreach (var h in UnityEngine.Object.FindObjectsOfType<AqHuman>().Where(h => h.gameObject.activeInHierarchy && h.Quest != null))
+        {
+            Camera cam = CameraFor(h.gameObject.layer) ?? Camera.main;
+            Renderer balloon = h.GetComponentsInChildren<Renderer>().FirstOrDefault(r => r.gameObject != h.gameObject);
+            Vector3 p = cam.WorldToScreenPoint(balloon != null ? balloon.bounds.center : h.transform.position);
+            sb.AppendLine("  resident " + h.gameObject.name + " quest " + h.Quest.name + (OnScreen(p) ? " at " + F(p.x) + " " + F(p.y) : " off screen"));
+        }
+        // The banners over unbought territories, at the point of the game's camera (the touches' camera) that taps the land
+        // under one (the tap opens the buy window).
+        foreach (var t in UnityEngine.Object.FindObjectsOfType<TileHiddenTerritoryBannerTriState>().Where(t => t.gameObject.activeInHierarchy))
+        {
+            Camera cam = UnityEngine.Object.FindObjectOfType<SceneControl>()?.GetComponent<Camera>();
+            Vector3 p = cam != null ? cam.WorldToScreenPoint(t.transform.position) : Vector3.zero;
+            sb.AppendLine("  territory banner " + t.gameObject.name + (OnScreen(p) ? " at " + F(p.x) + " " + F(p.y) : " off screen (" + F(p.x) + " " + F(p.y) + ")"));
+        }
         return sb.ToString();
     }
 
