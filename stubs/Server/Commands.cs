@@ -95,7 +95,7 @@ namespace GameServer
 				case "friends.helpFix.confirmFix":
 					return new JsonObject();
 				case "friends.invitedList": return new JsonObject { ["list"] = new JsonArray() };
-				case "friends.bot":
+				case "friends.bot": return (JsonObject)Data("bot").DeepClone();
 				case "friends.helpFix.help":
 				case "friends.helpFix.receive":
 				case "friends.holiday.give":
