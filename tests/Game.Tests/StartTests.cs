@@ -171,6 +171,22 @@ public class JobTests : IClassFixture<TutorialCity>
 	}
 
 	[Fact]
+	public void TheServersWelcomeGiftIsTakenFromTheFriendsButton()
+	{
+		string output = Job("tap 592 45\nwait 2\ntap 100 510\nwait 3\n");
+		Assert.Equal(Stand.Coins(city.next) + 500, Stand.Coins(output)); // the stand-in's gift of 500 coins
+	}
+
+	[Fact]
+	public void TheTerritoryBesideTheCityIsBoughtForCoins()
+	{
+		string output = Job("tap 740 346\nwait 2\ntap 100 510\nwait 3\n");
+		Assert.Contains("TerritoryBuy(2)", output);
+		Assert.Equal(Stand.Coins(city.next) - 500, Stand.Coins(output));
+		Assert.DoesNotContain("territory banner", output.Substring(output.LastIndexOf("\nhud", StringComparison.Ordinal)));
+	}
+
+	[Fact]
 	public void AHouseBoughtInTheStoreIsPlacedAndBuilt()
 	{
 		string output = Job("tap 70 45\nwait 2\ntap 370 510\nwait 1\ntap 100 510\nwait 2\ntap 100 528\nwait 2\n");
