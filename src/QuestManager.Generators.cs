@@ -14,6 +14,18 @@ public partial class QuestManager
             return ABTester.GetValue("price").ToLower().Equals("b") ? MAX_AUTOQUEST_COUNT : 1;
         }
 
+        // A quest for up to three of the service tiles on the map now that match (flowers, garbage heaps); none, none.
+        protected AutoQuestData GenerateForServiceTiles(Func<ITileBuilding, bool> match)
+        {
+            if (!TryTriggerMiniQuest())
+                return null;
+            int tiles = Render.Getlayer_Buildings().FindTiles<ITileBuilding>(t => t.BuildType == BuildingTypeEnum.SERVICE && match(t)).Count();
+            if (tiles == 0)
+                return null;
+            int count = UnityEngine.Random.Range(1, Mathf.Min(3, tiles) + 1);
+            return GenerateMiniQuest(this.manager, string.Empty, count, 3600, DataCore.Instance.level * 2 * count * PriceFactor());
+        }
+
         // Products the player can make now: the technology is learned and a building that makes them stands on the map.
         protected static List<ProductData> ProducibleProducts()
         {
@@ -134,14 +146,7 @@ public partial class QuestManager
 
             public override AutoQuestData Generate()
             {
-                if (!TryTriggerMiniQuest())
-                    return null;
-                // Asks for up to three of the flowers that grow on the map now.
-                int flowers = Render.Getlayer_Buildings().FindTiles<ITileBuilding>(t => t.BuildType == BuildingTypeEnum.SERVICE && t.IsFlower).Count();
-                if (flowers == 0)
-                    return null;
-                int count = UnityEngine.Random.Range(1, Mathf.Min(3, flowers) + 1);
-                return GenerateMiniQuest(this.manager, string.Empty, count, 3600, DataCore.Instance.level * 2 * count * PriceFactor());
+                return GenerateForServiceTiles(t => t.IsFlower);
             }
         }
 
@@ -160,14 +165,7 @@ public partial class QuestManager
 
             public override AutoQuestData Generate()
             {
-                if (!TryTriggerMiniQuest())
-                    return null;
-                // Asks for up to three of the garbage heaps that lie on the map now.
-                int heaps = Render.Getlayer_Buildings().FindTiles<ITileBuilding>(t => t.BuildType == BuildingTypeEnum.SERVICE && t.IsGarbage).Count();
-                if (heaps == 0)
-                    return null;
-                int count = UnityEngine.Random.Range(1, Mathf.Min(3, heaps) + 1);
-                return GenerateMiniQuest(this.manager, string.Empty, count, 3600, DataCore.Instance.level * 2 * count * PriceFactor());
+                return GenerateForServiceTiles(t => t.IsGarbage);
             }
         }
 
