@@ -97,6 +97,29 @@ public class TutorialCity : IDisposable
 		next = stand.Play("wait 1\ntap 510 396\nwait 6\nscreen\ntap 1200 700\nwait 2\nquit\n");
 	}
 
+	// One city for the job tests of every class (each class runs beside the others), dropped when the tests end.
+	static readonly Lazy<TutorialCity> shared = new Lazy<TutorialCity>(() =>
+	{
+		var city = new TutorialCity();
+		AppDomain.CurrentDomain.ProcessExit += (s, e) => city.Dispose();
+		return city;
+	});
+	public static TutorialCity Shared => shared.Value;
+
+	// The taps after the start of a copy of the city, against a new stand-in (its news window closed first).
+	public string Job(string taps)
+	{
+		using (var copy = new Stand(ownServer: true))
+		{
+			Directory.CreateDirectory(copy.dataFolder);
+			foreach (string file in Directory.GetFiles(stand.dataFolder))
+				File.Copy(file, Path.Combine(copy.dataFolder, Path.GetFileName(file)));
+			string output = copy.Play("wait 1\ntap 510 396\nwait 6\nscreen\ntap 1200 700\nwait 2\n" + taps + "screen\nquit\n");
+			Assert.DoesNotContain("Exception", output);
+			return output;
+		}
+	}
+
 	public void Dispose() => stand.Dispose();
 }
 
@@ -122,25 +145,11 @@ public class StartTests
 	}
 }
 
-public class JobTests : IClassFixture<TutorialCity>
+public class JobTests
 {
-	readonly TutorialCity city;
+	readonly TutorialCity city = TutorialCity.Shared;
 
-	public JobTests(TutorialCity city) => this.city = city;
-
-	// The taps after the start of a copy of the city, against a new stand-in (its news window closed first).
-	string Job(string taps)
-	{
-		using (var stand = new Stand(ownServer: true))
-		{
-			Directory.CreateDirectory(stand.dataFolder);
-			foreach (string file in Directory.GetFiles(city.stand.dataFolder))
-				File.Copy(file, Path.Combine(stand.dataFolder, Path.GetFileName(file)));
-			string output = stand.Play("wait 1\ntap 510 396\nwait 6\nscreen\ntap 1200 700\nwait 2\n" + taps + "screen\nquit\n");
-			Assert.DoesNotContain("Exception", output);
-			return output;
-		}
-	}
+	string Job(string taps) => city.Job(taps);
 
 	[Fact]
 	public void TheTutorialRunsToItsEndAndTheNextStartShowsTheServersNews()
