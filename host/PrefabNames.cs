@@ -69,7 +69,8 @@ static class PrefabNames
     {
         ["wndGetNotificationDlg"] = new[] { "Yes", "No" },
         ["WndQuestComplete"] = new[] { "button_quest_complete:Share" }, ["WndQuestCompleteLight"] = new[] { "button_quest_complete:Share" },
-        ["wndSettings"] = new[] { "lang_en:SwitchLanguage:en", "lang_ru:SwitchLanguage:ru" },
+        ["wndSettings"] = new[] { "lang_en:SwitchLanguage:en", "lang_ru:SwitchLanguage:ru", "tab_settings:SelectTab:0", "tab_social:SelectTab:1",
+            "tab_faq:SelectTab:2", "GetSupport", "OpenFBGroup", "OpenTWGroup", "OpenGPGroup", "OpenInstGroup" },
         ["GUIWndExitFromGameConfirmation"] = new[] { "button_ok:OkCall", "button_cancel:CloseSelf" },
         ["WndProductSell"] = new[] { "btnSell:Sell" },
         ["WndAutoQuestCompleteLight"] = new[] { "btnSellProducts:Buy" },
@@ -81,6 +82,13 @@ static class PrefabNames
     static readonly Dictionary<string, string[]> foundByName = new Dictionary<string, string[]>
     {
         ["WndProductSell"] = new[] { "frame_right" },
+    };
+
+    // Children that sit on another part of the prefab (a tab that the window shows and hides): prefab -> "part: child child ...".
+    static readonly Dictionary<string, string[]> placedIn = new Dictionary<string, string[]>
+    {
+        ["wndSettings"] = new[] { "windowTabs0: lang_en lang_ru settingSoundCheckBox settingMusicCheckBox settingNotificationOnCheckBox",
+            "windowTabs1: btnOpenFBGroup btnOpenTWGroup btnOpenGPGroup btnOpenInstGroup", "windowTabs2: btnGetSupport lbl_faqUidVersionPanel lbl_faqUidStandaloneOSXPanel faqView" },
     };
 
     // What a prefab holds at a reference field that the code needs more of than a blank placeholder ("Class.field"):
@@ -123,6 +131,7 @@ static class PrefabNames
         ["GUIWndSocialConnect.btnFBLogin"] = "FBLogin()",
         ["GUIWndSocialFriends.friendsInviteTabs"] = "fb:FriendsInviteTab", ["FriendsInviteTab.goConnect"] = "Connect()", ["FriendsInviteTab.goInvite"] = "Activate()",
         ["GUIWndBuyLand.btnCoins"] = "BuyForCoins()", ["GUIWndBuyLand.btnRubies"] = "BuyForRubies()", ["GUIWndBuyLand.btnRubiesUnlockNow"] = "UnlockAndBuy()",
+        ["GUIWndSettings.windowTabs"] = "3",
     };
 
     public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;
@@ -190,6 +199,12 @@ static class PrefabNames
                 if (foundByName.TryGetValue(name, out string[] children))
                     foreach (string child in children) Placeholders.Sprite(go, child);
                 Placeholders.FillTree(go);
+                if (placedIn.TryGetValue(name, out string[] places))
+                    foreach (string place in places)
+                    {
+                        string[] names = place.Split(new[] { ':', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                        for (int i = 1; i < names.Length; i++) go.transform.Find(names[i]).SetParent(go.transform.Find(names[0]), true);
+                    }
                 return go;
             });
         built[name] = prefab;
