@@ -13,7 +13,16 @@ namespace UnityEngine
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
-        internal static void OnLogMessage(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
+        // As the engine does: a message logged while a handler of this event runs (on that thread) is written to the log
+        // but not handed to the handlers again, so a handler that logs does not call itself.
+        [ThreadStatic] static bool inHandler;
+        internal static void OnLogMessage(string condition, string stackTrace, LogType type)
+        {
+            if (inHandler) return;
+            inHandler = true;
+            try { logMessageReceived?.Invoke(condition, stackTrace, type); }
+            finally { inHandler = false; }
+        }
 
         static string dataFolder;
         public static string persistentDataPath

@@ -1,4 +1,6 @@
 // The jobs of settings, saves and updates, each through the host program on a copy of the tutorial city.
+using System;
+using System.IO;
 using Xunit;
 
 public class SettingsJobTests
@@ -15,5 +17,32 @@ public class SettingsJobTests
 		Assert.Contains("button btnGetSupport", faqTab);
 		Assert.DoesNotContain("button settingSoundCheckBox", faqTab.Substring(0, faqTab.IndexOf("\nhud", System.StringComparison.Ordinal)));
 		Assert.Contains("window WndSupport(Clone)", output);
+	}
+
+	// A copy of the city, changed by change (given its data folder), started against a stand-in of its own.
+	string Changed(Action<string> change, string commands)
+	{
+		using (var copy = new Stand(ownServer: true))
+		{
+			Directory.CreateDirectory(copy.dataFolder);
+			foreach (string file in Directory.GetFiles(city.stand.dataFolder))
+				File.Copy(file, Path.Combine(copy.dataFolder, Path.GetFileName(file)));
+			change(copy.dataFolder);
+			return copy.Play(commands + "screen\nquit\n");
+		}
+	}
+
+	[Fact]
+	public void ADamagedSaveFallsBackToTheBackupSave()
+	{
+		string output = Changed(folder =>
+		{
+			byte[] save = File.ReadAllBytes(Path.Combine(folder, "Save.dat"));
+			save[save.Length / 2] ^= 0xff;
+			File.WriteAllBytes(Path.Combine(folder, "Save.dat"), save);
+		}, "wait 1\ntap 510 396\nwait 6\n");
+		Assert.Contains("Error: Bad CRC32 in Save.dat", output);
+		Assert.Contains("new game: False", output);
+		Assert.Equal(Stand.Coins(city.next), Stand.Coins(output));
 	}
 }
