@@ -132,6 +132,7 @@ static class PrefabNames
         ["GUIWndSocialFriends.friendsInviteTabs"] = "fb:FriendsInviteTab", ["FriendsInviteTab.goConnect"] = "Connect()", ["FriendsInviteTab.goInvite"] = "Activate()",
         ["GUIWndBuyLand.btnCoins"] = "BuyForCoins()", ["GUIWndBuyLand.btnRubies"] = "BuyForRubies()", ["GUIWndBuyLand.btnRubiesUnlockNow"] = "UnlockAndBuy()",
         ["GUIWndSettings.windowTabs"] = "3",
+        ["GUIWndSaveConflict.localSaveButton"] = "ChooseLocal()", ["GUIWndSaveConflict.cloudSaveButton"] = "ChooseCloud()",
     };
 
     public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;

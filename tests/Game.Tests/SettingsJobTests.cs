@@ -1,6 +1,7 @@
 // The jobs of settings, saves and updates, each through the host program on a copy of the tutorial city.
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 public class SettingsJobTests
@@ -19,14 +20,16 @@ public class SettingsJobTests
 		Assert.Contains("window WndSupport(Clone)", output);
 	}
 
-	// A copy of the city, changed by change (given its data folder), started against a stand-in of its own.
-	string Changed(Action<string> change, string commands)
+	// A copy of the city against a stand-in of its own: played first with before (if given), changed by change (given
+	// its data folder), then played with commands.
+	string Changed(Action<string> change, string commands, string before = null)
 	{
 		using (var copy = new Stand(ownServer: true))
 		{
 			Directory.CreateDirectory(copy.dataFolder);
 			foreach (string file in Directory.GetFiles(city.stand.dataFolder))
 				File.Copy(file, Path.Combine(copy.dataFolder, Path.GetFileName(file)));
+			if (before != null) copy.Play(before + "quit\n");
 			change(copy.dataFolder);
 			return copy.Play(commands + "screen\nquit\n");
 		}
@@ -44,5 +47,25 @@ public class SettingsJobTests
 		Assert.Contains("Error: Bad CRC32 in Save.dat", output);
 		Assert.Contains("new game: False", output);
 		Assert.Equal(Stand.Coins(city.next), Stand.Coins(output));
+	}
+
+	[Fact]
+	public void TheCloudSavesQuestionReloadsTheServersCityWhenTheCloudIsChosen()
+	{
+		// The copy takes the server's welcome gift and stores its save; then its save goes back to the city's, as on a
+		// device that stored it before the server's (its session count 0): the next start asks which save to keep.
+		string output = Changed(folder =>
+		{
+			string meta = Path.Combine(folder, "Save.meta.json"), played = File.ReadAllText(meta);
+			foreach (string file in new[] { "Save.dat", "BackSave.dat", "Save.meta.json" })
+				File.Copy(Path.Combine(city.stand.dataFolder, file), Path.Combine(folder, file), true);
+			string restored = Regex.Replace(File.ReadAllText(meta), "\"sessions\":\\d+", "\"sessions\":0");
+			// The user of this stand-in (the copy's first start made it) stays.
+			foreach (Match user in Regex.Matches(played, "\"(Key|userIDmeta)\":\"\\w+\""))
+				restored = Regex.Replace(restored, "\"" + user.Groups[1].Value + "\":\"\\w+\"", user.Value);
+			File.WriteAllText(meta, restored);
+		}, "wait 1\ntap 510 396\nwait 6\nscreen\ntap 190 510\nwait 8\n", "wait 1\ntap 510 396\nwait 6\ntap 1200 700\nwait 2\ntap 592 45\nwait 2\ntap 100 510\nwait 3\n");
+		Assert.Contains("label cloudCoins: \"" + (Stand.Coins(city.next) + 500) + "\"", output);
+		Assert.Equal(Stand.Coins(city.next) + 500, Stand.Coins(output));
 	}
 }
