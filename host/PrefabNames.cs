@@ -89,6 +89,9 @@ static class PrefabNames
     {
         ["wndSettings"] = new[] { "windowTabs0: lang_en lang_ru settingSoundCheckBox settingMusicCheckBox settingNotificationOnCheckBox",
             "windowTabs1: btnOpenFBGroup btnOpenTWGroup btnOpenGPGroup btnOpenInstGroup", "windowTabs2: btnGetSupport lbl_faqUidVersionPanel lbl_faqUidStandaloneOSXPanel faqView" },
+        ["GUIContentLoad"] = new[] { "confirmState: confirmTextPanel confirmOk confirmCancel",
+            "progressState: progressTextPanel progressValueTextPanel progressBar progressCancel", "errorState: errorConnectState errorLoadingState errorSupport",
+            "errorState/errorConnectState: errorConnectOk", "errorState/errorLoadingState: errorLoadingOk" },
     };
 
     // What a prefab holds at a reference field that the code needs more of than a blank placeholder ("Class.field"):

@@ -4,6 +4,8 @@
 // COMMAND_NOT_DEFINED error result.
 using System;
 using System.Globalization;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -26,7 +28,7 @@ namespace GameServer
 				case "systemCommands.gameLoading.step":
 				case "systemCommands.gameLoading.finish":
 					return new JsonObject { ["startId"] = Text(data, "startId") ?? Guid.NewGuid().ToString("N") };
-				case "systemCommands.assets.find": return new JsonObject();
+				case "systemCommands.assets.find": return Bundles();
 				case "currency.rate": return new JsonObject { ["rate"] = Data("currencyRate")?.DeepClone() ?? 1 };
 				case "promos.deepLinking.get": return new JsonObject();
 				case "test.notify": return new JsonObject();
@@ -286,6 +288,53 @@ namespace GameServer
 				["pays_count"] = save.pays_count, ["sessions_count"] = save.sessions_count, ["save_version"] = save.save_version,
 				["save_date"] = save.save_date, ["save_content"] = save.save_content, ["hash"] = save.hash,
 			};
+		}
+
+		// The content bundles of the data file (bundles: name -> its version, category and tags), each served from this
+		// stand-in (bundles/NAME); the meta, a JSON string as the game reads it, adds the archive's size, its MD5 as the
+		// bundle's hash and its files as the assets.
+		JsonObject Bundles()
+		{
+			var reply = new JsonObject();
+			foreach (var entry in Data("bundles") as JsonObject ?? new JsonObject())
+			{
+				byte[] file = BundleFile(entry.Key);
+				if (file == null) continue;
+				var meta = (JsonObject)entry.Value.DeepClone();
+				meta["fileSize"] = file.Length;
+				meta["hash128"] = Convert.ToHexString(MD5.HashData(file)).ToLowerInvariant();
+				meta["assets"] = new JsonArray(BundleFiles(entry.Key).Select(f => (JsonNode)Path.GetFileName(f)).ToArray());
+				reply[entry.Key] = new JsonObject { ["path"] = Url + "bundles/" + entry.Key, ["meta"] = meta.ToJsonString() };
+			}
+			return reply;
+		}
+
+		string[] BundleFiles(string name)
+		{
+			string folder = Path.Combine(dataFolder, "bundles", Path.GetFileName(name));
+			return Directory.Exists(folder) ? Directory.GetFiles(folder).OrderBy(f => f, StringComparer.Ordinal).ToArray() : new string[0];
+		}
+
+		// A bundle's folder (data/bundles/NAME) as a zip archive, the same bytes each time (one date for every file); null
+		// for no such folder.
+		byte[] BundleFile(string name)
+		{
+			string[] files = BundleFiles(name);
+			if (files.Length == 0) return null;
+			var buffer = new MemoryStream();
+			using (var zip = new ZipArchive(buffer, ZipArchiveMode.Create, true))
+			{
+				foreach (string file in files)
+				{
+					ZipArchiveEntry entry = zip.CreateEntry(Path.GetFileName(file));
+					entry.LastWriteTime = new DateTimeOffset(2000, 1, 1, 0, 0, 0, TimeSpan.Zero);
+					using (Stream stream = entry.Open())
+					{
+						stream.Write(File.ReadAllBytes(file));
+					}
+				}
+			}
+			return buffer.ToArray();
 		}
 
 		// Lower-case hex MD5 of the UTF-8 text, the digest the game sends with its save.

@@ -86,18 +86,22 @@ namespace GameServer
 			{
 				body = reader.ReadToEnd();
 			}
-			// The news pictures (img/NAME): the files beside the data file; the art is missing, they are blank.
-			if (context.Request.Url.AbsolutePath.StartsWith("/img/", StringComparison.Ordinal))
+			// The news pictures (img/NAME): the files beside the data file; the art is missing, they are blank. The content
+			// bundles (bundles/NAME): each its folder as a zip archive.
+			string path = context.Request.Url.AbsolutePath;
+			bool bundle = path.StartsWith("/bundles/", StringComparison.Ordinal);
+			if (bundle || path.StartsWith("/img/", StringComparison.Ordinal))
 			{
-				string picture = Path.Combine(dataFolder, Path.GetFileName(context.Request.Url.AbsolutePath));
-				context.Response.StatusCode = File.Exists(picture) ? 200 : 404;
-				if (File.Exists(picture))
+				string picture = Path.Combine(dataFolder, Path.GetFileName(path));
+				byte[] file = bundle ? BundleFile(Path.GetFileName(path)) : File.Exists(picture) ? File.ReadAllBytes(picture) : null;
+				context.Response.StatusCode = file != null ? 200 : 404;
+				if (file != null)
 				{
-					byte[] png = File.ReadAllBytes(picture);
-					context.Response.ContentType = "image/png";
-					context.Response.OutputStream.Write(png, 0, png.Length);
+					context.Response.ContentType = bundle ? "application/octet-stream" : "image/png";
+					context.Response.OutputStream.Write(file, 0, file.Length);
 				}
 				context.Response.Close();
+				if (bundle) Console.WriteLine(path + " " + context.Response.StatusCode);
 				return;
 			}
 			// The game's error reports (LogMonitor, GAME_REPORTS_URL pointed here) are kept in the state folder.

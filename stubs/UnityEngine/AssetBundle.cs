@@ -1,8 +1,9 @@
-// Stand-in for the Unity engine: AssetBundle and TextAsset — a bundle is a holder of named objects, empty unless a
-// stand-in fills it; a TextAsset is text or bytes read from data/.
+// Stand-in for the Unity engine: AssetBundle and TextAsset — a bundle is a holder of named objects (a downloaded one holds
+// the entries of its zip file); a TextAsset is text or bytes read from data/.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 
 namespace UnityEngine
@@ -16,11 +17,25 @@ namespace UnityEngine
         // Not Unity API: puts an asset in the bundle. It is found by its full name or by its file name without folder and extension.
         public void Add(string assetName, Object asset) => assets[assetName] = asset;
 
+        // A bundle file of the stand-ins is a zip archive whose entries are its assets, each a TextAsset of the entry's bytes
+        // (the engine's own bundle format is not read); other data gives an empty bundle.
         internal static AssetBundle FromDownload(string url, byte[] data)
         {
             string file = url ?? "";
             if (Uri.TryCreate(file, UriKind.Absolute, out Uri u)) file = u.AbsolutePath;
-            return new AssetBundle { name = Path.GetFileNameWithoutExtension(file) };
+            var bundle = new AssetBundle { name = Path.GetFileNameWithoutExtension(file) };
+            try
+            {
+                using (var zip = new ZipArchive(new MemoryStream(data ?? new byte[0])))
+                    foreach (ZipArchiveEntry entry in zip.Entries)
+                    {
+                        var bytes = new MemoryStream();
+                        using (Stream s = entry.Open()) s.CopyTo(bytes);
+                        bundle.Add(entry.FullName, new TextAsset(bytes.ToArray()) { name = Path.GetFileNameWithoutExtension(entry.Name) });
+                    }
+            }
+            catch (InvalidDataException) { }
+            return bundle;
         }
 
         Object Find(string name, Type type)

@@ -110,13 +110,16 @@ namespace UnityEngine
         public WWW(string url, byte[] postData) : this(url, postData, null, postData == null ? "GET" : "POST") { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url, postData, headers, postData == null ? "GET" : "POST") { }
 
-        WWW(string url, byte[] body, Dictionary<string, string> headers, string method)
+        WWW(string url, byte[] body, Dictionary<string, string> headers, string method, string readFrom = null)
         {
             this.url = url;
             var h = headers != null ? new Dictionary<string, string>(headers) : new Dictionary<string, string>();
             if (body != null && !h.ContainsKey("Content-Type")) h["Content-Type"] = "application/x-www-form-urlencoded";
-            transfer = new HttpTransfer(url, method, body, h);
+            transfer = new HttpTransfer(readFrom ?? url, method, body, h);
         }
+
+        // Where a bundle downloaded by LoadFromCacheOrDownload is kept once it is read.
+        string cacheTo;
 
         public string url { get; }
         public override bool keepWaiting => !transfer.Done;
@@ -152,17 +155,31 @@ namespace UnityEngine
         {
             get
             {
-                if (bundle == null && transfer.Done && error == null) bundle = AssetBundle.FromDownload(url, transfer.Data);
+                if (bundle == null && transfer.Done && error == null)
+                {
+                    bundle = AssetBundle.FromDownload(url, transfer.Data);
+                    if (cacheTo != null)
+                    {
+                        Directory.CreateDirectory(Path.GetDirectoryName(cacheTo));
+                        File.WriteAllBytes(cacheTo, transfer.Data);
+                    }
+                }
                 return bundle;
             }
         }
 
         public void Dispose() { if (!transfer.Done) transfer.Abort(); }
 
-        // Nothing is cached here: a plain download.
+        // By version nothing is cached: a plain download.
         public static WWW LoadFromCacheOrDownload(string url, int version) => new WWW(url);
         public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) => new WWW(url);
-        public static WWW LoadFromCacheOrDownload(string url, Hash128 hash, uint crc = 0) => new WWW(url);
+
+        // By hash: from the engine's cache (Caching) when the bundle of this hash is there, else downloaded and kept there.
+        public static WWW LoadFromCacheOrDownload(string url, Hash128 hash, uint crc = 0)
+        {
+            string cached = Caching.PathOf(url, hash);
+            return File.Exists(cached) ? new WWW(url, null, null, "GET", cached) : new WWW(url) { cacheTo = cached };
+        }
     }
 
     public class WWWForm
@@ -216,15 +233,20 @@ namespace UnityEngine
         }
     }
 
-    // Nothing is kept between runs, so no version is ever cached.
+    // The engine's cache of asset bundles, kept in the data folder between runs (by hash; by version nothing is cached).
     public static class Caching
     {
         public static bool ready => true;
         public static long maximumAvailableDiskSpace { get; set; } = long.MaxValue;
         public static int expirationDelay { get; set; } = 150 * 24 * 3600;
-        public static bool IsVersionCached(string url, Hash128 hash) => false;
+        public static bool IsVersionCached(string url, Hash128 hash) => File.Exists(PathOf(url, hash));
         public static bool IsVersionCached(string url, int version) => false;
-        public static bool MarkAsUsed(string url, Hash128 hash) => false;
+        public static bool MarkAsUsed(string url, Hash128 hash) => IsVersionCached(url, hash);
+
+        // The bundles downloaded by hash (WWW.LoadFromCacheOrDownload): UnityCache/HASH/NAME in the data folder, NAME the
+        // URL's file name.
+        internal static string PathOf(string url, Hash128 hash) =>
+            Path.Combine(Application.persistentDataPath, "UnityCache", hash.ToString(), Path.GetFileName(Uri.TryCreate(url, UriKind.Absolute, out Uri u) ? u.AbsolutePath : url ?? ""));
     }
 
     public struct Hash128 : IEquatable<Hash128>

@@ -21,8 +21,8 @@ public class SettingsJobTests
 	}
 
 	// A copy of the city against a stand-in of its own: played first with before (if given), changed by change (given
-	// its data folder), then played with commands.
-	string Changed(Action<string> change, string commands, string before = null)
+	// its data folder), then played with commands, after which after sees the folder.
+	string Changed(Action<string> change, string commands, string before = null, Action<string> after = null)
 	{
 		using (var copy = new Stand(ownServer: true))
 		{
@@ -31,7 +31,9 @@ public class SettingsJobTests
 				File.Copy(file, Path.Combine(copy.dataFolder, Path.GetFileName(file)));
 			if (before != null) copy.Play(before + "quit\n");
 			change(copy.dataFolder);
-			return copy.Play(commands + "screen\nquit\n");
+			string output = copy.Play(commands + "screen\nquit\n");
+			after?.Invoke(copy.dataFolder);
+			return output;
 		}
 	}
 
@@ -67,5 +69,15 @@ public class SettingsJobTests
 		}, "wait 1\ntap 510 396\nwait 6\nscreen\ntap 190 510\nwait 8\n", "wait 1\ntap 510 396\nwait 6\ntap 1200 700\nwait 2\ntap 592 45\nwait 2\ntap 100 510\nwait 3\n");
 		Assert.Contains("label cloudCoins: \"" + (Stand.Coins(city.next) + 500) + "\"", output);
 		Assert.Equal(Stand.Coins(city.next) + 500, Stand.Coins(output));
+	}
+
+	[Fact]
+	public void AStartDownloadsTheServersContentBundleAndKeepsItInTheEnginesCache()
+	{
+		string[] cached = null;
+		string output = Changed(folder => { }, "wait 1\ntap 510 396\nwait 6\n",
+			after: folder => cached = Directory.GetFiles(Path.Combine(folder, "UnityCache"), "faq", SearchOption.AllDirectories));
+		Assert.Contains("[AssetBundleLoader] RefreshAssets: content version 2, 2 assets", output);
+		Assert.Single(cached);
 	}
 }
