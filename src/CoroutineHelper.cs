@@ -6,7 +6,8 @@ using UnityEngine;
 
 public static class CoroutineHelper
 {
-	// The routine runs on PersistentGameObject; an exception inside it is reported and ends only that routine.
+	// The routine runs on PersistentGameObject; an exception inside it is reported and ends that routine, and a routine
+	// that waits on it does not go on (Core counts on that: a failed set-up or load stops the start there).
 	public static Coroutine StartCoroutineWrapper(IEnumerator routine)
 	{
 		return PersistentGameObject.Instance.StartCoroutine(Guard(routine));
@@ -24,10 +25,12 @@ public static class CoroutineHelper
 			catch (Exception e)
 			{
 				ALNOMEX.Log.ReportException(e);
-				yield break;
+				break;
 			}
 			yield return routine.Current;
 		}
+		while (true)
+			yield return null;
 	}
 
 	// Steps the routine (and any routine it yields) to its end within this call; engine waits are skipped.

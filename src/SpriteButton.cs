@@ -152,7 +152,8 @@ public class SpriteButton : CCMenuItem, IControlItem
 		unselect();
 		if (!inside)
 			return false;
-		Tutorial tutorial = RunningTutorial;
+		// Until a city has loaded (a save that this version cannot load stops there) no tutorial runs to ask.
+		Tutorial tutorial = SceneControl.Instance != null && SceneControl.Instance.loadingComplete ? RunningTutorial : null;
 		if (tutorial != null && !tutorial.ButtonPressed(gameObject))
 			return true;
 		onRelease.Fire();

@@ -80,4 +80,28 @@ public class SettingsJobTests
 		Assert.Contains("[AssetBundleLoader] RefreshAssets: content version 2, 2 assets", output);
 		Assert.Single(cached);
 	}
+
+	[Fact]
+	public void ASaveOfANewerVersionStopsTheStartAtTheMandatoryUpdateWhoseButtonOpensTheStore()
+	{
+		// Both save files as a newer version of the game writes them: a save format above this version's, with their
+		// hashes in the metadata.
+		string output = Changed(folder =>
+		{
+			string meta = File.ReadAllText(Path.Combine(folder, "Save.meta.json"));
+			foreach (var file in new[] { ("Save.dat", "hash"), ("BackSave.dat", "hashBackup") })
+			{
+				byte[] save = File.ReadAllBytes(Path.Combine(folder, file.Item1));
+				BitConverter.GetBytes((int)StateFormat.Last + 1).CopyTo(save, 4);
+				File.WriteAllBytes(Path.Combine(folder, file.Item1), save);
+				string hash = ALNOMEX.Digest.MD5(ALNOMEX.Digest.MD5(save) + ALNOMEX.Digest.SHA256(save));
+				meta = Regex.Replace(meta, "\"" + file.Item2 + "\":\"\\w+\"", "\"" + file.Item2 + "\":\"" + hash + "\"");
+			}
+			File.WriteAllText(Path.Combine(folder, "Save.meta.json"), meta);
+		}, "wait 1\ntap 510 396\nwait 6\nscreen\ntap 100 510\nwait 1\n");
+		Assert.Contains("Cannot load scene data version 19 (maximum supported is 18)", output);
+		Assert.Contains("window WndMandatoryUpdate(Clone)", output);
+		Assert.Contains("OpenURL https://play.google.com/store/apps/details", output);
+		Assert.DoesNotContain("NullReferenceException", output);
+	}
 }
