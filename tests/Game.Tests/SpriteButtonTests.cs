@@ -103,6 +103,7 @@ public class SpriteButtonTests
         var sceneObject = new GameObject("SceneControl");
         var scene = sceneObject.AddComponent<SceneControl>();
         scene.enabled = false;
+        scene.loadingComplete = true; // a city has loaded: the tutorial runs
         scene.shadowSurface = new GameObject("shade", typeof(SpriteFadeInOut), typeof(SpriteButton));
         scene.tutorial = new GameObject("Tutorial").AddComponent<Tutorial>();
         scene.tutorial.enabled = false;
