@@ -46,6 +46,7 @@ static class PrefabNames
         ["WndAdminNews"] = "GUIAdminNews", ["WndAdvertisement"] = "GUIWndAdvertisement",
         ["WndLabaratory"] = "GUIWndSecretLab", ["WndLabTasks"] = "GUIWndSecretLabTasks", ["WndLabLoad"] = "GUIWndLabLoad",
         ["WndStorage"] = "GUIWndStorage", ["WndUFOPrize"] = "GUIWndUFOPrize", ["WndUpdateGame"] = "GUIWndUpdate",
+        ["WndMandatoryUpdate"] = "GUIWndMandatoryUpdate",
         // Section 2.2: other prefabs loaded by name.
         ["Comix"] = "ShowInternalComix", ["Sprite"] = "tk2dSprite",
         ["PopupPlaceBuilding"] = "GUIPopupPlaceBuilding", ["PopupEditBuilding"] = "GUIPopupEditBuilding",
@@ -69,18 +70,30 @@ static class PrefabNames
     {
         ["wndGetNotificationDlg"] = new[] { "Yes", "No" },
         ["WndQuestComplete"] = new[] { "button_quest_complete:Share" }, ["WndQuestCompleteLight"] = new[] { "button_quest_complete:Share" },
-        ["wndSettings"] = new[] { "lang_en:SwitchLanguage:en", "lang_ru:SwitchLanguage:ru" },
+        ["wndSettings"] = new[] { "lang_en:SwitchLanguage:en", "lang_ru:SwitchLanguage:ru", "tab_settings:SelectTab:0", "tab_social:SelectTab:1",
+            "tab_faq:SelectTab:2", "GetSupport", "OpenFBGroup", "OpenTWGroup", "OpenGPGroup", "OpenInstGroup" },
         ["GUIWndExitFromGameConfirmation"] = new[] { "button_ok:OkCall", "button_cancel:CloseSelf" },
         ["WndProductSell"] = new[] { "btnSell:Sell" },
         ["WndAutoQuestCompleteLight"] = new[] { "btnSellProducts:Buy" },
         ["WndWOFPrize"] = new[] { "TakePrize" },
         ["wndAdminAward"] = new[] { "TakeAward" },
+        ["WndMandatoryUpdate"] = new[] { "UpdateGame" },
     };
 
     // Children that the code finds by name (transform.Find), not through a field: prefab -> names, each a blank sprite.
     static readonly Dictionary<string, string[]> foundByName = new Dictionary<string, string[]>
     {
         ["WndProductSell"] = new[] { "frame_right" },
+    };
+
+    // Children that sit on another part of the prefab (a tab that the window shows and hides): prefab -> "part: child child ...".
+    static readonly Dictionary<string, string[]> placedIn = new Dictionary<string, string[]>
+    {
+        ["wndSettings"] = new[] { "windowTabs0: lang_en lang_ru settingSoundCheckBox settingMusicCheckBox settingNotificationOnCheckBox",
+            "windowTabs1: btnOpenFBGroup btnOpenTWGroup btnOpenGPGroup btnOpenInstGroup", "windowTabs2: btnGetSupport lbl_faqUidVersionPanel lbl_faqUidStandaloneOSXPanel faqView" },
+        ["GUIContentLoad"] = new[] { "confirmState: confirmTextPanel confirmOk confirmCancel",
+            "progressState: progressTextPanel progressValueTextPanel progressBar progressCancel", "errorState: errorConnectState errorLoadingState errorSupport",
+            "errorState/errorConnectState: errorConnectOk", "errorState/errorLoadingState: errorLoadingOk" },
     };
 
     // What a prefab holds at a reference field that the code needs more of than a blank placeholder ("Class.field"):
@@ -123,6 +136,8 @@ static class PrefabNames
         ["GUIWndSocialConnect.btnFBLogin"] = "FBLogin()",
         ["GUIWndSocialFriends.friendsInviteTabs"] = "fb:FriendsInviteTab", ["FriendsInviteTab.goConnect"] = "Connect()", ["FriendsInviteTab.goInvite"] = "Activate()",
         ["GUIWndBuyLand.btnCoins"] = "BuyForCoins()", ["GUIWndBuyLand.btnRubies"] = "BuyForRubies()", ["GUIWndBuyLand.btnRubiesUnlockNow"] = "UnlockAndBuy()",
+        ["GUIWndSettings.windowTabs"] = "3",
+        ["GUIWndSaveConflict.localSaveButton"] = "ChooseLocal()", ["GUIWndSaveConflict.cloudSaveButton"] = "ChooseCloud()",
     };
 
     public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;
@@ -190,6 +205,12 @@ static class PrefabNames
                 if (foundByName.TryGetValue(name, out string[] children))
                     foreach (string child in children) Placeholders.Sprite(go, child);
                 Placeholders.FillTree(go);
+                if (placedIn.TryGetValue(name, out string[] places))
+                    foreach (string place in places)
+                    {
+                        string[] names = place.Split(new[] { ':', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                        for (int i = 1; i < names.Length; i++) go.transform.Find(names[i]).SetParent(go.transform.Find(names[0]), true);
+                    }
                 return go;
             });
         built[name] = prefab;
