@@ -101,14 +101,19 @@ static class Placeholders
                             f.SetValue(target, one);
                             continue;
                         }
-                        // A part "N" is an array of N placeholders; "N*Method" makes each a button that sends Method its index (a row of tabs).
-                        string[] each = (part ?? "0").Split('*');
-                        int count = int.Parse(each[0]);
+                        // A part "N" is an array of N placeholders; "N*Method" makes each a button that sends Method its index (a row of tabs);
+                        // "N#field" sets each one's field to its index (an item for each value of an enum).
+                        string[] each = (part ?? "0").Split('*'), numbered = each[0].Split('#');
+                        int count = int.Parse(numbered[0]);
+                        // Values (colours) are the type's default, as many as the part says.
+                        if (!typeof(Object).IsAssignableFrom(ft.GetElementType())) { f.SetValue(target, Array.CreateInstance(ft.GetElementType(), count)); continue; }
                         Array items = Array.CreateInstance(ft.GetElementType(), count);
                         for (int i = 0; i < count; i++)
                         {
                             Object item = each.Length > 1 ? MakePart(each[1] + "()", ft.GetElementType(), f.Name + i, target, owner, depth, layout) : Make(ft.GetElementType(), f.Name + i, owner, depth, layout);
                             if (each.Length > 1) (item is GameObject g ? g : ((Component)item).gameObject).GetComponent<SpriteButton>().param = i.ToString();
+                            FieldInfo index = numbered.Length > 1 ? item.GetType().GetField(numbered[1]) : null;
+                            index?.SetValue(item, index.FieldType.IsEnum ? Enum.ToObject(index.FieldType, i) : i);
                             items.SetValue(item, i);
                         }
                         f.SetValue(target, items);

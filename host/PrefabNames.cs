@@ -118,11 +118,14 @@ static class PrefabNames
         ["GUIWndAchievements.card"] = "GUIWndAchievementsItem", ["GUIWndAchievementsItem.btn_Research"] = "Research()", ["GUIWndAchievementsItem.stars"] = "3",
         ["GUIWndWOF.sectorInstance"] = "GUIWOFSector", ["GUIWndWOF.btnStart"] = "StartWheel()", ["GUIWndWOF.btnStartFree"] = "StartWheelFree()",
         ["GUIWndWOF.btnStop"] = "StopWheel()", ["GUIWOFBankPanel.bankCards"] = "3", ["GUIWOFBankPanel.wOFWindow"] = "^", ["GUIWOFSector.iconHideAnimation"] = "^",
-        ["GUIWndAdminAward.awardItems"] = "1",
+        ["GUIWndAdminAward.awardItems"] = "9#awardType",
         ["FriendsList.slotProto"] = "tk2dSprite+FriendsListSlot", ["FriendsList.scroll"] = "Scroll",
         ["GUIWndSocialConnect.btnFBLogin"] = "FBLogin()",
         ["GUIWndSocialFriends.friendsInviteTabs"] = "fb:FriendsInviteTab", ["FriendsInviteTab.goConnect"] = "Connect()", ["FriendsInviteTab.goInvite"] = "Activate()",
         ["GUIWndBuyLand.btnCoins"] = "BuyForCoins()", ["GUIWndBuyLand.btnRubies"] = "BuyForRubies()", ["GUIWndBuyLand.btnRubiesUnlockNow"] = "UnlockAndBuy()",
+        ["GUIWndDailyBonus.dayCardInstance"] = "GUIDailyBonusCard", ["GUIWndDailyBonus.puzzleParts"] = "4", ["GUIWndDailyBonus.periodColors"] = "3",
+        ["GUIWndDailyBonus.chests"] = "3", ["GUIWndDailyBonus.locksAnimations"] = "3", ["GUIDailyBonusCard.buttonGetBonus"] = "Buy()",
+        ["GUIDailyBonusCard.iconKeys"] = "3", ["GUIDailyBonusCard.coinsIconsBig"] = "6", ["GUIDailyBonusCard.coinsIconsShadows"] = "6",
     };
 
     public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;

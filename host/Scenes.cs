@@ -151,6 +151,12 @@ static class Scenes
         foreach (string name in new[] { "farm", "residential_house_1", "Residence", "Fishery", "Tree" })
             registry.Add(new AqBuildingRegistryEntry { OldName = name, BuildingPrefab = Building(name) });
         SetField(managers.GetComponentInChildren<AqBuildingsManager>(), "buildingsRegistry", registry);
+        // The HUD's daily bonus icon, above the row's right end: its tap shows the bonus (DailyBonusLoader.ShowDailyBonus).
+        var dailyBonus = Placeholders.Button(hud, "ShowDailyBonus");
+        dailyBonus.gameObject.AddComponent<GUIDailyBonusIcon>();
+        dailyBonus.target = managers.GetComponentInChildren<DailyBonusLoader>().gameObject;
+        dailyBonus.selector = "ShowDailyBonus";
+        dailyBonus.transform.localPosition = new Vector3(1.87f, -0.8f, 0);
         var map = new GameObject("Map", typeof(AqGameMap), typeof(FloorObjects));
 
         var camCtl = main.GetComponent<CameraController>();

@@ -255,13 +255,13 @@ namespace UnityEngine
 
         static readonly Dictionary<(Type, string), MethodInfo[]> methodCache = new Dictionary<(Type, string), MethodInfo[]>();
 
-        // All instance methods of that name declared below the engine's base classes, most derived first.
+        // All methods of that name (static ones too: the engine's messages reach them) declared below the engine's base classes, most derived first.
         static MethodInfo[] Methods(Type type, string name)
         {
             if (methodCache.TryGetValue((type, name), out var found)) return found;
             var list = new List<MethodInfo>();
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(Object); t = t.BaseType)
-                foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (m.Name == name && !m.IsGenericMethodDefinition) list.Add(m);
             return methodCache[(type, name)] = list.ToArray();
         }
