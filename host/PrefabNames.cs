@@ -58,13 +58,15 @@ static class PrefabNames
         ["SnapShotBaners"] = "SnapShotBanners",
         ["HintCollectProducingItem"] = "HintCollectProducingItem", ["HintCollectProducingItem_phone"] = "HintCollectProducingItem",
         ["HintProducingItem"] = "HintProducingItem", ["GuiMarkerNew"] = "GUINewMarker", ["GuiMarkerNew_phone"] = "GUINewMarker",
+        ["GUIEventStore"] = "GUIEventShopIcon", ["GUIDolphinsActionIcon"] = "ActionIconBase",
     };
 
     // Prefabs shown on the map (over a building), drawn by the main camera: not on the GUI layer.
     static readonly HashSet<string> onMap = new HashSet<string> { "HintBuilding", "HintCollectProducingItem", "HintCollectProducingItem_phone", "HintProducingItem" };
 
     // Buttons that a prefab holds without a field pointing at them: name -> the window methods they call
-    // (SpriteButton target = the window, selector = the method), as the code's handlers show; "name:Method" names the button.
+    // (SpriteButton target = the window, selector = the method), as the code's handlers show; "name:Method" names the button,
+    // ":Method" makes the prefab's own object the button (a HUD icon).
     static readonly Dictionary<string, string[]> buttons = new Dictionary<string, string[]>
     {
         ["wndGetNotificationDlg"] = new[] { "Yes", "No" },
@@ -75,6 +77,8 @@ static class PrefabNames
         ["WndAutoQuestCompleteLight"] = new[] { "btnSellProducts:Buy" },
         ["WndWOFPrize"] = new[] { "TakePrize" },
         ["wndAdminAward"] = new[] { "TakeAward" },
+        ["GUIEventStore"] = new[] { ":OnPress" }, ["GUIDolphinsActionIcon"] = new[] { ":OnPress" },
+        ["WndActionDolphinPropose"] = new[] { "buy1:Buy:1", "buy2:Buy:2", "buy3:Buy:3" }, ["wndActionBank100"] = new[] { "Buy" },
     };
 
     // Children that the code finds by name (transform.Find), not through a field: prefab -> names, each a blank sprite.
@@ -126,6 +130,10 @@ static class PrefabNames
         ["GUIWndDailyBonus.dayCardInstance"] = "GUIDailyBonusCard", ["GUIWndDailyBonus.puzzleParts"] = "4", ["GUIWndDailyBonus.periodColors"] = "3",
         ["GUIWndDailyBonus.chests"] = "3", ["GUIWndDailyBonus.locksAnimations"] = "3", ["GUIDailyBonusCard.buttonGetBonus"] = "Buy()",
         ["GUIDailyBonusCard.iconKeys"] = "3", ["GUIDailyBonusCard.coinsIconsBig"] = "6", ["GUIDailyBonusCard.coinsIconsShadows"] = "6",
+        ["GUIWndNewsItem.button"] = "ButtonClick()",
+        ["GUIWndHolidayShop.slots"] = "5", ["HolidayShopSlot.btnBuyForHolidayMoney"] = "BuyForHolidayMoney()",
+        ["BigStorageBuildingsTab.buildInstance"] = "tk2dSprite+BuildingStorageCard",
+        ["GUIWndDolphinActionPropose.cards"] = "3", ["GUIWndDolphinActionPropose.scroll"] = "Scroll+RoundaboutScroll",
     };
 
     public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;
@@ -185,7 +193,8 @@ static class PrefabNames
                         string[] named = entry.Split(':');
                         // "name:Method:param": the button sends its param with the message.
                         string selector = named[named.Length > 2 ? 1 : named.Length - 1];
-                        var button = Placeholders.Button(go, named.Length > 1 ? named[0] : "btn" + selector);
+                        var button = named[0].Length == 0 ? go.AddComponent<SpriteButton>() : Placeholders.Button(go, named.Length > 1 ? named[0] : "btn" + selector);
+                        if (named[0].Length == 0) go.AddComponent<BoxCollider>().size = new Vector3(0.26f, 0.2f, 0.1f);
                         button.target = go;
                         button.selector = selector;
                         if (named.Length > 2) button.param = named[2];

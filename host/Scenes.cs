@@ -150,6 +150,8 @@ static class Scenes
         var registry = new System.Collections.Generic.List<AqBuildingRegistryEntry>();
         foreach (string name in new[] { "farm", "residential_house_1", "Residence", "Fishery", "Tree" })
             registry.Add(new AqBuildingRegistryEntry { OldName = name, BuildingPrefab = Building(name) });
+        // The holiday shop's decorations, by its list (HolidayEvent.shopItems).
+        foreach (var item in HolidayEvent.shopItems) registry.Add(new AqBuildingRegistryEntry { OldName = item.decorName, BuildingPrefab = Building(item.decorName) });
         SetField(managers.GetComponentInChildren<AqBuildingsManager>(), "buildingsRegistry", registry);
         // The HUD's daily bonus icon, above the row's right end: its tap shows the bonus (DailyBonusLoader.ShowDailyBonus).
         var dailyBonus = Placeholders.Button(hud, "ShowDailyBonus");
@@ -171,6 +173,8 @@ static class Scenes
         Fill(guiCam);
         // The quest list runs down the left side below the top bar; its rows fill it from the top.
         hud.GetComponent<UIController>().guiQuestsScroll.transform.localPosition = new Vector3(0, -0.6f, 0);
+        // The action icons (offers, the holiday shop) stack down the right side from below the top bar.
+        ui.actionsIcons.transform.localPosition = new Vector3(1.9f, 0.55f, 0);
         // The HUD waits inactive: it reads the DataCore in Awake, which the rules class creates and then shows it.
         hud.SetActive(false);
         Fill(messages);

@@ -1372,6 +1372,8 @@ public class SceneControl : MonoBehaviour
         UpdateGemStoreButton();
 
         ProcessDeepLinks(profile);
+        ActionDolphinPropose.ProfileReceived(profile);
+        ActionDolphin.ProfileReceived(profile);
 
         foreach(var socialName in profile.socials.Keys)
         {
@@ -1607,7 +1609,7 @@ public class SceneControl : MonoBehaviour
     
     private void ShowNews()
     {
-        WindowsController.EnqueueWindow(Prefabs.WndNews);
+        NewsProcessor.RetrieveNews(true);
     }
     
     private void ShowCollections()

@@ -80,7 +80,7 @@ namespace GameServer
 				case "promos.slots.show":
 				case "promos.subscription.wish":
 					return new JsonObject();
-				case "promos.subscription.infoMain":
+				case "promos.subscription.infoMain": return DolphinOffer();
 				case "promos.subscription.infoDaily":
 				case "promos.subscription.receiveDaily":
 				case "promos.subscription.buildingProtect":
@@ -201,6 +201,8 @@ namespace GameServer
 				["BreakdownEnabled"] = Data("breakdownEnabled")?.DeepClone() ?? true,
 				["WOFSpinsDone"] = user.wheelSpinsDone > 0,
 				["ab"] = Data("ab")?.DeepClone() ?? new JsonObject(),
+				// The subscription is on offer while the data has one; no user ever holds it (the stand-in takes no payments).
+				["promoSubscription"] = Data("dolphin") == null ? null : "can_buy",
 			};
 		}
 
@@ -440,7 +442,27 @@ namespace GameServer
 			{
 				cards[Text(card, "id")] = card.DeepClone();
 			}
-			return new JsonObject { ["cards"] = cards, ["donate_count"] = user.paysCount };
+			var reply = new JsonObject { ["cards"] = cards, ["donate_count"] = user.paysCount };
+			// The bank's sale (promo) for a user who has not paid, from the session that the data names on, starting again every period.
+			JsonNode promo = Data("bankPromo");
+			if (promo != null && user.paysCount == 0 && user.sessionsCount >= Number(promo, "fromSession", 1))
+			{
+				long period = Math.Max(1, Number(promo, "period", 1));
+				reply["promo"] = new JsonObject { ["period"] = period, ["remain"] = period - Now() % period };
+			}
+			return reply;
+		}
+
+		// The subscription offer: its packs from the data and the seconds left of the offer, which starts again every period.
+		JsonObject DolphinOffer()
+		{
+			JsonNode offer = Data("dolphin");
+			if (offer == null)
+			{
+				throw new CommandError(CUS_NMCF, "No subscription is on offer.");
+			}
+			long period = Math.Max(1, Number(offer, "period", 1));
+			return new JsonObject { ["buyTimeRemain"] = period - Now() % period, ["promos"] = offer["promos"]?.DeepClone() };
 		}
 
 		JsonObject RelateSocial(User user, JsonNode data)
