@@ -75,7 +75,7 @@ namespace GameServer
 				case "promos.deepLinking.accept": return Accept(user.acceptedDeepLinks, data, Items("deepLinkings"));
 				case "bonus.daily.accept": return AcceptDaily(user);
 				case "bonus.rubiesProduction.status": return RubiesProduction();
-				case "ads.video.show":
+				case "ads.video.show": return (JsonObject)Data("videoAds")?.DeepClone() ?? new JsonObject();
 				case "ads.video.view":
 				case "promos.slots.show":
 				case "promos.subscription.wish":
