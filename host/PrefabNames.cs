@@ -75,6 +75,7 @@ static class PrefabNames
         ["WndAutoQuestCompleteLight"] = new[] { "btnSellProducts:Buy" },
         ["WndWOFPrize"] = new[] { "TakePrize" },
         ["wndAdminAward"] = new[] { "TakeAward" },
+        ["WndSupport"] = new[] { "DescriptionTap", "EMailTap", "Buy" },
     };
 
     // Children that the code finds by name (transform.Find), not through a field: prefab -> names, each a blank sprite.
@@ -123,6 +124,8 @@ static class PrefabNames
         ["GUIWndSocialConnect.btnFBLogin"] = "FBLogin()",
         ["GUIWndSocialFriends.friendsInviteTabs"] = "fb:FriendsInviteTab", ["FriendsInviteTab.goConnect"] = "Connect()", ["FriendsInviteTab.goInvite"] = "Activate()",
         ["GUIWndBuyLand.btnCoins"] = "BuyForCoins()", ["GUIWndBuyLand.btnRubies"] = "BuyForRubies()", ["GUIWndBuyLand.btnRubiesUnlockNow"] = "UnlockAndBuy()",
+        ["GUIErrorPopup.btnSupport"] = "SupportButtonPress()",
+        ["GUIWndSupport.alertPanel"] = "tk2dSprite+SpriteBlinkAndOnOff",
     };
 
     public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;

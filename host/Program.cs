@@ -5,6 +5,7 @@
 //   wait SECONDS   run the frames of that much time, at the pace of the clock (the game reads it too: build and
 //                  production timers, server replies)
 //   screen         print the screen as text (windows, labels, buttons with their tap points, buildings in view)
+//   type TEXT      type TEXT into the open on-screen keyboard and press its done key
 //   quit           quit the application (the end of input does the same)
 using System;
 using System.Globalization;
@@ -64,6 +65,11 @@ static class Program
                     break;
                 case "screen":
                     Console.Write(ScreenText.Describe());
+                    break;
+                case "type":
+                    if (!TouchScreenKeyboard.Type(line.Trim().Length > 4 ? line.Trim().Substring(5) : ""))
+                        Console.WriteLine("no keyboard open");
+                    EngineLoop.Frame();
                     break;
                 case "quit":
                     Application.Quit();

@@ -51,9 +51,12 @@ namespace UnityEngine
         public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode, FullScreenMovieScalingMode scalingMode) => true;
     }
 
-    // Nothing appears on screen and nobody types: the keyboard keeps its text and stays open, as one left untouched.
+    // Nothing appears on screen: the keyboard keeps its text and stays open until the host types into it (Type), as the
+    // player does on the device's keyboard before pressing its done key.
     public class TouchScreenKeyboard
     {
+        static TouchScreenKeyboard open;
+
         public string text { get; set; }
         public bool done { get; private set; }
         public bool wasCanceled { get; private set; }
@@ -61,7 +64,17 @@ namespace UnityEngine
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default,
             bool autocorrection = true, bool multiline = false, bool secure = false, bool alert = false, string textPlaceholder = "")
         {
-            return new TouchScreenKeyboard { text = text ?? "" };
+            return open = new TouchScreenKeyboard { text = text ?? "" };
+        }
+
+        // The player's typing: the open keyboard's text becomes this, and it closes as done. False when none is open.
+        public static bool Type(string typed)
+        {
+            if (open == null) return false;
+            open.text = typed;
+            open.done = true;
+            open = null;
+            return true;
         }
     }
 
