@@ -113,11 +113,12 @@ public class UserProfile
 	}
 
 	// Hands over the current profile at once when it is valid (and no update is forced); otherwise asks the
-	// server, one request for all callers waiting at the time.
+	// server, one request for all callers waiting at the time. A call with no callback asks for the server's news
+	// (after a purchase or a promo code, whose results come with the next profile).
 	public static IAsyncCallback<UserProfile> Request(Action<UserProfile> onSucceeded = null, Action onFailed = null, bool forceUpdate = false)
 	{
 		var callback = new ALNOMEX.AsyncCallback<UserProfile>(onSucceeded, onFailed);
-		if (forceUpdate)
+		if (forceUpdate || onSucceeded == null && onFailed == null)
 		{
 			Invalidate();
 		}

@@ -28,7 +28,6 @@ namespace GameServer
 					return new JsonObject { ["startId"] = Text(data, "startId") ?? Guid.NewGuid().ToString("N") };
 				case "systemCommands.assets.find": return new JsonObject();
 				case "currency.rate": return new JsonObject { ["rate"] = Data("currencyRate")?.DeepClone() ?? 1 };
-				case "promos.deepLinking.get": return new JsonObject();
 				case "test.notify": return new JsonObject();
 			}
 			if (user == null)
@@ -73,6 +72,7 @@ namespace GameServer
 				case "bonus.pack.accept":
 					return Accept(user.acceptedBonuses, data, Items("bonuses"));
 				case "promos.deepLinking.accept": return Accept(user.acceptedDeepLinks, data, Items("deepLinkings"));
+				case "promos.deepLinking.get": return ActivateDeepLink(user, data);
 				case "bonus.daily.accept": return AcceptDaily(user);
 				case "bonus.rubiesProduction.status": return RubiesProduction();
 				case "ads.video.show": return (JsonObject)Data("videoAds")?.DeepClone() ?? new JsonObject();
@@ -111,6 +111,7 @@ namespace GameServer
 
 		const int CLN_NF = 310;
 		const int CUS_NMCF = 324;
+		const int CUS_NMCP = 325;
 
 		JsonNode Data(string key)
 		{
@@ -197,11 +198,34 @@ namespace GameServer
 				["helpedYouFriends"] = new JsonObject(),
 				["gaveYouFriends"] = new JsonObject(),
 				["wheel_spins"] = user.wheelSpins,
-				["deepLinkings"] = NotAccepted(Items("deepLinkings"), user.acceptedDeepLinks),
+				["deepLinkings"] = NotAccepted(DeepLinksOf(user), user.acceptedDeepLinks),
 				["BreakdownEnabled"] = Data("breakdownEnabled")?.DeepClone() ?? true,
 				["WOFSpinsDone"] = user.wheelSpinsDone > 0,
 				["ab"] = Data("ab")?.DeepClone() ?? new JsonObject(),
 			};
+		}
+
+		// A deep link of the data with a "code" is the user's once the user has activated that code; one without, everyone's.
+		JsonArray DeepLinksOf(User user)
+		{
+			return new JsonArray(Items("deepLinkings").Where(d => Text(d, "code") == null || user.activatedDeepLinks.Contains(Number(d, "id")))
+				.Select(d => d.DeepClone()).ToArray());
+		}
+
+		JsonObject ActivateDeepLink(User user, JsonNode data)
+		{
+			string code = Text(data, "promo_id");
+			JsonNode link = Items("deepLinkings").FirstOrDefault(d => code != null && Text(d, "code") == code);
+			if (link == null)
+			{
+				throw new CommandError(CLN_NF, "No promo has the code " + code + ".");
+			}
+			if (user.activatedDeepLinks.Contains(Number(link, "id")))
+			{
+				throw new CommandError(CUS_NMCP, "The promo " + code + " is already activated.");
+			}
+			user.activatedDeepLinks.Add(Number(link, "id"));
+			return new JsonObject();
 		}
 
 		static JsonArray NotAccepted(JsonArray items, System.Collections.Generic.List<int> accepted)

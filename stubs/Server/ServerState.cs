@@ -43,6 +43,7 @@ namespace GameServer
 		public Dictionary<string, string> socials = new Dictionary<string, string>();
 		public List<int> acceptedBonuses = new List<int>();
 		public List<int> acceptedDeepLinks = new List<int>();
+		public List<int> activatedDeepLinks = new List<int>();
 		public List<int> viewedNews = new List<int>();
 	}
 

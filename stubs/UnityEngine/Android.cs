@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine: the Android Java bridge (AndroidJavaObject/Class, AndroidJNIHelper, AndroidJavaRunnable) —
-// no Java runs; calls return default values (an empty string, or a placeholder object where an AndroidJavaObject is wanted).
+// no Java runs; calls return default values (an empty string, or a placeholder object where an AndroidJavaObject is wanted),
+// except where the game's own Java side answers for the device (Device below).
 using System;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -14,9 +16,27 @@ namespace UnityEngine
 
         T Answer<T>(string member, object[] args)
         {
+            object device = Device(member, args);
+            if (device is T answer) return answer;
             if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject(className + "." + member);
             if (typeof(T) == typeof(string)) return (T)(object)""; // an unset Java string field reads as empty here
             return default(T);
+        }
+
+        // The game's own Java side, as the device answers it: the gallery is the folder "Gallery" of the data folder
+        // (a picture saved there stays there), and the link the app was launched with is the setting GAME_LAUNCH_LINK.
+        static object Device(string member, object[] args)
+        {
+            switch (member)
+            {
+                case "GetPathToGallery":
+                    string gallery = Path.Combine(Application.persistentDataPath, "Gallery");
+                    Directory.CreateDirectory(gallery);
+                    return Path.Combine(gallery, (string)args[0]);
+                case "GetLaunchedDeepLink":
+                    return (int)args[0] == 0 ? Environment.GetEnvironmentVariable("GAME_LAUNCH_LINK") ?? "" : "";
+            }
+            return null;
         }
 
         public void Call(string methodName, params object[] args) => Answer<object>(methodName, args);
