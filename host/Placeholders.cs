@@ -218,22 +218,22 @@ static class Placeholders
                 if (t.GetComponent(type) != null) return t.GetComponent(type);
             return null;
         }
+        // "zoom:a,b,...": an Animation on the owner itself, whose clip scales its children a, b ... up from nothing to full size
+        // (a window's zoom-in).
+        if (part.StartsWith("zoom:"))
+        {
+            var animation = ownerObject.GetComponent<Animation>() ?? ownerObject.AddComponent<Animation>();
+            animation.clip = new AnimationClip { name = "zoom", length = 0.3f };
+            foreach (string zoomed in part.Substring(5).Split(','))
+                foreach (string axis in new[] { "x", "y", "z" })
+                    animation.clip.SetCurve(zoomed, typeof(Transform), "localScale." + axis, new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.3f, 1)));
+            return animation;
+        }
         int colon = part.IndexOf(':');
         if (colon >= 0)
         {
             name = part.Substring(0, colon);
             part = part.Substring(colon + 1);
-        }
-        if (part.EndsWith("()"))
-        {
-            // A field of a kind of button (a check box) is that button itself.
-            var button = (SpriteButton)Make(typeof(SpriteButton).IsAssignableFrom(type) ? type : typeof(SpriteButton), name, ownerObject, depth, layout, false);
-            button.selector = part.Substring(0, part.Length - 2);
-            Transform target = ownerObject.transform;
-            while (target.parent != null && !target.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod(button.selector, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null))
-                target = target.parent;
-            button.target = target.gameObject;
-            return type == typeof(GameObject) ? (Object)button.gameObject : button.GetComponent(type) ?? button.gameObject.AddComponent(Concrete(type));
         }
         // "panel/name": the child sits on a panel of its own (the code reads its parent's parent).
         Transform parent = ownerObject.transform;
@@ -242,6 +242,17 @@ static class Placeholders
             var panel = new GameObject(name.Substring(0, slash)) { layer = ownerObject.layer };
             panel.transform.SetParent(parent, false);
             parent = panel.transform;
+        }
+        if (part.EndsWith("()"))
+        {
+            // A field of a kind of button (a check box) is that button itself.
+            var button = (SpriteButton)Make(typeof(SpriteButton).IsAssignableFrom(type) ? type : typeof(SpriteButton), name, parent.gameObject, depth, layout, false);
+            button.selector = part.Substring(0, part.Length - 2);
+            Transform target = ownerObject.transform;
+            while (target.parent != null && !target.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod(button.selector, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null))
+                target = target.parent;
+            button.target = target.gameObject;
+            return type == typeof(GameObject) ? (Object)button.gameObject : button.GetComponent(type) ?? button.gameObject.AddComponent(Concrete(type));
         }
         var child = new GameObject(name);
         child.layer = ownerObject.layer;

@@ -126,6 +126,8 @@ static class PrefabNames
         ["GUIWndBuyLand.btnCoins"] = "BuyForCoins()", ["GUIWndBuyLand.btnRubies"] = "BuyForRubies()", ["GUIWndBuyLand.btnRubiesUnlockNow"] = "UnlockAndBuy()",
         ["GUIErrorPopup.btnSupport"] = "SupportButtonPress()",
         ["GUIWndSupport.alertPanel"] = "tk2dSprite+SpriteBlinkAndOnOff",
+        ["GUIWndSnapShot.btnSave"] = "SaveImage()", ["GUIWndSnapShot.btnShareAndroid"] = "sharePanel/btnShareAndroid:ShareImage()",
+        ["GUIWndSnapShot.ZoomAnimation"] = "zoom:btnClose,btnSave,sharePanel",
     };
 
     public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;

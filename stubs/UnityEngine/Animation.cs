@@ -1,4 +1,6 @@
-// Stand-in for the Unity engine: legacy Animation, AnimationCurve and the Animator — no poses are applied; states keep time.
+// Stand-in for the Unity engine: legacy Animation, AnimationCurve and the Animator — states keep time; a legacy clip's curves
+// (SetCurve) of a transform's local position and scale are applied each frame while it plays, and its last pose at its end;
+// no other poses are applied.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -14,6 +16,29 @@ namespace UnityEngine
         // Settable here (read-only in Unity) so that the host can describe the clips of the prefabs it builds.
         public float length { get; set; }
         public bool isLooping { get; set; }
+
+        internal readonly List<(string path, string property, AnimationCurve curve)> curves = new List<(string, string, AnimationCurve)>();
+
+        // Legacy clips: the curve drives a property ("localScale.x", "localPosition.y" ...) of the Transform at the path
+        // below the animated object ("" for the object itself).
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
+        {
+            if (type == typeof(Transform)) curves.Add((relativePath, propertyName, curve));
+        }
+
+        internal void Sample(Transform root, float time)
+        {
+            foreach (var (path, property, curve) in curves)
+            {
+                Transform t = path.Length == 0 ? root : root.Find(path);
+                if (t == null) continue;
+                string[] parts = property.Split('.');
+                Vector3 v = parts[0] == "localScale" ? t.localScale : t.localPosition;
+                float value = curve.Evaluate(time);
+                if (parts[1] == "x") v.x = value; else if (parts[1] == "y") v.y = value; else v.z = value;
+                if (parts[0] == "localScale") t.localScale = v; else t.localPosition = v;
+            }
+        }
     }
 
     // Time runs from Time.time while the state plays; a non-looping state stops at its end and rewinds, as in Unity.
@@ -88,7 +113,24 @@ namespace UnityEngine
             if (state == null || state.clip == null) return false;   // Unity: "could not be played because it couldn't be found"
             foreach (AnimationState s in states) if (s != state) s.Stop();
             state.Start();
+            if (state.clip.curves.Count > 0 && !posed.Contains(this)) posed.Add(this);
             return true;
+        }
+
+        // The animations whose clips have curves and have played: sampled once a frame (EngineLoop) while they play.
+        static readonly List<Animation> posed = new List<Animation>();
+
+        internal static void SampleAll()
+        {
+            for (int i = posed.Count - 1; i >= 0; i--)
+            {
+                Animation a = posed[i];
+                AnimationState playing = a == null ? null : a.states.Find(s => s.IsPlaying && s.clip != null && s.clip.curves.Count > 0);
+                if (playing != null) { playing.clip.Sample(a.transform, playing.time); continue; }
+                // Its end: the clip's last pose stays.
+                if (a != null) foreach (AnimationState s in a.states) if (s.clip != null && !s.clip.isLooping) s.clip.Sample(a.transform, s.clip.length);
+                posed.RemoveAt(i);
+            }
         }
 
         public void Stop() { foreach (AnimationState s in states) s.Stop(); }

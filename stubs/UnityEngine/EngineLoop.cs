@@ -33,6 +33,7 @@ namespace UnityEngine
                 var b = behaviours[i];
                 if (b.started && Runnable(b)) Send(b, "Update");
             }
+            Animation.SampleAll();
             Networking.UnityWebRequest.PumpAll();
             Scheduler.Poll();
             Scheduler.RunInvokes();
