@@ -6,6 +6,8 @@
 //                  production timers, server replies)
 //   screen         print the screen as text (windows, labels, buttons with their tap points, buildings in view)
 //   type TEXT      type TEXT into the open on-screen keyboard and press its done key
+//   pause          the application goes to the background (OnApplicationPause(true)); its frames stop until resume
+//   resume         the application comes back (OnApplicationPause(false))
 //   quit           quit the application (the end of input does the same)
 using System;
 using System.Globalization;
@@ -71,6 +73,12 @@ static class Program
                         Console.WriteLine("no keyboard open");
                     EngineLoop.Frame();
                     break;
+                case "pause":
+                case "resume":
+                    paused = words[0] == "pause";
+                    EngineLoop.Pause(paused);
+                    if (!paused) EngineLoop.Frame();
+                    break;
                 case "quit":
                     Application.Quit();
                     break;
@@ -83,6 +91,9 @@ static class Program
         return 0;
     }
 
+    // In the background no frame runs: a wait only lets the clock go on.
+    static bool paused;
+
     static bool TryNumber(string text, out float value) => float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 
     static void Run(float seconds)
@@ -90,7 +101,7 @@ static class Program
         var clock = System.Diagnostics.Stopwatch.StartNew();
         for (float t = 0; t < seconds && !EngineLoop.QuitRequested; t += EngineLoop.FrameTime)
         {
-            EngineLoop.Frame();
+            if (!paused) EngineLoop.Frame();
             int ahead = (int)((t + EngineLoop.FrameTime) * 1000 - clock.ElapsedMilliseconds);
             if (ahead > 0) System.Threading.Thread.Sleep(ahead);
         }

@@ -152,6 +152,8 @@ static class Scenes
             registry.Add(new AqBuildingRegistryEntry { OldName = name, BuildingPrefab = Building(name) });
         SetField(managers.GetComponentInChildren<AqBuildingsManager>(), "buildingsRegistry", registry);
         var map = new GameObject("Map", typeof(AqGameMap), typeof(FloorObjects));
+        // The push messages' receiver, which the device's push service tells its registration (CloudMessaging.RegisterDevice).
+        new GameObject("CloudMessaging", typeof(CloudMessaging));
 
         var camCtl = main.GetComponent<CameraController>();
         camCtl.zoomPresetValuesPhone = new System.Collections.Generic.List<float> { 5f, 7f, 9f };

@@ -51,6 +51,26 @@ namespace UnityEngine
         public void Dispose() { }
     }
 
+    // The Java side's messages to the game (UnitySendMessage), delivered on a frame to the scene object of that name once
+    // there is one. The device's push service registers the app as it starts: its registration id (the device's) goes to
+    // the game's "CloudMessaging" object.
+    static class NativeMessages
+    {
+        static readonly System.Collections.Generic.List<(string target, string method, string text)> pending =
+            new System.Collections.Generic.List<(string, string, string)> { ("CloudMessaging", "RegisterDevice", "push-" + SystemInfo.deviceUniqueIdentifier) };
+
+        internal static void Deliver()
+        {
+            for (int i = pending.Count - 1; i >= 0; i--)
+            {
+                GameObject target = GameObject.Find(pending[i].target);
+                if (target == null) continue;
+                target.SendMessage(pending[i].method, pending[i].text);
+                pending.RemoveAt(i);
+            }
+        }
+    }
+
     public class AndroidJavaClass : AndroidJavaObject
     {
         public AndroidJavaClass(string className) : base(className) { }

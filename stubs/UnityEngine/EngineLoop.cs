@@ -34,6 +34,7 @@ namespace UnityEngine
                 if (b.started && Runnable(b)) Send(b, "Update");
             }
             Animation.SampleAll();
+            NativeMessages.Deliver();
             Networking.UnityWebRequest.PumpAll();
             Scheduler.Poll();
             Scheduler.RunInvokes();
