@@ -3,6 +3,7 @@
 // fills the components' null serialized references with placeholders (Placeholders.cs). The
 // stand-in runs Awake/OnEnable only after Build returns, as the engine does after a scene loads.
 using System;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -20,6 +21,11 @@ static class Scenes
                 // Its camera passes touches to the buttons of the windows it opens (the notification question).
                 Fill(MainCamera("Main Camera", typeof(CCMenuControl)));
                 Fill(new GameObject("SceneLogic", typeof(SceneLogicStartScene)));
+                // The trackers (their prefabs, which it starts and keeps across scenes).
+                var trackers = new GameObject("StartTrackersSelector").AddComponent<StartTrackersSelector>();
+                trackers.commonTrackers = new[] { typeof(AppsFlyerClient), typeof(ServerTunableTracker) }
+                    .Select(t => EngineLoop.BuildPrefab(() => { var go = new GameObject(t.Name, t); Fill(go); return go; })).ToArray();
+                Fill(trackers.gameObject);
                 break;
             case "comix":
             case "comix2":

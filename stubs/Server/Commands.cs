@@ -37,7 +37,7 @@ namespace GameServer
 			switch (name)
 			{
 				case "user.profile": return Profile(user);
-				case "settings.get": return (JsonObject)Data("settings")?.DeepClone() ?? new JsonObject();
+				case "settings.get": return Settings();
 				case "user.setSettings": return Keep(user.settings, data);
 				case "user.setOption":
 					user.options[Text(data, "option") ?? ""] = Text(data, "value");
@@ -165,6 +165,20 @@ namespace GameServer
 			}
 			state.sessions[sid] = uid;
 			return new JsonObject { ["sid"] = sid, ["uid"] = uid, ["time_server"] = Now() };
+		}
+
+		// The data's settings; a tracking URL given as a path is one of the stand-in's own (its tracking log).
+		JsonObject Settings()
+		{
+			var settings = (JsonObject)Data("settings")?.DeepClone() ?? new JsonObject();
+			foreach (JsonNode track in settings["tracking"] as JsonArray ?? new JsonArray())
+			{
+				if (Text(track, "url") != null && !Text(track, "url").Contains("://"))
+				{
+					track["url"] = Url + Text(track, "url");
+				}
+			}
+			return settings;
 		}
 
 		JsonObject Profile(User user)

@@ -100,6 +100,17 @@ namespace GameServer
 				context.Response.Close();
 				return;
 			}
+			// The trackers' calls (the URLs of the settings' "tracking" list that point here) are kept in the state folder.
+			if (context.Request.Url.AbsolutePath.StartsWith("/track/", StringComparison.Ordinal))
+			{
+				lock (gate)
+				{
+					File.AppendAllText(Path.Combine(stateFolder, "tracking.log"), context.Request.Url.PathAndQuery + " " + body + "\n");
+				}
+				Console.WriteLine("tracked " + context.Request.Url.PathAndQuery);
+				context.Response.Close();
+				return;
+			}
 			// The game's error reports (LogMonitor, GAME_REPORTS_URL pointed here) are kept in the state folder.
 			if (context.Request.Url.AbsolutePath.EndsWith("/service/receiveExceptions.php", StringComparison.Ordinal))
 			{
