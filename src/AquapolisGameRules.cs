@@ -166,6 +166,8 @@ public class AquapolisGameRules : GameRules
         NewsProcessor.RetrieveNews();
         // The territory banners listen for the start of play (SceneControl says when it stops).
         TerritoryBannerVisuals.Init();
+        // The companion watch: its screens are posted at each save.
+        WatchKit.AquapolisWatchKit.Init();
         GlobalMessenger.Broadcast("GamePlayStarted");
         waitForPostLoadingFinished = false;
         StartupLogger.Log("rules.OnGameplayStarted");

@@ -1,5 +1,6 @@
 // Stand-in for the WatchKit plugin (Standard Assets): the native watch bridges (WatchKit.Native and the
-// Android Wear bridge). No watch is paired, so a message sent to one reaches nothing.
+// Android Wear bridge). No watch is paired: the iOS bridge's messages reach nothing; the Android Wear bridge keeps
+// the last message of each event in the data folder (watch-EVENT.json), as the paired watch would hold it.
 using WatchKit.Native;
 
 namespace WatchKit.Native
@@ -28,6 +29,7 @@ namespace Assets.Standard_Assets.Scripts.WatchKit
 {
     public class AndroidWearKitBridge : INativeWatchInterface
     {
-        public void SendMessage(string eventName, string data) { }
+        public void SendMessage(string eventName, string data) =>
+            System.IO.File.WriteAllText(System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "watch-" + eventName + ".json"), data);
     }
 }
