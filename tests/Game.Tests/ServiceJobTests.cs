@@ -1,0 +1,215 @@
+// The jobs of the services and the device (video ads, notifications and push, deep links, trackers, the support ticket,
+// snapshots, the companion watch), played through the host from copies of the shared tutorial city.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using System.Threading;
+using GameServer;
+using Xunit;
+
+// A copy of the shared city played through the host one command at a time, against a stand-in of its own, so that a
+// tap may go where the screen just before it shows (a walking resident) and the device's settings may be given; the
+// game's data folder and the stand-in's state folder are read before they are dropped.
+sealed class LiveCity : IDisposable
+{
+	public readonly string data = Path.Combine(Path.GetTempPath(), "live-city-" + Guid.NewGuid().ToString("N"));
+	public readonly string state = Path.Combine(Path.GetTempPath(), "live-city-server-" + Guid.NewGuid().ToString("N"));
+	readonly StandInServer server;
+	readonly Process host;
+	readonly StringBuilder output = new StringBuilder();
+
+	public LiveCity(string launchLink = null)
+	{
+		Directory.CreateDirectory(data);
+		foreach (string file in Directory.GetFiles(TutorialCity.Shared.stand.dataFolder))
+			File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+		var probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		server = new StandInServer(port, state, Path.Combine(AppContext.BaseDirectory, "data", "server-data.json"));
+		server.Start();
+		var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
+		{
+			RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
+		};
+		start.Environment["GAME_DATA_PATH"] = data;
+		start.Environment["GAME_SERVER_URL"] = server.Url + "call";
+		start.Environment["GAME_REPORTS_URL"] = server.Url;
+		if (launchLink != null) start.Environment["GAME_LAUNCH_LINK"] = launchLink;
+		host = Process.Start(start);
+		host.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+		host.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+		host.BeginOutputReadLine();
+		host.BeginErrorReadLine();
+		Send("wait 1\ntap 510 396\nwait 6\nscreen\ntap 1200 700\nwait 2\n");
+	}
+
+	public void Send(string commands)
+	{
+		host.StandardInput.Write(commands);
+		host.StandardInput.Flush();
+	}
+
+	// What `screen` prints once the commands sent before it have run (the host's answer to an unknown command ends it).
+	public string Screen()
+	{
+		int from;
+		lock (output) from = output.Length;
+		Send("screen\nend-of-screen\n");
+		for (var clock = Stopwatch.StartNew(); clock.Elapsed < TimeSpan.FromMinutes(3); Thread.Sleep(100))
+			lock (output)
+			{
+				string text = output.ToString(from, output.Length - from);
+				if (text.Contains("unknown command: end-of-screen")) return text;
+			}
+		throw new TimeoutException("no screen");
+	}
+
+	// Taps the resident whose quest's name starts so, again while it is out of view or the tap opens no window (a passer-by
+	// in front of it takes the tap), at most ten times.
+	public void TapResident(string quest)
+	{
+		for (int i = 0; i < 10; i++)
+		{
+			Match at = Regex.Match(Screen(), "resident .* quest " + quest + @"\S* at (\d+) (\d+)");
+			Send(at.Success ? "tap " + at.Groups[1].Value + " " + at.Groups[2].Value + "\nwait 1\n" : "wait 1\n");
+			if (at.Success && !Screen().Contains("no window open")) return;
+		}
+	}
+
+	public JsonNode ServerState() => JsonNode.Parse(File.ReadAllText(Path.Combine(state, "state.json")));
+
+	public string Quit()
+	{
+		Send("screen\nquit\n");
+		host.StandardInput.Close();
+		Assert.True(host.WaitForExit(120000));
+		host.WaitForExit();
+		lock (output)
+		{
+			Assert.DoesNotContain("Exception", output.ToString());
+			return output.ToString();
+		}
+	}
+
+	public void Dispose()
+	{
+		if (!host.HasExited) host.Kill();
+		server.Dispose();
+		foreach (string folder in new[] { data, state })
+			if (Directory.Exists(folder)) Directory.Delete(folder, true);
+	}
+}
+
+public class ServiceJobTests
+{
+	readonly TutorialCity city = TutorialCity.Shared;
+
+	// The bank's refused purchase shows the error popup, whose support button opens the form once the bank is closed.
+	const string ToSupportForm = "tap 1201 45\nwait 2\ntap 100 510\nwait 3\ntap 100 510\nwait 2\ntap 1200 700\nwait 2\n";
+
+	[Fact]
+	public void ASupportTicketIsSentWithTheSaveAndAnEmptyEMailSendsNothing()
+	{
+		using (var live = new LiveCity())
+		{
+			live.Send(ToSupportForm + "tap 280 510\nwait 1\n");
+			Assert.Contains("window WndSupport", live.Screen()); // the form stays, with its alert
+			Assert.Empty(live.ServerState()["tickets"].AsArray());
+			live.Send("tap 100 510\nwait 1\ntype The farm does not produce\ntap 190 510\nwait 1\ntype player@example.com\ntap 280 510\nwait 3\n");
+			Assert.Contains("label lblMessage: \"Your message has been sent to support.\"", live.Quit());
+			JsonNode ticket = live.ServerState()["tickets"].AsArray().Single();
+			Assert.Equal("The farm does not produce", (string)ticket["description"]);
+			Assert.Equal("player@example.com", (string)ticket["email"]);
+			Assert.True((int)ticket["saveFileLength"] > 0);
+		}
+	}
+
+	[Fact]
+	public void APromoCodeOfTheLaunchLinkGrantsItsPackAndAnUnknownOneIsRefused()
+	{
+		using (var live = new LiveCity("city-game://promo/GIFT"))
+		{
+			live.Send("wait 3\ntap 100 510\nwait 2\n"); // the pack's take button
+			Assert.Equal(int.Parse(Stand.Hud(city.next, "labelRubies").Split('"')[1]) + 5, int.Parse(Stand.Hud(live.Quit(), "labelRubies").Split('"')[1]));
+		}
+		using (var live = new LiveCity("city-game://promo/NOSUCH"))
+		{
+			live.Send("wait 3\n");
+			Assert.Contains("label lblMessage: \"There is no such promo code.\"", live.Quit());
+		}
+	}
+
+	[Fact]
+	public void TheSnapshotIsSavedInTheGallery()
+	{
+		string output = city.Job("tap 1027 45\nwait 3\ntap 1280 0\nwait 2\n");
+		Assert.Contains("window WndSnapShot", output);
+		Assert.Contains("label lblMessage: \"The picture is saved in the gallery.\"", output);
+	}
+
+	[Fact]
+	public void LeavingTheGameSchedulesTheNotificationOfAHouseUnderConstructionAndThePushRegistrationReachesTheServer()
+	{
+		using (var live = new LiveCity())
+		{
+			// A house bought and placed (its construction takes a few seconds), then the game goes to the background.
+			live.Send("tap 70 45\nwait 2\ntap 370 510\nwait 1\ntap 100 510\nwait 2\ntap 100 528\nwait 1\npause\nwait 1\n");
+			Assert.Matches("Shedule: #1 .*'A new house is built: its residents are moving in.'", live.Screen());
+			live.Send("resume\nwait 1\n");
+			live.Quit();
+			Assert.StartsWith("push-", (string)live.ServerState()["users"]["1"]["push"]);
+		}
+	}
+
+	[Fact]
+	public void TheTrackersCallTheServersStartURL()
+	{
+		using (var live = new LiveCity())
+		{
+			live.Send("wait 2\n");
+			live.Quit();
+			Assert.Matches(@"^/track/start\?uid=\d+&level=2&device=\w+", File.ReadAllText(Path.Combine(live.state, "tracking.log")));
+		}
+	}
+
+	[Fact]
+	public void TheWatchHoldsTheCityAsLastSaved()
+	{
+		using (var live = new LiveCity())
+		{
+			live.Send("tap 70 45\nwait 2\ntap 370 510\nwait 1\ntap 100 510\nwait 2\ntap 100 528\nwait 1\n"); // a house bought
+			string output = live.Quit();
+			JsonNode home = JsonNode.Parse(File.ReadAllText(Path.Combine(live.data, "watch-screens.json")))["home"]["data"];
+			Assert.Equal(Stand.Coins(output).ToString(), (string)home["coins"]["text"]);
+		}
+	}
+}
+
+// Apart, so that its minute's wait runs beside the others.
+public class VideoAdJobTests
+{
+	[Fact]
+	public void AResidentsVideoQuestPlaysTheAdAndPaysTheServersBonus()
+	{
+		using (var live = new LiveCity())
+		{
+			// The residents' quests come once a minute; the video's comes after the server's answer (ads.video.show).
+			live.Send("wait 62\n");
+			live.TapResident("WatchVideoAD");
+			live.Send("tap 370 630\nwait 3\n"); // the task's go button: the ad plays to its end
+			live.TapResident("WatchVideoAD");
+			live.Send("wait 2\ntap 100 510\nwait 2\n"); // the quest's completion, then its reward taken
+			string output = live.Quit();
+			Assert.Contains("video finished.:True", output);
+			Assert.Equal(int.Parse(Stand.Hud(TutorialCity.Shared.next, "labelRubies").Split('"')[1]) + 2, int.Parse(Stand.Hud(output, "labelRubies").Split('"')[1]));
+		}
+	}
+}
