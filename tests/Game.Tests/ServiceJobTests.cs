@@ -4,13 +4,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading;
-using GameServer;
 using Xunit;
 
 // A copy of the shared city played through the host one command at a time, against a stand-in of its own, so that a
@@ -18,30 +15,16 @@ using Xunit;
 // game's data folder and the stand-in's state folder are read before they are dropped.
 sealed class LiveCity : IDisposable
 {
-	public readonly string data = Path.Combine(Path.GetTempPath(), "live-city-" + Guid.NewGuid().ToString("N"));
-	public readonly string state = Path.Combine(Path.GetTempPath(), "live-city-server-" + Guid.NewGuid().ToString("N"));
-	readonly StandInServer server;
+	readonly Stand stand = TutorialCity.Shared.Copy();
 	readonly Process host;
 	readonly StringBuilder output = new StringBuilder();
 
+	public string data => stand.dataFolder;
+	public string state => stand.stateFolder;
+
 	public LiveCity(string launchLink = null)
 	{
-		Directory.CreateDirectory(data);
-		foreach (string file in Directory.GetFiles(TutorialCity.Shared.stand.dataFolder))
-			File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
-		var probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
-		server = new StandInServer(port, state, Path.Combine(AppContext.BaseDirectory, "data", "server-data.json"));
-		server.Start();
-		var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
-		{
-			RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
-		};
-		start.Environment["GAME_DATA_PATH"] = data;
-		start.Environment["GAME_SERVER_URL"] = server.Url + "call";
-		start.Environment["GAME_REPORTS_URL"] = server.Url;
+		ProcessStartInfo start = stand.HostStart();
 		if (launchLink != null) start.Environment["GAME_LAUNCH_LINK"] = launchLink;
 		host = Process.Start(start);
 		host.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
@@ -102,9 +85,7 @@ sealed class LiveCity : IDisposable
 	public void Dispose()
 	{
 		if (!host.HasExited) host.Kill();
-		server.Dispose();
-		foreach (string folder in new[] { data, state })
-			if (Directory.Exists(folder)) Directory.Delete(folder, true);
+		stand.Dispose();
 	}
 }
 

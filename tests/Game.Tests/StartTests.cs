@@ -15,7 +15,7 @@ using Xunit;
 public class Stand : IDisposable
 {
 	public readonly string dataFolder = Path.Combine(Path.GetTempPath(), "start-test-" + Guid.NewGuid().ToString("N"));
-	readonly string stateFolder = Path.Combine(Path.GetTempPath(), "start-test-server-" + Guid.NewGuid().ToString("N"));
+	public readonly string stateFolder = Path.Combine(Path.GetTempPath(), "start-test-server-" + Guid.NewGuid().ToString("N"));
 	readonly StandInServer own;
 	readonly string url = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
 	readonly string reports = Environment.GetEnvironmentVariable("GAME_REPORTS_URL");
@@ -40,7 +40,8 @@ public class Stand : IDisposable
 			if (Directory.Exists(folder)) Directory.Delete(folder, true);
 	}
 
-	public string Play(string commands)
+	// The host program on this data folder and stand-in, its input and output redirected.
+	public ProcessStartInfo HostStart()
 	{
 		var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
 		{
@@ -49,7 +50,12 @@ public class Stand : IDisposable
 		start.Environment["GAME_DATA_PATH"] = dataFolder;
 		start.Environment["GAME_SERVER_URL"] = url;
 		start.Environment["GAME_REPORTS_URL"] = reports;
-		using (var host = Process.Start(start))
+		return start;
+	}
+
+	public string Play(string commands)
+	{
+		using (var host = Process.Start(HostStart()))
 		{
 			host.StandardInput.Write(commands);
 			host.StandardInput.Close();
@@ -109,15 +115,22 @@ public class TutorialCity : IDisposable
 	// The taps after the start of a copy of the city, against a new stand-in (its news window closed first).
 	public string Job(string taps)
 	{
-		using (var copy = new Stand(ownServer: true))
+		using (var copy = Copy())
 		{
-			Directory.CreateDirectory(copy.dataFolder);
-			foreach (string file in Directory.GetFiles(stand.dataFolder))
-				File.Copy(file, Path.Combine(copy.dataFolder, Path.GetFileName(file)));
 			string output = copy.Play("wait 1\ntap 510 396\nwait 6\nscreen\ntap 1200 700\nwait 2\n" + taps + "screen\nquit\n");
 			Assert.DoesNotContain("Exception", output);
 			return output;
 		}
+	}
+
+	// A copy of the city's data folder against a new stand-in of its own.
+	public Stand Copy()
+	{
+		var copy = new Stand(ownServer: true);
+		Directory.CreateDirectory(copy.dataFolder);
+		foreach (string file in Directory.GetFiles(stand.dataFolder))
+			File.Copy(file, Path.Combine(copy.dataFolder, Path.GetFileName(file)));
+		return copy;
 	}
 
 	public void Dispose() => stand.Dispose();
