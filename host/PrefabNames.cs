@@ -82,6 +82,7 @@ static class PrefabNames
         ["WndMandatoryUpdate"] = new[] { "UpdateGame" },
         ["GUIEventStore"] = new[] { ":OnPress" }, ["GUIDolphinsActionIcon"] = new[] { ":OnPress" },
         ["WndActionDolphinPropose"] = new[] { "buy1:Buy:1", "buy2:Buy:2", "buy3:Buy:3" }, ["wndActionBank100"] = new[] { "Buy" },
+        ["WndSupport"] = new[] { "DescriptionTap", "EMailTap", "Buy" },
     };
 
     // Children that the code finds by name (transform.Find), not through a field: prefab -> names, each a blank sprite.
@@ -149,6 +150,10 @@ static class PrefabNames
         ["GUIWndHolidayShop.slots"] = "5", ["HolidayShopSlot.btnBuyForHolidayMoney"] = "BuyForHolidayMoney()",
         ["BigStorageBuildingsTab.buildInstance"] = "tk2dSprite+BuildingStorageCard",
         ["GUIWndDolphinActionPropose.cards"] = "3", ["GUIWndDolphinActionPropose.scroll"] = "Scroll+RoundaboutScroll",
+        ["GUIErrorPopup.btnSupport"] = "SupportButtonPress()",
+        ["GUIWndSupport.alertPanel"] = "tk2dSprite+SpriteBlinkAndOnOff",
+        ["GUIWndSnapShot.btnSave"] = "SaveImage()", ["GUIWndSnapShot.btnShareAndroid"] = "sharePanel/btnShareAndroid:ShareImage()",
+        ["GUIWndSnapShot.ZoomAnimation"] = "zoom:btnClose,btnSave,sharePanel",
     };
 
     public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;

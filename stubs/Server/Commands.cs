@@ -30,7 +30,6 @@ namespace GameServer
 					return new JsonObject { ["startId"] = Text(data, "startId") ?? Guid.NewGuid().ToString("N") };
 				case "systemCommands.assets.find": return Bundles();
 				case "currency.rate": return new JsonObject { ["rate"] = Data("currencyRate")?.DeepClone() ?? 1 };
-				case "promos.deepLinking.get": return new JsonObject();
 				case "test.notify": return new JsonObject();
 			}
 			if (user == null)
@@ -40,7 +39,7 @@ namespace GameServer
 			switch (name)
 			{
 				case "user.profile": return Profile(user);
-				case "settings.get": return (JsonObject)Data("settings")?.DeepClone() ?? new JsonObject();
+				case "settings.get": return Settings();
 				case "user.setSettings": return Keep(user.settings, data);
 				case "user.setOption":
 					user.options[Text(data, "option") ?? ""] = Text(data, "value");
@@ -75,9 +74,10 @@ namespace GameServer
 				case "bonus.pack.accept":
 					return Accept(user.acceptedBonuses, data, Items("bonuses"));
 				case "promos.deepLinking.accept": return Accept(user.acceptedDeepLinks, data, Items("deepLinkings"));
+				case "promos.deepLinking.get": return ActivateDeepLink(user, data);
 				case "bonus.daily.accept": return AcceptDaily(user);
 				case "bonus.rubiesProduction.status": return RubiesProduction();
-				case "ads.video.show":
+				case "ads.video.show": return (JsonObject)Data("videoAds")?.DeepClone() ?? new JsonObject();
 				case "ads.video.view":
 				case "promos.slots.show":
 				case "promos.subscription.wish":
@@ -113,6 +113,7 @@ namespace GameServer
 
 		const int CLN_NF = 310;
 		const int CUS_NMCF = 324;
+		const int CUS_NMCP = 325;
 
 		JsonNode Data(string key)
 		{
@@ -168,6 +169,20 @@ namespace GameServer
 			return new JsonObject { ["sid"] = sid, ["uid"] = uid, ["time_server"] = Now() };
 		}
 
+		// The data's settings; a tracking URL given as a path is one of the stand-in's own (its tracking log).
+		JsonObject Settings()
+		{
+			var settings = (JsonObject)Data("settings")?.DeepClone() ?? new JsonObject();
+			foreach (JsonNode track in settings["tracking"] as JsonArray ?? new JsonArray())
+			{
+				if (Text(track, "url") != null && !Text(track, "url").Contains("://"))
+				{
+					track["url"] = Url + Text(track, "url");
+				}
+			}
+			return settings;
+		}
+
 		JsonObject Profile(User user)
 		{
 			var daily = new JsonArray();
@@ -199,13 +214,36 @@ namespace GameServer
 				["helpedYouFriends"] = new JsonObject(),
 				["gaveYouFriends"] = new JsonObject(),
 				["wheel_spins"] = user.wheelSpins,
-				["deepLinkings"] = NotAccepted(Items("deepLinkings"), user.acceptedDeepLinks),
+				["deepLinkings"] = NotAccepted(DeepLinksOf(user), user.acceptedDeepLinks),
 				["BreakdownEnabled"] = Data("breakdownEnabled")?.DeepClone() ?? true,
 				["WOFSpinsDone"] = user.wheelSpinsDone > 0,
 				["ab"] = Data("ab")?.DeepClone() ?? new JsonObject(),
 				// The subscription is on offer while the data has one; no user ever holds it (the stand-in takes no payments).
 				["promoSubscription"] = Data("dolphin") == null ? null : "can_buy",
 			};
+		}
+
+		// A deep link of the data with a "code" is the user's once the user has activated that code; one without, everyone's.
+		JsonArray DeepLinksOf(User user)
+		{
+			return new JsonArray(Items("deepLinkings").Where(d => Text(d, "code") == null || user.activatedDeepLinks.Contains(Number(d, "id")))
+				.Select(d => d.DeepClone()).ToArray());
+		}
+
+		JsonObject ActivateDeepLink(User user, JsonNode data)
+		{
+			string code = Text(data, "promo_id");
+			JsonNode link = Items("deepLinkings").FirstOrDefault(d => code != null && Text(d, "code") == code);
+			if (link == null)
+			{
+				throw new CommandError(CLN_NF, "No promo has the code " + code + ".");
+			}
+			if (user.activatedDeepLinks.Contains(Number(link, "id")))
+			{
+				throw new CommandError(CUS_NMCP, "The promo " + code + " is already activated.");
+			}
+			user.activatedDeepLinks.Add(Number(link, "id"));
+			return new JsonObject();
 		}
 
 		static JsonArray NotAccepted(JsonArray items, System.Collections.Generic.List<int> accepted)

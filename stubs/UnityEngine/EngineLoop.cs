@@ -33,6 +33,8 @@ namespace UnityEngine
                 var b = behaviours[i];
                 if (b.started && Runnable(b)) Send(b, "Update");
             }
+            Animation.SampleAll();
+            NativeMessages.Deliver();
             Networking.UnityWebRequest.PumpAll();
             Scheduler.Poll();
             Scheduler.RunInvokes();
