@@ -1,6 +1,9 @@
 // The start: plays the part of the engine's player. It loads scene 0 through the engine stand-in's
 // scene hook, runs frames of a fixed length, and takes one command a line on standard input:
 //   tap X Y        touch the screen at that point (pixels from the bottom left) and let go
+//   hold X Y SECONDS              touch the point, keep the finger there that long, let go
+//   drag X1 Y1 X2 Y2 SECONDS      touch the first point, move the finger along the line to the second in that time, let go
+//   wheel AMOUNT   turn the mouse wheel by that much for one frame (its "Mouse ScrollWheel" axis; above 0 zooms in)
 //   key NAME       press and release a key (a UnityEngine.KeyCode name, e.g. Escape)
 //   wait SECONDS   run the frames of that much time, at the pace of the clock (the game reads it too: build and
 //                  production timers, server replies)
@@ -45,6 +48,41 @@ static class Program
                     else
                         Console.WriteLine("tap X Y");
                     break;
+                case "hold":
+                    if (words.Length > 3 && TryNumber(words[1], out float hx) && TryNumber(words[2], out float hy) && TryNumber(words[3], out float held))
+                    {
+                        Input.TouchDown(0, new Vector2(hx, hy));
+                        EngineLoop.Frame();
+                        Run(held);
+                        Input.TouchUp(0);
+                        EngineLoop.Frame();
+                    }
+                    else
+                        Console.WriteLine("hold X Y SECONDS");
+                    break;
+                case "drag":
+                    if (words.Length > 5 && TryNumber(words[1], out float x1) && TryNumber(words[2], out float y1) && TryNumber(words[3], out float x2)
+                        && TryNumber(words[4], out float y2) && TryNumber(words[5], out float dragged))
+                    {
+                        Vector2 from = new Vector2(x1, y1), to = new Vector2(x2, y2);
+                        Input.TouchDown(0, from);
+                        EngineLoop.Frame();
+                        Run(dragged, done => Input.TouchMove(0, from + (to - from) * done));
+                        Input.TouchUp(0);
+                        EngineLoop.Frame();
+                    }
+                    else
+                        Console.WriteLine("drag X1 Y1 X2 Y2 SECONDS");
+                    break;
+                case "wheel":
+                    if (words.Length > 1 && TryNumber(words[1], out float amount))
+                    {
+                        Input.Wheel(amount);
+                        EngineLoop.Frame();
+                    }
+                    else
+                        Console.WriteLine("wheel AMOUNT");
+                    break;
                 case "key":
                     if (words.Length > 1 && Enum.TryParse(words[1], true, out KeyCode key))
                     {
@@ -79,11 +117,13 @@ static class Program
 
     static bool TryNumber(string text, out float value) => float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 
-    static void Run(float seconds)
+    // beforeFrame (if given) gets the share of the time done by the end of each frame, before it runs.
+    static void Run(float seconds, Action<float> beforeFrame = null)
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
         for (float t = 0; t < seconds && !EngineLoop.QuitRequested; t += EngineLoop.FrameTime)
         {
+            beforeFrame?.Invoke(Mathf.Min(1f, (t + EngineLoop.FrameTime) / seconds));
             EngineLoop.Frame();
             int ahead = (int)((t + EngineLoop.FrameTime) * 1000 - clock.ElapsedMilliseconds);
             if (ahead > 0) System.Threading.Thread.Sleep(ahead);

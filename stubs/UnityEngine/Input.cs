@@ -27,11 +27,12 @@ namespace UnityEngine
     }
 
     // Unity's members read the state of the current frame. The host changes it between frames through
-    // the feed members (TouchDown/TouchUp, KeyDown/KeyUp)
+    // the feed members (TouchDown/TouchMove/TouchUp, KeyDown/KeyUp, Wheel)
     // and the frame loop calls EndFrame after each frame, which drops the one-frame states (Began/Ended, key up...).
     public static class Input
     {
         static readonly List<Touch> touchList = new List<Touch>();
+        static float wheel;
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), pressed = new HashSet<KeyCode>(), released = new HashSet<KeyCode>();
 
         // Unity's phone player turns the first touch into mouse button 0 (simulateMouseWithTouches).
@@ -56,7 +57,8 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => held.Contains(key) || pressed.Contains(key);
         public static bool GetKeyUp(KeyCode key) => released.Contains(key);
-        public static float GetAxis(string axisName) => 0f;
+        // The wheel's turn of this frame; the other axes (a joystick's) stay at rest.
+        public static float GetAxis(string axisName) => axisName == "Mouse ScrollWheel" ? wheel : 0f;
 
         // ---- host feed (not Unity API) ----
         public static void TouchDown(int fingerId, Vector2 position)
@@ -65,6 +67,20 @@ namespace UnityEngine
             var t = new Touch { fingerId = fingerId, position = position, phase = TouchPhase.Began, tapCount = 1 };
             if (i >= 0) touchList[i] = t; else touchList.Add(t);
         }
+
+        // The finger moved to position since the last frame (phase Moved, its delta kept).
+        public static void TouchMove(int fingerId, Vector2 position)
+        {
+            int i = IndexOf(fingerId);
+            if (i < 0) return;
+            Touch t = touchList[i];
+            t.deltaPosition = position - t.position;
+            t.position = position;
+            if (t.phase != TouchPhase.Began) t.phase = TouchPhase.Moved;
+            touchList[i] = t;
+        }
+
+        public static void Wheel(float amount) => wheel = amount;
 
         public static void TouchUp(int fingerId, bool canceled = false)
         {
@@ -91,12 +107,14 @@ namespace UnityEngine
             pressed.Clear();
             released.Clear();
             inputString = "";
+            wheel = 0f;
         }
 
         internal static void Reset()
         {
             touchList.Clear(); held.Clear(); pressed.Clear(); released.Clear();
             inputString = "";
+            wheel = 0f;
         }
 
         static int IndexOf(int fingerId) => touchList.FindIndex(t => t.fingerId == fingerId);
