@@ -135,6 +135,32 @@ static class Scenes
             if (method == "ShowStorage") ui.btnStorageTransform = button.transform;
             if (method == "ShowCollections") ui.btnCollectionTransform = button.transform;
         }
+        // The bottom bar that the hide-bottom button slides off screen (UIController.hideBottomElements): the row above.
+        var bottomBar = new GameObject("bottomBar", typeof(GUIAlign));
+        bottomBar.layer = guiLayer;
+        bottomBar.transform.SetParent(hud.transform, false);
+        bottomBar.GetComponent<GUIAlign>().alignHorizontal = GUIAlign.AlignH.other;
+        bottomBar.GetComponent<GUIAlign>().alignVertical = GUIAlign.AlignV.other;
+        bottomBar.GetComponent<GUIAlign>().hideVectorInPixels = new Vector2(0, -150);
+        foreach (var button in hud.GetComponentsInChildren<SpriteButton>(true)) button.transform.SetParent(bottomBar.transform, false);
+        ui.hideBottomElements = new[] { bottomBar.GetComponent<GUIAlign>() };
+        // The map's switches, in a column at the right edge: edit mode, edit roads and show grid (hide buildings) on a panel
+        // of their own (cinema mode hides it), the hide-bottom button and the camera's zoom presets.
+        var switches = new GameObject("editPanel");
+        switches.layer = guiLayer;
+        switches.transform.SetParent(hud.transform, false);
+        int row = 0;
+        foreach (string method in new[] { "EnableDisableEditMode", "EnableDisableEditRoadsMode", "HideShowBuildings", "HideShowBottomInterface", "ZoomPreset" })
+        {
+            var button = Placeholders.Button(row < 3 ? switches : hud, method);
+            button.target = method == "ZoomPreset" ? main : hud;
+            button.selector = method;
+            button.transform.localPosition = new Vector3(1.9f, -0.75f + 0.25f * row++, 0);
+            if (method == "EnableDisableEditMode") ui.editButton = button.gameObject.AddComponent<FlipSpriteSwitch>();
+            if (method == "EnableDisableEditRoadsMode") ui.editRoadsButton = button.gameObject.AddComponent<FlipSpriteSwitch>();
+            if (method == "HideShowBuildings") ui.showGridButton = button.gameObject.AddComponent<FlipSpriteSwitch>();
+            if (method == "HideShowBottomInterface") ui.btnHideBottom = button.gameObject;
+        }
 
         var tutorial = new GameObject("Tutorial", typeof(Tutorial));
         control.tutorial = tutorial.GetComponent<Tutorial>();
@@ -154,14 +180,24 @@ static class Scenes
         var map = new GameObject("Map", typeof(AqGameMap), typeof(FloorObjects));
 
         var camCtl = main.GetComponent<CameraController>();
-        camCtl.zoomPresetValuesPhone = new System.Collections.Generic.List<float> { 5f, 7f, 9f };
-        camCtl.zoomPresetValuesTab = new System.Collections.Generic.List<float> { 6f, 8f, 10f };
-        // The world's bounds, which the camera keeps to: the 100 x 100 map (AqGameMap) spans about 24 x 12 world units about the origin.
+        // A drag moves the camera by each frame's step at once: Move restarts its tween every frame, and iTween's first
+        // frame of a tween applies its start, so any time above 0 would hold the camera still (and give the coast nothing).
+        camCtl.moveDuration = 0f;
+        // The zoom presets fit the world's bounds: the widest (7) shows them whole across (7 x 2 x 16/9 = 24.9), the
+        // one the game starts at (6.25) the whole map's height; an open window zooms in to the closest.
+        camCtl.zoomPresetValuesPhone = new System.Collections.Generic.List<float> { 5f, 6.25f, 7f };
+        camCtl.zoomPresetValuesTab = new System.Collections.Generic.List<float> { 6f, 6.25f, 7f };
+        // The world's bounds, which the camera keeps to: the 100 x 100 map (AqGameMap) spans about 24 x 12 world units about
+        // the origin; the water around it takes the rest.
         var worldBounds = new GameObject("GameWorldBounds").AddComponent<BoxCollider>();
-        worldBounds.size = new Vector3(24.5f, 12.5f, 1f);
+        worldBounds.size = new Vector3(25f, 14f, 1f);
         SetField(camCtl, "mGameWorldBoundsCollider", worldBounds);
 
         Fill(main);
+        // The long tap's animation plays one clip of half a second (the code's own length when there is none).
+        var longTap = control.longTapPrefab.GetComponent<Animation>();
+        longTap.clip = new AnimationClip { name = "longTap", length = 0.5f };
+        longTap.AddClip(longTap.clip, longTap.clip.name);
         Fill(guiCam);
         // The quest list runs down the left side below the top bar; its rows fill it from the top.
         hud.GetComponent<UIController>().guiQuestsScroll.transform.localPosition = new Vector3(0, -0.6f, 0);
