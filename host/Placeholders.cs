@@ -209,9 +209,16 @@ static class Placeholders
     // What the prefab holds at a reference field (PrefabNames.Part): "Class" is a child with that component (its own
     // references filled), "Method()" a button that calls that method of the owner or, if the owner has none, of the
     // nearest object above it that has one; "name:..." names the child as the prefab does; "^" is the component of
-    // the field's type on the nearest object above (the window that holds the panel).
+    // the field's type on the nearest object above (the window that holds the panel); "=field" is the object at another field.
     static Object MakePart(string part, Type type, string name, object owner, GameObject ownerObject, int depth, Layout layout)
     {
+        // "=field": the object at the owner's field of that name (filled before it), as this field's type (one object, two roles).
+        if (part.StartsWith("="))
+        {
+            object at = owner.GetType().GetField(part.Substring(1), Fields).GetValue(owner);
+            GameObject go = at as GameObject ?? ((Component)at).gameObject;
+            return type == typeof(GameObject) ? (Object)go : go.GetComponent(type) ?? go.AddComponent(Concrete(type));
+        }
         if (part == "^")
         {
             for (Transform t = ownerObject.transform; t != null; t = t.parent)

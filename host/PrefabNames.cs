@@ -61,7 +61,8 @@ static class PrefabNames
     };
 
     // Prefabs shown on the map (over a building), drawn by the main camera: not on the GUI layer.
-    static readonly HashSet<string> onMap = new HashSet<string> { "HintBuilding", "HintCollectProducingItem", "HintCollectProducingItem_phone", "HintProducingItem" };
+    static readonly HashSet<string> onMap = new HashSet<string> { "HintBuilding", "HintCollectProducingItem", "HintCollectProducingItem_phone", "HintProducingItem",
+        "PopupPlaceBuilding", "PopupEditBuilding" };
 
     // Buttons that a prefab holds without a field pointing at them: name -> the window methods they call
     // (SpriteButton target = the window, selector = the method), as the code's handlers show; "name:Method" names the button.
@@ -123,6 +124,11 @@ static class PrefabNames
         ["GUIWndSocialConnect.btnFBLogin"] = "FBLogin()",
         ["GUIWndSocialFriends.friendsInviteTabs"] = "fb:FriendsInviteTab", ["FriendsInviteTab.goConnect"] = "Connect()", ["FriendsInviteTab.goInvite"] = "Activate()",
         ["GUIWndBuyLand.btnCoins"] = "BuyForCoins()", ["GUIWndBuyLand.btnRubies"] = "BuyForRubies()", ["GUIWndBuyLand.btnRubiesUnlockNow"] = "UnlockAndBuy()",
+        // The place popup's OK is its bottom left button; the edit popup's four buttons sit at the building's corners.
+        ["GUIPopupPlaceBuilding.btnLeftBottom"] = "=buttonOk",
+        ["GUIPopupEditBuilding.btnLeftBottom"] = "btnOk:okCall()", ["GUIPopupEditBuilding.btnLeftTop"] = "btnSell:sellCall()",
+        ["GUIPopupEditBuilding.btnRightTop"] = "btnCancel:CancelCall()", ["GUIPopupEditBuilding.btnRightBottom"] = "btnRotate:rotateCall()",
+        ["GUIWndConfirmation.yesButton"] = "Yes()", ["GUIWndConfirmation.noButton"] = "No()",
     };
 
     public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;
