@@ -147,6 +147,8 @@ public class AquapolisGameRules : GameRules
         isLoading = false;
         scene.StartCoroutine(scene.CheckAndAddXpRoutine());
         GameState.switchTo(new GameStatePlay());
+        // Play starts with the play interface: the HUD's Awake hides the map's switches (edit, roads, grid) until then.
+        scene.mainUIController.ShowMainInterface(true, DataCore.Mode.PLAY);
 
         SetLoadingPercents(100f);
         if (SceneLoading.instance != null)
