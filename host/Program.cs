@@ -39,24 +39,13 @@ static class Program
             {
                 case "tap":
                     if (words.Length > 2 && TryNumber(words[1], out float x) && TryNumber(words[2], out float y))
-                    {
-                        Input.TouchDown(0, new Vector2(x, y));
-                        EngineLoop.Frame();
-                        Input.TouchUp(0);
-                        EngineLoop.Frame();
-                    }
+                        Touch(new Vector2(x, y), 0);
                     else
                         Console.WriteLine("tap X Y");
                     break;
                 case "hold":
                     if (words.Length > 3 && TryNumber(words[1], out float hx) && TryNumber(words[2], out float hy) && TryNumber(words[3], out float held))
-                    {
-                        Input.TouchDown(0, new Vector2(hx, hy));
-                        EngineLoop.Frame();
-                        Run(held);
-                        Input.TouchUp(0);
-                        EngineLoop.Frame();
-                    }
+                        Touch(new Vector2(hx, hy), held);
                     else
                         Console.WriteLine("hold X Y SECONDS");
                     break;
@@ -65,11 +54,7 @@ static class Program
                         && TryNumber(words[4], out float y2) && TryNumber(words[5], out float dragged))
                     {
                         Vector2 from = new Vector2(x1, y1), to = new Vector2(x2, y2);
-                        Input.TouchDown(0, from);
-                        EngineLoop.Frame();
-                        Run(dragged, done => Input.TouchMove(0, from + (to - from) * done));
-                        Input.TouchUp(0);
-                        EngineLoop.Frame();
+                        Touch(from, dragged, done => Input.TouchMove(0, from + (to - from) * done));
                     }
                     else
                         Console.WriteLine("drag X1 Y1 X2 Y2 SECONDS");
@@ -113,6 +98,17 @@ static class Program
         }
         if (!EngineLoop.QuitRequested) Application.Quit();
         return 0;
+    }
+
+    // A finger down at a point for one frame, then for that many seconds (moved, if moving is given, by the share of the
+    // time done), then up for one frame.
+    static void Touch(Vector2 at, float seconds, Action<float> moving = null)
+    {
+        Input.TouchDown(0, at);
+        EngineLoop.Frame();
+        Run(seconds, moving);
+        Input.TouchUp(0);
+        EngineLoop.Frame();
     }
 
     static bool TryNumber(string text, out float value) => float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);

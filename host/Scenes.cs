@@ -184,9 +184,9 @@ static class Scenes
         // frame of a tween applies its start, so any time above 0 would hold the camera still (and give the coast nothing).
         camCtl.moveDuration = 0f;
         // The zoom presets fit the world's bounds: the widest (7) shows them whole across (7 x 2 x 16/9 = 24.9), the
-        // one the game starts at (6.25) the whole map's height; an open window zooms in to the closest.
-        camCtl.zoomPresetValuesPhone = new System.Collections.Generic.List<float> { 5f, 6.25f, 7f };
-        camCtl.zoomPresetValuesTab = new System.Collections.Generic.List<float> { 6f, 6.25f, 7f };
+        // one the game starts at (6.25) the whole map's height.
+        camCtl.zoomPresetValuesPhone = new System.Collections.Generic.List<float> { 4f, 6.25f, 7f };
+        camCtl.zoomPresetValuesTab = new System.Collections.Generic.List<float> { 4f, 6.25f, 7f };
         // The world's bounds, which the camera keeps to: the 100 x 100 map (AqGameMap) spans about 24 x 12 world units about
         // the origin; the water around it takes the rest.
         var worldBounds = new GameObject("GameWorldBounds").AddComponent<BoxCollider>();
