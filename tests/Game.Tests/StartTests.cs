@@ -75,14 +75,14 @@ public class TutorialCity : IDisposable
 {
 	// A tap and the seconds to wait after it each: the notification question, the comic, then the dialogs' pages (the
 	// shade at 1200 700), quest windows (370 630), the store's buy and the windows' main buttons (100 510), placing
-	// the farm and the house, the HUD's quest rows, the hint bubbles.
+	// the farm and the house (the place popup's OK at the spots the tutorial puts them), the HUD's quest rows, the hint bubbles.
 	static readonly int[,] TutorialTaps =
 	{
 		{510, 396, 2}, {640, 360, 6}, {1200, 700, 1}, {1200, 700, 1}, {1200, 700, 1}, {1200, 700, 1}, {1200, 700, 1},
-		{370, 630, 2}, {100, 510, 2}, {28, 492, 3}, {640, 395, 2}, {100, 510, 2}, {190, 634, 2}, {1200, 700, 1},
+		{370, 630, 2}, {100, 510, 2}, {681, 403, 3}, {765, 525, 2}, {100, 510, 2}, {190, 634, 2}, {1200, 700, 1},
 		{1200, 700, 1}, {1200, 700, 1}, {1200, 700, 1}, {1200, 700, 2}, {370, 630, 2}, {100, 510, 2}, {190, 576, 2},
-		{1200, 700, 1}, {1200, 700, 1}, {1200, 700, 2}, {370, 630, 2}, {100, 510, 2}, {172, 528, 4}, {509, 423, 2},
-		{100, 510, 2}, {1200, 700, 2}, {640, 401, 2}, {100, 510, 2}, {1200, 700, 1}, {1200, 700, 2}, {640, 401, 2},
+		{1200, 700, 1}, {1200, 700, 1}, {1200, 700, 2}, {370, 630, 2}, {100, 510, 2}, {715, 406, 4}, {661, 553, 2},
+		{100, 510, 2}, {1200, 700, 2}, {799, 528, 2}, {100, 510, 2}, {1200, 700, 1}, {1200, 700, 2}, {1200, 700, 2},
 	};
 
 	public readonly Stand stand = new Stand();
@@ -189,7 +189,7 @@ public class JobTests
 	[Fact]
 	public void TheTerritoryBesideTheCityIsBoughtForCoins()
 	{
-		string output = Job("tap 740 346\nwait 2\ntap 100 510\nwait 3\n");
+		string output = Job("tap 675 346\nwait 2\ntap 100 510\nwait 3\n");
 		Assert.Contains("TerritoryBuy(2)", output);
 		Assert.Equal(Stand.Coins(city.next) - 500, Stand.Coins(output));
 		Assert.DoesNotContain("territory banner", output.Substring(output.LastIndexOf("\nhud", StringComparison.Ordinal)));
@@ -198,7 +198,7 @@ public class JobTests
 	[Fact]
 	public void AHouseBoughtInTheStoreIsPlacedAndBuilt()
 	{
-		string output = Job("tap 70 45\nwait 2\ntap 370 510\nwait 1\ntap 100 510\nwait 2\ntap 100 528\nwait 2\n");
+		string output = Job("tap 70 45\nwait 2\ntap 370 510\nwait 1\ntap 100 510\nwait 2\ntap 556 273\nwait 2\n");
 		Assert.Equal(Stand.Coins(city.next) - 100, Stand.Coins(output));
 		Assert.Equal(2, output.Split('\n').Reverse().TakeWhile(l => l != "map").Count(l => l.Contains("building residential_house_1")));
 	}
