@@ -142,7 +142,7 @@ public class ServiceJobTests
 		using (var live = new LiveCity())
 		{
 			// A house bought and placed (its construction takes a few seconds), then the game goes to the background.
-			live.Send("tap 70 45\nwait 2\ntap 370 510\nwait 1\ntap 100 510\nwait 2\ntap 100 528\nwait 1\npause\nwait 1\n");
+			live.Send("tap 70 45\nwait 2\ntap 370 510\nwait 1\ntap 100 510\nwait 2\ntap 556 273\nwait 1\npause\nwait 1\n");
 			Assert.Matches("Shedule: #1 .*'A new house is built: its residents are moving in.'", live.Screen());
 			live.Send("resume\nwait 1\n");
 			live.Quit();
@@ -166,7 +166,7 @@ public class ServiceJobTests
 	{
 		using (var live = new LiveCity())
 		{
-			live.Send("tap 70 45\nwait 2\ntap 370 510\nwait 1\ntap 100 510\nwait 2\ntap 100 528\nwait 1\n"); // a house bought
+			live.Send("tap 70 45\nwait 2\ntap 370 510\nwait 1\ntap 100 510\nwait 2\ntap 556 273\nwait 1\n"); // a house bought
 			string output = live.Quit();
 			JsonNode home = JsonNode.Parse(File.ReadAllText(Path.Combine(live.data, "watch-screens.json")))["home"]["data"];
 			Assert.Equal(Stand.Coins(output).ToString(), (string)home["coins"]["text"]);
