@@ -191,8 +191,9 @@ public class GUIWndSocialFriends : GUIWindow
 
 	void InviteWithProvider(SocialProvider provider)
 	{
-		// Closing is blocked until the invite returns either way. A failure closes every window
-		// and shows an error; an empty invite list sends nothing to the server.
+		// Closing is blocked until the invite returns either way. A success closes the loading
+		// window; a failure closes every window and shows an error; an empty invite list sends
+		// nothing to the server.
 		closingProhibited = true;
 		WindowsController.ShowLoading(true);
 		// The half-second delay gives the loading overlay time to show before the invite dialog
@@ -203,6 +204,7 @@ public class GUIWndSocialFriends : GUIWindow
 					delegate(IList<string> invited_ids) {
 						ALNOMEX.Log.Write("GUIWndSocialFriends", " Invite succeeded");
 						closingProhibited = false;
+						WindowsController.ShowLoading(false);
 						if (invited_ids.Count > 0)
 						{
 							GameFriendsManager.invite(

@@ -98,11 +98,9 @@ public class GameProgress
 		if (level < 1) throw new ArgumentOutOfRangeException("level", "level < 1");
 		if (level > maxLevel) throw new ArgumentOutOfRangeException("level", "level > maxLevel");
 
-		// Sums every level up to maxLevel, whatever level is passed in; the argument is only
-		// range-checked.
-		int levelCount = maxLevel + 1;
+		// Sums the levels below the one passed in: the experience that reaches it.
 		int xp = 0;
-		for (int i = 1; i != levelCount; ++i)
+		for (int i = 1; i != level; ++i)
 		{
 			xp += GetXPForLevel(i);
 		}

@@ -1,6 +1,7 @@
 // Stand-in for the Facebook SDK for Unity: the desktop (editor) implementation that the game's
 // OSXFacebook subclasses, with its wrapper (public here). Sign-in succeeds for the one local user
-// (SdkSupport.LocalUser) with the permissions asked for; shares and app requests succeed. Answers
+// (SdkSupport.LocalUser) with the permissions asked for; shares and app requests succeed (a request to no one goes
+// to the friends the user picks, LocalUser.Invitees). Answers
 // arrive on a later frame.
 using System;
 using System.Collections.Generic;
@@ -63,7 +64,8 @@ namespace Facebook.Unity.Editor
         {
             Answer(callback, FB.currentToken == null ? null : new Dictionary<string, object>
             {
-                ["request"] = FB.NewId(), ["to"] = (to ?? Enumerable.Empty<string>()).ToList(),
+                // A request to no one opens the friend selector, where the user picks the local user's invitees.
+                ["request"] = FB.NewId(), ["to"] = (to != null && to.Any() ? to : LocalUser.Invitees).ToList(),
             });
         }
 

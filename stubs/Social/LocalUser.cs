@@ -1,5 +1,6 @@
 // Stand-in support for the sign-in SDK stand-ins (not a vendor API): the one local user that every
-// sign-in stand-in signs in (id and name from SOCIAL_USER_ID / SOCIAL_USER_NAME, with fixed defaults),
+// sign-in stand-in signs in (id and name from SOCIAL_USER_ID / SOCIAL_USER_NAME, with fixed defaults), the friends
+// the user picks in an invite dialog (SOCIAL_INVITEES),
 // and the session each service remembers between runs, kept in PlayerPrefs as a native SDK keeps its own.
 using System;
 using UnityEngine;
@@ -12,6 +13,9 @@ namespace SdkSupport
         public static string UserName => Setting("SOCIAL_USER_NAME", "Local Player");
         public static string FirstName => Split(0);
         public static string LastName => Split(1);
+
+        // The friends the user picks in an invite dialog that was handed no one (SOCIAL_INVITEES, ids joined by commas).
+        public static string[] Invitees => Setting("SOCIAL_INVITEES", "100000000000002").Split(',');
 
         // The access token a service hands out for the local user.
         public static string Token(string service) => service + "-" + UserId + "-local";
