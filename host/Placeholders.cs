@@ -209,11 +209,13 @@ static class Placeholders
     // What the prefab holds at a reference field (PrefabNames.Part): "Class" is a child with that component (its own
     // references filled), "Method()" a button that calls that method of the owner or, if the owner has none, of the
     // nearest object above it that has one; "name:..." names the child as the prefab does; "^" is the component of
-    // the field's type on the nearest object above (the window that holds the panel).
+    // the field's type on the nearest object above (the window that holds the panel), or at a GameObject field that object itself.
     static Object MakePart(string part, Type type, string name, object owner, GameObject ownerObject, int depth, Layout layout)
     {
         if (part == "^")
         {
+            // A GameObject there is the object that holds the part (a row that hides itself).
+            if (type == typeof(GameObject)) return ownerObject;
             for (Transform t = ownerObject.transform; t != null; t = t.parent)
                 if (t.GetComponent(type) != null) return t.GetComponent(type);
             return null;

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -83,6 +84,15 @@ static class PrefabNames
         ["WndProductSell"] = new[] { "frame_right" },
     };
 
+    // Children that carry a component of their own, found by the window's GetComponentsInChildren: prefab ->
+    // "name:Class:field=Value:...:Method()" each (the values the prefab sets; "Method()" a button of the child calling it).
+    static readonly Dictionary<string, string[]> rows = new Dictionary<string, string[]>
+    {
+        ["wndSettings"] = new[] { "socialFacebook:GUIWndSettingsSocialItem:socialPlatform=Facebook",
+            "socialVkontakte:GUIWndSettingsSocialItem:socialPlatform=Vkontakte", "socialGameCenter:GUIWndSettingsSocialItem:socialPlatform=GameCenter",
+            "socialGooglePlay:GUIWndSettingsSocialItem:socialPlatform=GooglePlayGameServices:ShowLeaderBoards()" },
+    };
+
     // What a prefab holds at a reference field that the code needs more of than a blank placeholder ("Class.field"):
     // a child with a component of a class, a number of placeholders for an array ("N*Method": each a button sending Method its index), or "Method()" for a button that
     // calls that method of the field's owner (as the prefab's button is wired); Placeholders.MakePart has the rest.
@@ -123,6 +133,8 @@ static class PrefabNames
         ["GUIWndSocialConnect.btnFBLogin"] = "FBLogin()",
         ["GUIWndSocialFriends.friendsInviteTabs"] = "fb:FriendsInviteTab", ["FriendsInviteTab.goConnect"] = "Connect()", ["FriendsInviteTab.goInvite"] = "Activate()",
         ["GUIWndBuyLand.btnCoins"] = "BuyForCoins()", ["GUIWndBuyLand.btnRubies"] = "BuyForRubies()", ["GUIWndBuyLand.btnRubiesUnlockNow"] = "UnlockAndBuy()",
+        ["GUIWndSettingsSocialItem.item"] = "^", ["GUIWndSettingsSocialItem.logIn"] = "Login()", ["GUIWndSettingsSocialItem.logOut"] = "Logout()",
+        ["GUIWndSettingsSocialItem.btnAchievements"] = "ShowAchievements()", ["GUIWndSettingsSocialItem.socialAutoPost"] = "Toggle()",
     };
 
     public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;
@@ -189,6 +201,26 @@ static class PrefabNames
                     }
                 if (foundByName.TryGetValue(name, out string[] children))
                     foreach (string child in children) Placeholders.Sprite(go, child);
+                if (rows.TryGetValue(name, out string[] rowSpecs))
+                    foreach (string[] spec in rowSpecs.Select(r => r.Split(':')))
+                    {
+                        var row = new GameObject(spec[0]) { layer = go.layer };
+                        row.transform.SetParent(go.transform, false);
+                        var part = row.AddComponent(Placeholders.FindType(spec[1]));
+                        foreach (string value in spec.Skip(2).Where(v => v.Contains('=')))
+                        {
+                            var field = part.GetType().GetField(value.Split('=')[0]);
+                            string text = value.Split('=')[1];
+                            field.SetValue(part, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, text) : Convert.ChangeType(text, field.FieldType));
+                        }
+                        foreach (string method in spec.Skip(2).Where(v => v.EndsWith("()")))
+                        {
+                            var button = Placeholders.Button(go, "btn" + method.TrimEnd('(', ')'));
+                            button.transform.SetParent(row.transform, true);
+                            button.target = row;
+                            button.selector = method.TrimEnd('(', ')');
+                        }
+                    }
                 Placeholders.FillTree(go);
                 return go;
             });
