@@ -38,9 +38,9 @@ public class AquapolisGameRules : GameRules
         Core.UseVideoAdManager();
         Core.UseGameFlow();
 
-        AddSocialProvider(new VkontakteProvider());
-        AddSocialProvider(new OdnoklassnikiProvider());
-        AddSocialProvider(new FacebookProvider());
+        AddSocialProvider(new VkontakteProvider(), new SocialActivityProviderVK());
+        AddSocialProvider(new OdnoklassnikiProvider(), new SocialActivityProviderOK());
+        AddSocialProvider(new FacebookProvider(), new SocialActivityProviderFB());
         AddSocialProvider(new GooglePlayGamesProvider());
         AddSocialProvider(new GameCenterProvider());
         // The friends list merges these five by id (GameFriendsManager: fb, vk, ok, spil and stub, the player's own card).
@@ -48,10 +48,28 @@ public class AquapolisGameRules : GameRules
         AddSocialProvider(new StubSocialProvider());
     }
 
-    static void AddSocialProvider(SocialProvider provider)
+    static void AddSocialProvider(SocialProvider provider, ISocialActivityProvider poster = null)
     {
         Core.SocialManager.AddProvider(provider);
         Core.SocialRelationService.AddProvider(provider);
+        if (poster == null)
+            return;
+        // The posts that GameFlow's actions and the share buttons start by SocialActivityType, each posting the
+        // server's card through this network.
+        AddActivity<LevelUpActivity>(provider, SocialActivityType.LevelUp, poster);
+        AddActivity<MainQuestCompleteActivity>(provider, SocialActivityType.MainQuestComplete, poster);
+        AddActivity<NewBuildingCompleteActivity>(provider, SocialActivityType.NewBuildingComplete, poster);
+        AddActivity<ProductionBuildingCompleteActivity>(provider, SocialActivityType.ProductionBuildingComplete, poster);
+        AddActivity<TechResearchCompleteActivity>(provider, SocialActivityType.TechResearchComplete, poster);
+        AddActivity<AskFriendsRepairBuildActivity>(provider, SocialActivityType.AskFriendsRepairBuild, poster);
+        AddActivity<ShareRepairedBuildActivity>(provider, SocialActivityType.ShareRepairedBuild, poster);
+        AddActivity<WOFActivity>(provider, SocialActivityType.WheelOfFortune, poster);
+        AddActivity<BuildingUpgradeActivity>(provider, SocialActivityType.BuildingUpgrade, poster);
+    }
+
+    static void AddActivity<T>(SocialProvider provider, SocialActivityType type, ISocialActivityProvider poster) where T : BaseSocialActivity
+    {
+        provider.AddActivity((uint)type, CreateInstance<T>().Setup(poster));
     }
 
     public override IEnumerator InitializeFramework()
@@ -131,6 +149,9 @@ public class AquapolisGameRules : GameRules
             SetLoadingPercents(percents);
             yield return step;
         }
+        // A city past its tutorial posts its events, as it did from the tutorial's end on.
+        if (DataCore.tutorialFinished)
+            Core.OnTutorialFinished();
         // The config diff is applied to the first loaded save only: the next save already holds it.
         if (!newGame && sCoalescedConfig != null)
         {
