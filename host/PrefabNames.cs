@@ -47,6 +47,7 @@ static class PrefabNames
         ["WndAdminNews"] = "GUIAdminNews", ["WndAdvertisement"] = "GUIWndAdvertisement",
         ["WndLabaratory"] = "GUIWndSecretLab", ["WndLabTasks"] = "GUIWndSecretLabTasks", ["WndLabLoad"] = "GUIWndLabLoad",
         ["WndStorage"] = "GUIWndStorage", ["WndUFOPrize"] = "GUIWndUFOPrize", ["WndUpdateGame"] = "GUIWndUpdate",
+        ["WndRateUs"] = "GUIWndRateUs",
         // Section 2.2: other prefabs loaded by name.
         ["Comix"] = "ShowInternalComix", ["Sprite"] = "tk2dSprite",
         ["PopupPlaceBuilding"] = "GUIPopupPlaceBuilding", ["PopupEditBuilding"] = "GUIPopupEditBuilding",
@@ -76,6 +77,7 @@ static class PrefabNames
         ["WndAutoQuestCompleteLight"] = new[] { "btnSellProducts:Buy" },
         ["WndWOFPrize"] = new[] { "TakePrize" },
         ["wndAdminAward"] = new[] { "TakeAward" },
+        ["WndRateUs"] = new[] { "Rate", "Cancel" },
     };
 
     // Children that the code finds by name (transform.Find), not through a field: prefab -> names, each a blank sprite.
