@@ -512,6 +512,7 @@ internal class GooglePlayGamesProvider : SocialProvider, ISupportAchievements, I
 				yield return new UnityEngine.WaitForEndOfFrame();
 				continue;
 			}
+			lastVersion = nextVersion;
 
 			foreach (var achievement in Achievements.GetAchievements())
 			{

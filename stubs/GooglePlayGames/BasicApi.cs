@@ -57,6 +57,15 @@ namespace GooglePlayGames.BasicApi
             return true;
         }
 
+        // The store's achievements as its screen would list them: each id with its state.
+        internal string Describe()
+        {
+            var lines = new List<string>();
+            foreach (var a in achievements.Values)
+                lines.Add(a.Name + (a.IsUnlocked ? " unlocked" : a.IsRevealed ? " revealed" : " hidden"));
+            return lines.Count == 0 ? "none" : string.Join(", ", lines);
+        }
+
         // Steps count only for an incremental achievement that the store knows.
         internal bool Increment(string achievementId, int steps)
         {

@@ -1,7 +1,7 @@
 // Stand-in for Google Play Games for Unity: the platform. Sign-in succeeds for the one local user
 // (SdkSupport.LocalUser); a silent sign-in succeeds only when the user signed in before and did not
 // sign out. Achievements live in a local store that the game's reports fill. Answers arrive on a later
-// frame; the achievement and leaderboard screens show nothing.
+// frame; the achievement and leaderboard screens show nothing (the achievements screen logs the store's achievements).
 using System;
 using GooglePlayGames.BasicApi;
 using SdkSupport;
@@ -80,7 +80,7 @@ namespace GooglePlayGames
             SdkCallbacks.Later(() => callback?.Invoke(done));
         }
 
-        public void ShowAchievementsUI() => Trace("achievements screen (nothing shown)");
+        public void ShowAchievementsUI() => Trace("achievements screen (nothing shown): " + Client.Describe());
 
         public void ShowLeaderboardUI() => Trace("leaderboards screen (nothing shown)");
 
