@@ -450,22 +450,68 @@ namespace GameServer
 			if (network != null && socialId != null)
 			{
 				user.socials[network] = socialId;
+				user.socialNames[network] = Text(data, "name_first");
 			}
 			return new JsonObject { ["uid"] = user.uid };
 		}
 
-		// A social account joined to another user switches the game to that user; otherwise it joins this one.
+		// The answer to a social sign-in (SocialRelation handles each status), from who holds the account and what the
+		// signed-in user holds: an account of this user restarts the session; another user's account switches to that
+		// user, asking first which save to keep when it has one (ASK_USER_CHANGE for a user with no account of its own,
+		// else USER_CHANGE naming this user's networks); a new account joins this user, unless it holds one already:
+		// then a new game is offered (ASK_GAME_NEW for a second account of the same network, ASK_SOCIAL_RELATE for
+		// another network, which may join this user instead).
 		JsonObject SocialLogin(User user, JsonNode data)
 		{
 			string network = Text(data, "social_net");
 			string socialId = Text(data, "social_id");
 			User owner = state.users.Values.FirstOrDefault(u => network != null && u.socials.ContainsKey(network) && u.socials[network] == socialId);
-			if (owner != null && owner != user)
+			// The game's own provider without a network signs in with no id: it is no account of anybody's.
+			var accounts = user.socials.Where(s => !string.IsNullOrEmpty(s.Value)).Select(s => s.Key).ToList();
+			if (string.IsNullOrEmpty(socialId))
 			{
-				return new JsonObject { ["status"] = "USER_CHANGE", ["uid"] = owner.uid, ["token"] = owner.token };
+				owner = null;
+				accounts.Clear();
+			}
+			if (owner == user)
+			{
+				return new JsonObject { ["status"] = "SESSION_RESTART", ["uid"] = user.uid, ["token"] = user.token };
+			}
+			if (owner != null)
+			{
+				var change = new JsonObject { ["status"] = "USER_CHANGE", ["uid"] = owner.uid, ["token"] = owner.token };
+				if (owner.save != null)
+				{
+					change["save_last"] = SaveJson(owner.save);
+					if (accounts.Count == 0)
+					{
+						change["status"] = "ASK_USER_CHANGE";
+						change["socialInfo"] = SocialInfo(owner, network);
+					}
+					else
+					{
+						change["socials"] = new JsonArray(accounts.Select(k => (JsonNode)k).ToArray());
+					}
+				}
+				return change;
+			}
+			if (accounts.Count > 0)
+			{
+				string held = accounts.Contains(network) ? network : accounts[0];
+				return new JsonObject
+				{
+					["status"] = held == network ? "ASK_GAME_NEW" : "ASK_SOCIAL_RELATE", ["uid"] = user.uid, ["token"] = user.token,
+					["socialInfo"] = SocialInfo(user, held),
+				};
 			}
 			RelateSocial(user, data);
 			return new JsonObject { ["status"] = "SOCIAL_RELATE", ["uid"] = user.uid, ["token"] = user.token };
+		}
+
+		static JsonObject SocialInfo(User user, string network)
+		{
+			user.socialNames.TryGetValue(network, out string name);
+			return new JsonObject { ["social_net"] = network, ["social_id"] = user.socials[network], ["name_first"] = name ?? "" };
 		}
 
 		static long Now()

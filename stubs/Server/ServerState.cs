@@ -41,6 +41,7 @@ namespace GameServer
 		public Dictionary<string, string> settings = new Dictionary<string, string>();
 		public Dictionary<string, string> options = new Dictionary<string, string>();
 		public Dictionary<string, string> socials = new Dictionary<string, string>();
+		public Dictionary<string, string> socialNames = new Dictionary<string, string>();
 		public List<int> acceptedBonuses = new List<int>();
 		public List<int> acceptedDeepLinks = new List<int>();
 		public List<int> viewedNews = new List<int>();
