@@ -137,6 +137,8 @@ static class PrefabNames
         ["GUIWndBuyLand.btnCoins"] = "BuyForCoins()", ["GUIWndBuyLand.btnRubies"] = "BuyForRubies()", ["GUIWndBuyLand.btnRubiesUnlockNow"] = "UnlockAndBuy()",
         ["GUIWndSettingsSocialItem.item"] = "^", ["GUIWndSettingsSocialItem.logIn"] = "Login()", ["GUIWndSettingsSocialItem.logOut"] = "Logout()",
         ["GUIWndSettingsSocialItem.btnAchievements"] = "ShowAchievements()", ["GUIWndSettingsSocialItem.socialAutoPost"] = "Toggle()",
+        ["GUIWndConfirmation.yesButton"] = "Yes()", ["GUIWndConfirmation.noButton"] = "No()",
+        ["GUIWndSocialLoad.localSaveButton"] = "ChooseLocal()", ["GUIWndSocialLoad.cloudSaveButton"] = "ChooseCloud()", ["GUIWndSocialLoad.closelButton"] = "OnCancel()",
     };
 
     public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;
