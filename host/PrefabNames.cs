@@ -46,6 +46,7 @@ static class PrefabNames
         ["WndAdminNews"] = "GUIAdminNews", ["WndAdvertisement"] = "GUIWndAdvertisement",
         ["WndLabaratory"] = "GUIWndSecretLab", ["WndLabTasks"] = "GUIWndSecretLabTasks", ["WndLabLoad"] = "GUIWndLabLoad",
         ["WndStorage"] = "GUIWndStorage", ["WndUFOPrize"] = "GUIWndUFOPrize", ["WndUpdateGame"] = "GUIWndUpdate",
+        ["WndBuildingBroken"] = "GUIWndBuildingBroken",
         // Section 2.2: other prefabs loaded by name.
         ["Comix"] = "ShowInternalComix", ["Sprite"] = "tk2dSprite",
         ["PopupPlaceBuilding"] = "GUIPopupPlaceBuilding", ["PopupEditBuilding"] = "GUIPopupEditBuilding",
@@ -123,6 +124,8 @@ static class PrefabNames
         ["GUIWndSocialConnect.btnFBLogin"] = "FBLogin()",
         ["GUIWndSocialFriends.friendsInviteTabs"] = "fb:FriendsInviteTab", ["FriendsInviteTab.goConnect"] = "Connect()", ["FriendsInviteTab.goInvite"] = "Activate()",
         ["GUIWndBuyLand.btnCoins"] = "BuyForCoins()", ["GUIWndBuyLand.btnRubies"] = "BuyForRubies()", ["GUIWndBuyLand.btnRubiesUnlockNow"] = "UnlockAndBuy()",
+        ["GUIWndBuildingBroken.btnRepair"] = "Repair()", ["GUIWndBuildingBroken.btnBuyRepair"] = "Repair()", ["GUIWndBuildingBroken.btnUpgrade"] = "Upgrade()",
+        ["GUIWndBuildingBroken.iconBuilding"] = "tk2dSlicedSprite",
     };
 
     public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;

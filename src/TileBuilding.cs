@@ -415,6 +415,7 @@ public class TileBuilding : TileSprite, ITileBuilding
             case BuildingState.PRODUCTION_BREAKDOWN_COMPLETE:
                 s.type = BaloonTypeEnum.ProductionBreakdown;
                 s.iconName = BreakdownImage;
+                s.onClick = () => GameStatePlay.ShowBuildProduction(this, string.Empty);
                 break;
             case BuildingState.RENT_COLLECTION_COMPLETE:
                 s.type = BaloonTypeEnum.CollectRent;
