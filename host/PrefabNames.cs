@@ -48,6 +48,7 @@ static class PrefabNames
         ["WndLabaratory"] = "GUIWndSecretLab", ["WndLabTasks"] = "GUIWndSecretLabTasks", ["WndLabLoad"] = "GUIWndLabLoad",
         ["WndStorage"] = "GUIWndStorage", ["WndUFOPrize"] = "GUIWndUFOPrize", ["WndUpdateGame"] = "GUIWndUpdate",
         ["WndRateUs"] = "GUIWndRateUs",
+        ["WndBuildingBroken"] = "GUIWndBuildingBroken",
         // Section 2.2: other prefabs loaded by name.
         ["Comix"] = "ShowInternalComix", ["Sprite"] = "tk2dSprite",
         ["PopupPlaceBuilding"] = "GUIPopupPlaceBuilding", ["PopupEditBuilding"] = "GUIPopupEditBuilding",
@@ -139,6 +140,8 @@ static class PrefabNames
         ["GUIWndSettingsSocialItem.btnAchievements"] = "ShowAchievements()", ["GUIWndSettingsSocialItem.socialAutoPost"] = "Toggle()",
         ["GUIWndConfirmation.yesButton"] = "Yes()", ["GUIWndConfirmation.noButton"] = "No()",
         ["GUIWndSocialLoad.localSaveButton"] = "ChooseLocal()", ["GUIWndSocialLoad.cloudSaveButton"] = "ChooseCloud()", ["GUIWndSocialLoad.closelButton"] = "OnCancel()",
+        ["GUIWndBuildingBroken.btnRepair"] = "Repair()", ["GUIWndBuildingBroken.btnBuyRepair"] = "Repair()", ["GUIWndBuildingBroken.btnUpgrade"] = "Upgrade()",
+        ["GUIWndBuildingBroken.iconBuilding"] = "tk2dSlicedSprite",
     };
 
     public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;
