@@ -81,13 +81,15 @@ static class Placeholders
                         if (value != null) continue;
                         // A part "a,b,..." at a string array is its strings (keys the prefab holds).
                         if (ft.GetElementType() == typeof(string) && part != null) { f.SetValue(target, part.Split(',')); continue; }
-                        // A part "a,b,..." at another array is the objects of the owner's fields a, b, ... (filled before it).
+                        // A part "a,b,..." at another array is the objects of the owner's fields a, b, ... (filled before it);
+                        // "-" is a blank placeholder of its own there (a part with nothing the code names on it).
                         if (part != null && part.Contains(','))
                         {
                             Array refs = Array.CreateInstance(ft.GetElementType(), part.Split(',').Length);
                             for (int i = 0; i < refs.Length; i++)
                             {
-                                var at = t.GetField(part.Split(',')[i], Fields).GetValue(target) as Component;
+                                var at = part.Split(',')[i] == "-" ? ((GameObject)Make(typeof(GameObject), f.Name + i, owner, depth, layout)).transform
+                                    : t.GetField(part.Split(',')[i], Fields).GetValue(target) as Component;
                                 refs.SetValue(ft.GetElementType() == typeof(GameObject) ? (object)at.gameObject : at, i);
                             }
                             f.SetValue(target, refs);

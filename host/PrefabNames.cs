@@ -79,6 +79,7 @@ static class PrefabNames
         ["WndWOFPrize"] = new[] { "TakePrize" },
         ["wndAdminAward"] = new[] { "TakeAward" },
         ["WndRateUs"] = new[] { "Rate", "Cancel" },
+        ["wndRepairedByFriends"] = new[] { "Share" },
     };
 
     // Children that the code finds by name (transform.Find), not through a field: prefab -> names, each a blank sprite.
@@ -94,6 +95,14 @@ static class PrefabNames
         ["wndSettings"] = new[] { "socialFacebook:GUIWndSettingsSocialItem:socialPlatform=Facebook",
             "socialVkontakte:GUIWndSettingsSocialItem:socialPlatform=Vkontakte", "socialGameCenter:GUIWndSettingsSocialItem:socialPlatform=GameCenter",
             "socialGooglePlay:GUIWndSettingsSocialItem:socialPlatform=GooglePlayGameServices:ShowLeaderBoards()" },
+    };
+
+    // Blank art that the code measures, given a size (world units about the object) as its renderer's bounds: prefab ->
+    // "path:W H" each. The friends list stacks its slots by the slot's height and hits their buttons inside its scroll's frame (the
+    // friends lists share one).
+    static readonly Dictionary<string, string[]> sized = new Dictionary<string, string[]>
+    {
+        ["wndSocialFriends"] = new[] { "friendsList/slotProto:1.5 0.25", "friendsInvite/scroll/maskedCamera/objectFit:5 3" },
     };
 
     // What a prefab holds at a reference field that the code needs more of than a blank placeholder ("Class.field"):
@@ -140,6 +149,12 @@ static class PrefabNames
         ["GUIWndSettingsSocialItem.btnAchievements"] = "ShowAchievements()", ["GUIWndSettingsSocialItem.socialAutoPost"] = "Toggle()",
         ["GUIWndConfirmation.yesButton"] = "Yes()", ["GUIWndConfirmation.noButton"] = "No()",
         ["GUIWndSocialLoad.localSaveButton"] = "ChooseLocal()", ["GUIWndSocialLoad.cloudSaveButton"] = "ChooseCloud()", ["GUIWndSocialLoad.closelButton"] = "OnCancel()",
+        ["FriendsListSlot.btnInvite"] = "Invite()", ["FriendsListSlot.btnConfirmHelp"] = "ConfirmHelp()", ["FriendsListSlot.btnWakeUpFriend"] = "WakeUpFriend()",
+        ["FriendsListSlot.btnHelpFriend"] = "HelpFriend()", ["FriendsListSlot.btnConfirmInvited"] = "ConfirmInviteBonus()", ["FriendsListSlot.btnConfirmGift"] = "ConfirmGift()",
+        ["FriendsListSlot.btnHolidayGive"] = "HolidayGive()",
+        ["FriendsListSlot.stateObjects"] = "btnInvite,btnConfirmHelp,btnWakeUpFriend,btnHelpFriend,-,-,-,btnConfirmInvited,-,btnConnect,btnConfirmGift,btnHolidayGive",
+        ["BuildingBrokenFriendsHelp.btnAsk"] = "Ask()", ["BuildingBrokenFriendsHelp.btnRemind"] = "Remind()",
+        ["GUIWndBotAsk.btnAsk"] = "Ask()", ["GUIWndBotAsk.btnInvite"] = "FBInvite()", ["GUIWndBotAsk.btnFBLogin"] = "FBLogin()", ["GUIWndBotAsk.btnVKLogin"] = "VKLogin()",
         ["GUIWndBuildingBroken.btnRepair"] = "Repair()", ["GUIWndBuildingBroken.btnBuyRepair"] = "Repair()", ["GUIWndBuildingBroken.btnUpgrade"] = "Upgrade()",
         ["GUIWndBuildingBroken.iconBuilding"] = "tk2dSlicedSprite",
     };
@@ -229,6 +244,12 @@ static class PrefabNames
                         }
                     }
                 Placeholders.FillTree(go);
+                if (sized.TryGetValue(name, out string[] sizes))
+                    foreach (string[] size in sizes.Select(z => z.Split(':', ' ')))
+                    {
+                        Transform art = go.transform.Find(size[0]);
+                        art.GetComponent<Renderer>().bounds = new Bounds(art.position, new Vector3(float.Parse(size[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(size[2], System.Globalization.CultureInfo.InvariantCulture), 0f));
+                    }
                 return go;
             });
         built[name] = prefab;

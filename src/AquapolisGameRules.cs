@@ -182,6 +182,8 @@ public class AquapolisGameRules : GameRules
         {
             sListenersStarted = true;
             TutorialOnlineListener.Init();
+            // The counters that the server's answers carry (friends' helps) are applied from here on.
+            ServerCounters.Init();
         }
         // The server's news of this start (shown once the tutorial is over).
         NewsProcessor.RetrieveNews();

@@ -654,6 +654,7 @@ public class TileBuilding : TileSprite, ITileBuilding
             return;
         }
         activeBreakdown = available[UnityEngine.Random.Range(0, available.Count)];
+        DataCore.Instance.BreakdownCounter++;
         SetBuildState(BuildingState.PRODUCTION_BREAKDOWN);
     }
 

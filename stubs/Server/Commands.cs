@@ -87,17 +87,25 @@ namespace GameServer
 					throw new CommandError(CUS_NMCF, "No subscription: the stand-in takes no payments.");
 				case "friends.info":
 				case "friends.invite":
-				case "friends.helpFix.calcHelpsRequired":
-				case "friends.helpFix.request":
 				case "friends.helpFix.requestRemind":
 				case "friends.helpFix.remind":
-				case "friends.helpFix.remove":
+					return new JsonObject();
+				case "friends.helpFix.calcHelpsRequired": return CalcHelps(user, data);
+				case "friends.helpFix.request": return RequestHelp(user, data);
+				case "friends.helpFix.receive": return ReceiveHelp(user, data);
 				case "friends.helpFix.confirmFix":
+					if (user.helpFix != null && user.helpFix.progress >= user.helpFix.helps_required)
+					{
+						user.helpFix = null;
+					}
+					return new JsonObject();
+				case "friends.helpFix.remove":
+					user.helpFix = null;
+					user.helpedYou.Clear();
 					return new JsonObject();
 				case "friends.invitedList": return new JsonObject { ["list"] = new JsonArray() };
 				case "friends.bot": return (JsonObject)Data("bot").DeepClone();
 				case "friends.helpFix.help":
-				case "friends.helpFix.receive":
 				case "friends.holiday.give":
 				case "friends.holiday.giftReceive":
 					throw new CommandError(CLN_NF, "No such friend: friend lists are empty.");
@@ -180,7 +188,7 @@ namespace GameServer
 			{
 				socials[social.Key] = social.Value;
 			}
-			return new JsonObject
+			var profile = new JsonObject
 			{
 				["uid"] = user.uid,
 				["exp"] = user.save == null ? 0 : user.save.exp,
@@ -194,7 +202,7 @@ namespace GameServer
 				["isRubiesProductionConstructed"] = false,
 				["systemBonuses"] = NotAccepted(Items("bonuses"), user.acceptedBonuses),
 				["inviteBonuses"] = new JsonArray(),
-				["helpedYouFriends"] = new JsonObject(),
+				["helpedYouFriends"] = new JsonObject(user.helpedYou.Select(h => new System.Collections.Generic.KeyValuePair<string, JsonNode>(h.Key, h.Value))),
 				["gaveYouFriends"] = new JsonObject(),
 				["wheel_spins"] = user.wheelSpins,
 				["deepLinkings"] = NotAccepted(Items("deepLinkings"), user.acceptedDeepLinks),
@@ -202,6 +210,15 @@ namespace GameServer
 				["WOFSpinsDone"] = user.wheelSpinsDone > 0,
 				["ab"] = Data("ab")?.DeepClone() ?? new JsonObject(),
 			};
+			if (user.helpFix != null)
+			{
+				profile["helpFix"] = new JsonObject
+				{
+					["building_id"] = user.helpFix.building_id, ["building_unique"] = user.helpFix.building_unique, ["progress"] = user.helpFix.progress,
+					["helps_required"] = user.helpFix.helps_required, ["calculation_id"] = user.helpFix.calculation_id,
+				};
+			}
+			return profile;
 		}
 
 		static JsonArray NotAccepted(JsonArray items, System.Collections.Generic.List<int> accepted)
@@ -512,6 +529,59 @@ namespace GameServer
 		{
 			user.socialNames.TryGetValue(network, out string name);
 			return new JsonObject { ["social_net"] = network, ["social_id"] = user.socials[network], ["name_first"] = name ?? "" };
+		}
+
+		// Friends' help with a broken building. The user's only friend here is the bot: it gives each request all the
+		// helps it needs, one for each ruby that the repair costs, which the user then collects from its card.
+		JsonObject CalcHelps(User user, JsonNode data)
+		{
+			user.helpCalculation = new HelpRequest
+			{
+				building_id = Text(data, "building"), calculation_id = user.helpCalculation == null ? 1 : user.helpCalculation.calculation_id + 1,
+				helps_required = Math.Max(1, Number(data, "fix_rubies")),
+			};
+			return new JsonObject { ["helps_required"] = user.helpCalculation.helps_required, ["calculation_id"] = user.helpCalculation.calculation_id };
+		}
+
+		JsonObject RequestHelp(User user, JsonNode data)
+		{
+			HelpRequest calculation = user.helpCalculation;
+			if (calculation == null || calculation.calculation_id != Number(data, "helps_required") || calculation.building_id != Text(data, "building"))
+			{
+				throw new CommandError(COMMAND_NOT_DEFINED, "No such calculation of helps.");
+			}
+			user.helpFix = new HelpRequest
+			{
+				building_id = calculation.building_id, building_unique = Text(data, "building_unique"), calculation_id = calculation.calculation_id,
+				helps_required = calculation.helps_required,
+			};
+			user.helpedYou.Clear();
+			user.helpedYou[Text(Data("bot"), "uid")] = calculation.helps_required;
+			return new JsonObject { ["helps_required"] = calculation.helps_required };
+		}
+
+		// The counters that each answer carries, which the game watches for changes: the friends' helps waiting for the user.
+		static JsonObject Counters(User user)
+		{
+			return new JsonObject { ["HelpFix_Helps"] = user.helpedYou.Values.Sum() };
+		}
+
+		// The helps a friend gave are added to the request's progress; the last one repairs the building.
+		JsonObject ReceiveHelp(User user, JsonNode data)
+		{
+			string friend = Text(data, "friendUid") ?? "";
+			if (user.helpFix == null || !user.helpedYou.TryGetValue(friend, out int helps))
+			{
+				throw new CommandError(CLN_NF, "No help from " + friend + ".");
+			}
+			user.helpedYou.Remove(friend);
+			user.helpFix.progress += helps;
+			var answer = new JsonObject { ["progress"] = user.helpFix.progress, ["bonus"] = new JsonArray() };
+			if (user.helpFix.progress >= user.helpFix.helps_required)
+			{
+				answer["status"] = "FIXED";
+			}
+			return answer;
 		}
 
 		static long Now()

@@ -42,9 +42,22 @@ namespace GameServer
 		public Dictionary<string, string> options = new Dictionary<string, string>();
 		public Dictionary<string, string> socials = new Dictionary<string, string>();
 		public Dictionary<string, string> socialNames = new Dictionary<string, string>();
+		public HelpRequest helpCalculation;
+		public HelpRequest helpFix;
+		public Dictionary<string, int> helpedYou = new Dictionary<string, int>();
 		public List<int> acceptedBonuses = new List<int>();
 		public List<int> acceptedDeepLinks = new List<int>();
 		public List<int> viewedNews = new List<int>();
+	}
+
+	// A user's request for friends' help with a broken building, and the calculation of the helps it needs.
+	public class HelpRequest
+	{
+		public string building_id;
+		public string building_unique;
+		public int progress;
+		public int helps_required;
+		public int calculation_id;
 	}
 
 	public class Ticket

@@ -170,6 +170,10 @@ namespace GameServer
 				result["status"] = "OK";
 				result["message"] = "";
 				result["data"] = answer ?? new JsonObject();
+				if (user != null)
+				{
+					result["counters"] = Counters(user);
+				}
 			}
 			catch (CommandError e)
 			{
