@@ -1,0 +1,88 @@
+// The social jobs as a player reaches them, through the host program from a copy of the tutorial city: friends' help
+// with a broken building and invites, the settings' account rows, posts, achievements, rating the app and a new game
+// on another account.
+using System;
+using System.Linq;
+using Xunit;
+
+public class SocialJobTests
+{
+	readonly TutorialCity city = TutorialCity.Shared;
+
+	// The friends button: the server's welcome gift taken, then Facebook joined from the connect window (the list opens).
+	const string FacebookFromFriends = "tap 592 45\nwait 2\ntap 100 510\nwait 3\ntap 100 510\nwait 3\n";
+	// The settings window, and Facebook's row's login.
+	const string FacebookFromSettings = "tap 418 45\nwait 2\ntap 730 510\nwait 4\n";
+	// The technology window's research of fish baking, its window closed.
+	const string Research = "tap 331 45\nwait 3\ntap 100 579\nwait 2\nkey Escape\nwait 2\n";
+
+	// What `screen` printed the last time and the time before.
+	static string Last(string output, int back = 0) =>
+		output.Split(new[] { "scene Loading" }, StringSplitOptions.None).Reverse().ElementAt(back);
+
+	[Fact]
+	public void TheBotsHelpRepairsABrokenFarmWhichIsSharedThen()
+	{
+		string output = city.Job(FacebookFromFriends + "key Escape\nwait 1\n" + SpecialPlacesJobTests.NineHarvests
+			+ "tap 692 360\nwait 1\ntap 460 510\nwait 2\nkey Escape\nwait 1\ntap 592 45\nwait 3\ntap 550 510\nwait 4\nscreen\ntap 100 510\nwait 3\n");
+		Assert.Contains("[GameFriendsManager] friends.helpFix.request", output);
+		Assert.Contains("[Analytics] ReportSocialCardPosted(\"8\", \"fb\")", output); // the server's helpfix_need card
+		Assert.Contains("window wndRepairedByFriends", Last(output, 1));
+		Assert.Contains("building farm(Clone) at 692 360 (IDLE)", Last(output));
+		Assert.Contains("[Analytics] ReportSocialCardPosted(\"9\", \"fb\")", output); // helpfix_done
+	}
+
+	[Fact]
+	public void AnInviteIsSentToTheFriendsPickedAndTheListComesBack()
+	{
+		string output = city.Job(FacebookFromFriends + "tap 370 510\nwait 3\n");
+		Assert.Contains("[GameFriendsManager] friends.invite", output);
+		Assert.Contains("window wndSocialFriends", Last(output));
+		Assert.DoesNotContain("window loading", Last(output));
+	}
+
+	[Fact]
+	public void TheSettingsRowLogsInToFacebookWithItsRewardAndOutAgain()
+	{
+		string output = city.Job(FacebookFromSettings + "screen\ntap 820 510\nwait 2\n");
+		Assert.Contains("label userName: \"Local Player\"", Last(output, 1));
+		Assert.Contains("button logOut [Logout]: tap 820 510", Last(output, 1));
+		Assert.Contains("button logIn [Login]: tap 730 510", Last(output));
+		Assert.Equal(int.Parse(Stand.Hud(city.next, "labelRubies").Split('"')[1]) + 5, int.Parse(Stand.Hud(output, "labelRubies").Split('"')[1]));
+	}
+
+	[Fact]
+	public void AResearchIsPostedToFacebook()
+	{
+		string output = city.Job(FacebookFromSettings + "key Escape\nwait 1\n" + Research + "key Escape\nwait 2\n");
+		Assert.Contains("[GameFlow] TryStartSocialActivity type=TechResearchComplete", output);
+		Assert.Contains("[Analytics] ReportSocialCardPosted(\"3\", \"fb\")", output); // the server's technology card
+	}
+
+	[Fact]
+	public void TheRatingAskedAfterAResearchOpensTheStorePage()
+	{
+		string output = city.Job(Research + "screen\ntap 100 510\nwait 2\n");
+		Assert.Contains("window WndRateUs", Last(output, 1));
+		Assert.Contains("OpenURL https://play.google.com/store/apps/details?id=", output);
+		Assert.Contains("no window open", Last(output));
+	}
+
+	[Fact]
+	public void TheFirstResearchIsAGooglePlayAchievementAndTheScreensOpenFromTheSettings()
+	{
+		string output = city.Job(Research + "tap 190 510\nwait 1\ntap 418 45\nwait 2\ntap 730 435\nwait 4\ntap 640 435\nwait 1\ntap 280 510\nwait 1\n");
+		Assert.Contains("[Analytics] Achievement(\"first_research\", 2)", output);
+		Assert.Contains("achievements screen (nothing shown): achievement_first_research unlocked", output);
+		Assert.Contains("leaderboards screen (nothing shown)", output);
+	}
+
+	[Fact]
+	public void ASecondNetworksAccountStartsANewGameWhenThePlayerSaysSo()
+	{
+		string output = city.Job(FacebookFromSettings + "tap 730 435\nwait 4\nscreen\ntap 100 510\nwait 10\n");
+		Assert.Contains("label textField: \"This game is joined to Local (Facebook). Start a new game for Local Player (Google Play Games)", Last(output, 1));
+		Assert.Contains("[Rules] Load state, new game: True", output);
+		Assert.Equal("  label labelLevel: \"1\"", Stand.Hud(output, "labelLevel"));
+	}
+}
