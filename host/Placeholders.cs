@@ -81,13 +81,15 @@ static class Placeholders
                         if (value != null) continue;
                         // A part "a,b,..." at a string array is its strings (keys the prefab holds).
                         if (ft.GetElementType() == typeof(string) && part != null) { f.SetValue(target, part.Split(',')); continue; }
-                        // A part "a,b,..." at another array is the objects of the owner's fields a, b, ... (filled before it).
+                        // A part "a,b,..." at another array is the objects of the owner's fields a, b, ... (filled before it);
+                        // "-" is a blank placeholder of its own there (a part with nothing the code names on it).
                         if (part != null && part.Contains(','))
                         {
                             Array refs = Array.CreateInstance(ft.GetElementType(), part.Split(',').Length);
                             for (int i = 0; i < refs.Length; i++)
                             {
-                                var at = t.GetField(part.Split(',')[i], Fields).GetValue(target) as Component;
+                                var at = part.Split(',')[i] == "-" ? ((GameObject)Make(typeof(GameObject), f.Name + i, owner, depth, layout)).transform
+                                    : t.GetField(part.Split(',')[i], Fields).GetValue(target) as Component;
                                 refs.SetValue(ft.GetElementType() == typeof(GameObject) ? (object)at.gameObject : at, i);
                             }
                             f.SetValue(target, refs);
@@ -214,7 +216,8 @@ static class Placeholders
     // What the prefab holds at a reference field (PrefabNames.Part): "Class" is a child with that component (its own
     // references filled), "Method()" a button that calls that method of the owner or, if the owner has none, of the
     // nearest object above it that has one; "name:..." names the child as the prefab does; "^" is the component of
-    // the field's type on the nearest object above (the window that holds the panel); "=field" is the object at another field.
+    // the field's type on the nearest object above (the window that holds the panel), or at a GameObject field that object itself;
+    // "=field" is the object at another field.
     static Object MakePart(string part, Type type, string name, object owner, GameObject ownerObject, int depth, Layout layout)
     {
         // "=field": the object at the owner's field of that name (filled before it), as this field's type (one object, two roles).
@@ -226,6 +229,8 @@ static class Placeholders
         }
         if (part == "^")
         {
+            // A GameObject there is the object that holds the part (a row that hides itself).
+            if (type == typeof(GameObject)) return ownerObject;
             for (Transform t = ownerObject.transform; t != null; t = t.parent)
                 if (t.GetComponent(type) != null) return t.GetComponent(type);
             return null;

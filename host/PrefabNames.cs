@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -47,6 +48,8 @@ static class PrefabNames
         ["WndLabaratory"] = "GUIWndSecretLab", ["WndLabTasks"] = "GUIWndSecretLabTasks", ["WndLabLoad"] = "GUIWndLabLoad",
         ["WndStorage"] = "GUIWndStorage", ["WndUFOPrize"] = "GUIWndUFOPrize", ["WndUpdateGame"] = "GUIWndUpdate",
         ["WndMandatoryUpdate"] = "GUIWndMandatoryUpdate",
+        ["WndRateUs"] = "GUIWndRateUs",
+        ["WndBuildingBroken"] = "GUIWndBuildingBroken",
         // Section 2.2: other prefabs loaded by name.
         ["Comix"] = "ShowInternalComix", ["Sprite"] = "tk2dSprite",
         ["PopupPlaceBuilding"] = "GUIPopupPlaceBuilding", ["PopupEditBuilding"] = "GUIPopupEditBuilding",
@@ -84,6 +87,8 @@ static class PrefabNames
         ["GUIEventStore"] = new[] { ":OnPress" }, ["GUIDolphinsActionIcon"] = new[] { ":OnPress" },
         ["WndActionDolphinPropose"] = new[] { "buy1:Buy:1", "buy2:Buy:2", "buy3:Buy:3" }, ["wndActionBank100"] = new[] { "Buy" },
         ["WndSupport"] = new[] { "DescriptionTap", "EMailTap", "Buy" },
+        ["WndRateUs"] = new[] { "Rate", "Cancel" },
+        ["wndRepairedByFriends"] = new[] { "Share" },
     };
 
     // Children that the code finds by name (transform.Find), not through a field: prefab -> names, each a blank sprite.
@@ -96,10 +101,27 @@ static class PrefabNames
     static readonly Dictionary<string, string[]> placedIn = new Dictionary<string, string[]>
     {
         ["wndSettings"] = new[] { "windowTabs0: lang_en lang_ru settingSoundCheckBox settingMusicCheckBox settingNotificationOnCheckBox",
-            "windowTabs1: btnOpenFBGroup btnOpenTWGroup btnOpenGPGroup btnOpenInstGroup", "windowTabs2: btnGetSupport lbl_faqUidVersionPanel lbl_faqUidStandaloneOSXPanel faqView" },
+            "windowTabs1: btnOpenFBGroup btnOpenTWGroup btnOpenGPGroup btnOpenInstGroup socialFacebook socialVkontakte socialGameCenter socialGooglePlay", "windowTabs2: btnGetSupport lbl_faqUidVersionPanel lbl_faqUidStandaloneOSXPanel faqView" },
         ["GUIContentLoad"] = new[] { "confirmState: confirmTextPanel confirmOk confirmCancel",
             "progressState: progressTextPanel progressValueTextPanel progressBar progressCancel", "errorState: errorConnectState errorLoadingState errorSupport",
             "errorState/errorConnectState: errorConnectOk", "errorState/errorLoadingState: errorLoadingOk" },
+    };
+
+    // Children that carry a component of their own, found by the window's GetComponentsInChildren: prefab ->
+    // "name:Class:field=Value:...:Method()" each (the values the prefab sets; "Method()" a button of the child calling it).
+    static readonly Dictionary<string, string[]> rows = new Dictionary<string, string[]>
+    {
+        ["wndSettings"] = new[] { "socialFacebook:GUIWndSettingsSocialItem:socialPlatform=Facebook",
+            "socialVkontakte:GUIWndSettingsSocialItem:socialPlatform=Vkontakte", "socialGameCenter:GUIWndSettingsSocialItem:socialPlatform=GameCenter",
+            "socialGooglePlay:GUIWndSettingsSocialItem:socialPlatform=GooglePlayGameServices:ShowLeaderBoards()" },
+    };
+
+    // Blank art that the code measures, given a size (world units about the object) as its renderer's bounds: prefab ->
+    // "path:W H" each. The friends list stacks its slots by the slot's height and hits their buttons inside its scroll's frame (the
+    // friends lists share one).
+    static readonly Dictionary<string, string[]> sized = new Dictionary<string, string[]>
+    {
+        ["wndSocialFriends"] = new[] { "friendsList/slotProto:1.5 0.25", "friendsInvite/scroll/maskedCamera/objectFit:5 3" },
     };
 
     // What a prefab holds at a reference field that the code needs more of than a blank placeholder ("Class.field"):
@@ -160,6 +182,17 @@ static class PrefabNames
         ["GUIPopupEditBuilding.btnLeftBottom"] = "btnOk:okCall()", ["GUIPopupEditBuilding.btnLeftTop"] = "btnSell:sellCall()",
         ["GUIPopupEditBuilding.btnRightTop"] = "btnCancel:CancelCall()", ["GUIPopupEditBuilding.btnRightBottom"] = "btnRotate:rotateCall()",
         ["GUIWndConfirmation.yesButton"] = "Yes()", ["GUIWndConfirmation.noButton"] = "No()",
+        ["GUIWndSettingsSocialItem.item"] = "^", ["GUIWndSettingsSocialItem.logIn"] = "Login()", ["GUIWndSettingsSocialItem.logOut"] = "Logout()",
+        ["GUIWndSettingsSocialItem.btnAchievements"] = "ShowAchievements()", ["GUIWndSettingsSocialItem.socialAutoPost"] = "Toggle()",
+        ["GUIWndSocialLoad.localSaveButton"] = "ChooseLocal()", ["GUIWndSocialLoad.cloudSaveButton"] = "ChooseCloud()", ["GUIWndSocialLoad.closelButton"] = "OnCancel()",
+        ["FriendsListSlot.btnInvite"] = "Invite()", ["FriendsListSlot.btnConfirmHelp"] = "ConfirmHelp()", ["FriendsListSlot.btnWakeUpFriend"] = "WakeUpFriend()",
+        ["FriendsListSlot.btnHelpFriend"] = "HelpFriend()", ["FriendsListSlot.btnConfirmInvited"] = "ConfirmInviteBonus()", ["FriendsListSlot.btnConfirmGift"] = "ConfirmGift()",
+        ["FriendsListSlot.btnHolidayGive"] = "HolidayGive()",
+        ["FriendsListSlot.stateObjects"] = "btnInvite,btnConfirmHelp,btnWakeUpFriend,btnHelpFriend,-,-,-,btnConfirmInvited,-,btnConnect,btnConfirmGift,btnHolidayGive",
+        ["BuildingBrokenFriendsHelp.btnAsk"] = "Ask()", ["BuildingBrokenFriendsHelp.btnRemind"] = "Remind()",
+        ["GUIWndBotAsk.btnAsk"] = "Ask()", ["GUIWndBotAsk.btnInvite"] = "FBInvite()", ["GUIWndBotAsk.btnFBLogin"] = "FBLogin()", ["GUIWndBotAsk.btnVKLogin"] = "VKLogin()",
+        ["GUIWndBuildingBroken.btnRepair"] = "Repair()", ["GUIWndBuildingBroken.btnBuyRepair"] = "Repair()", ["GUIWndBuildingBroken.btnUpgrade"] = "Upgrade()",
+        ["GUIWndBuildingBroken.iconBuilding"] = "tk2dSlicedSprite",
     };
 
     public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;
@@ -227,12 +260,38 @@ static class PrefabNames
                     }
                 if (foundByName.TryGetValue(name, out string[] children))
                     foreach (string child in children) Placeholders.Sprite(go, child);
+                if (rows.TryGetValue(name, out string[] rowSpecs))
+                    foreach (string[] spec in rowSpecs.Select(r => r.Split(':')))
+                    {
+                        var row = new GameObject(spec[0]) { layer = go.layer };
+                        row.transform.SetParent(go.transform, false);
+                        var part = row.AddComponent(Placeholders.FindType(spec[1]));
+                        foreach (string value in spec.Skip(2).Where(v => v.Contains('=')))
+                        {
+                            var field = part.GetType().GetField(value.Split('=')[0]);
+                            string text = value.Split('=')[1];
+                            field.SetValue(part, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, text) : Convert.ChangeType(text, field.FieldType));
+                        }
+                        foreach (string method in spec.Skip(2).Where(v => v.EndsWith("()")))
+                        {
+                            var button = Placeholders.Button(go, "btn" + method.TrimEnd('(', ')'));
+                            button.transform.SetParent(row.transform, true);
+                            button.target = row;
+                            button.selector = method.TrimEnd('(', ')');
+                        }
+                    }
                 Placeholders.FillTree(go);
                 if (placedIn.TryGetValue(name, out string[] places))
                     foreach (string place in places)
                     {
                         string[] names = place.Split(new[] { ':', ' ' }, StringSplitOptions.RemoveEmptyEntries);
                         for (int i = 1; i < names.Length; i++) go.transform.Find(names[i]).SetParent(go.transform.Find(names[0]), true);
+                    }
+                if (sized.TryGetValue(name, out string[] sizes))
+                    foreach (string[] size in sizes.Select(z => z.Split(':', ' ')))
+                    {
+                        Transform art = go.transform.Find(size[0]);
+                        art.GetComponent<Renderer>().bounds = new Bounds(art.position, new Vector3(float.Parse(size[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(size[2], System.Globalization.CultureInfo.InvariantCulture), 0f));
                     }
                 return go;
             });

@@ -89,17 +89,25 @@ namespace GameServer
 					throw new CommandError(CUS_NMCF, "No subscription: the stand-in takes no payments.");
 				case "friends.info":
 				case "friends.invite":
-				case "friends.helpFix.calcHelpsRequired":
-				case "friends.helpFix.request":
 				case "friends.helpFix.requestRemind":
 				case "friends.helpFix.remind":
-				case "friends.helpFix.remove":
+					return new JsonObject();
+				case "friends.helpFix.calcHelpsRequired": return CalcHelps(user, data);
+				case "friends.helpFix.request": return RequestHelp(user, data);
+				case "friends.helpFix.receive": return ReceiveHelp(user, data);
 				case "friends.helpFix.confirmFix":
+					if (user.helpFix != null && user.helpFix.progress >= user.helpFix.helps_required)
+					{
+						user.helpFix = null;
+					}
+					return new JsonObject();
+				case "friends.helpFix.remove":
+					user.helpFix = null;
+					user.helpedYou.Clear();
 					return new JsonObject();
 				case "friends.invitedList": return new JsonObject { ["list"] = new JsonArray() };
 				case "friends.bot": return (JsonObject)Data("bot").DeepClone();
 				case "friends.helpFix.help":
-				case "friends.helpFix.receive":
 				case "friends.holiday.give":
 				case "friends.holiday.giftReceive":
 					throw new CommandError(CLN_NF, "No such friend: friend lists are empty.");
@@ -197,7 +205,7 @@ namespace GameServer
 			{
 				socials[social.Key] = social.Value;
 			}
-			return new JsonObject
+			var profile = new JsonObject
 			{
 				["uid"] = user.uid,
 				["exp"] = user.save == null ? 0 : user.save.exp,
@@ -211,7 +219,7 @@ namespace GameServer
 				["isRubiesProductionConstructed"] = false,
 				["systemBonuses"] = NotAccepted(Items("bonuses"), user.acceptedBonuses),
 				["inviteBonuses"] = new JsonArray(),
-				["helpedYouFriends"] = new JsonObject(),
+				["helpedYouFriends"] = new JsonObject(user.helpedYou.Select(h => new System.Collections.Generic.KeyValuePair<string, JsonNode>(h.Key, h.Value))),
 				["gaveYouFriends"] = new JsonObject(),
 				["wheel_spins"] = user.wheelSpins,
 				["deepLinkings"] = NotAccepted(DeepLinksOf(user), user.acceptedDeepLinks),
@@ -221,6 +229,15 @@ namespace GameServer
 				// The subscription is on offer while the data has one; no user ever holds it (the stand-in takes no payments).
 				["promoSubscription"] = Data("dolphin") == null ? null : "can_buy",
 			};
+			if (user.helpFix != null)
+			{
+				profile["helpFix"] = new JsonObject
+				{
+					["building_id"] = user.helpFix.building_id, ["building_unique"] = user.helpFix.building_unique, ["progress"] = user.helpFix.progress,
+					["helps_required"] = user.helpFix.helps_required, ["calculation_id"] = user.helpFix.calculation_id,
+				};
+			}
+			return profile;
 		}
 
 		// A deep link of the data with a "code" is the user's once the user has activated that code; one without, everyone's.
@@ -559,22 +576,121 @@ namespace GameServer
 			if (network != null && socialId != null)
 			{
 				user.socials[network] = socialId;
+				user.socialNames[network] = Text(data, "name_first");
 			}
 			return new JsonObject { ["uid"] = user.uid };
 		}
 
-		// A social account joined to another user switches the game to that user; otherwise it joins this one.
+		// The answer to a social sign-in (SocialRelation handles each status), from who holds the account and what the
+		// signed-in user holds: an account of this user restarts the session; another user's account switches to that
+		// user, asking first which save to keep when it has one (ASK_USER_CHANGE for a user with no account of its own,
+		// else USER_CHANGE naming this user's networks); a new account joins this user, unless it holds one already:
+		// then a new game is offered (ASK_GAME_NEW for a second account of the same network, ASK_SOCIAL_RELATE for
+		// another network, which may join this user instead).
 		JsonObject SocialLogin(User user, JsonNode data)
 		{
 			string network = Text(data, "social_net");
 			string socialId = Text(data, "social_id");
 			User owner = state.users.Values.FirstOrDefault(u => network != null && u.socials.ContainsKey(network) && u.socials[network] == socialId);
-			if (owner != null && owner != user)
+			// The game's own provider without a network signs in with no id: it is no account of anybody's.
+			var accounts = user.socials.Where(s => !string.IsNullOrEmpty(s.Value)).Select(s => s.Key).ToList();
+			if (string.IsNullOrEmpty(socialId))
 			{
-				return new JsonObject { ["status"] = "USER_CHANGE", ["uid"] = owner.uid, ["token"] = owner.token };
+				owner = null;
+				accounts.Clear();
+			}
+			if (owner == user)
+			{
+				return new JsonObject { ["status"] = "SESSION_RESTART", ["uid"] = user.uid, ["token"] = user.token };
+			}
+			if (owner != null)
+			{
+				var change = new JsonObject { ["status"] = "USER_CHANGE", ["uid"] = owner.uid, ["token"] = owner.token };
+				if (owner.save != null)
+				{
+					change["save_last"] = SaveJson(owner.save);
+					if (accounts.Count == 0)
+					{
+						change["status"] = "ASK_USER_CHANGE";
+						change["socialInfo"] = SocialInfo(owner, network);
+					}
+					else
+					{
+						change["socials"] = new JsonArray(accounts.Select(k => (JsonNode)k).ToArray());
+					}
+				}
+				return change;
+			}
+			if (accounts.Count > 0)
+			{
+				string held = accounts.Contains(network) ? network : accounts[0];
+				return new JsonObject
+				{
+					["status"] = held == network ? "ASK_GAME_NEW" : "ASK_SOCIAL_RELATE", ["uid"] = user.uid, ["token"] = user.token,
+					["socialInfo"] = SocialInfo(user, held),
+				};
 			}
 			RelateSocial(user, data);
 			return new JsonObject { ["status"] = "SOCIAL_RELATE", ["uid"] = user.uid, ["token"] = user.token };
+		}
+
+		static JsonObject SocialInfo(User user, string network)
+		{
+			user.socialNames.TryGetValue(network, out string name);
+			return new JsonObject { ["social_net"] = network, ["social_id"] = user.socials[network], ["name_first"] = name ?? "" };
+		}
+
+		// Friends' help with a broken building. The user's only friend here is the bot: it gives each request all the
+		// helps it needs, one for each ruby that the repair costs, which the user then collects from its card.
+		JsonObject CalcHelps(User user, JsonNode data)
+		{
+			user.helpCalculation = new HelpRequest
+			{
+				building_id = Text(data, "building"), calculation_id = user.helpCalculation == null ? 1 : user.helpCalculation.calculation_id + 1,
+				helps_required = Math.Max(1, Number(data, "fix_rubies")),
+			};
+			return new JsonObject { ["helps_required"] = user.helpCalculation.helps_required, ["calculation_id"] = user.helpCalculation.calculation_id };
+		}
+
+		JsonObject RequestHelp(User user, JsonNode data)
+		{
+			HelpRequest calculation = user.helpCalculation;
+			if (calculation == null || calculation.calculation_id != Number(data, "helps_required") || calculation.building_id != Text(data, "building"))
+			{
+				throw new CommandError(COMMAND_NOT_DEFINED, "No such calculation of helps.");
+			}
+			user.helpFix = new HelpRequest
+			{
+				building_id = calculation.building_id, building_unique = Text(data, "building_unique"), calculation_id = calculation.calculation_id,
+				helps_required = calculation.helps_required,
+			};
+			user.helpedYou.Clear();
+			user.helpedYou[Text(Data("bot"), "uid")] = calculation.helps_required;
+			return new JsonObject { ["helps_required"] = calculation.helps_required };
+		}
+
+		// The counters that each answer carries, which the game watches for changes: the friends' helps waiting for the user.
+		static JsonObject Counters(User user)
+		{
+			return new JsonObject { ["HelpFix_Helps"] = user.helpedYou.Values.Sum() };
+		}
+
+		// The helps a friend gave are added to the request's progress; the last one repairs the building.
+		JsonObject ReceiveHelp(User user, JsonNode data)
+		{
+			string friend = Text(data, "friendUid") ?? "";
+			if (user.helpFix == null || !user.helpedYou.TryGetValue(friend, out int helps))
+			{
+				throw new CommandError(CLN_NF, "No help from " + friend + ".");
+			}
+			user.helpedYou.Remove(friend);
+			user.helpFix.progress += helps;
+			var answer = new JsonObject { ["progress"] = user.helpFix.progress, ["bonus"] = new JsonArray() };
+			if (user.helpFix.progress >= user.helpFix.helps_required)
+			{
+				answer["status"] = "FIXED";
+			}
+			return answer;
 		}
 
 		static long Now()
