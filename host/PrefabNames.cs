@@ -126,6 +126,7 @@ static class PrefabNames
         ["GUIWndBuyLand.btnCoins"] = "BuyForCoins()", ["GUIWndBuyLand.btnRubies"] = "BuyForRubies()", ["GUIWndBuyLand.btnRubiesUnlockNow"] = "UnlockAndBuy()",
         ["GUIWndBuildingBroken.btnRepair"] = "Repair()", ["GUIWndBuildingBroken.btnBuyRepair"] = "Repair()", ["GUIWndBuildingBroken.btnUpgrade"] = "Upgrade()",
         ["GUIWndBuildingBroken.iconBuilding"] = "tk2dSlicedSprite",
+        ["GUIWndHiddenBuildInfo.btnResearch"] = "Research()", ["GUIWndHiddenBuildInfo.btnFinish"] = "FinishNow()",
     };
 
     public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;

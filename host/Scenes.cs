@@ -150,6 +150,8 @@ static class Scenes
         var registry = new System.Collections.Generic.List<AqBuildingRegistryEntry>();
         foreach (string name in new[] { "farm", "residential_house_1", "Residence", "Fishery", "Tree" })
             registry.Add(new AqBuildingRegistryEntry { OldName = name, BuildingPrefab = Building(name) });
+        foreach (string name in new[] { "quest_house2" })
+            registry.Add(new AqBuildingRegistryEntry { OldName = name, BuildingPrefab = Building(name) });
         SetField(managers.GetComponentInChildren<AqBuildingsManager>(), "buildingsRegistry", registry);
         var map = new GameObject("Map", typeof(AqGameMap), typeof(FloorObjects));
 

@@ -131,6 +131,9 @@ public class AquapolisGameRules : GameRules
             SetLoadingPercents(percents);
             yield return step;
         }
+        // The hidden buildings' texts replay the events that the loaded city has met (its quests, buildings and land).
+        if (dataCore.configCustom != null)
+            dataCore.hiddenBuildingsTextObserver = new HiddenBuildingsTextObserver(dataCore.configCustom.hiddenBuildings);
         // The config diff is applied to the first loaded save only: the next save already holds it.
         if (!newGame && sCoalescedConfig != null)
         {

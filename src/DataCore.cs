@@ -257,10 +257,7 @@ public class DataCore
         SettingData.Init(plist);
         TextAsset custom = AssetBundleLoader.LoadTextAsset("ConfigCustom");
         if (custom != null)
-        {
             configCustom = new ConfigCustom(Mono.Xml.SecurityParser.LoadAndGetXml(custom.text));
-            hiddenBuildingsTextObserver = new HiddenBuildingsTextObserver(configCustom.hiddenBuildings);
-        }
     }
 
     static List<int> IntList(Hashtable plist, string key)

@@ -115,7 +115,8 @@ public class TileBuilding : TileSprite, ITileBuilding
     }
 
     public BuildingState BuildState { get { return buildState; } set { SetBuildState(value); } }
-    public float WaitTime { get { return waitTime; } set { waitTime = value; } }
+    // The windows read and set the seconds left (-1 finishes now); waitTime counts the seconds gone.
+    public float WaitTime { get { return totalTime - waitTime; } set { waitTime = totalTime - value; } }
     public float TotalTime { get { return totalTime; } }
     public float Happiness { get { return happiness; } set { happiness = Mathf.Clamp01(value); } }
     public BreakdownData ActiveBreakdown { get { return activeBreakdown; } }
@@ -479,7 +480,7 @@ public class TileBuilding : TileSprite, ITileBuilding
     {
         if (IsQuestBuilding && DataCore.questCore != null)
         {
-            DataCore.questCore.ResearchedHiddenPlace(Name);
+            DataCore.questCore.ResearchedHiddenPlace(questBuildingDataKey);
         }
     }
 
@@ -564,7 +565,7 @@ public class TileBuilding : TileSprite, ITileBuilding
     {
         if (IsQuestBuilding)
         {
-            GUIWndHiddenBuildInfo.FindAndShowHiddenTile(Name);
+            WindowsController.EnqueueWindow(Prefabs.WndHiddenBuildInfo, this);
         }
     }
 

@@ -13,6 +13,8 @@ public class SpecialPlacesJobTests
 	// and it breaks.
 	internal static string NineHarvests => string.Concat(Enumerable.Repeat("tap 692 360\nwait 0.5\ntap 100 510\nwait 2.2\ntap 692 360\nwait 0.7\n", 9));
 
+	static int Rubies(string output) => int.Parse(Stand.Hud(output, "labelRubies").Split('"')[1]);
+
 	// The lines that `screen` printed for the map the last time.
 	static string[] Map(string output) => output.Split('\n').Reverse().TakeWhile(l => l != "map").ToArray();
 
@@ -23,6 +25,17 @@ public class SpecialPlacesJobTests
 		Assert.Contains("window WndBuildingBroken", output);
 		Assert.Contains("label textField: \"LEAK\"", output);
 		Assert.Contains(Map(output), l => l.Contains("building farm(Clone) at 692 360 (IDLE)"));
-		Assert.Equal(int.Parse(Stand.Hud(city.next, "labelRubies").Split('"')[1]) - 2, int.Parse(Stand.Hud(output, "labelRubies").Split('"')[1]));
+		Assert.Equal(Rubies(city.next) - 2, Rubies(output));
+	}
+
+	// The hidden place beside the city (its research balloon at 733 449, the place at 733 415): researched, finished for a
+	// ruby, opened; its window then tells what was found.
+	[Fact]
+	public void AHiddenPlaceIsResearchedFinishedForARubyAndFound()
+	{
+		string output = city.Job("tap 733 449\nwait 1\ntap 100 510\nwait 1\ntap 733 415\nwait 1\ntap 190 510\nwait 1\ntap 733 449\nwait 1\ntap 733 415\nwait 1\n");
+		Assert.Contains("[Analytics] ResearchSpeedup(\"quest_house2\")", output);
+		Assert.Contains("label textField: \"Old lighthouse found\"", output);
+		Assert.Equal(Rubies(city.next) - 1, Rubies(output));
 	}
 }
