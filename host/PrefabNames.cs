@@ -62,7 +62,8 @@ static class PrefabNames
     };
 
     // Prefabs shown on the map (over a building), drawn by the main camera: not on the GUI layer.
-    static readonly HashSet<string> onMap = new HashSet<string> { "HintBuilding", "HintCollectProducingItem", "HintCollectProducingItem_phone", "HintProducingItem" };
+    static readonly HashSet<string> onMap = new HashSet<string> { "HintBuilding", "HintCollectProducingItem", "HintCollectProducingItem_phone", "HintProducingItem",
+        "GUIWndGarbageCollect" };
 
     // Buttons that a prefab holds without a field pointing at them: name -> the window methods they call
     // (SpriteButton target = the window, selector = the method), as the code's handlers show; "name:Method" names the button.
@@ -76,6 +77,8 @@ static class PrefabNames
         ["WndAutoQuestCompleteLight"] = new[] { "btnSellProducts:Buy" },
         ["WndWOFPrize"] = new[] { "TakePrize" },
         ["wndAdminAward"] = new[] { "TakeAward" },
+        ["GUIWndGarbageCollect"] = new[] { "garbageCollectButton:Buy" },
+        ["WndCollectionBuy"] = new[] { "Buy", "ShowBuilding" },
     };
 
     // Children that the code finds by name (transform.Find), not through a field: prefab -> names, each a blank sprite.
@@ -189,6 +192,8 @@ static class PrefabNames
                         var button = Placeholders.Button(go, named.Length > 1 ? named[0] : "btn" + selector);
                         button.target = go;
                         button.selector = selector;
+                        // A popup on the map holds its button over the building it stands on.
+                        if (onMap.Contains(name)) button.transform.localPosition = Vector3.zero;
                         if (named.Length > 2) button.param = named[2];
                     }
                 if (foundByName.TryGetValue(name, out string[] children))

@@ -144,13 +144,15 @@ static class Scenes
                                   typeof(TileLayerBuildingsColors), typeof(AqBuildingHighlighter), typeof(AqBaloonsManager),
                                   typeof(DailyBonusLoader) })
             new GameObject(t.Name, t).transform.SetParent(managers.transform, false);
+        // The effects pool (TextFlowUp asks it for an effect without a check): no effect prefabs, as the art is missing.
+        new GameObject("EffectsManager", typeof(EffectsManager)).transform.SetParent(managers.transform, false);
         // The residents that the humans layer spawns are scene data (AqHumansManager's registry): one prefab.
         managers.GetComponentInChildren<AqHumansManager>().HumansRegistry.Add(new AqHumanRegistryEntry { Name = "Resident", Prefab = Resident() });
         // The building prefabs (AqBuildingsManager's registry), by the config's names: blank art, a footprint of 2 x 2.
         var registry = new System.Collections.Generic.List<AqBuildingRegistryEntry>();
         foreach (string name in new[] { "farm", "residential_house_1", "Residence", "Fishery", "Tree" })
             registry.Add(new AqBuildingRegistryEntry { OldName = name, BuildingPrefab = Building(name) });
-        foreach (string name in new[] { "quest_house2" })
+        foreach (string name in new[] { "quest_house2", "flower_1", "garbage_1" })
             registry.Add(new AqBuildingRegistryEntry { OldName = name, BuildingPrefab = Building(name) });
         SetField(managers.GetComponentInChildren<AqBuildingsManager>(), "buildingsRegistry", registry);
         var map = new GameObject("Map", typeof(AqGameMap), typeof(FloorObjects));

@@ -149,6 +149,7 @@ public class AquapolisGameRules : GameRules
         scene.loadingComplete = true;
         isLoading = false;
         scene.StartCoroutine(scene.CheckAndAddXpRoutine());
+        scene.StartCoroutine(GrowFlowersRoutine(dataCore));
         GameState.switchTo(new GameStatePlay());
 
         SetLoadingPercents(100f);
@@ -172,6 +173,43 @@ public class AquapolisGameRules : GameRules
         GlobalMessenger.Broadcast("GamePlayStarted");
         waitForPostLoadingFinished = false;
         StartupLogger.Log("rules.OnGameplayStarted");
+    }
+
+    // Flowers grow on free land: one of each flower building a period (FLOWER_GENERATION_TIMER_SECONDS_PERIOD), the periods
+    // that passed while the game was closed too, at most FLOWER_GENERATION_MAX_DAYS_TIMEOUT days of them.
+    static IEnumerator GrowFlowersRoutine(DataCore dataCore)
+    {
+        const string LastGrowth = "flowers.lastGrowth";
+        int period = dataCore.FLOWER_GENERATION_TIMER_SECONDS_PERIOD;
+        var flowers = new List<string>();
+        foreach (BuildingData b in dataCore.buildData.Values)
+            if (b.BuildType == BuildingTypeEnum.SERVICE && b.Name.ToLower().Contains("flower_"))
+                flowers.Add(b.Name);
+        if (period <= 0 || flowers.Count == 0)
+            yield break;
+        GenericConfig config = SceneControl.Instance.genericConfig;
+        while (true)
+        {
+            long last;
+            System.DateTime now = System.DateTime.UtcNow;
+            if (!long.TryParse(config[LastGrowth, string.Empty], out last))
+                last = now.Ticks;
+            double seconds = (now - new System.DateTime(last, System.DateTimeKind.Utc)).TotalSeconds;
+            int due = (int)System.Math.Min(seconds / period, dataCore.FLOWER_GENERATION_MAX_DAYS_TIMEOUT * 86400.0 / period);
+            var keysBySize = new Dictionary<Vector2, List<string>>();
+            for (int i = 0; i < due; i++)
+                foreach (string name in flowers)
+                {
+                    Vector2dInt size = AqBuildingsManager.Instance.GetBuildingSize(name);
+                    var at = new Vector2(size.x, size.y);
+                    if (!keysBySize.ContainsKey(at))
+                        keysBySize[at] = new List<string>();
+                    keysBySize[at].Add(name);
+                }
+            Render.Instance.CreateFlowersGarbage(keysBySize);
+            config[LastGrowth] = (due > 0 ? now.Ticks : last).ToString();
+            yield return new WaitForSeconds(due > 0 ? period : period - (float)seconds);
+        }
     }
 
     static void SetLoadingPercents(float percents)

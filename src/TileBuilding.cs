@@ -735,6 +735,7 @@ public class TileBuilding : TileSprite, ITileBuilding
             return;
         }
         DoCollectCoins(Utilities.GetRentForHappiness(happiness, this));
+        DropCollectionItem();
         StartRentCollection();
     }
 
@@ -745,6 +746,18 @@ public class TileBuilding : TileSprite, ITileBuilding
             return;
         }
         Render.Getlayer_Pickups().AddTile(TilePickup.Factory.Create("coins", "coin_wo_ipad3", Position, TilePickup.eItemType.COINS, costValue, "Default", true, this));
+    }
+
+    // The rent may bring one of the tools that the building gives (at the settings' percent), while breakdowns are on.
+    void DropCollectionItem()
+    {
+        List<string> names = GetAvailibleDropColectionsNames();
+        if (names.Count == 0 || !UserProfile.BreakdownEnabled || UnityEngine.Random.value * 100f >= DataCore.Instance.CollectionDropPercent())
+        {
+            return;
+        }
+        string name = names[UnityEngine.Random.Range(0, names.Count)];
+        Render.Getlayer_Pickups().AddTile(TilePickup.Factory.Create(name, CollectionData.ObjectByName(name).Image, Position, TilePickup.eItemType.COLLECTION, 0, "Default", true, this));
     }
 
     // A business building hands its happiness to the residences in its radius.
@@ -927,7 +940,15 @@ public class TileBuilding : TileSprite, ITileBuilding
         List<string> names = new List<string>();
         if (BuildData != null && BuildData.Items != null)
         {
-            names.AddRange(BuildData.Items);
+            // The tool of a level comes with that level (all of them when there are more tools than levels), as the
+            // residence window shows them.
+            for (int i = 0; i < BuildData.Items.Count; i++)
+            {
+                if (i <= Level || BuildData.Items.Count > BuildData.Upgrades.Count)
+                {
+                    names.Add(BuildData.Items[i]);
+                }
+            }
         }
         return names;
     }

@@ -38,4 +38,26 @@ public class SpecialPlacesJobTests
 		Assert.Contains("label textField: \"Old lighthouse found\"", output);
 		Assert.Equal(Rubies(city.next) - 1, Rubies(output));
 	}
+
+	// The new city's flower (692 408) pays its coins; its garbage (637 394) starts the ecology tutorial, whose popup's
+	// button clears it for its price.
+	[Fact]
+	public void AFlowerIsCollectedAndGarbageClearedForCoins()
+	{
+		string output = city.Job("tap 692 408\nwait 2\ntap 637 394\nwait 1\ntap 636 394\nwait 1\n");
+		Assert.Contains("[Analytics] GarbageCollect(\"garbage_1\")", output);
+		Assert.Equal(Stand.Coins(city.next) + 15 - 20, Stand.Coins(output));
+		Assert.DoesNotContain(Map(output), l => l.Contains("building flower_1") || l.Contains("building garbage_1"));
+	}
+
+	// The Residence's rent (its balloon at 706 408) brings a wrench; the storage's tools tab (the HUD's collections button)
+	// shows it, and its buy window (opened once the storage closes) sells one more for rubies.
+	[Fact]
+	public void ARentBringsAToolAndTheStorageSellsOneMoreForRubies()
+	{
+		string output = city.Job("tap 706 408\nwait 4\ntap 244 45\nwait 2\ntap 280 510\nwait 1\nkey Escape\nwait 2\nscreen\ntap 100 510\nwait 1\ntap 244 45\nwait 2\n");
+		Assert.Contains("label textField: \"WRENCH\"", output);
+		Assert.Contains("label lblCount: \"2\"", output.Substring(output.LastIndexOf("window WndBigStorage", StringComparison.Ordinal)));
+		Assert.Equal(Rubies(city.next) - 2, Rubies(output));
+	}
 }
