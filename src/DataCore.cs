@@ -887,6 +887,8 @@ public class DataCore
     {
         UpdateTechLock();
         if (questManager != null) questManager.AddNewQuests();
+        // The HUD's quest list shows the quests that the save holds too, not only those that start now.
+        GUIQuests.UpdateQuestList();
         AllDataIsActual = true;
     }
 
