@@ -33,6 +33,14 @@ public class Stand : IDisposable
 		reports = own.Url;
 	}
 
+	// Takes the files of another data folder: a copy of that city.
+	public void CopyCity(string folder)
+	{
+		Directory.CreateDirectory(dataFolder);
+		foreach (string file in Directory.GetFiles(folder))
+			File.Copy(file, Path.Combine(dataFolder, Path.GetFileName(file)));
+	}
+
 	public void Dispose()
 	{
 		own?.Dispose();
@@ -94,7 +102,7 @@ public class TutorialCity : IDisposable
 		for (int i = 0; i < TutorialTaps.GetLength(0); i++)
 			commands.Append("tap " + TutorialTaps[i, 0] + " " + TutorialTaps[i, 1] + "\nwait " + TutorialTaps[i, 2] + "\n");
 		tutorial = stand.Play(commands + "screen\nquit\n");
-		next = stand.Play("wait 1\ntap 510 396\nwait 6\nscreen\ntap 1200 700\nwait 2\nquit\n");
+		next = stand.Play(Start + "quit\n");
 	}
 
 	// One city for the job tests of every class (each class runs beside the others), dropped when the tests end.
@@ -106,19 +114,22 @@ public class TutorialCity : IDisposable
 	});
 	public static TutorialCity Shared => shared.Value;
 
-	// The taps after the start of a copy of the city, against a new stand-in (its news window closed first).
-	public string Job(string taps)
+	// The start of a city past the tutorial against a new stand-in: the notification question, the news closed.
+	public const string Start = "wait 1\ntap 510 396\nwait 6\nscreen\ntap 1200 700\nwait 2\n";
+
+	// The taps after the start of a copy of a city's data folder, against a new stand-in.
+	public static string Job(string folder, string taps)
 	{
 		using (var copy = new Stand(ownServer: true))
 		{
-			Directory.CreateDirectory(copy.dataFolder);
-			foreach (string file in Directory.GetFiles(stand.dataFolder))
-				File.Copy(file, Path.Combine(copy.dataFolder, Path.GetFileName(file)));
-			string output = copy.Play("wait 1\ntap 510 396\nwait 6\nscreen\ntap 1200 700\nwait 2\n" + taps + "screen\nquit\n");
+			copy.CopyCity(folder);
+			string output = copy.Play(Start + taps + "screen\nquit\n");
 			Assert.DoesNotContain("Exception", output);
 			return output;
 		}
 	}
+
+	public string Job(string taps) => Job(stand.dataFolder, taps);
 
 	public void Dispose() => stand.Dispose();
 }
