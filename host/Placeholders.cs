@@ -233,7 +233,16 @@ static class Placeholders
             while (target.parent != null && !target.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod(button.selector, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null))
                 target = target.parent;
             button.target = target.gameObject;
-            return type == typeof(GameObject) ? (Object)button.gameObject : button.GetComponent(type) ?? button.gameObject.AddComponent(Concrete(type));
+            if (type == typeof(GameObject)) return button.gameObject;
+            Component own = button.GetComponent(type);
+            if (own != null) return own;
+            // A part of another kind that is a button too (a cargo bay): its own references filled.
+            Component added = button.gameObject.AddComponent(Concrete(type));
+            Fill(added, depth + 1, layout);
+            // Its button calls the part's own method when it has one (a store slot's ShowInfo).
+            if (added.GetType().GetMethod(button.selector, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null)
+                button.target = button.gameObject;
+            return added;
         }
         // "panel/name": the child sits on a panel of its own (the code reads its parent's parent).
         Transform parent = ownerObject.transform;

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -44,7 +45,7 @@ static class PrefabNames
         ["GUIContentLoad"] = "GUIWndContentLoad", ["WndMoneyToUser"] = "GUIWndMoneyToUser", ["WndCardPackShop"] = "GUIWndPackStore", ["WndCardPack"] = "GUIWndPackReceive",
         ["WndSocialChoice"] = "GUIWndSocialChoice", ["GUIQuestion"] = "GUIQuestion", ["GUIAdminMessage"] = "GUIAdminMessage",
         ["WndAdminNews"] = "GUIAdminNews", ["WndAdvertisement"] = "GUIWndAdvertisement",
-        ["WndLabaratory"] = "GUIWndSecretLab", ["WndLabTasks"] = "GUIWndSecretLabTasks", ["WndLabLoad"] = "GUIWndLabLoad",
+        ["WndLabaratory"] = "GUIWndSecretLab+Scroll2Axis", ["WndLabTasks"] = "GUIWndSecretLabTasks", ["WndLabLoad"] = "GUIWndLabLoad",
         ["WndStorage"] = "GUIWndStorage", ["WndUFOPrize"] = "GUIWndUFOPrize", ["WndUpdateGame"] = "GUIWndUpdate",
         ["WndBuildingBroken"] = "GUIWndBuildingBroken",
         // Section 2.2: other prefabs loaded by name.
@@ -79,6 +80,8 @@ static class PrefabNames
         ["wndAdminAward"] = new[] { "TakeAward" },
         ["GUIWndGarbageCollect"] = new[] { "garbageCollectButton:Buy" },
         ["WndCollectionBuy"] = new[] { "Buy", "ShowBuilding" },
+        ["WndMoneyToUser"] = new[] { "TakeAndClose" }, ["WndUFOLoad"] = new[] { "LoadBay" }, ["WndUFOTasks"] = new[] { "LoadBay" },
+        ["WndUFOSkipConfirm"] = new[] { "Buy" },
     };
 
     // Children that the code finds by name (transform.Find), not through a field: prefab -> names, each a blank sprite.
@@ -130,9 +133,20 @@ static class PrefabNames
         ["GUIWndBuildingBroken.btnRepair"] = "Repair()", ["GUIWndBuildingBroken.btnBuyRepair"] = "Repair()", ["GUIWndBuildingBroken.btnUpgrade"] = "Upgrade()",
         ["GUIWndBuildingBroken.iconBuilding"] = "tk2dSlicedSprite",
         ["GUIWndHiddenBuildInfo.btnResearch"] = "Research()", ["GUIWndHiddenBuildInfo.btnFinish"] = "FinishNow()",
+        ["GUIWndUFO.bays"] = "1*BayBtnPress", ["GUIWndUFOTasks.UFOTasks"] = "3", ["GUIWndUFOLoad.iconProduct"] = "3",
+        ["GUIWndUFOLoad.iconBG"] = "3", ["GUIWndUFOLoad.slots"] = "3", ["GUIWndUFOLoad.lblProductCount"] = "3",
+        ["GUIWndSecretLab.sectors"] = "5", ["GUIWndSecretLabTasks.LabTasks"] = "3", ["GUISecretLabTask.btnLoad"] = "Load()",
+        ["GUIWndGemStore.slots"] = "6*ShowInfo", ["GemDescriptionCardStore.btnBuy"] = "BuyStone()",
     };
 
-    public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;
+    // Numbered parts (the prefab sets each one's id, from 1): prefab -> class whose "id" field is set, and its button's param.
+    static readonly Dictionary<string, string> numbered = new Dictionary<string, string>
+    {
+        ["WndUFO"] = "GUIUFOCargoBay",
+        ["WndLabaratory"] = "GUILabaratoryCargoBay+UnityEngine.Animator",
+    };
+
+        public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;
 
     static readonly Dictionary<string, GameObject> built = new Dictionary<string, GameObject>();
 
@@ -170,8 +184,12 @@ static class PrefabNames
     {
         if (built.TryGetValue(name, out GameObject prefab)) return prefab;
         Type component = null;
+        string[] more = new string[0];
         if (components.TryGetValue(name, out string className))
         {
+            // "Window+Class": the window's object holds that component too (the code gets it from the window's own object).
+            more = className.Split('+').Skip(1).ToArray();
+            className = className.Split('+')[0];
             component = Placeholders.FindType(className);
             if (component == null) Debug.LogWarning("host: prefab '" + name + "': class " + className + " is not in the build");
         }
@@ -181,6 +199,7 @@ static class PrefabNames
                 var go = new GameObject(name);
                 go.layer = onMap.Contains(name) ? 0 : LayerMask.NameToLayer("GUI");
                 var main = go.AddComponent(component);
+                foreach (string extra in more) go.AddComponent(Placeholders.FindType(extra));
                 // A window is built on its layer (the "messages" windows are above the shade that their layer moves up too).
                 if (main is GUIWindow window) go.layer = LayerMask.NameToLayer(window.layer);
                 if (buttons.TryGetValue(name, out string[] selectors))
@@ -199,6 +218,18 @@ static class PrefabNames
                 if (foundByName.TryGetValue(name, out string[] children))
                     foreach (string child in children) Placeholders.Sprite(go, child);
                 Placeholders.FillTree(go);
+                if (numbered.TryGetValue(name, out string numberedClass))
+                {
+                    int n = 0;
+                    foreach (Component part in go.GetComponentsInChildren(Placeholders.FindType(numberedClass.Split('+')[0]), true))
+                    {
+                        // "Class+Component": each also holds that component (an animator the code gets from it).
+                        foreach (string extra in numberedClass.Split('+').Skip(1))
+                            if (part.GetComponent(Placeholders.FindType(extra)) == null) part.gameObject.AddComponent(Placeholders.FindType(extra));
+                        part.GetType().GetField("id").SetValue(part, ++n);
+                        if (part.GetComponent<SpriteButton>() != null) part.GetComponent<SpriteButton>().param = n.ToString();
+                    }
+                }
                 return go;
             });
         built[name] = prefab;

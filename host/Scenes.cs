@@ -3,6 +3,7 @@
 // fills the components' null serialized references with placeholders (Placeholders.cs). The
 // stand-in runs Awake/OnEnable only after Build returns, as the engine does after a scene loads.
 using System;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -144,15 +145,24 @@ static class Scenes
                                   typeof(TileLayerBuildingsColors), typeof(AqBuildingHighlighter), typeof(AqBaloonsManager),
                                   typeof(DailyBonusLoader) })
             new GameObject(t.Name, t).transform.SetParent(managers.transform, false);
-        // The effects pool (TextFlowUp asks it for an effect without a check): no effect prefabs, as the art is missing.
-        new GameObject("EffectsManager", typeof(EffectsManager)).transform.SetParent(managers.transform, false);
+        // The effects pool (TextFlowUp asks it for an effect without a check). The art is missing: the gem stones' glow, which
+        // their icons take unchecked, is a blank particle effect.
+        var effects = new GameObject("EffectsManager", typeof(EffectsManager));
+        effects.transform.SetParent(managers.transform, false);
+        effects.GetComponent<EffectsManager>().effectPrefabs = new[] { EffectsManager.EffectTypes.GemPassive, EffectsManager.EffectTypes.GemInfinite }
+            .Select(type => (EffectsManager.BaseEffect)EngineLoop.BuildPrefab(() =>
+            {
+                var glow = new GameObject(type.ToString(), typeof(ParticlesEffect));
+                glow.GetComponent<ParticlesEffect>().effectType = type;
+                return glow;
+            }).GetComponent<ParticlesEffect>()).ToArray();
         // The residents that the humans layer spawns are scene data (AqHumansManager's registry): one prefab.
         managers.GetComponentInChildren<AqHumansManager>().HumansRegistry.Add(new AqHumanRegistryEntry { Name = "Resident", Prefab = Resident() });
         // The building prefabs (AqBuildingsManager's registry), by the config's names: blank art, a footprint of 2 x 2.
         var registry = new System.Collections.Generic.List<AqBuildingRegistryEntry>();
         foreach (string name in new[] { "farm", "residential_house_1", "Residence", "Fishery", "Tree" })
             registry.Add(new AqBuildingRegistryEntry { OldName = name, BuildingPrefab = Building(name) });
-        foreach (string name in new[] { "quest_house2", "flower_1", "garbage_1" })
+        foreach (string name in new[] { "quest_house2", "flower_1", "garbage_1", "quest_house23", "quest_house22", "quest_house12", "quest_house24" })
             registry.Add(new AqBuildingRegistryEntry { OldName = name, BuildingPrefab = Building(name) });
         SetField(managers.GetComponentInChildren<AqBuildingsManager>(), "buildingsRegistry", registry);
         var map = new GameObject("Map", typeof(AqGameMap), typeof(FloorObjects));

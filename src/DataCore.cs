@@ -715,7 +715,8 @@ public class DataCore
         gemStoreRefreshed = true;
     }
 
-    public bool TrySpawnGemStone(GemsData.GemSpawnEvents spawnEvent) { return SpawnGemStone(spawnEvent, null); }
+    // An event's chance of a stone falls with the level (GemsData.NextSpawnEvent); a prize's stone (SpawnGemStone) is sure.
+    public bool TrySpawnGemStone(GemsData.GemSpawnEvents spawnEvent) { return GemsData.NextSpawnEvent(level) && SpawnGemStone(spawnEvent, null); }
 
     public bool SpawnGemStone(GemsData.GemSpawnEvents spawnEvent, Action onComplete)
     {

@@ -14,7 +14,8 @@ public class GUIWndMoneyToUser : GUIWindow
 
 	public static void Show(Price price, Action onComplete)
 	{
-		WindowsController.EnqueueWindow(Prefabs.WndMoneyToUser, price, false, w => onComplete.Fire());
+		// Over the window that gives the prize (the UFO's bays, the laboratory's rooms), which stays open.
+		WindowsController.EnqueueWindow(Prefabs.WndMoneyToUser, price, true, w => onComplete.Fire());
 	}
 
 	public void SetData(Price price)

@@ -416,7 +416,10 @@ public class TileBuilding : TileSprite, ITileBuilding
             case BuildingState.PRODUCTION_BREAKDOWN_COMPLETE:
                 s.type = BaloonTypeEnum.ProductionBreakdown;
                 s.iconName = BreakdownImage;
-                s.onClick = () => GameStatePlay.ShowBuildProduction(this, string.Empty);
+                if (activeBreakdown != null)
+                {
+                    s.onClick = () => GameStatePlay.ShowBuildProduction(this, string.Empty);
+                }
                 break;
             case BuildingState.RENT_COLLECTION_COMPLETE:
                 s.type = BaloonTypeEnum.CollectRent;
@@ -469,6 +472,8 @@ public class TileBuilding : TileSprite, ITileBuilding
                 {
                     SetBuildState(BuildingState.IDLE);
                 }
+                // A place researched in steps offers its next step.
+                UpdateQuestBuildingState();
                 break;
             default:
                 SetBuildState(BuildingState.IDLE);
@@ -555,7 +560,9 @@ public class TileBuilding : TileSprite, ITileBuilding
 
     public void UpdateQuestBuildingState()
     {
-        if (IsQuestBuilding && Level < MaxLevel && buildState == BuildingState.IDLE && IsQuestBuildingAndAccessible)
+        // The UFO is researched (into the laboratory) only once it has flown: UFOUtility says when.
+        if (IsQuestBuilding && Level < MaxLevel && buildState == BuildingState.IDLE && IsQuestBuildingAndAccessible
+            && (Name != UFOUtility.UFO_TILE_NAME || UFOUtility.IsNeedToShowBaloon(this)))
         {
             mBaloon.Setup(new BaloonState { type = BaloonTypeEnum.NeedResearch, onClick = ShowQuestBuildingInfo });
         }
@@ -594,11 +601,8 @@ public class TileBuilding : TileSprite, ITileBuilding
         lastProductName = productName;
         lastProductionStartTime = DateTime.Now;
         float time = product.BuildingTime * ActiveProductMultiplier;
-        float faster = GetGemEffectValue(GemsData.PropertyType.DecreaseProductionTime);
-        if (faster > 0f)
-        {
-            time *= Mathf.Clamp01(1f - faster);
-        }
+        // A multiplier (GemsData.PropValues), as the rent's collection time takes it.
+        time /= Mathf.Max(1f, GetGemEffectValue(GemsData.PropertyType.DecreaseProductionTime));
         StartTimer(BuildingState.PRODUCTION, time);
         if (DataCore.questCore != null)
         {

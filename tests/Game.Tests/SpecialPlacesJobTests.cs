@@ -60,4 +60,60 @@ public class SpecialPlacesJobTests
 		Assert.Contains("label lblCount: \"2\"", output.Substring(output.LastIndexOf("window WndBigStorage", StringComparison.Ordinal)));
 		Assert.Equal(Rubies(city.next) - 2, Rubies(output));
 	}
+
+	// At level 5 the wheel of fortune (595 374) opens; its one spin (280 510) stops on the server's sector, whose prize
+	// the prize window gives.
+	[Fact]
+	public void AtLevelFiveTheWheelOfFortuneSpinsAndGivesItsPrize()
+	{
+		string output = LevelCity.Shared.Job("tap 595 374\nwait 3\ntap 280 510\nwait 10\nscreen\ntap 100 510\nwait 2\n", atLevelFive: true);
+		string before = output.Substring(0, output.LastIndexOf("\nscene ", StringComparison.Ordinal));
+		string[] prize = before.Split("label lblPrize: \"")[1].Split('"')[0].Split(' ');
+		Assert.Equal(prize[1] == "money" ? Stand.Coins(before) + int.Parse(prize[0]) : Stand.Coins(before), Stand.Coins(output));
+		Assert.Equal(prize[1] == "rubies" ? Rubies(before) + int.Parse(prize[0]) : Rubies(before), Rubies(output));
+	}
+
+	// The ruby turtle (609 339) stands beside the city and takes the server's farm status.
+	[Fact]
+	public void TheRubyTurtleTakesTheServersFarmStatus()
+	{
+		string output = LevelCity.Shared.Job("", atLevelFive: true);
+		Assert.Contains(Map(output), l => l.Contains("building quest_house22(Clone) at 609 339 (RUBY_FARM_PRODUCTION)"));
+	}
+
+	// At level 5 the UFO (830 298) opens its cargo bay: opened, its prize taken, loaded with the wheat lotus in storage.
+	// The taps at 100 510 go to the bay and to the prize window's button, wherever the random prize puts it.
+	[Fact]
+	public void AtLevelFiveTheUFOsBayIsOpenedAndLoaded()
+	{
+		string output = LevelCity.Shared.Job("tap 830 298\nwait 2\n" + string.Concat(Enumerable.Repeat("tap 100 510\nwait 2\n", 5)), atLevelFive: true);
+		Assert.Contains("[Analytics] UFoOpenBay(\"ufo01\"", output);
+		Assert.Contains("[Analytics] QuestComplete(\"ufo01\")", output);
+	}
+
+	// Past the UFO's levels its landing site (830 298, its research balloon at 830 332) is researched twice; it then
+	// opens the secret laboratory (once the loading sign is closed), whose first room (106 538) asks for products.
+	[Fact]
+	public void PastTheUFOItsSiteIsResearchedIntoTheLaboratory()
+	{
+		const string Research = "tap 830 332\nwait 1\ntap 100 510\nwait 6\ntap 830 332\nwait 1\n";
+		string output = LevelCity.Shared.Job(Research + Research + "tap 830 298\nwait 2\nkey Escape\nwait 2\ntap 106 538\nwait 2\n");
+		Assert.Contains("window WndLabTasks", output);
+		Assert.Contains("label lblProductCountRed: \"0 / ", output);
+	}
+
+	// At level 5 (the gems' level) the gem shop (813 319) sells its first stone (its card at 100 510, bought at 640 510)
+	// for its rubies; the storage's gems tab (157 45, then 640 510) holds it.
+	[Fact]
+	public void AtLevelFiveTheGemShopSellsAStoneThatTheStorageHolds()
+	{
+		string output = LevelCity.Shared.Job("tap 813 319\nwait 2\ntap 100 510\nwait 1\nscreen\ntap 640 510\nwait 2\nkey Escape\nwait 1\n"
+			+ "tap 157 45\nwait 2\ntap 640 510\nwait 2\n", atLevelFive: true);
+		string card = output.Substring(0, output.IndexOf("tabIcons", StringComparison.Ordinal));
+		int cost = int.Parse(card.Substring(card.LastIndexOf("label lblStoneCost: \"", StringComparison.Ordinal)).Split('"')[1]);
+		Assert.Equal(Rubies(card) - cost, Rubies(output));
+		string storage = output.Substring(output.LastIndexOf("window WndBigStorage", StringComparison.Ordinal)).Split("\nhud")[0];
+		Assert.Contains("label caption: \"Gems\"", storage);
+		Assert.Contains("label lblSize: ", storage); // the stone's size
+	}
 }
