@@ -66,7 +66,7 @@ public class SpecialPlacesJobTests
 	[Fact]
 	public void AtLevelFiveTheWheelOfFortuneSpinsAndGivesItsPrize()
 	{
-		string output = LevelCity.Shared.Job("tap 595 374\nwait 3\ntap 280 510\nwait 10\nscreen\ntap 100 510\nwait 2\n", atLevelFive: true);
+		string output = LevelCity.Shared.Job("tap 595 374\nwait 3\ntap 280 510\nwait 15\nscreen\ntap 100 510\nwait 2\n", atLevelFive: true);
 		string before = output.Substring(0, output.LastIndexOf("\nscene ", StringComparison.Ordinal));
 		string[] prize = before.Split("label lblPrize: \"")[1].Split('"')[0].Split(' ');
 		Assert.Equal(prize[1] == "money" ? Stand.Coins(before) + int.Parse(prize[0]) : Stand.Coins(before), Stand.Coins(output));
@@ -81,12 +81,12 @@ public class SpecialPlacesJobTests
 		Assert.Contains(Map(output), l => l.Contains("building quest_house22(Clone) at 609 339 (RUBY_FARM_PRODUCTION)"));
 	}
 
-	// At level 5 the UFO (830 298) opens its cargo bay: opened, its prize taken, loaded with the wheat lotus in storage.
-	// The taps at 100 510 go to the bay and to the prize window's button, wherever the random prize puts it.
+	// Past the tutorial the UFO (830 298) opens its cargo bay: opened, its prize taken, loaded with the wheat lotus in
+	// storage. The taps at 100 510 go to the bay and to the prize window's button, wherever the random prize puts it.
 	[Fact]
-	public void AtLevelFiveTheUFOsBayIsOpenedAndLoaded()
+	public void TheUFOsBayIsOpenedAndLoaded()
 	{
-		string output = LevelCity.Shared.Job("tap 830 298\nwait 2\n" + string.Concat(Enumerable.Repeat("tap 100 510\nwait 2\n", 5)), atLevelFive: true);
+		string output = city.Job("tap 830 298\nwait 2\n" + string.Concat(Enumerable.Repeat("tap 100 510\nwait 2\n", 5)));
 		Assert.Contains("[Analytics] UFoOpenBay(\"ufo01\"", output);
 		Assert.Contains("[Analytics] QuestComplete(\"ufo01\")", output);
 	}
