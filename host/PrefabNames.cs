@@ -45,7 +45,7 @@ static class PrefabNames
         ["GUIContentLoad"] = "GUIWndContentLoad", ["WndMoneyToUser"] = "GUIWndMoneyToUser", ["WndCardPackShop"] = "GUIWndPackStore", ["WndCardPack"] = "GUIWndPackReceive",
         ["WndSocialChoice"] = "GUIWndSocialChoice", ["GUIQuestion"] = "GUIQuestion", ["GUIAdminMessage"] = "GUIAdminMessage",
         ["WndAdminNews"] = "GUIAdminNews", ["WndAdvertisement"] = "GUIWndAdvertisement",
-        ["WndLabaratory"] = "GUIWndSecretLab", ["WndLabTasks"] = "GUIWndSecretLabTasks", ["WndLabLoad"] = "GUIWndLabLoad",
+        ["WndLabaratory"] = "GUIWndSecretLab+Scroll2Axis", ["WndLabTasks"] = "GUIWndSecretLabTasks", ["WndLabLoad"] = "GUIWndLabLoad",
         ["WndStorage"] = "GUIWndStorage", ["WndUFOPrize"] = "GUIWndUFOPrize", ["WndUpdateGame"] = "GUIWndUpdate",
         ["WndMandatoryUpdate"] = "GUIWndMandatoryUpdate",
         ["WndRateUs"] = "GUIWndRateUs",
@@ -67,7 +67,7 @@ static class PrefabNames
 
     // Prefabs shown on the map (over a building), drawn by the main camera: not on the GUI layer.
     static readonly HashSet<string> onMap = new HashSet<string> { "HintBuilding", "HintCollectProducingItem", "HintCollectProducingItem_phone", "HintProducingItem",
-        "PopupPlaceBuilding", "PopupEditBuilding" };
+        "PopupPlaceBuilding", "PopupEditBuilding", "GUIWndGarbageCollect" };
 
     // Buttons that a prefab holds without a field pointing at them: name -> the window methods they call
     // (SpriteButton target = the window, selector = the method), as the code's handlers show; "name:Method" names the button,
@@ -89,6 +89,10 @@ static class PrefabNames
         ["WndSupport"] = new[] { "DescriptionTap", "EMailTap", "Buy" },
         ["WndRateUs"] = new[] { "Rate", "Cancel" },
         ["wndRepairedByFriends"] = new[] { "Share" },
+        ["GUIWndGarbageCollect"] = new[] { "garbageCollectButton:Buy" },
+        ["WndCollectionBuy"] = new[] { "Buy", "ShowBuilding" },
+        ["WndMoneyToUser"] = new[] { "TakeAndClose" }, ["WndUFOLoad"] = new[] { "LoadBay" }, ["WndUFOTasks"] = new[] { "LoadBay" },
+        ["WndUFOSkipConfirm"] = new[] { "Buy" },
     };
 
     // Children that the code finds by name (transform.Find), not through a field: prefab -> names, each a blank sprite.
@@ -193,9 +197,21 @@ static class PrefabNames
         ["GUIWndBotAsk.btnAsk"] = "Ask()", ["GUIWndBotAsk.btnInvite"] = "FBInvite()", ["GUIWndBotAsk.btnFBLogin"] = "FBLogin()", ["GUIWndBotAsk.btnVKLogin"] = "VKLogin()",
         ["GUIWndBuildingBroken.btnRepair"] = "Repair()", ["GUIWndBuildingBroken.btnBuyRepair"] = "Repair()", ["GUIWndBuildingBroken.btnUpgrade"] = "Upgrade()",
         ["GUIWndBuildingBroken.iconBuilding"] = "tk2dSlicedSprite",
+        ["GUIWndHiddenBuildInfo.btnResearch"] = "Research()", ["GUIWndHiddenBuildInfo.btnFinish"] = "FinishNow()",
+        ["GUIWndUFO.bays"] = "1*BayBtnPress", ["GUIWndUFOTasks.UFOTasks"] = "3", ["GUIWndUFOLoad.iconProduct"] = "3",
+        ["GUIWndUFOLoad.iconBG"] = "3", ["GUIWndUFOLoad.slots"] = "3", ["GUIWndUFOLoad.lblProductCount"] = "3",
+        ["GUIWndSecretLab.sectors"] = "5", ["GUIWndSecretLabTasks.LabTasks"] = "3", ["GUISecretLabTask.btnLoad"] = "Load()",
+        ["GUIWndGemStore.slots"] = "6*ShowInfo", ["GemDescriptionCardStore.btnBuy"] = "BuyStone()",
     };
 
-    public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;
+    // Numbered parts (the prefab sets each one's id, from 1): prefab -> class whose "id" field is set, and its button's param.
+    static readonly Dictionary<string, string> numbered = new Dictionary<string, string>
+    {
+        ["WndUFO"] = "GUIUFOCargoBay",
+        ["WndLabaratory"] = "GUILabaratoryCargoBay+UnityEngine.Animator",
+    };
+
+        public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;
 
     static readonly Dictionary<string, GameObject> built = new Dictionary<string, GameObject>();
 
@@ -233,8 +249,12 @@ static class PrefabNames
     {
         if (built.TryGetValue(name, out GameObject prefab)) return prefab;
         Type component = null;
+        string[] more = new string[0];
         if (components.TryGetValue(name, out string className))
         {
+            // "Window+Class": the window's object holds that component too (the code gets it from the window's own object).
+            more = className.Split('+').Skip(1).ToArray();
+            className = className.Split('+')[0];
             component = Placeholders.FindType(className);
             if (component == null) Debug.LogWarning("host: prefab '" + name + "': class " + className + " is not in the build");
         }
@@ -244,6 +264,7 @@ static class PrefabNames
                 var go = new GameObject(name);
                 go.layer = onMap.Contains(name) ? 0 : LayerMask.NameToLayer("GUI");
                 var main = go.AddComponent(component);
+                foreach (string extra in more) go.AddComponent(Placeholders.FindType(extra));
                 // A window is built on its layer (the "messages" windows are above the shade that their layer moves up too).
                 if (main is GUIWindow window) go.layer = LayerMask.NameToLayer(window.layer);
                 if (buttons.TryGetValue(name, out string[] selectors))
@@ -256,6 +277,8 @@ static class PrefabNames
                         if (named[0].Length == 0) go.AddComponent<BoxCollider>().size = new Vector3(0.26f, 0.2f, 0.1f);
                         button.target = go;
                         button.selector = selector;
+                        // A popup on the map holds its button over the building it stands on.
+                        if (onMap.Contains(name)) button.transform.localPosition = Vector3.zero;
                         if (named.Length > 2) button.param = named[2];
                     }
                 if (foundByName.TryGetValue(name, out string[] children))
@@ -293,6 +316,18 @@ static class PrefabNames
                         Transform art = go.transform.Find(size[0]);
                         art.GetComponent<Renderer>().bounds = new Bounds(art.position, new Vector3(float.Parse(size[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(size[2], System.Globalization.CultureInfo.InvariantCulture), 0f));
                     }
+                if (numbered.TryGetValue(name, out string numberedClass))
+                {
+                    int n = 0;
+                    foreach (Component part in go.GetComponentsInChildren(Placeholders.FindType(numberedClass.Split('+')[0]), true))
+                    {
+                        // "Class+Component": each also holds that component (an animator the code gets from it).
+                        foreach (string extra in numberedClass.Split('+').Skip(1))
+                            if (part.GetComponent(Placeholders.FindType(extra)) == null) part.gameObject.AddComponent(Placeholders.FindType(extra));
+                        part.GetType().GetField("id").SetValue(part, ++n);
+                        if (part.GetComponent<SpriteButton>() != null) part.GetComponent<SpriteButton>().param = n.ToString();
+                    }
+                }
                 return go;
             });
         built[name] = prefab;

@@ -176,6 +176,17 @@ static class Scenes
                                   typeof(TileLayerBuildingsColors), typeof(AqBuildingHighlighter), typeof(AqBaloonsManager),
                                   typeof(DailyBonusLoader) })
             new GameObject(t.Name, t).transform.SetParent(managers.transform, false);
+        // The effects pool (TextFlowUp asks it for an effect without a check). The art is missing: the gem stones' glow, which
+        // their icons take unchecked, is a blank particle effect.
+        var effects = new GameObject("EffectsManager", typeof(EffectsManager));
+        effects.transform.SetParent(managers.transform, false);
+        effects.GetComponent<EffectsManager>().effectPrefabs = new[] { EffectsManager.EffectTypes.GemPassive, EffectsManager.EffectTypes.GemInfinite }
+            .Select(type => (EffectsManager.BaseEffect)EngineLoop.BuildPrefab(() =>
+            {
+                var glow = new GameObject(type.ToString(), typeof(ParticlesEffect));
+                glow.GetComponent<ParticlesEffect>().effectType = type;
+                return glow;
+            }).GetComponent<ParticlesEffect>()).ToArray();
         // The residents that the humans layer spawns are scene data (AqHumansManager's registry): one prefab.
         managers.GetComponentInChildren<AqHumansManager>().HumansRegistry.Add(new AqHumanRegistryEntry { Name = "Resident", Prefab = Resident() });
         // The building prefabs (AqBuildingsManager's registry), by the config's names: blank art, a footprint of 2 x 2.
@@ -184,6 +195,8 @@ static class Scenes
             registry.Add(new AqBuildingRegistryEntry { OldName = name, BuildingPrefab = Building(name) });
         // The holiday shop's decorations, by its list (HolidayEvent.shopItems).
         foreach (var item in HolidayEvent.shopItems) registry.Add(new AqBuildingRegistryEntry { OldName = item.decorName, BuildingPrefab = Building(item.decorName) });
+        foreach (string name in new[] { "quest_house2", "flower_1", "garbage_1", "quest_house23", "quest_house22", "quest_house12", "quest_house24" })
+            registry.Add(new AqBuildingRegistryEntry { OldName = name, BuildingPrefab = Building(name) });
         SetField(managers.GetComponentInChildren<AqBuildingsManager>(), "buildingsRegistry", registry);
         // The HUD's daily bonus icon, above the row's right end: its tap shows the bonus (DailyBonusLoader.ShowDailyBonus).
         var dailyBonus = Placeholders.Button(hud, "ShowDailyBonus");

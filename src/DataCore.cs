@@ -257,10 +257,7 @@ public class DataCore
         SettingData.Init(plist);
         TextAsset custom = AssetBundleLoader.LoadTextAsset("ConfigCustom");
         if (custom != null)
-        {
             configCustom = new ConfigCustom(Mono.Xml.SecurityParser.LoadAndGetXml(custom.text));
-            hiddenBuildingsTextObserver = new HiddenBuildingsTextObserver(configCustom.hiddenBuildings);
-        }
     }
 
     static List<int> IntList(Hashtable plist, string key)
@@ -718,7 +715,8 @@ public class DataCore
         gemStoreRefreshed = true;
     }
 
-    public bool TrySpawnGemStone(GemsData.GemSpawnEvents spawnEvent) { return SpawnGemStone(spawnEvent, null); }
+    // An event's chance of a stone falls with the level (GemsData.NextSpawnEvent); a prize's stone (SpawnGemStone) is sure.
+    public bool TrySpawnGemStone(GemsData.GemSpawnEvents spawnEvent) { return GemsData.NextSpawnEvent(level) && SpawnGemStone(spawnEvent, null); }
 
     public bool SpawnGemStone(GemsData.GemSpawnEvents spawnEvent, Action onComplete)
     {
@@ -887,6 +885,8 @@ public class DataCore
     {
         UpdateTechLock();
         if (questManager != null) questManager.AddNewQuests();
+        // The HUD's quest list shows the quests that the save holds too, not only those that start now.
+        GUIQuests.UpdateQuestList();
         AllDataIsActual = true;
     }
 

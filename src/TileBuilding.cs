@@ -115,7 +115,8 @@ public class TileBuilding : TileSprite, ITileBuilding
     }
 
     public BuildingState BuildState { get { return buildState; } set { SetBuildState(value); } }
-    public float WaitTime { get { return waitTime; } set { waitTime = value; } }
+    // The windows read and set the seconds left (-1 finishes now); waitTime counts the seconds gone.
+    public float WaitTime { get { return totalTime - waitTime; } set { waitTime = totalTime - value; } }
     public float TotalTime { get { return totalTime; } }
     public float Happiness { get { return happiness; } set { happiness = Mathf.Clamp01(value); } }
     public BreakdownData ActiveBreakdown { get { return activeBreakdown; } }
@@ -415,7 +416,10 @@ public class TileBuilding : TileSprite, ITileBuilding
             case BuildingState.PRODUCTION_BREAKDOWN_COMPLETE:
                 s.type = BaloonTypeEnum.ProductionBreakdown;
                 s.iconName = BreakdownImage;
-                s.onClick = () => GameStatePlay.ShowBuildProduction(this, string.Empty);
+                if (activeBreakdown != null)
+                {
+                    s.onClick = () => GameStatePlay.ShowBuildProduction(this, string.Empty);
+                }
                 break;
             case BuildingState.RENT_COLLECTION_COMPLETE:
                 s.type = BaloonTypeEnum.CollectRent;
@@ -468,6 +472,8 @@ public class TileBuilding : TileSprite, ITileBuilding
                 {
                     SetBuildState(BuildingState.IDLE);
                 }
+                // A place researched in steps offers its next step.
+                UpdateQuestBuildingState();
                 break;
             default:
                 SetBuildState(BuildingState.IDLE);
@@ -479,7 +485,7 @@ public class TileBuilding : TileSprite, ITileBuilding
     {
         if (IsQuestBuilding && DataCore.questCore != null)
         {
-            DataCore.questCore.ResearchedHiddenPlace(Name);
+            DataCore.questCore.ResearchedHiddenPlace(questBuildingDataKey);
         }
     }
 
@@ -554,7 +560,9 @@ public class TileBuilding : TileSprite, ITileBuilding
 
     public void UpdateQuestBuildingState()
     {
-        if (IsQuestBuilding && Level < MaxLevel && buildState == BuildingState.IDLE && IsQuestBuildingAndAccessible)
+        // The UFO is researched (into the laboratory) only once it has flown: UFOUtility says when.
+        if (IsQuestBuilding && Level < MaxLevel && buildState == BuildingState.IDLE && IsQuestBuildingAndAccessible
+            && (Name != UFOUtility.UFO_TILE_NAME || UFOUtility.IsNeedToShowBaloon(this)))
         {
             mBaloon.Setup(new BaloonState { type = BaloonTypeEnum.NeedResearch, onClick = ShowQuestBuildingInfo });
         }
@@ -564,7 +572,7 @@ public class TileBuilding : TileSprite, ITileBuilding
     {
         if (IsQuestBuilding)
         {
-            GUIWndHiddenBuildInfo.FindAndShowHiddenTile(Name);
+            WindowsController.EnqueueWindow(Prefabs.WndHiddenBuildInfo, this);
         }
     }
 
@@ -593,11 +601,8 @@ public class TileBuilding : TileSprite, ITileBuilding
         lastProductName = productName;
         lastProductionStartTime = DateTime.Now;
         float time = product.BuildingTime * ActiveProductMultiplier;
-        float faster = GetGemEffectValue(GemsData.PropertyType.DecreaseProductionTime);
-        if (faster > 0f)
-        {
-            time *= Mathf.Clamp01(1f - faster);
-        }
+        // A multiplier (GemsData.PropValues), as the rent's collection time takes it.
+        time /= Mathf.Max(1f, GetGemEffectValue(GemsData.PropertyType.DecreaseProductionTime));
         StartTimer(BuildingState.PRODUCTION, time);
         if (DataCore.questCore != null)
         {
@@ -735,6 +740,7 @@ public class TileBuilding : TileSprite, ITileBuilding
             return;
         }
         DoCollectCoins(Utilities.GetRentForHappiness(happiness, this));
+        DropCollectionItem();
         StartRentCollection();
     }
 
@@ -745,6 +751,18 @@ public class TileBuilding : TileSprite, ITileBuilding
             return;
         }
         Render.Getlayer_Pickups().AddTile(TilePickup.Factory.Create("coins", "coin_wo_ipad3", Position, TilePickup.eItemType.COINS, costValue, "Default", true, this));
+    }
+
+    // The rent may bring one of the tools that the building gives (at the settings' percent), while breakdowns are on.
+    void DropCollectionItem()
+    {
+        List<string> names = GetAvailibleDropColectionsNames();
+        if (names.Count == 0 || !UserProfile.BreakdownEnabled || UnityEngine.Random.value * 100f >= DataCore.Instance.CollectionDropPercent())
+        {
+            return;
+        }
+        string name = names[UnityEngine.Random.Range(0, names.Count)];
+        Render.Getlayer_Pickups().AddTile(TilePickup.Factory.Create(name, CollectionData.ObjectByName(name).Image, Position, TilePickup.eItemType.COLLECTION, 0, "Default", true, this));
     }
 
     // A business building hands its happiness to the residences in its radius.
@@ -927,7 +945,15 @@ public class TileBuilding : TileSprite, ITileBuilding
         List<string> names = new List<string>();
         if (BuildData != null && BuildData.Items != null)
         {
-            names.AddRange(BuildData.Items);
+            // The tool of a level comes with that level (all of them when there are more tools than levels), as the
+            // residence window shows them.
+            for (int i = 0; i < BuildData.Items.Count; i++)
+            {
+                if (i <= Level || BuildData.Items.Count > BuildData.Upgrades.Count)
+                {
+                    names.Add(BuildData.Items[i]);
+                }
+            }
         }
         return names;
     }

@@ -13,8 +13,11 @@ public class SocialJobTests
 	const string FacebookFromFriends = "tap 592 45\nwait 2\ntap 100 510\nwait 2\ntap 100 510\nwait 2\ntap 100 510\nwait 3\ntap 100 510\nwait 3\n";
 	// The settings window's social tab, and Facebook's row's login.
 	const string FacebookFromSettings = "tap 418 45\nwait 2\ntap 370 510\nwait 1\ntap 370 435\nwait 4\n";
-	// The technology window's research of fish baking, its window closed.
-	const string Research = "tap 331 45\nwait 3\ntap 100 579\nwait 2\nkey Escape\nwait 2\n";
+	// The technology window's research of fish baking, its window closed, then the quest that it completes.
+	const string Research = "tap 331 45\nwait 3\ntap 100 579\nwait 2\nkey Escape\nwait 2\nkey Escape\nwait 2\n";
+
+	// The research's quest brings levels 3 to 5: their windows closed one by one (the game checks every 2 s).
+	const string LevelsThreeToFive = "tap 100 510\nwait 2.5\ntap 100 510\nwait 2.5\ntap 100 510\nwait 2.5\n";
 
 	// What `screen` printed the last time and the time before.
 	static string Last(string output, int back = 0) =>
@@ -65,13 +68,13 @@ public class SocialJobTests
 		string output = city.Job(Research + "screen\ntap 100 510\nwait 2\n");
 		Assert.Contains("window WndRateUs", Last(output, 1));
 		Assert.Contains("OpenURL https://play.google.com/store/apps/details?id=", output);
-		Assert.Contains("no window open", Last(output));
+		Assert.DoesNotContain("window WndRateUs", Last(output));
 	}
 
 	[Fact]
 	public void TheFirstResearchIsAGooglePlayAchievementAndTheScreensOpenFromTheSettings()
 	{
-		string output = city.Job(Research + "tap 190 510\nwait 1\ntap 418 45\nwait 2\ntap 370 510\nwait 1\ntap 370 360\nwait 4\ntap 280 360\nwait 1\ntap 1000 510\nwait 1\n");
+		string output = city.Job(Research + "tap 190 510\nwait 2.5\n" + LevelsThreeToFive + "tap 418 45\nwait 2\ntap 370 510\nwait 1\ntap 370 360\nwait 4\ntap 280 360\nwait 1\ntap 1000 510\nwait 1\n");
 		Assert.Contains("[Analytics] Achievement(\"first_research\", 2)", output);
 		Assert.Contains("achievements screen (nothing shown): achievement_first_research unlocked", output);
 		Assert.Contains("leaderboards screen (nothing shown)", output);

@@ -13,6 +13,8 @@ public class SpecialPlacesJobTests
 	// and it breaks.
 	internal static string NineHarvests => string.Concat(Enumerable.Repeat("tap 765 490\nwait 0.5\ntap 100 510\nwait 2.2\ntap 765 490\nwait 0.7\n", 9));
 
+	static int Rubies(string output) => int.Parse(Stand.Hud(output, "labelRubies").Split('"')[1]);
+
 	// The lines that `screen` printed for the map the last time.
 	static string[] Map(string output) => output.Split('\n').Reverse().TakeWhile(l => l != "map").ToArray();
 
@@ -23,6 +25,95 @@ public class SpecialPlacesJobTests
 		Assert.Contains("window WndBuildingBroken", output);
 		Assert.Contains("label textField: \"LEAK\"", output);
 		Assert.Contains(Map(output), l => l.Contains("building farm(Clone) at 765 490 (IDLE)"));
-		Assert.Equal(int.Parse(Stand.Hud(city.next, "labelRubies").Split('"')[1]) - 2, int.Parse(Stand.Hud(output, "labelRubies").Split('"')[1]));
+		Assert.Equal(Rubies(city.next) - 2, Rubies(output));
+	}
+
+	// The hidden place beside the city (its research balloon at 668 449, the place at 668 415): researched, finished for a
+	// ruby, opened; its window then tells what was found.
+	[Fact]
+	public void AHiddenPlaceIsResearchedFinishedForARubyAndFound()
+	{
+		string output = city.Job("tap 668 449\nwait 1\ntap 100 510\nwait 1\ntap 668 415\nwait 1\ntap 190 510\nwait 1\ntap 668 449\nwait 1\ntap 668 415\nwait 1\n");
+		Assert.Contains("[Analytics] ResearchSpeedup(\"quest_house2\")", output);
+		Assert.Contains("label textField: \"Old lighthouse found\"", output);
+		Assert.Equal(Rubies(city.next) - 1, Rubies(output));
+	}
+
+	// The new city's flower (626 408) pays its coins; its garbage (571 394) starts the ecology tutorial, which centres the
+	// camera on it, and its popup's button (at the centre) clears it for its price.
+	[Fact]
+	public void AFlowerIsCollectedAndGarbageClearedForCoins()
+	{
+		string output = city.Job("tap 626 408\nwait 2\ntap 571 394\nwait 1\ntap 640 360\nwait 1\n");
+		Assert.Contains("[Analytics] GarbageCollect(\"garbage_1\")", output);
+		Assert.Equal(Stand.Coins(city.next) + 15 - 20, Stand.Coins(output));
+		Assert.DoesNotContain(Map(output), l => l.Contains("building flower_1") || l.Contains("building garbage_1"));
+	}
+
+	// The Residence's rent (its balloon at 640 408) brings a wrench; the storage's tools tab (the HUD's collections button)
+	// shows it, and its buy window (opened once the storage closes) sells one more for rubies.
+	[Fact]
+	public void ARentBringsAToolAndTheStorageSellsOneMoreForRubies()
+	{
+		string output = city.Job("tap 640 408\nwait 4\ntap 244 45\nwait 2\ntap 280 510\nwait 1\nkey Escape\nwait 2\nscreen\ntap 100 510\nwait 1\ntap 244 45\nwait 2\n");
+		Assert.Contains("label textField: \"WRENCH\"", output);
+		Assert.Contains("label lblCount: \"2\"", output.Substring(output.LastIndexOf("window WndBigStorage", StringComparison.Ordinal)));
+		Assert.Equal(Rubies(city.next) - 2, Rubies(output));
+	}
+
+	// At level 5 the wheel of fortune (529 374) opens; its one spin (280 510) stops on the server's sector, whose prize
+	// the prize window gives.
+	[Fact]
+	public void AtLevelFiveTheWheelOfFortuneSpinsAndGivesItsPrize()
+	{
+		string output = LevelCity.Shared.Job("tap 529 374\nwait 3\ntap 280 510\nwait 15\nscreen\ntap 100 510\nwait 2\n", atLevelFive: true);
+		string before = output.Substring(0, output.LastIndexOf("\nscene ", StringComparison.Ordinal));
+		string[] prize = before.Split("label lblPrize: \"")[1].Split('"')[0].Split(' ');
+		Assert.Equal(prize[1] == "money" ? Stand.Coins(before) + int.Parse(prize[0]) : Stand.Coins(before), Stand.Coins(output));
+		Assert.Equal(prize[1] == "rubies" ? Rubies(before) + int.Parse(prize[0]) : Rubies(before), Rubies(output));
+	}
+
+	// The ruby turtle (543 339) stands beside the city and takes the server's farm status.
+	[Fact]
+	public void TheRubyTurtleTakesTheServersFarmStatus()
+	{
+		string output = LevelCity.Shared.Job("", atLevelFive: true);
+		Assert.Contains(Map(output), l => l.Contains("building quest_house22(Clone) at 543 339 (RUBY_FARM_PRODUCTION)"));
+	}
+
+	// Past the tutorial the UFO (765 298) opens its cargo bay: opened, its prize taken, loaded with the wheat lotus in
+	// storage. The taps at 100 510 go to the bay and to the prize window's button, wherever the random prize puts it.
+	[Fact]
+	public void TheUFOsBayIsOpenedAndLoaded()
+	{
+		string output = city.Job("tap 765 298\nwait 2\n" + string.Concat(Enumerable.Repeat("tap 100 510\nwait 2\n", 5)));
+		Assert.Contains("[Analytics] UFoOpenBay(\"ufo01\"", output);
+		Assert.Contains("[Analytics] QuestComplete(\"ufo01\")", output);
+	}
+
+	// Past the UFO's levels its landing site (765 298, its research balloon at 765 332) is researched twice; it then
+	// opens the secret laboratory (once the loading sign is closed), whose first room (106 538) asks for products.
+	[Fact]
+	public void PastTheUFOItsSiteIsResearchedIntoTheLaboratory()
+	{
+		const string Research = "tap 765 332\nwait 1\ntap 100 510\nwait 6\ntap 765 332\nwait 1\n";
+		string output = LevelCity.Shared.Job(Research + Research + "tap 765 298\nwait 2\nkey Escape\nwait 2\ntap 106 538\nwait 2\n");
+		Assert.Contains("window WndLabTasks", output);
+		Assert.Contains("label lblProductCountRed: \"0 / ", output);
+	}
+
+	// At level 5 (the gems' level) the gem shop (751 319) sells its first stone (its card at 100 510, bought at 640 510)
+	// for its rubies; the storage's gems tab (157 45, then 640 510) holds it.
+	[Fact]
+	public void AtLevelFiveTheGemShopSellsAStoneThatTheStorageHolds()
+	{
+		string output = LevelCity.Shared.Job("tap 751 319\nwait 2\ntap 100 510\nwait 1\nscreen\ntap 640 510\nwait 2\nkey Escape\nwait 1\n"
+			+ "tap 157 45\nwait 2\ntap 640 510\nwait 2\n", atLevelFive: true);
+		string card = output.Substring(0, output.IndexOf("tabIcons", StringComparison.Ordinal));
+		int cost = int.Parse(card.Substring(card.LastIndexOf("label lblStoneCost: \"", StringComparison.Ordinal)).Split('"')[1]);
+		Assert.Equal(Rubies(card) - cost, Rubies(output));
+		string storage = output.Substring(output.LastIndexOf("window WndBigStorage", StringComparison.Ordinal)).Split("\nhud")[0];
+		Assert.Contains("label caption: \"Gems\"", storage);
+		Assert.Contains("label lblSize: ", storage); // the stone's size
 	}
 }

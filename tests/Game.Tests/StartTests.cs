@@ -33,6 +33,14 @@ public class Stand : IDisposable
 		reports = own.Url;
 	}
 
+	// Takes the files of another data folder: a copy of that city.
+	public void CopyCity(string folder)
+	{
+		Directory.CreateDirectory(dataFolder);
+		foreach (string file in Directory.GetFiles(folder))
+			File.Copy(file, Path.Combine(dataFolder, Path.GetFileName(file)));
+	}
+
 	public void Dispose()
 	{
 		own?.Dispose();
@@ -100,7 +108,7 @@ public class TutorialCity : IDisposable
 		for (int i = 0; i < TutorialTaps.GetLength(0); i++)
 			commands.Append("tap " + TutorialTaps[i, 0] + " " + TutorialTaps[i, 1] + "\nwait " + TutorialTaps[i, 2] + "\n");
 		tutorial = stand.Play(commands + "screen\nquit\n");
-		next = stand.Play("wait 1\ntap 510 396\nwait 6\nscreen\ntap 1200 700\nwait 2\nquit\n");
+		next = stand.Play(Start + "quit\n");
 	}
 
 	// One city for the job tests of every class (each class runs beside the others), dropped when the tests end.
@@ -112,26 +120,31 @@ public class TutorialCity : IDisposable
 	});
 	public static TutorialCity Shared => shared.Value;
 
-	// The taps after the start of a copy of the city, against a new stand-in (its news window closed first).
-	public string Job(string taps)
+	// The start of a city past the tutorial against a new stand-in: the notification question, the news closed.
+	public const string Start = "wait 1\ntap 510 396\nwait 6\nscreen\ntap 1200 700\nwait 2\n";
+
+	// The taps after the start of a copy of a city's data folder, against a new stand-in.
+	public static string Job(string folder, string taps)
 	{
-		using (var copy = Copy())
+		using (var copy = Copy(folder))
 		{
-			string output = copy.Play("wait 1\ntap 510 396\nwait 6\nscreen\ntap 1200 700\nwait 2\n" + taps + "screen\nquit\n");
+			string output = copy.Play(Start + taps + "screen\nquit\n");
 			Assert.DoesNotContain("Exception", output);
 			return output;
 		}
 	}
 
-	// A copy of the city's data folder against a new stand-in of its own.
-	public Stand Copy()
+	public string Job(string taps) => Job(stand.dataFolder, taps);
+
+	// A copy of a city's data folder against a new stand-in of its own.
+	public static Stand Copy(string folder)
 	{
 		var copy = new Stand(ownServer: true);
-		Directory.CreateDirectory(copy.dataFolder);
-		foreach (string file in Directory.GetFiles(stand.dataFolder))
-			File.Copy(file, Path.Combine(copy.dataFolder, Path.GetFileName(file)));
+		copy.CopyCity(folder);
 		return copy;
 	}
+
+	public Stand Copy() => Copy(stand.dataFolder);
 
 	public void Dispose() => stand.Dispose();
 }

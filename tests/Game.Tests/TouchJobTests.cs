@@ -45,7 +45,7 @@ public class TouchJobTests
 		Assert.Equal(new[] { 685, 490 }, farm[1]);
 		Func<int, int> apart = i => house[i][0] - farm[i][0];
 		Assert.True(apart(2) > apart(1) && apart(3) < apart(1), string.Join(" ", Enumerable.Range(0, 4).Select(apart)));
-		Assert.DoesNotContain("building ", LastScreen(output));
+		Assert.DoesNotContain("building residential_house_1", LastScreen(output)); // the garbage is a service and stays
 		Assert.Contains("button ShowBuildDialog [ShowBuildDialog]: off screen", LastScreen(output));
 	}
 
