@@ -20,7 +20,8 @@ static class Placeholders
     // Abstract component types and the concrete type that stands in for them.
     static readonly Dictionary<Type, Type> concrete = new Dictionary<Type, Type>();
 
-    sealed class Layout { public int buttons; }
+    // A card (PrefabNames.IsCard) lays out its own buttons: in a column on the card, which its window moves.
+    sealed class Layout { public int buttons; public Transform card; }
 
     // Fills every component on root and its children (as found now).
     public static void FillTree(GameObject root)
@@ -206,16 +207,16 @@ static class Placeholders
             int n = layout.buttons++;
             // Cells of 0.3 x 0.25 world units from 0.5 down: inside a GUI camera of orthographic size 1.2 (the game's GUI
             // size), with room above for the windows that move themselves up to fit their content.
-            Vector3 local = new Vector3(-1.8f + (n % 12) * 0.3f, 0.5f - (n / 12) * 0.25f, 0f);
-            child.transform.position = owner.transform.root.position + local;
+            Vector3 local = layout.card != null ? new Vector3(0f, 0.25f - n * 0.25f, 0f) : new Vector3(-1.8f + (n % 12) * 0.3f, 0.5f - (n / 12) * 0.25f, 0f);
+            child.transform.position = (layout.card ?? owner.transform.root).position + local;
         }
-        Fill(comp, depth + 1, layout);
+        Fill(comp, depth + 1, PrefabNames.IsCard(ct) ? new Layout { card = child.transform } : layout);
         return comp;
     }
 
     // What the prefab holds at a reference field (PrefabNames.Part): "Class" is a child with that component (its own
     // references filled), "Method()" a button that calls that method of the owner or, if the owner has none, of the
-    // nearest object above it that has one; "name:..." names the child as the prefab does; "^" is the component of
+    // nearest object above it that has one ("Class+Method()" a button with that component too); "name:..." names the child as the prefab does; "^" is the component of
     // the field's type on the nearest object above (the window that holds the panel), or at a GameObject field that object itself;
     // "=field" is the object at another field.
     static Object MakePart(string part, Type type, string name, object owner, GameObject ownerObject, int depth, Layout layout)
@@ -264,6 +265,11 @@ static class Placeholders
         {
             // A field of a kind of button (a check box) is that button itself.
             var button = (SpriteButton)Make(typeof(SpriteButton).IsAssignableFrom(type) ? type : typeof(SpriteButton), name, parent.gameObject, depth, layout, false);
+            // "Class+Method()": the button holds that component too (a sprite, whose bounds the code reads).
+            string[] with = part.Split('+');
+            part = with[with.Length - 1];
+            foreach (string component in with.Take(with.Length - 1)) button.gameObject.AddComponent(FindType(component));
+            GiveMaterial(button.gameObject);
             button.selector = part.Substring(0, part.Length - 2);
             Transform target = ownerObject.transform;
             while (target.parent != null && !target.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod(button.selector, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null))

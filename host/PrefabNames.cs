@@ -93,6 +93,7 @@ static class PrefabNames
         ["WndCollectionBuy"] = new[] { "Buy", "ShowBuilding" },
         ["WndMoneyToUser"] = new[] { "TakeAndClose" }, ["WndUFOLoad"] = new[] { "LoadBay" }, ["WndUFOTasks"] = new[] { "LoadBay" },
         ["WndUFOSkipConfirm"] = new[] { "Buy" },
+        ["WndContract"] = new[] { "stateStart/btnSmall:BuySmall", "stateStart/btnBig:BuyBig", "stateGetReward/btnGetReward:GetReward" },
     };
 
     // Children that the code finds by name (transform.Find), not through a field: prefab -> names, each a blank sprite.
@@ -202,6 +203,13 @@ static class PrefabNames
         ["GUIWndUFOLoad.iconBG"] = "3", ["GUIWndUFOLoad.slots"] = "3", ["GUIWndUFOLoad.lblProductCount"] = "3",
         ["GUIWndSecretLab.sectors"] = "5", ["GUIWndSecretLabTasks.LabTasks"] = "3", ["GUISecretLabTask.btnLoad"] = "Load()",
         ["GUIWndGemStore.slots"] = "6*ShowInfo", ["GemDescriptionCardStore.btnBuy"] = "BuyStone()",
+        // The HUD's mini quest icon (its fade is on the icon) opens the window of all the residents' quests, whose cards
+        // open their quest and cancel it.
+        ["GUIAllQuestInfo.fadeInOut"] = "questPanelIcon:ShowWindow()",
+        ["QuestSlot.frame"] = "tk2dSprite+ShowQuestInfo()", ["QuestSlot.goNewMiniquestIcon"] = "ShowQuestInfo()",
+        ["QuestSlot.goOneReward"] = "AlignObjects", ["QuestSlot.goDenied"] = "DenieQuest()",
+        // A resident's quest window: its go button shows where the task is done.
+        ["GUIWndAutoQuestTasks.buttonGoTask"] = "ShowTaskDestination()", ["GUIWndAutoQuestTasks.profitIcons"] = "2",
     };
 
     // Numbered parts (the prefab sets each one's id, from 1): prefab -> class whose "id" field is set, and its button's param.
@@ -211,7 +219,28 @@ static class PrefabNames
         ["WndLabaratory"] = "GUILabaratoryCargoBay+UnityEngine.Animator",
     };
 
-        public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;
+    // Cards that their window clones into a grid of its own (spaced by the size of the card's frame): a card's buttons
+    // sit on the card, so that those of every card in the grid are on screen.
+    static readonly HashSet<string> cards = new HashSet<string> { "QuestSlot" };
+
+    public static bool IsCard(Type type) => cards.Contains(type.Name);
+
+    static void AddButton(GameObject window, GameObject on, string entry)
+    {
+        string[] named = entry.Split(':');
+        // "name:Method:param": the button sends its param with the message.
+        string selector = named[named.Length > 2 ? 1 : named.Length - 1];
+        // ":Method": the object itself is the button (an icon).
+        var button = named[0].Length == 0 ? on.AddComponent<SpriteButton>() : Placeholders.Button(on, named.Length > 1 ? named[0] : "btn" + selector);
+        if (named[0].Length == 0) on.AddComponent<BoxCollider>().size = new Vector3(0.26f, 0.2f, 0.1f);
+        button.target = window;
+        button.selector = selector;
+        // A popup on the map holds its button over the building it stands on.
+        if (onMap.Contains(window.name)) button.transform.localPosition = Vector3.zero;
+        if (named.Length > 2) button.param = named[2];
+    }
+
+    public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;
 
     static readonly Dictionary<string, GameObject> built = new Dictionary<string, GameObject>();
 
@@ -267,20 +296,9 @@ static class PrefabNames
                 foreach (string extra in more) go.AddComponent(Placeholders.FindType(extra));
                 // A window is built on its layer (the "messages" windows are above the shade that their layer moves up too).
                 if (main is GUIWindow window) go.layer = LayerMask.NameToLayer(window.layer);
-                if (buttons.TryGetValue(name, out string[] selectors))
-                    foreach (string entry in selectors)
-                    {
-                        string[] named = entry.Split(':');
-                        // "name:Method:param": the button sends its param with the message.
-                        string selector = named[named.Length > 2 ? 1 : named.Length - 1];
-                        var button = named[0].Length == 0 ? go.AddComponent<SpriteButton>() : Placeholders.Button(go, named.Length > 1 ? named[0] : "btn" + selector);
-                        if (named[0].Length == 0) go.AddComponent<BoxCollider>().size = new Vector3(0.26f, 0.2f, 0.1f);
-                        button.target = go;
-                        button.selector = selector;
-                        // A popup on the map holds its button over the building it stands on.
-                        if (onMap.Contains(name)) button.transform.localPosition = Vector3.zero;
-                        if (named.Length > 2) button.param = named[2];
-                    }
+                buttons.TryGetValue(name, out string[] selectors);
+                foreach (string entry in selectors ?? new string[0])
+                    if (!entry.Contains('/')) AddButton(go, go, entry);
                 if (foundByName.TryGetValue(name, out string[] children))
                     foreach (string child in children) Placeholders.Sprite(go, child);
                 if (rows.TryGetValue(name, out string[] rowSpecs))
@@ -328,6 +346,9 @@ static class PrefabNames
                         if (part.GetComponent<SpriteButton>() != null) part.GetComponent<SpriteButton>().param = n.ToString();
                     }
                 }
+                // "field/name:Method": the button sits on the object at that field (a state of the window, shown with it).
+                foreach (string entry in selectors ?? new string[0])
+                    if (entry.Contains('/')) AddButton(go, go.transform.Find(entry.Substring(0, entry.IndexOf('/'))).gameObject, entry.Substring(entry.IndexOf('/') + 1));
                 return go;
             });
         built[name] = prefab;

@@ -4,6 +4,7 @@
 //   hold X Y SECONDS              touch the point, keep the finger there that long, let go
 //   drag X1 Y1 X2 Y2 SECONDS      touch the first point, move the finger along the line to the second in that time, let go
 //   wheel AMOUNT   turn the mouse wheel by that much for one frame (its "Mouse ScrollWheel" axis; above 0 zooms in)
+//   press NAME [N] tap the Nth (1 by default) button of that name that `screen` lists (where the game's state moves it)
 //   key NAME       press and release a key (a UnityEngine.KeyCode name, e.g. Escape)
 //   wait SECONDS   run the frames of that much time, at the pace of the clock (the game reads it too: build and
 //                  production timers, server replies)
@@ -70,6 +71,13 @@ static class Program
                     }
                     else
                         Console.WriteLine("wheel AMOUNT");
+                    break;
+                case "press":
+                    Vector3? point = words.Length > 1 ? ScreenText.PointOf(words[1], words.Length > 2 && int.TryParse(words[2], out int n) ? n : 1) : null;
+                    if (point.HasValue)
+                        Touch(point.Value, 0);
+                    else
+                        Console.WriteLine("press NAME [N]: no such button on screen");
                     break;
                 case "key":
                     if (words.Length > 1 && Enum.TryParse(words[1], true, out KeyCode key))

@@ -88,6 +88,20 @@ static class ScreenText
         return sb.ToString();
     }
 
+    // The point that taps the nth (from 1) button of that name in the windows and the HUD, in the order that Describe lists them.
+    public static Vector3? PointOf(string name, int n)
+    {
+        var roots = UnityEngine.Object.FindObjectsOfType<GUIWindow>().Where(w => w.gameObject.activeInHierarchy).OrderBy(w => w.transform.position.z)
+            .Select(w => w.gameObject).Concat(UnityEngine.Object.FindObjectsOfType<UIController>().Select(h => h.gameObject));
+        foreach (var button in roots.SelectMany(r => r.GetComponentsInChildren<SpriteButton>()).Where(b => b.gameObject.activeInHierarchy && b.name == name))
+        {
+            Camera cam = CameraFor(button.gameObject.layer);
+            Vector3 p = cam != null ? cam.WorldToScreenPoint(ButtonBounds(button).center) : new Vector3(-1, -1, 0);
+            if (OnScreen(p) && --n == 0) return p;
+        }
+        return null;
+    }
+
     static void Describe(StringBuilder sb, GameObject root, string indent)
     {
         foreach (var label in root.GetComponentsInChildren<tk2dTextMesh>())

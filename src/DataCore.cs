@@ -231,6 +231,8 @@ public class DataCore
         questManager.QuestsAdded += added => GUIQuests.UpdateQuestList();
         // A quest gone (done or removed) leaves its resident: the residents keep only the quests still running.
         questManager.QuestRemoved += removed => { var humans = Render.Getlayer_Humans(); if (humans != null) humans.RefreshMiniQuests(); };
+        // ... and the HUD's quest list drops its row.
+        questManager.QuestRemoved += removed => GUIQuests.UpdateQuestList();
         // A completed quest's experience is the player's at once (the complete window shows it as its labels unlock).
         questManager.QuestComplete += quest => xp += quest.earnExp;
         // The tutorials hook the model's events, so they come after it.

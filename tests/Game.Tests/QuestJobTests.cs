@@ -68,5 +68,43 @@ public class QuestJobTests
 		Assert.Contains("button guiQuest_l9q9", city.toTop);
 	}
 
+	[Fact]
+	public void TheLastMainQuestIsBuiltFromItsGoButtonAndItsContractIsBought()
+	{
+		// The HUD's quest row, its task's go button to the store, the house bought, placed and opened.
+		string output = LevelCity.Shared.Job("press guiQuest_l9q9\nwait 2\npress button_go_l9q9_task1\nwait 2\npress button_buy_for_coins\nwait 2\n"
+			+ "tap 556 273\nwait 3\ntap 640 395\nwait 3\nscreen\npress button_quest_complete\nwait 3\nscreen\npress btnBig\nwait 2\n");
+		string[] screens = output.Split("\nscene ");
+		string complete = screens[screens.Length - 3], contract = screens[screens.Length - 2], bought = screens[screens.Length - 1];
+		Assert.Contains("label textField: \"THE CITY'S CONTRACT\"", complete);
+		Assert.Contains("label lblProfitValue: \"500\"", complete);
+		Assert.Equal(Stand.Coins(complete) + 500, Stand.Coins(contract));
+		Assert.Contains("window WndContract", contract);
+		// The big contract costs 200 coins and runs for 16 hours.
+		Assert.Equal(Stand.Coins(contract) - 200, Stand.Coins(bought));
+		Assert.Contains("ContractStart(\"big\")", bought);
+		Assert.Contains("label lblTimeRemain: \"15:59:5", bought);
+		Assert.DoesNotContain("window WndContract", bought);
+		Assert.DoesNotContain("guiQuest_l9q9", bought);
+	}
+
+	[Fact]
+	public void TheAllQuestsWindowShowsTheResidentsQuestsAndCancelsASellOrder()
+	{
+		// The HUD's mini quest icon; each new quest's card turned (at most three: two kinds at level 2), the window
+		// opened again to show them, the sell order's cancel button.
+		string output = TutorialCity.Shared.Job("press questPanelIcon\nwait 2\npress goNewMiniquestIcon 1\nwait 1\npress goNewMiniquestIcon 2\nwait 1\n"
+			+ "press goNewMiniquestIcon 3\nwait 1\nkey Escape\nwait 2\npress questPanelIcon\nwait 2\nscreen\npress goDenied\nwait 2\n");
+		string[] screens = output.Split("\nscene ");
+		string shown = screens[screens.Length - 2], cancelled = screens[screens.Length - 1];
+		Assert.Contains("button guiQuest_ReachAndSellProduct_", shown);
+		Assert.Contains("button goDenied [DenieQuest]", shown);
+		Assert.Contains("AutoquestCancel", cancelled);
+		// The card waits for a new order, which a ruby would bring at once.
+		Assert.Contains("label lblNewQuestTimer: \"04:5", cancelled);
+		Assert.Contains("label lblSpeedUpCost: \"1\"", cancelled);
+		Assert.DoesNotContain("button goDenied", cancelled);
+	}
+
 	static int Rubies(string output) => int.Parse(Stand.Hud(output, "labelRubies").Split('"')[1]);
 }
