@@ -127,6 +127,8 @@ static class PrefabNames
     static readonly Dictionary<string, string[]> sized = new Dictionary<string, string[]>
     {
         ["wndSocialFriends"] = new[] { "friendsList/slotProto:1.5 0.25", "friendsInvite/scroll/maskedCamera/objectFit:5 3" },
+        // The news are pages of the scroll, one a view (an update's first).
+        ["WndNews"] = new[] { "itemInstance:5 3", "scroll/maskedCamera/objectFit:5 3" },
     };
 
     // What a prefab holds at a reference field that the code needs more of than a blank placeholder ("Class.field"):
@@ -174,7 +176,7 @@ static class PrefabNames
         ["GUIWndDailyBonus.dayCardInstance"] = "GUIDailyBonusCard", ["GUIWndDailyBonus.puzzleParts"] = "4", ["GUIWndDailyBonus.periodColors"] = "3",
         ["GUIWndDailyBonus.chests"] = "3", ["GUIWndDailyBonus.locksAnimations"] = "3", ["GUIDailyBonusCard.buttonGetBonus"] = "Buy()",
         ["GUIDailyBonusCard.iconKeys"] = "3", ["GUIDailyBonusCard.coinsIconsBig"] = "6", ["GUIDailyBonusCard.coinsIconsShadows"] = "6",
-        ["GUIWndNewsItem.button"] = "ButtonClick()",
+        ["GUIWndNewsItem.button"] = "ButtonClick()", ["GUIWndNewsItem.updateButton"] = "UpdateButtonClick()",
         ["GUIWndHolidayShop.slots"] = "5", ["HolidayShopSlot.btnBuyForHolidayMoney"] = "BuyForHolidayMoney()",
         ["BigStorageBuildingsTab.buildInstance"] = "tk2dSprite+BuildingStorageCard",
         ["GUIWndDolphinActionPropose.cards"] = "3", ["GUIWndDolphinActionPropose.scroll"] = "Scroll+RoundaboutScroll",

@@ -415,6 +415,7 @@ namespace GameServer
 			if (Data("update") is JsonObject)
 			{
 				reply["update"] = Data("update").DeepClone();
+				reply["update"]["image"] = Url + "img/" + Text(Data("update"), "image");
 			}
 			return reply;
 		}

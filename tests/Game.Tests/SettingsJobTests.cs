@@ -22,9 +22,9 @@ public class SettingsJobTests
 
 	// A copy of the city against a stand-in of its own: played first with before (if given), changed by change (given
 	// its data folder), then played with commands, after which after sees the folder.
-	string Changed(Action<string> change, string commands, string before = null, Action<string> after = null)
+	string Changed(Action<string> change, string commands, string before = null, Action<string> after = null, string serverData = null)
 	{
-		using (var copy = new Stand(ownServer: true))
+		using (var copy = new Stand(ownServer: true, serverData))
 		{
 			Directory.CreateDirectory(copy.dataFolder);
 			foreach (string file in Directory.GetFiles(city.stand.dataFolder))
@@ -103,5 +103,21 @@ public class SettingsJobTests
 		Assert.Contains("window WndMandatoryUpdate(Clone)", output);
 		Assert.Contains("OpenURL https://play.google.com/store/apps/details", output);
 		Assert.DoesNotContain("NullReferenceException", output);
+	}
+
+	[Fact]
+	public void AnUpdateInTheServersNewsIsItsFirstPageWhoseButtonOpensTheStore()
+	{
+		// The stand-in's data announcing a newer version (its news' update).
+		string data = Path.GetTempFileName();
+		var server = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "server-data.json")));
+		server["update"] = System.Text.Json.Nodes.JsonNode.Parse("{\"date\":1765843200,\"header\":\"Version 1.1\",\"text\":[\"New buildings\"],\"image\":\"news.png\",\"update_required\":0}");
+		File.WriteAllText(data, server.ToJsonString());
+		string output = Changed(folder => { }, "wait 1\ntap 510 396\nwait 6\nscreen\ntap 190 510\nwait 2\n", serverData: data);
+		File.Delete(data);
+		Assert.Contains("label label: \"Version 1.1\"", output);
+		Assert.Contains("button button [ButtonClick]: off screen", output); // the news' pages after it
+		Assert.Contains("OpenURL https://play.google.com/store/apps/details", output);
+		Assert.Contains("no window open", output);
 	}
 }

@@ -20,14 +20,14 @@ public class Stand : IDisposable
 	readonly string url = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
 	readonly string reports = Environment.GetEnvironmentVariable("GAME_REPORTS_URL");
 
-	public Stand(bool ownServer = false)
+	public Stand(bool ownServer = false, string serverData = null)
 	{
 		if (url != null && !ownServer) return;
 		var probe = new TcpListener(IPAddress.Loopback, 0);
 		probe.Start();
 		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 		probe.Stop();
-		own = new StandInServer(port, stateFolder, Path.Combine(AppContext.BaseDirectory, "data", "server-data.json"));
+		own = new StandInServer(port, stateFolder, serverData ?? Path.Combine(AppContext.BaseDirectory, "data", "server-data.json"));
 		own.Start();
 		url = own.Url + "call";
 		reports = own.Url;
