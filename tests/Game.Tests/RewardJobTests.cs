@@ -88,4 +88,21 @@ public class RewardJobTests
 			Assert.Equal(Rubies(city.next), Rubies(output));
 		}
 	}
+
+	[Fact]
+	public void TheStorageOfferOfAPromoCodeShowsInTheOffersWindowAndItsPurchaseIsRefused()
+	{
+		// The stand-in's code STORAGE starts the storage cells offer (its bank card "st"); its buy button pressed.
+		using (var live = new LiveCity("city-game://promo/STORAGE"))
+		{
+			live.Send("wait 3\nscreen\ntap 100 510\nwait 3\n");
+			string output = live.Quit();
+			string offer = Window(output, "GUIWndActionsRoundabout");
+			Assert.Contains("label lblAddCells: \"+20\"", offer);
+			Assert.Contains("label lblPrice: \"Buy for 1.99\"", offer);
+			Assert.Contains("window GUIErrorPopup", Window(output));
+			Assert.Equal(Stand.Coins(city.next), Stand.Coins(output));
+			Assert.Equal(Rubies(city.next), Rubies(output));
+		}
+	}
 }
