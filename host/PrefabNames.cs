@@ -110,6 +110,8 @@ static class PrefabNames
         ["GUIContentLoad"] = new[] { "confirmState: confirmTextPanel confirmOk confirmCancel",
             "progressState: progressTextPanel progressValueTextPanel progressBar progressCancel", "errorState: errorConnectState errorLoadingState errorSupport",
             "errorState/errorConnectState: errorConnectOk", "errorState/errorLoadingState: errorLoadingOk" },
+        ["WndBuildInfo"] = new[] { "sectionToUpgrade: btnUpgradeNow", "sectionUpgrading: btnFinishNow" },
+        ["WndResidenceInfo"] = new[] { "sectionToUpgrade: btnUpgradeNow" },
     };
 
     // Children that carry a component of their own, found by the window's GetComponentsInChildren: prefab ->
@@ -199,6 +201,10 @@ static class PrefabNames
         ["GUIWndBuildingBroken.btnRepair"] = "Repair()", ["GUIWndBuildingBroken.btnBuyRepair"] = "Repair()", ["GUIWndBuildingBroken.btnUpgrade"] = "Upgrade()",
         ["GUIWndBuildingBroken.iconBuilding"] = "tk2dSlicedSprite",
         ["GUIWndHiddenBuildInfo.btnResearch"] = "Research()", ["GUIWndHiddenBuildInfo.btnFinish"] = "FinishNow()",
+        ["GUIWndProductionInfo.btnFinishNow"] = "FinishNow()", ["GUIWndBuildInfo.btnFinishNow"] = "FinishNow()", ["GUIWndBuildInfo.btnUpgradeNow"] = "Upgrade()",
+        ["GUIWndResidenceInfo.btnUpgradeNow"] = "Upgrade()", ["GUIWndProcessing.btnUpgrade"] = "Upgrade()",
+        ["GUIWndResidenceInfo.itemIcons"] = "3", ["GUIWndBuildInfo.itemIcons"] = "5",
+        ["GUIWndProductionUpgrade.btnProtectByRubies"] = "Buy()", ["GUIWndProductionUpgrade.btnBonusProtectFree"] = "BuyBonusProtect()",
         ["GUIWndUFO.bays"] = "1*BayBtnPress", ["GUIWndUFOTasks.UFOTasks"] = "3", ["GUIWndUFOLoad.iconProduct"] = "3",
         ["GUIWndUFOLoad.iconBG"] = "3", ["GUIWndUFOLoad.slots"] = "3", ["GUIWndUFOLoad.lblProductCount"] = "3",
         ["GUIWndSecretLab.sectors"] = "5", ["GUIWndSecretLabTasks.LabTasks"] = "3", ["GUISecretLabTask.btnLoad"] = "Load()",
