@@ -9,6 +9,7 @@ using dlc;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class AssetLoaderTests : IDisposable
 {
     readonly string folder;

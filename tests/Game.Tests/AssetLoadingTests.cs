@@ -4,6 +4,7 @@ using dlc;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class AssetLoadingTests : IDisposable
 {
     readonly string folder = Path.Combine(Path.GetTempPath(), "asset-tests-" + Guid.NewGuid().ToString("N"));

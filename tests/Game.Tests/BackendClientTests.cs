@@ -9,6 +9,7 @@ using ALNOMEX;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class BackendClientTests : IDisposable
 {
     readonly LocalServer server = new LocalServer();

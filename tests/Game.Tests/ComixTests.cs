@@ -1,9 +1,9 @@
 using UnityEngine;
 using Xunit;
 
-// The engine stand-in is one static world: tests run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
+// The engine stand-in is one static world: the tests that run it in this process share one collection and run one at
+// a time ([Collection("Engine")]); the job tests run the host in processes of their own, their classes side by side.
+[Collection("Engine")]
 public class ComixTests
 {
     public ComixTests() => EngineLoop.Reset();

@@ -6,6 +6,7 @@ using System.Collections;
 using System.Linq;
 using Xunit;
 
+[Collection("Engine")]
 public class ConfigRecordsTests
 {
     const string Plist = @"<?xml version=""1.0"" encoding=""UTF-8""?>

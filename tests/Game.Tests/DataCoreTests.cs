@@ -9,6 +9,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class DataCoreTests : IDisposable
 {
     readonly DataCore dc;

@@ -14,6 +14,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class GameServerStandInTests : IDisposable
 {
 	readonly string stateFolder = Path.Combine(Path.GetTempPath(), "stand-in-test-" + Guid.NewGuid().ToString("N"));

@@ -6,6 +6,7 @@ using SelnoMex;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class PromoActionTests
 {
     public PromoActionTests() { EngineLoop.Reset(); DataVault.Clear(); }

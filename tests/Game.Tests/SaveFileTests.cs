@@ -6,6 +6,7 @@ using ALNOMEX;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class SaveFileTests
 {
     public SaveFileTests() => EngineLoop.Reset();

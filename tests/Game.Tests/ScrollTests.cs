@@ -3,6 +3,7 @@
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class ScrollTests
 {
     public ScrollTests() => EngineLoop.Reset();

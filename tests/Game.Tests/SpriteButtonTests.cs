@@ -3,6 +3,7 @@
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class SpriteButtonTests
 {
     public SpriteButtonTests() => EngineLoop.Reset();

@@ -7,6 +7,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class StateSaveTests
 {
     public StateSaveTests() => EngineLoop.Reset();
