@@ -125,6 +125,9 @@ static class Placeholders
                     {
                         if (value == null) f.SetValue(target, Activator.CreateInstance(ft));
                     }
+                    // A part "X Y" at a vector is its value.
+                    else if (ft == typeof(Vector2) && part != null)
+                        f.SetValue(target, new Vector2(float.Parse(part.Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(part.Split(' ')[1], System.Globalization.CultureInfo.InvariantCulture)));
                     else if (IsPlainSerializable(ft) && plainDepth < 2)
                     {
                         if (value == null)
@@ -218,9 +221,15 @@ static class Placeholders
     // references filled), "Method()" a button that calls that method of the owner or, if the owner has none, of the
     // nearest object above it that has one ("Class+Method()" a button with that component too); "name:..." names the child as the prefab does; "^" is the component of
     // the field's type on the nearest object above (the window that holds the panel), or at a GameObject field that object itself;
-    // "=field" is the object at another field.
+    // "=field" is the object at another field; "!..." is a part that the prefab holds hidden (the code shows it).
     static Object MakePart(string part, Type type, string name, object owner, GameObject ownerObject, int depth, Layout layout)
     {
+        if (part.StartsWith("!"))
+        {
+            Object hidden = MakePart(part.Substring(1), type, name, owner, ownerObject, depth, layout);
+            (hidden as GameObject ?? ((Component)hidden).gameObject).SetActive(false);
+            return hidden;
+        }
         // "=field": the object at the owner's field of that name (filled before it), as this field's type (one object, two roles).
         if (part.StartsWith("="))
         {
@@ -291,7 +300,7 @@ static class Placeholders
         child.transform.SetParent(parent, false);
         // "A+B": a child with both components (e.g. a sprite that gives it a size, and its script).
         foreach (string component in part.Split('+'))
-            Fill(child.AddComponent(FindType(component)), depth + 1, layout);
+            Fill(child.AddComponent(FindType(component)), depth + 1, PrefabNames.IsCard(FindType(component)) ? new Layout { card = child.transform } : layout);
         GiveMaterial(child);
         return type == typeof(GameObject) ? (Object)child : child.GetComponent(type);
     }

@@ -127,6 +127,8 @@ static class PrefabNames
     static readonly Dictionary<string, string[]> sized = new Dictionary<string, string[]>
     {
         ["wndSocialFriends"] = new[] { "friendsList/slotProto:1.5 0.25", "friendsInvite/scroll/maskedCamera/objectFit:5 3" },
+        // The store's cards are spaced by its 1 x 1 size gizmo times its multipliers; the not-enough-money cards share out their panel's width.
+        ["WindowStore"] = new[] { "cardSizeQualifierGizmo:1 1" }, ["wndNotEnoughMoney"] = new[] { "cards:1.2 0.6" },
     };
 
     // What a prefab holds at a reference field that the code needs more of than a blank placeholder ("Class.field"):
@@ -139,7 +141,9 @@ static class PrefabNames
         ["GUIWndStore.cardInstance"] = "WndStoreCard", ["GUIWndStore.tabsOn"] = "4", ["GUIWndStore.tabsOff"] = "4*SelectTab",
         ["GUIWndStore.newMarkers"] = "4", ["GUIWndStore.lblNewMarkers"] = "4", ["GUIWndStore.saleMarkers"] = "4",
         ["WndStoreCard.btnSelect"] = "SelectCard()", ["WndStoreDetails.btnBuyForCoins"] = "button_buy_for_coins:Buy()",
-        ["WndStoreDetails.mainStoreWindow"] = "^",
+        ["WndStoreDetails.mainStoreWindow"] = "^", ["GUIWndStore.cardSizeMultiplayers"] = "0.75 0.5",
+        ["GUIWndNotEnoughMoney.cardExample"] = "cards/cardExample:NotEnoughMoneyCard", ["NotEnoughMoneyCard.icons"] = "9",
+        ["NotEnoughMoneyCard.cardButton"] = "BtnPressed()", ["NotEnoughMoneyCard.bankButton"] = "BtnPressed()",
         ["GUIPopupPlaceBuilding.buttonOk"] = "place_building_button_ok:okCall()",
         ["GUIWndQuestComplete.profitIcons"] = "4",
         ["GUIWndAutoQuestTasks.btnOkSell"] = "btnOkSell:OkSell()",
@@ -162,6 +166,8 @@ static class PrefabNames
         ["GUIProductionSellPresent.back"] = "Buy()", ["BigStorageProductionTab.btnExpand"] = "ExpandStorage()",
         ["GUIWndProductionSell.iconCoinLeft"] = "leftPanel/iconCoinLeft:tk2dSprite", ["GUICollectionItem.btn"] = "BuyItem()",
         ["GUIWndAchievements.card"] = "GUIWndAchievementsItem", ["GUIWndAchievementsItem.btn_Research"] = "Research()", ["GUIWndAchievementsItem.stars"] = "3",
+        // A technology card's research button is its level-0 part, hidden until a technology at level 0 shows it.
+        ["GUIWndAchievementsItem.level0Research"] = "!=btn_Research",
         ["GUIWndWOF.sectorInstance"] = "GUIWOFSector", ["GUIWndWOF.btnStart"] = "StartWheel()", ["GUIWndWOF.btnStartFree"] = "StartWheelFree()",
         ["GUIWndWOF.btnStop"] = "StopWheel()", ["GUIWOFBankPanel.bankCards"] = "3", ["GUIWOFBankPanel.wOFWindow"] = "^", ["GUIWOFSector.iconHideAnimation"] = "^",
         ["GUIWndAdminAward.awardItems"] = "9#awardType",
@@ -221,7 +227,7 @@ static class PrefabNames
 
     // Cards that their window clones into a grid of its own (spaced by the size of the card's frame): a card's buttons
     // sit on the card, so that those of every card in the grid are on screen.
-    static readonly HashSet<string> cards = new HashSet<string> { "QuestSlot" };
+    static readonly HashSet<string> cards = new HashSet<string> { "QuestSlot", "NotEnoughMoneyCard" };
 
     public static bool IsCard(Type type) => cards.Contains(type.Name);
 
@@ -332,7 +338,7 @@ static class PrefabNames
                     foreach (string[] size in sizes.Select(z => z.Split(':', ' ')))
                     {
                         Transform art = go.transform.Find(size[0]);
-                        art.GetComponent<Renderer>().bounds = new Bounds(art.position, new Vector3(float.Parse(size[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(size[2], System.Globalization.CultureInfo.InvariantCulture), 0f));
+                        (art.GetComponent<Renderer>() ?? art.gameObject.AddComponent<MeshRenderer>()).bounds = new Bounds(art.position, new Vector3(float.Parse(size[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(size[2], System.Globalization.CultureInfo.InvariantCulture), 0f));
                     }
                 if (numbered.TryGetValue(name, out string numberedClass))
                 {

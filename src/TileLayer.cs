@@ -180,6 +180,7 @@ public abstract class TileLayer
                         else
                         {
                             this.AddTile(ts);
+                            this.dataCore.AddTile(ts, true);
                         }
                     }
                 }
@@ -204,6 +205,7 @@ public abstract class TileLayer
                 {
                     tileBuilding.Position = vector;
                     this.AddTile(tileBuilding);
+                    this.dataCore.AddTile(tileBuilding, true);
                 }
             }
         }

@@ -198,11 +198,17 @@ public class JobTests
 	}
 
 	[Fact]
-	public void ResearchingATechnologySpendsItsCost()
+	public void ResearchingATechnologySpendsItsCostOnce()
 	{
-		string output = Job("tap 331 45\nwait 3\ntap 100 579\nwait 2\n");
+		// Farming (free: it counts the tutorial's wheat), fish baking, then fish baking's place once more.
+		string output = Job("tap 331 45\nwait 3\ntap 100 510\nwait 1\ntap 100 579\nwait 2\nscreen\ntap 100 579\nwait 2\n");
 		Assert.Contains("TechnologyLearn(\"FishPie\")", output);
-		Assert.Equal(Stand.Coins(city.next) - 50, Stand.Coins(output));
+		string[] screens = output.Split("\nscene ");
+		string researched = screens[screens.Length - 2];
+		Assert.Contains("label pBarValue: \"1 / 5\"", researched);
+		Assert.Contains("label pBarValue: \"0 / 5\"", researched);
+		Assert.DoesNotContain("button btn", researched.Substring(0, researched.IndexOf("\nhud", StringComparison.Ordinal)));
+		Assert.Equal(Stand.Coins(city.next) - 50, Stand.Coins(output)); // the second tap charged nothing
 	}
 
 	[Fact]
@@ -221,11 +227,19 @@ public class JobTests
 		Assert.DoesNotContain("territory banner", output.Substring(output.LastIndexOf("\nhud", StringComparison.Ordinal)));
 	}
 
+	// The store, a tab, its first card and the buy.
+	static string Buy(string tab) => "tap 70 45\nwait 1\ntap " + tab + " 510\nwait 0.5\ntap 190 510\nwait 0.5\ntap 100 510\nwait 1\n";
+	const string Place = "tap 556 273\nwait 1\n";
+
 	[Fact]
-	public void AHouseBoughtInTheStoreIsPlacedAndBuilt()
+	public void BuildingsBoughtInTheStoreArePlacedUntilTheCoinsRunShort()
 	{
-		string output = Job("tap 70 45\nwait 2\ntap 370 510\nwait 1\ntap 100 510\nwait 2\ntap 556 273\nwait 2\n");
-		Assert.Equal(Stand.Coins(city.next) - 100, Stand.Coins(output));
-		Assert.Equal(2, output.Split('\n').Reverse().TakeWhile(l => l != "map").Count(l => l.Contains("building residential_house_1")));
+		// The land beside the city (500 coins), the Residence (the residences' first card), two fisheries, then a
+		// fishery for the 25 coins left: its window opens when the store is closed.
+		string output = Job("tap 675 346\nwait 2\ntap 100 510\nwait 2\n" + Buy("370") + Place + Buy("280") + Place + Buy("280") + Place + Buy("280") + "key Escape\nwait 1\n");
+		Assert.Equal(Stand.Coins(city.next) - 900, Stand.Coins(output));
+		Assert.Equal(2, output.Split('\n').Reverse().TakeWhile(l => l != "map").Count(l => l.Contains("building Residence")));
+		Assert.Contains("window wndNotEnoughMoney", output);
+		Assert.Equal(3, output.Split('\n').Count(l => l.Contains("button bankButton [BtnPressed]")));
 	}
 }
