@@ -227,6 +227,23 @@ public class JobTests
 		Assert.DoesNotContain("territory banner", output.Substring(output.LastIndexOf("\nhud", StringComparison.Ordinal)));
 	}
 
+	[Fact]
+	public void TheBuffsButtonShowsThatTheyAreComingSoon()
+	{
+		Assert.Contains("window WndComingSoon", Job("tap 940 45\nwait 1\n"));
+	}
+
+	[Fact]
+	public void TheBackKeyAsksAndTheGameSavesAndQuitsOnOk()
+	{
+		string output = Job("key Escape\nwait 1\nscreen\ntap 100 510\nwait 2\n");
+		Assert.Contains("button button_ok [OkCall]", output);
+		string after = output.Substring(output.LastIndexOf("OnTouchBegin (100.0, 510.0)", StringComparison.Ordinal));
+		Assert.Contains("[Analytics] GameClose()", after);
+		Assert.Contains("SaveData File.Move", after);
+		Assert.DoesNotContain("\nhud\n", after); // quit before the last screen
+	}
+
 	// The store, a tab, its first card and the buy.
 	static string Buy(string tab) => "tap 70 45\nwait 1\ntap " + tab + " 510\nwait 0.5\ntap 190 510\nwait 0.5\ntap 100 510\nwait 1\n";
 	const string Place = "tap 556 273\nwait 1\n";
