@@ -123,7 +123,14 @@ static class Placeholders
                     }
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
                     {
-                        if (value == null) f.SetValue(target, Activator.CreateInstance(ft));
+                        if (value == null) f.SetValue(target, value = Activator.CreateInstance(ft));
+                        // A part "N" at a list of objects is N slots in a row, right of the owner's origin (where the code puts its clones).
+                        for (int i = 0; part != null && i < int.Parse(part); i++)
+                        {
+                            var slot = (GameObject)Make(typeof(GameObject), f.Name + i, owner, depth, layout);
+                            slot.transform.localPosition = new Vector3(0.3f * (i + 1), 0f, 0f);
+                            ((System.Collections.IList)value).Add(slot);
+                        }
                     }
                     // A part "X Y" at a vector is its value.
                     else if (ft == typeof(Vector2) && part != null)

@@ -87,6 +87,7 @@ static class PrefabNames
         ["GUIEventStore"] = new[] { ":OnPress" }, ["GUIDolphinsActionIcon"] = new[] { ":OnPress" },
         ["WndActionDolphinPropose"] = new[] { "buy1:Buy:1", "buy2:Buy:2", "buy3:Buy:3" }, ["wndActionBank100"] = new[] { "Buy" },
         ["WndActionStorage"] = new[] { "Buy", "btnClose:OnCloseBtn" },
+        ["WndStorageFull"] = new[] { "toStorage" },
         ["WndSupport"] = new[] { "DescriptionTap", "EMailTap", "Buy" },
         ["WndRateUs"] = new[] { "Rate", "Cancel" },
         ["wndRepairedByFriends"] = new[] { "Share" },
@@ -157,6 +158,9 @@ static class PrefabNames
         ["GUIQuestInfo.attentionAnim"] = "UnityEngine.Animation",
         ["GUIWndProcessing.cardInstance"] = "GUIProcessingCard", ["GUIWndProcessing.detailsProduction"] = "GUIProductionDetails",
         ["GUIWndProcessing.detailsProcessing"] = "GUIProductionDetails", ["GUIProductionDetails.btnProduce"] = "BtnProduce:Buy()",
+        // The processing window's product cards: the first is its card, the others are cloned at its places; a card's icon selects it.
+        ["GUIWndProcessing.places"] = "3", ["GUIProcessingCard.iconProduct"] = "tk2dSprite+Buy()",
+        ["GUIWndProcessingResourceNeed.buyButton"] = "Buy()", ["GUIWndStorageFull.btnBuy"] = "buyCell()",
         ["HintCollectProducingItem.iconBack"] = "Buy()", ["HintProducingItem.iconBack"] = "Buy()",
         ["GUIWndNews.itemInstance"] = "tk2dSprite+GUIWndNewsItem",
         ["GUIWindowNewLevel.cardInstance"] = "GUIWindowNewLevelItem", ["GUIWindowNewLevel.cardTechInstance"] = "GUIWindowNewLevelItem",
@@ -236,7 +240,7 @@ static class PrefabNames
 
     // Cards that their window clones into a grid of its own (spaced by the size of the card's frame): a card's buttons
     // sit on the card, so that those of every card in the grid are on screen.
-    static readonly HashSet<string> cards = new HashSet<string> { "QuestSlot", "NotEnoughMoneyCard" };
+    static readonly HashSet<string> cards = new HashSet<string> { "QuestSlot", "NotEnoughMoneyCard", "GUIProcessingCard" };
 
     public static bool IsCard(Type type) => cards.Contains(type.Name);
 

@@ -367,11 +367,16 @@ public class DataCore
     public static void AddDebugRubies(int amount) { AddRubies(amount); }
     public static void AddDebugHolidayMoney(int amount) { AddHolidayMoney(amount); }
 
-    // Spending fails (and changes nothing) when the player holds less than the amount.
+    // Spending fails (and changes nothing) when the player holds less than the amount; the not-enough-money window then offers the rest.
     public static bool UseCoins(int amount)
     {
         var dc = Instance;
-        if (dc == null || amount > dc.coins) return false;
+        if (dc == null) return false;
+        if (amount > dc.coins)
+        {
+            WindowsController.EnqueueWindow(Prefabs.wndNotEnoughMoney, new Price(MoneyType.COINS, amount - dc.coins));
+            return false;
+        }
         dc.coins -= amount;
         NotifyMoney(MoneyType.COINS);
         return true;

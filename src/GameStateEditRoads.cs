@@ -30,10 +30,7 @@ public class GameStateEditRoads : GameStateEditBuild
 		if (territory != null && !territory.purchased)
 			return;
 		if (!DataCore.UseCoins(roadData.CostGameMoney))
-		{
-			WindowsController.EnqueueWindow(Prefabs.wndNotEnoughMoney, new Price(MoneyType.COINS, roadData.CostGameMoney - dataCore.coins));
 			return;
-		}
 		ITileSprite newRoad = TileSprite.Factory.Create(ROAD_NAME, pos);
 		ground.AddTile(newRoad);
 		dataCore.AddTile(newRoad, false);

@@ -600,6 +600,12 @@ public class TileBuilding : TileSprite, ITileBuilding
         activeProduct = product;
         lastProductName = productName;
         lastProductionStartTime = DateTime.Now;
+        // The ingredients go into the production (the window checked that the storage holds them).
+        foreach (ProductData.Ingredient ingredient in product.Ingredients)
+        {
+            DataCore.Instance.productStorage.Remove(ingredient.Product.Name, ingredient.Count);
+            if (DataCore.questCore != null) DataCore.questCore.ProductStorageUpdated(ingredient.Product.Name);
+        }
         float time = product.BuildingTime * ActiveProductMultiplier;
         // A multiplier (GemsData.PropValues), as the rent's collection time takes it.
         time /= Mathf.Max(1f, GetGemEffectValue(GemsData.PropertyType.DecreaseProductionTime));
@@ -625,6 +631,12 @@ public class TileBuilding : TileSprite, ITileBuilding
     {
         if (buildState != BuildingState.PRODUCTION_COMPLETE || activeProduct == null)
         {
+            return;
+        }
+        // A full storage takes nothing in: the product waits at the building, and the storage full window offers more cells.
+        if (DataCore.Instance.IsStorageFull())
+        {
+            GUIWndStorageFull.OpenStorageFull(activeProduct.Name);
             return;
         }
         ProductData product = activeProduct;

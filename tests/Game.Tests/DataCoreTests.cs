@@ -31,8 +31,19 @@ public class DataCoreTests : IDisposable
     {
         Assert.True(DataCore.UseCoins(60));
         Assert.Equal(40, dc.coins);
+        // Too few coins: the not-enough-money window is asked for (a blank window stands in for its prefab).
+        bool asked = false;
+        Resources.PrefabResolver = (path, type) =>
+        {
+            if (path != "wndNotEnoughMoney") return null;
+            asked = true;
+            var window = new GameObject(path);
+            window.AddComponent<GUIWindow>();
+            return window;
+        };
         Assert.False(DataCore.UseCoins(41));
         Assert.Equal(40, dc.coins);
+        Assert.True(asked);
 
         Assert.True(DataCore.UseRubies(10));
         Assert.Equal(0, dc.rubies);

@@ -14,7 +14,7 @@ public class SocialJobTests
 	// The settings window's social tab, and Facebook's row's login.
 	const string FacebookFromSettings = "tap 418 45\nwait 2\ntap 370 510\nwait 1\ntap 370 435\nwait 4\n";
 	// The technology window's research of fish baking, its window closed, then the quest that it completes.
-	const string Research = "tap 331 45\nwait 3\ntap 100 579\nwait 2\nkey Escape\nwait 2\nkey Escape\nwait 2\n";
+	const string Research = "tap 331 45\nwait 3\ntap 100 647\nwait 2\nkey Escape\nwait 2\nkey Escape\nwait 2\n";
 
 	// The research's quest brings levels 3 to 5: their windows closed one by one (the game checks every 2 s).
 	const string LevelsThreeToFive = "tap 100 510\nwait 2.5\ntap 100 510\nwait 2.5\ntap 100 510\nwait 2.5\n";
