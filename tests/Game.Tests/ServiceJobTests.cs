@@ -61,7 +61,8 @@ sealed class LiveCity : IDisposable
 	{
 		for (int i = 0; i < 10; i++)
 		{
-			Match at = Regex.Match(Screen(), "resident .* quest " + quest + @"\S* at (\d+) (\d+)");
+			// The last screen's place (the text may hold an earlier screen, printed late).
+			Match at = Regex.Match(Screen(), "resident .* quest " + quest + @"\S* at (\d+) (\d+)", RegexOptions.RightToLeft);
 			Send(at.Success ? "tap " + at.Groups[1].Value + " " + at.Groups[2].Value + "\nwait 1\n" : "wait 1\n");
 			if (at.Success && !Screen().Contains("no window open")) return;
 		}
