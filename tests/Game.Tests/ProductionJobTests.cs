@@ -7,8 +7,6 @@ public class ProductionJobTests
 {
 	readonly TutorialCity city = TutorialCity.Shared;
 
-	static int Rubies(string output) => int.Parse(Stand.Hud(output, "labelRubies").Split('"')[1]);
-
 	// A Fishery bought in the store and placed (the camera follows it to 640 360), finished now for a ruby and opened;
 	// its first card, Fish, is produced, finished now from its production hint (536 423) for a ruby and collected.
 	const string Fishery = "tap 70 45\nwait 1\ntap 280 510\nwait 0.5\ntap 190 510\nwait 0.5\ntap 100 510\nwait 1\ntap 556 273\nwait 1\n"
@@ -25,7 +23,7 @@ public class ProductionJobTests
 		Assert.Contains("label lbl_count: \"1 / 2\"", output);
 		Assert.Contains("label lblRentProfitValue: \"20\"", output);
 		Assert.Equal(Stand.Coins(city.next) - 150 - 10 - 20, Stand.Coins(output));
-		Assert.Equal(Rubies(city.next) - 3, Rubies(output));
+		Assert.Equal(Stand.Rubies(city.next) - 3, Stand.Rubies(output));
 		string storage = output.Substring(output.LastIndexOf("window WndBigStorage", StringComparison.Ordinal));
 		Assert.Contains("label textField: \"Wheat lotus\"", storage);
 		Assert.DoesNotContain("label textField: \"Fish\"", storage);
@@ -38,7 +36,7 @@ public class ProductionJobTests
 	public void AFullStorageTakesNothingInAndOffersCells()
 	{
 		string repair = "tap 765 490\nwait 1\ntap 370 510\nwait 1\n";
-		string harvests = SpecialPlacesJobTests.NineHarvests + repair + string.Concat(Enumerable.Repeat("tap 765 490\nwait 0.5\ntap 100 510\nwait 2.2\ntap 765 490\nwait 0.7\n", 10));
+		string harvests = SpecialPlacesJobTests.NineHarvests + repair + string.Concat(Enumerable.Repeat(SpecialPlacesJobTests.Harvest, 10));
 		string output = city.Job(harvests + "tap 675 346\nwait 2\ntap 100 510\nwait 2\n" + Fishery + "screen\npress btnBuy\nwait 1\nkey Escape\nwait 1\n");
 		Assert.Contains("window WndStorageFull", output);
 		Assert.Contains("window wndNotEnoughMoney", output.Substring(output.LastIndexOf("\nscene ", StringComparison.Ordinal)));

@@ -62,7 +62,7 @@ public class QuestJobTests
 		Assert.Contains("label lbl_coinsReward: \"50\"", shown);
 		Assert.Contains("label lbl_rubiesReward: \"1\"", shown);
 		Assert.Equal(Stand.Coins(shown) + 50, Stand.Coins(closed));
-		Assert.Equal(Rubies(shown) + 1, Rubies(closed));
+		Assert.Equal(Stand.Rubies(shown) + 1, Stand.Rubies(closed));
 		Assert.Contains("label labelLevel: \"5\"", city.toFive);
 		Assert.Contains("label labelLevel: \"64\"", city.toTop);
 		Assert.Contains("button guiQuest_l9q9", city.toTop);
@@ -106,5 +106,4 @@ public class QuestJobTests
 		Assert.DoesNotContain("button goDenied", cancelled);
 	}
 
-	static int Rubies(string output) => int.Parse(Stand.Hud(output, "labelRubies").Split('"')[1]);
 }

@@ -7,8 +7,6 @@ public class RewardJobTests
 {
 	readonly TutorialCity city = TutorialCity.Shared;
 
-	static int Rubies(string output) => int.Parse(Stand.Hud(output, "labelRubies").Split('"')[1]);
-
 	// What the last `screen` that shows a window of that name prints of it (up to the HUD), or all the open windows of the last one.
 	static string Window(string output, string name = "") =>
 		output.Substring(System.Math.Max(0, output.LastIndexOf(name == "" ? "\nscene " : "window " + name, System.StringComparison.Ordinal))).Split("\nhud\n")[0];
@@ -30,7 +28,7 @@ public class RewardJobTests
 		string output = city.Job("tap 592 45\nwait 2\ntap 100 510\nwait 3\nscreen\ntap 100 510\nwait 3\n");
 		Assert.Contains("label txtMessage: \"Rubies for the mayor\"", output);
 		Assert.Contains("label txtValue: \"3\"", output);
-		Assert.Equal(Rubies(city.next) + 3, Rubies(output));
+		Assert.Equal(Stand.Rubies(city.next) + 3, Stand.Rubies(output));
 	}
 
 	[Fact]
@@ -65,18 +63,15 @@ public class RewardJobTests
 		Assert.Contains("label lblDays: \"30\"", offer);
 		Assert.Contains("window GUIErrorPopup", Window(output));
 		Assert.Equal(Stand.Coins(city.next), Stand.Coins(output));
-		Assert.Equal(Rubies(city.next), Rubies(output));
+		Assert.Equal(Stand.Rubies(city.next), Stand.Rubies(output));
 	}
 
 	[Fact]
 	public void TheBanksSaleOfAThirdSessionLeadsToTheBankWhosePurchaseIsRefused()
 	{
 		// The stand-in's sale (bankPromo) begins at a user's third session: a copy of the city started three times on one stand-in.
-		using (var stand = new Stand(ownServer: true))
+		using (var stand = city.Copy())
 		{
-			Directory.CreateDirectory(stand.dataFolder);
-			foreach (string file in Directory.GetFiles(city.stand.dataFolder))
-				File.Copy(file, Path.Combine(stand.dataFolder, Path.GetFileName(file)));
 			const string Start = "wait 1\ntap 510 396\nwait 6\n";
 			for (int session = 1; session < 3; session++) stand.Play(Start + "tap 1200 700\nwait 1\nquit\n"); // the news read
 			// The day's bank opens by itself, then the sale's window, whose button leads to the bank again; its first card bought.
@@ -85,7 +80,7 @@ public class RewardJobTests
 			Assert.Contains("window wndActionBank100", output);
 			Assert.NotNull(Stand.Hud(output, "lblTimeRemain")); // the sale's time left
 			Assert.Contains("window GUIErrorPopup", Window(output));
-			Assert.Equal(Rubies(city.next), Rubies(output));
+			Assert.Equal(Stand.Rubies(city.next), Stand.Rubies(output));
 		}
 	}
 
@@ -102,7 +97,7 @@ public class RewardJobTests
 			Assert.Contains("label lblPrice: \"Buy for 1.99\"", offer);
 			Assert.Contains("window GUIErrorPopup", Window(output));
 			Assert.Equal(Stand.Coins(city.next), Stand.Coins(output));
-			Assert.Equal(Rubies(city.next), Rubies(output));
+			Assert.Equal(Stand.Rubies(city.next), Stand.Rubies(output));
 		}
 	}
 }

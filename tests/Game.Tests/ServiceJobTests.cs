@@ -120,7 +120,7 @@ public class ServiceJobTests
 		using (var live = new LiveCity("city-game://promo/GIFT"))
 		{
 			live.Send("wait 3\ntap 100 510\nwait 2\n"); // the pack's take button
-			Assert.Equal(int.Parse(Stand.Hud(city.next, "labelRubies").Split('"')[1]) + 5, int.Parse(Stand.Hud(live.Quit(), "labelRubies").Split('"')[1]));
+			Assert.Equal(Stand.Rubies(city.next) + 5, Stand.Rubies(live.Quit()));
 		}
 		using (var live = new LiveCity("city-game://promo/NOSUCH"))
 		{
@@ -191,7 +191,7 @@ public class VideoAdJobTests
 			live.Send("wait 2\ntap 100 510\nwait 2\n"); // the quest's completion, then its reward taken
 			string output = live.Quit();
 			Assert.Contains("video finished.:True", output);
-			Assert.Equal(int.Parse(Stand.Hud(TutorialCity.Shared.next, "labelRubies").Split('"')[1]) + 2, int.Parse(Stand.Hud(output, "labelRubies").Split('"')[1]));
+			Assert.Equal(Stand.Rubies(TutorialCity.Shared.next) + 2, Stand.Rubies(output));
 		}
 	}
 }

@@ -26,9 +26,7 @@ public class SettingsJobTests
 	{
 		using (var copy = new Stand(ownServer: true, serverData))
 		{
-			Directory.CreateDirectory(copy.dataFolder);
-			foreach (string file in Directory.GetFiles(city.stand.dataFolder))
-				File.Copy(file, Path.Combine(copy.dataFolder, Path.GetFileName(file)));
+			copy.CopyCity(city.stand.dataFolder);
 			if (before != null) copy.Play(before + "quit\n");
 			change(copy.dataFolder);
 			string output = copy.Play(commands + "screen\nquit\n");

@@ -51,7 +51,7 @@ public class SocialJobTests
 		Assert.Contains("label userName: \"Local Player\"", Last(output, 1));
 		Assert.Contains("button logOut [Logout]: tap 460 435", Last(output, 1));
 		Assert.Contains("button logIn [Login]: tap 370 435", Last(output));
-		Assert.Equal(int.Parse(Stand.Hud(city.next, "labelRubies").Split('"')[1]) + 5, int.Parse(Stand.Hud(output, "labelRubies").Split('"')[1]));
+		Assert.Equal(Stand.Rubies(city.next) + 5, Stand.Rubies(output));
 	}
 
 	[Fact]

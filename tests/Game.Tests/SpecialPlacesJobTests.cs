@@ -11,9 +11,8 @@ public class SpecialPlacesJobTests
 
 	// The farm (at 765 490) makes its 2-second product nine times, each collected: with the tutorial's one, its life is spent
 	// and it breaks.
-	internal static string NineHarvests => string.Concat(Enumerable.Repeat("tap 765 490\nwait 0.5\ntap 100 510\nwait 2.2\ntap 765 490\nwait 0.7\n", 9));
-
-	static int Rubies(string output) => int.Parse(Stand.Hud(output, "labelRubies").Split('"')[1]);
+	internal const string Harvest = "tap 765 490\nwait 0.5\ntap 100 510\nwait 2.2\ntap 765 490\nwait 0.7\n";
+	internal static string NineHarvests => string.Concat(Enumerable.Repeat(Harvest, 9));
 
 	// The lines that `screen` printed for the map the last time.
 	static string[] Map(string output) => output.Split('\n').Reverse().TakeWhile(l => l != "map").ToArray();
@@ -25,7 +24,7 @@ public class SpecialPlacesJobTests
 		Assert.Contains("window WndBuildingBroken", output);
 		Assert.Contains("label textField: \"LEAK\"", output);
 		Assert.Contains(Map(output), l => l.Contains("building farm(Clone) at 765 490 (IDLE)"));
-		Assert.Equal(Rubies(city.next) - 2, Rubies(output));
+		Assert.Equal(Stand.Rubies(city.next) - 2, Stand.Rubies(output));
 	}
 
 	// The hidden place beside the city (its research balloon at 668 449, the place at 668 415): researched, finished for a
@@ -36,7 +35,7 @@ public class SpecialPlacesJobTests
 		string output = city.Job("tap 668 449\nwait 1\ntap 100 510\nwait 1\ntap 668 415\nwait 1\ntap 190 510\nwait 1\ntap 668 449\nwait 1\ntap 668 415\nwait 1\n");
 		Assert.Contains("[Analytics] ResearchSpeedup(\"quest_house2\")", output);
 		Assert.Contains("label textField: \"Old lighthouse found\"", output);
-		Assert.Equal(Rubies(city.next) - 1, Rubies(output));
+		Assert.Equal(Stand.Rubies(city.next) - 1, Stand.Rubies(output));
 	}
 
 	// The new city's flower (626 408) pays its coins; its garbage (571 394) starts the ecology tutorial, which centres the
@@ -58,7 +57,7 @@ public class SpecialPlacesJobTests
 		string output = city.Job("tap 640 408\nwait 4\ntap 244 45\nwait 2\ntap 280 510\nwait 1\nkey Escape\nwait 2\nscreen\ntap 100 510\nwait 1\ntap 244 45\nwait 2\n");
 		Assert.Contains("label textField: \"WRENCH\"", output);
 		Assert.Contains("label lblCount: \"2\"", output.Substring(output.LastIndexOf("window WndBigStorage", StringComparison.Ordinal)));
-		Assert.Equal(Rubies(city.next) - 2, Rubies(output));
+		Assert.Equal(Stand.Rubies(city.next) - 2, Stand.Rubies(output));
 	}
 
 	// At level 5 the wheel of fortune (529 374) opens; its one spin (280 510) stops on the server's sector, whose prize
@@ -70,7 +69,7 @@ public class SpecialPlacesJobTests
 		string before = output.Substring(0, output.LastIndexOf("\nscene ", StringComparison.Ordinal));
 		string[] prize = before.Split("label lblPrize: \"")[1].Split('"')[0].Split(' ');
 		Assert.Equal(prize[1] == "money" ? Stand.Coins(before) + int.Parse(prize[0]) : Stand.Coins(before), Stand.Coins(output));
-		Assert.Equal(prize[1] == "rubies" ? Rubies(before) + int.Parse(prize[0]) : Rubies(before), Rubies(output));
+		Assert.Equal(prize[1] == "rubies" ? Stand.Rubies(before) + int.Parse(prize[0]) : Stand.Rubies(before), Stand.Rubies(output));
 	}
 
 	// The ruby turtle (543 339) stands beside the city and takes the server's farm status.
@@ -111,7 +110,7 @@ public class SpecialPlacesJobTests
 			+ "tap 157 45\nwait 2\ntap 640 510\nwait 2\n", atLevelFive: true);
 		string card = output.Substring(0, output.IndexOf("tabIcons", StringComparison.Ordinal));
 		int cost = int.Parse(card.Substring(card.LastIndexOf("label lblStoneCost: \"", StringComparison.Ordinal)).Split('"')[1]);
-		Assert.Equal(Rubies(card) - cost, Rubies(output));
+		Assert.Equal(Stand.Rubies(card) - cost, Stand.Rubies(output));
 		string storage = output.Substring(output.LastIndexOf("window WndBigStorage", StringComparison.Ordinal)).Split("\nhud")[0];
 		Assert.Contains("label caption: \"Gems\"", storage);
 		Assert.Contains("label lblSize: ", storage); // the stone's size

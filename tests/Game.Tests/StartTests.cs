@@ -82,6 +82,7 @@ public class Stand : IDisposable
 	}
 
 	public static int Coins(string output) => int.Parse(Hud(output, "labelCoins").Split('"')[1].Replace(",", ""));
+	public static int Rubies(string output) => int.Parse(Hud(output, "labelRubies").Split('"')[1]);
 }
 
 // A new city taken through the tutorial, then started once more (the server's news shown and closed).

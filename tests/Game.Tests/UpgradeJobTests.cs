@@ -17,7 +17,7 @@ public class UpgradeJobTests
 		string before = output.Substring(0, upgraded);
 		Assert.Contains("label lblUpgradeCostCoins: \"200\"", before);
 		Assert.Equal(Stand.Coins(before) - 200, Stand.Coins(output));
-		Assert.Equal(int.Parse(Stand.Hud(city.next, "labelRubies").Split('"')[1]) - 1, int.Parse(Stand.Hud(output, "labelRubies").Split('"')[1]));
+		Assert.Equal(Stand.Rubies(city.next) - 1, Stand.Rubies(output));
 		Assert.Contains("label lblLevel: \"2\"", output.Substring(upgraded));
 	}
 }
