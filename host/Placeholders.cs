@@ -226,7 +226,7 @@ static class Placeholders
 
     // What the prefab holds at a reference field (PrefabNames.Part): "Class" is a child with that component (its own
     // references filled), "Method()" a button that calls that method of the owner or, if the owner has none, of the
-    // nearest object above it that has one ("Class+Method()" a button with that component too); "name:..." names the child as the prefab does; "^" is the component of
+    // nearest object above it that has one ("Class+Method()" a button with that component too); "name:..." names the child as the prefab does; "." the owner's own object with the field's component; "^" is the component of
     // the field's type on the nearest object above (the window that holds the panel), or at a GameObject field that object itself;
     // "=field" is the object at another field; "!..." is a part that the prefab holds hidden (the code shows it).
     static Object MakePart(string part, Type type, string name, object owner, GameObject ownerObject, int depth, Layout layout)
@@ -244,6 +244,8 @@ static class Placeholders
             GameObject go = at as GameObject ?? ((Component)at).gameObject;
             return type == typeof(GameObject) ? (Object)go : go.GetComponent(type) ?? go.AddComponent(Concrete(type));
         }
+        // ".": the owner's own object, holding the field's component (where the code falls back to GetComponent).
+        if (part == ".") return type == typeof(GameObject) ? (Object)ownerObject : ownerObject.GetComponent(type) ?? ownerObject.AddComponent(Concrete(type));
         if (part == "^")
         {
             // A GameObject there is the object that holds the part (a row that hides itself).

@@ -155,7 +155,7 @@ static class PrefabNames
         ["GUIWndAutoQuestTasks.btnOkSell"] = "btnOkSell:OkSell()",
         ["GUIWndAutoQuestComplete.poductIcons"] = "3",
         ["GUIQuests.clonedItem"] = "GUIQuestInfo", ["GUIQuestInfo.storeQuestBack"] = "ShowWindow()", ["GUIQuestInfo.regularQuestBack"] = "ShowWindow()",
-        ["GUIQuestInfo.attentionAnim"] = "UnityEngine.Animation",
+        ["GUIQuestInfo.attentionAnim"] = "UnityEngine.Animation", ["GUIQuestInfo.fadeInOut"] = ".",
         ["GUIWndProcessing.cardInstance"] = "GUIProcessingCard", ["GUIWndProcessing.detailsProduction"] = "GUIProductionDetails",
         ["GUIWndProcessing.detailsProcessing"] = "GUIProductionDetails", ["GUIProductionDetails.btnProduce"] = "BtnProduce:Buy()",
         // The processing window's product cards: the first is its card, the others are cloned at its places; a card's icon selects it.

@@ -70,7 +70,19 @@ public class UserProfile
 	static List<IAsyncCallback<UserProfile>> waiting = new List<IAsyncCallback<UserProfile>>();
 	static int generation;
 
-	public static event Action<UserProfile> Received;
+	static Action<UserProfile> received;
+
+	// A handler added while a valid profile is held gets it at once: the scene subscribes once it has loaded, and a
+	// known user's profile may have come before.
+	public static event Action<UserProfile> Received
+	{
+		add
+		{
+			received += value;
+			if (IsValid) value(current);
+		}
+		remove { received -= value; }
+	}
 
 	public string uid;
 	public int exp;
@@ -184,7 +196,7 @@ public class UserProfile
 
 		var callbacks = waiting;
 		waiting = new List<IAsyncCallback<UserProfile>>();
-		Received.Fire(profile);
+		received.Fire(profile);
 		foreach (var callback in callbacks)
 		{
 			callback.Succeed(profile);
