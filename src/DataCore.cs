@@ -981,7 +981,8 @@ public class DataCore
             if (t != null) technologies[t.data.name] = t;
         }
 
-        Contract = r.ReadBoolean() ? new Contract(r.ReadInt32(), r.ReadDouble()) : null;
+        // The contract's time runs while the game is off too (its notification announces its end so).
+        Contract = r.ReadBoolean() ? new Contract(r.ReadInt32(), Math.Max(0d, r.ReadDouble() - Math.Max(0d, SceneControl.Instance.coreTime.LastGameOffOnTimeoutSeconds))) : null;
         var tutorialsJson = r.ReadString();
         if (tutorialsJson.Length > 0) tutorials.Load(tutorialsJson);
         Buffs.Instance.Load(r);

@@ -1193,6 +1193,8 @@ public class TileBuilding : TileSprite, ITileBuilding
         buildState = d.buildState;
         waitTime = d.waitTime;
         totalTime = d.totalTime;
+        // A running timer counts the time the game was off, as the buffs and quests take it off theirs on load.
+        if (waitTime < totalTime) waitTime = Mathf.Min(totalTime, waitTime + Mathf.Max(0f, (float)SceneControl.Instance.coreTime.LastGameOffOnTimeoutSeconds));
         happiness = d.happiness;
         BuildingLife = d.life;
         breakdownProtect = d.breakdownProtect;

@@ -135,6 +135,7 @@ public class DataCoreTests : IDisposable
         DataCore.AddCollectionItemToCollectionStorage("hammer", 2);
         DataCore.AddBuildingToStorage("house", 2);
         dc.newBuildingsKeys.Add("tower");
+        dc.Contract = new Contract(200, 1000);
 
         byte[] data;
         using (var flow = new StateWriteFlow())
@@ -147,10 +148,10 @@ public class DataCoreTests : IDisposable
         var loaded = new DataCore();
         loaded.questManager.LoadData(new Hashtable());
         // The game loads the model from SceneControl's load routine, after coreTime.OnLoad (the
-        // buffs subtract the time spent offline), so the scene object is there as in the game.
+        // buffs and the contract subtract the time spent offline: here 10 minutes), so the scene object is there as in the game.
         var context = new MemoryLoadContext(data);
         var scene = new GameObject("GameScene").AddComponent<SceneControl>();
-        scene.coreTime.OnLoad(context.lastSave);
+        scene.coreTime.OnLoad(DateTime.Now.AddMinutes(-10));
         loaded.Load(context);
 
         Assert.Equal(1234, loaded.xp);
@@ -164,5 +165,7 @@ public class DataCoreTests : IDisposable
         Assert.Equal(2, loaded.collectionStorage["hammer"]);
         Assert.Equal(2, loaded.buildingStorage["house"]);
         Assert.Contains("tower", loaded.newBuildingsKeys);
+        Assert.Equal(200, loaded.Contract.Reward);
+        Assert.InRange(loaded.Contract.SecondsLeft, 399, 400); // its 1000 s less the 600 s the game was off
     }
 }
