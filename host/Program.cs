@@ -8,6 +8,9 @@
 //   key NAME       press and release a key (a UnityEngine.KeyCode name, e.g. Escape)
 //   wait SECONDS   run the frames of that much time, at the pace of the clock (the game reads it too: build and
 //                  production timers, server replies)
+//   until NAME [SECONDS]          run frames, as wait does, until the front window, done opening, is one of that name
+//                  (as `screen` lists it, "(Clone)" left off) or shows a button of that name, at most SECONDS (30 by default;
+//                  then it prints "no window NAME"): for what comes with a server's reply
 //   screen         print the screen as text (windows, labels, buttons with their tap points, buildings in view)
 //   type TEXT      type TEXT into the open on-screen keyboard and press its done key
 //   pause          the application goes to the background (OnApplicationPause(true)); its frames stop until resume
@@ -96,6 +99,17 @@ static class Program
                     else
                         Console.WriteLine("wait SECONDS");
                     break;
+                case "until":
+                    float limit = 30;
+                    if (words.Length > 1 && (words.Length < 3 || TryNumber(words[2], out limit)))
+                    {
+                        int seen = 0; // frames in a row that found it (the second one after its window's Start)
+                        if (!Run(limit, done: () => (seen = ScreenText.InFront(words[1]) ? seen + 1 : 0) == 2))
+                            Console.WriteLine("no window " + words[1]);
+                    }
+                    else
+                        Console.WriteLine("until NAME [SECONDS]");
+                    break;
                 case "screen":
                     Console.Write(ScreenText.Describe());
                     break;
@@ -138,16 +152,19 @@ static class Program
 
     static bool TryNumber(string text, out float value) => float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 
-    // beforeFrame (if given) gets the share of the time done by the end of each frame, before it runs.
-    static void Run(float seconds, Action<float> beforeFrame = null)
+    // beforeFrame (if given) gets the share of the time done by the end of each frame, before it runs; done (if given)
+    // ends the run after the frame where it holds, and tells whether it did.
+    static bool Run(float seconds, Action<float> beforeFrame = null, Func<bool> done = null)
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
         for (float t = 0; t < seconds && !EngineLoop.QuitRequested; t += EngineLoop.FrameTime)
         {
             beforeFrame?.Invoke(Mathf.Min(1f, (t + EngineLoop.FrameTime) / seconds));
             if (!paused) EngineLoop.Frame();
+            if (done != null && done()) return true;
             int ahead = (int)((t + EngineLoop.FrameTime) * 1000 - clock.ElapsedMilliseconds);
             if (ahead > 0) System.Threading.Thread.Sleep(ahead);
         }
+        return false;
     }
 }

@@ -88,6 +88,17 @@ static class ScreenText
         return sb.ToString();
     }
 
+    // Whether the front window, done opening, is one of that name (as Describe lists it, with or without "(Clone)") or
+    // shows a button of that name.
+    public static bool InFront(string name)
+    {
+        GUIWindow front = UnityEngine.Object.FindObjectsOfType<GUIWindow>().Where(w => w.gameObject.activeInHierarchy).OrderBy(w => w.transform.position.z).FirstOrDefault();
+        if (front == null || front.isEffectRunning) return false;
+        if (front.gameObject.name == name || front.gameObject.name == name + "(Clone)") return true;
+        return front.GetComponentsInChildren<SpriteButton>().Any(b => b.gameObject.activeInHierarchy && b.name == name
+            && CameraFor(b.gameObject.layer) is Camera cam && OnScreen(cam.WorldToScreenPoint(ButtonBounds(b).center)));
+    }
+
     // The point that taps the nth (from 1) button of that name in the windows and the HUD, in the order that Describe lists them.
     public static Vector3? PointOf(string name, int n)
     {

@@ -86,6 +86,9 @@ namespace GameServer
 			{
 				body = reader.ReadToEnd();
 			}
+			// Each reply closes its connection: the listener resets a kept-alive connection after 15 s idle, and a request
+			// that the client sent on it as the reset came (the stand-in held up by a loaded machine) failed.
+			context.Response.KeepAlive = false;
 			// The news pictures (img/NAME): the files beside the data file; the art is missing, they are blank. The content
 			// bundles (bundles/NAME): each its folder as a zip archive.
 			string path = context.Request.Url.AbsolutePath;

@@ -119,12 +119,12 @@ public class ServiceJobTests
 	{
 		using (var live = new LiveCity("city-game://promo/GIFT"))
 		{
-			live.Send("wait 3\ntap 100 510\nwait 2\n"); // the pack's take button
+			live.Send("until WndCardPack\ntap 100 510\nwait 2\n"); // the pack's take button, once the server's pack has come
 			Assert.Equal(Stand.Rubies(city.next) + 5, Stand.Rubies(live.Quit()));
 		}
 		using (var live = new LiveCity("city-game://promo/NOSUCH"))
 		{
-			live.Send("wait 3\n");
+			live.Send("until GUIErrorPopup\n");
 			Assert.Contains("label lblMessage: \"There is no such promo code.\"", live.Quit());
 		}
 	}

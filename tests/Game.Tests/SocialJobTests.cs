@@ -9,8 +9,10 @@ public class SocialJobTests
 {
 	readonly TutorialCity city = TutorialCity.Shared;
 
-	// The friends button: the server's three awards taken, then Facebook joined from the connect window (the list opens).
-	const string FacebookFromFriends = "tap 592 45\nwait 2\ntap 100 510\nwait 2\ntap 100 510\nwait 2\ntap 100 510\nwait 3\ntap 100 510\nwait 3\n";
+	// The friends button: the server's three awards taken, then Facebook joined from the connect window (the list opens);
+	// each window comes with the server's reply.
+	const string FacebookFromFriends = "tap 592 45\nuntil wndAdminAward\ntap 100 510\nuntil wndAdminAward\ntap 100 510\nuntil wndAdminAward\ntap 100 510\n"
+		+ "until btnFBLogin\ntap 100 510\nuntil wndSocialFriends\n";
 	// The settings window's social tab, and Facebook's row's login.
 	const string FacebookFromSettings = "tap 418 45\nwait 2\ntap 370 510\nwait 1\ntap 370 435\nwait 4\n";
 	// The technology window's research of fish baking, its window closed, then the quest that it completes.
@@ -26,8 +28,11 @@ public class SocialJobTests
 	[Fact]
 	public void TheBotsHelpRepairsABrokenFarmWhichIsSharedThen()
 	{
+		// The broken farm's ask button (once the server has counted the helps), the friends list's help from the bot (once
+		// the list has come) and the window that it repairs.
 		string output = city.Job(FacebookFromFriends + "key Escape\nwait 1\n" + SpecialPlacesJobTests.NineHarvests
-			+ "tap 765 490\nwait 1\ntap 460 510\nwait 2\nkey Escape\nwait 1\ntap 592 45\nwait 3\ntap 550 510\nwait 4\nscreen\ntap 100 510\nwait 3\n");
+			+ "tap 765 490\nuntil btnAsk\ntap 460 510\nwait 2\nkey Escape\nwait 1\ntap 592 45\nuntil btnConfirmHelp\ntap 550 510\n"
+			+ "until wndRepairedByFriends\nscreen\ntap 100 510\nwait 3\n");
 		Assert.Contains("[GameFriendsManager] friends.helpFix.request", output);
 		Assert.Contains("[Analytics] ReportSocialCardPosted(\"8\", \"fb\")", output); // the server's helpfix_need card
 		Assert.Contains("window wndRepairedByFriends", Last(output, 1));
