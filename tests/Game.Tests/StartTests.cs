@@ -172,6 +172,32 @@ public class StartTests
 	}
 }
 
+// Apart, so that its minute's wait runs beside the others.
+public class LaterStartTests
+{
+	// A copy of the tutorial city started twice on one stand-in. The first start collects the Residence's rent (its balloon
+	// at 640 408; the rent takes 60 s) and quits; the next, once that time has passed with the game closed, is a start that
+	// the server knows: the rent is ready, no window opens, the HUD's collections button opens the storage, and the server's
+	// profile reached the scene (its dolphin offer's icon).
+	[Fact]
+	public void TheNextStartFindsTheRentReadyAndTheHudTakesItsButtons()
+	{
+		using (var stand = TutorialCity.Shared.Copy())
+		{
+			string first = stand.Play(TutorialCity.Start + "tap 640 408\nwait 2\nscreen\nquit\n");
+			Assert.Contains("building Residence(Clone) at 640 374 (RENT_COLLECTION)", first);
+			System.Threading.Thread.Sleep(TimeSpan.FromSeconds(58));
+			string later = stand.Play("wait 1\ntap 510 396\nwait 6\nscreen\ntap 244 45\nwait 2\nscreen\nquit\n");
+			Assert.DoesNotContain("Exception", first + later);
+			string start = later.Substring(0, later.LastIndexOf("\nscene ", StringComparison.Ordinal));
+			Assert.Contains("no window open", start);
+			Assert.Contains("building Residence(Clone) at 640 374 (RENT_COLLECTION_COMPLETE)", start);
+			Assert.Contains("button GUIDolphinsActionIcon(Clone) [OnPress]", start);
+			Assert.Contains("window WndBigStorage", later.Substring(start.Length));
+		}
+	}
+}
+
 public class JobTests
 {
 	readonly TutorialCity city = TutorialCity.Shared;
