@@ -142,9 +142,10 @@ public class ServiceJobTests
 	{
 		using (var live = new LiveCity())
 		{
-			// A house bought and placed (its construction takes a few seconds), then the game goes to the background.
-			live.Send("tap 70 45\nwait 2\ntap 370 510\nwait 1\ntap 100 510\nwait 2\ntap 556 273\nwait 1\npause\nwait 1\n");
-			Assert.Matches("Shedule: #1 .*'A new house is built: its residents are moving in.'", live.Screen());
+			// A house (the residence, which builds in 30 s) bought and placed, then the game goes to the background: the
+			// notification is due when the house is finished, not at once.
+			live.Send("tap 70 45\nwait 2\ntap 370 510\nwait 1\ntap 190 510\nwait 1\ntap 100 510\nwait 2\ntap 556 273\nwait 1\npause\nwait 1\n");
+			Assert.Matches(@"Shedule: #1 .*\(after 00:00:2\d\): 'A new house is built: its residents are moving in.'", live.Screen());
 			live.Send("resume\nwait 1\n");
 			live.Quit();
 			Assert.StartsWith("push-", (string)live.ServerState()["users"]["1"]["push"]);
