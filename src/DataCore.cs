@@ -939,6 +939,8 @@ public class DataCore
         w.Write(tutorials.Save() ?? string.Empty);
         Buffs.Instance.Save(w);
         questManager.Save(w);
+        // The packs given and not yet taken go in the vault, which the save writes after this (a save without them loads).
+        miniEvent.Store(DataVault.Vault);
         return true;
     }
 
@@ -986,6 +988,7 @@ public class DataCore
         if (tutorialsJson.Length > 0) tutorials.Load(tutorialsJson);
         Buffs.Instance.Load(r);
         questManager.Load(context);
+        miniEvent.Restore(DataVault.Vault);
     }
     #endregion
 }

@@ -83,6 +83,9 @@ sealed class LiveCity : IDisposable
 		}
 	}
 
+	// A later start of this city once it has quit (the same data folder and stand-in, no launch link).
+	public string Again(string commands) => stand.Play(commands);
+
 	public void Dispose()
 	{
 		if (!host.HasExited) host.Kill();
@@ -126,6 +129,16 @@ public class ServiceJobTests
 		{
 			live.Send("wait 3\n");
 			Assert.Contains("label lblMessage: \"There is no such promo code.\"", live.Quit());
+		}
+		// A pack closed before it is taken stays with the city: the next start shows it again, and its take button grants it.
+		using (var live = new LiveCity("city-game://promo/GIFT"))
+		{
+			for (int i = 0; i < 30 && !live.Screen().Contains("window WndCardPack"); i++) live.Send("wait 1\n");
+			live.Send("key Escape\nwait 1\n");
+			live.Quit();
+			string next = live.Again("wait 1\ntap 510 396\nwait 8\nscreen\ntap 100 510\nwait 2\nscreen\nquit\n");
+			Assert.Contains("window WndCardPack", next);
+			Assert.Equal(Stand.Rubies(city.next) + 5, Stand.Rubies(next));
 		}
 	}
 
