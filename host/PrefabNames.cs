@@ -77,7 +77,8 @@ static class PrefabNames
         ["wndGetNotificationDlg"] = new[] { "Yes", "No" },
         ["WndQuestComplete"] = new[] { "button_quest_complete:Share" }, ["WndQuestCompleteLight"] = new[] { "button_quest_complete:Share" },
         ["wndSettings"] = new[] { "lang_en:SwitchLanguage:en", "lang_ru:SwitchLanguage:ru", "tab_settings:SelectTab:0", "tab_social:SelectTab:1",
-            "tab_faq:SelectTab:2", "GetSupport", "OpenFBGroup", "OpenTWGroup", "OpenGPGroup", "OpenInstGroup" },
+            "tab_faq:SelectTab:2", "GetSupport", "OpenFBGroup", "OpenTWGroup", "OpenGPGroup", "OpenInstGroup",
+            "ExpandVKGroups", "OpenVKGroup", "OpenVKGamesGroup" },
         ["GUIWndExitFromGameConfirmation"] = new[] { "button_ok:OkCall", "button_cancel:CloseSelf" },
         ["WndProductSell"] = new[] { "btnSell:Sell" },
         ["WndAutoQuestCompleteLight"] = new[] { "btnSellProducts:Buy" },
@@ -108,7 +109,8 @@ static class PrefabNames
     static readonly Dictionary<string, string[]> placedIn = new Dictionary<string, string[]>
     {
         ["wndSettings"] = new[] { "windowTabs0: lang_en lang_ru settingSoundCheckBox settingMusicCheckBox settingNotificationOnCheckBox",
-            "windowTabs1: btnOpenFBGroup btnOpenTWGroup btnOpenGPGroup btnOpenInstGroup socialFacebook socialVkontakte socialGameCenter socialGooglePlay", "windowTabs2: btnGetSupport lbl_faqUidVersionPanel lbl_faqUidStandaloneOSXPanel faqView" },
+            "windowTabs1: btnOpenFBGroup btnOpenTWGroup btnOpenGPGroup btnOpenInstGroup socialFacebook socialVkontakte socialGameCenter socialGooglePlay", "windowTabs2: btnGetSupport lbl_faqUidVersionPanel lbl_faqUidStandaloneOSXPanel faqView",
+            "windowTabs1: btnExpandVKGroups VKSocialGroups", "windowTabs1/VKSocialGroups: btnOpenVKGroup btnOpenVKGamesGroup" },
         ["GUIContentLoad"] = new[] { "confirmState: confirmTextPanel confirmOk confirmCancel",
             "progressState: progressTextPanel progressValueTextPanel progressBar progressCancel", "errorState: errorConnectState errorLoadingState errorSupport",
             "errorState/errorConnectState: errorConnectOk", "errorState/errorLoadingState: errorLoadingOk" },
