@@ -71,14 +71,15 @@ static class PrefabNames
 
     // Buttons that a prefab holds without a field pointing at them: name -> the window methods they call
     // (SpriteButton target = the window, selector = the method), as the code's handlers show; "name:Method" names the button,
-    // ":Method" makes the prefab's own object the button (a HUD icon).
+    // ":Method" makes the prefab's own object the button (a HUD icon); "/name:Method" is made after the prefab's parts (in the
+    // next free cell, so that the buttons before keep theirs), where placedIn may put it.
     static readonly Dictionary<string, string[]> buttons = new Dictionary<string, string[]>
     {
         ["wndGetNotificationDlg"] = new[] { "Yes", "No" },
         ["WndQuestComplete"] = new[] { "button_quest_complete:Share" }, ["WndQuestCompleteLight"] = new[] { "button_quest_complete:Share" },
         ["wndSettings"] = new[] { "lang_en:SwitchLanguage:en", "lang_ru:SwitchLanguage:ru", "tab_settings:SelectTab:0", "tab_social:SelectTab:1",
             "tab_faq:SelectTab:2", "GetSupport", "OpenFBGroup", "OpenTWGroup", "OpenGPGroup", "OpenInstGroup",
-            "ExpandVKGroups", "OpenVKGroup", "OpenVKGamesGroup" },
+            "/btnExpandVKGroups:ExpandVKGroups", "/btnOpenVKGroup:OpenVKGroup", "/btnOpenVKGamesGroup:OpenVKGamesGroup" },
         ["GUIWndExitFromGameConfirmation"] = new[] { "button_ok:OkCall", "button_cancel:CloseSelf" },
         ["WndProductSell"] = new[] { "btnSell:Sell" },
         ["WndAutoQuestCompleteLight"] = new[] { "btnSellProducts:Buy" },
@@ -343,6 +344,9 @@ static class PrefabNames
                         }
                     }
                 Placeholders.FillTree(go);
+                // "field/name:Method": the button sits on the object at that field (a state of the window, shown with it), or with no field on the window.
+                foreach (string entry in selectors ?? new string[0])
+                    if (entry.Contains('/')) AddButton(go, go.transform.Find(entry.Substring(0, entry.IndexOf('/'))).gameObject, entry.Substring(entry.IndexOf('/') + 1));
                 if (placedIn.TryGetValue(name, out string[] places))
                     foreach (string place in places)
                     {
@@ -367,9 +371,6 @@ static class PrefabNames
                         if (part.GetComponent<SpriteButton>() != null) part.GetComponent<SpriteButton>().param = n.ToString();
                     }
                 }
-                // "field/name:Method": the button sits on the object at that field (a state of the window, shown with it).
-                foreach (string entry in selectors ?? new string[0])
-                    if (entry.Contains('/')) AddButton(go, go.transform.Find(entry.Substring(0, entry.IndexOf('/'))).gameObject, entry.Substring(entry.IndexOf('/') + 1));
                 return go;
             });
         built[name] = prefab;

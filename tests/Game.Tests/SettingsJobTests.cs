@@ -13,8 +13,8 @@ public class SettingsJobTests
 	{
 		// The settings, the social tab and its Facebook link, its VK groups shown and their two links (the first signs in
 		// to VK), the FAQ tab, then its support button.
-		string output = city.Job("tap 418 45\nwait 2\ntap 370 510\nwait 1\ntap 640 510\nwait 1\ntap 1000 510\nwait 1\ntap 1090 510\nwait 2\n"
-			+ "tap 100 435\nwait 2\ntap 460 510\nwait 1\nscreen\ntap 550 510\nwait 2\n");
+		string output = city.Job("tap 418 45\nwait 2\ntap 370 510\nwait 1\ntap 640 510\nwait 1\ntap 640 360\nwait 1\ntap 730 360\nwait 2\n"
+			+ "tap 820 360\nwait 2\ntap 460 510\nwait 1\nscreen\ntap 550 510\nwait 2\n");
 		Assert.Contains("OpenURL http://facebook.com/AquapolisGame", output);
 		Assert.Contains("OpenURL http://vk.com/aqua_polis", output);
 		Assert.Contains("OpenURL http://vk.com/vkgames", output);
