@@ -83,6 +83,9 @@ sealed class LiveCity : IDisposable
 		}
 	}
 
+	// A later start of this city once it has quit (the same data folder and stand-in, no launch link).
+	public string Again(string commands) => stand.Play(commands);
+
 	public void Dispose()
 	{
 		if (!host.HasExited) host.Kill();
@@ -127,6 +130,16 @@ public class ServiceJobTests
 			live.Send("until GUIErrorPopup\n");
 			Assert.Contains("label lblMessage: \"There is no such promo code.\"", live.Quit());
 		}
+		// A pack closed before it is taken stays with the city: the next start shows it again, and its take button grants it.
+		using (var live = new LiveCity("city-game://promo/GIFT"))
+		{
+			for (int i = 0; i < 30 && !live.Screen().Contains("window WndCardPack"); i++) live.Send("wait 1\n");
+			live.Send("key Escape\nwait 1\n");
+			live.Quit();
+			string next = live.Again("wait 1\ntap 510 396\nwait 8\nscreen\ntap 100 510\nwait 2\nscreen\nquit\n");
+			Assert.Contains("window WndCardPack", next);
+			Assert.Equal(Stand.Rubies(city.next) + 5, Stand.Rubies(next));
+		}
 	}
 
 	[Fact]
@@ -142,9 +155,10 @@ public class ServiceJobTests
 	{
 		using (var live = new LiveCity())
 		{
-			// A house bought and placed (its construction takes a few seconds), then the game goes to the background.
-			live.Send("tap 70 45\nwait 2\ntap 370 510\nwait 1\ntap 100 510\nwait 2\ntap 556 273\nwait 1\npause\nwait 1\n");
-			Assert.Matches("Shedule: #1 .*'A new house is built: its residents are moving in.'", live.Screen());
+			// A house (the residence, which builds in 30 s) bought and placed, then the game goes to the background: the
+			// notification is due when the house is finished, not at once.
+			live.Send("tap 70 45\nwait 2\ntap 370 510\nwait 1\ntap 190 510\nwait 1\ntap 100 510\nwait 2\ntap 556 273\nwait 1\npause\nwait 1\n");
+			Assert.Matches(@"Shedule: #1 .*\(after 00:00:2\d\): 'A new house is built: its residents are moving in.'", live.Screen());
 			live.Send("resume\nwait 1\n");
 			live.Quit();
 			Assert.StartsWith("push-", (string)live.ServerState()["users"]["1"]["push"]);
