@@ -114,6 +114,10 @@ static class PrefabNames
             "errorState/errorConnectState: errorConnectOk", "errorState/errorLoadingState: errorLoadingOk" },
         ["WndBuildInfo"] = new[] { "sectionToUpgrade: btnUpgradeNow", "sectionUpgrading: btnFinishNow" },
         ["WndResidenceInfo"] = new[] { "sectionToUpgrade: btnUpgradeNow" },
+        // The news item, whose copies beside it are the pages, sits in what the scroll moves.
+        ["WndNews"] = new[] { "scroll/movedObject: itemInstance" },
+        // A friend's card holds its invite button on its invite state's part (the code turns the button on in every state).
+        ["wndSocialFriends"] = new[] { "friendsList/slotProto/stateObjects0: friendsList/slotProto/btnInvite" },
     };
 
     // Children that carry a component of their own, found by the window's GetComponentsInChildren: prefab ->
@@ -132,7 +136,7 @@ static class PrefabNames
     {
         ["wndSocialFriends"] = new[] { "friendsList/slotProto:1.5 0.25", "friendsInvite/scroll/maskedCamera/objectFit:5 3" },
         // The news are pages of the scroll, one a view (an update's first).
-        ["WndNews"] = new[] { "itemInstance:5 3", "scroll/maskedCamera/objectFit:5 3" },
+        ["WndNews"] = new[] { "scroll/movedObject/itemInstance:5 3", "scroll/maskedCamera/objectFit:5 3" },
         // The store's cards are spaced by its 1 x 1 size gizmo times its multipliers; the not-enough-money cards share out their panel's width.
         ["WindowStore"] = new[] { "cardSizeQualifierGizmo:1 1" }, ["wndNotEnoughMoney"] = new[] { "cards:1.2 0.6" },
     };
@@ -208,7 +212,7 @@ static class PrefabNames
         ["FriendsListSlot.btnInvite"] = "Invite()", ["FriendsListSlot.btnConfirmHelp"] = "ConfirmHelp()", ["FriendsListSlot.btnWakeUpFriend"] = "WakeUpFriend()",
         ["FriendsListSlot.btnHelpFriend"] = "HelpFriend()", ["FriendsListSlot.btnConfirmInvited"] = "ConfirmInviteBonus()", ["FriendsListSlot.btnConfirmGift"] = "ConfirmGift()",
         ["FriendsListSlot.btnHolidayGive"] = "HolidayGive()",
-        ["FriendsListSlot.stateObjects"] = "btnInvite,btnConfirmHelp,btnWakeUpFriend,btnHelpFriend,-,-,-,btnConfirmInvited,-,btnConnect,btnConfirmGift,btnHolidayGive",
+        ["FriendsListSlot.stateObjects"] = "-,btnConfirmHelp,btnWakeUpFriend,btnHelpFriend,-,-,-,btnConfirmInvited,-,btnConnect,btnConfirmGift,btnHolidayGive",
         ["BuildingBrokenFriendsHelp.btnAsk"] = "Ask()", ["BuildingBrokenFriendsHelp.btnRemind"] = "Remind()",
         ["GUIWndBotAsk.btnAsk"] = "Ask()", ["GUIWndBotAsk.btnInvite"] = "FBInvite()", ["GUIWndBotAsk.btnFBLogin"] = "FBLogin()", ["GUIWndBotAsk.btnVKLogin"] = "VKLogin()",
         ["GUIWndBuildingBroken.btnRepair"] = "Repair()", ["GUIWndBuildingBroken.btnBuyRepair"] = "Repair()", ["GUIWndBuildingBroken.btnUpgrade"] = "Upgrade()",

@@ -55,7 +55,7 @@ public class FacebookProvider : SocialProvider, ISocialGraph
 
 	public override SocialCaps caps
 	{
-		get { return SocialCaps.Friends | SocialCaps.Posting; }
+		get { return SocialCaps.Friends | SocialCaps.InviteSilent | SocialCaps.Posting; }
 	}
 
 	public override string providerId

@@ -35,13 +35,16 @@ public class SocialJobTests
 		Assert.Contains("[Analytics] ReportSocialCardPosted(\"9\", \"fb\")", output); // helpfix_done
 	}
 
+	// The invite tab's button, then a blank invite card's: each sends the friends picked.
 	[Fact]
 	public void AnInviteIsSentToTheFriendsPickedAndTheListComesBack()
 	{
-		string output = city.Job(FacebookFromFriends + "tap 370 510\nwait 3\n");
-		Assert.Contains("[GameFriendsManager] friends.invite", output);
+		string output = city.Job(FacebookFromFriends + "tap 370 510\nwait 3\npress btnInvite\nwait 3\n");
+		Assert.Equal(2, output.Split("[GameFriendsManager] friends.invite").Length - 1);
 		Assert.Contains("window wndSocialFriends", Last(output));
 		Assert.DoesNotContain("window loading", Last(output));
+		// Only the blank invite cards invite: the player's card and the bot's show no invite button.
+		Assert.Equal(Last(output).Split("label txtSocialName: \" \"").Length, Last(output).Split("button btnInvite [Invite]").Length);
 	}
 
 	[Fact]
