@@ -700,6 +700,7 @@ public class TileBuilding : TileSprite, ITileBuilding
         {
             DataCore.questCore.RepairBuilding(this);
         }
+        Core.GameFlow.OnProductionBuildingFix(Name);
     }
 
     public void Debug_SetBuildingLife(float life)

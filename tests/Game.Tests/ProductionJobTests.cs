@@ -1,4 +1,4 @@
-// Production (job 7) and the storage (job 9) through the host program, from a copy of the tutorial city.
+// Production (job 7), selling (job 8) and the storage (job 9) through the host program, from a copy of the tutorial city.
 using System;
 using System.Linq;
 using Xunit;
@@ -27,6 +27,20 @@ public class ProductionJobTests
 		string storage = output.Substring(output.LastIndexOf("window WndBigStorage", StringComparison.Ordinal));
 		Assert.Contains("label textField: \"Wheat lotus\"", storage);
 		Assert.DoesNotContain("label textField: \"Fish\"", storage);
+	}
+
+	// The resident's product order (a few wheat lotus, 1 held) turned up in the all quests window; the storage's wheat lotus
+	// (its sell window opens once the storage closes), sold: the caution window asks first, and its sell button sells.
+	[Fact]
+	public void SellingWhatAnOrderNeedsAsksFirst()
+	{
+		string output = city.Job("press questPanelIcon\nwait 2\npress goNewMiniquestIcon 1\nwait 1\npress goNewMiniquestIcon 2\nwait 1\n"
+			+ "press goNewMiniquestIcon 3\nwait 1\nkey Escape\nwait 2\ntap 157 45\nwait 2\ntap 100 510\nwait 1\nkey Escape\nwait 2\n"
+			+ "press btnSell\nwait 2\nscreen\npress btnSellProduct\nwait 2\n");
+		string caution = output.Substring(output.LastIndexOf("window WndProductSellCaution", StringComparison.Ordinal));
+		Assert.Contains("label lblProductCount: \"1/", caution); // the one held of what the order needs
+		Assert.Contains("no window open", output.Substring(output.LastIndexOf("\nscene ", StringComparison.Ordinal)));
+		Assert.Equal(Stand.Coins(city.next) + 10, Stand.Coins(output));
 	}
 
 	// The farm's wheat (5 coins each) fills the 20 cells (it breaks at its tenth harvest and is repaired); after the land

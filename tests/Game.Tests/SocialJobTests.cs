@@ -33,6 +33,7 @@ public class SocialJobTests
 		Assert.Contains("window wndRepairedByFriends", Last(output, 1));
 		Assert.Contains("building farm(Clone) at 765 490 (IDLE)", Last(output));
 		Assert.Contains("[Analytics] ReportSocialCardPosted(\"9\", \"fb\")", output); // helpfix_done
+		Assert.Contains("[Analytics] Achievement(\"first_fix\"", output);
 	}
 
 	// The invite tab's button, then a blank invite card's: each sends the friends picked.
