@@ -33,6 +33,7 @@ namespace UnityEngine
                 var b = behaviours[i];
                 if (b.started && Runnable(b)) Send(b, "Update");
             }
+            RunStarts();   // as the engine's delayed calls after Update: what was enabled in Update starts in this frame
             Animation.SampleAll();
             NativeMessages.Deliver();
             Networking.UnityWebRequest.PumpAll();
