@@ -237,6 +237,14 @@ static class Placeholders
             (hidden as GameObject ?? ((Component)hidden).gameObject).SetActive(false);
             return hidden;
         }
+        // "@...": the part at its owner's origin, where the prefab puts it, not in the grid of buttons (the code places another
+        // button by it: a task's go button moves to halfway between itself and its hidden skip button).
+        if (part.StartsWith("@"))
+        {
+            Object placed = MakePart(part.Substring(1), type, name, owner, ownerObject, depth, layout);
+            (placed as GameObject ?? ((Component)placed).gameObject).transform.localPosition = Vector3.zero;
+            return placed;
+        }
         // "=field": the object at the owner's field of that name (filled before it), as this field's type (one object, two roles).
         if (part.StartsWith("="))
         {

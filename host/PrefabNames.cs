@@ -144,6 +144,7 @@ static class PrefabNames
     {
         ["GUIWndTasks.taskItem"] = "GUIWndTaskInfo", ["GUIWndTasks.profitIcons"] = "4",
         ["GUIWndTaskInfo.buttonGo"] = "ShowTaskDestination()",
+        ["GUIWndTaskInfo.buttonSkip"] = "@SkipTask()",
         ["GUIWndStore.cardInstance"] = "WndStoreCard", ["GUIWndStore.tabsOn"] = "4", ["GUIWndStore.tabsOff"] = "4*SelectTab",
         ["GUIWndStore.newMarkers"] = "4", ["GUIWndStore.lblNewMarkers"] = "4", ["GUIWndStore.saleMarkers"] = "4",
         ["WndStoreCard.btnSelect"] = "SelectCard()", ["WndStoreDetails.btnBuyForCoins"] = "button_buy_for_coins:Buy()",
