@@ -20,9 +20,9 @@ public class LevelCity : IDisposable
 	LevelCity()
 	{
 		atFive.CopyCity(TutorialCity.Shared.stand.dataFolder);
-		// The technology tree's research, the tree closed, the quest's window, the rating's question declined, then
-		// level 3 (shown before and after its window is closed), 4 and 5.
-		toFive = atFive.Play(TutorialCity.Start + "tap 331 45\nwait 3\ntap 100 647\nwait 2\nkey Escape\nwait 2\n"
+		// The quest's go button to the technology tree (at fish baking), its research, the tree closed, the quest's window,
+		// the rating's question declined, then level 3 (shown before and after its window is closed), 4 and 5.
+		toFive = atFive.Play(TutorialCity.Start + "press guiQuest_l2q1\nwait 2\npress button_go_l2q1_task1\nwait 3\ntap 100 647\nwait 2\nkey Escape\nwait 2\n"
 			+ "tap 100 510\nwait 3\ntap 190 510\nwait 2.5\nscreen\ntap 100 510\nwait 0.5\nscreen\nwait 2\n" + NextLevel + NextLevel + "screen\nquit\n");
 		atTop.CopyCity(atFive.dataFolder);
 		// The territory's banner and its purchase for coins, the quest's window, then the levels 6 to 64.
@@ -86,6 +86,21 @@ public class QuestJobTests
 		Assert.Contains("label lblTimeRemain: \"15:59:5", bought);
 		Assert.DoesNotContain("window WndContract", bought);
 		Assert.DoesNotContain("guiQuest_l9q9", bought);
+	}
+
+	[Fact]
+	public void ABigProductionQuestIsSplitIntoSubQuestsAndItsTaskIsSkippedForRubies()
+	{
+		// At level 5 the big harvest (ten wheat lotus, more than three rounds of the city's one farm) asks first for three;
+		// its task's skip button, then the quest's window closed (100 510): the next part comes as a sub quest.
+		string output = LevelCity.Shared.Job("press guiQuest_l5q2\nwait 2\nscreen\npress buttonSkip\nwait 2\ntap 100 510\nwait 3\n", atLevelFive: true);
+		string[] screens = output.Split("\nscene ");
+		string task = screens[screens.Length - 2], done = screens[screens.Length - 1];
+		Assert.Contains("label lblProgress: \"0/3\"", task);
+		Assert.Contains("label lblSkipCost: \"5\"", task);
+		Assert.Equal(Stand.Rubies(task) - 5, Stand.Rubies(done));
+		Assert.Contains("button guiQuest_l5q2-1 ", done);
+		Assert.DoesNotContain("guiQuest_l5q2 ", done);
 	}
 
 	[Fact]
