@@ -374,7 +374,7 @@ public class DataCore
         if (dc == null) return false;
         if (amount > dc.coins)
         {
-            WindowsController.EnqueueWindow(Prefabs.wndNotEnoughMoney, new Price(MoneyType.COINS, amount - dc.coins));
+            WindowsController.EnqueueWindow(Prefabs.wndNotEnoughMoney, new GUIWndNotEnoughMoney.NotEnoughValue(MoneyType.COINS, amount - dc.coins));
             return false;
         }
         dc.coins -= amount;
@@ -390,7 +390,7 @@ public class DataCore
         if (dc == null) return false;
         if (amount > dc.rubies)
         {
-            if (showBank) WindowsController.EnqueueWindow(Prefabs.wndNotEnoughMoney, new Price(MoneyType.RUBIES, amount - dc.rubies));
+            if (showBank) WindowsController.EnqueueWindow(Prefabs.wndNotEnoughMoney, new GUIWndNotEnoughMoney.NotEnoughValue(MoneyType.RUBIES, amount - dc.rubies));
             return false;
         }
         dc.rubies -= amount;

@@ -39,7 +39,11 @@ public class ProductionJobTests
 		string harvests = SpecialPlacesJobTests.NineHarvests + repair + string.Concat(Enumerable.Repeat(SpecialPlacesJobTests.Harvest, 10));
 		string output = city.Job(harvests + "tap 675 346\nwait 2\ntap 100 510\nwait 2\n" + Fishery + "screen\npress btnBuy\nwait 1\nkey Escape\nwait 1\n");
 		Assert.Contains("window WndStorageFull", output);
-		Assert.Contains("window wndNotEnoughMoney", output.Substring(output.LastIndexOf("\nscene ", StringComparison.Ordinal)));
+		// It shows what the cells lack, on the bank's cards.
+		string money = output.Substring(output.LastIndexOf("\nscene ", StringComparison.Ordinal));
+		Assert.Contains("window wndNotEnoughMoney", money);
+		Assert.Contains("label lblCount: \"" + (250 - Stand.Coins(output)) + "\"", money);
+		Assert.Contains("button bankButton [BtnPressed]", money);
 		Assert.Equal(Stand.Coins(city.next) - 19 * 5 - 500 - 150 - 10, Stand.Coins(output));
 		Assert.Contains(output.Substring(output.LastIndexOf("\nmap", StringComparison.Ordinal)).Split('\n'), l => l.Contains("building Fishery(Clone)") && l.EndsWith("(PRODUCTION_COMPLETE)"));
 	}
