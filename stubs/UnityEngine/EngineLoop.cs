@@ -38,6 +38,8 @@ namespace UnityEngine
             Networking.UnityWebRequest.PumpAll();
             Scheduler.Poll();
             Scheduler.RunInvokes();
+            // What the frame's updates added starts before its first LateUpdate, in the same frame as its Awake.
+            RunStarts();
             n = behaviours.Count;
             for (int i = 0; i < n; i++)
             {
