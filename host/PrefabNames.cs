@@ -96,6 +96,7 @@ static class PrefabNames
         ["WndMoneyToUser"] = new[] { "TakeAndClose" }, ["WndUFOLoad"] = new[] { "LoadBay" }, ["WndUFOTasks"] = new[] { "LoadBay" },
         ["WndUFOSkipConfirm"] = new[] { "Buy" },
         ["WndContract"] = new[] { "stateStart/btnSmall:BuySmall", "stateStart/btnBig:BuyBig", "stateGetReward/btnGetReward:GetReward" },
+        ["WndTechnologyNewLevel"] = new[] { "btnOk:OnOkButtonPressed" },
     };
 
     // Children that the code finds by name (transform.Find), not through a field: prefab -> names, each a blank sprite.
@@ -164,6 +165,7 @@ static class PrefabNames
         ["HintCollectProducingItem.iconBack"] = "Buy()", ["HintProducingItem.iconBack"] = "Buy()",
         ["GUIWndNews.itemInstance"] = "tk2dSprite+GUIWndNewsItem",
         ["GUIWindowNewLevel.cardInstance"] = "GUIWindowNewLevelItem", ["GUIWindowNewLevel.cardTechInstance"] = "GUIWindowNewLevelItem",
+        ["GUITechnologyWindowNewLevel.stars"] = "3",
         // An aligner's back is the panel it sits on (it moves itself under it), not a child of its own.
         ["AlignObjects.back"] = "^",
         ["SceneControl.longTapPrefab"] = "UnityEngine.Animation",

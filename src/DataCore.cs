@@ -254,6 +254,10 @@ public class DataCore
         territories = ParseTerritories(plist);
         levelsXP = IntList(plist, "LevelsXP");
         technologies = technologyData.Values.ToDictionary(t => t.name, t => new Technology(t));
+        // A new city starts with the technologies learned that its first level reaches and that cost nothing (farming: the
+        // tutorial makes wheat lotus with no research step); a save brings its own.
+        foreach (var tech in technologies.Values)
+            if (tech.data.level <= level && tech.data.costGameMoney == 0 && tech.data.costRealMoney == 0) tech.level = 1;
         questManager.LoadData(plist);
         mapInfo = new MapInfo(this);
         SettingData.Init(plist);

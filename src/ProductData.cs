@@ -97,7 +97,8 @@ public class ProductData
 		return Math.Max(1, (EarnGameMoney + rate - 1) / rate);
 	}
 
-	public bool existTech() { return !string.IsNullOrEmpty(Technology) && DataCore.Instance.technologies.ContainsKey(Technology); }
+	// Whether the technology is open (learned), as the production windows ask before they produce.
+	public bool existTech() { return TechAvailable(); }
 
 	// A product without a technology is always available; otherwise its technology must be learned (level 1 and up).
 	public bool TechAvailable()

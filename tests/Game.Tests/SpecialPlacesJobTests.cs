@@ -10,9 +10,11 @@ public class SpecialPlacesJobTests
 	readonly TutorialCity city = TutorialCity.Shared;
 
 	// The farm (at 765 490) makes its 2-second product nine times, each collected: with the tutorial's one, its life is spent
-	// and it breaks.
+	// and it breaks. Its technology, farming (learned from the start), rises a level at the 5th, 10th and 20th wheat: the
+	// level's window, closed by its button, gives its rubies (1, 1 and 2).
 	internal const string Harvest = "tap 765 490\nwait 0.5\ntap 100 510\nwait 2.2\ntap 765 490\nwait 0.7\n";
-	internal static string NineHarvests => string.Concat(Enumerable.Repeat(Harvest, 9));
+	internal const string TechnologyLevel = "tap 100 510\nwait 1\n";
+	internal static string NineHarvests => string.Concat(Enumerable.Repeat(Harvest, 4)) + TechnologyLevel + string.Concat(Enumerable.Repeat(Harvest, 5)) + TechnologyLevel;
 
 	// The lines that `screen` printed for the map the last time.
 	static string[] Map(string output) => output.Split('\n').Reverse().TakeWhile(l => l != "map").ToArray();
@@ -24,7 +26,7 @@ public class SpecialPlacesJobTests
 		Assert.Contains("window WndBuildingBroken", output);
 		Assert.Contains("label textField: \"LEAK\"", output);
 		Assert.Contains(Map(output), l => l.Contains("building farm(Clone) at 765 490 (IDLE)"));
-		Assert.Equal(Stand.Rubies(city.next) - 2, Stand.Rubies(output));
+		Assert.Equal(Stand.Rubies(city.next) + 1 + 1 - 2, Stand.Rubies(output));
 	}
 
 	// The hidden place beside the city (its research balloon at 668 449, the place at 668 415): researched, finished for a
@@ -56,7 +58,7 @@ public class SpecialPlacesJobTests
 	{
 		string output = city.Job("tap 640 408\nwait 4\ntap 244 45\nwait 2\ntap 280 510\nwait 1\nkey Escape\nwait 2\nscreen\ntap 100 510\nwait 1\ntap 244 45\nwait 2\n");
 		Assert.Contains("label textField: \"WRENCH\"", output);
-		Assert.Contains("label lblCount: \"2\"", output.Substring(output.LastIndexOf("window WndBigStorage", StringComparison.Ordinal)));
+		Assert.Contains("label lblCount: \"2\"", output.Substring(output.LastIndexOf("window WndBigStorage", StringComparison.Ordinal)).Split("\nhud")[0]);
 		Assert.Equal(Stand.Rubies(city.next) - 2, Stand.Rubies(output));
 	}
 
