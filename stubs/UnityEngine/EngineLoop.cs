@@ -33,12 +33,14 @@ namespace UnityEngine
                 var b = behaviours[i];
                 if (b.started && Runnable(b)) Send(b, "Update");
             }
-            RunStarts();   // as the engine's delayed calls after Update: what was enabled in Update starts in this frame
             Animation.SampleAll();
             NativeMessages.Deliver();
             Networking.UnityWebRequest.PumpAll();
             Scheduler.Poll();
             Scheduler.RunInvokes();
+            // What the frame's updates added starts before its first LateUpdate, in the same frame as its Awake (the engine's
+            // delayed calls after Update).
+            RunStarts();
             n = behaviours.Count;
             for (int i = 0; i < n; i++)
             {
