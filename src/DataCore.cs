@@ -871,6 +871,8 @@ public class DataCore
     public void Update()
     {
         if (Contract != null) Contract.UpdateTime(Time.deltaTime);
+        // The quests' timers run (a resident's order times out, a cancelled one comes back).
+        questManager.Update(Time.deltaTime);
         gemStoreCheckTimer -= Time.deltaTime;
         if (gemStoreCheckTimer <= 0f)
         {
@@ -886,7 +888,12 @@ public class DataCore
         }
     }
 
-    public void OnApplicationPause(bool paused) { if (ApplicationPaused != null) ApplicationPaused(paused); }
+    public void OnApplicationPause(bool paused)
+    {
+        if (ApplicationPaused != null) ApplicationPaused(paused);
+        // The time in the background runs off the quests' timers at once (a quest run out there fails quietly).
+        if (!paused) questManager.Update((float)SceneControl.Instance.coreTime.LastGamePauseTimeoutSeconds, true);
+    }
 
     public void PostCreate()
     {
