@@ -114,6 +114,8 @@ static class PrefabNames
             "errorState/errorConnectState: errorConnectOk", "errorState/errorLoadingState: errorLoadingOk" },
         ["WndBuildInfo"] = new[] { "sectionToUpgrade: btnUpgradeNow", "sectionUpgrading: btnFinishNow" },
         ["WndResidenceInfo"] = new[] { "sectionToUpgrade: btnUpgradeNow" },
+        // A resident's cancelled order: its card's wait for a new order and the speed-up's price are on the speed-up.
+        ["WndAllQuest"] = new[] { "questSlot/goWaitForNewQuest: questSlot/lblNewQuestTimerPanel questSlot/lblSpeedUpCostPanel" },
     };
 
     // Children that carry a component of their own, found by the window's GetComponentsInChildren: prefab ->
@@ -223,10 +225,11 @@ static class PrefabNames
         ["GUIWndSecretLab.sectors"] = "5", ["GUIWndSecretLabTasks.LabTasks"] = "3", ["GUISecretLabTask.btnLoad"] = "Load()",
         ["GUIWndGemStore.slots"] = "6*ShowInfo", ["GemDescriptionCardStore.btnBuy"] = "BuyStone()",
         // The HUD's mini quest icon (its fade is on the icon) opens the window of all the residents' quests, whose cards
-        // open their quest and cancel it.
+        // open their quest and cancel it; a cancelled card's wait for a new order is sped up.
         ["GUIAllQuestInfo.fadeInOut"] = "questPanelIcon:ShowWindow()",
         ["QuestSlot.frame"] = "tk2dSprite+ShowQuestInfo()", ["QuestSlot.goNewMiniquestIcon"] = "ShowQuestInfo()",
         ["QuestSlot.goOneReward"] = "AlignObjects", ["QuestSlot.goDenied"] = "DenieQuest()",
+        ["QuestSlot.goWaitForNewQuest"] = "SpeedUp()",
         // A resident's quest window: its go button shows where the task is done.
         ["GUIWndAutoQuestTasks.buttonGoTask"] = "ShowTaskDestination()", ["GUIWndAutoQuestTasks.profitIcons"] = "2",
     };

@@ -233,6 +233,8 @@ public class DataCore
         questManager.QuestRemoved += removed => { var humans = Render.Getlayer_Humans(); if (humans != null) humans.RefreshMiniQuests(); };
         // ... and the HUD's quest list drops its row.
         questManager.QuestRemoved += removed => GUIQuests.UpdateQuestList();
+        // A resident's order cancelled leaves its resident, and its new order goes to one.
+        questManager.CancellableStatusChanged += changed => { var humans = Render.Getlayer_Humans(); if (humans != null) humans.RefreshMiniQuests(); };
         // A completed quest's experience is the player's at once (the complete window shows it as its labels unlock).
         questManager.QuestComplete += quest => xp += quest.earnExp;
         // The tutorials hook the model's events, so they come after it.

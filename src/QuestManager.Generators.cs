@@ -116,10 +116,11 @@ public partial class QuestManager
                 if (!TryTriggerMiniQuest())
                     return null;
 
-                // One product with no running quest for it, 2 to 5 items; the time allowed is the production time
+                // One product with no running quest for it (a cancelled order due for a new one, which this makes, holds none:
+                // it counts as no quest, as in TryTriggerMiniQuest), 2 to 5 items; the time allowed is the production time
                 // times productionQuestTimeMultiplier (at least an hour), the reward the sale price of the items.
                 List<ProductData> products = ProducibleProducts();
-                products.RemoveAll(p => IsMiniQuestExist(taskType, id => id == p.Name));
+                products.RemoveAll(p => manager.quests.Any(q => q.isMiniQuest && !q.CanBeRegen() && q.tasks[0].type == taskType && q.tasks[0].destID == p.Name));
                 ProductData product;
                 if (!products.TryGetRandomElement(out product))
                     return null;
