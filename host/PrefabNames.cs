@@ -85,6 +85,7 @@ static class PrefabNames
         ["wndAdminAward"] = new[] { "TakeAward" },
         ["WndMandatoryUpdate"] = new[] { "UpdateGame" },
         ["GUIEventStore"] = new[] { ":OnPress" }, ["GUIDolphinsActionIcon"] = new[] { ":OnPress" },
+        ["GUIIconContract"] = new[] { ":ShowContract" },
         ["WndActionDolphinPropose"] = new[] { "buy1:Buy:1", "buy2:Buy:2", "buy3:Buy:3" }, ["wndActionBank100"] = new[] { "Buy" },
         ["WndActionStorage"] = new[] { "Buy", "btnClose:OnCloseBtn" },
         ["WndStorageFull"] = new[] { "toStorage" },
