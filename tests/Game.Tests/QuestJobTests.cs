@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 // A copy of the tutorial city taken through the main quests past the tutorial, by taps: l2q1 (learn fish baking)
@@ -69,41 +70,77 @@ public class QuestJobTests
 	}
 
 	[Fact]
-	public void TheLastMainQuestIsBuiltFromItsGoButtonAndItsContractIsBought()
+	public void TheLastMainQuestIsBuiltFromItsGoButtonAndItsContractIsBoughtAndOpensFromItsIcon()
 	{
-		// The HUD's quest row, its task's go button to the store, the house bought, placed and opened.
+		// The HUD's quest row, its task's go button to the store, the house bought, placed and opened; then the HUD's
+		// contract icon (its turn in its row of icons comes as the contract starts).
 		string output = LevelCity.Shared.Job("press guiQuest_l9q9\nwait 2\npress button_go_l9q9_task1\nwait 2\npress button_buy_for_coins\nwait 2\n"
-			+ "tap 556 273\nwait 3\ntap 640 395\nwait 3\nscreen\npress button_quest_complete\nwait 3\nscreen\npress btnBig\nwait 2\n");
+			+ "tap 556 273\nwait 3\ntap 640 395\nwait 3\nscreen\npress button_quest_complete\nwait 3\nscreen\npress btnBig\nwait 2\nscreen\n"
+			+ "press GUIIconContract(Clone)\nwait 2\n");
 		string[] screens = output.Split("\nscene ");
-		string complete = screens[screens.Length - 3], contract = screens[screens.Length - 2], bought = screens[screens.Length - 1];
+		string complete = screens[screens.Length - 4], contract = screens[screens.Length - 3], bought = screens[screens.Length - 2];
+		string running = screens[screens.Length - 1];
 		Assert.Contains("label textField: \"THE CITY'S CONTRACT\"", complete);
 		Assert.Contains("label lblProfitValue: \"500\"", complete);
 		Assert.Equal(Stand.Coins(complete) + 500, Stand.Coins(contract));
 		Assert.Contains("window WndContract", contract);
 		// The big contract costs 200 coins and runs for 16 hours.
 		Assert.Equal(Stand.Coins(contract) - 200, Stand.Coins(bought));
-		Assert.Contains("ContractStart(\"big\")", bought);
+		Assert.Contains("ContractStart(\"big\")", output);
 		Assert.Contains("label lblTimeRemain: \"15:59:5", bought);
 		Assert.DoesNotContain("window WndContract", bought);
 		Assert.DoesNotContain("guiQuest_l9q9", bought);
+		// The icon opens the running contract: its time and its rewards (the big one's rubies too).
+		Assert.Contains("window WndContract", running);
+		Assert.Contains("label lbl_BackCounter: \"15:59:", running);
+		Assert.Contains("label lbl_active_reward_rubies: \"10\"", running);
 	}
 
 	[Fact]
-	public void TheAllQuestsWindowShowsTheResidentsQuestsAndCancelsASellOrder()
+	public void TheAllQuestsWindowShowsTheResidentsQuestsCancelsASellOrderWhichARubyRenewsAndTheQuestsRunOut()
 	{
-		// The HUD's mini quest icon; each new quest's card turned (at most three: two kinds at level 2), the window
-		// opened again to show them, the sell order's cancel button.
-		string output = TutorialCity.Shared.Job("press questPanelIcon\nwait 2\npress goNewMiniquestIcon 1\nwait 1\npress goNewMiniquestIcon 2\nwait 1\n"
-			+ "press goNewMiniquestIcon 3\nwait 1\nkey Escape\nwait 2\npress questPanelIcon\nwait 2\nscreen\npress goDenied\nwait 2\n");
-		string[] screens = output.Split("\nscene ");
-		string shown = screens[screens.Length - 2], cancelled = screens[screens.Length - 1];
-		Assert.Contains("button guiQuest_ReachAndSellProduct_", shown);
-		Assert.Contains("button goDenied [DenieQuest]", shown);
-		Assert.Contains("AutoquestCancel", cancelled);
-		// The card waits for a new order, which a ruby would bring at once.
-		Assert.Contains("label lblNewQuestTimer: \"04:5", cancelled);
-		Assert.Contains("label lblSpeedUpCost: \"1\"", cancelled);
-		Assert.DoesNotContain("button goDenied", cancelled);
+		using (var copy = TutorialCity.Shared.Copy())
+		{
+			// The HUD's mini quest icon; each new quest's card turned (at most three: two kinds at level 2), the window
+			// opened again to show them, the sell order's cancel button, then the cancelled card's speed-up.
+			string output = copy.Play(TutorialCity.Start + "press questPanelIcon\nwait 2\npress goNewMiniquestIcon 1\nwait 1\npress goNewMiniquestIcon 2\nwait 1\n"
+				+ "press goNewMiniquestIcon 3\nwait 1\nkey Escape\nwait 2\npress questPanelIcon\nwait 2\nscreen\npress goDenied\nwait 2\nscreen\n"
+				+ "press goWaitForNewQuest\nwait 2\nscreen\nquit\n");
+			Assert.DoesNotContain("Exception", output);
+			string[] screens = output.Split("\nscene ");
+			string shown = screens[screens.Length - 3], cancelled = screens[screens.Length - 2], renewed = screens[screens.Length - 1];
+			Assert.Contains("button guiQuest_ReachAndSellProduct_", shown);
+			Assert.Contains("button goDenied [DenieQuest]", shown);
+			Assert.Contains("AutoquestCancel", output);
+			// The card waits for a new order, which a ruby brings at once; the order leaves its resident meanwhile.
+			Assert.Contains("label lblNewQuestTimer: \"04:5", cancelled);
+			Assert.Contains("label lblSpeedUpCost: \"1\"", cancelled);
+			Assert.DoesNotContain("button goDenied", cancelled);
+			const string SellOrder = "resident .* quest ReachAndSellProduct_";
+			Assert.Matches(SellOrder, shown);
+			Assert.DoesNotMatch(SellOrder, cancelled);
+			Assert.Contains("AutoquestSpeedUpRegen", output);
+			Assert.Equal(Stand.Rubies(cancelled) - 1, Stand.Rubies(renewed));
+			Assert.Contains("button goDenied [DenieQuest]", renewed);
+			Assert.DoesNotContain("label lblNewQuestTimer", renewed);
+			Assert.Matches(SellOrder, renewed);
+
+			// The quests' timers run (each an hour or more): the save's time (its header's, as the game reads it) set back
+			// so that the shortest timer shown runs out 30 s from now, during the next start (the stand-in's second: no
+			// window open), which shows its failure.
+			int shortest = Regex.Matches(renewed, "label lblTimer: \"([0-9:]+)\"")
+				.Select(m => m.Groups[1].Value.Split(':').Aggregate(0, (seconds, part) => seconds * 60 + int.Parse(part))).Min();
+			string save = Path.Combine(copy.dataFolder, "Save.dat"), meta = Path.Combine(copy.dataFolder, "Save.meta.json");
+			byte[] data = File.ReadAllBytes(save);
+			BitConverter.GetBytes(DateTime.Now.AddSeconds(30 - shortest).ToBinary()).CopyTo(data, 8);
+			File.WriteAllBytes(save, data);
+			string hash = ALNOMEX.Digest.MD5(ALNOMEX.Digest.MD5(data) + ALNOMEX.Digest.SHA256(data));
+			File.WriteAllText(meta, Regex.Replace(File.ReadAllText(meta), "\"hash\":\"\\w+\"", "\"hash\":\"" + hash + "\""));
+			string later = copy.Play("wait 1\ntap 510 396\nwait 36\nscreen\nquit\n");
+			Assert.DoesNotContain("Exception", later);
+			Assert.Contains("window GUIWndAutoQuestFailedLight", later);
+			Assert.Contains("AutoquestTimeout", later);
+		}
 	}
 
 }

@@ -36,12 +36,14 @@ public class SocialJobTests
 	}
 
 	[Fact]
-	public void AnInviteIsSentToTheFriendsPickedAndTheListComesBack()
+	public void AnInviteIsSentToTheFriendsPickedAndTheListComesBackWithTheBotAtItsLevel()
 	{
 		string output = city.Job(FacebookFromFriends + "tap 370 510\nwait 3\n");
 		Assert.Contains("[GameFriendsManager] friends.invite", output);
 		Assert.Contains("window wndSocialFriends", Last(output));
 		Assert.DoesNotContain("window loading", Last(output));
+		// The bot's level as the server gives it (10), read back from the experience that the game makes of it.
+		Assert.Contains("label txtSocialName: \"Bot \"\n  label txtLevel: \"10\"", Last(output));
 	}
 
 	[Fact]
