@@ -88,6 +88,7 @@ static class PrefabNames
         ["wndAdminAward"] = new[] { "TakeAward" },
         ["WndMandatoryUpdate"] = new[] { "UpdateGame" },
         ["GUIEventStore"] = new[] { ":OnPress" }, ["GUIDolphinsActionIcon"] = new[] { ":OnPress" },
+        ["GUIIconContract"] = new[] { ":ShowContract" },
         ["WndActionDolphinPropose"] = new[] { "buy1:Buy:1", "buy2:Buy:2", "buy3:Buy:3" }, ["wndActionBank100"] = new[] { "Buy" },
         ["WndActionStorage"] = new[] { "Buy", "btnClose:OnCloseBtn" },
         ["WndStorageFull"] = new[] { "toStorage" },
@@ -123,6 +124,8 @@ static class PrefabNames
         ["WndNews"] = new[] { "scroll/movedObject: itemInstance" },
         // A friend's card holds its invite button on its invite state's part (the code turns the button on in every state).
         ["wndSocialFriends"] = new[] { "friendsList/slotProto/stateObjects0: friendsList/slotProto/btnInvite" },
+        // A resident's cancelled order: its card's wait for a new order and the speed-up's price are on the speed-up.
+        ["WndAllQuest"] = new[] { "questSlot/goWaitForNewQuest: questSlot/lblNewQuestTimerPanel questSlot/lblSpeedUpCostPanel" },
     };
 
     // Children that carry a component of their own, found by the window's GetComponentsInChildren: prefab ->
@@ -234,10 +237,11 @@ static class PrefabNames
         ["GUIWndSecretLab.sectors"] = "5", ["GUIWndSecretLabTasks.LabTasks"] = "3", ["GUISecretLabTask.btnLoad"] = "Load()",
         ["GUIWndGemStore.slots"] = "6*ShowInfo", ["GemDescriptionCardStore.btnBuy"] = "BuyStone()",
         // The HUD's mini quest icon (its fade is on the icon) opens the window of all the residents' quests, whose cards
-        // open their quest and cancel it.
+        // open their quest and cancel it; a cancelled card's wait for a new order is sped up.
         ["GUIAllQuestInfo.fadeInOut"] = "questPanelIcon:ShowWindow()",
         ["QuestSlot.frame"] = "tk2dSprite+ShowQuestInfo()", ["QuestSlot.goNewMiniquestIcon"] = "ShowQuestInfo()",
         ["QuestSlot.goOneReward"] = "AlignObjects", ["QuestSlot.goDenied"] = "DenieQuest()",
+        ["QuestSlot.goWaitForNewQuest"] = "SpeedUp()",
         // A resident's quest window: its go button shows where the task is done.
         ["GUIWndAutoQuestTasks.buttonGoTask"] = "ShowTaskDestination()", ["GUIWndAutoQuestTasks.profitIcons"] = "2",
     };

@@ -233,6 +233,8 @@ public class DataCore
         questManager.QuestRemoved += removed => { var humans = Render.Getlayer_Humans(); if (humans != null) humans.RefreshMiniQuests(); };
         // ... and the HUD's quest list drops its row.
         questManager.QuestRemoved += removed => GUIQuests.UpdateQuestList();
+        // A resident's order cancelled leaves its resident, and its new order goes to one.
+        questManager.CancellableStatusChanged += changed => { var humans = Render.Getlayer_Humans(); if (humans != null) humans.RefreshMiniQuests(); };
         // A completed quest's experience is the player's at once (the complete window shows it as its labels unlock).
         questManager.QuestComplete += quest => xp += quest.earnExp;
         // The tutorials hook the model's events, so they come after it.
@@ -875,6 +877,8 @@ public class DataCore
     public void Update()
     {
         if (Contract != null) Contract.UpdateTime(Time.deltaTime);
+        // The quests' timers run (a resident's order times out, a cancelled one comes back).
+        questManager.Update(Time.deltaTime);
         gemStoreCheckTimer -= Time.deltaTime;
         if (gemStoreCheckTimer <= 0f)
         {
@@ -890,7 +894,12 @@ public class DataCore
         }
     }
 
-    public void OnApplicationPause(bool paused) { if (ApplicationPaused != null) ApplicationPaused(paused); }
+    public void OnApplicationPause(bool paused)
+    {
+        if (ApplicationPaused != null) ApplicationPaused(paused);
+        // The time in the background runs off the quests' timers at once (a quest run out there fails quietly).
+        if (!paused) questManager.Update((float)SceneControl.Instance.coreTime.LastGamePauseTimeoutSeconds, true);
+    }
 
     public void PostCreate()
     {

@@ -43,7 +43,7 @@ public class SocialJobTests
 
 	// The invite tab's button, then a blank invite card's: each sends the friends picked.
 	[Fact]
-	public void AnInviteIsSentToTheFriendsPickedAndTheListComesBack()
+	public void AnInviteIsSentToTheFriendsPickedAndTheListComesBackWithTheBotAtItsLevel()
 	{
 		string output = city.Job(FacebookFromFriends + "tap 370 510\nwait 3\npress btnInvite\nwait 3\n");
 		Assert.Equal(2, output.Split("[GameFriendsManager] friends.invite").Length - 1);
@@ -51,6 +51,8 @@ public class SocialJobTests
 		Assert.DoesNotContain("window loading", Last(output));
 		// Only the blank invite cards invite: the player's card and the bot's show no invite button.
 		Assert.Equal(Last(output).Split("label txtSocialName: \" \"").Length, Last(output).Split("button btnInvite [Invite]").Length);
+		// The bot's level as the server gives it (10), read back from the experience that the game makes of it.
+		Assert.Contains("label txtSocialName: \"Bot \"\n  label txtLevel: \"10\"", Last(output));
 	}
 
 	[Fact]
