@@ -71,7 +71,7 @@ static class Placeholders
                 try
                 {
                     string part = PrefabNames.Part(t, f.Name);
-                    if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
+                    if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) || (ft == typeof(AnimationClip) && part != null))
                     {
                         if (value is Object o && o != null) continue;
                         Object made = part == null ? Make(ft, f.Name, owner, depth, layout) : MakePart(part, ft, f.Name, target, owner, depth, layout);
@@ -105,9 +105,9 @@ static class Placeholders
                             continue;
                         }
                         // A part "N" is an array of N placeholders; "N*Method" makes each a button that sends Method its index (a row of tabs);
-                        // "N#field" sets each one's field to its index (an item for each value of an enum).
-                        string[] each = (part ?? "0").Split('*'), numbered = each[0].Split('#');
-                        int count = int.Parse(numbered[0]);
+                        // "N#field" sets each one's field to its index (an item for each value of an enum); "N+Class" gives each that component too.
+                        string[] each = (part ?? "0").Split('*'), numbered = each[0].Split('#'), with = numbered[0].Split('+');
+                        int count = int.Parse(with[0]);
                         // Values (colours) are the type's default, as many as the part says.
                         if (!typeof(Object).IsAssignableFrom(ft.GetElementType())) { f.SetValue(target, Array.CreateInstance(ft.GetElementType(), count)); continue; }
                         Array items = Array.CreateInstance(ft.GetElementType(), count);
@@ -115,6 +115,7 @@ static class Placeholders
                         {
                             Object item = each.Length > 1 ? MakePart(each[1] + "()", ft.GetElementType(), f.Name + i, target, owner, depth, layout) : Make(ft.GetElementType(), f.Name + i, owner, depth, layout);
                             if (each.Length > 1) (item is GameObject g ? g : ((Component)item).gameObject).GetComponent<SpriteButton>().param = i.ToString();
+                            foreach (string component in with.Skip(1)) AddPart(item is GameObject w ? w : ((Component)item).gameObject, component);
                             FieldInfo index = numbered.Length > 1 ? item.GetType().GetField(numbered[1]) : null;
                             index?.SetValue(item, index.FieldType.IsEnum ? Enum.ToObject(index.FieldType, i) : i);
                             items.SetValue(item, i);
@@ -124,12 +125,14 @@ static class Placeholders
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
                     {
                         if (value == null) f.SetValue(target, value = Activator.CreateInstance(ft));
-                        // A part "N" at a list of objects is N slots in a row, right of the owner's origin (where the code puts its clones).
+                        // A part "N" at a list of objects is N slots in a row, right of the owner's origin (where the code puts its clones);
+                        // at a list of components, each slot holds one.
+                        Type element = ft.GetGenericArguments()[0];
                         for (int i = 0; part != null && i < int.Parse(part); i++)
                         {
                             var slot = (GameObject)Make(typeof(GameObject), f.Name + i, owner, depth, layout);
                             slot.transform.localPosition = new Vector3(0.3f * (i + 1), 0f, 0f);
-                            ((System.Collections.IList)value).Add(slot);
+                            ((System.Collections.IList)value).Add(element == typeof(GameObject) ? (object)slot : slot.GetComponent(element) ?? slot.AddComponent(Concrete(element)));
                         }
                     }
                     // A part "X Y" at a vector is its value.
@@ -231,6 +234,8 @@ static class Placeholders
     // "=field" is the object at another field; "!..." is a part that the prefab holds hidden (the code shows it).
     static Object MakePart(string part, Type type, string name, object owner, GameObject ownerObject, int depth, Layout layout)
     {
+        // "clip" at a clip field: a blank clip named after the field (the code plays it by name).
+        if (type == typeof(AnimationClip)) return new AnimationClip { name = name };
         if (part.StartsWith("!"))
         {
             Object hidden = MakePart(part.Substring(1), type, name, owner, ownerObject, depth, layout);
@@ -286,7 +291,7 @@ static class Placeholders
             // "Class+Method()": the button holds that component too (a sprite, whose bounds the code reads).
             string[] with = part.Split('+');
             part = with[with.Length - 1];
-            foreach (string component in with.Take(with.Length - 1)) button.gameObject.AddComponent(FindType(component));
+            foreach (string component in with.Take(with.Length - 1)) AddPart(button.gameObject, component);
             GiveMaterial(button.gameObject);
             button.selector = part.Substring(0, part.Length - 2);
             Transform target = ownerObject.transform;
@@ -309,9 +314,21 @@ static class Placeholders
         child.transform.SetParent(parent, false);
         // "A+B": a child with both components (e.g. a sprite that gives it a size, and its script).
         foreach (string component in part.Split('+'))
-            Fill(child.AddComponent(FindType(component)), depth + 1, PrefabNames.IsCard(FindType(component)) ? new Layout { card = child.transform } : layout);
+        {
+            Component added = AddPart(child, component);
+            Fill(added, depth + 1, PrefabNames.IsCard(added.GetType()) ? new Layout { card = child.transform } : layout);
+        }
         GiveMaterial(child);
         return type == typeof(GameObject) ? (Object)child : child.GetComponent(type);
+    }
+
+    // A component of a part, by its class; "clip" is an Animation that holds a blank clip named after its object (the code reads the clip's name).
+    static Component AddPart(GameObject go, string component)
+    {
+        if (component != "clip") return go.AddComponent(FindType(component));
+        var animation = go.AddComponent<Animation>();
+        animation.clip = new AnimationClip { name = go.name };
+        return animation;
     }
 
     static Type Concrete(Type type)

@@ -96,6 +96,7 @@ static class PrefabNames
         ["WndMoneyToUser"] = new[] { "TakeAndClose" }, ["WndUFOLoad"] = new[] { "LoadBay" }, ["WndUFOTasks"] = new[] { "LoadBay" },
         ["WndUFOSkipConfirm"] = new[] { "Buy" },
         ["WndContract"] = new[] { "stateStart/btnSmall:BuySmall", "stateStart/btnBig:BuyBig", "stateGetReward/btnGetReward:GetReward" },
+        ["WndDailyBonus"] = new[] { "animBtnCollect/btnCollect:CollectBonus" },
     };
 
     // Children that the code finds by name (transform.Find), not through a field: prefab -> names, each a blank sprite.
@@ -187,8 +188,19 @@ static class PrefabNames
         ["GUIWndSettings.windowTabs"] = "3",
         ["GUIWndSaveConflict.localSaveButton"] = "ChooseLocal()", ["GUIWndSaveConflict.cloudSaveButton"] = "ChooseCloud()",
         ["GUIWndDailyBonus.dayCardInstance"] = "GUIDailyBonusCard", ["GUIWndDailyBonus.puzzleParts"] = "4", ["GUIWndDailyBonus.periodColors"] = "3",
-        ["GUIWndDailyBonus.chests"] = "3", ["GUIWndDailyBonus.locksAnimations"] = "3", ["GUIDailyBonusCard.buttonGetBonus"] = "Buy()",
-        ["GUIDailyBonusCard.iconKeys"] = "3", ["GUIDailyBonusCard.coinsIconsBig"] = "6", ["GUIDailyBonusCard.coinsIconsShadows"] = "6",
+        ["GUIWndDailyBonus.chests"] = "3+UnityEngine.Animation", ["GUIWndDailyBonus.locksAnimations"] = "3", ["GUIDailyBonusCard.buttonGetBonus"] = "Buy()",
+        ["GUIDailyBonusCard.iconKeys"] = "3+UnityEngine.Animation", ["GUIDailyBonusCard.coinsIconsBig"] = "6", ["GUIDailyBonusCard.coinsIconsShadows"] = "6",
+        // A key day's chest: the day cards hide and the window's panels turn (clips the code plays by name, backwards too), the chest
+        // of the period opens and the next one comes in, and its prizes fly out (each a copy of a prize item, whose first child
+        // holds its animation) until the collect button (on its animation) takes them.
+        ["GUIDailyBonusCard.dayOutClip"] = "clip", ["GUIDailyBonusCard.dayInClip"] = "clip",
+        ["GUIWndDailyBonus.chestIn"] = "clip", ["GUIWndDailyBonus.chestOut"] = "clip", ["GUIWndDailyBonus.chestOpenAnimations"] = "3",
+        ["GUIWndDailyBonus.dayPanelAnim"] = "clip", ["GUIWndDailyBonus.bannerAnim"] = "clip", ["GUIWndDailyBonus.puzzleHideShowAnim"] = "clip",
+        ["GUIWndDailyBonus.animBtnCollect"] = "clip",
+        ["GUIWndDailyBonus.prizeItemInstance"] = "GUIDailyBonusPrizeItem", ["GUIDailyBonusPrizeItem.icon"] = "tk2dSprite+clip",
+        ["GUIDailyBonusPrizeItem.iconBack"] = "tk2dSprite+ComixFlashing",
+        ["GUIWndDailyBonus.prizeItemPuzzleInstance"] = "GUIDailyBonusPrizeItemPuzzl", ["GUIDailyBonusPrizeItemPuzzl.lbl_count"] = "tk2dTextMesh+clip+ComixFlashing",
+        ["GUIDailyBonusPrizeItemPuzzl.puzzles"] = "3",
         ["GUIWndNewsItem.button"] = "ButtonClick()", ["GUIWndNewsItem.updateButton"] = "UpdateButtonClick()",
         ["GUIWndHolidayShop.slots"] = "5", ["HolidayShopSlot.btnBuyForHolidayMoney"] = "BuyForHolidayMoney()",
         ["BigStorageBuildingsTab.buildInstance"] = "tk2dSprite+BuildingStorageCard",

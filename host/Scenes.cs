@@ -70,6 +70,8 @@ static class Scenes
     {
         var cam = MainCamera("Main Camera");
         var root = new GameObject("LoadScene");
+        // The loading screen's camera is part of it and goes with it (SceneLoading.Disapear): then the game's camera is the main one.
+        cam.transform.SetParent(root.transform, false);
         var loading = root.AddComponent<SceneLoading>();
         loading.rootGameObject = root;
         var activator = root.AddComponent<LoadingCameraActivator>();

@@ -356,6 +356,12 @@ public class UserProfile
 	{
 		BackEndRequest.CallWithSession("bonus.daily.accept", null, json =>
 		{
+			// The day taken is now the profile's day, as the server's next profile has it.
+			if (dailyBonuses.Count > 0)
+			{
+				dailyBonusDay = dailyBonuses[0].day;
+				nextDailyBonusDay = dailyBonuses[0].nextDay;
+			}
 			dailyBonuses = new List<DailyBonus>();
 			onSucceeded.Fire(json);
 		}, error => onFailed.Fire());
