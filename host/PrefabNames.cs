@@ -87,6 +87,7 @@ static class PrefabNames
         ["GUIEventStore"] = new[] { ":OnPress" }, ["GUIDolphinsActionIcon"] = new[] { ":OnPress" },
         ["WndActionDolphinPropose"] = new[] { "buy1:Buy:1", "buy2:Buy:2", "buy3:Buy:3" }, ["wndActionBank100"] = new[] { "Buy" },
         ["WndActionStorage"] = new[] { "Buy", "btnClose:OnCloseBtn" },
+        ["WndActionSpin"] = new[] { "Buy", "btnClose:onCloseBtn" },
         ["WndStorageFull"] = new[] { "toStorage" },
         ["WndSupport"] = new[] { "DescriptionTap", "EMailTap", "Buy" },
         ["WndRateUs"] = new[] { "Rate", "Cancel" },
@@ -181,6 +182,8 @@ static class PrefabNames
         ["GUIWndWOF.sectorInstance"] = "GUIWOFSector", ["GUIWndWOF.btnStart"] = "StartWheel()", ["GUIWndWOF.btnStartFree"] = "StartWheelFree()",
         ["GUIWndWOF.btnStop"] = "StopWheel()", ["GUIWOFBankPanel.bankCards"] = "3", ["GUIWOFBankPanel.wOFWindow"] = "^", ["GUIWOFSector.iconHideAnimation"] = "^",
         ["GUIWndAdminAward.awardItems"] = "9#awardType",
+        // A spin pack's card on the wheel's bank page: its icons by size, its buy button (sending the pack's id) to the page's Buy.
+        ["GUIWOFBankCard.icons"] = "3", ["GUIWOFBankCard.btnBuy"] = "Buy()",
         ["FriendsList.slotProto"] = "tk2dSprite+FriendsListSlot", ["FriendsList.scroll"] = "Scroll",
         ["GUIWndSocialConnect.btnFBLogin"] = "FBLogin()",
         ["GUIWndSocialFriends.friendsInviteTabs"] = "fb:FriendsInviteTab", ["FriendsInviteTab.goConnect"] = "Connect()", ["FriendsInviteTab.goInvite"] = "Activate()",

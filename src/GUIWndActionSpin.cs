@@ -110,6 +110,6 @@ public class GUIWndActionSpin : GUIWindow
 				closingProhibited = false;
 				CloseSelf();
 			}
-		}, true, Localize.Text("action_protect_caution_button_return"), Localize.Text("action_protect_caution_button_cancel"), 1f));
+		}, true, Localize.Text("action_protect_caution_button_return"), Localize.Text("action_protect_caution_button_cancel"), 1f), true);
 	}
 }
