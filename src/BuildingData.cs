@@ -42,7 +42,8 @@ public class BuildingData
 	// Gem stone slots of the building (none unless the config gives some), at most TileBuilding.GEM_SLOTS.
 	public int GemStonesSlots { get; private set; }
 
-	public static BuildingData ObjectByName(string name) { return DataCore.Instance.buildData[name]; }
+	// Null for a name that is no building (an award's gift is tried as a building first).
+	public static BuildingData ObjectByName(string name) { BuildingData b; return DataCore.Instance.buildData.TryGetValue(name, out b) ? b : null; }
 
 	public static Dictionary<string, BuildingData> ParseBuildings(Hashtable plist)
 	{

@@ -10,7 +10,8 @@ public class CollectionData
 	public int Level { get; set; }
 	public int CostRealMoney { get; private set; }
 
-	public static CollectionData ObjectByName(string name) { return DataCore.Instance.collectionData[name]; }
+	// Null for a name that is no collection item.
+	public static CollectionData ObjectByName(string name) { CollectionData c; return DataCore.Instance.collectionData.TryGetValue(name, out c) ? c : null; }
 
 	public static IEnumerable<CollectionData> Collections() { return DataCore.Instance.collectionData.Values; }
 

@@ -26,7 +26,8 @@ public class ProductData
 	public List<Ingredient> Ingredients { get; private set; }
 	public List<ProductData> UsedFor { get; private set; }
 
-	public static ProductData ObjectByName(string name) { return DataCore.Instance.productData[name]; }
+	// Null for a name that is no product.
+	public static ProductData ObjectByName(string name) { ProductData p; return DataCore.Instance.productData.TryGetValue(name, out p) ? p : null; }
 
 	public static Dictionary<string, ProductData> ParseProducts(Hashtable plist)
 	{

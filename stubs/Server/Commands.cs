@@ -72,7 +72,7 @@ namespace GameServer
 				case "bonus.invite.accept": return new JsonObject();
 				case "bonus.system.accept":
 				case "bonus.pack.accept":
-					return Accept(user.acceptedBonuses, data, Items("bonuses"));
+					return Accept(user.acceptedBonuses, data, Items("bonuses"), user);
 				case "promos.deepLinking.accept": return Accept(user.acceptedDeepLinks, data, Items("deepLinkings"));
 				case "promos.deepLinking.get": return ActivateDeepLink(user, data);
 				case "bonus.daily.accept": return AcceptDaily(user);
@@ -486,7 +486,8 @@ namespace GameServer
 			return new JsonObject { ["bonus"] = bonus, ["wheel_spins"] = user.wheelSpins };
 		}
 
-		static JsonObject Accept(System.Collections.Generic.List<int> accepted, JsonNode data, JsonArray offered)
+		// A bonus's wheel spins (wheel_spins) are the user's once it is accepted (the wheel's count is kept here).
+		static JsonObject Accept(System.Collections.Generic.List<int> accepted, JsonNode data, JsonArray offered, User spinsTo = null)
 		{
 			var ids = data?["ids"] as JsonArray ?? new JsonArray();
 			foreach (JsonNode id in ids)
@@ -499,6 +500,10 @@ namespace GameServer
 				if (!accepted.Contains(number))
 				{
 					accepted.Add(number);
+					if (spinsTo != null)
+					{
+						spinsTo.wheelSpins += Math.Max(0, Number(offered.First(o => Number(o, "id") == number), "wheel_spins"));
+					}
 				}
 			}
 			return new JsonObject { ["ids"] = ids.DeepClone() };
