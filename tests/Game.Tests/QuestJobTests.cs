@@ -22,7 +22,7 @@ public class LevelCity : IDisposable
 		atFive.CopyCity(TutorialCity.Shared.stand.dataFolder);
 		// The technology tree's research, the tree closed, the quest's window, the rating's question declined, then
 		// level 3 (shown before and after its window is closed), 4 and 5.
-		toFive = atFive.Play(TutorialCity.Start + "tap 331 45\nwait 3\ntap 100 647\nwait 2\nkey Escape\nwait 2\n"
+		toFive = atFive.Play(TutorialCity.Start + "tap 331 45\nwait 3\ntap 100 716\nwait 2\nkey Escape\nwait 2\n"
 			+ "tap 100 510\nwait 3\ntap 190 510\nwait 2.5\nscreen\ntap 100 510\nwait 0.5\nscreen\nwait 2\n" + NextLevel + NextLevel + "screen\nquit\n");
 		atTop.CopyCity(atFive.dataFolder);
 		// The territory's banner and its purchase for coins, the quest's window, then the levels 6 to 64.

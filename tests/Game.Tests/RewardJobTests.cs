@@ -14,11 +14,57 @@ public class RewardJobTests
 	[Fact]
 	public void TheDailyBonusOfDayOneIsTakenFromItsHudIcon()
 	{
-		string output = city.Job("tap 1201 120\nwait 3\nscreen\ntap 100 510\nwait 4\n");
-		Assert.Contains("label lblCaption: \"DAY 12\"", Window(output, "WndDailyBonus")); // the stand-in's twelve days
+		// The bonus taken, then its window opened again: the days with the time to the next one's, none to take.
+		string output = city.Job("tap 1201 120\nwait 3\nscreen\ntap 100 510\nwait 4\nscreen\ntap 1201 120\nwait 3\n");
+		string[] screens = output.Split("\nscene ");
+		Assert.Contains("label lblCaption: \"DAY 12\"", screens[screens.Length - 3]); // the stand-in's twelve days
 		Assert.Equal(Stand.Coins(city.next) + 100, Stand.Coins(output));
-		Assert.Contains("no window open", Window(output));
+		Assert.Contains("no window open", screens[screens.Length - 2]);
 		Assert.NotNull(Stand.Hud(output, "lblTimer")); // the time to the next day's bonus
+		string again = Window(output, "WndDailyBonus");
+		Assert.Contains("label lblCaption: \"DAY 12\"", again);
+		Assert.Contains("label lblTimer:", again);
+		Assert.DoesNotContain("buttonGetBonus", again);
+	}
+
+	[Fact]
+	public void AKeyDaysChestOpensAndItsCoinsAreCollected()
+	{
+		// The stand-in's days from its third on, whose key opens the first chest: 500 coins and a part of the turtle's blueprint.
+		string data = Path.GetTempFileName();
+		var server = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "data", "server-data.json")));
+		var days = server["settings"]["bonusDaily"].AsArray();
+		days.RemoveAt(0);
+		days.RemoveAt(0);
+		for (int i = 0; i < days.Count; i++) days[i]["day"] = i + 1;
+		File.WriteAllText(data, server.ToJsonString());
+		string output;
+		using (var copy = new Stand(ownServer: true, data))
+		{
+			copy.CopyCity(city.stand.dataFolder);
+			// The day's key taken; the chest's prizes fly out, and its collect button takes them.
+			output = copy.Play(TutorialCity.Start + "tap 1201 120\nwait 3\ntap 100 510\nwait 8\nscreen\ntap 100 510\nwait 6\nscreen\nquit\n");
+		}
+		File.Delete(data);
+		Assert.DoesNotContain("Exception", output);
+		string chest = Window(output, "WndDailyBonus");
+		Assert.Contains("label lbl_count: \"x500\"", chest);
+		Assert.Contains("button btnCollect [CollectBonus]", chest);
+		Assert.Equal(Stand.Coins(city.next) + 500, Stand.Coins(output));
+		Assert.Contains("no window open", Window(output));
+	}
+
+	[Fact]
+	public void TheServersAwardsOfFishAWrenchAndWheelSpinsAreTaken()
+	{
+		// At level 5, where the wheel opens: the six awards (coins, rubies, holiday money, 2 fish, a wrench, 2 spins), the
+		// friends' windows closed, then the storage, its collections' tab and the wheel of fortune (529 374).
+		string output = LevelCity.Shared.Job("tap 592 45\nwait 2\n" + string.Concat(System.Linq.Enumerable.Repeat("tap 100 510\nwait 2\n", 6))
+			+ "tap 1200 700\nwait 2\ntap 1200 700\nwait 1\ntap 157 45\nwait 2\nscreen\ntap 460 510\nwait 1\nscreen\nkey Escape\nwait 1\ntap 529 374\nwait 3\n", atLevelFive: true);
+		string[] screens = output.Split("\nscene ");
+		Assert.Contains("label textField: \"Fish\"\n  label lblCostMoney: \"40\"\n  label lblQuantity: \"2\"", screens[screens.Length - 3]);
+		Assert.Contains("label lblDescription: \"Wrench\"\n  label lblCount: \"1\"", screens[screens.Length - 2]); // the collections' tab
+		Assert.Contains("label lblRotationsCount: \"3\"", Window(output, "wndWOF")); // the server's one and the award's two
 	}
 
 	[Fact]
@@ -44,9 +90,15 @@ public class RewardJobTests
 	[Fact]
 	public void TheHolidayShopSellsADecorationForTheHolidayMoneyOfAnAward()
 	{
-		// The awards (coins, rubies, 50 holiday money), the friends' windows closed, then the shop: its second item costs 40.
-		string output = city.Job("tap 592 45\nwait 2\ntap 100 510\nwait 2\ntap 100 510\nwait 2\ntap 100 510\nwait 2\ntap 1200 700\nwait 2\ntap 1200 700\nwait 1\n"
+		// Without holiday money the shop's second item (40) asks for more: its window offers to ask friends or to produce the
+		// holiday's products; it is closed with the shop. Then the awards (coins, rubies, 50 holiday money, fish, a wrench,
+		// spins), the friends' windows closed, and the shop again.
+		string output = city.Job("tap 853 45\nwait 2\ntap 190 510\nwait 2\nscreen\ntap 1200 700\nwait 1\ntap 1200 700\nwait 1\n"
+			+ "tap 592 45\nwait 2\n" + string.Concat(System.Linq.Enumerable.Repeat("tap 100 510\nwait 2\n", 6)) + "tap 1200 700\nwait 2\ntap 1200 700\nwait 1\n"
 			+ "tap 853 45\nwait 2\nscreen\ntap 190 510\nwait 2\ntap 157 45\nwait 2\ntap 550 510\nwait 2\n");
+		string notEnough = Window(output, "wndNotEnoughMoney");
+		Assert.Contains("label lblDescr: \"wnd_not_enough_ask_friends\"", notEnough);
+		Assert.Contains("label lblDescr: \"wnd_not_enough_produce_holiday_products\"", notEnough);
 		Assert.Contains("label lblHolidayMoneyPrice: \"40\"", Window(output, "WndEventShop"));
 		string storage = Window(output); // the storage's buildings tab
 		Assert.Contains("label itemName: \"Easter cottage\"", storage);
@@ -81,6 +133,25 @@ public class RewardJobTests
 			Assert.NotNull(Stand.Hud(output, "lblTimeRemain")); // the sale's time left
 			Assert.Contains("window GUIErrorPopup", Window(output));
 			Assert.Equal(Stand.Rubies(city.next), Stand.Rubies(output));
+		}
+	}
+
+	[Fact]
+	public void TheSpinsOfferOfAPromoCodeIsLeftAfterItsCaution()
+	{
+		// The stand-in's code SPINS offers 25 wheel spins at its promo card's price (bank cards 25wofspins and
+		// 25wofspinspromo); its close button asks first, and the answer to leave (190 510) closes it.
+		using (var live = new LiveCity("city-game://promo/SPINS"))
+		{
+			live.Send("wait 3\nscreen\ntap 190 510\nwait 2\nscreen\ntap 190 510\nwait 2\n");
+			string output = live.Quit();
+			string offer = Window(output, "WndActionSpin");
+			Assert.Contains("label lblBuyBtn: \"Buy for 1.99\"", offer);
+			Assert.Contains("label lblPrice: \" 4.99\"", offer);
+			Assert.Contains("button btnBuy [Buy]", offer);
+			Assert.Contains("window WndConfirmation", output);
+			Assert.Contains("[Analytics] ActionSpinsClosed()", output);
+			Assert.Contains("no window open", Window(output));
 		}
 	}
 

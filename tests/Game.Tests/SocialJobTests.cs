@@ -9,12 +9,14 @@ public class SocialJobTests
 {
 	readonly TutorialCity city = TutorialCity.Shared;
 
-	// The friends button: the server's three awards taken, then Facebook joined from the connect window (the list opens).
-	const string FacebookFromFriends = "tap 592 45\nwait 2\ntap 100 510\nwait 2\ntap 100 510\nwait 2\ntap 100 510\nwait 3\ntap 100 510\nwait 3\n";
+	// The friends button: the server's six awards taken, then Facebook joined from the connect window (the list opens).
+	const string FacebookFromFriends = "tap 592 45\nwait 2\ntap 100 510\nwait 2\ntap 100 510\nwait 2\ntap 100 510\nwait 2\ntap 100 510\nwait 2\ntap 100 510\nwait 2\n"
+		+ "tap 100 510\nwait 3\ntap 100 510\nwait 3\n";
 	// The settings window's social tab, and Facebook's row's login.
 	const string FacebookFromSettings = "tap 418 45\nwait 2\ntap 370 510\nwait 1\ntap 370 435\nwait 4\n";
-	// The technology window's research of fish baking, its window closed, then the quest that it completes.
-	const string Research = "tap 331 45\nwait 3\ntap 100 647\nwait 2\nkey Escape\nwait 2\nkey Escape\nwait 2\n";
+	// The technology window's research of fish baking (below the holiday's egg painting, fishing and farming), its window
+	// closed, then the quest that it completes.
+	const string Research = "tap 331 45\nwait 3\ntap 100 716\nwait 2\nkey Escape\nwait 2\nkey Escape\nwait 2\n";
 
 	// The research's quest brings levels 3 to 5: their windows closed one by one (the game checks every 2 s).
 	const string LevelsThreeToFive = "tap 100 510\nwait 2.5\ntap 100 510\nwait 2.5\ntap 100 510\nwait 2.5\n";

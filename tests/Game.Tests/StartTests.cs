@@ -201,8 +201,9 @@ public class JobTests
 	[Fact]
 	public void ResearchingATechnologySpendsItsCostOnce()
 	{
-		// Fishing and farming (free: farming counts the tutorial's wheat), fish baking, then fish baking's place once more.
-		string output = Job("tap 331 45\nwait 3\ntap 100 510\nwait 1\ntap 100 579\nwait 1\ntap 100 647\nwait 2\nscreen\ntap 100 647\nwait 2\n");
+		// Below the holiday's egg painting (level 10, closed): fishing and farming (free: farming counts the tutorial's
+		// wheat), fish baking, then fish baking's place once more.
+		string output = Job("tap 331 45\nwait 3\ntap 100 579\nwait 1\ntap 100 647\nwait 1\ntap 100 716\nwait 2\nscreen\ntap 100 716\nwait 2\n");
 		Assert.Contains("TechnologyLearn(\"FishPie\")", output);
 		string[] screens = output.Split("\nscene ");
 		string researched = screens[screens.Length - 2];
