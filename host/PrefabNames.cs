@@ -91,6 +91,7 @@ static class PrefabNames
         ["GUIIconContract"] = new[] { ":ShowContract" },
         ["WndActionDolphinPropose"] = new[] { "buy1:Buy:1", "buy2:Buy:2", "buy3:Buy:3" }, ["wndActionBank100"] = new[] { "Buy" },
         ["WndActionStorage"] = new[] { "Buy", "btnClose:OnCloseBtn" },
+        ["WndActionSpin"] = new[] { "Buy", "btnClose:onCloseBtn" },
         ["WndStorageFull"] = new[] { "toStorage" },
         ["WndSupport"] = new[] { "DescriptionTap", "EMailTap", "Buy" },
         ["WndRateUs"] = new[] { "Rate", "Cancel" },
@@ -101,6 +102,7 @@ static class PrefabNames
         ["WndUFOSkipConfirm"] = new[] { "Buy" },
         ["WndContract"] = new[] { "stateStart/btnSmall:BuySmall", "stateStart/btnBig:BuyBig", "stateGetReward/btnGetReward:GetReward" },
         ["WndTechnologyNewLevel"] = new[] { "btnOk:OnOkButtonPressed" },
+        ["WndDailyBonus"] = new[] { "animBtnCollect/btnCollect:CollectBonus" },
     };
 
     // Children that the code finds by name (transform.Find), not through a field: prefab -> names, each a blank sprite.
@@ -194,6 +196,8 @@ static class PrefabNames
         ["GUIWndWOF.sectorInstance"] = "GUIWOFSector", ["GUIWndWOF.btnStart"] = "StartWheel()", ["GUIWndWOF.btnStartFree"] = "StartWheelFree()",
         ["GUIWndWOF.btnStop"] = "StopWheel()", ["GUIWOFBankPanel.bankCards"] = "3", ["GUIWOFBankPanel.wOFWindow"] = "^", ["GUIWOFSector.iconHideAnimation"] = "^",
         ["GUIWndAdminAward.awardItems"] = "9#awardType",
+        // A spin pack's card on the wheel's bank page: its icons by size, its buy button (sending the pack's id) to the page's Buy.
+        ["GUIWOFBankCard.icons"] = "3", ["GUIWOFBankCard.btnBuy"] = "Buy()",
         ["FriendsList.slotProto"] = "tk2dSprite+FriendsListSlot", ["FriendsList.scroll"] = "Scroll",
         ["GUIWndSocialConnect.btnFBLogin"] = "FBLogin()",
         ["GUIWndSocialFriends.friendsInviteTabs"] = "fb:FriendsInviteTab", ["FriendsInviteTab.goConnect"] = "Connect()", ["FriendsInviteTab.goInvite"] = "Activate()",
@@ -201,8 +205,19 @@ static class PrefabNames
         ["GUIWndSettings.windowTabs"] = "3",
         ["GUIWndSaveConflict.localSaveButton"] = "ChooseLocal()", ["GUIWndSaveConflict.cloudSaveButton"] = "ChooseCloud()",
         ["GUIWndDailyBonus.dayCardInstance"] = "GUIDailyBonusCard", ["GUIWndDailyBonus.puzzleParts"] = "4", ["GUIWndDailyBonus.periodColors"] = "3",
-        ["GUIWndDailyBonus.chests"] = "3", ["GUIWndDailyBonus.locksAnimations"] = "3", ["GUIDailyBonusCard.buttonGetBonus"] = "Buy()",
-        ["GUIDailyBonusCard.iconKeys"] = "3", ["GUIDailyBonusCard.coinsIconsBig"] = "6", ["GUIDailyBonusCard.coinsIconsShadows"] = "6",
+        ["GUIWndDailyBonus.chests"] = "3+UnityEngine.Animation", ["GUIWndDailyBonus.locksAnimations"] = "3", ["GUIDailyBonusCard.buttonGetBonus"] = "Buy()",
+        ["GUIDailyBonusCard.iconKeys"] = "3+UnityEngine.Animation", ["GUIDailyBonusCard.coinsIconsBig"] = "6", ["GUIDailyBonusCard.coinsIconsShadows"] = "6",
+        // A key day's chest: the day cards hide and the window's panels turn (clips the code plays by name, backwards too), the chest
+        // of the period opens and the next one comes in, and its prizes fly out (each a copy of a prize item, whose first child
+        // holds its animation) until the collect button (on its animation) takes them.
+        ["GUIDailyBonusCard.dayOutClip"] = "clip", ["GUIDailyBonusCard.dayInClip"] = "clip",
+        ["GUIWndDailyBonus.chestIn"] = "clip", ["GUIWndDailyBonus.chestOut"] = "clip", ["GUIWndDailyBonus.chestOpenAnimations"] = "3",
+        ["GUIWndDailyBonus.dayPanelAnim"] = "clip", ["GUIWndDailyBonus.bannerAnim"] = "clip", ["GUIWndDailyBonus.puzzleHideShowAnim"] = "clip",
+        ["GUIWndDailyBonus.animBtnCollect"] = "clip",
+        ["GUIWndDailyBonus.prizeItemInstance"] = "GUIDailyBonusPrizeItem", ["GUIDailyBonusPrizeItem.icon"] = "tk2dSprite+clip",
+        ["GUIDailyBonusPrizeItem.iconBack"] = "tk2dSprite+ComixFlashing",
+        ["GUIWndDailyBonus.prizeItemPuzzleInstance"] = "GUIDailyBonusPrizeItemPuzzl", ["GUIDailyBonusPrizeItemPuzzl.lbl_count"] = "tk2dTextMesh+clip+ComixFlashing",
+        ["GUIDailyBonusPrizeItemPuzzl.puzzles"] = "3",
         ["GUIWndNewsItem.button"] = "ButtonClick()", ["GUIWndNewsItem.updateButton"] = "UpdateButtonClick()",
         ["GUIWndHolidayShop.slots"] = "5", ["HolidayShopSlot.btnBuyForHolidayMoney"] = "BuyForHolidayMoney()",
         ["BigStorageBuildingsTab.buildInstance"] = "tk2dSprite+BuildingStorageCard",

@@ -13,7 +13,7 @@ public class ProductionJobTests
 	// research's) declined, the fish finished now from its production hint (536 423) for a ruby and collected.
 	const string Fishery = "tap 70 45\nwait 1\ntap 280 510\nwait 0.5\ntap 190 510\nwait 0.5\ntap 100 510\nwait 1\ntap 556 273\nwait 1\n"
 		+ "tap 640 360\nwait 1\npress btnFinishNow\nwait 1\ntap 640 395\nwait 2\n"
-		+ "tap 640 360\nwait 1\ntap 100 510\nwait 1\ntap 100 510\nwait 1\nkey Escape\nwait 1\ntap 100 510\nwait 1\ntap 190 510\nwait 1\n"
+		+ "tap 640 360\nwait 1\ntap 100 510\nwait 1\npress btnResearch_fishing\nwait 1\nkey Escape\nwait 1\ntap 100 510\nwait 1\ntap 190 510\nwait 1\n"
 		+ "tap 536 423\nwait 1\ntap 100 510\nwait 2\ntap 536 423\nwait 2\n";
 
 	// The Fishery's second card, the fish pie, is not researched either: its produce button (190 510) opens the technology
@@ -23,7 +23,7 @@ public class ProductionJobTests
 	[Fact]
 	public void AFishPieTakesItsFishOutOfTheStorage()
 	{
-		string output = city.Job(Fishery + "tap 640 360\nwait 1\ntap 730 435\nwait 1\ntap 190 510\nwait 1\nscreen\ntap 100 647\nwait 1\nkey Escape\nwait 1\n"
+		string output = city.Job(Fishery + "tap 640 360\nwait 1\ntap 730 435\nwait 1\ntap 190 510\nwait 1\nscreen\npress btnResearch_fish_baking\nwait 1\nkey Escape\nwait 1\n"
 			+ "screen\ntap 190 510\nwait 1\nscreen\ntap 100 510\nwait 1\ntap 190 510\nwait 1\nscreen\n" + string.Concat(Enumerable.Repeat("tap 100 510\nwait 2.5\n", 4))
 			+ "tap 640 360\nwait 1\nscreen\nkey Escape\nwait 1\ntap 157 45\nwait 2\n");
 		Assert.Contains("[Analytics] TechnologyLearn(\"Fish\")", output);
