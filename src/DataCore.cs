@@ -233,8 +233,11 @@ public class DataCore
         questManager.QuestRemoved += removed => { var humans = Render.Getlayer_Humans(); if (humans != null) humans.RefreshMiniQuests(); };
         // ... and the HUD's quest list drops its row.
         questManager.QuestRemoved += removed => GUIQuests.UpdateQuestList();
-        // A completed quest's experience is the player's at once (the complete window shows it as its labels unlock).
-        questManager.QuestComplete += quest => xp += quest.earnExp;
+        // A completed quest's experience is the player's at once (the complete window shows it as its labels unlock). A UFO quest
+        // is completed by loading its bay (UFOUtility.TryCompleteUFOQuest), which raises no QuestComplete when the products were in
+        // the storage at the load: its experience comes as the completed quest leaves.
+        questManager.QuestComplete += quest => { if (!quest.isUFOQuest) xp += quest.earnExp; };
+        questManager.QuestRemoved += removed => { if (removed.isUFOQuest && questManager.completeQuests.Contains(removed.name)) xp += removed.earnExp; };
         // The tutorials hook the model's events, so they come after it.
         tutorials = new Tutorials();
     }

@@ -81,13 +81,16 @@ public class SpecialPlacesJobTests
 	}
 
 	// Past the tutorial the UFO (765 298) opens its cargo bay: opened, its prize taken, loaded with the wheat lotus in
-	// storage. The taps at 100 510 go to the bay and to the prize window's button, wherever the random prize puts it.
+	// storage (there since the city was loaded). The taps at 100 510 go to the bay and to the prize window's button, wherever
+	// the random prize puts it; once the quest's window is closed, its experience brings the next level.
 	[Fact]
-	public void TheUFOsBayIsOpenedAndLoaded()
+	public void TheUFOsBayIsOpenedAndLoadedForItsExperience()
 	{
-		string output = city.Job("tap 765 298\nwait 2\n" + string.Concat(Enumerable.Repeat("tap 100 510\nwait 2\n", 5)));
+		string output = city.Job("tap 765 298\nwait 2\n" + string.Concat(Enumerable.Repeat("tap 100 510\nwait 2\n", 5))
+			+ "press button_quest_complete\nwait 3\n");
 		Assert.Contains("[Analytics] UFoOpenBay(\"ufo01\"", output);
 		Assert.Contains("[Analytics] QuestComplete(\"ufo01\")", output);
+		Assert.Contains("window WindowNewLevel", output.Substring(output.LastIndexOf("\nscene ", StringComparison.Ordinal)));
 	}
 
 	// Past the UFO's levels its landing site (765 298, its research balloon at 765 332) is researched twice; it then
