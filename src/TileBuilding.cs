@@ -871,10 +871,11 @@ public class TileBuilding : TileSprite, ITileBuilding
 
     #region Ruby farm
 
-    // The server's farm status: while is_progress holds the rubies are growing, otherwise they wait to be collected.
+    // The server's farm status: while is_progress holds the rubies are growing, otherwise they wait to be collected (the server
+    // has given them: a grown farm keeps them until they are taken).
     public void RubyStatusGot(ALNOMEX.JsonObject json)
     {
-        if (json == null)
+        if (json == null || buildState == BuildingState.RUBY_FARM_PRODUCTION_COMPLETE)
         {
             return;
         }

@@ -76,7 +76,7 @@ namespace GameServer
 				case "promos.deepLinking.accept": return Accept(user.acceptedDeepLinks, data, Items("deepLinkings"));
 				case "promos.deepLinking.get": return ActivateDeepLink(user, data);
 				case "bonus.daily.accept": return AcceptDaily(user);
-				case "bonus.rubiesProduction.status": return RubiesProduction();
+				case "bonus.rubiesProduction.status": return RubiesProduction(user);
 				case "ads.video.show": return (JsonObject)Data("videoAds")?.DeepClone() ?? new JsonObject();
 				case "ads.video.view":
 				case "promos.slots.show":
@@ -529,13 +529,26 @@ namespace GameServer
 			user.lastDailyBonus = DateTime.UtcNow.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 			// time_start: seconds until the next bonus is due (next UTC midnight); is_progress: the bonus was taken.
 			long next = (long)(DateTime.UtcNow.Date.AddDays(1) - DateTime.UtcNow).TotalSeconds + 1;
-			return new JsonObject { ["time_start"] = next, ["is_progress"] = true, ["rubiesProduction"] = RubiesProduction() };
+			return new JsonObject { ["time_start"] = next, ["is_progress"] = true, ["rubiesProduction"] = RubiesProduction(user) };
 		}
 
-		// The ruby farm's status: the stand-in keeps no farm, so it is producing and has no rubies to collect.
-		static JsonObject RubiesProduction()
+		// The ruby farm's status: it grows the rubies of the data's rubyFarm in its seconds, from the user's first status. A status
+		// that finds them grown gives them (is_progress false: the game's farm holds them until the player takes them), and the
+		// farm grows the next ones from then.
+		JsonObject RubiesProduction(User user)
 		{
-			return new JsonObject { ["rubies"] = 0, ["rubiesNextLevel"] = 0, ["is_progress"] = true };
+			JsonNode farm = Data("rubyFarm");
+			long now = Now();
+			if (user.rubyFarmStart == 0)
+			{
+				user.rubyFarmStart = now;
+			}
+			bool grown = farm != null && now - user.rubyFarmStart >= Number(farm, "seconds", 86400);
+			if (grown)
+			{
+				user.rubyFarmStart = now;
+			}
+			return new JsonObject { ["rubies"] = Number(farm, "rubies"), ["rubiesNextLevel"] = Number(farm, "rubiesNextLevel"), ["is_progress"] = !grown };
 		}
 
 		// The bank's cards from bankCards in the data (each sold for real money through the store, which the stand-in

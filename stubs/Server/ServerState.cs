@@ -37,6 +37,7 @@ namespace GameServer
 		public int wheelSpinsDone;
 		public int dailyStreak;
 		public string lastDailyBonus;
+		public long rubyFarmStart;
 		public StoredSave save;
 		public Dictionary<string, string> settings = new Dictionary<string, string>();
 		public Dictionary<string, string> options = new Dictionary<string, string>();

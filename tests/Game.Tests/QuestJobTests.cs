@@ -40,7 +40,7 @@ public class LevelCity : IDisposable
 
 	// The taps after the start of a copy of the city at level 64 (or at level 5, where the UFO's level check may
 	// still pass), against a new stand-in.
-	public string Job(string taps, bool atLevelFive = false) => TutorialCity.Job((atLevelFive ? atFive : atTop).dataFolder, taps);
+	public string Job(string taps, bool atLevelFive = false, string serverData = null) => TutorialCity.Job((atLevelFive ? atFive : atTop).dataFolder, taps, serverData);
 
 	public void Dispose()
 	{

@@ -2,7 +2,9 @@
 // breakdowns and their repair, hidden places, garbage and flowers, collections, gem stones, the wheel of fortune,
 // the ruby farm, the UFO and the secret laboratory.
 using System;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Xunit;
 
 public class SpecialPlacesJobTests
@@ -72,11 +74,23 @@ public class SpecialPlacesJobTests
 		Assert.Equal(prize[1] == "rubies" ? Stand.Rubies(before) + int.Parse(prize[0]) : Stand.Rubies(before), Stand.Rubies(output));
 	}
 
-	// The ruby turtle (543 339) stands beside the city and takes the server's farm status.
+	// The ruby turtle (543 339) stands beside the city and takes the server's farm status: growing at the start, grown at the
+	// next status (the game's resume) once the farm's seconds have passed (3 in this stand-in's data); its balloon (543 374)
+	// then gives the farm's rubies.
 	[Fact]
-	public void TheRubyTurtleTakesTheServersFarmStatus()
+	public void TheRubyTurtleGrowsTheServersRubiesWhichItsBalloonGives()
 	{
-		string output = LevelCity.Shared.Job("", atLevelFive: true);
+		string data = Path.GetTempFileName();
+		var server = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "server-data.json")));
+		server["rubyFarm"]["seconds"] = 3;
+		File.WriteAllText(data, server.ToJsonString());
+		string output = LevelCity.Shared.Job("screen\nwait 2\npause\nwait 1\nresume\nwait 2\nscreen\ntap 543 374\nwait 2\n", atLevelFive: true, serverData: data);
+		File.Delete(data);
+		string[] screens = output.Split("\nscene ");
+		string growing = screens[screens.Length - 3], grown = screens[screens.Length - 2];
+		Assert.Contains(Map(growing), l => l.Contains("building quest_house22(Clone) at 543 339 (RUBY_FARM_PRODUCTION)"));
+		Assert.Contains(Map(grown), l => l.Contains("building quest_house22(Clone) at 543 339 (RUBY_FARM_PRODUCTION_COMPLETE)"));
+		Assert.Equal(Stand.Rubies(grown) + (int)server["rubyFarm"]["rubies"], Stand.Rubies(output));
 		Assert.Contains(Map(output), l => l.Contains("building quest_house22(Clone) at 543 339 (RUBY_FARM_PRODUCTION)"));
 	}
 

@@ -124,10 +124,10 @@ public class TutorialCity : IDisposable
 	// The start of a city past the tutorial against a new stand-in: the notification question, the news closed.
 	public const string Start = "wait 1\ntap 510 396\nwait 6\nscreen\ntap 1200 700\nwait 2\n";
 
-	// The taps after the start of a copy of a city's data folder, against a new stand-in.
-	public static string Job(string folder, string taps)
+	// The taps after the start of a copy of a city's data folder, against a new stand-in (of that data file, if one is given).
+	public static string Job(string folder, string taps, string serverData = null)
 	{
-		using (var copy = Copy(folder))
+		using (var copy = Copy(folder, serverData))
 		{
 			string output = copy.Play(Start + taps + "screen\nquit\n");
 			Assert.DoesNotContain("Exception", output);
@@ -138,9 +138,9 @@ public class TutorialCity : IDisposable
 	public string Job(string taps) => Job(stand.dataFolder, taps);
 
 	// A copy of a city's data folder against a new stand-in of its own.
-	public static Stand Copy(string folder)
+	public static Stand Copy(string folder, string serverData = null)
 	{
-		var copy = new Stand(ownServer: true);
+		var copy = new Stand(ownServer: true, serverData);
 		copy.CopyCity(folder);
 		return copy;
 	}
