@@ -124,8 +124,11 @@ static class Placeholders
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
                     {
                         if (value == null) f.SetValue(target, value = Activator.CreateInstance(ft));
+                        // A part "N*Method" at a list of parts is N of them, each a button that calls Method (a building's gem slots).
+                        for (int i = 0; part != null && part.Contains('*') && i < int.Parse(part.Split('*')[0]); i++)
+                            ((System.Collections.IList)value).Add(MakePart(part.Split('*')[1] + "()", ft.GetGenericArguments()[0], f.Name + i, target, owner, depth, layout));
                         // A part "N" at a list of objects is N slots in a row, right of the owner's origin (where the code puts its clones).
-                        for (int i = 0; part != null && i < int.Parse(part); i++)
+                        for (int i = 0; part != null && !part.Contains('*') && i < int.Parse(part); i++)
                         {
                             var slot = (GameObject)Make(typeof(GameObject), f.Name + i, owner, depth, layout);
                             slot.transform.localPosition = new Vector3(0.3f * (i + 1), 0f, 0f);
@@ -290,7 +293,8 @@ static class Placeholders
             GiveMaterial(button.gameObject);
             button.selector = part.Substring(0, part.Length - 2);
             Transform target = ownerObject.transform;
-            while (target.parent != null && !target.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod(button.selector, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null))
+            // (By name: the method may have overloads, of which SendMessage calls the one without a parameter.)
+            while (target.parent != null && !target.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Any(m => m.Name == button.selector)))
                 target = target.parent;
             button.target = target.gameObject;
             if (type == typeof(GameObject)) return button.gameObject;

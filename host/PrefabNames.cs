@@ -222,6 +222,20 @@ static class PrefabNames
         ["GUIWndUFOLoad.iconBG"] = "3", ["GUIWndUFOLoad.slots"] = "3", ["GUIWndUFOLoad.lblProductCount"] = "3",
         ["GUIWndSecretLab.sectors"] = "5", ["GUIWndSecretLabTasks.LabTasks"] = "3", ["GUISecretLabTask.btnLoad"] = "Load()",
         ["GUIWndGemStore.slots"] = "6*ShowInfo", ["GemDescriptionCardStore.btnBuy"] = "BuyStone()",
+        // A building's gem slots (each opens its hint, which places a stone from the storage, takes one out or goes to the shop).
+        ["GemsPanel.slots"] = "3*OnClick",
+        ["GemsPanelHint.btnPlaceGem"] = "tk2dSlicedSprite+PlaceGem()",
+        ["GemsPanelHint.btnToStore"] = "tk2dSlicedSprite+BuyGem()",
+        ["GemsPanelHint.btnRemoveGem"] = "tk2dSprite+RemoveGem()",
+        ["GemsPanelHint.btnPrevStone"] = "PrevStone()",
+        ["GemsPanelHint.btnNextStone"] = "NextStone()",
+        ["GemsPanelHint.lifetimeTimed"] = "tk2dTextMesh", ["GemsPanelHint.lifetimeImmortal"] = "tk2dTextMesh",
+        // The mark that a building with gems carries (the effects pool's prefab).
+        ["EffectsManager.buildingGemsEffect"] = "BuildingGemsEffect",
+        // The storage's gems tab spreads the stones it selects over the buildings.
+        ["BigStarageGemsTab.btnSpread"] = "SpreadGems()",
+        ["BigStarageGemsTab.btnSelectAll"] = "SelectAllGems()",
+        ["BigStarageGemsTab.btnConfirm"] = "ConfirmSpreadGems()",
         // The HUD's mini quest icon (its fade is on the icon) opens the window of all the residents' quests, whose cards
         // open their quest and cancel it.
         ["GUIAllQuestInfo.fadeInOut"] = "questPanelIcon:ShowWindow()",

@@ -46,7 +46,7 @@ public class RewardJobTests
 	{
 		// The awards (coins, rubies, 50 holiday money), the friends' windows closed, then the shop: its second item costs 40.
 		string output = city.Job("tap 592 45\nwait 2\ntap 100 510\nwait 2\ntap 100 510\nwait 2\ntap 100 510\nwait 2\ntap 1200 700\nwait 2\ntap 1200 700\nwait 1\n"
-			+ "tap 853 45\nwait 2\nscreen\ntap 190 510\nwait 2\ntap 157 45\nwait 2\ntap 550 510\nwait 2\n");
+			+ "tap 853 45\nwait 2\nscreen\ntap 190 510\nwait 2\ntap 157 45\nwait 2\npress tabIconsInactive2\nwait 2\n");
 		Assert.Contains("label lblHolidayMoneyPrice: \"40\"", Window(output, "WndEventShop"));
 		string storage = Window(output); // the storage's buildings tab
 		Assert.Contains("label itemName: \"Easter cottage\"", storage);

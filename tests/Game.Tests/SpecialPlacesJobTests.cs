@@ -119,17 +119,24 @@ public class SpecialPlacesJobTests
 	}
 
 	// At level 5 (the gems' level) the gem shop (751 319) sells its first stone (its card at 100 510, bought at 640 510)
-	// for its rubies; the storage's gems tab (157 45, then 640 510) holds it.
+	// for its rubies. The farm's window (765 490) puts a production stone of the storage (the gems tutorial's, or the one
+	// bought) into its first gem slot, whose hint then tells the stone; the storage's gems tab (157 45, then its tab icon)
+	// holds the other, which its Spread (all selected) puts into a building of its kind if the city has one.
 	[Fact]
-	public void AtLevelFiveTheGemShopSellsAStoneThatTheStorageHolds()
+	public void AtLevelFiveTheGemShopSellsAStoneThatABuildingTakes()
 	{
 		string output = LevelCity.Shared.Job("tap 751 319\nwait 2\ntap 100 510\nwait 1\nscreen\ntap 640 510\nwait 2\nkey Escape\nwait 1\n"
-			+ "tap 157 45\nwait 2\ntap 640 510\nwait 2\n", atLevelFive: true);
-		string card = output.Substring(0, output.IndexOf("tabIcons", StringComparison.Ordinal));
+			+ "tap 765 490\nwait 1\npress slots0\nwait 1\npress btnPlaceGem\nwait 1\npress slots0\nwait 1\nscreen\nkey Escape\nwait 1\n"
+			+ "tap 157 45\nwait 2\npress tabIconsInactive3\nwait 2\nscreen\npress btnSpread\nwait 1\npress btnSelectAll\nwait 1\npress btnConfirm\nwait 1\n", atLevelFive: true);
+		string[] screens = output.Split("\nscene ");
+		string card = screens[screens.Length - 4];
 		int cost = int.Parse(card.Substring(card.LastIndexOf("label lblStoneCost: \"", StringComparison.Ordinal)).Split('"')[1]);
 		Assert.Equal(Stand.Rubies(card) - cost, Stand.Rubies(output));
-		string storage = output.Substring(output.LastIndexOf("window WndBigStorage", StringComparison.Ordinal)).Split("\nhud")[0];
+		Assert.Matches("\\[Analytics\\] GemStonePlaced\\(\"\\w+\", \"\\w+\", \"farm\"", output);
+		Assert.Contains("label gemDescription: ", screens[screens.Length - 3]); // the slot's stone, in its hint
+		string storage = screens[screens.Length - 2].Split("\nhud")[0];
 		Assert.Contains("label caption: \"Gems\"", storage);
 		Assert.Contains("label lblSize: ", storage); // the stone's size
+		Assert.Matches("label lblMessage: \"(The stones are in the buildings.|Stones with no building for them: 1.)\"", screens[screens.Length - 1]);
 	}
 }
