@@ -95,6 +95,8 @@ static class PrefabNames
         ["WndCollectionBuy"] = new[] { "Buy", "ShowBuilding" },
         ["WndMoneyToUser"] = new[] { "TakeAndClose" }, ["WndUFOLoad"] = new[] { "LoadBay" }, ["WndUFOTasks"] = new[] { "LoadBay" },
         ["WndUFOSkipConfirm"] = new[] { "Buy" },
+        ["WndLabLoad"] = new[] { "LoadBay" },
+        ["WndGemFound"] = new[] { "CollectGem", "Showinfo" },
         ["WndContract"] = new[] { "stateStart/btnSmall:BuySmall", "stateStart/btnBig:BuyBig", "stateGetReward/btnGetReward:GetReward" },
     };
 
@@ -221,6 +223,7 @@ static class PrefabNames
         ["GUIWndUFO.bays"] = "1*BayBtnPress", ["GUIWndUFOTasks.UFOTasks"] = "3", ["GUIWndUFOLoad.iconProduct"] = "3",
         ["GUIWndUFOLoad.iconBG"] = "3", ["GUIWndUFOLoad.slots"] = "3", ["GUIWndUFOLoad.lblProductCount"] = "3",
         ["GUIWndSecretLab.sectors"] = "5", ["GUIWndSecretLabTasks.LabTasks"] = "3", ["GUISecretLabTask.btnLoad"] = "Load()",
+        ["GUISecretLabTask.btnGo"] = "ShowTaskDestination()",
         ["GUIWndGemStore.slots"] = "6*ShowInfo", ["GemDescriptionCardStore.btnBuy"] = "BuyStone()",
         // A building's gem slots (each opens its hint, which places a stone from the storage, takes one out or goes to the shop).
         ["GemsPanel.slots"] = "3*OnClick",

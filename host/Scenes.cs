@@ -177,7 +177,7 @@ static class Scenes
                                   typeof(DailyBonusLoader) })
             new GameObject(t.Name, t).transform.SetParent(managers.transform, false);
         // The effects pool (TextFlowUp asks it for an effect without a check). The art is missing: the gem stones' glow, which
-        // their icons take unchecked, is a blank particle effect.
+        // their icons take unchecked, is a blank particle effect; so is a found gem's flight to the storage (a blank icon).
         var effects = new GameObject("EffectsManager", typeof(EffectsManager));
         effects.transform.SetParent(managers.transform, false);
         effects.GetComponent<EffectsManager>().effectPrefabs = new[] { EffectsManager.EffectTypes.GemPassive, EffectsManager.EffectTypes.GemInfinite }
@@ -186,7 +186,13 @@ static class Scenes
                 var glow = new GameObject(type.ToString(), typeof(ParticlesEffect));
                 glow.GetComponent<ParticlesEffect>().effectType = type;
                 return glow;
-            }).GetComponent<ParticlesEffect>()).ToArray();
+            }).GetComponent<ParticlesEffect>())
+            .Append(EngineLoop.BuildPrefab(() =>
+            {
+                var flight = new GameObject("ResourceFlyTrail", typeof(ResourceFlyEffect));
+                Fill(flight);
+                return flight;
+            }).GetComponent<ResourceFlyEffect>()).ToArray();
         // The residents that the humans layer spawns are scene data (AqHumansManager's registry): one prefab.
         managers.GetComponentInChildren<AqHumansManager>().HumansRegistry.Add(new AqHumanRegistryEntry { Name = "Resident", Prefab = Resident() });
         // The building prefabs (AqBuildingsManager's registry), by the config's names: blank art, a footprint of 2 x 2.

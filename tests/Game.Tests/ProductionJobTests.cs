@@ -9,7 +9,7 @@ public class ProductionJobTests
 
 	// A Fishery bought in the store and placed (the camera follows it to 640 360), finished now for a ruby and opened;
 	// its first card, Fish, is produced, finished now from its production hint (536 423) for a ruby and collected.
-	const string Fishery = "tap 70 45\nwait 1\ntap 280 510\nwait 0.5\ntap 190 510\nwait 0.5\ntap 100 510\nwait 1\ntap 556 273\nwait 1\n"
+	internal const string Fishery = "tap 70 45\nwait 1\ntap 280 510\nwait 0.5\ntap 190 510\nwait 0.5\ntap 100 510\nwait 1\ntap 556 273\nwait 1\n"
 		+ "tap 640 360\nwait 1\npress btnFinishNow\nwait 1\ntap 640 395\nwait 2\n"
 		+ "tap 640 360\nwait 1\ntap 100 510\nwait 1\ntap 536 423\nwait 1\ntap 100 510\nwait 2\ntap 536 423\nwait 2\n";
 

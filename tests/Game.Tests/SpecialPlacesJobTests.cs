@@ -108,14 +108,27 @@ public class SpecialPlacesJobTests
 	}
 
 	// Past the UFO's levels its landing site (765 298, its research balloon at 765 332) is researched twice; it then
-	// opens the secret laboratory (once the loading sign is closed), whose first room (106 538) asks for products.
+	// opens the secret laboratory (once the loading sign is closed), whose first room (106 538) asks for a fish pie. A Fishery
+	// makes one (the pie's missing fish bought, the pie finished now from its hint at 536 423, then collected), the camera
+	// following the Fishery leaves the site at 779 298; the room's task loads the pie, and the room then gives its random
+	// prize, whose window's button is at 100 510.
 	[Fact]
-	public void PastTheUFOItsSiteIsResearchedIntoTheLaboratory()
+	public void PastTheUFOItsSiteIsResearchedIntoTheLaboratoryWhoseRoomIsLoadedForItsPrize()
 	{
 		const string Research = "tap 765 332\nwait 1\ntap 100 510\nwait 6\ntap 765 332\nwait 1\n";
-		string output = LevelCity.Shared.Job(Research + Research + "tap 765 298\nwait 2\nkey Escape\nwait 2\ntap 106 538\nwait 2\n");
-		Assert.Contains("window WndLabTasks", output);
-		Assert.Contains("label lblProductCountRed: \"0 / ", output);
+		const string FishPie = "tap 640 360\nwait 1\ntap 730 435\nwait 1\ntap 190 510\nwait 1\ntap 100 510\nwait 1\ntap 190 510\nwait 1\n"
+			+ "tap 536 423\nwait 1\ntap 100 510\nwait 2\ntap 536 423\nwait 2\n";
+		string output = LevelCity.Shared.Job(Research + Research + ProductionJobTests.Fishery + FishPie
+			+ "tap 779 298\nwait 2\nkey Escape\nwait 2\ntap 106 538\nwait 2\nscreen\npress btnLoad\nwait 1\nscreen\npress btnLoadBay\nwait 2\n"
+			+ "tap 106 538\nwait 2\nscreen\ntap 100 510\nwait 2\n");
+		string[] screens = output.Split("\nscene ");
+		Assert.Contains("window WndLabTasks", screens[screens.Length - 4]);
+		Assert.Contains("label lblProductCountGreen: \"1 / 1\"", screens[screens.Length - 4]);
+		Assert.Contains("window WndLabLoad", screens[screens.Length - 3]);
+		Assert.Contains("label lblProductCount: \"1 / 1\"", screens[screens.Length - 3]);
+		Assert.Matches("window (WndMoneyToUser|WndGemFound)", screens[screens.Length - 2]);
+		Assert.Contains("[Analytics] QuestComplete(\"sl_5\")", output);
+		Assert.DoesNotMatch("window (WndMoneyToUser|WndGemFound)", screens[screens.Length - 1]);
 	}
 
 	// At level 5 (the gems' level) the gem shop (751 319) sells its first stone (its card at 100 510, bought at 640 510)
