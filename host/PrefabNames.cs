@@ -100,6 +100,8 @@ static class PrefabNames
         ["WndCollectionBuy"] = new[] { "Buy", "ShowBuilding" },
         ["WndMoneyToUser"] = new[] { "TakeAndClose" }, ["WndUFOLoad"] = new[] { "LoadBay" }, ["WndUFOTasks"] = new[] { "LoadBay" },
         ["WndUFOSkipConfirm"] = new[] { "Buy" },
+        ["WndLabLoad"] = new[] { "LoadBay" },
+        ["WndGemFound"] = new[] { "CollectGem", "Showinfo" },
         ["WndContract"] = new[] { "stateStart/btnSmall:BuySmall", "stateStart/btnBig:BuyBig", "stateGetReward/btnGetReward:GetReward" },
         ["WndTechnologyNewLevel"] = new[] { "btnOk:OnOkButtonPressed" },
         ["WndDailyBonus"] = new[] { "animBtnCollect/btnCollect:CollectBonus" },
@@ -250,7 +252,22 @@ static class PrefabNames
         ["GUIWndUFO.bays"] = "1*BayBtnPress", ["GUIWndUFOTasks.UFOTasks"] = "3", ["GUIWndUFOLoad.iconProduct"] = "3",
         ["GUIWndUFOLoad.iconBG"] = "3", ["GUIWndUFOLoad.slots"] = "3", ["GUIWndUFOLoad.lblProductCount"] = "3",
         ["GUIWndSecretLab.sectors"] = "5", ["GUIWndSecretLabTasks.LabTasks"] = "3", ["GUISecretLabTask.btnLoad"] = "Load()",
+        ["GUISecretLabTask.btnGo"] = "ShowTaskDestination()",
         ["GUIWndGemStore.slots"] = "6*ShowInfo", ["GemDescriptionCardStore.btnBuy"] = "BuyStone()",
+        // A building's gem slots (each opens its hint, which places a stone from the storage, takes one out or goes to the shop).
+        ["GemsPanel.slots"] = "3*OnClick",
+        ["GemsPanelHint.btnPlaceGem"] = "tk2dSlicedSprite+PlaceGem()",
+        ["GemsPanelHint.btnToStore"] = "tk2dSlicedSprite+BuyGem()",
+        ["GemsPanelHint.btnRemoveGem"] = "tk2dSprite+RemoveGem()",
+        ["GemsPanelHint.btnPrevStone"] = "PrevStone()",
+        ["GemsPanelHint.btnNextStone"] = "NextStone()",
+        ["GemsPanelHint.lifetimeTimed"] = "tk2dTextMesh", ["GemsPanelHint.lifetimeImmortal"] = "tk2dTextMesh",
+        // The mark that a building with gems carries (the effects pool's prefab).
+        ["EffectsManager.buildingGemsEffect"] = "BuildingGemsEffect",
+        // The storage's gems tab spreads the stones it selects over the buildings.
+        ["BigStarageGemsTab.btnSpread"] = "SpreadGems()",
+        ["BigStarageGemsTab.btnSelectAll"] = "SelectAllGems()",
+        ["BigStarageGemsTab.btnConfirm"] = "ConfirmSpreadGems()",
         // The HUD's mini quest icon (its fade is on the icon) opens the window of all the residents' quests, whose cards
         // open their quest and cancel it; a cancelled card's wait for a new order is sped up.
         ["GUIAllQuestInfo.fadeInOut"] = "questPanelIcon:ShowWindow()",

@@ -60,7 +60,7 @@ public class RewardJobTests
 		// At level 5, where the wheel opens: the six awards (coins, rubies, holiday money, 2 fish, a wrench, 2 spins), the
 		// friends' windows closed, then the storage, its collections' tab and the wheel of fortune (529 374).
 		string output = LevelCity.Shared.Job("tap 592 45\nwait 2\n" + string.Concat(System.Linq.Enumerable.Repeat("tap 100 510\nwait 2\n", 6))
-			+ "tap 1200 700\nwait 2\ntap 1200 700\nwait 1\ntap 157 45\nwait 2\nscreen\ntap 460 510\nwait 1\nscreen\nkey Escape\nwait 1\ntap 529 374\nwait 3\n", atLevelFive: true);
+			+ "tap 1200 700\nwait 2\ntap 1200 700\nwait 1\ntap 157 45\nwait 2\nscreen\npress tabIconsInactive1\nwait 1\nscreen\nkey Escape\nwait 1\ntap 529 374\nwait 3\n", atLevelFive: true);
 		string[] screens = output.Split("\nscene ");
 		Assert.Contains("label textField: \"Fish\"\n  label lblCostMoney: \"40\"\n  label lblQuantity: \"2\"", screens[screens.Length - 3]);
 		Assert.Contains("label lblDescription: \"Wrench\"\n  label lblCount: \"1\"", screens[screens.Length - 2]); // the collections' tab
@@ -98,7 +98,7 @@ public class RewardJobTests
 		// spins), the friends' windows closed, and the shop again.
 		string output = city.Job("tap 853 45\nwait 2\ntap 190 510\nwait 2\nscreen\ntap 1200 700\nwait 1\ntap 1200 700\nwait 1\n"
 			+ "tap 592 45\nwait 2\n" + string.Concat(System.Linq.Enumerable.Repeat("tap 100 510\nwait 2\n", 6)) + "tap 1200 700\nwait 2\ntap 1200 700\nwait 1\n"
-			+ "tap 853 45\nwait 2\nscreen\ntap 190 510\nwait 2\ntap 157 45\nwait 2\ntap 550 510\nwait 2\n");
+			+ "tap 853 45\nwait 2\nscreen\ntap 190 510\nwait 2\ntap 157 45\nwait 2\npress tabIconsInactive2\nwait 2\n");
 		string notEnough = Window(output, "wndNotEnoughMoney");
 		Assert.Contains("label lblDescr: \"wnd_not_enough_ask_friends\"", notEnough);
 		Assert.Contains("label lblDescr: \"wnd_not_enough_produce_holiday_products\"", notEnough);

@@ -2,7 +2,9 @@
 // breakdowns and their repair, hidden places, garbage and flowers, collections, gem stones, the wheel of fortune,
 // the ruby farm, the UFO and the secret laboratory.
 using System;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Xunit;
 
 public class SpecialPlacesJobTests
@@ -74,47 +76,82 @@ public class SpecialPlacesJobTests
 		Assert.Equal(prize[1] == "rubies" ? Stand.Rubies(before) + int.Parse(prize[0]) : Stand.Rubies(before), Stand.Rubies(output));
 	}
 
-	// The ruby turtle (543 339) stands beside the city and takes the server's farm status.
+	// The ruby turtle (543 339) stands beside the city and takes the server's farm status: growing at the start, grown at the
+	// next status (the game's resume) once the farm's seconds have passed (3 in this stand-in's data); its balloon (543 374)
+	// then gives the farm's rubies.
 	[Fact]
-	public void TheRubyTurtleTakesTheServersFarmStatus()
+	public void TheRubyTurtleGrowsTheServersRubiesWhichItsBalloonGives()
 	{
-		string output = LevelCity.Shared.Job("", atLevelFive: true);
+		string data = Path.GetTempFileName();
+		var server = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "server-data.json")));
+		server["rubyFarm"]["seconds"] = 3;
+		File.WriteAllText(data, server.ToJsonString());
+		string output = LevelCity.Shared.Job("screen\nwait 2\npause\nwait 1\nresume\nwait 2\nscreen\ntap 543 374\nwait 2\n", atLevelFive: true, serverData: data);
+		File.Delete(data);
+		string[] screens = output.Split("\nscene ");
+		string growing = screens[screens.Length - 3], grown = screens[screens.Length - 2];
+		Assert.Contains(Map(growing), l => l.Contains("building quest_house22(Clone) at 543 339 (RUBY_FARM_PRODUCTION)"));
+		Assert.Contains(Map(grown), l => l.Contains("building quest_house22(Clone) at 543 339 (RUBY_FARM_PRODUCTION_COMPLETE)"));
+		Assert.Equal(Stand.Rubies(grown) + (int)server["rubyFarm"]["rubies"], Stand.Rubies(output));
 		Assert.Contains(Map(output), l => l.Contains("building quest_house22(Clone) at 543 339 (RUBY_FARM_PRODUCTION)"));
 	}
 
 	// Past the tutorial the UFO (765 298) opens its cargo bay: opened, its prize taken, loaded with the wheat lotus in
-	// storage. The taps at 100 510 go to the bay and to the prize window's button, wherever the random prize puts it.
+	// storage (there since the city was loaded). The taps at 100 510 go to the bay and to the prize window's button, wherever
+	// the random prize puts it; once the quest's window is closed, its experience brings the next level.
 	[Fact]
-	public void TheUFOsBayIsOpenedAndLoaded()
+	public void TheUFOsBayIsOpenedAndLoadedForItsExperience()
 	{
-		string output = city.Job("tap 765 298\nwait 2\n" + string.Concat(Enumerable.Repeat("tap 100 510\nwait 2\n", 5)));
+		string output = city.Job("tap 765 298\nwait 2\n" + string.Concat(Enumerable.Repeat("tap 100 510\nwait 2\n", 5))
+			+ "press button_quest_complete\nwait 3\n");
 		Assert.Contains("[Analytics] UFoOpenBay(\"ufo01\"", output);
 		Assert.Contains("[Analytics] QuestComplete(\"ufo01\")", output);
+		Assert.Contains("window WindowNewLevel", output.Substring(output.LastIndexOf("\nscene ", StringComparison.Ordinal)));
 	}
 
 	// Past the UFO's levels its landing site (765 298, its research balloon at 765 332) is researched twice; it then
-	// opens the secret laboratory (once the loading sign is closed), whose first room (106 538) asks for products.
+	// opens the secret laboratory (once the loading sign is closed), whose first room (106 538) asks for a fish pie. A Fishery
+	// makes one (the pie's missing fish bought, the pie finished now from its hint at 536 423, then collected), the camera
+	// following the Fishery leaves the site at 779 298; the room's task loads the pie, and the room then gives its random
+	// prize, whose window's button is at 100 510.
 	[Fact]
-	public void PastTheUFOItsSiteIsResearchedIntoTheLaboratory()
+	public void PastTheUFOItsSiteIsResearchedIntoTheLaboratoryWhoseRoomIsLoadedForItsPrize()
 	{
 		const string Research = "tap 765 332\nwait 1\ntap 100 510\nwait 6\ntap 765 332\nwait 1\n";
-		string output = LevelCity.Shared.Job(Research + Research + "tap 765 298\nwait 2\nkey Escape\nwait 2\ntap 106 538\nwait 2\n");
-		Assert.Contains("window WndLabTasks", output);
-		Assert.Contains("label lblProductCountRed: \"0 / ", output);
+		const string FishPie = "tap 640 360\nwait 1\ntap 730 435\nwait 1\ntap 190 510\nwait 1\ntap 100 510\nwait 1\ntap 190 510\nwait 1\n"
+			+ "tap 536 423\nwait 1\ntap 100 510\nwait 2\ntap 536 423\nwait 2\n";
+		string output = LevelCity.Shared.Job(Research + Research + ProductionJobTests.Fishery + FishPie
+			+ "tap 779 298\nwait 2\nkey Escape\nwait 2\ntap 106 538\nwait 2\nscreen\npress btnLoad\nwait 1\nscreen\npress btnLoadBay\nwait 2\n"
+			+ "tap 106 538\nwait 2\nscreen\ntap 100 510\nwait 2\n");
+		string[] screens = output.Split("\nscene ");
+		Assert.Contains("window WndLabTasks", screens[screens.Length - 4]);
+		Assert.Contains("label lblProductCountGreen: \"1 / 1\"", screens[screens.Length - 4]);
+		Assert.Contains("window WndLabLoad", screens[screens.Length - 3]);
+		Assert.Contains("label lblProductCount: \"1 / 1\"", screens[screens.Length - 3]);
+		Assert.Matches("window (WndMoneyToUser|WndGemFound)", screens[screens.Length - 2]);
+		Assert.Contains("[Analytics] QuestComplete(\"sl_5\")", output);
+		Assert.DoesNotMatch("window (WndMoneyToUser|WndGemFound)", screens[screens.Length - 1]);
 	}
 
 	// At level 5 (the gems' level) the gem shop (751 319) sells its first stone (its card at 100 510, bought at 640 510)
-	// for its rubies; the storage's gems tab (157 45, then 640 510) holds it.
+	// for its rubies. The farm's window (765 490) puts a production stone of the storage (the gems tutorial's, or the one
+	// bought) into its first gem slot, whose hint then tells the stone; the storage's gems tab (157 45, then its tab icon)
+	// holds the other, which its Spread (all selected) puts into a building of its kind if the city has one.
 	[Fact]
-	public void AtLevelFiveTheGemShopSellsAStoneThatTheStorageHolds()
+	public void AtLevelFiveTheGemShopSellsAStoneThatABuildingTakes()
 	{
 		string output = LevelCity.Shared.Job("tap 751 319\nwait 2\ntap 100 510\nwait 1\nscreen\ntap 640 510\nwait 2\nkey Escape\nwait 1\n"
-			+ "tap 157 45\nwait 2\ntap 640 510\nwait 2\n", atLevelFive: true);
-		string card = output.Substring(0, output.IndexOf("tabIcons", StringComparison.Ordinal));
+			+ "tap 765 490\nwait 1\npress slots0\nwait 1\npress btnPlaceGem\nwait 1\npress slots0\nwait 1\nscreen\nkey Escape\nwait 1\n"
+			+ "tap 157 45\nwait 2\npress tabIconsInactive3\nwait 2\nscreen\npress btnSpread\nwait 1\npress btnSelectAll\nwait 1\npress btnConfirm\nwait 1\n", atLevelFive: true);
+		string[] screens = output.Split("\nscene ");
+		string card = screens[screens.Length - 4];
 		int cost = int.Parse(card.Substring(card.LastIndexOf("label lblStoneCost: \"", StringComparison.Ordinal)).Split('"')[1]);
 		Assert.Equal(Stand.Rubies(card) - cost, Stand.Rubies(output));
-		string storage = output.Substring(output.LastIndexOf("window WndBigStorage", StringComparison.Ordinal)).Split("\nhud")[0];
+		Assert.Matches("\\[Analytics\\] GemStonePlaced\\(\"\\w+\", \"\\w+\", \"farm\"", output);
+		Assert.Contains("label gemDescription: ", screens[screens.Length - 3]); // the slot's stone, in its hint
+		string storage = screens[screens.Length - 2].Split("\nhud")[0];
 		Assert.Contains("label caption: \"Gems\"", storage);
 		Assert.Contains("label lblSize: ", storage); // the stone's size
+		Assert.Matches("label lblMessage: \"(The stones are in the buildings.|Stones with no building for them: 1.)\"", screens[screens.Length - 1]);
 	}
 }
