@@ -55,16 +55,18 @@ sealed class LiveCity : IDisposable
 		throw new TimeoutException("no screen");
 	}
 
-	// Taps the resident whose quest's name starts so, again while it is out of view or the tap opens no window (a passer-by
-	// in front of it takes the tap), at most ten times.
-	public void TapResident(string quest)
+	// Taps the resident whose quest's name starts so until the window that shows the text opens, again while it is out of
+	// view or the tap opens no window or another resident's (a passer-by in front of it takes the tap), at most ten times.
+	public void TapResident(string quest, string window)
 	{
 		for (int i = 0; i < 10; i++)
 		{
 			// The last screen's place (the text may hold an earlier screen, printed late).
 			Match at = Regex.Match(Screen(), "resident .* quest " + quest + @"\S* at (\d+) (\d+)", RegexOptions.RightToLeft);
 			Send(at.Success ? "tap " + at.Groups[1].Value + " " + at.Groups[2].Value + "\nwait 1\n" : "wait 1\n");
-			if (at.Success && !Screen().Contains("no window open")) return;
+			string shown = at.Success ? Screen() : "no window open";
+			if (shown.Contains(window)) return;
+			if (!shown.Contains("no window open")) Send("key Escape\nwait 1\n");
 		}
 	}
 
@@ -199,9 +201,9 @@ public class VideoAdJobTests
 		{
 			// The residents' quests come once a minute; the video's comes after the server's answer (ads.video.show).
 			live.Send("wait 62\n");
-			live.TapResident("WatchVideoAD");
-			live.Send("tap 370 630\nwait 3\n"); // the task's go button: the ad plays to its end
-			live.TapResident("WatchVideoAD");
+			live.TapResident("WatchVideoAD", "button_go_miniQuestWatchVideoAD");
+			live.Send("press button_go_miniQuestWatchVideoAD\nwait 3\n"); // the task's go button: the ad plays to its end
+			live.TapResident("WatchVideoAD", "window WndQuestCompleteLight");
 			live.Send("wait 2\ntap 100 510\nwait 2\n"); // the quest's completion, then its reward taken
 			string output = live.Quit();
 			Assert.Contains("video finished.:True", output);
