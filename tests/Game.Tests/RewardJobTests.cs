@@ -59,7 +59,7 @@ public class RewardJobTests
 	{
 		// At level 5, where the wheel opens: the six awards (coins, rubies, holiday money, 2 fish, a wrench, 2 spins), the
 		// friends' windows closed, then the storage, its collections' tab and the wheel of fortune (529 374).
-		string output = LevelCity.Shared.Job("tap 592 45\nwait 2\n" + string.Concat(System.Linq.Enumerable.Repeat("tap 100 510\nwait 2\n", 6))
+		string output = LevelCity.Shared.Job("tap 592 45\n" + string.Concat(System.Linq.Enumerable.Repeat("until wndAdminAward\ntap 100 510\n", 6)) + "wait 2\n"
 			+ "tap 1200 700\nwait 2\ntap 1200 700\nwait 1\ntap 157 45\nwait 2\nscreen\npress tabIconsInactive1\nwait 1\nscreen\nkey Escape\nwait 1\ntap 529 374\nwait 3\n", atLevelFive: true);
 		string[] screens = output.Split("\nscene ");
 		Assert.Contains("label textField: \"Fish\"\n  label lblCostMoney: \"40\"\n  label lblQuantity: \"2\"", screens[screens.Length - 3]);
@@ -71,7 +71,7 @@ public class RewardJobTests
 	public void AnAdminAwardOfRubiesIsTakenAfterTheWelcomeGift()
 	{
 		// The friends button shows the server's awards one after the other: the welcome gift's coins, then the rubies.
-		string output = city.Job("tap 592 45\nwait 2\ntap 100 510\nwait 3\nscreen\ntap 100 510\nwait 3\n");
+		string output = city.Job("tap 592 45\nuntil wndAdminAward\ntap 100 510\nuntil wndAdminAward\nscreen\ntap 100 510\nwait 3\n");
 		Assert.Contains("label txtMessage: \"Rubies for the mayor\"", output);
 		Assert.Contains("label txtValue: \"3\"", output);
 		Assert.Equal(Stand.Rubies(city.next) + 3, Stand.Rubies(output));
@@ -97,7 +97,7 @@ public class RewardJobTests
 		// holiday's products; it is closed with the shop. Then the awards (coins, rubies, 50 holiday money, fish, a wrench,
 		// spins), the friends' windows closed, and the shop again.
 		string output = city.Job("tap 853 45\nwait 2\ntap 190 510\nwait 2\nscreen\ntap 1200 700\nwait 1\ntap 1200 700\nwait 1\n"
-			+ "tap 592 45\nwait 2\n" + string.Concat(System.Linq.Enumerable.Repeat("tap 100 510\nwait 2\n", 6)) + "tap 1200 700\nwait 2\ntap 1200 700\nwait 1\n"
+			+ "tap 592 45\n" + string.Concat(System.Linq.Enumerable.Repeat("until wndAdminAward\ntap 100 510\n", 6)) + "wait 2\n" + "tap 1200 700\nwait 2\ntap 1200 700\nwait 1\n"
 			+ "tap 853 45\nwait 2\nscreen\ntap 190 510\nwait 2\ntap 157 45\nwait 2\npress tabIconsInactive2\nwait 2\n");
 		string notEnough = Window(output, "wndNotEnoughMoney");
 		Assert.Contains("label lblDescr: \"wnd_not_enough_ask_friends\"", notEnough);

@@ -242,7 +242,7 @@ public class JobTests
 	[Fact]
 	public void TheServersWelcomeGiftIsTakenFromTheFriendsButton()
 	{
-		string output = Job("tap 592 45\nwait 2\ntap 100 510\nwait 3\n");
+		string output = Job("tap 592 45\nuntil wndAdminAward\ntap 100 510\nwait 3\n");
 		Assert.Equal(Stand.Coins(city.next) + 500, Stand.Coins(output)); // the stand-in's gift of 500 coins
 	}
 
