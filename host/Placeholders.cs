@@ -54,6 +54,15 @@ static class Placeholders
         if (c == null || depth > MaxDepth) return;
         if (!(c is MonoBehaviour)) return;
         FillObject(c, c.GetType(), c.gameObject, depth, layout, 0);
+        // Parts that sit on a group part of the component (PrefabNames.Groups), where they were made.
+        foreach (string[] names in PrefabNames.Groups(c.GetType()).Select(g => g.Split(new[] { ':', ' ' }, StringSplitOptions.RemoveEmptyEntries)))
+            for (int i = 1; i < names.Length; i++) PartOf(c, names[i]).SetParent(PartOf(c, names[0]), true);
+    }
+
+    static Transform PartOf(Component c, string field)
+    {
+        object at = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(c);
+        return at is GameObject go ? go.transform : ((Component)at).transform;
     }
 
     static void FillObject(object target, Type type, GameObject owner, int depth, Layout layout, int plainDepth)

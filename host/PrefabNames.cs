@@ -132,6 +132,15 @@ static class PrefabNames
         ["WndAllQuest"] = new[] { "questSlot/goWaitForNewQuest: questSlot/lblNewQuestTimerPanel questSlot/lblSpeedUpCostPanel" },
     };
 
+    // Parts of a component that sit on another of its parts, a group that the code shows and hides: class -> "group: field field ...".
+    static readonly Dictionary<string, string[]> groups = new Dictionary<string, string[]>
+    {
+        // A gem slot's hint: its stone's remove and destroy buttons, or, for an empty slot, the storage's stones to place.
+        ["GemsPanelHint"] = new[] { "grpGemGroup: btnRemoveGem btnDestroyGem", "grpPlaceGem: btnPlaceGem btnToStore btnPrevStone btnNextStone" },
+    };
+
+    public static string[] Groups(Type owner) => groups.TryGetValue(owner.Name, out string[] found) ? found : new string[0];
+
     // Children that carry a component of their own, found by the window's GetComponentsInChildren: prefab ->
     // "name:Class:field=Value:...:Method()" each (the values the prefab sets; "Method()" a button of the child calling it).
     static readonly Dictionary<string, string[]> rows = new Dictionary<string, string[]>
@@ -159,7 +168,7 @@ static class PrefabNames
     static readonly Dictionary<string, string> parts = new Dictionary<string, string>
     {
         ["GUIWndTasks.taskItem"] = "GUIWndTaskInfo", ["GUIWndTasks.profitIcons"] = "4",
-        ["GUIWndTaskInfo.buttonGo"] = "ShowTaskDestination()",
+        ["GUIWndTaskInfo.buttonGo"] = "tk2dSprite+ShowTaskDestination()",
         ["GUIWndTaskInfo.buttonSkip"] = "@SkipTask()",
         ["GUIWndStore.cardInstance"] = "WndStoreCard", ["GUIWndStore.tabsOn"] = "4", ["GUIWndStore.tabsOff"] = "4*SelectTab",
         ["GUIWndStore.newMarkers"] = "4", ["GUIWndStore.lblNewMarkers"] = "4", ["GUIWndStore.saleMarkers"] = "4",
@@ -174,7 +183,7 @@ static class PrefabNames
         ["GUIQuests.clonedItem"] = "GUIQuestInfo", ["GUIQuestInfo.storeQuestBack"] = "ShowWindow()", ["GUIQuestInfo.regularQuestBack"] = "ShowWindow()",
         ["GUIQuestInfo.attentionAnim"] = "UnityEngine.Animation", ["GUIQuestInfo.fadeInOut"] = ".",
         ["GUIWndProcessing.cardInstance"] = "GUIProcessingCard", ["GUIWndProcessing.detailsProduction"] = "GUIProductionDetails",
-        ["GUIWndProcessing.detailsProcessing"] = "GUIProductionDetails", ["GUIProductionDetails.btnProduce"] = "BtnProduce:Buy()",
+        ["GUIWndProcessing.detailsProcessing"] = "GUIProductionDetails", ["GUIProductionDetails.btnProduce"] = "BtnProduce:tk2dSprite+Buy()",
         // The processing window's product cards: the first is its card, the others are cloned at its places; a card's icon selects it.
         ["GUIWndProcessing.places"] = "3", ["GUIProcessingCard.iconProduct"] = "tk2dSprite+Buy()",
         ["GUIWndProcessingResourceNeed.buyButton"] = "Buy()", ["GUIWndStorageFull.btnBuy"] = "buyCell()",
@@ -258,7 +267,7 @@ static class PrefabNames
         ["GemsPanel.slots"] = "3*OnClick",
         ["GemsPanelHint.btnPlaceGem"] = "tk2dSlicedSprite+PlaceGem()",
         ["GemsPanelHint.btnToStore"] = "tk2dSlicedSprite+BuyGem()",
-        ["GemsPanelHint.btnRemoveGem"] = "tk2dSprite+RemoveGem()",
+        ["GemsPanelHint.btnRemoveGem"] = "tk2dSprite+RemoveGem()", ["GemsPanelHint.btnDestroyGem"] = "tk2dSprite+RemoveGem()",
         ["GemsPanelHint.btnPrevStone"] = "PrevStone()",
         ["GemsPanelHint.btnNextStone"] = "NextStone()",
         ["GemsPanelHint.lifetimeTimed"] = "tk2dTextMesh", ["GemsPanelHint.lifetimeImmortal"] = "tk2dTextMesh",

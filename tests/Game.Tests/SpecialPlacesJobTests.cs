@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Xunit;
 
 public class SpecialPlacesJobTests
@@ -64,16 +65,23 @@ public class SpecialPlacesJobTests
 		Assert.Equal(Stand.Rubies(city.next) - 2, Stand.Rubies(output));
 	}
 
-	// At level 5 the wheel of fortune (529 374) opens; its one spin (280 510) stops on the server's sector, whose prize
-	// the prize window gives.
+	// At level 5 the wheel of fortune (529 374) opens; its window, closed, keeps its free spin, so the next start finds the
+	// wheel on (not a producing building). Its one spin (280 510) stops on the server's sector, whose prize the prize
+	// window gives.
 	[Fact]
 	public void AtLevelFiveTheWheelOfFortuneSpinsAndGivesItsPrize()
 	{
-		string output = LevelCity.Shared.Job("tap 529 374\nwait 3\ntap 280 510\nwait 15\nscreen\ntap 100 510\nwait 2\n", atLevelFive: true);
-		string before = output.Substring(0, output.LastIndexOf("\nscene ", StringComparison.Ordinal));
-		string[] prize = before.Split("label lblPrize: \"")[1].Split('"')[0].Split(' ');
-		Assert.Equal(prize[1] == "money" ? Stand.Coins(before) + int.Parse(prize[0]) : Stand.Coins(before), Stand.Coins(output));
-		Assert.Equal(prize[1] == "rubies" ? Stand.Rubies(before) + int.Parse(prize[0]) : Stand.Rubies(before), Stand.Rubies(output));
+		using (var stand = TutorialCity.Copy(LevelCity.Shared.atFive.dataFolder))
+		{
+			string first = stand.Play(TutorialCity.Start + "tap 529 374\nwait 3\nkey Escape\nwait 2\nquit\n");
+			string output = stand.Play("wait 1\ntap 510 396\nwait 6\nscreen\ntap 529 374\nwait 3\ntap 280 510\nwait 15\nscreen\ntap 100 510\nwait 2\nscreen\nquit\n");
+			Assert.DoesNotContain("Exception", first + output);
+			Assert.Contains(Map(output.Split("\nscene ")[1]), l => l.Contains("building quest_house23(Clone) at 529 374 (PRODUCTION_NORMAL)"));
+			string before = output.Substring(0, output.LastIndexOf("\nscene ", StringComparison.Ordinal));
+			string[] prize = before.Split("label lblPrize: \"")[1].Split('"')[0].Split(' ');
+			Assert.Equal(prize[1] == "money" ? Stand.Coins(before) + int.Parse(prize[0]) : Stand.Coins(before), Stand.Coins(output));
+			Assert.Equal(prize[1] == "rubies" ? Stand.Rubies(before) + int.Parse(prize[0]) : Stand.Rubies(before), Stand.Rubies(output));
+		}
 	}
 
 	// The ruby turtle (543 339) stands beside the city and takes the server's farm status: growing at the start, grown at the
@@ -134,24 +142,34 @@ public class SpecialPlacesJobTests
 	}
 
 	// At level 5 (the gems' level) the gem shop (751 319) sells its first stone (its card at 100 510, bought at 640 510)
-	// for its rubies. The farm's window (765 490) puts a production stone of the storage (the gems tutorial's, or the one
-	// bought) into its first gem slot, whose hint then tells the stone; the storage's gems tab (157 45, then its tab icon)
-	// holds the other, which its Spread (all selected) puts into a building of its kind if the city has one.
+	// for its rubies. The gems tutorial then runs to its end: its first quest's go button shows the farm (at 685 447 then),
+	// whose first gem slot takes the tutorial's stone, and a wheat lotus made there with it ends the quest; the second's
+	// research of fishing ends the tutorial. The slot's hint then tells its stone and offers only to take it out: to destroy
+	// a stone that ages (the tutorial's is of a random class), to put an immortal one back into the storage. The storage's
+	// gems tab (157 45, then its tab icon) holds what is left, which its Spread (all selected) puts into buildings of its kind.
 	[Fact]
 	public void AtLevelFiveTheGemShopSellsAStoneThatABuildingTakes()
 	{
-		string output = LevelCity.Shared.Job("tap 751 319\nwait 2\ntap 100 510\nwait 1\nscreen\ntap 640 510\nwait 2\nkey Escape\nwait 1\n"
-			+ "tap 765 490\nwait 1\npress slots0\nwait 1\npress btnPlaceGem\nwait 1\npress slots0\nwait 1\nscreen\nkey Escape\nwait 1\n"
+		const string GemsTutorial = "press guiQuest_l9gem1\nwait 2\npress button_go_l9gem1_task0\nwait 2\ntap 685 447\nwait 1\npress slots0\nwait 1\n"
+			+ "press btnPlaceGem\nwait 2\npress BtnProduce\nwait 4\ntap 685 447\nwait 2\npress button_quest_complete\nwait 2\n"
+			+ "press guiQuest_l9gem2\nwait 2\npress button_go_l9gem2_task1\nwait 3\npress btnResearch_fishing\nwait 2\nkey Escape\nwait 2\npress button_quest_complete\nwait 2\n";
+		string output = LevelCity.Shared.Job("tap 751 319\nwait 2\ntap 100 510\nwait 1\nscreen\ntap 640 510\nwait 2\nkey Escape\nwait 1\n" + GemsTutorial
+			+ "tap 685 447\nwait 1\npress slots0\nwait 1\nscreen\npress btnDestroyGem\nwait 1\npress btnRemoveGem\nwait 1\nkey Escape\nwait 1\n"
 			+ "tap 157 45\nwait 2\npress tabIconsInactive3\nwait 2\nscreen\npress btnSpread\nwait 1\npress btnSelectAll\nwait 1\npress btnConfirm\nwait 1\n", atLevelFive: true);
 		string[] screens = output.Split("\nscene ");
 		string card = screens[screens.Length - 4];
 		int cost = int.Parse(card.Substring(card.LastIndexOf("label lblStoneCost: \"", StringComparison.Ordinal)).Split('"')[1]);
 		Assert.Equal(Stand.Rubies(card) - cost, Stand.Rubies(output));
 		Assert.Matches("\\[Analytics\\] GemStonePlaced\\(\"\\w+\", \"\\w+\", \"farm\"", output);
-		Assert.Contains("label gemDescription: ", screens[screens.Length - 3]); // the slot's stone, in its hint
+		Assert.Contains("[Analytics] QuestComplete(\"l9gem2\")", output);
+		string hint = screens[screens.Length - 3].Split("\nhud")[0];
+		Assert.Contains("label gemDescription: ", hint); // the slot's stone, in its hint
+		Assert.Contains(Regex.Match(output, "GemStonePlaced\\(\"(\\w+)\"").Groups[1].Value.StartsWith("timed") ? "button btnDestroyGem" : "button btnRemoveGem", hint);
+		Assert.DoesNotContain("button btnPlaceGem", hint);
+		Assert.Matches("\\[Analytics\\] GemStoneRemoved\\(\"\\w+\", \"\\w+\", \"farm\"\\)", output);
 		string storage = screens[screens.Length - 2].Split("\nhud")[0];
 		Assert.Contains("label caption: \"Gems\"", storage);
 		Assert.Contains("label lblSize: ", storage); // the stone's size
-		Assert.Matches("label lblMessage: \"(The stones are in the buildings.|Stones with no building for them: 1.)\"", screens[screens.Length - 1]);
+		Assert.Matches("label lblMessage: \"(The stones are in the buildings.|Stones with no building for them: \\d+.)\"", screens[screens.Length - 1]);
 	}
 }
