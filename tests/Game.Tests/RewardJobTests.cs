@@ -100,8 +100,8 @@ public class RewardJobTests
 			+ "tap 592 45\n" + string.Concat(System.Linq.Enumerable.Repeat("until wndAdminAward\ntap 100 510\n", 6)) + "wait 2\n" + "tap 1200 700\nwait 2\ntap 1200 700\nwait 1\n"
 			+ "tap 853 45\nwait 2\nscreen\ntap 190 510\nwait 2\ntap 157 45\nwait 2\npress tabIconsInactive2\nwait 2\n");
 		string notEnough = Window(output, "wndNotEnoughMoney");
-		Assert.Contains("label lblDescr: \"wnd_not_enough_ask_friends\"", notEnough);
-		Assert.Contains("label lblDescr: \"wnd_not_enough_produce_holiday_products\"", notEnough);
+		Assert.Contains("label lblDescr: \"Ask your friends for help.\"", notEnough);
+		Assert.Contains("label lblDescr: \"Make holiday products and sell them.\"", notEnough);
 		Assert.Contains("label lblHolidayMoneyPrice: \"40\"", Window(output, "WndEventShop"));
 		string storage = Window(output); // the storage's buildings tab
 		Assert.Contains("label itemName: \"Easter cottage\"", storage);
@@ -153,6 +153,7 @@ public class RewardJobTests
 			Assert.Contains("label lblPrice: \" 4.99\"", offer);
 			Assert.Contains("button btnBuy [Buy]", offer);
 			Assert.Contains("window WndConfirmation", output);
+			Assert.Contains("If you close this window, the offer will be gone. Leave it?", Window(output, "WndConfirmation"));
 			Assert.Contains("[Analytics] ActionSpinsClosed()", output);
 			Assert.Contains("no window open", Window(output));
 		}
