@@ -92,11 +92,6 @@ public class AquapolisGameRules : GameRules
         SetLoadingPercents(25f);
         yield return null;
 
-        if (AssetBundleLoader.ContainsAsset(AchievementsAsset))
-            Achievements.Init();
-        else
-            Log.Error("Asset with name \"{0}\" doesn't exists", AchievementsAsset);
-
         TextAsset gameFlow = AssetBundleLoader.ContainsAsset(GameFlowAsset) ? AssetBundleLoader.LoadTextAsset(GameFlowAsset) : null;
         if (gameFlow != null)
             Core.GameFlow.LoadFromAsset(gameFlow);
@@ -149,6 +144,11 @@ public class AquapolisGameRules : GameRules
             SetLoadingPercents(percents);
             yield return step;
         }
+        // The achievements read their progress from the loaded save's vault (each key keeps what it read first).
+        if (AssetBundleLoader.ContainsAsset(AchievementsAsset))
+            Achievements.Init();
+        else
+            Log.Error("Asset with name \"{0}\" doesn't exists", AchievementsAsset);
         // A city past its tutorial posts its events, as it did from the tutorial's end on.
         if (DataCore.tutorialFinished)
             Core.OnTutorialFinished();

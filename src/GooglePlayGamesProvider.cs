@@ -487,6 +487,11 @@ internal class GooglePlayGamesProvider : SocialProvider, ISupportAchievements, I
 			yield break;
 		}
 
+		// Once the city is loaded, a player who signed in and did not sign out is signed in again, without a prompt.
+		while (!DataCore.AllDataIsActual)
+			yield return new UnityEngine.WaitForEndOfFrame();
+		GooglePlayGames.PlayGamesPlatform.Instance.Authenticate(IssueOnLogin, true);
+
 		// int.MaxValue makes the first comparison differ, so a full pass always runs once signed
 		// in and data is actual.
 		var lastVersion = int.MaxValue;

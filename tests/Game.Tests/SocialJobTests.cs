@@ -83,13 +83,22 @@ public class SocialJobTests
 		Assert.DoesNotContain("window WndRateUs", Last(output));
 	}
 
+	// Then a later start: the player is signed in to Google Play again and the achievement's progress is read back from the save.
 	[Fact]
 	public void TheFirstResearchIsAGooglePlayAchievementAndTheScreensOpenFromTheSettings()
 	{
-		string output = city.Job(Research + "tap 190 510\nwait 2.5\n" + LevelsThreeToFive + "tap 418 45\nwait 2\ntap 370 510\nwait 1\ntap 370 360\nwait 4\ntap 280 360\nwait 1\ntap 1000 510\nwait 1\n");
-		Assert.Contains("[Analytics] Achievement(\"first_research\", 2)", output);
-		Assert.Contains("achievements screen (nothing shown): achievement_first_research unlocked", output);
-		Assert.Contains("leaderboards screen (nothing shown)", output);
+		const string SocialTab = "tap 418 45\nwait 2\ntap 370 510\nwait 1\n";
+		using (var stand = city.Copy())
+		{
+			string output = stand.Play(TutorialCity.Start + Research + "tap 190 510\nwait 2.5\n" + LevelsThreeToFive + SocialTab + "tap 370 360\nwait 4\ntap 280 360\nwait 1\ntap 1000 510\nwait 1\nquit\n");
+			string later = stand.Play("wait 1\ntap 510 396\nwait 6\n" + SocialTab + "screen\ntap 280 360\nwait 1\nquit\n");
+			Assert.DoesNotContain("Exception", output + later);
+			Assert.Contains("[Analytics] Achievement(\"first_research\", 2)", output);
+			Assert.Contains("achievements screen (nothing shown): achievement_first_research unlocked", output);
+			Assert.Contains("leaderboards screen (nothing shown)", output);
+			Assert.Contains("button logOut [Logout]: tap 460 360", later);
+			Assert.Contains("achievements screen (nothing shown): achievement_first_research unlocked", later);
+		}
 	}
 
 	[Fact]
