@@ -65,12 +65,14 @@ static class Placeholders
                 // A part is what the prefab holds there, even at a field hidden from the inspector.
                 if (!IsSerialized(f) && PrefabNames.Part(t, f.Name) == null) continue;
                 // The base window's own references stay null (see below); its lists are empty, as in the engine.
-                if (t == typeof(GUIWindow) && !f.FieldType.IsArray && !(f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))) continue;
+                // A window's prefab may hold a part at one of them ("Window.field": the holiday shop's money panel).
+                string windowPart = t == typeof(GUIWindow) ? PrefabNames.Part(type, f.Name) : null;
+                if (t == typeof(GUIWindow) && windowPart == null && !f.FieldType.IsArray && !(f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))) continue;
                 Type ft = f.FieldType;
                 object value = f.GetValue(target);
                 try
                 {
-                    string part = PrefabNames.Part(t, f.Name);
+                    string part = PrefabNames.Part(t, f.Name) ?? windowPart;
                     if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) || (ft == typeof(AnimationClip) && part != null))
                     {
                         if (value is Object o && o != null) continue;

@@ -222,6 +222,8 @@ static class PrefabNames
         ["GUIDailyBonusPrizeItemPuzzl.puzzles"] = "3",
         ["GUIWndNewsItem.button"] = "ButtonClick()", ["GUIWndNewsItem.updateButton"] = "UpdateButtonClick()",
         ["GUIWndHolidayShop.slots"] = "5", ["HolidayShopSlot.btnBuyForHolidayMoney"] = "BuyForHolidayMoney()",
+        // The holiday shop shows the player's holiday money (the base window fills its panel and Render keeps it up to date).
+        ["GUIWndHolidayShop.holidayMoneyPanel"] = "MoneyPanel",
         ["BigStorageBuildingsTab.buildInstance"] = "tk2dSprite+BuildingStorageCard",
         ["GUIWndDolphinActionPropose.cards"] = "3", ["GUIWndDolphinActionPropose.scroll"] = "Scroll+RoundaboutScroll",
         ["GUIErrorPopup.btnSupport"] = "SupportButtonPress()",

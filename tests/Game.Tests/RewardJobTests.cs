@@ -95,14 +95,18 @@ public class RewardJobTests
 	{
 		// Without holiday money the shop's second item (40) asks for more: its window offers to ask friends or to produce the
 		// holiday's products; it is closed with the shop. Then the awards (coins, rubies, 50 holiday money, fish, a wrench,
-		// spins), the friends' windows closed, and the shop again.
+		// spins), the friends' windows closed, and the shop again, which shows the holiday money before the purchase and after it.
 		string output = city.Job("tap 853 45\nwait 2\ntap 190 510\nwait 2\nscreen\ntap 1200 700\nwait 1\ntap 1200 700\nwait 1\n"
 			+ "tap 592 45\n" + string.Concat(System.Linq.Enumerable.Repeat("until wndAdminAward\ntap 100 510\n", 6)) + "wait 2\n" + "tap 1200 700\nwait 2\ntap 1200 700\nwait 1\n"
-			+ "tap 853 45\nwait 2\nscreen\ntap 190 510\nwait 2\ntap 157 45\nwait 2\npress tabIconsInactive2\nwait 2\n");
+			+ "tap 853 45\nwait 2\nscreen\ntap 190 510\nwait 2\ntap 853 45\nwait 2\nscreen\ntap 1200 700\nwait 1\ntap 157 45\nwait 2\npress tabIconsInactive2\nwait 2\n");
 		string notEnough = Window(output, "wndNotEnoughMoney");
 		Assert.Contains("label lblDescr: \"wnd_not_enough_ask_friends\"", notEnough);
 		Assert.Contains("label lblDescr: \"wnd_not_enough_produce_holiday_products\"", notEnough);
 		Assert.Contains("label lblHolidayMoneyPrice: \"40\"", Window(output, "WndEventShop"));
+		// The holiday money: the awards' 50 before the purchase, 10 in the shop opened again after it.
+		string[] shops = output.Split("window WndEventShop");
+		Assert.Contains("label label: \"50\"", shops[shops.Length - 2].Split("\nhud\n")[0]);
+		Assert.Contains("label label: \"10\"", Window(output, "WndEventShop"));
 		string storage = Window(output); // the storage's buildings tab
 		Assert.Contains("label itemName: \"Easter cottage\"", storage);
 		Assert.Contains("label lblCount: \"In stock 1\"", storage);
