@@ -11,6 +11,9 @@ public class RewardJobTests
 	static string Window(string output, string name = "") =>
 		output.Substring(System.Math.Max(0, output.LastIndexOf(name == "" ? "\nscene " : "window " + name, System.StringComparison.Ordinal))).Split("\nhud\n")[0];
 
+	// After the awards, the friends button's windows (each with the server's answer) closed by a tap on the shade.
+	const string Friends = "until wndSocialConnect\ntap 1200 700\nuntil wndSocialFriends\ntap 1200 700\nwait 1\n";
+
 	[Fact]
 	public void TheDailyBonusOfDayOneIsTakenFromItsHudIcon()
 	{
@@ -43,7 +46,7 @@ public class RewardJobTests
 		{
 			copy.CopyCity(city.stand.dataFolder);
 			// The day's key taken; the chest's prizes fly out, and its collect button takes them.
-			output = copy.Play(TutorialCity.Start + "tap 1201 120\nwait 3\ntap 100 510\nwait 8\nscreen\ntap 100 510\nwait 6\nscreen\nquit\n");
+			output = copy.Play(TutorialCity.Start + "tap 1201 120\nwait 3\ntap 100 510\nuntil btnCollect\nwait 8\nscreen\ntap 100 510\nwait 6\nscreen\nquit\n");
 		}
 		File.Delete(data);
 		Assert.DoesNotContain("Exception", output);
@@ -59,8 +62,8 @@ public class RewardJobTests
 	{
 		// At level 5, where the wheel opens: the six awards (coins, rubies, holiday money, 2 fish, a wrench, 2 spins), the
 		// friends' windows closed, then the storage, its collections' tab and the wheel of fortune (529 374).
-		string output = LevelCity.Shared.Job("tap 592 45\n" + string.Concat(System.Linq.Enumerable.Repeat("until wndAdminAward\ntap 100 510\n", 6)) + "wait 2\n"
-			+ "tap 1200 700\nwait 2\ntap 1200 700\nwait 1\ntap 157 45\nwait 2\nscreen\npress tabIconsInactive1\nwait 1\nscreen\nkey Escape\nwait 1\ntap 529 374\nwait 3\n", atLevelFive: true);
+		string output = LevelCity.Shared.Job("tap 592 45\n" + string.Concat(System.Linq.Enumerable.Repeat("until wndAdminAward\ntap 100 510\n", 6)) + Friends
+			+ "tap 157 45\nwait 2\nscreen\npress tabIconsInactive1\nwait 1\nscreen\nkey Escape\nwait 1\ntap 529 374\nuntil wndWOF\n", atLevelFive: true);
 		string[] screens = output.Split("\nscene ");
 		Assert.Contains("label textField: \"Fish\"\n  label lblCostMoney: \"40\"\n  label lblQuantity: \"2\"", screens[screens.Length - 3]);
 		Assert.Contains("label lblDescription: \"Wrench\"\n  label lblCount: \"1\"", screens[screens.Length - 2]); // the collections' tab
@@ -82,7 +85,7 @@ public class RewardJobTests
 	{
 		// Two drags to the left turn to the last of the three pages, two to the right back to the first.
 		string left = "drag 900 400 300 400 0.5\nwait 1\n", right = "drag 300 400 900 400 0.5\nwait 1\n";
-		string output = city.Job("tap 505 45\nwait 3\n" + left + left + "screen\n" + right + right + "tap 100 510\nwait 2\n");
+		string output = city.Job("tap 505 45\nuntil WndNews\n" + left + left + "screen\n" + right + right + "tap 100 510\nwait 2\n");
 		string news = Window(output, "WndNews"); // the HUD's (the start's came before)
 		Assert.Contains("label label: \"Welcome\"", news);
 		Assert.Contains("label buttonLabel: \"Go\"", news); // the stand-in's news "Goto Settings"
@@ -97,7 +100,7 @@ public class RewardJobTests
 		// holiday's products; it is closed with the shop. Then the awards (coins, rubies, 50 holiday money, fish, a wrench,
 		// spins), the friends' windows closed, and the shop again, which shows the holiday money before the purchase and after it.
 		string output = city.Job("tap 853 45\nwait 2\ntap 190 510\nwait 2\nscreen\ntap 1200 700\nwait 1\ntap 1200 700\nwait 1\n"
-			+ "tap 592 45\n" + string.Concat(System.Linq.Enumerable.Repeat("until wndAdminAward\ntap 100 510\n", 6)) + "wait 2\n" + "tap 1200 700\nwait 2\ntap 1200 700\nwait 1\n"
+			+ "tap 592 45\n" + string.Concat(System.Linq.Enumerable.Repeat("until wndAdminAward\ntap 100 510\n", 6)) + Friends
 			+ "tap 853 45\nwait 2\nscreen\ntap 190 510\nwait 2\ntap 853 45\nwait 2\nscreen\ntap 1200 700\nwait 1\ntap 157 45\nwait 2\npress tabIconsInactive2\nwait 2\n");
 		string notEnough = Window(output, "wndNotEnoughMoney");
 		Assert.Contains("label lblDescr: \"wnd_not_enough_ask_friends\"", notEnough);
@@ -134,7 +137,7 @@ public class RewardJobTests
 			const string Start = "wait 1\ntap 510 396\nwait 6\n";
 			for (int session = 1; session < 3; session++) stand.Play(Start + "tap 1200 700\nwait 1\nquit\n"); // the news read
 			// The day's bank opens by itself, then the sale's window, whose button leads to the bank again; its first card bought.
-			string output = stand.Play(Start + "screen\ntap 1200 700\nwait 2\nscreen\ntap 100 510\nwait 2\ntap 100 510\nwait 3\nscreen\nquit\n");
+			string output = stand.Play(Start + "until WndBank\nscreen\ntap 1200 700\nwait 2\nscreen\ntap 100 510\nwait 2\ntap 100 510\nwait 3\nscreen\nquit\n");
 			Assert.DoesNotContain("Exception", output);
 			Assert.Contains("window wndActionBank100", output);
 			Assert.NotNull(Stand.Hud(output, "lblTimeRemain")); // the sale's time left
@@ -150,7 +153,7 @@ public class RewardJobTests
 		// 25wofspinspromo); its close button asks first, and the answer to leave (190 510) closes it.
 		using (var live = new LiveCity("city-game://promo/SPINS"))
 		{
-			live.Send("wait 3\nscreen\ntap 190 510\nwait 2\nscreen\ntap 190 510\nwait 2\n");
+			live.Send("until WndActionSpin\nscreen\ntap 190 510\nwait 2\nscreen\ntap 190 510\nwait 2\n");
 			string output = live.Quit();
 			string offer = Window(output, "WndActionSpin");
 			Assert.Contains("label lblBuyBtn: \"Buy for 1.99\"", offer);
@@ -168,7 +171,7 @@ public class RewardJobTests
 		// The stand-in's code STORAGE starts the storage cells offer (its bank card "st"); its buy button pressed.
 		using (var live = new LiveCity("city-game://promo/STORAGE"))
 		{
-			live.Send("wait 3\nscreen\ntap 100 510\nwait 3\n");
+			live.Send("until GUIWndActionsRoundabout\nscreen\ntap 100 510\nwait 3\n");
 			string output = live.Quit();
 			string offer = Window(output, "GUIWndActionsRoundabout");
 			Assert.Contains("label lblAddCells: \"+20\"", offer);
