@@ -82,6 +82,8 @@ static class Placeholders
                 try
                 {
                     string part = PrefabNames.Part(t, f.Name) ?? windowPart;
+                    // "0" at a single reference: the prefab holds nothing there.
+                    if (part == "0" && !ft.IsArray) continue;
                     if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) || (ft == typeof(AnimationClip) && part != null))
                     {
                         if (value is Object o && o != null) continue;
@@ -205,8 +207,9 @@ static class Placeholders
         Type ct = Concrete(type);
         if (ct == null) return null;
         // Below the top level, a reference to one of the game's own components that the tree already
-        // holds points at that one (such references go back up: a panel's owner, a list's scroll).
-        if (reuse && depth >= 1 && ct.Assembly == typeof(SceneControl).Assembly)
+        // holds points at that one (such references go back up: a panel's owner, a list's scroll); a button is
+        // a part of its own (the code shows and hides it).
+        if (reuse && depth >= 1 && ct.Assembly == typeof(SceneControl).Assembly && !typeof(SpriteButton).IsAssignableFrom(ct))
         {
             Component existing = owner.transform.root.GetComponentInChildren(ct, true);
             if (existing != null) return existing;

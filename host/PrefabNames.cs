@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -105,6 +106,10 @@ static class PrefabNames
         ["WndContract"] = new[] { "stateStart/btnSmall:BuySmall", "stateStart/btnBig:BuyBig", "stateGetReward/btnGetReward:GetReward" },
         ["WndTechnologyNewLevel"] = new[] { "btnOk:OnOkButtonPressed" },
         ["WndDailyBonus"] = new[] { "animBtnCollect/btnCollect:CollectBonus" },
+        ["WndAdvertisement"] = new[] { "ToMarket" }, ["WndProcessingResourceNeed"] = new[] { "/btnFindBuild:FindBuild" },
+        ["GUIWndAutoQuestFailedLight"] = new[] { "OkClose" }, ["WindowNewLevel"] = new[] { "OKCallback" },
+        // The gems tab's cancel of the spread (its method; placed on the tab).
+        ["WndBigStorage"] = new[] { "/btnCancelSpread:CancelSpread" },
     };
 
     // Children that the code finds by name (transform.Find), not through a field: prefab -> names, each a blank sprite.
@@ -130,6 +135,7 @@ static class PrefabNames
         ["wndSocialFriends"] = new[] { "friendsList/slotProto/stateObjects0: friendsList/slotProto/btnInvite" },
         // A resident's cancelled order: its card's wait for a new order and the speed-up's price are on the speed-up.
         ["WndAllQuest"] = new[] { "questSlot/goWaitForNewQuest: questSlot/lblNewQuestTimerPanel questSlot/lblSpeedUpCostPanel" },
+        ["WndBigStorage"] = new[] { "gemsTab: btnCancelSpread" },
     };
 
     // Parts of a component that sit on another of its parts, a group that the code shows and hides: class -> "group: field field ...".
@@ -158,8 +164,19 @@ static class PrefabNames
         ["wndSocialFriends"] = new[] { "friendsList/slotProto:1.5 0.25", "friendsInvite/scroll/maskedCamera/objectFit:5 3" },
         // The news are pages of the scroll, one a view (an update's first).
         ["WndNews"] = new[] { "scroll/movedObject/itemInstance:5 3", "scroll/maskedCamera/objectFit:5 3" },
+        // The daily bonus's days are pages of its scroll.
+        ["WndDailyBonus"] = new[] { "scroll/maskedCamera/objectFit:5 3" },
         // The store's cards are spaced by its 1 x 1 size gizmo times its multipliers; the not-enough-money cards share out their panel's width.
         ["WindowStore"] = new[] { "cardSizeQualifierGizmo:1 1" }, ["wndNotEnoughMoney"] = new[] { "cards:1.2 0.6" },
+        // The storage's stones sit in cells of its first shelf's width.
+        ["WndBigStorage"] = new[] { "gemsTab/shelfs0:2 0.2" },
+    };
+
+    // Values that a prefab sets on its parts: prefab -> "path:Class:field=Value" each.
+    static readonly Dictionary<string, string[]> values = new Dictionary<string, string[]>
+    {
+        // The daily bonus's scroll is as wide (in texels) as its frame, which shows its days.
+        ["WndDailyBonus"] = new[] { "scroll:Scroll:width=1538" },
     };
 
     // What a prefab holds at a reference field that the code needs more of than a blank placeholder ("Class.field"):
@@ -229,13 +246,15 @@ static class PrefabNames
         ["GUIDailyBonusPrizeItem.iconBack"] = "tk2dSprite+ComixFlashing",
         ["GUIWndDailyBonus.prizeItemPuzzleInstance"] = "GUIDailyBonusPrizeItemPuzzl", ["GUIDailyBonusPrizeItemPuzzl.lbl_count"] = "tk2dTextMesh+clip+ComixFlashing",
         ["GUIDailyBonusPrizeItemPuzzl.puzzles"] = "3",
-        ["GUIWndNewsItem.button"] = "ButtonClick()", ["GUIWndNewsItem.updateButton"] = "UpdateButtonClick()",
+        ["GUIWndNewsItem.button"] = "ButtonClick()", ["GUIWndNewsItem.updateButton"] = "UpdateButtonClick()", ["GUIWndNews.closeBtn"] = "CloseSelf()",
         ["GUIWndHolidayShop.slots"] = "5", ["HolidayShopSlot.btnBuyForHolidayMoney"] = "BuyForHolidayMoney()",
         // The holiday shop shows the player's holiday money (the base window fills its panel and Render keeps it up to date).
         ["GUIWndHolidayShop.holidayMoneyPanel"] = "MoneyPanel",
         ["BigStorageBuildingsTab.buildInstance"] = "tk2dSprite+BuildingStorageCard",
         ["GUIWndDolphinActionPropose.cards"] = "3", ["GUIWndDolphinActionPropose.scroll"] = "Scroll+RoundaboutScroll",
-        ["GUIErrorPopup.btnSupport"] = "SupportButtonPress()",
+        ["GUIErrorPopup.btnSupport"] = "SupportButtonPress()", ["GUIErrorPopup.btnOk"] = "CancelWithCloseAllWindows()",
+        // An admin message's set of buttons is the buttons it holds ("0": the prefab holds none there): one set of OK.
+        ["GUIAdminMessage.buttonSets"] = "1", ["GUIAdminButtonSet.btnCancle"] = "0", ["GUIAdminButtonSet.btnSupport"] = "0",
         ["GUIWndSupport.alertPanel"] = "tk2dSprite+SpriteBlinkAndOnOff",
         ["GUIWndSnapShot.btnSave"] = "SaveImage()", ["GUIWndSnapShot.btnShareAndroid"] = "sharePanel/btnShareAndroid:ShareImage()",
         ["GUIWndSnapShot.ZoomAnimation"] = "zoom:btnClose,btnSave,sharePanel",
@@ -251,7 +270,8 @@ static class PrefabNames
         ["FriendsListSlot.btnHelpFriend"] = "HelpFriend()", ["FriendsListSlot.btnConfirmInvited"] = "ConfirmInviteBonus()", ["FriendsListSlot.btnConfirmGift"] = "ConfirmGift()",
         ["FriendsListSlot.btnHolidayGive"] = "HolidayGive()",
         ["FriendsListSlot.stateObjects"] = "-,btnConfirmHelp,btnWakeUpFriend,btnHelpFriend,-,-,-,btnConfirmInvited,-,btnConnect,btnConfirmGift,btnHolidayGive",
-        ["BuildingBrokenFriendsHelp.btnAsk"] = "Ask()", ["BuildingBrokenFriendsHelp.btnRemind"] = "Remind()",
+        ["BuildingBrokenFriendsHelp.btnAsk"] = "Ask()", ["BuildingBrokenFriendsHelp.btnRemind"] = "Remind()", ["BuildingBrokenFriendsHelp.btnFBLogin"] = "FBLogin()",
+        ["FriendsListSlot.btnConnect"] = "Connect()",
         ["GUIWndBotAsk.btnAsk"] = "Ask()", ["GUIWndBotAsk.btnInvite"] = "FBInvite()", ["GUIWndBotAsk.btnFBLogin"] = "FBLogin()", ["GUIWndBotAsk.btnVKLogin"] = "VKLogin()",
         ["GUIWndBuildingBroken.btnRepair"] = "Repair()", ["GUIWndBuildingBroken.btnBuyRepair"] = "Repair()", ["GUIWndBuildingBroken.btnUpgrade"] = "Upgrade()",
         ["GUIWndBuildingBroken.iconBuilding"] = "tk2dSlicedSprite",
@@ -263,7 +283,10 @@ static class PrefabNames
         ["GUIWndUFO.bays"] = "1*BayBtnPress", ["GUIWndUFOTasks.UFOTasks"] = "3", ["GUIWndUFOLoad.iconProduct"] = "3",
         ["GUIWndUFOLoad.iconBG"] = "3", ["GUIWndUFOLoad.slots"] = "3", ["GUIWndUFOLoad.lblProductCount"] = "3",
         ["GUIWndSecretLab.sectors"] = "5", ["GUIWndSecretLabTasks.LabTasks"] = "3", ["GUISecretLabTask.btnLoad"] = "Load()",
-        ["GUISecretLabTask.btnGo"] = "ShowTaskDestination()",
+        ["GUISecretLabTask.btnGo"] = "ShowTaskDestination()", ["GUIUFOTask.btnGo"] = "ShowTaskDestination()",
+        // A stone's card browses the stored stones; the daily bonus's arrows, hidden until its scroll leaves the current day, scroll back to it.
+        ["GemDescriptionCard.btnPrev"] = "PrevStone()", ["GemDescriptionCard.btnNext"] = "NextStone()",
+        ["GUIWndDailyBonus.btnScrollLeft"] = "!ScrollToCurrentDay()", ["GUIWndDailyBonus.btnScrollRight"] = "!ScrollToCurrentDay()",
         ["GUIWndGemStore.slots"] = "6*ShowInfo", ["GemDescriptionCardStore.btnBuy"] = "BuyStone()",
         // A building's gem slots (each opens its hint, which places a stone from the storage, takes one out or goes to the shop).
         ["GemsPanel.slots"] = "3*OnClick",
@@ -279,6 +302,8 @@ static class PrefabNames
         ["BigStarageGemsTab.btnSpread"] = "SpreadGems()",
         ["BigStarageGemsTab.btnSelectAll"] = "SelectAllGems()",
         ["BigStarageGemsTab.btnConfirm"] = "ConfirmSpreadGems()",
+        // A stone of the tab (each a copy of it, on the shelves about the tab's middle) opens its card, or is selected for the spread.
+        ["BigStarageGemsTab.collectionItem"] = "@tk2dSprite+Showinfo()",
         // The HUD's mini quest icon (its fade is on the icon) opens the window of all the residents' quests, whose cards
         // open their quest and cancel it; a cancelled card's wait for a new order is sped up.
         ["GUIAllQuestInfo.fadeInOut"] = "questPanelIcon:ShowWindow()",
@@ -310,11 +335,21 @@ static class PrefabNames
         // ":Method": the object itself is the button (an icon).
         var button = named[0].Length == 0 ? on.AddComponent<SpriteButton>() : Placeholders.Button(on, named.Length > 1 ? named[0] : "btn" + selector);
         if (named[0].Length == 0) on.AddComponent<BoxCollider>().size = new Vector3(0.26f, 0.2f, 0.1f);
-        button.target = window;
+        // Its target is the window, or the window's part that has the method (a tab of it).
+        bool Has(Component c) => c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Any(m => m.Name == selector);
+        button.target = window.GetComponents<MonoBehaviour>().Any(Has) ? window : window.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(Has)?.gameObject ?? window;
         button.selector = selector;
         // A popup on the map holds its button over the building it stands on.
         if (onMap.Contains(window.name)) button.transform.localPosition = Vector3.zero;
         if (named.Length > 2) button.param = named[2];
+    }
+
+    // "field=Value": a value that the prefab sets on a component.
+    static void SetValue(Component part, string value)
+    {
+        var field = part.GetType().GetField(value.Split('=')[0]);
+        string text = value.Split('=')[1];
+        field.SetValue(part, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, text) : Convert.ChangeType(text, field.FieldType, System.Globalization.CultureInfo.InvariantCulture));
     }
 
     public static string Part(Type owner, string field) => parts.TryGetValue(owner.Name + "." + field, out string part) ? part : null;
@@ -384,12 +419,7 @@ static class PrefabNames
                         var row = new GameObject(spec[0]) { layer = go.layer };
                         row.transform.SetParent(go.transform, false);
                         var part = row.AddComponent(Placeholders.FindType(spec[1]));
-                        foreach (string value in spec.Skip(2).Where(v => v.Contains('=')))
-                        {
-                            var field = part.GetType().GetField(value.Split('=')[0]);
-                            string text = value.Split('=')[1];
-                            field.SetValue(part, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, text) : Convert.ChangeType(text, field.FieldType));
-                        }
+                        foreach (string value in spec.Skip(2).Where(v => v.Contains('='))) SetValue(part, value);
                         foreach (string method in spec.Skip(2).Where(v => v.EndsWith("()")))
                         {
                             var button = Placeholders.Button(go, "btn" + method.TrimEnd('(', ')'));
@@ -414,6 +444,9 @@ static class PrefabNames
                         Transform art = go.transform.Find(size[0]);
                         (art.GetComponent<Renderer>() ?? art.gameObject.AddComponent<MeshRenderer>()).bounds = new Bounds(art.position, new Vector3(float.Parse(size[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(size[2], System.Globalization.CultureInfo.InvariantCulture), 0f));
                     }
+                if (values.TryGetValue(name, out string[] set))
+                    foreach (string[] value in set.Select(v => v.Split(':')))
+                        SetValue(go.transform.Find(value[0]).GetComponent(value[1]), value[2]);
                 if (numbered.TryGetValue(name, out string numberedClass))
                 {
                     int n = 0;

@@ -264,6 +264,11 @@ public class BuildingBrokenFriendsHelp : MonoBehaviour
 		});
 		GameFriendsManager.helpFix_RequestRemind(new Action(asyncCallback.Succeed), new Action(asyncCallback.Fail));
 	}
+	// The login button (shown when signed in nowhere): Facebook's login, whose answer refreshes the help.
+	private void FBLogin()
+	{
+		Core.SocialRelationService.Login(Core.SocialManager.GetProvider<FacebookProvider>(), OnLogin);
+	}
 	private void OnLogin(bool success)
 	{
 		if (success)

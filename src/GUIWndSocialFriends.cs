@@ -262,6 +262,13 @@ public class GUIWndSocialFriends : GUIWindow
 		Start();
 	}
 
+	// The player's card's connect button (shown when signed in nowhere): the network offered to connect, its answer reloads the list.
+	private void Connect()
+	{
+		WindowsController.ShowLoading(true);
+		Core.SocialRelationService.Login(Core.SocialManager.GetProviderToConnect(), OnLoginResult);
+	}
+
 	private void OnLoginResult(bool succeeded)
 	{
 		WindowsController.ShowLoading(false);

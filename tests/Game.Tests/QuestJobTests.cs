@@ -151,9 +151,10 @@ public class QuestJobTests
 			File.WriteAllBytes(save, data);
 			string hash = ALNOMEX.Digest.MD5(ALNOMEX.Digest.MD5(data) + ALNOMEX.Digest.SHA256(data));
 			File.WriteAllText(meta, Regex.Replace(File.ReadAllText(meta), "\"hash\":\"\\w+\"", "\"hash\":\"" + hash + "\""));
-			string later = copy.Play("wait 1\ntap 510 396\nwait 36\nscreen\nquit\n");
+			string later = copy.Play("wait 1\ntap 510 396\nwait 36\nscreen\npress btnOkClose\nwait 1\nscreen\nquit\n");
 			Assert.DoesNotContain("Exception", later);
 			Assert.Contains("window GUIWndAutoQuestFailedLight", later);
+			Assert.DoesNotContain("window GUIWndAutoQuestFailedLight", later.Substring(later.LastIndexOf("\nscene ", StringComparison.Ordinal))); // its OK closes it
 			Assert.Contains("AutoquestTimeout", later);
 		}
 	}

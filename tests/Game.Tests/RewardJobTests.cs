@@ -85,11 +85,12 @@ public class RewardJobTests
 	{
 		// Two drags to the left turn to the last of the three pages, two to the right back to the first.
 		string left = "drag 900 400 300 400 0.5\nwait 1\n", right = "drag 300 400 900 400 0.5\nwait 1\n";
-		string output = city.Job("tap 505 45\nuntil WndNews\n" + left + left + "screen\n" + right + right + "tap 100 510\nwait 2\n");
+		string output = city.Job("tap 505 45\nuntil WndNews\n" + left + left + "screen\n" + right + right + "tap 190 510\nwait 2\n");
 		string news = Window(output, "WndNews"); // the HUD's (the start's came before)
 		Assert.Contains("label label: \"Welcome\"", news);
 		Assert.Contains("label buttonLabel: \"Go\"", news); // the stand-in's news "Goto Settings"
-		Assert.Contains("button button [ButtonClick]: off screen (-2900 510)", news); // the first page's, two pages to the left
+		Assert.Contains("button button [ButtonClick]: off screen (-2810 510)", news); // the first page's, two pages to the left
+		Assert.Contains("button closeBtn [CloseSelf]", news);
 		Assert.Contains("window wndSettings", Window(output));
 	}
 

@@ -100,7 +100,7 @@ public class ServiceJobTests
 	readonly TutorialCity city = TutorialCity.Shared;
 
 	// The bank's refused purchase shows the error popup, whose support button opens the form once the bank is closed.
-	const string ToSupportForm = "tap 1201 45\nwait 2\ntap 100 510\nwait 3\ntap 100 510\nwait 2\ntap 1200 700\nwait 2\n";
+	const string ToSupportForm = "tap 1201 45\nwait 2\ntap 100 510\nwait 3\npress btnSupport\nwait 2\ntap 1200 700\nwait 2\n";
 
 	[Fact]
 	public void ASupportTicketIsSentWithTheSaveAndAnEmptyEMailSendsNothing()
@@ -131,6 +131,13 @@ public class ServiceJobTests
 		{
 			live.Send("until GUIErrorPopup\n");
 			Assert.Contains("label lblMessage: \"There is no such promo code.\"", live.Quit());
+		}
+		// A code with a message: its window may be closed only by its OK.
+		using (var live = new LiveCity("city-game://promo/WELCOME"))
+		{
+			live.Send("until GUIAdminMessage\npress btnOk\nwait 1\n");
+			Assert.Contains("no window open", live.Screen());
+			live.Quit();
 		}
 		// A pack closed before it is taken stays with the city: the next start shows it again, and its take button grants it.
 		using (var live = new LiveCity("city-game://promo/GIFT"))

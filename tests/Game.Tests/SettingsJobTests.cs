@@ -115,7 +115,7 @@ public class SettingsJobTests
 		var server = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "server-data.json")));
 		server["update"] = System.Text.Json.Nodes.JsonNode.Parse("{\"date\":1765843200,\"header\":\"Version 1.1\",\"text\":[\"New buildings\"],\"image\":\"news.png\",\"update_required\":0}");
 		File.WriteAllText(data, server.ToJsonString());
-		string output = Changed(folder => { }, "wait 1\ntap 510 396\nwait 6\nscreen\ntap 190 510\nwait 2\n", serverData: data);
+		string output = Changed(folder => { }, "wait 1\ntap 510 396\nwait 6\nscreen\npress updateButton\nwait 2\n", serverData: data);
 		File.Delete(data);
 		Assert.Contains("label label: \"Version 1.1\"", output);
 		Assert.Contains("button button [ButtonClick]: off screen", output); // the news' pages after it

@@ -32,7 +32,7 @@ public class SocialJobTests
 		// The broken farm's ask button (once the server has counted the helps), the friends list's help from the bot (once
 		// the list has come) and the window that it repairs.
 		string output = city.Job(FacebookFromFriends + "key Escape\nwait 1\n" + SpecialPlacesJobTests.NineHarvests
-			+ "tap 765 490\nuntil btnAsk\ntap 460 510\nwait 2\nkey Escape\nwait 1\ntap 592 45\nuntil btnConfirmHelp\ntap 550 510\n"
+			+ "tap 765 490\nuntil btnAsk\npress btnAsk\nwait 2\nkey Escape\nwait 1\ntap 592 45\nuntil btnConfirmHelp\npress btnConfirmHelp\n"
 			+ "until wndRepairedByFriends\nscreen\ntap 100 510\nwait 3\n");
 		Assert.Contains("[GameFriendsManager] friends.helpFix.request", output);
 		Assert.Contains("[Analytics] ReportSocialCardPosted(\"8\", \"fb\")", output); // the server's helpfix_need card
@@ -46,7 +46,7 @@ public class SocialJobTests
 	[Fact]
 	public void AnInviteIsSentToTheFriendsPickedAndTheListComesBackWithTheBotAtItsLevel()
 	{
-		string output = city.Job(FacebookFromFriends + "tap 370 510\nwait 3\npress btnInvite\nwait 3\n");
+		string output = city.Job(FacebookFromFriends + "press goInvite\nwait 3\npress btnInvite\nwait 3\n");
 		Assert.Equal(2, output.Split("[GameFriendsManager] friends.invite").Length - 1);
 		Assert.Contains("window wndSocialFriends", Last(output));
 		Assert.DoesNotContain("window loading", Last(output));

@@ -141,35 +141,44 @@ public class SpecialPlacesJobTests
 		Assert.DoesNotMatch("window (WndMoneyToUser|WndGemFound)", screens[screens.Length - 1]);
 	}
 
-	// At level 5 (the gems' level) the gem shop (751 319) sells its first stone (its card at 100 510, bought at 640 510)
-	// for its rubies. The gems tutorial then runs to its end: its first quest's go button shows the farm (at 685 447 then),
+	// At level 5 (the gems' level) the gem shop (751 319) sells its first two stones (their cards at 100 510 and 190 510,
+	// bought at 640 510) for their rubies. The gems tutorial then runs to its end: its first quest's go button shows the farm (at 685 447 then),
 	// whose first gem slot takes the tutorial's stone, and a wheat lotus made there with it ends the quest; the second's
 	// research of fishing ends the tutorial. The slot's hint then tells its stone and offers only to take it out: to destroy
 	// a stone that ages (the tutorial's is of a random class), to put an immortal one back into the storage. The storage's
-	// gems tab (157 45, then its tab icon) holds what is left, which its Spread (all selected) puts into buildings of its kind.
+	// gems tab (157 45, then its tab icon) holds what is left: a stone's card turns to the next by its arrow; the tab's Spread
+	// (all selected, the card closed by a change of tab) puts them into buildings of their kind.
 	[Fact]
 	public void AtLevelFiveTheGemShopSellsAStoneThatABuildingTakes()
 	{
 		const string GemsTutorial = "press guiQuest_l9gem1\nwait 2\npress button_go_l9gem1_task0\nwait 2\ntap 685 447\nwait 1\npress slots0\nwait 1\n"
 			+ "press btnPlaceGem\nwait 2\npress BtnProduce\nwait 4\ntap 685 447\nwait 2\npress button_quest_complete\nwait 2\n"
 			+ "press guiQuest_l9gem2\nwait 2\npress button_go_l9gem2_task1\nwait 3\npress btnResearch_fishing\nwait 2\nkey Escape\nwait 2\npress button_quest_complete\nwait 2\n";
-		string output = LevelCity.Shared.Job("tap 751 319\nwait 2\ntap 100 510\nwait 1\nscreen\ntap 640 510\nwait 2\nkey Escape\nwait 1\n" + GemsTutorial
+		string output = LevelCity.Shared.Job("tap 751 319\nwait 2\ntap 100 510\nwait 1\nscreen\ntap 640 510\nwait 2\ntap 190 510\nwait 1\nscreen\ntap 640 510\nwait 2\nkey Escape\nwait 1\n" + GemsTutorial
 			+ "tap 685 447\nwait 1\npress slots0\nwait 1\nscreen\npress btnDestroyGem\nwait 1\npress btnRemoveGem\nwait 1\nkey Escape\nwait 1\n"
-			+ "tap 157 45\nwait 2\npress tabIconsInactive3\nwait 2\nscreen\npress btnSpread\nwait 1\npress btnSelectAll\nwait 1\npress btnConfirm\nwait 1\n", atLevelFive: true);
+			+ "tap 157 45\nwait 2\npress tabIconsInactive3\nwait 2\nscreen\npress collectionItem(Clone)\nwait 1\npress btnNext\nwait 1\nscreen\n"
+			+ "press tabIconsInactive0\nwait 1\npress tabIconsInactive3\nwait 1\npress btnSpread\nwait 1\npress btnSelectAll\nwait 1\npress btnConfirm\nwait 1\n", atLevelFive: true);
 		string[] screens = output.Split("\nscene ");
-		string card = screens[screens.Length - 4];
-		int cost = int.Parse(card.Substring(card.LastIndexOf("label lblStoneCost: \"", StringComparison.Ordinal)).Split('"')[1]);
-		Assert.Equal(Stand.Rubies(card) - cost, Stand.Rubies(output));
+		// Two stones bought, each for the price that its card shows.
+		int Cost(string card) => int.Parse(card.Substring(card.LastIndexOf("label lblStoneCost: \"", StringComparison.Ordinal)).Split('"')[1]);
+		string first = screens[screens.Length - 6], second = screens[screens.Length - 5];
+		Assert.Equal(Stand.Rubies(first) - Cost(first), Stand.Rubies(second));
+		Assert.Equal(Stand.Rubies(second) - Cost(second), Stand.Rubies(output));
 		Assert.Matches("\\[Analytics\\] GemStonePlaced\\(\"\\w+\", \"\\w+\", \"farm\"", output);
 		Assert.Contains("[Analytics] QuestComplete(\"l9gem2\")", output);
-		string hint = screens[screens.Length - 3].Split("\nhud")[0];
+		string hint = screens[screens.Length - 4].Split("\nhud")[0];
 		Assert.Contains("label gemDescription: ", hint); // the slot's stone, in its hint
 		Assert.Contains(Regex.Match(output, "GemStonePlaced\\(\"(\\w+)\"").Groups[1].Value.StartsWith("timed") ? "button btnDestroyGem" : "button btnRemoveGem", hint);
 		Assert.DoesNotContain("button btnPlaceGem", hint);
 		Assert.Matches("\\[Analytics\\] GemStoneRemoved\\(\"\\w+\", \"\\w+\", \"farm\"\\)", output);
-		string storage = screens[screens.Length - 2].Split("\nhud")[0];
+		string storage = screens[screens.Length - 3].Split("\nhud")[0];
 		Assert.Contains("label caption: \"Gems\"", storage);
 		Assert.Contains("label lblSize: ", storage); // the stone's size
+		// The first stone's card, turned to the next stone by its arrow (the storage holds more than one).
+		string browsed = screens[screens.Length - 2].Split("\nhud")[0];
+		Assert.Contains("button btnPrev [PrevStone]", browsed);
+		string secondName = Regex.Matches(storage, "label lblName: \"(.*)\"")[1].Groups[1].Value.Replace("\\n", " ");
+		Assert.Contains("label lblStoneName: \"" + secondName.ToUpper() + "\"", browsed);
 		Assert.Matches("label lblMessage: \"(The stones are in the buildings.|Stones with no building for them: \\d+.)\"", screens[screens.Length - 1]);
 	}
 }
