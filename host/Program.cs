@@ -4,7 +4,8 @@
 //   hold X Y SECONDS              touch the point, keep the finger there that long, let go
 //   drag X1 Y1 X2 Y2 SECONDS      touch the first point, move the finger along the line to the second in that time, let go
 //   wheel AMOUNT   turn the mouse wheel by that much for one frame (its "Mouse ScrollWheel" axis; above 0 zooms in)
-//   press NAME [N] tap the Nth (1 by default) button of that name that `screen` lists (where the game's state moves it)
+//   press NAME [N] tap the Nth (1 by default) button of that name that `screen` lists (where the game's state moves it; a GUI
+//                  button's name may hold spaces)
 //   key NAME       press and release a key (a UnityEngine.KeyCode name, e.g. Escape)
 //   wait SECONDS   run the frames of that much time, at the pace of the clock (the game reads it too: build and
 //                  production timers, server replies)
@@ -76,7 +77,9 @@ static class Program
                         Console.WriteLine("wheel AMOUNT");
                     break;
                 case "press":
-                    Vector3? point = words.Length > 1 ? ScreenText.PointOf(words[1], words.Length > 2 && int.TryParse(words[2], out int n) ? n : 1) : null;
+                    // A GUI button's name may hold spaces: the words up to the number, if one ends the line.
+                    int n = 1, named = words.Length > 2 && int.TryParse(words[words.Length - 1], out n) ? words.Length - 2 : words.Length - 1;
+                    Vector3? point = words.Length > 1 ? ScreenText.PointOf(string.Join(" ", words, 1, named), named < words.Length - 1 ? n : 1) : null;
                     if (point.HasValue)
                         Touch(point.Value, 0);
                     else

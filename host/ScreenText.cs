@@ -57,6 +57,10 @@ static class ScreenText
             sb.AppendLine("other");
             foreach (var b in others) Describe(sb, b.gameObject, "  ");
         }
+        // The buttons and labels that the scripts' OnGUI drew (the debug menu's), each button with the point that taps it.
+        if (GUIEvents.Shown.Count > 0) sb.AppendLine("gui");
+        foreach (var (button, text, rect) in GUIEvents.Shown)
+            sb.AppendLine(button ? "  button " + text + ": tap " + F(rect.center.x) + " " + F(Screen.height - rect.center.y) : "  label \"" + text + "\"");
         var buildings = UnityEngine.Object.FindObjectsOfType<AqBuilding>().Where(b => b.gameObject.activeInHierarchy).ToArray();
         int shown = 0;
         foreach (var b in buildings)
@@ -99,7 +103,7 @@ static class ScreenText
             && CameraFor(b.gameObject.layer) is Camera cam && OnScreen(cam.WorldToScreenPoint(ButtonBounds(b).center)));
     }
 
-    // The point that taps the nth (from 1) button of that name in the windows and the HUD, in the order that Describe lists them.
+    // The point that taps the nth (from 1) button of that name in the windows and the HUD, then the GUI's, in the order that Describe lists them.
     public static Vector3? PointOf(string name, int n)
     {
         var roots = UnityEngine.Object.FindObjectsOfType<GUIWindow>().Where(w => w.gameObject.activeInHierarchy).OrderBy(w => w.transform.position.z)
@@ -110,6 +114,8 @@ static class ScreenText
             Vector3 p = cam != null ? cam.WorldToScreenPoint(ButtonBounds(button).center) : new Vector3(-1, -1, 0);
             if (OnScreen(p) && --n == 0) return p;
         }
+        foreach (var (button, text, rect) in GUIEvents.Shown)
+            if (button && text == name && --n == 0) return new Vector3(rect.center.x, Screen.height - rect.center.y, 0);
         return null;
     }
 

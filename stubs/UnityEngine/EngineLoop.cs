@@ -47,12 +47,15 @@ namespace UnityEngine
                 var b = behaviours[i];
                 if (b.started && Runnable(b)) Send(b, "LateUpdate");
             }
+            // The GUI's events, after the frame's updates (the engine's OnGUI, before the end of the frame).
+            var receivers = behaviours.FindAll(b => b.started && Runnable(b) && FindMethod(b.GetType(), "OnGUI", 0) != null);
+            if (receivers.Count > 0) GUIEvents.Run(receivers, Input.KeysDown);
             Scheduler.EndOfFrame();
             ProcessDestroys();
             Input.EndFrame();
         }
 
-        static bool Runnable(MonoBehaviour b) => !b.destroyed && b.m_Enabled && b.onEnableCalled && b.m_GameObject.activeInHierarchy;
+        internal static bool Runnable(MonoBehaviour b) => !b.destroyed && b.m_Enabled && b.onEnableCalled && b.m_GameObject.activeInHierarchy;
 
         static void RunStarts()
         {

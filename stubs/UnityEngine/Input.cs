@@ -94,6 +94,9 @@ namespace UnityEngine
         public static void KeyDown(KeyCode key) { pressed.Add(key); held.Add(key); }
         public static void KeyUp(KeyCode key) { if (held.Remove(key) | pressed.Remove(key)) released.Add(key); }
 
+        // The keys pressed in this frame (the GUI's key down events).
+        internal static IEnumerable<KeyCode> KeysDown => pressed;
+
         internal static void EndFrame()
         {
             touchList.RemoveAll(t => t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled);
