@@ -321,9 +321,15 @@ static class PrefabNames
 
     static readonly Dictionary<string, GameObject> built = new Dictionary<string, GameObject>();
 
+    // Assets that are no prefab, by name: the debug menu's GUI skin (the GUI draws nothing: a skin of default styles).
+    static readonly Dictionary<string, Type> assets = new Dictionary<string, Type> { ["DebugMenuSkin"] = typeof(GUISkin) };
+    static readonly Dictionary<string, Object> loadedAssets = new Dictionary<string, Object>();
+
     public static Object Resolve(string name, Type type)
     {
         if (name == null) return null;
+        if (assets.TryGetValue(name, out Type assetType))
+            return loadedAssets.TryGetValue(name, out Object asset) ? asset : loadedAssets[name] = ScriptableObject.CreateInstance(assetType);
         if (type == typeof(tk2dSpriteCollectionData)) return SpriteCollection(name);
         if (type != null && type != typeof(Object) && type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return null;
         GameObject prefab = Get(name);

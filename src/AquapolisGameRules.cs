@@ -166,6 +166,17 @@ public class AquapolisGameRules : GameRules
         // refreshes the HUD counters and adds due quests.
         scene.PostCreate();
         SetLoadingPercents(95f);
+        // The developer menu (debug builds) on this scene's camera, with the items of these classes and objects; a reload of
+        // the level builds a new scene, whose camera takes a new menu.
+        if (Core.DebugMenu == null)
+        {
+            Core.UseDebugMenu();
+            Core.DebugMenu.Initialize(new object[] { scene, dataCore.promos, Localize.Instance, typeof(HolidayEvent), typeof(SocialRelation),
+                typeof(GemsData), typeof(Tracker), typeof(CloudMessaging), typeof(GameFriendsManager), typeof(MacroClass),
+                typeof(GoogleAdWordsBinding), typeof(SavesDebugMenu), typeof(SecretLaboratoryDebugMenu), typeof(GooglePlayGamesProvider),
+                typeof(SelnoMex.Test.DolphinActionTest), typeof(SaveFixManager), typeof(WatchKit.WatchKitDebugMenu), typeof(Toast),
+                typeof(GameStateEditTerritoryBillboards), typeof(Achievements) });
+        }
 
         scene.loadingComplete = true;
         isLoading = false;

@@ -272,6 +272,25 @@ public class JobTests
 		Assert.DoesNotContain("\nhud\n", after); // quit before the last screen
 	}
 
+	// The debug menu (a debug build's): opened by a tap in its corner, its Tools > Money > IncreaseCoins adds twice the coins; a
+	// key bound in hotkeys.json switches to the billboard editor, where a banner dragged within its territory is saved, and back;
+	// the menu closed, the HUD takes taps again.
+	[Fact]
+	public void TheDebugMenuAddsCoinsAndItsHotkeyTakesTheBillboardEditor()
+	{
+		using (var copy = city.Copy())
+		{
+			File.WriteAllText(Path.Combine(copy.dataFolder, "hotkeys.json"), "[{\"path\": \"Debug Menu/Tools/Toggle Billboard Edit Mode\", \"key\": \"F2\"}]");
+			string output = copy.Play(TutorialCity.Start + "tap 10 710\nwait 1\npress Tools\npress Money\npress IncreaseCoins\nwait 1\nscreen\nkey F2\n"
+				+ "tap 1000 360\nwait 1\ndrag 675 346 678 343 0.5\nkey F2\ntap 157 45\nwait 2\nscreen\nquit\n");
+			Assert.DoesNotContain("Exception", output);
+			Assert.Contains("  label \"Debug Menu > Tools > Money\"", output);
+			Assert.Equal(3 * Stand.Coins(city.next), Stand.Coins(output));
+			Assert.Contains("position=\"55,50\"", File.ReadAllText(Path.Combine(copy.dataFolder, "TerritoryBillboards.xml")));
+			Assert.Contains("window WndBigStorage", output);
+		}
+	}
+
 	// The store, a tab, its first card and the buy.
 	static string Buy(string tab) => "tap 70 45\nwait 1\ntap " + tab + " 510\nwait 0.5\ntap 190 510\nwait 0.5\ntap 100 510\nwait 1\n";
 	const string Place = "tap 556 273\nwait 1\n";
