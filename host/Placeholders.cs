@@ -234,14 +234,18 @@ static class Placeholders
             if (child.GetComponent<Collider>() == null)
                 child.AddComponent<BoxCollider>().size = new Vector3(0.26f, 0.2f, 0.1f);
             // A grid of cells, one per button of this root, in the root's local units.
-            int n = layout.buttons++;
-            // Cells of 0.3 x 0.25 world units from 0.5 down: inside a GUI camera of orthographic size 1.2 (the game's GUI
-            // size), with room above for the windows that move themselves up to fit their content.
-            Vector3 local = layout.card != null ? new Vector3(0f, 0.25f - n * 0.25f, 0f) : new Vector3(-1.8f + (n % 12) * 0.3f, 0.5f - (n / 12) * 0.25f, 0f);
-            child.transform.position = (layout.card ?? owner.transform.root).position + local;
+            child.transform.position = Cell(layout, owner, layout.buttons++);
         }
         Fill(comp, depth + 1, PrefabNames.IsCard(ct) ? new Layout { card = child.transform } : layout);
         return comp;
+    }
+
+    // Cells of 0.3 x 0.25 world units from 0.5 down: inside a GUI camera of orthographic size 1.2 (the game's GUI
+    // size), with room above for the windows that move themselves up to fit their content.
+    static Vector3 Cell(Layout layout, GameObject owner, int n)
+    {
+        Vector3 local = layout.card != null ? new Vector3(0f, 0.25f - n * 0.25f, 0f) : new Vector3(-1.8f + (n % 12) * 0.3f, 0.5f - (n / 12) * 0.25f, 0f);
+        return (layout.card ?? owner.transform.root).position + local;
     }
 
     // What the prefab holds at a reference field (PrefabNames.Part): "Class" is a child with that component (its own
@@ -266,6 +270,15 @@ static class Placeholders
             Object placed = MakePart(part.Substring(1), type, name, owner, ownerObject, depth, layout);
             (placed as GameObject ?? ((Component)placed).gameObject).transform.localPosition = Vector3.zero;
             return placed;
+        }
+        // "~...": a button in the cell of the one made just before it, which it stands in for (the code shows one of them).
+        if (part.StartsWith("~"))
+        {
+            int cell = layout.buttons;
+            Object instead = MakePart(part.Substring(1), type, name, owner, ownerObject, depth, layout);
+            layout.buttons = cell;
+            (instead as GameObject ?? ((Component)instead).gameObject).transform.position = Cell(layout, ownerObject, cell - 1);
+            return instead;
         }
         // "=field": the object at the owner's field of that name (filled before it), as this field's type (one object, two roles).
         if (part.StartsWith("="))
@@ -316,12 +329,16 @@ static class Placeholders
             // "Class+Method()": the button holds that component too (a sprite, whose bounds the code reads).
             string[] with = part.Split('+');
             part = with[with.Length - 1];
-            foreach (string component in with.Take(with.Length - 1)) AddPart(button.gameObject, component);
+            // (The game's own components there have their references filled: a card that is a button.)
+            foreach (Component held in with.Take(with.Length - 1).Select(component => AddPart(button.gameObject, component)).ToArray())
+                if (held.GetType().Assembly == typeof(SceneControl).Assembly) Fill(held, depth + 1, layout);
             GiveMaterial(button.gameObject);
             button.selector = part.Substring(0, part.Length - 2);
-            Transform target = ownerObject.transform;
             // (By name: the method may have overloads, of which SendMessage calls the one without a parameter.)
-            while (target.parent != null && !target.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Any(m => m.Name == button.selector)))
+            bool Has(MonoBehaviour c) => c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Any(m => m.Name == button.selector);
+            // A part that the button holds calls its own method (a card that selects itself).
+            Transform target = button.GetComponents<MonoBehaviour>().Any(c => !(c is SpriteButton) && Has(c)) ? button.transform : ownerObject.transform;
+            while (target.parent != null && !target.GetComponents<MonoBehaviour>().Any(Has))
                 target = target.parent;
             button.target = target.gameObject;
             if (type == typeof(GameObject)) return button.gameObject;

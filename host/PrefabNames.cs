@@ -108,6 +108,7 @@ static class PrefabNames
         ["WndDailyBonus"] = new[] { "animBtnCollect/btnCollect:CollectBonus" },
         ["WndAdvertisement"] = new[] { "ToMarket" }, ["WndProcessingResourceNeed"] = new[] { "/btnFindBuild:FindBuild" },
         ["GUIWndAutoQuestFailedLight"] = new[] { "OkClose" }, ["WindowNewLevel"] = new[] { "OKCallback" },
+        ["WndInfoNoSpace"] = new[] { "Buy", "ContinuePlacing" },
         // The gems tab's cancel of the spread (its method; placed on the tab).
         ["WndBigStorage"] = new[] { "/btnCancelSpread:CancelSpread" },
     };
@@ -190,6 +191,8 @@ static class PrefabNames
         ["GUIWndStore.cardInstance"] = "WndStoreCard", ["GUIWndStore.tabsOn"] = "4", ["GUIWndStore.tabsOff"] = "4*SelectTab",
         ["GUIWndStore.newMarkers"] = "4", ["GUIWndStore.lblNewMarkers"] = "4", ["GUIWndStore.saleMarkers"] = "4",
         ["WndStoreCard.btnSelect"] = "SelectCard()", ["WndStoreDetails.btnBuyForCoins"] = "button_buy_for_coins:Buy()",
+        // The buy for rubies, and from the storage for nothing, in the place of the buy for coins (one of them is shown).
+        ["WndStoreDetails.btnBuyForRubies"] = "~Buy()", ["WndStoreDetails.btnBuyFree"] = "~Buy()",
         ["WndStoreDetails.mainStoreWindow"] = "^", ["GUIWndStore.cardSizeMultiplayers"] = "0.75 0.5",
         ["GUIWndNotEnoughMoney.cardExample"] = "cards/cardExample:NotEnoughMoneyCard", ["NotEnoughMoneyCard.icons"] = "9",
         ["NotEnoughMoneyCard.cardButton"] = "BtnPressed()", ["NotEnoughMoneyCard.bankButton"] = "BtnPressed()",
@@ -250,7 +253,9 @@ static class PrefabNames
         ["GUIWndHolidayShop.slots"] = "5", ["HolidayShopSlot.btnBuyForHolidayMoney"] = "BuyForHolidayMoney()",
         // The holiday shop shows the player's holiday money (the base window fills its panel and Render keeps it up to date).
         ["GUIWndHolidayShop.holidayMoneyPanel"] = "MoneyPanel",
-        ["BigStorageBuildingsTab.buildInstance"] = "tk2dSprite+BuildingStorageCard",
+        // The storage's buildings: a card selects its building, which is placed or sold.
+        ["BigStorageBuildingsTab.buildInstance"] = "BuildingStorageCard+tk2dSprite+Select()",
+        ["BigStorageBuildingsTab.BtnSell"] = "SellBuilding()", ["BigStorageBuildingsTab.BtnPlace"] = "PlaceBuilding()",
         ["GUIWndDolphinActionPropose.cards"] = "3", ["GUIWndDolphinActionPropose.scroll"] = "Scroll+RoundaboutScroll",
         ["GUIErrorPopup.btnSupport"] = "SupportButtonPress()", ["GUIErrorPopup.btnOk"] = "CancelWithCloseAllWindows()",
         // An admin message's set of buttons is the buttons it holds ("0": the prefab holds none there): one set of OK.
@@ -258,8 +263,9 @@ static class PrefabNames
         ["GUIWndSupport.alertPanel"] = "tk2dSprite+SpriteBlinkAndOnOff",
         ["GUIWndSnapShot.btnSave"] = "SaveImage()", ["GUIWndSnapShot.btnShareAndroid"] = "sharePanel/btnShareAndroid:ShareImage()",
         ["GUIWndSnapShot.ZoomAnimation"] = "zoom:btnClose,btnSave,sharePanel",
-        // The place popup's OK is its bottom left button; the edit popup's four buttons sit at the building's corners.
-        ["GUIPopupPlaceBuilding.btnLeftBottom"] = "=buttonOk",
+        // The place popup's OK is its bottom left button, its rotate, cancel and colour buttons the others; the edit popup's four buttons sit at the building's corners.
+        ["GUIPopupPlaceBuilding.btnLeftBottom"] = "=buttonOk", ["GUIPopupPlaceBuilding.btnRightBottom"] = "btnRotate:rotateCall()",
+        ["GUIPopupPlaceBuilding.btnRightTop"] = "btnCancel:cancelCall()", ["GUIPopupPlaceBuilding.btnChangeColor"] = "ChangeColorCall()",
         ["GUIPopupEditBuilding.btnLeftBottom"] = "btnOk:okCall()", ["GUIPopupEditBuilding.btnLeftTop"] = "btnSell:sellCall()",
         ["GUIPopupEditBuilding.btnRightTop"] = "btnCancel:CancelCall()", ["GUIPopupEditBuilding.btnRightBottom"] = "btnRotate:rotateCall()",
         ["GUIWndConfirmation.yesButton"] = "Yes()", ["GUIWndConfirmation.noButton"] = "No()",

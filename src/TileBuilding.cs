@@ -883,7 +883,14 @@ public class TileBuilding : TileSprite, ITileBuilding
         rubiesCount = json.GetInt("rubies", rubiesCount);
         rubiesCountNextLevel = json.GetInt("rubiesNextLevel", rubiesCountNextLevel);
         bool inProgress = json.GetBoolean("is_progress", buildState == BuildingState.RUBY_FARM_PRODUCTION);
-        SetBuildState(inProgress ? BuildingState.RUBY_FARM_PRODUCTION : BuildingState.RUBY_FARM_PRODUCTION_COMPLETE);
+        // A growing farm's timer is the status's: its growth time and the seconds left (the turtle's window shows them).
+        if (inProgress)
+        {
+            StartTimer(BuildingState.RUBY_FARM_PRODUCTION, json.GetFloat("time_total"));
+            WaitTime = json.GetFloat("time_left");
+            return;
+        }
+        SetBuildState(BuildingState.RUBY_FARM_PRODUCTION_COMPLETE);
     }
 
     void CollectRubies()
@@ -897,7 +904,7 @@ public class TileBuilding : TileSprite, ITileBuilding
 
     public void ShowRubyFarmInfo()
     {
-        WindowsController.EnqueueWindow(Prefabs.WndDailyBonus, this);
+        WindowsController.EnqueueWindow(Prefabs.WndTurtleInfo, new GUIWndTurtleProgress.SetDataParam { tile = this });
     }
 
     #endregion
@@ -1016,6 +1023,13 @@ public class TileBuilding : TileSprite, ITileBuilding
                     {
                         SetBuildState((BuildingState)((int)buildState + 1));
                     }
+                }
+                break;
+            // The farm's time left runs down; at its end the server's status tells whether the rubies are grown.
+            case BuildingState.RUBY_FARM_PRODUCTION:
+                if (waitTime < totalTime && (waitTime += deltaTime) >= totalTime)
+                {
+                    DailyBonusLoader.UpdateRubyFarmStatus();
                 }
                 break;
         }

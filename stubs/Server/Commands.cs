@@ -539,21 +539,22 @@ namespace GameServer
 
 		// The ruby farm's status: it grows the rubies of the data's rubyFarm in its seconds, from the user's first status. A status
 		// that finds them grown gives them (is_progress false: the game's farm holds them until the player takes them), and the
-		// farm grows the next ones from then.
+		// farm grows the next ones from then. The status tells the growth's time and the seconds left of it.
 		JsonObject RubiesProduction(User user)
 		{
 			JsonNode farm = Data("rubyFarm");
-			long now = Now();
+			long now = Now(), seconds = Number(farm, "seconds", 86400);
 			if (user.rubyFarmStart == 0)
 			{
 				user.rubyFarmStart = now;
 			}
-			bool grown = farm != null && now - user.rubyFarmStart >= Number(farm, "seconds", 86400);
+			bool grown = farm != null && now - user.rubyFarmStart >= seconds;
 			if (grown)
 			{
 				user.rubyFarmStart = now;
 			}
-			return new JsonObject { ["rubies"] = Number(farm, "rubies"), ["rubiesNextLevel"] = Number(farm, "rubiesNextLevel"), ["is_progress"] = !grown };
+			return new JsonObject { ["rubies"] = Number(farm, "rubies"), ["rubiesNextLevel"] = Number(farm, "rubiesNextLevel"), ["is_progress"] = !grown,
+				["time_total"] = seconds, ["time_left"] = seconds - (now - user.rubyFarmStart) };
 		}
 
 		// The bank's cards from bankCards in the data (each sold for real money through the store, which the stand-in

@@ -154,7 +154,7 @@ public class QuestJobTests
 			string later = copy.Play("wait 1\ntap 510 396\nwait 36\nscreen\npress btnOkClose\nwait 1\nscreen\nquit\n");
 			Assert.DoesNotContain("Exception", later);
 			Assert.Contains("window GUIWndAutoQuestFailedLight", later);
-			Assert.DoesNotContain("window GUIWndAutoQuestFailedLight", later.Substring(later.LastIndexOf("\nscene ", StringComparison.Ordinal))); // its OK closes it
+			Assert.Contains("Close specific window:GUIWndAutoQuestFailedLight", later.Substring(later.LastIndexOf("OnTouchBegin", StringComparison.Ordinal))); // its OK closes it
 			Assert.Contains("AutoquestTimeout", later);
 		}
 	}

@@ -100,9 +100,11 @@ public class RewardJobTests
 		// Without holiday money the shop's second item (40) asks for more: its window offers to ask friends or to produce the
 		// holiday's products; it is closed with the shop. Then the awards (coins, rubies, 50 holiday money, fish, a wrench,
 		// spins), the friends' windows closed, and the shop again, which shows the holiday money before the purchase and after it.
+		// The cottage bought waits in the storage's buildings tab, whose place button places it.
 		string output = city.Job("tap 853 45\nwait 2\ntap 190 510\nwait 2\nscreen\ntap 1200 700\nwait 1\ntap 1200 700\nwait 1\n"
 			+ "tap 592 45\n" + string.Concat(System.Linq.Enumerable.Repeat("until wndAdminAward\ntap 100 510\n", 6)) + Friends
-			+ "tap 853 45\nwait 2\nscreen\ntap 190 510\nwait 2\ntap 853 45\nwait 2\nscreen\ntap 1200 700\nwait 1\ntap 157 45\nwait 2\npress tabIconsInactive2\nwait 2\n");
+			+ "tap 853 45\nwait 2\nscreen\ntap 190 510\nwait 2\ntap 853 45\nwait 2\nscreen\ntap 1200 700\nwait 1\ntap 157 45\nwait 2\npress tabIconsInactive2\nwait 2\n"
+			+ "screen\npress BtnPlace\nwait 2\ntap 535 252\nwait 2\n");
 		string notEnough = Window(output, "wndNotEnoughMoney");
 		Assert.Contains("label lblDescr: \"Ask your friends for help.\"", notEnough);
 		Assert.Contains("label lblDescr: \"Make holiday products and sell them.\"", notEnough);
@@ -111,9 +113,11 @@ public class RewardJobTests
 		string[] shops = output.Split("window WndEventShop");
 		Assert.Contains("label label: \"50\"", shops[shops.Length - 2].Split("\nhud\n")[0]);
 		Assert.Contains("label label: \"10\"", Window(output, "WndEventShop"));
-		string storage = Window(output); // the storage's buildings tab
+		string storage = Window(output.Substring(0, output.LastIndexOf("\nscene ", System.StringComparison.Ordinal))); // the storage's buildings tab
 		Assert.Contains("label itemName: \"Easter cottage\"", storage);
 		Assert.Contains("label lblCount: \"In stock 1\"", storage);
+		// Placed from there (its place popup's OK).
+		Assert.Contains("building easter_h_2(Clone) at 640 360 (CONSTRUCTING", output.Substring(output.LastIndexOf("\nscene ", System.StringComparison.Ordinal)));
 	}
 
 	[Fact]

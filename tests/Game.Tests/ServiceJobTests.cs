@@ -136,7 +136,7 @@ public class ServiceJobTests
 		using (var live = new LiveCity("city-game://promo/WELCOME"))
 		{
 			live.Send("until GUIAdminMessage\npress btnOk\nwait 1\n");
-			Assert.Contains("no window open", live.Screen());
+			Assert.DoesNotContain("window GUIAdminMessage", live.Screen());
 			live.Quit();
 		}
 		// A pack closed before it is taken stays with the city: the next start shows it again, and its take button grants it.

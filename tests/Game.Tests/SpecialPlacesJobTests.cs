@@ -84,21 +84,24 @@ public class SpecialPlacesJobTests
 		}
 	}
 
-	// The ruby turtle (543 339) stands beside the city and takes the server's farm status: growing at the start, grown at the
-	// next status (the game's resume) once the farm's seconds have passed (3 in this stand-in's data); its balloon (543 374)
-	// then gives the farm's rubies.
+	// The ruby turtle (543 339) stands beside the city and takes the server's farm status: growing from the start (for 20 s
+	// in this stand-in's data), its window (a tap on it) shows the time left of the status and closes itself when it runs
+	// out, when the next status finds the rubies grown; its balloon (543 374) then gives the farm's rubies.
 	[Fact]
 	public void TheRubyTurtleGrowsTheServersRubiesWhichItsBalloonGives()
 	{
 		string data = Path.GetTempFileName();
 		var server = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "server-data.json")));
-		server["rubyFarm"]["seconds"] = 3;
+		server["rubyFarm"]["seconds"] = 20;
 		File.WriteAllText(data, server.ToJsonString());
-		string output = LevelCity.Shared.Job("screen\nwait 2\npause\nwait 1\nresume\nwait 2\nscreen\ntap 543 374\nwait 2\n", atLevelFive: true, serverData: data);
+		string output = LevelCity.Shared.Job("tap 543 339\nwait 1\nscreen\nwait 20\nscreen\ntap 543 374\nwait 2\n", atLevelFive: true, serverData: data);
 		File.Delete(data);
 		string[] screens = output.Split("\nscene ");
 		string growing = screens[screens.Length - 3], grown = screens[screens.Length - 2];
+		Assert.Contains("window WndTurtleInfo", growing);
+		Assert.Matches("label lblTimeLeft: \"00:(1\\d|0[1-9])\"", growing);
 		Assert.Contains(Map(growing), l => l.Contains("building quest_house22(Clone) at 543 339 (RUBY_FARM_PRODUCTION)"));
+		Assert.Contains("no window open", grown);
 		Assert.Contains(Map(grown), l => l.Contains("building quest_house22(Clone) at 543 339 (RUBY_FARM_PRODUCTION_COMPLETE)"));
 		Assert.Equal(Stand.Rubies(grown) + (int)server["rubyFarm"]["rubies"], Stand.Rubies(output));
 		Assert.Contains(Map(output), l => l.Contains("building quest_house22(Clone) at 543 339 (RUBY_FARM_PRODUCTION)"));

@@ -53,9 +53,13 @@ public class TouchJobTests
 	public void ThePlacePopupsOkFollowsItsBuildingWhenTheCameraMoves()
 	{
 		// The house bought in the store waits at the screen's centre with its OK below left (556 273); a drag pans the
-		// camera 66 pixels (to its limit there) and the OK goes with it.
-		string output = city.Job("tap 70 45\nwait 2\ntap 370 510\nwait 1\ntap 100 510\nwait 2\ndrag 300 600 900 600 1\nwait 1\ntap 622 273\nwait 2\n");
+		// camera 66 pixels (to its limit there) and the OK goes with it. Another house bought (the store opens at its tab)
+		// waits with its cancel above right (745 462), which takes it away unpaid.
+		string output = city.Job("tap 70 45\nwait 2\ntap 370 510\nwait 1\ntap 100 510\nwait 2\ndrag 300 600 900 600 1\nwait 1\ntap 622 273\nwait 2\nscreen\n"
+			+ "tap 70 45\nwait 2\ntap 100 510\nwait 2\ntap 745 462\nwait 1\n");
 		Assert.Equal(Stand.Coins(city.next) - 100, Stand.Coins(output));
 		Assert.Contains("building residential_house_1(Clone) at 706 360 (CONSTRUCTING", output);
+		Assert.DoesNotContain("(PREPARING_BUILDING)", LastScreen(output));
+		Assert.DoesNotContain("place_building_button_ok", LastScreen(output));
 	}
 }
