@@ -144,6 +144,8 @@ static class PrefabNames
     {
         // A gem slot's hint: its stone's remove and destroy buttons, or, for an empty slot, the storage's stones to place.
         ["GemsPanelHint"] = new[] { "grpGemGroup: btnRemoveGem btnDestroyGem", "grpPlaceGem: btnPlaceGem btnToStore btnPrevStone btnNextStone" },
+        // A broken building's help: its login buttons are on the part shown to a player signed in nowhere.
+        ["BuildingBrokenFriendsHelp"] = new[] { "connectBlock: btnFBLogin btnVKLogin" },
     };
 
     public static string[] Groups(Type owner) => groups.TryGetValue(owner.Name, out string[] found) ? found : new string[0];
