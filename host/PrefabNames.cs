@@ -102,6 +102,7 @@ static class PrefabNames
         ["WndMoneyToUser"] = new[] { "TakeAndClose" }, ["WndUFOLoad"] = new[] { "LoadBay" }, ["WndUFOTasks"] = new[] { "LoadBay" },
         ["WndUFOSkipConfirm"] = new[] { "Buy" },
         ["WndLabLoad"] = new[] { "LoadBay" },
+        ["WndBusinessBuildInfo"] = new[] { "btnFinishNow:FinishNow" },
         ["WndGemFound"] = new[] { "CollectGem", "Showinfo" },
         ["WndContract"] = new[] { "stateStart/btnSmall:BuySmall", "stateStart/btnBig:BuyBig", "stateGetReward/btnGetReward:GetReward" },
         ["WndTechnologyNewLevel"] = new[] { "btnOk:OnOkButtonPressed" },

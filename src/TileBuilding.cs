@@ -839,14 +839,16 @@ public class TileBuilding : TileSprite, ITileBuilding
     public List<ITileBuilding> GetBuildingsInHappyRadius(BuildingTypeEnum bType = BuildingTypeEnum.RESIDENCE, bool forceUpdateList = false)
     {
         List<ITileBuilding> result = new List<ITileBuilding>();
-        if (BuildData == null || layer == null)
+        // A building being placed is on no layer yet: it looks at the buildings' layer.
+        TileLayer buildings = layer ?? Render.Getlayer_Buildings();
+        if (BuildData == null || buildings == null)
         {
             return result;
         }
         int extra = Mathf.RoundToInt(GetGemEffectValue(GemsData.PropertyType.IncreaseHappyRadius));
         Rect area = new Rect(Position.x - BuildData.HappinessRadiusX - extra, Position.y - BuildData.HappinessRadiusY - extra,
             Size.x + 2 * (BuildData.HappinessRadiusX + extra), Size.y + 2 * (BuildData.HappinessRadiusY + extra));
-        foreach (ITileSprite tile in layer.AllTiles)
+        foreach (ITileSprite tile in buildings.AllTiles)
         {
             ITileBuilding b = tile as ITileBuilding;
             if (b != null && b != this && b.BuildType == bType && area.Overlaps(b.RectSimple))
