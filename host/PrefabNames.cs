@@ -53,6 +53,8 @@ static class PrefabNames
         ["WndBuildingBroken"] = "GUIWndBuildingBroken",
         // Section 2.2: other prefabs loaded by name.
         ["Comix"] = "ShowInternalComix", ["Sprite"] = "tk2dSprite",
+        // A comic played over the city (SceneControl.SceduleLoadScene puts it under "Comix"): its one frame, the pictures are art.
+        ["comix_tutorial_01"] = "ComixPlayAnimations",
         ["PopupPlaceBuilding"] = "GUIPopupPlaceBuilding", ["PopupEditBuilding"] = "GUIPopupEditBuilding",
         ["GUIWndGarbageCollect"] = "GUIWndGarbageCollect", ["WndDialogTutorial"] = "GUITutorialDialog", ["GUIWndAlertPanel"] = "GUIAlertPanel",
         ["GUIHint"] = "GUIHint", ["HintBuilding"] = "GUIWndHintBuilding",
@@ -129,7 +131,8 @@ static class PrefabNames
             "progressState: progressTextPanel progressValueTextPanel progressBar progressCancel", "errorState: errorConnectState errorLoadingState errorSupport",
             "errorState/errorConnectState: errorConnectOk", "errorState/errorLoadingState: errorLoadingOk" },
         ["WndBuildInfo"] = new[] { "sectionToUpgrade: btnUpgradeNow", "sectionUpgrading: btnFinishNow" },
-        ["WndResidenceInfo"] = new[] { "sectionToUpgrade: btnUpgradeNow" },
+        // The residence's help on happiness holds its button to the store's businesses.
+        ["WndResidenceInfo"] = new[] { "sectionToUpgrade: btnUpgradeNow", "helpHappy: btnToStore" },
         // The news item, whose copies beside it are the pages, sits in what the scroll moves.
         ["WndNews"] = new[] { "scroll/movedObject: itemInstance" },
         // A friend's card holds its invite button on its invite state's part (the code turns the button on in every state).
@@ -186,6 +189,8 @@ static class PrefabNames
     static readonly Dictionary<string, string> parts = new Dictionary<string, string>
     {
         ["GUIWndTasks.taskItem"] = "GUIWndTaskInfo", ["GUIWndTasks.profitIcons"] = "4",
+        // The quest window's dialog button: the code sets its method (the dialog again, or the happiness comic for a happiness quest).
+        ["GUIWndTasks.btnShowDialog"] = "ShowDialogAgain()",
         ["GUIWndTaskInfo.buttonGo"] = "tk2dSprite+ShowTaskDestination()",
         ["GUIWndTaskInfo.buttonSkip"] = "@SkipTask()",
         ["GUIWndStore.cardInstance"] = "WndStoreCard", ["GUIWndStore.tabsOn"] = "4", ["GUIWndStore.tabsOff"] = "4*SelectTab",
@@ -278,7 +283,7 @@ static class PrefabNames
         ["GUIWndBuildingBroken.iconBuilding"] = "tk2dSlicedSprite",
         ["GUIWndHiddenBuildInfo.btnResearch"] = "Research()", ["GUIWndHiddenBuildInfo.btnFinish"] = "FinishNow()",
         ["GUIWndProductionInfo.btnFinishNow"] = "FinishNow()", ["GUIWndBuildInfo.btnFinishNow"] = "FinishNow()", ["GUIWndBuildInfo.btnUpgradeNow"] = "Upgrade()",
-        ["GUIWndResidenceInfo.btnUpgradeNow"] = "Upgrade()", ["GUIWndProcessing.btnUpgrade"] = "Upgrade()",
+        ["GUIWndResidenceInfo.btnUpgradeNow"] = "Upgrade()", ["GUIWndResidenceInfo.btnToStore"] = "GoToStoreBusiness()", ["GUIWndProcessing.btnUpgrade"] = "Upgrade()",
         ["GUIWndResidenceInfo.itemIcons"] = "3", ["GUIWndBuildInfo.itemIcons"] = "5",
         ["GUIWndProductionUpgrade.btnProtectByRubies"] = "Buy()", ["GUIWndProductionUpgrade.btnBonusProtectFree"] = "BuyBonusProtect()",
         ["GUIWndUFO.bays"] = "1*BayBtnPress", ["GUIWndUFOTasks.UFOTasks"] = "3", ["GUIWndUFOLoad.iconProduct"] = "3",

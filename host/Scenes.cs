@@ -11,7 +11,7 @@ using UnityEngine.SceneManagement;
 static class Scenes
 {
     // Build order: the index is the scene's buildIndex. The first scene's name is not in the code.
-    public static readonly string[] Names = { "Start", "comix", "Loding_static", "comix2", "Loading", "GameScene", "comix_tutorial_01" };
+    public static readonly string[] Names = { "Start", "comix", "Loding_static", "comix2", "Loading", "GameScene" };
 
     public static void Build(Scene scene)
     {
@@ -29,7 +29,6 @@ static class Scenes
                 break;
             case "comix":
             case "comix2":
-            case "comix_tutorial_01":
                 BuildComix(scene.name);
                 break;
             case "Loding_static":
@@ -60,7 +59,6 @@ static class Scenes
     static void BuildComix(string name)
     {
         var cam = MainCamera("Main Camera", typeof(ComixShow));
-        if (name == "comix_tutorial_01") cam.GetComponent<ComixShow>().nextScene = "Loading";
         var frame = new GameObject("frame_01", typeof(ComixPlayAnimations));
         Fill(frame);
         Fill(cam);

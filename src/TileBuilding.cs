@@ -995,6 +995,11 @@ public class TileBuilding : TileSprite, ITileBuilding
         {
             float loss = HAPPINESS_LOSS_PER_SECOND * deltaTime * (1f - GetGemEffectValue(GemsData.PropertyType.DecreaseHappinessLosing));
             happiness = Mathf.Clamp01(happiness - Mathf.Max(0f, loss));
+            // The first house left with no happiness past the main tutorial starts the happy tutorial on it (in play).
+            if (happiness <= 0f && DataCore.tutorialFinished && Tutorial.HappyTutorialStep == 0 && !Tutorial.HappyTutorialFinished && GameState.active is GameStatePlay)
+            {
+                SceneControl.Instance.tutorial.StartHappyTutorial(this);
+            }
         }
 
         switch (buildState)

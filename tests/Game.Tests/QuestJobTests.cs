@@ -160,3 +160,45 @@ public class QuestJobTests
 	}
 
 }
+
+// Apart, so that its minute runs beside the others.
+public class HappinessJobTests
+{
+	const string Unhappy = "tap 10 710\nwait 1\npress Tools\npress Buildings\npress MakeOneBuildingUnhappy\n";
+
+	// The happy tutorial: the debug menu leaves the Residence with no happiness, which starts it; the house's quest window,
+	// its help comic (played over the city), then the house (its rent first), whose help goes to the store's cheapest
+	// business. The Cafe, placed by itself where its radius takes in the house, is finished for a ruby and opened, and
+	// its happiness, hurried in its window for one more, taken to the house: the tutorial's quest is done. The next start
+	// (on the same stand-in) brings the happiness quests, once two houses are left unhappy again.
+	[Fact]
+	public void TheHappyTutorialEndsWhenABusinessBoughtForTheUnhappyHouseGivesItHappiness()
+	{
+		using (var copy = TutorialCity.Shared.Copy())
+		{
+			string output = copy.Play(TutorialCity.Start + Unhappy + "wait 1\ntap 1000 360\nwait 1\ntap 640 374\nwait 2\nscreen\n"
+				+ "press btnShowDialog\nwait 3\ntap 640 360\nwait 8\ntap 640 374\nwait 4\ntap 640 374\nwait 2\nscreen\npress btnToStore\nwait 2\nscreen\n"
+				+ "press button_buy_for_coins\nwait 2\ntap 535 252\nwait 2\ntap 640 360\nwait 1\npress btnFinishNow\nwait 1\ntap 640 360\nwait 1\n"
+				+ "tap 640 360\nwait 1\nscreen\npress btnFinishNow\nwait 1\ntap 640 360\nwait 2\ntap 640 333\nwait 2\nscreen\nkey Escape\nwait 1\n"
+				+ Unhappy + "press MakeOneBuildingUnhappy\nwait 1\ntap 1000 360\nwait 1\nquit\n");
+			Assert.DoesNotContain("Exception", output);
+			string[] screens = output.Split("\nscene ");
+			string quest = screens[screens.Length - 5], house = screens[screens.Length - 4], store = screens[screens.Length - 3];
+			string business = screens[screens.Length - 2], happy = screens[screens.Length - 1];
+			Assert.Contains("AutoquestCreate(miniQuestReachAnyHappiness", output);
+			Assert.Contains("label textField: \"AN UNHAPPY HOUSE\"", quest);
+			Assert.Contains("label lblHappyValue: \"0\"", house);
+			Assert.Contains("label lblTitle: \"Cafe\"", store);
+			Assert.Contains("label lbl_buildingsInRadius: \"1\"", business);
+			Assert.Equal(Stand.Coins(store) - 150, Stand.Coins(business));
+			Assert.Contains("HappySpeedup(\"Cafe\")", output);
+			Assert.Equal(Stand.Rubies(business) - 1, Stand.Rubies(happy));
+			Assert.Contains("window WndResidenceInfo", happy);
+			Assert.Contains("label lblHappyValue: \"50\"", happy);
+
+			string later = copy.Play("wait 1\ntap 510 396\nwait 6\nscreen\nquit\n");
+			Assert.DoesNotContain("Exception", later);
+			Assert.Matches(@"AutoquestCreate\(miniQuestReach(Any|Max)Happiness", later);
+		}
+	}
+}
