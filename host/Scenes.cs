@@ -11,7 +11,7 @@ using UnityEngine.SceneManagement;
 static class Scenes
 {
     // Build order: the index is the scene's buildIndex. The first scene's name is not in the code.
-    public static readonly string[] Names = { "Start", "comix", "Loding_static", "comix2", "Loading", "GameScene", "comix_tutorial_01" };
+    public static readonly string[] Names = { "Start", "comix", "Loding_static", "comix2", "Loading", "GameScene" };
 
     public static void Build(Scene scene)
     {
@@ -29,7 +29,6 @@ static class Scenes
                 break;
             case "comix":
             case "comix2":
-            case "comix_tutorial_01":
                 BuildComix(scene.name);
                 break;
             case "Loding_static":
@@ -60,7 +59,6 @@ static class Scenes
     static void BuildComix(string name)
     {
         var cam = MainCamera("Main Camera", typeof(ComixShow));
-        if (name == "comix_tutorial_01") cam.GetComponent<ComixShow>().nextScene = "Loading";
         var frame = new GameObject("frame_01", typeof(ComixPlayAnimations));
         Fill(frame);
         Fill(cam);
@@ -199,7 +197,7 @@ static class Scenes
         managers.GetComponentInChildren<AqHumansManager>().HumansRegistry.Add(new AqHumanRegistryEntry { Name = "Resident", Prefab = Resident() });
         // The building prefabs (AqBuildingsManager's registry), by the config's names: blank art, a footprint of 2 x 2.
         var registry = new System.Collections.Generic.List<AqBuildingRegistryEntry>();
-        foreach (string name in new[] { "farm", "residential_house_1", "Residence", "Fishery", "Tree" })
+        foreach (string name in new[] { "farm", "residential_house_1", "Residence", "Fishery", "Tree", "Cafe" })
             registry.Add(new AqBuildingRegistryEntry { OldName = name, BuildingPrefab = Building(name) });
         // The holiday shop's decorations, by its list (HolidayEvent.shopItems).
         foreach (var item in HolidayEvent.shopItems) registry.Add(new AqBuildingRegistryEntry { OldName = item.decorName, BuildingPrefab = Building(item.decorName) });
