@@ -88,6 +88,7 @@ static class PrefabNames
         ["WndWOFPrize"] = new[] { "TakePrize" },
         ["wndAdminAward"] = new[] { "TakeAward" },
         ["WndMandatoryUpdate"] = new[] { "UpdateGame" },
+        ["wndInviteMoreFriends"] = new[] { "btnInvite:onInvite", "btnCheck:onCheck" },
         ["GUIEventStore"] = new[] { ":OnPress" }, ["GUIDolphinsActionIcon"] = new[] { ":OnPress" },
         ["GUIIconContract"] = new[] { ":ShowContract" },
         ["WndActionDolphinPropose"] = new[] { "buy1:Buy:1", "buy2:Buy:2", "buy3:Buy:3" }, ["wndActionBank100"] = new[] { "Buy" },
@@ -272,6 +273,12 @@ static class PrefabNames
         ["FriendsListSlot.stateObjects"] = "-,btnConfirmHelp,btnWakeUpFriend,btnHelpFriend,-,-,-,btnConfirmInvited,-,btnConnect,btnConfirmGift,btnHolidayGive",
         ["BuildingBrokenFriendsHelp.btnAsk"] = "Ask()", ["BuildingBrokenFriendsHelp.btnRemind"] = "Remind()", ["BuildingBrokenFriendsHelp.btnFBLogin"] = "FBLogin()",
         ["FriendsListSlot.btnConnect"] = "Connect()",
+        // The friends window's help panel asks the friends again, its holiday panel asks them for holiday money (its sprite greys
+        // once asked); a friend's dolphin marker tells of the subscription, whose window signs up; the invite-more window invites
+        // or ticks its don't-show-again; the change of the building helped is confirmed or denied.
+        ["FriendsHelpPanel.btnAskHelp"] = "AskHelp()", ["FriendsHolidayPanel.askButton"] = "tk2dSprite+AskHolidayMoney()",
+        ["FriendsListSlot.subscriptionMarker"] = "ShowDolphinInfo()", ["GUIWndDolphinInfo.btnBuy"] = "Buy()",
+        ["GUIWndChangeBuildingHelp.btnConfirm"] = "Confirm()", ["GUIWndChangeBuildingHelp.btnDeny"] = "Deny()",
         ["GUIWndBotAsk.btnAsk"] = "Ask()", ["GUIWndBotAsk.btnInvite"] = "FBInvite()", ["GUIWndBotAsk.btnFBLogin"] = "FBLogin()", ["GUIWndBotAsk.btnVKLogin"] = "VKLogin()",
         ["GUIWndBuildingBroken.btnRepair"] = "Repair()", ["GUIWndBuildingBroken.btnBuyRepair"] = "Repair()", ["GUIWndBuildingBroken.btnUpgrade"] = "Upgrade()",
         ["GUIWndBuildingBroken.iconBuilding"] = "tk2dSlicedSprite",

@@ -42,11 +42,14 @@ public class SocialJobTests
 		Assert.Contains("[Analytics] Achievement(\"first_fix\"", output);
 	}
 
-	// The invite tab's button, then a blank invite card's: each sends the friends picked.
+	// The help panel's ask and the holiday panel's (each posts the server's helpfix_need card), the invite tab's button, then
+	// a blank invite card's: each sends the friends picked.
 	[Fact]
 	public void AnInviteIsSentToTheFriendsPickedAndTheListComesBackWithTheBotAtItsLevel()
 	{
-		string output = city.Job(FacebookFromFriends + "press goInvite\nwait 3\npress btnInvite\nwait 3\n");
+		string output = city.Job(FacebookFromFriends + "press askButton\nwait 2\npress btnAskHelp\nwait 2\npress goInvite\nwait 3\npress btnInvite\nwait 3\n");
+		Assert.Contains("[GameFriendsManager] friends.helpFix.requestRemind", output);
+		Assert.Equal(2, output.Split("[Analytics] ReportSocialCardPosted(\"8\", \"fb\")").Length - 1);
 		Assert.Equal(2, output.Split("[GameFriendsManager] friends.invite").Length - 1);
 		Assert.Contains("window wndSocialFriends", Last(output));
 		Assert.DoesNotContain("window loading", Last(output));
