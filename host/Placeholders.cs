@@ -109,11 +109,13 @@ static class Placeholders
                             f.SetValue(target, refs);
                             continue;
                         }
-                        // A part "name:Class" at an array is one child of that name with that component (a tab the code matches by name).
+                        // A part "name:Class" at an array is one child of that name with that component (a tab the code matches by name);
+                        // "name:Class name:Class ..." one child each.
                         if (part != null && part.Contains(':') && !part.Contains('*'))
                         {
-                            Array one = Array.CreateInstance(ft.GetElementType(), 1);
-                            one.SetValue(MakePart(part, ft.GetElementType(), f.Name, target, owner, depth, layout), 0);
+                            string[] named = part.Split(' ');
+                            Array one = Array.CreateInstance(ft.GetElementType(), named.Length);
+                            for (int i = 0; i < named.Length; i++) one.SetValue(MakePart(named[i], ft.GetElementType(), f.Name, target, owner, depth, layout), i);
                             f.SetValue(target, one);
                             continue;
                         }

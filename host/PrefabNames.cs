@@ -228,8 +228,10 @@ static class PrefabNames
         // A spin pack's card on the wheel's bank page: its icons by size, its buy button (sending the pack's id) to the page's Buy.
         ["GUIWOFBankCard.icons"] = "3", ["GUIWOFBankCard.btnBuy"] = "Buy()",
         ["FriendsList.slotProto"] = "tk2dSprite+FriendsListSlot", ["FriendsList.scroll"] = "Scroll",
-        ["GUIWndSocialConnect.btnFBLogin"] = "FBLogin()",
-        ["GUIWndSocialFriends.friendsInviteTabs"] = "fb:FriendsInviteTab", ["FriendsInviteTab.goConnect"] = "Connect()", ["FriendsInviteTab.goInvite"] = "Activate()",
+        ["GUIWndSocialConnect.btnFBLogin"] = "FBLogin()", ["GUIWndSocialConnect.btnVKLogin"] = "VKLogin()",
+        ["GUIWndSocialFriends.friendsInviteTabs"] = "fb:FriendsInviteTab vk:FriendsInviteTab", ["FriendsInviteTab.goConnect"] = "Connect()", ["FriendsInviteTab.goInvite"] = "Activate()",
+        // The invite list's button for all those picked (on a panel that the code hides for a network that invites one at a time) and each friend's.
+        ["FriendsInvite.btnInvite"] = "invitePanel/btnInvite:Invite()", ["FriendsInviteSlot.btnInvite"] = "Invite()",
         ["GUIWndBuyLand.btnCoins"] = "BuyForCoins()", ["GUIWndBuyLand.btnRubies"] = "BuyForRubies()", ["GUIWndBuyLand.btnRubiesUnlockNow"] = "UnlockAndBuy()",
         ["GUIWndSettings.windowTabs"] = "3",
         ["GUIWndSaveConflict.localSaveButton"] = "ChooseLocal()", ["GUIWndSaveConflict.cloudSaveButton"] = "ChooseCloud()",

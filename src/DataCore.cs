@@ -957,6 +957,10 @@ public class DataCore
         questManager.Save(w);
         // The packs given and not yet taken go in the vault, which the save writes after this (a save without them loads).
         miniEvent.Store(DataVault.Vault);
+        // So do the first logins to the networks (a save without them loads as none made).
+        DataVault.SetValue("PlayerMadeLoginToGPGS", PlayerMadeLoginToGPGS);
+        DataVault.SetValue("PlayerMadeLoginToVK", PlayerMadeLoginToVK);
+        DataVault.SetValue("PlayerMadeLoginToKakao", PlayerMadeLoginToKakao);
         return true;
     }
 
@@ -1006,6 +1010,9 @@ public class DataCore
         Buffs.Instance.Load(r);
         questManager.Load(context);
         miniEvent.Restore(DataVault.Vault);
+        PlayerMadeLoginToGPGS = DataVault.GetBoolean("PlayerMadeLoginToGPGS");
+        PlayerMadeLoginToVK = DataVault.GetBoolean("PlayerMadeLoginToVK");
+        PlayerMadeLoginToKakao = DataVault.GetBoolean("PlayerMadeLoginToKakao");
     }
     #endregion
 }

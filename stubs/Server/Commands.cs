@@ -105,7 +105,7 @@ namespace GameServer
 					user.helpFix = null;
 					user.helpedYou.Clear();
 					return new JsonObject();
-				case "friends.invitedList": return new JsonObject { ["list"] = new JsonArray() };
+				case "friends.invitedList": return new JsonObject { ["list"] = new JsonArray(), ["time_server"] = DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture) };
 				case "friends.bot": return (JsonObject)Data("bot").DeepClone();
 				case "friends.helpFix.help":
 				case "friends.holiday.give":

@@ -1,7 +1,7 @@
 // Stand-in support for the VK stand-ins (not a vendor API): VK's web API answered locally for the one
-// local user (SdkSupport.LocalUser). Its profile, an empty friend list, wall posts and app invites that
-// succeed, group membership and photo albums kept for the run. The answer is VK's reply as JSON text:
-// {"response": ...} or {"error": {"error_code": .., "error_msg": ..}}.
+// local user (SdkSupport.LocalUser). Its profile, no friend in the game (those to invite are the invitees), wall
+// posts and app invites that succeed, group membership and photo albums kept for the run. The answer is VK's reply
+// as JSON text: {"response": ...} or {"error": {"error_code": .., "error_msg": ..}}.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,8 +33,12 @@ namespace SdkSupport
                         ["id"] = userId, ["first_name"] = LocalUser.FirstName, ["last_name"] = LocalUser.LastName, ["sex"] = 0, ["online"] = 1,
                     } });
                 case "friends.get":
-                case "apps.getFriendsList":
                     return Reply(new Dictionary<string, object> { ["count"] = 0, ["items"] = new object[0] });
+                case "apps.getFriendsList":
+                    // No friend plays; those to invite (type "invite") are the friends the user picks (LocalUser.Invitees).
+                    var invitees = Arg("type") == "invite" ? LocalUser.Invitees : new string[0];
+                    return Reply(new Dictionary<string, object> { ["count"] = invitees.Length, ["items"] = invitees.Select(id => Arg("extended") == "1"
+                        ? (object)new Dictionary<string, object> { ["id"] = Id(id), ["first_name"] = "Friend", ["last_name"] = id } : Id(id)).ToArray() });
                 case "wall.post":
                     return Reply(new Dictionary<string, object> { ["post_id"] = ++lastId });
                 case "apps.sendRequest":

@@ -11,8 +11,8 @@ public class SocialJobTests
 
 	// The friends button: the server's six awards taken, then Facebook joined from the connect window (the list opens);
 	// each window comes with the server's reply.
-	static readonly string FacebookFromFriends = "tap 592 45\n" + string.Concat(Enumerable.Repeat("until wndAdminAward\ntap 100 510\n", 6))
-		+ "until btnFBLogin\ntap 100 510\nuntil wndSocialFriends\n";
+	static readonly string Awards = "tap 592 45\n" + string.Concat(Enumerable.Repeat("until wndAdminAward\ntap 100 510\n", 6));
+	static readonly string FacebookFromFriends = Awards + "until btnFBLogin\ntap 100 510\nuntil wndSocialFriends\n";
 	// The settings window's social tab, and Facebook's row's login.
 	const string FacebookFromSettings = "tap 418 45\nwait 2\ntap 370 510\nwait 1\ntap 370 435\nwait 4\n";
 	// The technology window's research of fish baking (below the holiday's egg painting, fishing and farming), its window
@@ -43,9 +43,10 @@ public class SocialJobTests
 	}
 
 	// The help panel's ask and the holiday panel's (each posts the server's helpfix_need card), the invite tab's button, then
-	// a blank invite card's: each sends the friends picked.
+	// a blank invite card's: each sends the friends picked. Then, in Russian, VK joined from the connect window (its reward):
+	// a blank card opens VK's list of friends to invite, whose friend's button invites; a later start finds VK still joined.
 	[Fact]
-	public void AnInviteIsSentToTheFriendsPickedAndTheListComesBackWithTheBotAtItsLevel()
+	public void AnInviteIsSentToTheFriendsPickedOnFacebookAndOnVKAndTheListComesBackWithTheBotAtItsLevel()
 	{
 		string output = city.Job(FacebookFromFriends + "press askButton\nwait 2\npress btnAskHelp\nwait 2\npress goInvite\nwait 3\npress btnInvite\nwait 3\n");
 		Assert.Contains("[GameFriendsManager] friends.helpFix.requestRemind", output);
@@ -57,6 +58,19 @@ public class SocialJobTests
 		Assert.Equal(Last(output).Split("label txtSocialName: \" \"").Length, Last(output).Split("button btnInvite [Invite]").Length);
 		// The bot's level as the server gives it (10), read back from the experience that the game makes of it.
 		Assert.Contains("label txtSocialName: \"Bot \"\n  label txtLevel: \"10\"", Last(output));
+		using (var stand = city.Copy())
+		{
+			string vk = stand.Play(TutorialCity.Start + "tap 418 45\nuntil wndSettings\npress lang_ru\nwait 2\nkey Escape\nwait 1\n" + Awards
+				+ "until btnVKLogin\nscreen\npress btnVKLogin\nuntil btnInvite\npress btnInvite\nuntil btnInvite\npress btnInvite\nwait 3\nscreen\nquit\n");
+			string later = stand.Play("wait 1\ntap 510 396\nwait 6\nscreen\nquit\n");
+			Assert.DoesNotContain("Exception", vk + later);
+			Assert.Contains("social.relateAccount2 social_net=vk", vk);
+			Assert.Equal(Stand.Rubies(Last(vk, 1)) + 5, Stand.Rubies(vk));
+			Assert.Contains("label txtInfo: \"Friend\\n100000000000002\"", vk);
+			Assert.Equal(1, vk.Split("[GameFriendsManager] friends.invite").Length - 1);
+			Assert.Contains("SocialRelation: OnLoginInternal: is silent login of vk", later);
+			Assert.Equal(Stand.Rubies(vk), Stand.Rubies(later));
+		}
 	}
 
 	[Fact]
