@@ -89,6 +89,7 @@ static class PrefabNames
         ["wndAdminAward"] = new[] { "TakeAward" },
         ["WndMandatoryUpdate"] = new[] { "UpdateGame" },
         ["wndInviteMoreFriends"] = new[] { "btnInvite:onInvite", "btnCheck:onCheck" },
+        ["wndSocialLoad_Confirm"] = new[] { "btnClose:OnBtnClose" },
         ["GUIEventStore"] = new[] { ":OnPress" }, ["GUIDolphinsActionIcon"] = new[] { ":OnPress" },
         ["GUIIconContract"] = new[] { ":ShowContract" },
         ["WndActionDolphinPropose"] = new[] { "buy1:Buy:1", "buy2:Buy:2", "buy3:Buy:3" }, ["wndActionBank100"] = new[] { "Buy" },
@@ -269,6 +270,11 @@ static class PrefabNames
         ["GUIWndSettingsSocialItem.item"] = "^", ["GUIWndSettingsSocialItem.logIn"] = "Login()", ["GUIWndSettingsSocialItem.logOut"] = "Logout()",
         ["GUIWndSettingsSocialItem.btnAchievements"] = "ShowAchievements()", ["GUIWndSettingsSocialItem.socialAutoPost"] = "Toggle()",
         ["GUIWndSocialLoad.localSaveButton"] = "ChooseLocal()", ["GUIWndSocialLoad.cloudSaveButton"] = "ChooseCloud()", ["GUIWndSocialLoad.closelButton"] = "OnCancel()",
+        // The chosen save's confirmation: its code is typed in the field (a tap on it opens the keyboard) under its four dots, then confirmed.
+        ["GUIWndSocialLoadConfirm.inputBackground"] = "tk2dSprite+StartInput()", ["GUIWndSocialLoadConfirm.btnConfirm"] = "tk2dSprite+OnBtnConfirm()",
+        ["GUIWndSocialLoadConfirm.dots"] = "4",
+        // The accounts to choose from, each card with its choose button (the window hears its release).
+        ["GUIWndSocialChoice.cards"] = "2",
         ["FriendsListSlot.btnInvite"] = "Invite()", ["FriendsListSlot.btnConfirmHelp"] = "ConfirmHelp()", ["FriendsListSlot.btnWakeUpFriend"] = "WakeUpFriend()",
         ["FriendsListSlot.btnHelpFriend"] = "HelpFriend()", ["FriendsListSlot.btnConfirmInvited"] = "ConfirmInviteBonus()", ["FriendsListSlot.btnConfirmGift"] = "ConfirmGift()",
         ["FriendsListSlot.btnHolidayGive"] = "HolidayGive()",

@@ -87,6 +87,8 @@ public class GUIWndSocialChoice : GUIWindow
                                         {
                                             switch (result)
                                             {
+                                                // The question answers its OK so (nothing answers Yes).
+                                                case GUIQuestion.Results.Ok:
                                                 case GUIQuestion.Results.Yes:
                                                     w.ForceClose();
                                                     break;

@@ -2,6 +2,8 @@
 // with a broken building and invites, the settings' account rows, posts, achievements, rating the app and a new game
 // on another account.
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -118,12 +120,56 @@ public class SocialJobTests
 		}
 	}
 
+	// Then another copy of the city against the same server: its Facebook login finds the account of the first city's game,
+	// whose save it takes once the code shown is typed (the confirmation cannot be closed else); its Google Play login then
+	// finds the new game's account, chosen from the two games' cards and confirmed.
 	[Fact]
-	public void ASecondNetworksAccountStartsANewGameWhenThePlayerSaysSo()
+	public void ASecondNetworksAccountStartsANewGameWhenThePlayerSaysSoAndAnotherCityTakesEachAccountsGame()
 	{
-		string output = city.Job(FacebookFromSettings + "tap 370 360\nwait 4\nscreen\ntap 100 510\nwait 10\n");
-		Assert.Contains("label textField: \"This game is joined to Local (Facebook). Start a new game for Local Player (Google Play Games)", Last(output, 1));
-		Assert.Contains("[Rules] Load state, new game: True", output);
-		Assert.Equal("  label labelLevel: \"1\"", Stand.Hud(output, "labelLevel"));
+		using (var stand = city.Copy())
+		{
+			string output = stand.Play(TutorialCity.Start + FacebookFromSettings + "tap 370 360\nwait 4\nscreen\ntap 100 510\nwait 10\nscreen\nquit\n");
+			Assert.DoesNotContain("Exception", output);
+			Assert.Contains("label textField: \"This game is joined to Local (Facebook). Start a new game for Local Player (Google Play Games)", Last(output, 1));
+			Assert.Contains("[Rules] Load state, new game: True", output);
+			Assert.Equal("  label labelLevel: \"1\"", Stand.Hud(output, "labelLevel"));
+			Directory.Delete(stand.dataFolder, true);
+			stand.CopyCity(city.stand.dataFolder);
+			string other = TypingTheCode(stand, TutorialCity.Start + FacebookFromSettings + "until wndSocialLoad\npress cloudSaveButton\nuntil wndSocialLoad_Confirm\n"
+				+ "key Escape\npress inputBackground\nscreen\n", "press btnConfirm\nwait 10\nscreen\ntap 418 45\nuntil wndSettings\ntap 370 510\nwait 1\ntap 370 360\n"
+				+ "until btnChoose\nscreen\npress btnChoose 2\nuntil GUIQuestion\npress btnOk\nwait 10\nscreen\nquit\n");
+			Assert.DoesNotContain("Exception", other);
+			Assert.Contains("Close is prohibit!", other);
+			// Each game taken from the server, the first city's with this device's first Facebook login's reward.
+			Assert.Equal(2, other.Split("status=LOAD_SAVED").Length - 1);
+			string cloudRubies = Last(other, 3).Split('\n').First(l => l.StartsWith("  label lblRubies:")).Split('"')[1];
+			Assert.Equal(int.Parse(cloudRubies) + 5, Stand.Rubies(Last(other, 2)));
+			Assert.Contains("window WndSocialChoice", Last(other, 1));
+			Assert.Contains("label lblLevel: \"1\"", Last(other, 1));
+			Assert.Equal("  label labelLevel: \"1\"", Stand.Hud(other, "labelLevel"));
+		}
+	}
+
+	// The host on a stand, played with the commands up to a screen that shows a save's code, then that code typed and the rest.
+	static string TypingTheCode(Stand stand, string before, string after)
+	{
+		using (var host = Process.Start(stand.HostStart()))
+		{
+			var output = new System.Text.StringBuilder();
+			var error = host.StandardError.ReadToEndAsync();
+			host.StandardInput.Write(before);
+			host.StandardInput.Flush();
+			string line, code = null;
+			while (code == null && (line = host.StandardOutput.ReadLine()) != null)
+			{
+				output.AppendLine(line);
+				if (line.StartsWith("  label lblCaptcha: ")) code = line.Split('"')[1];
+			}
+			host.StandardInput.Write("type " + code + "\n" + after);
+			host.StandardInput.Close();
+			output.Append(host.StandardOutput.ReadToEnd());
+			Assert.True(host.WaitForExit(300000));
+			return output + error.Result;
+		}
 	}
 }
