@@ -90,6 +90,8 @@ static class PrefabNames
         ["WndWOFPrize"] = new[] { "TakePrize" },
         ["wndAdminAward"] = new[] { "TakeAward" },
         ["WndMandatoryUpdate"] = new[] { "UpdateGame" },
+        ["wndInviteMoreFriends"] = new[] { "btnInvite:onInvite", "btnCheck:onCheck" },
+        ["wndSocialLoad_Confirm"] = new[] { "btnClose:OnBtnClose" },
         ["GUIEventStore"] = new[] { ":OnPress" }, ["GUIDolphinsActionIcon"] = new[] { ":OnPress" },
         ["GUIIconContract"] = new[] { ":ShowContract" },
         ["WndActionDolphinPropose"] = new[] { "buy1:Buy:1", "buy2:Buy:2", "buy3:Buy:3" }, ["wndActionBank100"] = new[] { "Buy" },
@@ -238,8 +240,10 @@ static class PrefabNames
         // A spin pack's card on the wheel's bank page: its icons by size, its buy button (sending the pack's id) to the page's Buy.
         ["GUIWOFBankCard.icons"] = "3", ["GUIWOFBankCard.btnBuy"] = "Buy()",
         ["FriendsList.slotProto"] = "tk2dSprite+FriendsListSlot", ["FriendsList.scroll"] = "Scroll",
-        ["GUIWndSocialConnect.btnFBLogin"] = "FBLogin()",
-        ["GUIWndSocialFriends.friendsInviteTabs"] = "fb:FriendsInviteTab", ["FriendsInviteTab.goConnect"] = "Connect()", ["FriendsInviteTab.goInvite"] = "Activate()",
+        ["GUIWndSocialConnect.btnFBLogin"] = "FBLogin()", ["GUIWndSocialConnect.btnVKLogin"] = "VKLogin()",
+        ["GUIWndSocialFriends.friendsInviteTabs"] = "fb:FriendsInviteTab vk:FriendsInviteTab", ["FriendsInviteTab.goConnect"] = "Connect()", ["FriendsInviteTab.goInvite"] = "Activate()",
+        // The invite list's button for all those picked (on a panel that the code hides for a network that invites one at a time) and each friend's.
+        ["FriendsInvite.btnInvite"] = "invitePanel/btnInvite:Invite()", ["FriendsInviteSlot.btnInvite"] = "Invite()",
         ["GUIWndBuyLand.btnCoins"] = "BuyForCoins()", ["GUIWndBuyLand.btnRubies"] = "BuyForRubies()", ["GUIWndBuyLand.btnRubiesUnlockNow"] = "UnlockAndBuy()",
         ["GUIWndSettings.windowTabs"] = "3",
         ["GUIWndSaveConflict.localSaveButton"] = "ChooseLocal()", ["GUIWndSaveConflict.cloudSaveButton"] = "ChooseCloud()",
@@ -280,12 +284,23 @@ static class PrefabNames
         ["GUIWndSettingsSocialItem.item"] = "^", ["GUIWndSettingsSocialItem.logIn"] = "Login()", ["GUIWndSettingsSocialItem.logOut"] = "Logout()",
         ["GUIWndSettingsSocialItem.btnAchievements"] = "ShowAchievements()", ["GUIWndSettingsSocialItem.socialAutoPost"] = "Toggle()",
         ["GUIWndSocialLoad.localSaveButton"] = "ChooseLocal()", ["GUIWndSocialLoad.cloudSaveButton"] = "ChooseCloud()", ["GUIWndSocialLoad.closelButton"] = "OnCancel()",
+        // The chosen save's confirmation: its code is typed in the field (a tap on it opens the keyboard) under its four dots, then confirmed.
+        ["GUIWndSocialLoadConfirm.inputBackground"] = "tk2dSprite+StartInput()", ["GUIWndSocialLoadConfirm.btnConfirm"] = "tk2dSprite+OnBtnConfirm()",
+        ["GUIWndSocialLoadConfirm.dots"] = "4",
+        // The accounts to choose from, each card with its choose button (the window hears its release).
+        ["GUIWndSocialChoice.cards"] = "2",
         ["FriendsListSlot.btnInvite"] = "Invite()", ["FriendsListSlot.btnConfirmHelp"] = "ConfirmHelp()", ["FriendsListSlot.btnWakeUpFriend"] = "WakeUpFriend()",
         ["FriendsListSlot.btnHelpFriend"] = "HelpFriend()", ["FriendsListSlot.btnConfirmInvited"] = "ConfirmInviteBonus()", ["FriendsListSlot.btnConfirmGift"] = "ConfirmGift()",
         ["FriendsListSlot.btnHolidayGive"] = "HolidayGive()",
         ["FriendsListSlot.stateObjects"] = "-,btnConfirmHelp,btnWakeUpFriend,btnHelpFriend,-,-,-,btnConfirmInvited,-,btnConnect,btnConfirmGift,btnHolidayGive",
         ["BuildingBrokenFriendsHelp.btnAsk"] = "Ask()", ["BuildingBrokenFriendsHelp.btnRemind"] = "Remind()", ["BuildingBrokenFriendsHelp.btnFBLogin"] = "FBLogin()",
         ["FriendsListSlot.btnConnect"] = "Connect()",
+        // The friends window's help panel asks the friends again, its holiday panel asks them for holiday money (its sprite greys
+        // once asked); a friend's dolphin marker tells of the subscription, whose window signs up; the invite-more window invites
+        // or ticks its don't-show-again; the change of the building helped is confirmed or denied.
+        ["FriendsHelpPanel.btnAskHelp"] = "AskHelp()", ["FriendsHolidayPanel.askButton"] = "tk2dSprite+AskHolidayMoney()",
+        ["FriendsListSlot.subscriptionMarker"] = "ShowDolphinInfo()", ["GUIWndDolphinInfo.btnBuy"] = "Buy()",
+        ["GUIWndChangeBuildingHelp.btnConfirm"] = "Confirm()", ["GUIWndChangeBuildingHelp.btnDeny"] = "Deny()",
         ["GUIWndBotAsk.btnAsk"] = "Ask()", ["GUIWndBotAsk.btnInvite"] = "FBInvite()", ["GUIWndBotAsk.btnFBLogin"] = "FBLogin()", ["GUIWndBotAsk.btnVKLogin"] = "VKLogin()",
         ["GUIWndBuildingBroken.btnRepair"] = "Repair()", ["GUIWndBuildingBroken.btnBuyRepair"] = "Repair()", ["GUIWndBuildingBroken.btnUpgrade"] = "Upgrade()",
         ["GUIWndBuildingBroken.iconBuilding"] = "tk2dSlicedSprite",

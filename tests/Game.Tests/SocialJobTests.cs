@@ -2,6 +2,8 @@
 // with a broken building and invites, the settings' account rows, posts, achievements, rating the app and a new game
 // on another account.
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -11,8 +13,8 @@ public class SocialJobTests
 
 	// The friends button: the server's six awards taken, then Facebook joined from the connect window (the list opens);
 	// each window comes with the server's reply.
-	static readonly string FacebookFromFriends = "tap 592 45\n" + string.Concat(Enumerable.Repeat("until wndAdminAward\ntap 100 510\n", 6))
-		+ "until btnFBLogin\ntap 100 510\nuntil wndSocialFriends\n";
+	static readonly string Awards = "tap 592 45\n" + string.Concat(Enumerable.Repeat("until wndAdminAward\ntap 100 510\n", 6));
+	static readonly string FacebookFromFriends = Awards + "until btnFBLogin\ntap 100 510\nuntil wndSocialFriends\n";
 	// The settings window's social tab, and Facebook's row's login.
 	const string FacebookFromSettings = "tap 418 45\nwait 2\ntap 370 510\nwait 1\ntap 370 435\nwait 4\n";
 	// The technology window's research of fish baking (below the holiday's egg painting, fishing and farming), its window
@@ -42,11 +44,15 @@ public class SocialJobTests
 		Assert.Contains("[Analytics] Achievement(\"first_fix\"", output);
 	}
 
-	// The invite tab's button, then a blank invite card's: each sends the friends picked.
+	// The help panel's ask and the holiday panel's (each posts the server's helpfix_need card), the invite tab's button, then
+	// a blank invite card's: each sends the friends picked. Then, in Russian, VK joined from the connect window (its reward):
+	// a blank card opens VK's list of friends to invite, whose friend's button invites; a later start finds VK still joined.
 	[Fact]
-	public void AnInviteIsSentToTheFriendsPickedAndTheListComesBackWithTheBotAtItsLevel()
+	public void AnInviteIsSentToTheFriendsPickedOnFacebookAndOnVKAndTheListComesBackWithTheBotAtItsLevel()
 	{
-		string output = city.Job(FacebookFromFriends + "press goInvite\nwait 3\npress btnInvite\nwait 3\n");
+		string output = city.Job(FacebookFromFriends + "press askButton\nwait 2\npress btnAskHelp\nwait 2\npress goInvite\nwait 3\npress btnInvite\nwait 3\n");
+		Assert.Contains("[GameFriendsManager] friends.helpFix.requestRemind", output);
+		Assert.Equal(2, output.Split("[Analytics] ReportSocialCardPosted(\"8\", \"fb\")").Length - 1);
 		Assert.Equal(2, output.Split("[GameFriendsManager] friends.invite").Length - 1);
 		Assert.Contains("window wndSocialFriends", Last(output));
 		Assert.DoesNotContain("window loading", Last(output));
@@ -54,6 +60,19 @@ public class SocialJobTests
 		Assert.Equal(Last(output).Split("label txtSocialName: \" \"").Length, Last(output).Split("button btnInvite [Invite]").Length);
 		// The bot's level as the server gives it (10), read back from the experience that the game makes of it.
 		Assert.Contains("label txtSocialName: \"Bot \"\n  label txtLevel: \"10\"", Last(output));
+		using (var stand = city.Copy())
+		{
+			string vk = stand.Play(TutorialCity.Start + "tap 418 45\nuntil wndSettings\npress lang_ru\nwait 2\nkey Escape\nwait 1\n" + Awards
+				+ "until btnVKLogin\nscreen\npress btnVKLogin\nuntil btnInvite\npress btnInvite\nuntil btnInvite\npress btnInvite\nwait 3\nscreen\nquit\n");
+			string later = stand.Play("wait 1\ntap 510 396\nwait 6\nscreen\nquit\n");
+			Assert.DoesNotContain("Exception", vk + later);
+			Assert.Contains("social.relateAccount2 social_net=vk", vk);
+			Assert.Equal(Stand.Rubies(Last(vk, 1)) + 5, Stand.Rubies(vk));
+			Assert.Contains("label txtInfo: \"Friend\\n100000000000002\"", vk);
+			Assert.Equal(1, vk.Split("[GameFriendsManager] friends.invite").Length - 1);
+			Assert.Contains("SocialRelation: OnLoginInternal: is silent login of vk", later);
+			Assert.Equal(Stand.Rubies(vk), Stand.Rubies(later));
+		}
 	}
 
 	[Fact]
@@ -101,12 +120,56 @@ public class SocialJobTests
 		}
 	}
 
+	// Then another copy of the city against the same server: its Facebook login finds the account of the first city's game,
+	// whose save it takes once the code shown is typed (the confirmation cannot be closed else); its Google Play login then
+	// finds the new game's account, chosen from the two games' cards and confirmed.
 	[Fact]
-	public void ASecondNetworksAccountStartsANewGameWhenThePlayerSaysSo()
+	public void ASecondNetworksAccountStartsANewGameWhenThePlayerSaysSoAndAnotherCityTakesEachAccountsGame()
 	{
-		string output = city.Job(FacebookFromSettings + "tap 370 360\nwait 4\nscreen\ntap 100 510\nwait 10\n");
-		Assert.Contains("label textField: \"This game is joined to Local (Facebook). Start a new game for Local Player (Google Play Games)", Last(output, 1));
-		Assert.Contains("[Rules] Load state, new game: True", output);
-		Assert.Equal("  label labelLevel: \"1\"", Stand.Hud(output, "labelLevel"));
+		using (var stand = city.Copy())
+		{
+			string output = stand.Play(TutorialCity.Start + FacebookFromSettings + "tap 370 360\nwait 4\nscreen\ntap 100 510\nwait 10\nscreen\nquit\n");
+			Assert.DoesNotContain("Exception", output);
+			Assert.Contains("label textField: \"This game is joined to Local (Facebook). Start a new game for Local Player (Google Play Games)", Last(output, 1));
+			Assert.Contains("[Rules] Load state, new game: True", output);
+			Assert.Equal("  label labelLevel: \"1\"", Stand.Hud(output, "labelLevel"));
+			Directory.Delete(stand.dataFolder, true);
+			stand.CopyCity(city.stand.dataFolder);
+			string other = TypingTheCode(stand, TutorialCity.Start + FacebookFromSettings + "until wndSocialLoad\npress cloudSaveButton\nuntil wndSocialLoad_Confirm\n"
+				+ "key Escape\npress inputBackground\nscreen\n", "press btnConfirm\nwait 10\nscreen\ntap 418 45\nuntil wndSettings\ntap 370 510\nwait 1\ntap 370 360\n"
+				+ "until btnChoose\nscreen\npress btnChoose 2\nuntil GUIQuestion\npress btnOk\nwait 10\nscreen\nquit\n");
+			Assert.DoesNotContain("Exception", other);
+			Assert.Contains("Close is prohibit!", other);
+			// Each game taken from the server, the first city's with this device's first Facebook login's reward.
+			Assert.Equal(2, other.Split("status=LOAD_SAVED").Length - 1);
+			string cloudRubies = Last(other, 3).Split('\n').First(l => l.StartsWith("  label lblRubies:")).Split('"')[1];
+			Assert.Equal(int.Parse(cloudRubies) + 5, Stand.Rubies(Last(other, 2)));
+			Assert.Contains("window WndSocialChoice", Last(other, 1));
+			Assert.Contains("label lblLevel: \"1\"", Last(other, 1));
+			Assert.Equal("  label labelLevel: \"1\"", Stand.Hud(other, "labelLevel"));
+		}
+	}
+
+	// The host on a stand, played with the commands up to a screen that shows a save's code, then that code typed and the rest.
+	static string TypingTheCode(Stand stand, string before, string after)
+	{
+		using (var host = Process.Start(stand.HostStart()))
+		{
+			var output = new System.Text.StringBuilder();
+			var error = host.StandardError.ReadToEndAsync();
+			host.StandardInput.Write(before);
+			host.StandardInput.Flush();
+			string line, code = null;
+			while (code == null && (line = host.StandardOutput.ReadLine()) != null)
+			{
+				output.AppendLine(line);
+				if (line.StartsWith("  label lblCaptcha: ")) code = line.Split('"')[1];
+			}
+			host.StandardInput.Write("type " + code + "\n" + after);
+			host.StandardInput.Close();
+			output.Append(host.StandardOutput.ReadToEnd());
+			Assert.True(host.WaitForExit(300000));
+			return output + error.Result;
+		}
 	}
 }
