@@ -145,7 +145,7 @@ public class ServiceJobTests
 			for (int i = 0; i < 30 && !live.Screen().Contains("window WndCardPack"); i++) live.Send("wait 1\n");
 			live.Send("key Escape\nwait 1\n");
 			live.Quit();
-			string next = live.Again("wait 1\ntap 510 396\nwait 8\nscreen\ntap 100 510\nwait 2\nscreen\nquit\n");
+			string next = live.Again("wait 1\ntap 510 396\nuntil WndCardPack\nscreen\ntap 100 510\nwait 2\nscreen\nquit\n");
 			Assert.Contains("window WndCardPack", next);
 			Assert.Equal(Stand.Rubies(city.next) + 5, Stand.Rubies(next));
 		}
