@@ -19,7 +19,7 @@ public partial class QuestManager
         public partial class ReachMaxHappiness : QuestManager.MiniQuestGenerator
         {
 
-            public IEnumerable<ITileBuilding> GetCandidates()
+            public IEnumerable<ITileBuilding> GetCandidates(IQuest except = null)
             {
                 foreach (var tile in Render.Getlayer_Buildings().AllTiles)
                 {
@@ -29,7 +29,7 @@ public partial class QuestManager
                     // not already the arrow target of any quest. The reference comparison avoids
                     // targeting one home twice.
                     if(building != null && building.BuildType == BuildingTypeEnum.RESIDENCE && building.Happiness <= 0.5f && !building.IsConstructingOrUpgrading &&
-                        !DataCore.Instance.questManager.quests.Exists(q => (object)q.ArrowTarget == (object)building))
+                        !DataCore.Instance.questManager.quests.Exists(q => q != except && (object)q.ArrowTarget == (object)building))
                     {
                         yield return building;
                     }
@@ -83,7 +83,7 @@ public partial class QuestManager
                 return null;
             }
 
-            public IEnumerable<ITileBuilding> GetCandidates()
+            public IEnumerable<ITileBuilding> GetCandidates(IQuest except = null)
             {
                 foreach (var tile in Render.Getlayer_Buildings().AllTiles)
                 {
@@ -92,7 +92,7 @@ public partial class QuestManager
                     // Only fully unhappy homes qualify (happiness near 0). The small threshold
                     // allows for float rounding.
                     if (building != null && building.BuildType == BuildingTypeEnum.RESIDENCE && building.Happiness <= 0.001f && !building.IsConstructingOrUpgrading &&
-                        !DataCore.Instance.questManager.quests.Exists(q => (object)q.ArrowTarget == (object)building))
+                        !DataCore.Instance.questManager.quests.Exists(q => q != except && (object)q.ArrowTarget == (object)building))
                     {
                         yield return building;
                     }

@@ -821,7 +821,7 @@ public partial class QuestManager
 			{
 				// нужно потому, что квест появляется после разрыва пары и счастье как бы уже игроком достигнуто
 				ValidateAutoTaskDestination(
-							(QuestManager.AutoTask)task, new QuestManager.MiniQuestGenerator.ReachMaxHappiness(task.quest.manager).GetCandidates());
+							(QuestManager.AutoTask)task, new QuestManager.MiniQuestGenerator.ReachMaxHappiness(task.quest.manager).GetCandidates(task.quest));
 			}
 		}
 
@@ -844,7 +844,7 @@ public partial class QuestManager
 			{
 				// нужно потому, что квест появляется после разрыва пары и счастье как бы уже игроком достигнуто
 				ValidateAutoTaskDestination(
-							(QuestManager.AutoTask)task, new QuestManager.MiniQuestGenerator.ReachAnyHappiness(task.quest.manager).GetCandidates());
+							(QuestManager.AutoTask)task, new QuestManager.MiniQuestGenerator.ReachAnyHappiness(task.quest.manager).GetCandidates(task.quest));
 			}
 		}
 
@@ -912,7 +912,7 @@ public partial class QuestManager
 			public override void ValidateDestination()
 			{
 				ValidateAutoTaskDestination((QuestManager.AutoTask)task,
-							new QuestManager.MiniQuestGenerator.UpgradeHouse(task.quest.manager).GetCandidates());
+							new QuestManager.MiniQuestGenerator.UpgradeHouse(task.quest.manager).GetCandidates(task.quest));
 			}
 		}
 

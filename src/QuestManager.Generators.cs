@@ -183,8 +183,8 @@ public partial class QuestManager
 
             public override int priority { get { return 2; } }
 
-            // Homes that can take their next upgrade now (one is left, the level allows it), not already a quest's target.
-            public IEnumerable<ITileBuilding> GetCandidates()
+            // Homes that can take their next upgrade now (one is left, the level allows it), not already the target of a quest (but except).
+            public IEnumerable<ITileBuilding> GetCandidates(IQuest except = null)
             {
                 foreach (var tile in Render.Getlayer_Buildings().AllTiles)
                 {
@@ -196,7 +196,7 @@ public partial class QuestManager
                         continue;
                     if (building.Level + 1 < data.UpgradesLvl.Count && data.UpgradesLvl[building.Level + 1] > DataCore.Instance.level)
                         continue;
-                    if (DataCore.Instance.questManager.quests.Exists(q => (object)q.ArrowTarget == (object)building))
+                    if (DataCore.Instance.questManager.quests.Exists(q => q != except && (object)q.ArrowTarget == (object)building))
                         continue;
                     yield return building;
                 }

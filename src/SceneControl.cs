@@ -966,6 +966,8 @@ public class SceneControl : MonoBehaviour
             DataVaultBinaryStorage.Load(context.reader);
         }
 
+        SavePatchProcessor.ProcessAll(dataCore, context.format, StateFormat.Last);
+
         UpdateGemsVersion();
     }
 

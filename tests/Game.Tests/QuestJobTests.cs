@@ -15,16 +15,18 @@ public class LevelCity : IDisposable
 	// than 0.3 s (real time) would give no reward.
 	const string NextLevel = "tap 100 510\nwait 2.5\n";
 
+	// From the tutorial city to level 5: the quest's go button to the technology tree (at fish baking), its research, the tree
+	// closed, the quest's window, the rating's question declined, then level 3 (shown before and after its window is closed), 4 and 5.
+	internal const string ToFive = "press guiQuest_l2q1\nwait 2\npress button_go_l2q1_task1\nwait 3\npress btnResearch_fish_baking\nwait 2\nkey Escape\nwait 2\n"
+		+ "tap 100 510\nwait 3\ntap 190 510\nwait 2.5\nscreen\ntap 100 510\nwait 0.5\nscreen\nwait 2\n" + NextLevel + NextLevel;
+
 	public readonly Stand atFive = new Stand(ownServer: true), atTop = new Stand(ownServer: true);
 	public readonly string toFive, toTop;
 
 	LevelCity()
 	{
 		atFive.CopyCity(TutorialCity.Shared.stand.dataFolder);
-		// The quest's go button to the technology tree (at fish baking), its research, the tree closed, the quest's window,
-		// the rating's question declined, then level 3 (shown before and after its window is closed), 4 and 5.
-		toFive = atFive.Play(TutorialCity.Start + "press guiQuest_l2q1\nwait 2\npress button_go_l2q1_task1\nwait 3\npress btnResearch_fish_baking\nwait 2\nkey Escape\nwait 2\n"
-			+ "tap 100 510\nwait 3\ntap 190 510\nwait 2.5\nscreen\ntap 100 510\nwait 0.5\nscreen\nwait 2\n" + NextLevel + NextLevel + "screen\nquit\n");
+		toFive = atFive.Play(TutorialCity.Start + ToFive + "screen\nquit\n");
 		atTop.CopyCity(atFive.dataFolder);
 		// The territory's banner and its purchase for coins, the quest's window, then the levels 6 to 64.
 		toTop = atTop.Play(TutorialCity.Start + "tap 675 346\nwait 2\ntap 100 510\nwait 3\ntap 100 510\nwait 3\n"

@@ -246,13 +246,27 @@ public class JobTests
 		Assert.Equal(Stand.Coins(city.next) + 500, Stand.Coins(output)); // the stand-in's gift of 500 coins
 	}
 
+	// The land is bought at level 2, before the quest to buy it (l5q1, of level 5) comes: the research of fish baking then
+	// brings levels 3 to 5 and that quest, whose land is bought already. The next start's load checks the quests' places
+	// (the save patches) and completes it.
 	[Fact]
-	public void TheTerritoryBesideTheCityIsBoughtForCoins()
+	public void TheTerritoryBesideTheCityIsBoughtForCoinsAndItsLaterQuestIsDoneAtTheNextLoad()
 	{
-		string output = Job("tap 675 346\nwait 2\ntap 100 510\nwait 3\n");
-		Assert.Contains("TerritoryBuy(2)", output);
-		Assert.Equal(Stand.Coins(city.next) - 500, Stand.Coins(output));
-		Assert.DoesNotContain("territory banner", output.Substring(output.LastIndexOf("\nhud", StringComparison.Ordinal)));
+		using (var copy = city.Copy())
+		{
+			string output = copy.Play(TutorialCity.Start + "tap 675 346\nwait 2\ntap 100 510\nwait 3\nscreen\n" + LevelCity.ToFive + "screen\nquit\n");
+			string next = copy.Play(TutorialCity.Start + "quit\n");
+			Assert.DoesNotContain("Exception", output + next);
+			Assert.Contains("TerritoryBuy(2)", output);
+			string[] screens = output.Split("\nscene ");
+			string bought = screens[screens.Length - 4];
+			Assert.Equal(Stand.Coins(city.next) - 500, Stand.Coins(bought));
+			Assert.DoesNotContain("territory banner Level 2", bought.Substring(bought.LastIndexOf("\nhud", StringComparison.Ordinal)));
+			Assert.Contains("label labelLevel: \"5\"", screens[screens.Length - 1]);
+			Assert.Contains("button guiQuest_l5q1", screens[screens.Length - 1]);
+			Assert.Contains("[Analytics] QuestComplete(\"l5q1\")", next);
+			Assert.Contains("window WndQuestComplete", next);
+		}
 	}
 
 	[Fact]
