@@ -336,6 +336,8 @@ static class PrefabNames
         // The HUD's mini quest icon (its fade is on the icon) opens the window of all the residents' quests, whose cards
         // open their quest and cancel it; a cancelled card's wait for a new order is sped up.
         ["GUIAllQuestInfo.fadeInOut"] = "questPanelIcon:ShowWindow()",
+        // The quest list's rows of the UFO's and the laboratory's quests show their place.
+        ["GUIQuests.ufoQuestsButton"] = "ShowTarget()", ["GUIQuests.labQuestsButton"] = "ShowTarget()",
         ["QuestSlot.frame"] = "tk2dSprite+ShowQuestInfo()", ["QuestSlot.goNewMiniquestIcon"] = "ShowQuestInfo()",
         ["QuestSlot.goOneReward"] = "AlignObjects", ["QuestSlot.goDenied"] = "DenieQuest()",
         ["QuestSlot.goWaitForNewQuest"] = "SpeedUp()",

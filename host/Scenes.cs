@@ -236,6 +236,13 @@ static class Scenes
         Fill(guiCam);
         // The quest list runs down the left side below the top bar; its rows fill it from the top.
         hud.GetComponent<UIController>().guiQuestsScroll.transform.localPosition = new Vector3(0, -0.6f, 0);
+        // The code places the UFO's and the laboratory's rows (their buttons) as it places the quest rows: they sit where a row's button does in its row.
+        GUIQuests quests = ui.guiQuestsScroll;
+        var specialRows = new GameObject("specialRows") { layer = guiLayer };
+        specialRows.transform.SetParent(quests.transform, false);
+        specialRows.transform.localPosition = quests.clonedItem.GetComponent<GUIQuestInfo>().regularQuestBack.transform.localPosition;
+        quests.ufoQuestsButton.transform.SetParent(specialRows.transform, false);
+        quests.labQuestsButton.transform.SetParent(specialRows.transform, false);
         // The action icons (offers, the holiday shop) stack down the right side from below the top bar.
         ui.actionsIcons.transform.localPosition = new Vector3(1.9f, 0.55f, 0);
         // The HUD waits inactive: it reads the DataCore in Awake, which the rules class creates and then shows it.

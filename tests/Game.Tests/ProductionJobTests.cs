@@ -10,10 +10,10 @@ public class ProductionJobTests
 	// A Fishery bought in the store and placed (the camera follows it to 640 360), finished now for a ruby and opened;
 	// its first card, Fish, is not researched: its produce button opens the technology window, where fishing is researched
 	// (free), and closed, the Fishery's window again with Fish chosen. Fish is produced, the rating's question (the
-	// research's) declined, the fish finished now from its production hint (536 423) for a ruby and collected.
+	// research's) declined by name (a city that is not asked has the quest list's UFO row there), the fish finished now from its production hint (536 423) for a ruby and collected.
 	internal const string Fishery = "tap 70 45\nwait 1\ntap 280 510\nwait 0.5\ntap 190 510\nwait 0.5\ntap 100 510\nwait 1\ntap 556 273\nwait 1\n"
 		+ "tap 640 360\nwait 1\npress btnFinishNow\nwait 1\ntap 640 395\nwait 2\n"
-		+ "tap 640 360\nwait 1\ntap 100 510\nwait 1\npress btnResearch_fishing\nwait 1\nkey Escape\nwait 1\ntap 100 510\nwait 1\ntap 190 510\nwait 1\n"
+		+ "tap 640 360\nwait 1\ntap 100 510\nwait 1\npress btnResearch_fishing\nwait 1\nkey Escape\nwait 1\ntap 100 510\nwait 1\npress btnCancel\nwait 1\n"
 		+ "tap 536 423\nwait 1\ntap 100 510\nwait 2\ntap 536 423\nwait 2\n";
 
 	// The Fishery's second card, the fish pie, is not researched either: its produce button (190 510) opens the technology

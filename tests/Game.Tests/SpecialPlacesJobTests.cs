@@ -107,34 +107,38 @@ public class SpecialPlacesJobTests
 		Assert.Contains(Map(output), l => l.Contains("building quest_house22(Clone) at 543 339 (RUBY_FARM_PRODUCTION)"));
 	}
 
-	// Past the tutorial the UFO (765 298) opens its cargo bay: opened, its prize taken, loaded with the wheat lotus in
-	// storage (there since the city was loaded). The taps at 100 510 go to the bay and to the prize window's button, wherever
-	// the random prize puts it; once the quest's window is closed, its experience brings the next level.
+	// Past the tutorial the quest list's UFO row opens the UFO (closed again), as the UFO itself (765 298) does: its cargo
+	// bay opened, its prize taken, loaded with the wheat lotus in storage (there since the city was loaded). The taps at
+	// 100 510 go to the bay and to the prize window's button, wherever the random prize puts it; once the quest's window is
+	// closed, its experience brings the next level.
 	[Fact]
 	public void TheUFOsBayIsOpenedAndLoadedForItsExperience()
 	{
-		string output = city.Job("tap 765 298\nwait 2\n" + string.Concat(Enumerable.Repeat("tap 100 510\nwait 2\n", 5))
+		string output = city.Job("press ufoQuestsButton\nwait 2\nscreen\nkey Escape\nwait 1\ntap 765 298\nwait 2\n" + string.Concat(Enumerable.Repeat("tap 100 510\nwait 2\n", 5))
 			+ "press button_quest_complete\nwait 3\n");
+		Assert.Contains("window WndUFO", output.Split("\nscene ")[2]);
 		Assert.Contains("[Analytics] UFoOpenBay(\"ufo01\"", output);
 		Assert.Contains("[Analytics] QuestComplete(\"ufo01\")", output);
 		Assert.Contains("window WindowNewLevel", output.Substring(output.LastIndexOf("\nscene ", StringComparison.Ordinal)));
 	}
 
-	// Past the UFO's levels its landing site (765 298, its research balloon at 765 332) is researched twice; it then
-	// opens the secret laboratory (once the loading sign is closed), whose first room (106 538) asks for a fish pie. A Fishery
-	// makes one (the pie's missing fish bought, the pie finished now from its hint at 536 423, then collected), the camera
-	// following the Fishery leaves the site at 779 298; the room's task loads the pie, and the room then gives its random
-	// prize, whose window's button is at 100 510.
+	// Past the UFO's levels its landing site (765 298, its research balloon at 765 332) is researched twice; the quest list's
+	// laboratory row then opens the secret laboratory (once the loading sign is closed; closed again), and so does the site,
+	// whose first room (106 538) asks for a fish pie. A Fishery makes one (the pie's missing fish bought, the pie finished now
+	// from its hint at 536 423, then collected), the camera following the Fishery leaves the site at 779 298; the room's task
+	// loads the pie, and the room then gives its random prize, whose window's button is at 100 510.
 	[Fact]
 	public void PastTheUFOItsSiteIsResearchedIntoTheLaboratoryWhoseRoomIsLoadedForItsPrize()
 	{
 		const string Research = "tap 765 332\nwait 1\ntap 100 510\nwait 6\ntap 765 332\nwait 1\n";
 		const string FishPie = "tap 640 360\nwait 1\ntap 730 435\nwait 1\ntap 190 510\nwait 1\ntap 100 510\nwait 1\ntap 190 510\nwait 1\n"
 			+ "tap 536 423\nwait 1\ntap 100 510\nwait 2\ntap 536 423\nwait 2\n";
-		string output = LevelCity.Shared.Job(Research + Research + ProductionJobTests.Fishery + FishPie
+		string output = LevelCity.Shared.Job(Research + Research + "press labQuestsButton\nwait 2\nkey Escape\nwait 2\nscreen\nkey Escape\nwait 1\n"
+			+ ProductionJobTests.Fishery + FishPie
 			+ "tap 779 298\nwait 2\nkey Escape\nwait 2\ntap 106 538\nwait 2\nscreen\npress btnLoad\nwait 1\nscreen\npress btnLoadBay\nwait 2\n"
 			+ "tap 106 538\nwait 2\nscreen\ntap 100 510\nwait 2\n");
 		string[] screens = output.Split("\nscene ");
+		Assert.Contains("window WndLabaratory", screens[2]);
 		Assert.Contains("window WndLabTasks", screens[screens.Length - 4]);
 		Assert.Contains("label lblProductCountGreen: \"1 / 1\"", screens[screens.Length - 4]);
 		Assert.Contains("window WndLabLoad", screens[screens.Length - 3]);
