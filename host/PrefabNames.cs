@@ -93,7 +93,7 @@ static class PrefabNames
         ["wndInviteMoreFriends"] = new[] { "btnInvite:onInvite", "btnCheck:onCheck" },
         ["wndSocialLoad_Confirm"] = new[] { "btnClose:OnBtnClose" },
         ["GUIEventStore"] = new[] { ":OnPress" }, ["GUIDolphinsActionIcon"] = new[] { ":OnPress" },
-        ["GUIIconContract"] = new[] { ":ShowContract" },
+        ["GUIIconContract"] = new[] { ":ShowContract" }, ["iconActionBank100"] = new[] { ":Buy" },
         ["WndActionDolphinPropose"] = new[] { "buy1:Buy:1", "buy2:Buy:2", "buy3:Buy:3" }, ["wndActionBank100"] = new[] { "Buy" },
         ["WndActionStorage"] = new[] { "Buy", "btnClose:OnCloseBtn" },
         ["WndActionSpin"] = new[] { "Buy", "btnClose:onCloseBtn" },

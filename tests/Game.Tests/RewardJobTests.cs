@@ -136,16 +136,26 @@ public class RewardJobTests
 	[Fact]
 	public void TheBanksSaleOfAThirdSessionLeadsToTheBankWhosePurchaseIsRefused()
 	{
-		// The stand-in's sale (bankPromo) begins at a user's third session: a copy of the city started three times on one stand-in.
-		using (var stand = city.Copy())
+		// The stand-in's sale (bankPromo) begins at a user's third session: a copy of the city started three times on one stand-in,
+		// whose data lack the dolphin offer, so that the sale's icon is the HUD's only turning offer icon and stays on screen.
+		string data = Path.GetTempFileName();
+		var server = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "data", "server-data.json"))).AsObject();
+		server.Remove("dolphin");
+		File.WriteAllText(data, server.ToJsonString());
+		using (var stand = TutorialCity.Copy(city.stand.dataFolder, data))
 		{
 			const string Start = "wait 1\ntap 510 396\nwait 6\n";
 			for (int session = 1; session < 3; session++) stand.Play(Start + "tap 1200 700\nwait 1\nquit\n"); // the news read
-			// The day's bank opens by itself, then the sale's window, whose button leads to the bank again; its first card bought.
-			string output = stand.Play(Start + "until WndBank\nscreen\ntap 1200 700\nwait 2\nscreen\ntap 100 510\nwait 2\ntap 100 510\nwait 3\nscreen\nquit\n");
+			// The day's bank opens by itself, then the sale's window, whose button leads to the bank again, closed; the sale's
+			// icon opens the bank too, whose first card is bought.
+			string output = stand.Play(Start + "until WndBank\nscreen\ntap 1200 700\nwait 2\nscreen\ntap 100 510\nwait 2\ntap 1200 700\nwait 1\n"
+				+ "press iconActionBank100(Clone)\nwait 2\nscreen\ntap 100 510\nwait 3\nscreen\nquit\n");
+			File.Delete(data);
 			Assert.DoesNotContain("Exception", output);
 			Assert.Contains("window wndActionBank100", output);
 			Assert.NotNull(Stand.Hud(output, "lblTimeRemain")); // the sale's time left
+			string[] screens = output.Split("\nscene ");
+			Assert.Contains("window WndBank", screens[screens.Length - 2]); // the icon's (the sale's bank was closed)
 			Assert.Contains("window GUIErrorPopup", Window(output));
 			Assert.Equal(Stand.Rubies(city.next), Stand.Rubies(output));
 		}
