@@ -210,6 +210,10 @@ static class Scenes
         dailyBonus.target = managers.GetComponentInChildren<DailyBonusLoader>().gameObject;
         dailyBonus.selector = "ShowDailyBonus";
         dailyBonus.transform.localPosition = new Vector3(1.87f, -0.8f, 0);
+        // The cloud save button, at the top right: it saves to the cloud on its release (GUISaveProgress, on the button's object).
+        var saveProgress = Placeholders.Button(hud, "GUISaveProgress");
+        saveProgress.gameObject.AddComponent<GUISaveProgress>();
+        saveProgress.transform.localPosition = new Vector3(1.87f, 1f, 0);
         var map = new GameObject("Map", typeof(AqGameMap), typeof(FloorObjects));
         // The push messages' receiver, which the device's push service tells its registration (CloudMessaging.RegisterDevice).
         new GameObject("CloudMessaging", typeof(CloudMessaging));

@@ -24,6 +24,9 @@ public class SettingsJobTests
 		Assert.Contains("window WndSupport(Clone)", output);
 	}
 
+	// What the play before the change printed.
+	string firstPlay;
+
 	// A copy of the city against a stand-in of its own: played first with before (if given), changed by change (given
 	// its data folder), then played with commands, after which after sees the folder.
 	string Changed(Action<string> change, string commands, string before = null, Action<string> after = null, string serverData = null)
@@ -31,7 +34,7 @@ public class SettingsJobTests
 		using (var copy = new Stand(ownServer: true, serverData))
 		{
 			copy.CopyCity(city.stand.dataFolder);
-			if (before != null) copy.Play(before + "quit\n");
+			if (before != null) firstPlay = copy.Play(before + "quit\n");
 			change(copy.dataFolder);
 			string output = copy.Play(commands + "screen\nquit\n");
 			after?.Invoke(copy.dataFolder);
@@ -56,8 +59,10 @@ public class SettingsJobTests
 	[Fact]
 	public void TheCloudSavesQuestionReloadsTheServersCityWhenTheCloudIsChosen()
 	{
-		// The copy takes the server's welcome gift and stores its save; then its save goes back to the city's, as on a
-		// device that stored it before the server's (its session count 0): the next start asks which save to keep.
+		// The copy collects the Residence's rent (10 coins), which turns the HUD's cloud save button on: pressed, it stores
+		// the save in the cloud. The copy then takes the server's welcome gift and stores its save at its end; then its save
+		// goes back to the city's, as on a device that stored it before the server's (its session count 0): the next start
+		// asks which save to keep.
 		string output = Changed(folder =>
 		{
 			string meta = Path.Combine(folder, "Save.meta.json"), played = File.ReadAllText(meta);
@@ -68,9 +73,14 @@ public class SettingsJobTests
 			foreach (Match user in Regex.Matches(played, "\"(Key|userIDmeta)\":\"\\w+\""))
 				restored = Regex.Replace(restored, "\"" + user.Groups[1].Value + "\":\"\\w+\"", user.Value);
 			File.WriteAllText(meta, restored);
-		}, "wait 1\ntap 510 396\nwait 6\nscreen\ntap 190 510\nwait 8\n", "wait 1\ntap 510 396\nwait 6\ntap 1200 700\nwait 2\ntap 592 45\nwait 2\ntap 100 510\nwait 3\n");
-		Assert.Contains("label cloudCoins: \"" + (Stand.Coins(city.next) + 500) + "\"", output);
-		Assert.Equal(Stand.Coins(city.next) + 500, Stand.Coins(output));
+		}, "wait 1\ntap 510 396\nwait 6\nscreen\ntap 190 510\nwait 8\n",
+			"wait 1\ntap 510 396\nwait 6\ntap 1200 700\nwait 2\ntap 640 374\nwait 1.5\npress GUISaveProgress\nwait 3\ntap 592 45\nwait 2\ntap 100 510\nwait 3\n");
+		const string Pressed = "[Analytics] ProcessStep(\"GUISaveProgress\", \"Pressed\", null)";
+		Assert.Contains(Pressed, firstPlay);
+		string pressed = firstPlay.Substring(firstPlay.IndexOf(Pressed, StringComparison.Ordinal));
+		Assert.Contains("[Analytics] GameSaveTriggered", pressed.Substring(0, pressed.IndexOf("OnTouchBegin", StringComparison.Ordinal)));
+		Assert.Contains("label cloudCoins: \"" + (Stand.Coins(city.next) + 510) + "\"", output);
+		Assert.Equal(Stand.Coins(city.next) + 510, Stand.Coins(output));
 	}
 
 	[Fact]
