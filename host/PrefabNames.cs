@@ -60,6 +60,8 @@ static class PrefabNames
         ["GUIHint"] = "GUIHint", ["HintBuilding"] = "GUIWndHintBuilding",
         ["GUIIconContract"] = "GUIIconContract", ["iconActionBank100"] = "GUIIconBankAction100", ["GUICardPackShop"] = "GUIIconMiniEvent", ["GUIFbAction"] = "GUIFbAction",
         ["WndActionTerretory"] = "GUIWndActionTerritory", ["WndActionStorage"] = "GUIWndActionStorage",
+        ["WndActionProtect"] = "GUIWndActionProtect", ["WndActionTools"] = "GUIWndActionTools", ["WndActionDecor"] = "GUIWndActionDecor",
+        ["GUIToolsAction"] = "GUIToolsActionIcon", ["GUIDecorAction"] = "GUIDecorActionIcon",
         ["FreeClick/FreeClickSprite"] = "FreeClickSprite",
         ["territoryMarkers"] = "TileHiddenTerritoryBannerTriState", ["territoryMarkers_phone"] = "TileHiddenTerritoryBannerTriState",
         ["SnapShotBaners"] = "SnapShotBanners",
@@ -93,9 +95,12 @@ static class PrefabNames
         ["wndInviteMoreFriends"] = new[] { "btnInvite:onInvite", "btnCheck:onCheck" },
         ["wndSocialLoad_Confirm"] = new[] { "btnClose:OnBtnClose" },
         ["GUIEventStore"] = new[] { ":OnPress" }, ["GUIDolphinsActionIcon"] = new[] { ":OnPress" },
+        ["GUIToolsAction"] = new[] { ":OnPress" }, ["GUIDecorAction"] = new[] { ":OnPress" },
         ["GUIIconContract"] = new[] { ":ShowContract" }, ["iconActionBank100"] = new[] { ":Buy" },
         ["WndActionDolphinPropose"] = new[] { "buy1:Buy:1", "buy2:Buy:2", "buy3:Buy:3" }, ["wndActionBank100"] = new[] { "Buy" },
         ["WndActionStorage"] = new[] { "Buy", "btnClose:OnCloseBtn" },
+        ["WndActionTerretory"] = new[] { "BuyBtnPressed", "btnClose:OnCloseBtn" }, ["WndActionProtect"] = new[] { "Buy", "btnClose:OnCloseBtn" },
+        ["WndActionTools"] = new[] { "Buy", "btnClose:OnCloseBtn" }, ["WndActionDecor"] = new[] { "btnClose:OnCloseBtn" },
         ["WndActionSpin"] = new[] { "Buy", "btnClose:onCloseBtn" },
         ["WndStorageFull"] = new[] { "toStorage" },
         ["WndSupport"] = new[] { "DescriptionTap", "EMailTap", "Buy" },
@@ -179,6 +184,7 @@ static class PrefabNames
         ["WindowStore"] = new[] { "cardSizeQualifierGizmo:1 1" }, ["wndNotEnoughMoney"] = new[] { "cards:1.2 0.6" },
         // The storage's stones sit in cells of its first shelf's width.
         ["WndBigStorage"] = new[] { "gemsTab/shelfs0:2 0.2" },
+        ["WndActionProtect"] = new[] { "buildFrame:1 1" },
     };
 
     // Values that a prefab sets on its parts: prefab -> "path:Class:field=Value" each.
@@ -341,6 +347,10 @@ static class PrefabNames
         ["QuestSlot.frame"] = "tk2dSprite+ShowQuestInfo()", ["QuestSlot.goNewMiniquestIcon"] = "ShowQuestInfo()",
         ["QuestSlot.goOneReward"] = "AlignObjects", ["QuestSlot.goDenied"] = "DenieQuest()",
         ["QuestSlot.goWaitForNewQuest"] = "SpeedUp()",
+        // The protection offer's building is fitted into the bounds of the frame that holds its place; the tools offer's ten
+        // crates each sit in a slot of their own (the page shows the slots of the pack's tools), its tool's icon fitted to the crate.
+        ["GUIWndActionProtect.buildPositor"] = "buildFrame/buildPositor:tk2dSprite",
+        ["GUIWndActionTools.toolCrates"] = string.Join(" ", Enumerable.Range(0, 10).Select(i => "toolSlot" + i + "/toolCrate" + i + ":tk2dSlicedSprite")),
         // A resident's quest window: its go button shows where the task is done.
         ["GUIWndAutoQuestTasks.buttonGoTask"] = "ShowTaskDestination()", ["GUIWndAutoQuestTasks.profitIcons"] = "2",
     };

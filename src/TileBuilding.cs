@@ -673,6 +673,8 @@ public class TileBuilding : TileSprite, ITileBuilding
         activeBreakdown = available[UnityEngine.Random.Range(0, available.Count)];
         DataCore.Instance.BreakdownCounter++;
         SetBuildState(BuildingState.PRODUCTION_BREAKDOWN);
+        // A breakdown may bring the protection offer for this building, or the tools pack.
+        DataCore.Instance.promos.CheckActions(PromoActions.CheckActionReason.BreakDown, this);
     }
 
     public void WOFBreakdown()

@@ -182,18 +182,29 @@ public class RewardJobTests
 	}
 
 	[Fact]
-	public void TheStorageOfferOfAPromoCodeShowsInTheOffersWindowAndItsPurchaseIsRefused()
+	public void TheStorageAndProtectionOffersShowInTheOffersWindowAndTheirPurchasesAreRefused()
 	{
-		// The stand-in's code STORAGE starts the storage cells offer (its bank card "st"); its buy button pressed.
+		// The stand-in's code STORAGE starts the storage cells offer (its bank card "st"); its buy button pressed, the refusal
+		// closed. Then a second farm (the store's first card, placed and finished from its hint at 640 395) and the first
+		// both broken from the debug menu (Tools > Buildings), with no wrench to mend them: the second breakdown brings the
+		// protection offer (its bank card "protection"), whose buy button is pressed too.
 		using (var live = new LiveCity("city-game://promo/STORAGE"))
 		{
-			live.Send("until GUIWndActionsRoundabout\nscreen\ntap 100 510\nwait 3\n");
+			live.Send("until GUIWndActionsRoundabout\n");
+			string offer = Window(live.Screen(), "GUIWndActionsRoundabout");
+			live.Send("tap 100 510\nwait 3\n");
+			string refused = Window(live.Screen());
+			live.Send("press btnOk\nwait 1\ntap 70 45\nwait 1\ntap 100 510\nwait 1\ntap 535 252\nwait 3\ntap 640 395\nwait 2\n"
+				+ "tap 10 710\nwait 1\npress Tools\npress Buildings\npress BreakDownOneBuilding\nwait 1\npress BreakDownOneBuilding\ntap 1000 360\n"
+				+ "until GUIWndActionsRoundabout\nscreen\npress btnBuy\nwait 3\n");
 			string output = live.Quit();
-			string offer = Window(output, "GUIWndActionsRoundabout");
 			Assert.Contains("label lblAddCells: \"+20\"", offer);
 			Assert.Contains("label lblPrice: \"Buy for 1.99\"", offer);
+			Assert.Contains("window GUIErrorPopup", refused);
+			Assert.Contains("label lblBuyBtn: \"Protect for 0.99\"", Window(output, "GUIWndActionsRoundabout"));
+			Assert.Contains("[Analytics] ActionProtectShown(\"farm\")", output);
 			Assert.Contains("window GUIErrorPopup", Window(output));
-			Assert.Equal(Stand.Coins(city.next), Stand.Coins(output));
+			Assert.Equal(Stand.Coins(city.next) - 100, Stand.Coins(output)); // the farm's
 			Assert.Equal(Stand.Rubies(city.next), Stand.Rubies(output));
 		}
 	}
