@@ -198,9 +198,16 @@ public class HappinessJobTests
 			Assert.Contains("window WndResidenceInfo", happy);
 			Assert.Contains("label lblHappyValue: \"50\"", happy);
 
-			string later = copy.Play("wait 1\ntap 510 396\nwait 6\nscreen\nquit\n");
-			Assert.DoesNotContain("Exception", later);
-			Assert.Matches(@"AutoquestCreate\(miniQuestReach(Any|Max)Happiness", later);
+			// A start's first tick draws each quest by chance (the half-happy house's: 1 - 0.9^30, the tutorial's quest, not yet
+			// taken, holding back the unhappy house's): up to three starts.
+			const string HappinessQuest = @"AutoquestCreate\(miniQuestReach(Any|Max)Happiness";
+			string later = "";
+			for (int start = 0; start < 3 && !Regex.IsMatch(later, HappinessQuest); start++)
+			{
+				later = copy.Play("wait 1\ntap 510 396\nwait 6\nscreen\nquit\n");
+				Assert.DoesNotContain("Exception", later);
+			}
+			Assert.Matches(HappinessQuest, later);
 		}
 	}
 }
