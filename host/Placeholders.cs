@@ -250,6 +250,10 @@ static class Placeholders
         return (layout.card ?? owner.transform.root).position + local;
     }
 
+    // Whether the component's class has a method of that name (by name: SendMessage calls the overload without a parameter).
+    internal static bool HasMethod(Component c, string name) =>
+        c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Any(m => m.Name == name);
+
     // What the prefab holds at a reference field (PrefabNames.Part): "Class" is a child with that component (its own
     // references filled), "Method()" a button that calls that method of the owner or, if the owner has none, of the
     // nearest object above it that has one ("Class+Method()" a button with that component too); "name:..." names the child as the prefab does; "." the owner's own object with the field's component; "^" is the component of
@@ -337,7 +341,7 @@ static class Placeholders
             GiveMaterial(button.gameObject);
             button.selector = part.Substring(0, part.Length - 2);
             // (By name: the method may have overloads, of which SendMessage calls the one without a parameter.)
-            bool Has(MonoBehaviour c) => c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Any(m => m.Name == button.selector);
+            bool Has(MonoBehaviour c) => HasMethod(c, button.selector);
             // A part that the button holds calls its own method (a card that selects itself).
             Transform target = button.GetComponents<MonoBehaviour>().Any(c => !(c is SpriteButton) && Has(c)) ? button.transform : ownerObject.transform;
             while (target.parent != null && !target.GetComponents<MonoBehaviour>().Any(Has))

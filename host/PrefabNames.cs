@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -377,7 +376,7 @@ static class PrefabNames
         var button = named[0].Length == 0 ? on.AddComponent<SpriteButton>() : Placeholders.Button(on, named.Length > 1 ? named[0] : "btn" + selector);
         if (named[0].Length == 0) on.AddComponent<BoxCollider>().size = new Vector3(0.26f, 0.2f, 0.1f);
         // Its target is the window, or the window's part that has the method (a tab of it).
-        bool Has(Component c) => c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Any(m => m.Name == selector);
+        bool Has(Component c) => Placeholders.HasMethod(c, selector);
         button.target = window.GetComponents<MonoBehaviour>().Any(Has) ? window : window.GetComponentsInChildren<MonoBehaviour>(true).FirstOrDefault(Has)?.gameObject ?? window;
         button.selector = selector;
         // A popup on the map holds its button over the building it stands on.
