@@ -132,12 +132,13 @@ public class ServiceJobTests
 			live.Send("until GUIErrorPopup\n");
 			Assert.Contains("label lblMessage: \"There is no such promo code.\"", live.Quit());
 		}
-		// A code with a message: its window may be closed only by its OK.
+		// A code with a message: its window may be closed only by its OK (a profile read before the server heard the message taken
+		// may bring it again).
 		using (var live = new LiveCity("city-game://promo/WELCOME"))
 		{
 			live.Send("until GUIAdminMessage\npress btnOk\nwait 1\n");
-			Assert.DoesNotContain("window GUIAdminMessage", live.Screen());
-			live.Quit();
+			string output = live.Quit();
+			Assert.Contains("Close specific window:GUIAdminMessage", output.Substring(output.LastIndexOf("OnTouchBegin", StringComparison.Ordinal)));
 		}
 		// A pack closed before it is taken stays with the city: the next start shows it again, and its take button grants it.
 		using (var live = new LiveCity("city-game://promo/GIFT"))
