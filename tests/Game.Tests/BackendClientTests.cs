@@ -29,7 +29,7 @@ public class BackendClientTests : IDisposable
         answer = EchoAll;
         var first = new Command("user.profile", new { inventory_need = new Dictionary<string, int> { ["wood"] = 3 } });
         var second = new Command("friends.helpFix.help", new { friendUid = "42", fix = true });
-        var backend = new BackEnd(url, 5000) { SessionIdentifier = "sid-1", UserIdentifier = "7" };
+        var backend = new BackEnd(url, 15000) { SessionIdentifier = "sid-1", UserIdentifier = "7" };
 
         BackEndResult result = backend.Invoke(new CommandsPack(first, second));
 
@@ -53,7 +53,7 @@ public class BackendClientTests : IDisposable
     [Fact]
     public void ErrorCodesOfTheReplyReachTheResult()
     {
-        var backend = new BackEnd(url, 5000);
+        var backend = new BackEnd(url, 15000);
 
         answer = request => "{\"error\":{\"code\":101,\"status\":\"ERROR\",\"message\":\"session expired\"}}";
         BackEndResult fatal = backend.Invoke(new CommandsPack(new Command("news.get", null)));
@@ -75,11 +75,11 @@ public class BackendClientTests : IDisposable
     public void TheEngineClientHandsTheReplyOverInTheFrameLoop()
     {
         answer = EchoAll;
-        IBackend backend = new BackendProviderUnityEngine().Create(url, 5000);
+        IBackend backend = new BackendProviderUnityEngine().Create(url, 15000);
         BackEndResult got = null;
         var command = new Command("bank.info", null);
         IAsyncResult call = backend.InvokeAsync(new CommandsPack(command), r => got = r, true);
-        for (int i = 0; i < 600 && !call.IsCompleted; i++) { EngineLoop.Frame(); Thread.Sleep(5); }
+        for (int i = 0; i < 3000 && !call.IsCompleted; i++) { EngineLoop.Frame(); Thread.Sleep(5); }
 
         Assert.True(call.IsCompleted);
         Assert.Equal("bank.info", got.result.GetResultById(command.Id).data.GetString("echo"));

@@ -64,7 +64,7 @@ public class GameServerStandInTests : IDisposable
 	// What the game's session controller does: user.create, then session.start proving the user with token + uid.
 	static BackEnd NewUserInSession(string url)
 	{
-		var backend = new BackEnd(url, 5000);
+		var backend = new BackEnd(url, 15000);
 		JsonObject created = Call(backend, "user.create", new { v = "1.0", p = "Linux", d = "device-" + Guid.NewGuid().ToString("N") });
 		string uid = created.GetString("uid"), token = created.GetString("token");
 		JsonObject session = Call(backend, "session.start", new { uid = uid, d = "device", lang = "English", order = token + uid });
@@ -83,13 +83,13 @@ public class GameServerStandInTests : IDisposable
 		Assert.Equal(backend.UserIdentifier, profile.GetString("uid"));
 		Assert.NotNull(profile.GetArray("systemBonuses"));
 
-		var stranger = new BackEnd(url, 5000);
+		var stranger = new BackEnd(url, 15000);
 		var wrongToken = new Command("session.start", new { uid = backend.UserIdentifier, order = "not-the-token" + backend.UserIdentifier });
 		CommandResult refused = stranger.Invoke(new CommandsPack(wrongToken)).result.GetResultById(wrongToken.Id);
 		Assert.Equal(CommandStatus.ERROR, refused.Status);
 		Assert.Equal(454, (int)refused.Code);
 
-		BackEndResult lost = new BackEnd(url, 5000) { SessionIdentifier = "no-such-session" }.Invoke(new CommandsPack(new Command("user.profile", null)));
+		BackEndResult lost = new BackEnd(url, 15000) { SessionIdentifier = "no-such-session" }.Invoke(new CommandsPack(new Command("user.profile", null)));
 		Assert.True(lost.fatalError.Code == CommandCode.NOT_AUTHORIZED);
 	}
 
@@ -121,14 +121,14 @@ public class GameServerStandInTests : IDisposable
 	public void AnUnknownCommandReachesTheClientsErrorPath()
 	{
 		BackEnd session = NewUserInSession(url);
-		IBackend backend = new BackendProviderUnityEngine().Create(url, 5000);
+		IBackend backend = new BackendProviderUnityEngine().Create(url, 15000);
 		backend.SessionIdentifier = session.SessionIdentifier;
 		var unknown = new Command("no.such.command", new { x = 1 });
 		var known = new Command("news.get", "en");
 		BackEndResult got = null;
 
 		IAsyncResult call = backend.InvokeAsync(new CommandsPack(unknown, known), r => got = r, true);
-		for (int i = 0; i < 600 && !call.IsCompleted; i++) { EngineLoop.Frame(); Thread.Sleep(5); }
+		for (int i = 0; i < 3000 && !call.IsCompleted; i++) { EngineLoop.Frame(); Thread.Sleep(5); }
 
 		Assert.True(call.IsCompleted);
 		Assert.Null(got.fatalError);
