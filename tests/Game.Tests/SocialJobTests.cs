@@ -136,14 +136,15 @@ public class SocialJobTests
 			Directory.Delete(stand.dataFolder, true);
 			stand.CopyCity(city.stand.dataFolder);
 			string other = TypingTheCode(stand, TutorialCity.Start + FacebookFromSettings + "until wndSocialLoad\npress cloudSaveButton\nuntil wndSocialLoad_Confirm\n"
-				+ "key Escape\npress inputBackground\nscreen\n", "press btnConfirm\nwait 10\nscreen\ntap 418 45\nuntil wndSettings\ntap 370 510\nwait 1\ntap 370 360\n"
+				+ "key Escape\npress inputBackground\nscreen\n", "press btnConfirm\nwait 10\ntap 418 45\nuntil wndSettings\ntap 370 510\nwait 1\ntap 370 360\n"
 				+ "until btnChoose\nscreen\npress btnChoose 2\nuntil GUIQuestion\npress btnOk\nwait 10\nscreen\nquit\n");
 			Assert.DoesNotContain("Exception", other);
 			Assert.Contains("Close is prohibit!", other);
-			// Each game taken from the server, the first city's with this device's first Facebook login's reward.
+			// Each game taken from the server, the first city's with the reward of this device's first login to the stub
+			// network: its silent login, queued behind Facebook's, ends (a few server calls) before Google Play's, the next task.
 			Assert.Equal(2, other.Split("status=LOAD_SAVED").Length - 1);
-			string cloudRubies = Last(other, 3).Split('\n').First(l => l.StartsWith("  label lblRubies:")).Split('"')[1];
-			Assert.Equal(int.Parse(cloudRubies) + 5, Stand.Rubies(Last(other, 2)));
+			string cloudRubies = Last(other, 2).Split('\n').First(l => l.StartsWith("  label lblRubies:")).Split('"')[1];
+			Assert.Equal(int.Parse(cloudRubies) + 5, Stand.Rubies(Last(other, 1)));
 			Assert.Contains("window WndSocialChoice", Last(other, 1));
 			Assert.Contains("label lblLevel: \"1\"", Last(other, 1));
 			Assert.Equal("  label labelLevel: \"1\"", Stand.Hud(other, "labelLevel"));
