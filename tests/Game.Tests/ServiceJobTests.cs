@@ -31,7 +31,16 @@ sealed class LiveCity : IDisposable
 		host.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
 		host.BeginOutputReadLine();
 		host.BeginErrorReadLine();
-		Send("wait 1\ntap 510 396\nwait 6\nscreen\ntap 1200 700\nwait 2\n");
+		Send("wait 1\ntap 510 396\nwait 6\n");
+		CloseNews();
+	}
+
+	// The server's news closed by a tap beside it when it is in front: a launch link's window (its pack, its message) may
+	// come before the news, and the tap would close that window instead.
+	public void CloseNews()
+	{
+		if (Regex.IsMatch(Screen(), @"(^|\n)scene [^\n]*\nwindow WndNews\("))
+			Send("tap 1200 700\nwait 2\n");
 	}
 
 	public void Send(string commands)
@@ -145,6 +154,7 @@ public class ServiceJobTests
 		{
 			for (int i = 0; i < 30 && !live.Screen().Contains("window WndCardPack"); i++) live.Send("wait 1\n");
 			live.Send("key Escape\nwait 1\n");
+			live.CloseNews(); // when it came after the pack, so that the next start shows the pack alone
 			live.Quit();
 			string next = live.Again("wait 1\ntap 510 396\nuntil WndCardPack\nscreen\ntap 100 510\nwait 2\nscreen\nquit\n");
 			Assert.Contains("window WndCardPack", next);

@@ -121,8 +121,9 @@ public class TutorialCity : IDisposable
 	});
 	public static TutorialCity Shared => shared.Value;
 
-	// The start of a city past the tutorial against a new stand-in: the notification question, the news closed.
-	public const string Start = "wait 1\ntap 510 396\nwait 6\nscreen\ntap 1200 700\nwait 2\n";
+	// The start of a city past the tutorial against a new stand-in: the notification question, the news closed (once it is
+	// in front: a loaded server stand-in may bring it later).
+	public const string Start = "wait 1\ntap 510 396\nwait 6\nuntil WndNews 20\nscreen\ntap 1200 700\nwait 2\n";
 
 	// The taps after the start of a copy of a city's data folder, against a new stand-in (of that data file, if one is given).
 	public static string Job(string folder, string taps, string serverData = null)
