@@ -122,7 +122,9 @@ public class SocialJobTests
 
 	// Then another copy of the city against the same server: its Facebook login finds the account of the first city's game,
 	// whose save it takes once the code shown is typed (the confirmation cannot be closed else); its Google Play login then
-	// finds the new game's account, chosen from the two games' cards and confirmed.
+	// finds the new game's account, chosen from the two games' cards and confirmed. The choice waits as a player reads:
+	// the window's opening sends the save to the cloud, and a push still encoding when the account changes is sent to
+	// the chosen account's game (SaveFileCloudStorage.PushLocalSaveToServer), which the choice then loads.
 	[Fact]
 	public void ASecondNetworksAccountStartsANewGameWhenThePlayerSaysSoAndAnotherCityTakesEachAccountsGame()
 	{
@@ -137,7 +139,7 @@ public class SocialJobTests
 			stand.CopyCity(city.stand.dataFolder);
 			string other = TypingTheCode(stand, TutorialCity.Start + FacebookFromSettings + "until wndSocialLoad\npress cloudSaveButton\nuntil wndSocialLoad_Confirm\n"
 				+ "key Escape\npress inputBackground\nscreen\n", "press btnConfirm\nwait 10\ntap 418 45\nuntil wndSettings\ntap 370 510\nwait 1\ntap 370 360\n"
-				+ "until btnChoose\nscreen\npress btnChoose 2\nuntil GUIQuestion\npress btnOk\nwait 10\nscreen\nquit\n");
+				+ "until btnChoose\nscreen\nwait 6\npress btnChoose 2\nuntil GUIQuestion\npress btnOk\nwait 10\nscreen\nquit\n");
 			Assert.DoesNotContain("Exception", other);
 			Assert.Contains("Close is prohibit!", other);
 			// Each game taken from the server, the first city's with the reward of this device's first login to the stub
