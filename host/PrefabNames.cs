@@ -246,7 +246,7 @@ static class PrefabNames
         ["GUIWOFBankCard.icons"] = "3", ["GUIWOFBankCard.btnBuy"] = "Buy()",
         ["FriendsList.slotProto"] = "tk2dSprite+FriendsListSlot", ["FriendsList.scroll"] = "Scroll",
         ["GUIWndSocialConnect.btnFBLogin"] = "FBLogin()", ["GUIWndSocialConnect.btnVKLogin"] = "VKLogin()",
-        ["GUIWndSocialFriends.friendsInviteTabs"] = "fb:FriendsInviteTab vk:FriendsInviteTab", ["FriendsInviteTab.goConnect"] = "Connect()", ["FriendsInviteTab.goInvite"] = "Activate()",
+        ["GUIWndSocialFriends.friendsInviteTabs"] = "fb:FriendsInviteTab vk:FriendsInviteTab", ["FriendsInviteTab.goConnect"] = "Connect()", ["FriendsInviteTab.goInvite"] = "Invite()", ["FriendsInviteTab.goActive"] = "Invite()",
         // The invite list's button for all those picked (on a panel that the code hides for a network that invites one at a time) and each friend's.
         ["FriendsInvite.btnInvite"] = "invitePanel/btnInvite:Invite()", ["FriendsInviteSlot.btnInvite"] = "Invite()",
         ["GUIWndBuyLand.btnCoins"] = "BuyForCoins()", ["GUIWndBuyLand.btnRubies"] = "BuyForRubies()", ["GUIWndBuyLand.btnRubiesUnlockNow"] = "UnlockAndBuy()",

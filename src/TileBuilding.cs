@@ -463,6 +463,7 @@ public class TileBuilding : TileSprite, ITileBuilding
                     DataCore.questCore.UpgradedBuild(id);
                     DataCore.questCore.UpgradedBuildForLevel(Name, level);
                 }
+                Tutorial.UpgradedBuild(id);
                 StartWorking();
                 break;
             case BuildingState.RESEARCH_COMPLETE:

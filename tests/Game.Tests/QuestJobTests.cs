@@ -169,9 +169,11 @@ public class HappinessJobTests
 	const string Unhappy = "tap 10 710\nwait 1\npress Tools\npress Buildings\npress MakeOneBuildingUnhappy\n";
 
 	// The happy tutorial: the debug menu leaves the Residence with no happiness, which starts it; the house's quest window,
-	// its help comic (played over the city), then the house (its rent first), whose help goes to the store's cheapest
-	// business. The Cafe, placed by itself where its radius takes in the house, is finished for a ruby and opened, and
-	// its happiness, hurried in its window for one more, taken to the house: the tutorial's quest is done. The next start
+	// its help comic (played over the city), then the house (its rent first). Its upgrade, finished for a ruby and opened,
+	// resets the tutorial, which the house, unhappy still, starts again with a new quest: its window, the comic and the house
+	// once more, whose help goes to the store's cheapest business. The Cafe, placed by itself where its radius takes in the
+	// house, is finished for a ruby and opened, and its happiness, hurried in its window for one more, taken to the house:
+	// the tutorial's quest is done. The next start
 	// (on the same stand-in) brings the happiness quests, once two houses are left unhappy again.
 	[Fact]
 	public void TheHappyTutorialEndsWhenABusinessBoughtForTheUnhappyHouseGivesItHappiness()
@@ -179,17 +181,21 @@ public class HappinessJobTests
 		using (var copy = TutorialCity.Shared.Copy())
 		{
 			string output = copy.Play(TutorialCity.Start + Unhappy + "wait 1\ntap 1000 360\nwait 1\ntap 640 374\nwait 2\nscreen\n"
-				+ "press btnShowDialog\nwait 3\ntap 640 360\nwait 8\ntap 640 374\nwait 4\ntap 640 374\nwait 2\nscreen\npress btnToStore\nwait 2\nscreen\n"
+				+ "press btnShowDialog\nwait 3\ntap 640 360\nwait 8\ntap 640 374\nwait 4\ntap 640 374\nwait 2\nscreen\n"
+				+ "press btnUpgradeNow\nwait 1\ntap 640 374\nwait 1\npress btnFinishNow\nwait 1\ntap 640 374\nwait 2\ntap 640 374\nwait 2\nscreen\n"
+				+ "press btnShowDialog\nwait 3\ntap 640 360\nwait 8\ntap 640 374\nwait 2\npress btnToStore\nwait 2\nscreen\n"
 				+ "press button_buy_for_coins\nwait 2\ntap 535 252\nwait 2\ntap 640 360\nwait 1\npress btnFinishNow\nwait 1\ntap 640 360\nwait 1\n"
 				+ "tap 640 360\nwait 1\nscreen\npress btnFinishNow\nwait 1\ntap 640 360\nwait 2\ntap 640 333\nwait 2\nscreen\nkey Escape\nwait 1\n"
 				+ Unhappy + "press MakeOneBuildingUnhappy\nwait 1\ntap 1000 360\nwait 1\nquit\n");
 			Assert.DoesNotContain("Exception", output);
 			string[] screens = output.Split("\nscene ");
-			string quest = screens[screens.Length - 5], house = screens[screens.Length - 4], store = screens[screens.Length - 3];
-			string business = screens[screens.Length - 2], happy = screens[screens.Length - 1];
-			Assert.Contains("AutoquestCreate(miniQuestReachAnyHappiness", output);
+			string quest = screens[screens.Length - 6], house = screens[screens.Length - 5], again = screens[screens.Length - 4];
+			string store = screens[screens.Length - 3], business = screens[screens.Length - 2], happy = screens[screens.Length - 1];
 			Assert.Contains("label textField: \"AN UNHAPPY HOUSE\"", quest);
 			Assert.Contains("label lblHappyValue: \"0\"", house);
+			// The upgrade's reset dropped the first quest; the new start made the second.
+			Assert.Equal(2, Regex.Matches(output.Substring(0, output.IndexOf("HappySpeedup", StringComparison.Ordinal)), @"AutoquestCreate\(miniQuestReachAnyHappiness").Count);
+			Assert.Contains("label textField: \"AN UNHAPPY HOUSE\"", again);
 			Assert.Contains("label lblTitle: \"Cafe\"", store);
 			Assert.Contains("label lbl_buildingsInRadius: \"1\"", business);
 			Assert.Equal(Stand.Coins(store) - 150, Stand.Coins(business));

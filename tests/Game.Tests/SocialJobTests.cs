@@ -46,7 +46,7 @@ public class SocialJobTests
 
 	// The help panel's ask and the holiday panel's (each posts the server's helpfix_need card), the invite tab's button, then
 	// a blank invite card's: each sends the friends picked. Then, in Russian, VK joined from the connect window (its reward):
-	// a blank card opens VK's list of friends to invite, whose friend's button invites; a later start finds VK still joined.
+	// its tab's invite button opens VK's list of friends to invite, whose friend's button invites; a later start finds VK still joined.
 	[Fact]
 	public void AnInviteIsSentToTheFriendsPickedOnFacebookAndOnVKAndTheListComesBackWithTheBotAtItsLevel()
 	{
@@ -63,7 +63,7 @@ public class SocialJobTests
 		using (var stand = city.Copy())
 		{
 			string vk = stand.Play(TutorialCity.Start + "tap 418 45\nuntil wndSettings\npress lang_ru\nwait 2\nkey Escape\nwait 1\n" + Awards
-				+ "until btnVKLogin\nscreen\npress btnVKLogin\nuntil btnInvite\npress btnInvite\nuntil btnInvite\npress btnInvite\nwait 3\nscreen\nquit\n");
+				+ "until btnVKLogin\nscreen\npress btnVKLogin\nuntil goInvite\npress goInvite\nwait 3\npress btnInvite\nwait 3\nscreen\nquit\n");
 			string later = stand.Play("wait 1\ntap 510 396\nwait 6\nscreen\nquit\n");
 			Assert.DoesNotContain("Exception", vk + later);
 			Assert.Contains("social.relateAccount2 social_net=vk", vk);
