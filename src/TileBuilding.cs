@@ -581,9 +581,10 @@ public class TileBuilding : TileSprite, ITileBuilding
         level = Mathf.Clamp(newLevel, 0, MaxLevel);
     }
 
+    // The ruby farm's next level grows in the time of its status: the status tells the next level's rubies and no faster time.
     public float totalTimeNextLevel
     {
-        get { return BuildData != null ? BuildData.BuildingTime : 0f; }
+        get { return isRubieFarm ? totalTime : BuildData != null ? BuildData.BuildingTime : 0f; }
     }
 
     #endregion
@@ -904,6 +905,8 @@ public class TileBuilding : TileSprite, ITileBuilding
             DataCore.AddRubies(rubiesCount);
         }
         SetBuildState(BuildingState.RUBY_FARM_PRODUCTION);
+        // The next growth's timer is the server's status, as at the start.
+        DailyBonusLoader.UpdateRubyFarmStatus();
     }
 
     public void ShowRubyFarmInfo()

@@ -86,7 +86,9 @@ public class SpecialPlacesJobTests
 
 	// The ruby turtle (543 339) stands beside the city and takes the server's farm status: growing from the start (for 20 s
 	// in this stand-in's data), its window (a tap on it) shows the time left of the status and closes itself when it runs
-	// out, when the next status finds the rubies grown; its balloon (543 374) then gives the farm's rubies.
+	// out, when the next status finds the rubies grown; its balloon (543 374) then gives the farm's rubies. The farm then
+	// takes the status again: its window shows the time left of the next growth, which the farm's end then finds grown. No
+	// faster next level is told, so the window shows no time gained by it.
 	[Fact]
 	public void TheRubyTurtleGrowsTheServersRubiesWhichItsBalloonGives()
 	{
@@ -94,17 +96,21 @@ public class SpecialPlacesJobTests
 		var server = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "server-data.json")));
 		server["rubyFarm"]["seconds"] = 20;
 		File.WriteAllText(data, server.ToJsonString());
-		string output = LevelCity.Shared.Job("tap 543 339\nwait 1\nscreen\nwait 20\nscreen\ntap 543 374\nwait 2\n", atLevelFive: true, serverData: data);
+		string output = LevelCity.Shared.Job("tap 543 339\nwait 1\nscreen\nwait 20\nscreen\ntap 543 374\nwait 2\ntap 543 339\nwait 1\nscreen\nwait 14\n",
+			atLevelFive: true, serverData: data);
 		File.Delete(data);
 		string[] screens = output.Split("\nscene ");
-		string growing = screens[screens.Length - 3], grown = screens[screens.Length - 2];
+		string growing = screens[screens.Length - 4], grown = screens[screens.Length - 3], again = screens[screens.Length - 2];
 		Assert.Contains("window WndTurtleInfo", growing);
 		Assert.Matches("label lblTimeLeft: \"00:(1\\d|0[1-9])\"", growing);
+		Assert.DoesNotContain("lblUpgradedTime", growing);
 		Assert.Contains(Map(growing), l => l.Contains("building quest_house22(Clone) at 543 339 (RUBY_FARM_PRODUCTION)"));
 		Assert.Contains("no window open", grown);
 		Assert.Contains(Map(grown), l => l.Contains("building quest_house22(Clone) at 543 339 (RUBY_FARM_PRODUCTION_COMPLETE)"));
-		Assert.Equal(Stand.Rubies(grown) + (int)server["rubyFarm"]["rubies"], Stand.Rubies(output));
-		Assert.Contains(Map(output), l => l.Contains("building quest_house22(Clone) at 543 339 (RUBY_FARM_PRODUCTION)"));
+		Assert.Equal(Stand.Rubies(grown) + (int)server["rubyFarm"]["rubies"], Stand.Rubies(again));
+		Assert.Contains("window WndTurtleInfo", again);
+		Assert.Matches("label lblTimeLeft: \"00:(1\\d|0[1-9])\"", again);
+		Assert.Contains(Map(output), l => l.Contains("building quest_house22(Clone) at 543 339 (RUBY_FARM_PRODUCTION_COMPLETE)"));
 	}
 
 	// Past the tutorial the quest list's UFO row opens the UFO (closed again), as the UFO itself (765 298) does: its cargo
