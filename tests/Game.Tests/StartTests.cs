@@ -314,8 +314,12 @@ public class JobTests
 	public void BuildingsBoughtInTheStoreArePlacedUntilTheCoinsRunShort()
 	{
 		// The land beside the city (500 coins), the Residence (the residences' first card), two fisheries, then a
-		// fishery for the 25 coins left: its window opens when the store is closed.
-		string output = Job("tap 675 346\nwait 2\ntap 100 510\nwait 2\n" + Buy("370") + Place + Buy("280") + Place + Buy("280") + Place + Buy("280") + "key Escape\nwait 1\n");
+		// fishery for the 25 coins left: its window opens when the store is closed. The Residence, of no colour variant, is
+		// placed with no colour button.
+		string output = Job("tap 675 346\nwait 2\ntap 100 510\nwait 2\n" + Buy("370") + "screen\n" + Place + Buy("280") + Place + Buy("280") + Place + Buy("280") + "key Escape\nwait 1\n");
+		string placing = output.Split("\nscene ")[2];
+		Assert.Contains("button place_building_button_ok", placing);
+		Assert.DoesNotContain("btnChangeColor", placing);
 		Assert.Equal(Stand.Coins(city.next) - 900, Stand.Coins(output));
 		Assert.Equal(2, output.Split('\n').Reverse().TakeWhile(l => l != "map").Count(l => l.Contains("building Residence")));
 		Assert.Contains("window wndNotEnoughMoney", output);
