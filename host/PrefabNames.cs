@@ -142,6 +142,8 @@ static class PrefabNames
         ["WndResidenceInfo"] = new[] { "sectionToUpgrade: btnUpgradeNow", "helpHappy: btnToStore" },
         // The news item, whose copies beside it are the pages, sits in what the scroll moves.
         ["WndNews"] = new[] { "scroll/movedObject: itemInstance" },
+        // The daily bonus's day cards, made beside their instance, sit in what its scroll moves too.
+        ["WndDailyBonus"] = new[] { "scroll/movedObject: dayCardInstance" },
         // A friend's card holds its invite button on its invite state's part (the code turns the button on in every state).
         ["wndSocialFriends"] = new[] { "friendsList/slotProto/stateObjects0: friendsList/slotProto/btnInvite" },
         // A resident's cancelled order: its card's wait for a new order and the speed-up's price are on the speed-up.

@@ -17,10 +17,12 @@ public class RewardJobTests
 	[Fact]
 	public void TheDailyBonusOfDayOneIsTakenFromItsHudIcon()
 	{
-		// The bonus taken, then its window opened again: the days with the time to the next one's, none to take.
-		string output = city.Job("tap 1201 120\nwait 3\nscreen\ntap 100 510\nwait 4\nscreen\ntap 1201 120\nwait 3\n");
+		// The days dragged to the left, the day's card with its collect button off screen, and the arrow back to the day; the bonus
+		// taken there, then its window opened again: the days with the time to the next one's, none to take.
+		string output = city.Job("tap 1201 120\nwait 3\ndrag 900 400 300 400 0.5\nwait 1\nscreen\npress btnScrollLeft\nwait 1\ntap 100 510\nwait 4\nscreen\ntap 1201 120\nwait 3\n");
 		string[] screens = output.Split("\nscene ");
 		Assert.Contains("label lblCaption: \"DAY 12\"", screens[screens.Length - 3]); // the stand-in's twelve days
+		Assert.Contains("button buttonGetBonus [Buy]: off screen", screens[screens.Length - 3]);
 		Assert.Equal(Stand.Coins(city.next) + 100, Stand.Coins(output));
 		Assert.Contains("no window open", screens[screens.Length - 2]);
 		Assert.NotNull(Stand.Hud(output, "lblTimer")); // the time to the next day's bonus
