@@ -323,6 +323,8 @@ static class PrefabNames
         // A stone's card browses the stored stones; the daily bonus's arrows, hidden until its scroll leaves the current day, scroll back to it.
         ["GemDescriptionCard.btnPrev"] = "PrevStone()", ["GemDescriptionCard.btnNext"] = "NextStone()",
         ["GUIWndDailyBonus.btnScrollLeft"] = "!ScrollToCurrentDay()", ["GUIWndDailyBonus.btnScrollRight"] = "!ScrollToCurrentDay()",
+        // The gem prize's card of its stone, hidden until its Showinfo shows it.
+        ["GUIWndGemFound.descriptionCard"] = "!GemDescriptionCard",
         ["GUIWndGemStore.slots"] = "6*ShowInfo", ["GemDescriptionCardStore.btnBuy"] = "BuyStone()",
         // A building's gem slots (each opens its hint, which places a stone from the storage, takes one out or goes to the shop).
         ["GemsPanel.slots"] = "3*OnClick",

@@ -123,10 +123,11 @@ public class SpecialPlacesJobTests
 	}
 
 	// Past the UFO's levels its landing site (765 298, its research balloon at 765 332) is researched twice; the quest list's
-	// laboratory row then opens the secret laboratory (once the loading sign is closed; closed again), and so does the site,
-	// whose first room (106 538) asks for a fish pie. A Fishery makes one (the pie's missing fish bought, the pie finished now
-	// from its hint at 536 423, then collected), the camera following the Fishery leaves the site at 779 298; the room's task
-	// loads the pie, and the room then gives its random prize, whose window's button is at 100 510.
+	// laboratory row then opens the secret laboratory (once the loading sign is closed; closed again), and so does
+	// the site, whose first room (106 538) asks for a fish pie. A Fishery makes one (the pie's missing fish bought, the pie
+	// finished now from its hint at 536 423, then collected), the camera following the Fishery leaves the site at 779 298; the
+	// room's task loads the pie, and the room then gives its random prize, whose window's button is at 100 510 (a stone's shows
+	// its card only when asked: none of the card's arrows).
 	[Fact]
 	public void PastTheUFOItsSiteIsResearchedIntoTheLaboratoryWhoseRoomIsLoadedForItsPrize()
 	{
@@ -144,6 +145,7 @@ public class SpecialPlacesJobTests
 		Assert.Contains("window WndLabLoad", screens[screens.Length - 3]);
 		Assert.Contains("label lblProductCount: \"1 / 1\"", screens[screens.Length - 3]);
 		Assert.Matches("window (WndMoneyToUser|WndGemFound)", screens[screens.Length - 2]);
+		Assert.DoesNotContain("button btnNext", screens[screens.Length - 2]);
 		Assert.Contains("[Analytics] QuestComplete(\"sl_5\")", output);
 		Assert.DoesNotMatch("window (WndMoneyToUser|WndGemFound)", screens[screens.Length - 1]);
 	}
