@@ -53,7 +53,7 @@ public class GUIWndSecretLab : GUIWindow
 		WindowsController.ShowLoading(true);
 
 		// The half-second delay lets the loading overlay appear before the heavy window is built.
-		Timer.Delay(0.5f, ()=>WindowsController.EnqueueWindow(Prefabs.WndLabaratory));
+		Timer.Delay(0.5f, ()=>WindowsController.EnqueueWindow(Prefabs.WndLabaratory, null, true));
 	}
 
 	/// <summary>

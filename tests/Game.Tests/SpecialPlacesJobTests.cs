@@ -123,7 +123,7 @@ public class SpecialPlacesJobTests
 	}
 
 	// Past the UFO's levels its landing site (765 298, its research balloon at 765 332) is researched twice; the quest list's
-	// laboratory row then opens the secret laboratory (once the loading sign is closed; closed again), and so does
+	// laboratory row then opens the secret laboratory over its loading sign, which its start closes (closed again), and so does
 	// the site, whose first room (106 538) asks for a fish pie. A Fishery makes one (the pie's missing fish bought, the pie
 	// finished now from its hint at 536 423, then collected), the camera following the Fishery leaves the site at 779 298; the
 	// room's task loads the pie, and the room then gives its random prize, whose window's button is at 100 510 (a stone's shows
@@ -134,9 +134,9 @@ public class SpecialPlacesJobTests
 		const string Research = "tap 765 332\nwait 1\ntap 100 510\nwait 6\ntap 765 332\nwait 1\n";
 		const string FishPie = "tap 640 360\nwait 1\ntap 730 435\nwait 1\ntap 190 510\nwait 1\ntap 100 510\nwait 1\ntap 190 510\nwait 1\n"
 			+ "tap 536 423\nwait 1\ntap 100 510\nwait 2\ntap 536 423\nwait 2\n";
-		string output = LevelCity.Shared.Job(Research + Research + "press labQuestsButton\nwait 2\nkey Escape\nwait 2\nscreen\nkey Escape\nwait 1\n"
+		string output = LevelCity.Shared.Job(Research + Research + "press labQuestsButton\nuntil WndLabaratory\nscreen\nkey Escape\nwait 1\n"
 			+ ProductionJobTests.Fishery + FishPie
-			+ "tap 779 298\nwait 2\nkey Escape\nwait 2\ntap 106 538\nwait 2\nscreen\npress btnLoad\nwait 1\nscreen\npress btnLoadBay\nwait 2\n"
+			+ "tap 779 298\nuntil WndLabaratory\ntap 106 538\nwait 2\nscreen\npress btnLoad\nwait 1\nscreen\npress btnLoadBay\nwait 2\n"
 			+ "tap 106 538\nwait 2\nscreen\ntap 100 510\nwait 2\n");
 		string[] screens = output.Split("\nscene ");
 		Assert.Contains("window WndLabaratory", screens[2]);
