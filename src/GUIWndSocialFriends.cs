@@ -272,6 +272,9 @@ public class GUIWndSocialFriends : GUIWindow
 	private void OnLoginResult(bool succeeded)
 	{
 		WindowsController.ShowLoading(false);
+		// The tabs take the networks' login anew: the one joined goes on to Invite, as its tab's own login leaves it.
+		foreach (var tab in friendsInviteTabs)
+			tab.SetProvider(tab.provider);
 		friendsList.PendRefresh(false);
 	}
 }

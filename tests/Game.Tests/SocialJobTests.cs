@@ -44,13 +44,15 @@ public class SocialJobTests
 		Assert.Contains("[Analytics] Achievement(\"first_fix\"", output);
 	}
 
-	// The help panel's ask and the holiday panel's (each posts the server's helpfix_need card), the invite tab's button, then
-	// a blank invite card's: each sends the friends picked. Then, in Russian, VK joined from the connect window (its reward):
-	// a blank card opens VK's list of friends to invite, whose friend's button invites; a later start finds VK still joined.
+	// Facebook joined from the player's card in the list (the connect window closed), then the help panel's ask and the holiday
+	// panel's (each posts the server's helpfix_need card), the invite tab's button (at Invite after that login, as after the
+	// tab's own), then a blank invite card's: each sends the friends picked. Then, in Russian, VK joined from the connect
+	// window (its reward): a blank card opens VK's list of friends to invite, whose friend's button invites; a later start
+	// finds VK still joined.
 	[Fact]
 	public void AnInviteIsSentToTheFriendsPickedOnFacebookAndOnVKAndTheListComesBackWithTheBotAtItsLevel()
 	{
-		string output = city.Job(FacebookFromFriends + "press askButton\nwait 2\npress btnAskHelp\nwait 2\npress goInvite\nwait 3\npress btnInvite\nwait 3\n");
+		string output = city.Job(Awards + "until btnFBLogin\ntap 1200 700\nuntil btnConnect\npress btnConnect\nuntil btnInvite\npress askButton\nwait 2\npress btnAskHelp\nwait 2\npress goInvite\nwait 3\npress btnInvite\nwait 3\n");
 		Assert.Contains("[GameFriendsManager] friends.helpFix.requestRemind", output);
 		Assert.Equal(2, output.Split("[Analytics] ReportSocialCardPosted(\"8\", \"fb\")").Length - 1);
 		Assert.Equal(2, output.Split("[GameFriendsManager] friends.invite").Length - 1);
