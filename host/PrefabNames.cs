@@ -142,6 +142,8 @@ static class PrefabNames
         ["WndResidenceInfo"] = new[] { "sectionToUpgrade: btnUpgradeNow", "helpHappy: btnToStore" },
         // The news item, whose copies beside it are the pages, sits in what the scroll moves.
         ["WndNews"] = new[] { "scroll/movedObject: itemInstance" },
+        // The daily bonus's day cards, made beside their instance, sit in what its scroll moves too.
+        ["WndDailyBonus"] = new[] { "scroll/movedObject: dayCardInstance" },
         // A friend's card holds its invite button on its invite state's part (the code turns the button on in every state).
         ["wndSocialFriends"] = new[] { "friendsList/slotProto/stateObjects0: friendsList/slotProto/btnInvite" },
         // A resident's cancelled order: its card's wait for a new order and the speed-up's price are on the speed-up.
@@ -321,6 +323,8 @@ static class PrefabNames
         // A stone's card browses the stored stones; the daily bonus's arrows, hidden until its scroll leaves the current day, scroll back to it.
         ["GemDescriptionCard.btnPrev"] = "PrevStone()", ["GemDescriptionCard.btnNext"] = "NextStone()",
         ["GUIWndDailyBonus.btnScrollLeft"] = "!ScrollToCurrentDay()", ["GUIWndDailyBonus.btnScrollRight"] = "!ScrollToCurrentDay()",
+        // The gem prize's card of its stone, hidden until its Showinfo shows it.
+        ["GUIWndGemFound.descriptionCard"] = "!GemDescriptionCard",
         ["GUIWndGemStore.slots"] = "6*ShowInfo", ["GemDescriptionCardStore.btnBuy"] = "BuyStone()",
         // A building's gem slots (each opens its hint, which places a stone from the storage, takes one out or goes to the shop).
         ["GemsPanel.slots"] = "3*OnClick",
