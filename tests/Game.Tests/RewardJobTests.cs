@@ -201,7 +201,9 @@ public class RewardJobTests
 			Assert.Contains("label lblAddCells: \"+20\"", offer);
 			Assert.Contains("label lblPrice: \"Buy for 1.99\"", offer);
 			Assert.Contains("window GUIErrorPopup", refused);
-			Assert.Contains("label lblBuyBtn: \"Protect for 0.99\"", Window(output, "GUIWndActionsRoundabout"));
+			string protect = Window(output, "GUIWndActionsRoundabout");
+			Assert.Contains("label lblBuyBtn: \"Protect for 0.99\"", protect);
+			Assert.Contains("label lblDiscount: \"-95 %\"", protect); // against the smallest ruby pack above 200 (280 for 19.99)
 			Assert.Contains("[Analytics] ActionProtectShown(\"farm\")", output);
 			Assert.Contains("window GUIErrorPopup", Window(output));
 			Assert.Equal(Stand.Coins(city.next) - 100, Stand.Coins(output)); // the farm's
