@@ -41,12 +41,13 @@ static class Placeholders
 
     public static void Fill(Component c, int depth = 0) => Fill(c, depth, new Layout());
 
-    // A blank material with a blank texture for a placeholder's renderer (the code reads its size).
+    // A blank material with a blank texture for a placeholder's renderer (the code reads its size), of the default sprite
+    // shader (a material always has one: the store's greyed card reads its name).
     static void GiveMaterial(GameObject go)
     {
         Renderer r = go.GetComponent<Renderer>();
         if (r != null && r.sharedMaterial == null)
-            r.sharedMaterial = new Material((Shader)null) { name = go.name, mainTexture = new Texture2D(64, 64) { name = go.name } };
+            r.sharedMaterial = new Material(Shader.Find("Sprites/Default")) { name = go.name, mainTexture = new Texture2D(64, 64) { name = go.name } };
     }
 
     static void Fill(Component c, int depth, Layout layout)

@@ -197,7 +197,7 @@ static class Scenes
         managers.GetComponentInChildren<AqHumansManager>().HumansRegistry.Add(new AqHumanRegistryEntry { Name = "Resident", Prefab = Resident() });
         // The building prefabs (AqBuildingsManager's registry), by the config's names: blank art, a footprint of 2 x 2.
         var registry = new System.Collections.Generic.List<AqBuildingRegistryEntry>();
-        foreach (string name in new[] { "farm", "residential_house_1", "Residence", "Fishery", "Tree", "Cafe", "fountain" })
+        foreach (string name in new[] { "farm", "residential_house_1", "Residence", "Fishery", "Tree", "Cafe", "fountain", "factory" })
             registry.Add(new AqBuildingRegistryEntry { OldName = name, BuildingPrefab = Building(name) });
         // The holiday shop's decorations, by its list (HolidayEvent.shopItems).
         foreach (var item in HolidayEvent.shopItems) registry.Add(new AqBuildingRegistryEntry { OldName = item.decorName, BuildingPrefab = Building(item.decorName) });

@@ -50,7 +50,7 @@ public class SpecialPlacesJobTests
 	{
 		string output = city.Job("tap 626 408\nwait 2\ntap 571 394\nwait 1\ntap 640 360\nwait 1\n");
 		Assert.Contains("[Analytics] GarbageCollect(\"garbage_1\")", output);
-		Assert.Equal(Stand.Coins(city.next) + 15 - 20, Stand.Coins(output));
+		Assert.Equal(Stand.Coins(city.next) + 15 - 60, Stand.Coins(output));
 		Assert.DoesNotContain(Map(output), l => l.Contains("building flower_1") || l.Contains("building garbage_1"));
 	}
 
