@@ -1321,7 +1321,8 @@ public class SceneControl : MonoBehaviour
         dataCore.PostCreate();
         render.PostCreate();
 
-        StoreKit.Instance.UpdateCardsData(Instance.CheckAndShowActions);
+        // Once the store's cards have come, the offers that were running at the last quit are restored (their icons, the tools' window).
+        StoreKit.Instance.UpdateCardsData(() => { Instance.CheckAndShowActions(); dataCore.promos.CheckSaved(); });
 
         DailyBonusLoader.CheckAndShowDailyBonus();
         
