@@ -23,12 +23,17 @@ public class Stand : IDisposable
 	public Stand(bool ownServer = false, string serverData = null)
 	{
 		if (url != null && !ownServer) return;
-		var probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
-		own = new StandInServer(port, stateFolder, serverData ?? Path.Combine(AppContext.BaseDirectory, "data", "server-data.json"));
-		own.Start();
+		// A free port, taken again when another stand-in of this run took it between the probe and the start.
+		for (int tries = 1; ; tries++)
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			own = new StandInServer(port, stateFolder, serverData ?? Path.Combine(AppContext.BaseDirectory, "data", "server-data.json"));
+			try { own.Start(); break; }
+			catch (HttpListenerException) when (tries < 5) { }
+		}
 		url = own.Url + "call";
 		reports = own.Url;
 	}
