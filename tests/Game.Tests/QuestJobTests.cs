@@ -118,14 +118,18 @@ public class QuestJobTests
 	{
 		using (var copy = TutorialCity.Shared.Copy())
 		{
-			// The HUD's mini quest icon; each new quest's card turned (at most three: two kinds at level 2), the window
-			// opened again to show them, the sell order's cancel button, then the cancelled card's speed-up.
-			string output = copy.Play(TutorialCity.Start + "press questPanelIcon\nwait 2\npress goNewMiniquestIcon 1\nwait 1\npress goNewMiniquestIcon 2\nwait 1\n"
-				+ "press goNewMiniquestIcon 3\nwait 1\nkey Escape\nwait 2\npress questPanelIcon\nwait 2\nscreen\npress goDenied\nwait 2\nscreen\n"
-				+ "press goWaitForNewQuest\nwait 2\nscreen\nquit\n");
+			// The HUD's mini quest icon; each new quest's card turned (one of each kind that level 2 brings: at most six), the
+			// window opened again to show them, the sell order's cancel button, then the cancelled card's speed-up. Then the
+			// garbage (571 394) cleared for its price: the garbage's quest, come by chance at a start's first tick (1 - 0.92^30:
+			// at the tutorial's end, at the city's next start, at this one), is done and waits in its card.
+			string output = copy.Play(TutorialCity.Start + "press questPanelIcon\nwait 2\n"
+				+ string.Concat(Enumerable.Range(1, 6).Select(n => "press goNewMiniquestIcon " + n + "\nwait 1\n"))
+				+ "key Escape\nwait 2\npress questPanelIcon\nwait 2\nscreen\npress goDenied\nwait 2\nscreen\npress goWaitForNewQuest\nwait 2\nscreen\n"
+				+ "key Escape\nwait 1\ntap 571 394\nwait 1\ntap 640 360\nwait 1\npress questPanelIcon\nwait 2\nscreen\nquit\n");
 			Assert.DoesNotContain("Exception", output);
 			string[] screens = output.Split("\nscene ");
-			string shown = screens[screens.Length - 3], cancelled = screens[screens.Length - 2], renewed = screens[screens.Length - 1];
+			string shown = screens[screens.Length - 4], cancelled = screens[screens.Length - 3], renewed = screens[screens.Length - 2];
+			string cleared = screens[screens.Length - 1];
 			Assert.Contains("button guiQuest_ReachAndSellProduct_", shown);
 			Assert.Contains("button goDenied [DenieQuest]", shown);
 			Assert.Contains("AutoquestCancel", output);
@@ -142,19 +146,31 @@ public class QuestJobTests
 			Assert.DoesNotContain("label lblNewQuestTimer", renewed);
 			Assert.Matches(SellOrder, renewed);
 
+			Assert.Equal(Stand.Coins(renewed) - 20, Stand.Coins(cleared));
+			Match garbage = Regex.Match(cleared, @"button (guiQuest_DestroyGarbage_\d+) ");
+			Assert.True(garbage.Success, "no garbage's quest");
+			Assert.Contains("label lblCount: \"1/1\"", cleared);
+
 			// The quests' timers run (each an hour or more): the save's time (its header's, as the game reads it) set back
-			// so that the shortest timer shown runs out 30 s from now, during the next start (the stand-in's second: no
-			// window open), which shows its failure.
-			int shortest = Regex.Matches(renewed, "label lblTimer: \"([0-9:]+)\"")
+			// so that the shortest timer shown runs out 45 s from now, during the next start (the stand-in's second: no
+			// window open), which shows its failure. First the garbage's card there gives its reward (2 coins a level).
+			int shortest = Regex.Matches(cleared, "label lblTimer: \"([0-9:]+)\"")
 				.Select(m => m.Groups[1].Value.Split(':').Aggregate(0, (seconds, part) => seconds * 60 + int.Parse(part))).Min();
 			string save = Path.Combine(copy.dataFolder, "Save.dat"), meta = Path.Combine(copy.dataFolder, "Save.meta.json");
 			byte[] data = File.ReadAllBytes(save);
-			BitConverter.GetBytes(DateTime.Now.AddSeconds(30 - shortest).ToBinary()).CopyTo(data, 8);
+			BitConverter.GetBytes(DateTime.Now.AddSeconds(45 - shortest).ToBinary()).CopyTo(data, 8);
 			File.WriteAllBytes(save, data);
 			string hash = ALNOMEX.Digest.MD5(ALNOMEX.Digest.MD5(data) + ALNOMEX.Digest.SHA256(data));
 			File.WriteAllText(meta, Regex.Replace(File.ReadAllText(meta), "\"hash\":\"\\w+\"", "\"hash\":\"" + hash + "\""));
-			string later = copy.Play("wait 1\ntap 510 396\nwait 36\nscreen\npress btnOkClose\nwait 1\nscreen\nquit\n");
+			string later = copy.Play("wait 1\ntap 510 396\nwait 6\npress questPanelIcon\nwait 2\npress " + garbage.Groups[1].Value + "\nwait 2\nscreen\n"
+				+ "press button_quest_complete\nwait 2\nscreen\nkey Escape\nwait 36\nscreen\npress btnOkClose\nwait 1\nscreen\nquit\n");
 			Assert.DoesNotContain("Exception", later);
+			string[] laterScreens = later.Split("\nscene ");
+			string complete = laterScreens[laterScreens.Length - 4], rewarded = laterScreens[laterScreens.Length - 3];
+			Assert.Contains("window WndQuestCompleteLight", complete);
+			Assert.Contains("label textField: \"CLEAN STREETS\"", complete);
+			Assert.Equal(Stand.Coins(complete) + 4, Stand.Coins(rewarded));
+			Assert.DoesNotContain(garbage.Groups[1].Value, rewarded);
 			Assert.Contains("window GUIWndAutoQuestFailedLight", later);
 			Assert.Contains("Close specific window:GUIWndAutoQuestFailedLight", later.Substring(later.LastIndexOf("OnTouchBegin", StringComparison.Ordinal))); // its OK closes it
 			Assert.Contains("AutoquestTimeout", later);
