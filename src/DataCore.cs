@@ -124,7 +124,19 @@ public class DataCore
     public int wheelSpins;
     public int xp;
     public int level = 1;
-    public int ecology = -1;
+    // The city's ecology: a change reaches the quests before it is kept (QuestManager.ReachEcology takes the difference from
+    // the value kept until then), then the HUD's label.
+    public int ecology
+    {
+        get { return mEcology; }
+        set
+        {
+            if (questManager != null) questManager.ReachEcology(value);
+            mEcology = value;
+            if (Render.IsInitialized && SceneControl.Instance != null && SceneControl.Instance.mainUIController != null) Render.Instance.UpdateLblEcology();
+        }
+    }
+    int mEcology = -1;
     public int happiness;
     public bool playerBoughtRubies;
     public bool playerUsedRubiesAfterBought;

@@ -187,6 +187,11 @@ public class TileBuilding : TileSprite, ITileBuilding
             visual.SetAnimatorParam(AqBuilding.AnimationParamsEnum.Level, level);
         }
         BuildStateChanged.Fire(this);
+        // A building counts in the city's ecology from the end of its construction (TileLayerBuildings.RecalcEco): the sum is taken again.
+        if (state == BuildingState.CONSTRUCTING_COMPLETE && Render.IsInitialized)
+        {
+            Render.Getlayer_Buildings().RecalcEco();
+        }
     }
 
     void StartTimer(BuildingState state, float seconds)

@@ -311,11 +311,17 @@ public class JobTests
 	const string Place = "tap 556 273\nwait 1\n";
 
 	[Fact]
-	public void BuildingsBoughtInTheStoreArePlacedUntilTheCoinsRunShort()
+	public void BuildingsBoughtInTheStoreArePlacedUntilTheCoinsRunShortAndADecorationRaisesTheEcology()
 	{
 		// The land beside the city (500 coins), the Residence (the residences' first card), two fisheries, then a
-		// fishery for the 25 coins left: its window opens when the store is closed.
-		string output = Job("tap 675 346\nwait 2\ntap 100 510\nwait 2\n" + Buy("370") + Place + Buy("280") + Place + Buy("280") + Place + Buy("280") + "key Escape\nwait 1\n");
+		// fishery for the 25 coins left: its window opens when the store is closed. Then, with rubies from the debug menu,
+		// the fountain (the decorations' first card, 30 rubies) placed where the game puts it, the next one not: the city's
+		// ecology takes its 300 at once.
+		string output = Job("tap 675 346\nwait 2\ntap 100 510\nwait 2\n" + Buy("370") + Place + Buy("280") + Place + Buy("280") + Place + Buy("280") + "key Escape\nwait 1\n"
+			+ "screen\nkey Escape\nwait 1\ntap 10 710\nwait 1\npress Tools\npress Money\npress IncreaseRubies\npress IncreaseRubies\ntap 1200 360\nwait 1\n"
+			+ "tap 70 45\nwait 1\ntap 460 510\nwait 1\npress btnBuyForRubies\nwait 2\ntap 535 252\nwait 2\ntap 745 462\nwait 1\n");
+		Assert.Contains("\"0\"", Stand.Hud(city.next, "labelEcology"));
+		Assert.Contains("\"300\"", Stand.Hud(output, "labelEcology"));
 		Assert.Equal(Stand.Coins(city.next) - 900, Stand.Coins(output));
 		Assert.Equal(2, output.Split('\n').Reverse().TakeWhile(l => l != "map").Count(l => l.Contains("building Residence")));
 		Assert.Contains("window wndNotEnoughMoney", output);
