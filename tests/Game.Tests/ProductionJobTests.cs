@@ -44,13 +44,14 @@ public class ProductionJobTests
 		Assert.DoesNotContain("label textField: \"Fish\"", storage);
 	}
 
-	// The resident's product order (a few wheat lotus, 1 held) turned up in the all quests window; the storage's wheat lotus
-	// (its sell window opens once the storage closes), sold: the caution window asks first, and its sell button sells.
+	// The resident's product order (a few wheat lotus, 1 held) turned up in the all quests window (every new card turned: the
+	// order comes last of up to six); the storage's wheat lotus (its sell window opens once the storage closes), sold: the
+	// caution window asks first, and its sell button sells.
 	[Fact]
 	public void SellingWhatAnOrderNeedsAsksFirst()
 	{
-		string output = city.Job("press questPanelIcon\nwait 2\npress goNewMiniquestIcon 1\nwait 1\npress goNewMiniquestIcon 2\nwait 1\n"
-			+ "press goNewMiniquestIcon 3\nwait 1\nkey Escape\nwait 2\ntap 157 45\nwait 2\ntap 100 510\nwait 1\nkey Escape\nwait 2\n"
+		string output = city.Job("press questPanelIcon\nwait 2\n" + QuestJobTests.TurnNewCards
+			+ "key Escape\nwait 2\ntap 157 45\nwait 2\ntap 100 510\nwait 1\nkey Escape\nwait 2\n"
 			+ "press btnSell\nwait 2\nscreen\npress btnSellProduct\nwait 2\n");
 		string caution = output.Substring(output.LastIndexOf("window WndProductSellCaution", StringComparison.Ordinal));
 		Assert.Contains("label lblProductCount: \"1/", caution); // the one held of what the order needs

@@ -54,6 +54,9 @@ public class LevelCity : IDisposable
 
 public class QuestJobTests
 {
+	// The all quests window's new cards, each turned (one of each kind that level 2 brings: at most six).
+	internal static readonly string TurnNewCards = string.Concat(Enumerable.Range(1, 6).Select(n => "press goNewMiniquestIcon " + n + "\nwait 1\n"));
+
 	[Fact]
 	public void TheMainQuestsExperienceRaisesTheLevelAndTheLevelUpWindowGivesItsReward()
 	{
@@ -118,12 +121,11 @@ public class QuestJobTests
 	{
 		using (var copy = TutorialCity.Shared.Copy())
 		{
-			// The HUD's mini quest icon; each new quest's card turned (one of each kind that level 2 brings: at most six), the
-			// window opened again to show them, the sell order's cancel button, then the cancelled card's speed-up. Then the
-			// garbage (571 394) cleared for its price: the garbage's quest, come by chance at a start's first tick (1 - 0.92^30:
-			// at the tutorial's end, at the city's next start, at this one), is done and waits in its card.
-			string output = copy.Play(TutorialCity.Start + "press questPanelIcon\nwait 2\n"
-				+ string.Concat(Enumerable.Range(1, 6).Select(n => "press goNewMiniquestIcon " + n + "\nwait 1\n"))
+			// The HUD's mini quest icon; each new quest's card turned, the window opened again to show them, the sell order's
+			// cancel button, then the cancelled card's speed-up. Then the garbage (571 394) cleared for its price: the garbage's
+			// quest, come by chance at a start's first tick (1 - 0.92^30: at the tutorial's end, at the city's next start, at
+			// this one), is done and waits in its card.
+			string output = copy.Play(TutorialCity.Start + "press questPanelIcon\nwait 2\n" + TurnNewCards
 				+ "key Escape\nwait 2\npress questPanelIcon\nwait 2\nscreen\npress goDenied\nwait 2\nscreen\npress goWaitForNewQuest\nwait 2\nscreen\n"
 				+ "key Escape\nwait 1\ntap 571 394\nwait 1\ntap 640 360\nwait 1\npress questPanelIcon\nwait 2\nscreen\nquit\n");
 			Assert.DoesNotContain("Exception", output);
