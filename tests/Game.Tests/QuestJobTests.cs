@@ -191,8 +191,8 @@ public class HappinessJobTests
 	// resets the tutorial, which the house, unhappy still, starts again with a new quest: its window, the comic and the house
 	// once more, whose help goes to the store's cheapest business. The Cafe, placed by itself where its radius takes in the
 	// house, is finished for a ruby and opened, and its happiness, hurried in its window for one more, taken to the house:
-	// the tutorial's quest is done. The next start
-	// (on the same stand-in) brings the happiness quests, once two houses are left unhappy again.
+	// the tutorial's quest is done. The next start (on the same stand-in) brings the happiness quests, once two houses are
+	// left unhappy again.
 	[Fact]
 	public void TheHappyTutorialEndsWhenABusinessBoughtForTheUnhappyHouseGivesItHappiness()
 	{
