@@ -1254,6 +1254,8 @@ public class TileBuilding : TileSprite, ITileBuilding
     {
         readonly TileBuilding owner;
         public readonly BaloonState state = new BaloonState();
+        // A passing effect shown over the state's balloon (the happiness over a house); Empty ends it and gives the balloon back.
+        BaloonTypeEnum effect = BaloonTypeEnum.Empty;
         bool shown = true;
         float progress;
         GameObject marker;
@@ -1268,6 +1270,7 @@ public class TileBuilding : TileSprite, ITileBuilding
         public void Setup(BaloonState newState, bool bForceVisible = false)
         {
             state.CopyFrom(newState);
+            effect = BaloonTypeEnum.Empty;
             state.forceVisible = state.forceVisible || bForceVisible;
             UpdateMarker();
         }
@@ -1293,7 +1296,8 @@ public class TileBuilding : TileSprite, ITileBuilding
 
         public Vector3 position { get { return owner.Transform != null ? owner.Transform.position + owner.BaloonPosition : owner.BaloonPosition; } }
         public Vector3 positionAjust { get { return owner.BaloonPosition; } }
-        public bool isVisible { get { return (shown || state.forceVisible) && state.type != BaloonTypeEnum.Empty; } }
+        BaloonTypeEnum shownType { get { return effect != BaloonTypeEnum.Empty ? effect : state.type; } }
+        public bool isVisible { get { return (shown || state.forceVisible) && shownType != BaloonTypeEnum.Empty; } }
         public GameObject gameObject { get { return marker; } }
         public bool canClick { get { return isVisible && state.onClick != null; } }
 
@@ -1305,7 +1309,7 @@ public class TileBuilding : TileSprite, ITileBuilding
 
         public void StartBaloonEffect(BaloonTypeEnum type, float wait, float fix)
         {
-            state.type = type;
+            effect = type;
             progress = fix > 0f ? Mathf.Clamp01(wait / fix) : 1f;
             UpdateMarker();
         }
@@ -1324,7 +1328,7 @@ public class TileBuilding : TileSprite, ITileBuilding
             {
                 return;
             }
-            if (marker != null && markerType != state.type)
+            if (marker != null && markerType != shownType)
             {
                 UnityEngine.Object.Destroy(marker);
                 marker = null;
@@ -1332,12 +1336,12 @@ public class TileBuilding : TileSprite, ITileBuilding
             if (marker == null)
             {
                 // Over a building's art, the game's hint bubbles: a product to collect, a product in progress, or a button to tap.
-                markerType = state.type;
+                markerType = shownType;
                 if (owner.visual == null)
-                    marker = new GameObject("baloon_" + state.type);
-                else if (state.type == BaloonTypeEnum.CollectProduct && owner.ActiveProduct != null)
+                    marker = new GameObject("baloon_" + markerType);
+                else if (markerType == BaloonTypeEnum.CollectProduct && owner.ActiveProduct != null)
                     marker = HintCollectProducingItem.Show(owner, Click).gameObject;
-                else if (state.type == BaloonTypeEnum.Producing && owner.ActiveProduct != null)
+                else if (markerType == BaloonTypeEnum.Producing && owner.ActiveProduct != null)
                     marker = HintProducingItem.Show(owner).gameObject;
                 else if (state.onClick != null)
                 {
@@ -1345,7 +1349,7 @@ public class TileBuilding : TileSprite, ITileBuilding
                     marker.GetComponent<SpriteButton>().onRelease = Click;
                 }
                 else
-                    marker = new GameObject("baloon_" + state.type);
+                    marker = new GameObject("baloon_" + markerType);
                 marker.transform.parent = owner.Transform;
             }
             marker.SetActive(isVisible);

@@ -37,16 +37,20 @@ public class TouchJobTests
 	public void TheCameraPansZoomsAndHidesTheBuildingsAndTheBottomBar()
 	{
 		// A drag to the left pans as far as the world's bounds let it, the wheel zooms in, the zoom button goes to the
-		// widest preset, the grid button hides the buildings and the hide-bottom button slides the bottom bar off screen.
+		// widest preset, the grid button hides the buildings and the hide-bottom button slides the bottom bar off screen. The
+		// grid button again brings the buildings back with their balloons: the Residence's rent is collected by its balloon.
 		string output = city.Job("drag 640 300 240 300 1\nwait 1\nscreen\nwheel 1\nwait 1\nscreen\ntap 1120 435\nwait 1\nscreen\n"
-			+ "tap 1120 285\nwait 1\nscreen\ntap 1120 360\nwait 1\n");
+			+ "tap 1120 285\nwait 1\nscreen\ntap 1120 360\nwait 1\nscreen\ntap 1120 285\nwait 1\ntap 637 403\nwait 2\n");
+		string[] screens = output.Split("\nscene ");
+		string hidden = screens[screens.Length - 2];
 		int[][] farm = At(output, "farm"), house = At(output, "residential_house_1");
-		Assert.Equal(4, farm.Length); // the start, the pan, the wheel, the zoom button; then hidden
+		Assert.Equal(5, farm.Length); // the start, the pan, the wheel, the zoom button; then hidden; then back
 		Assert.Equal(new[] { 685, 490 }, farm[1]);
 		Func<int, int> apart = i => house[i][0] - farm[i][0];
 		Assert.True(apart(2) > apart(1) && apart(3) < apart(1), string.Join(" ", Enumerable.Range(0, 4).Select(apart)));
-		Assert.DoesNotContain("building residential_house_1", LastScreen(output)); // the garbage is a service and stays
-		Assert.Contains("button ShowBuildDialog [ShowBuildDialog]: off screen", LastScreen(output));
+		Assert.DoesNotContain("building residential_house_1", hidden); // the garbage is a service and stays
+		Assert.Contains("button ShowBuildDialog [ShowBuildDialog]: off screen", hidden);
+		Assert.Equal(Stand.Coins(city.next) + 10, Stand.Coins(output));
 	}
 
 	[Fact]
