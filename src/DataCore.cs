@@ -816,7 +816,6 @@ public class DataCore
             if (id == -1) continue;
             var group = mapInfo == null ? MapInfo.EBuildingGroup.EBG_Unknown : mapInfo.BuildingTypeGroupById(id);
             if (group == MapInfo.EBuildingGroup.EBG_Flowers || group == MapInfo.EBuildingGroup.EBG_Roads) continue;
-            if (tile != null && tile.BuildData != null && id == tile.BuildData.Id) continue;
             reason = (id == int.MaxValue || !IsTerritoryPurchasedAt(c % MAP_SIZE, c / MAP_SIZE)) ? "TerritoryClosed" : "PlaceOccupied";
             return false;
         }

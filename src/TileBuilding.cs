@@ -284,7 +284,8 @@ public class TileBuilding : TileSprite, ITileBuilding
             {
                 visual.gameObject.SetActive(value && !landmarkMode);
             }
-            mBaloon.Show(value && DataCore.Instance != null && DataCore.Instance.currentMode == DataCore.Mode.PLAY);
+            // The balloon goes with the building; a caller that shows it in another mode hides it itself (TileLayer.ShowTiles).
+            mBaloon.Show(value);
         }
     }
 

@@ -321,10 +321,12 @@ public class JobTests
 		// The land beside the city (500 coins), the Residence (the residences' first card), two fisheries, then a
 		// fishery for the 25 coins left: its window opens when the store is closed. The Residence, of no colour variant, is
 		// placed with no colour button. Then, with rubies from the debug menu, the fountain (the decorations' first card, 30
-		// rubies) placed where the game puts it, the next one not: the city's ecology takes its 300 at once.
+		// rubies) placed where the game puts it: the city's ecology takes its 300 at once. The next one, dragged onto it, is
+		// refused and cancelled; the first is opened by its balloon.
 		string output = Job("tap 675 346\nwait 2\ntap 100 510\nwait 2\n" + Buy("370") + "screen\n" + Place + Buy("280") + Place + Buy("280") + Place + Buy("280") + "key Escape\nwait 1\n"
 			+ "screen\nkey Escape\nwait 1\ntap 10 710\nwait 1\npress Tools\npress Money\npress IncreaseRubies\npress IncreaseRubies\ntap 1200 360\nwait 1\n"
-			+ "tap 70 45\nwait 1\ntap 460 510\nwait 1\npress btnBuyForRubies\nwait 2\ntap 535 252\nwait 2\ntap 745 462\nwait 1\n");
+			+ "tap 70 45\nwait 1\ntap 460 510\nwait 1\npress btnBuyForRubies\nwait 2\ntap 535 252\nwait 2\n"
+			+ "drag 640 365 640 351 1\nwait 1\ntap 535 242\nwait 1\nscreen\ntap 745 452\nwait 1\ntap 640 386\nwait 2\n");
 		string placing = output.Split("\nscene ")[2];
 		Assert.Contains("button place_building_button_ok", placing);
 		Assert.DoesNotContain("btnChangeColor", placing);
@@ -334,5 +336,8 @@ public class JobTests
 		Assert.Equal(2, output.Split('\n').Reverse().TakeWhile(l => l != "map").Count(l => l.Contains("building Residence")));
 		Assert.Contains("window wndNotEnoughMoney", output);
 		Assert.Equal(3, output.Split('\n').Count(l => l.Contains("button bankButton [BtnPressed]")));
+		string[] screens = output.Split("\nscene ");
+		Assert.Contains("building fountain(Clone) at 640 351 (PREPARING_BUILDING)", screens[screens.Length - 2]);
+		Assert.Equal(new[] { "building fountain(Clone) at 640 351 (IDLE)" }, screens[screens.Length - 1].Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("building fountain")));
 	}
 }
