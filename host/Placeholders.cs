@@ -20,7 +20,7 @@ static class Placeholders
     // Abstract component types and the concrete type that stands in for them.
     static readonly Dictionary<Type, Type> concrete = new Dictionary<Type, Type>();
 
-    // A card (PrefabNames.IsCard) lays out its own buttons: in a column on the card, which its window moves.
+    // A card (PrefabNames.IsCard) lays out its own buttons: on the card, which its window moves (Cell).
     sealed class Layout { public int buttons; public Transform card; }
 
     // Fills every component on root and its children (as found now).
@@ -233,9 +233,9 @@ static class Placeholders
         GiveMaterial(child);
         if (comp is SpriteButton)
         {
-            // A hit area of its own (a blank placeholder has no sprite to give it one).
+            // A hit area of its own (a blank placeholder has no sprite to give it one); on a card, a corner of its frame.
             if (child.GetComponent<Collider>() == null)
-                child.AddComponent<BoxCollider>().size = new Vector3(0.26f, 0.2f, 0.1f);
+                child.AddComponent<BoxCollider>().size = layout.card != null ? new Vector3(0.07f, 0.07f, 0.1f) : new Vector3(0.26f, 0.2f, 0.1f);
             // A grid of cells, one per button of this root, in the root's local units.
             child.transform.position = Cell(layout, owner, layout.buttons++);
         }
@@ -244,10 +244,12 @@ static class Placeholders
     }
 
     // Cells of 0.3 x 0.25 world units from 0.5 down: inside a GUI camera of orthographic size 1.2 (the game's GUI
-    // size), with room above for the windows that move themselves up to fit their content.
+    // size), with room above for the windows that move themselves up to fit their content. A card's are the corners of
+    // its frame (a blank sprite of 0.21 units, which its window spaces the cards by), in front of the frame at its middle.
     static Vector3 Cell(Layout layout, GameObject owner, int n)
     {
-        Vector3 local = layout.card != null ? new Vector3(0f, 0.25f - n * 0.25f, 0f) : new Vector3(-1.8f + (n % 12) * 0.3f, 0.5f - (n / 12) * 0.25f, 0f);
+        Vector3 local = layout.card != null ? new Vector3(n % 2 == 0 ? -0.065f : 0.065f, n / 2 % 2 == 0 ? 0.065f : -0.065f, -0.01f)
+            : new Vector3(-1.8f + (n % 12) * 0.3f, 0.5f - (n / 12) * 0.25f, 0f);
         return (layout.card ?? owner.transform.root).position + local;
     }
 
@@ -340,6 +342,8 @@ static class Placeholders
             foreach (Component held in with.Take(with.Length - 1).Select(component => AddPart(button.gameObject, component)).ToArray())
                 if (held.GetType().Assembly == typeof(SceneControl).Assembly) Fill(held, depth + 1, layout);
             GiveMaterial(button.gameObject);
+            // A card's button of a sprite of its own is the card's frame (its sprite the hit area): at the card's middle.
+            if (layout.card != null && button.GetComponent<Renderer>() != null) button.transform.position = layout.card.position;
             button.selector = part.Substring(0, part.Length - 2);
             // (By name: the method may have overloads, of which SendMessage calls the one without a parameter.)
             bool Has(MonoBehaviour c) => HasMethod(c, button.selector);

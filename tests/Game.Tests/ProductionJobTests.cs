@@ -23,7 +23,7 @@ public class ProductionJobTests
 	[Fact]
 	public void AFishPieTakesItsFishOutOfTheStorage()
 	{
-		string output = city.Job(Fishery + "tap 640 360\nwait 1\ntap 730 435\nwait 1\ntap 190 510\nwait 1\nscreen\npress btnResearch_fish_baking\nwait 1\nkey Escape\nwait 1\n"
+		string output = city.Job(Fishery + "tap 640 360\nwait 1\ntap 730 360\nwait 1\ntap 190 510\nwait 1\nscreen\npress btnResearch_fish_baking\nwait 1\nkey Escape\nwait 1\n"
 			+ "screen\ntap 190 510\nwait 1\nscreen\ntap 100 510\nwait 1\ntap 190 510\nwait 1\nscreen\n" + string.Concat(Enumerable.Repeat("tap 100 510\nwait 2.5\n", 4))
 			+ "tap 640 360\nwait 1\nscreen\nkey Escape\nwait 1\ntap 157 45\nwait 2\n");
 		Assert.Contains("[Analytics] TechnologyLearn(\"Fish\")", output);

@@ -192,13 +192,14 @@ public class HappinessJobTests
 	// once more, whose help goes to the store's cheapest business. The Cafe, placed by itself where its radius takes in the
 	// house, is finished for a ruby and opened, and its happiness, hurried in its window for one more, taken to the house:
 	// the tutorial's quest is done. The next start (on the same stand-in) brings the happiness quests, once two houses are
-	// left unhappy again.
+	// left unhappy again, as new cards in the all quests window's second row (its first row turned first), each turned by its
+	// own icon.
 	[Fact]
 	public void TheHappyTutorialEndsWhenABusinessBoughtForTheUnhappyHouseGivesItHappiness()
 	{
 		using (var copy = TutorialCity.Shared.Copy())
 		{
-			string output = copy.Play(TutorialCity.Start + Unhappy + "wait 1\ntap 1000 360\nwait 1\ntap 640 374\nwait 2\nscreen\n"
+			string output = copy.Play(TutorialCity.Start + "press questPanelIcon\nwait 2\n" + QuestJobTests.TurnNewCards + "key Escape\nwait 2\n" + Unhappy + "wait 1\ntap 1000 360\nwait 1\ntap 640 374\nwait 2\nscreen\n"
 				+ "press btnShowDialog\nwait 3\ntap 640 360\nwait 8\ntap 640 374\nwait 4\ntap 640 374\nwait 2\nscreen\n"
 				+ "press btnUpgradeNow\nwait 1\ntap 640 374\nwait 1\npress btnFinishNow\nwait 1\ntap 640 374\nwait 2\ntap 640 374\nwait 2\nscreen\n"
 				+ "press btnShowDialog\nwait 3\ntap 640 360\nwait 8\ntap 640 374\nwait 2\npress btnToStore\nwait 2\nscreen\n"
@@ -228,10 +229,14 @@ public class HappinessJobTests
 			string later = "";
 			for (int start = 0; start < 3 && !Regex.IsMatch(later, HappinessQuest); start++)
 			{
-				later = copy.Play("wait 1\ntap 510 396\nwait 6\nscreen\nquit\n");
+				later = copy.Play("wait 1\ntap 510 396\nwait 6\nscreen\npress questPanelIcon\nwait 2\n" + QuestJobTests.TurnNewCards
+					+ "key Escape\nwait 2\npress questPanelIcon\nwait 2\nscreen\nquit\n");
 				Assert.DoesNotContain("Exception", later);
 			}
 			Assert.Matches(HappinessQuest, later);
+			string cards = later.Substring(later.LastIndexOf("\nscene ", StringComparison.Ordinal));
+			Assert.Matches(@"button guiQuest_Reach(Any|Max)Happiness_\d+ \[ShowQuestInfo\]: tap \d+ 360", cards); // the second row's
+			Assert.DoesNotContain("goNewMiniquestIcon", cards);
 		}
 	}
 }

@@ -138,7 +138,7 @@ public class SpecialPlacesJobTests
 	public void PastTheUFOItsSiteIsResearchedIntoTheLaboratoryWhoseRoomIsLoadedForItsPrize()
 	{
 		const string Research = "tap 765 332\nwait 1\ntap 100 510\nwait 6\ntap 765 332\nwait 1\n";
-		const string FishPie = "tap 640 360\nwait 1\ntap 730 435\nwait 1\ntap 190 510\nwait 1\ntap 100 510\nwait 1\ntap 190 510\nwait 1\n"
+		const string FishPie = "tap 640 360\nwait 1\ntap 730 360\nwait 1\ntap 190 510\nwait 1\ntap 100 510\nwait 1\ntap 190 510\nwait 1\n"
 			+ "tap 536 423\nwait 1\ntap 100 510\nwait 2\ntap 536 423\nwait 2\n";
 		string output = LevelCity.Shared.Job(Research + Research + "press labQuestsButton\nuntil WndLabaratory\nscreen\nkey Escape\nwait 1\n"
 			+ ProductionJobTests.Fishery + FishPie
