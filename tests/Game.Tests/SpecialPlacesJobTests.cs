@@ -14,9 +14,9 @@ public class SpecialPlacesJobTests
 
 	// The farm (at 765 490) makes its 2-second product nine times, each collected: with the tutorial's one, its life is spent
 	// and it breaks. Its technology, farming (learned from the start), rises a level at the 5th, 10th and 20th wheat: the
-	// level's window, closed by its button, gives its rubies (1, 1 and 2).
+	// level's window, shown and closed by its button, gives its rubies (1, 1 and 2).
 	internal const string Harvest = "tap 765 490\nwait 0.5\ntap 100 510\nwait 2.2\ntap 765 490\nwait 0.7\n";
-	internal const string TechnologyLevel = "tap 100 510\nwait 1\n";
+	internal const string TechnologyLevel = "screen\ntap 100 510\nwait 1\n";
 	internal static string NineHarvests => string.Concat(Enumerable.Repeat(Harvest, 4)) + TechnologyLevel + string.Concat(Enumerable.Repeat(Harvest, 5)) + TechnologyLevel;
 
 	// The lines that `screen` printed for the map the last time.
@@ -28,6 +28,7 @@ public class SpecialPlacesJobTests
 		string output = city.Job(NineHarvests + "tap 765 490\nwait 1\nscreen\ntap 370 510\nwait 1\n");
 		Assert.Contains("window WndBuildingBroken", output);
 		Assert.Contains("label textField: \"LEAK\"", output);
+		Assert.Contains("label textField: \"Close\"\n  button btnOk [OnOkButtonPressed]", output); // the technology level's window
 		Assert.Contains(Map(output), l => l.Contains("building farm(Clone) at 765 490 (IDLE)"));
 		Assert.Equal(Stand.Rubies(city.next) + 1 + 1 - 2, Stand.Rubies(output));
 	}
