@@ -218,14 +218,14 @@ public class RewardJobTests
 	{
 		// At level 5 the farm broken from the debug menu takes the level's breakdown (a short circuit: two fuses of 5 rubies),
 		// which brings the tools offer (its bank card "tools"), whose buy button is pressed; the store's factory (ecology -200)
-		// is placed and finished from its hint. The next start restores the tools offer (its window, its icon, its time left)
+		// is placed and finished from its hint, and tapped: its production window (the fish pie). The next start restores the tools offer (its window, its icon, its time left)
 		// and counts the factory in the ecology: the garbage cleared then (60 coins) brings the decoration offer, the fountain
 		// at half its 30 rubies, whose buy finds too few rubies.
 		using (var stand = TutorialCity.Copy(LevelCity.Shared.atFive.dataFolder))
 		{
 			string first = stand.Play(TutorialCity.Start + "tap 10 710\nwait 1\npress Tools\npress Buildings\npress BreakDownOneBuilding\ntap 1000 360\n"
 				+ "until GUIWndActionsRoundabout\nscreen\npress btnBuy\nwait 3\nscreen\npress btnOk\nwait 1\ntap 70 45\nwait 2\ntap 100 510\nwait 2\ntap 535 252\nwait 7\n"
-				+ "tap 640 395\nwait 2\nquit\n");
+				+ "tap 640 395\nwait 2\ntap 640 360\nuntil WndProcessing\nscreen\nkey Escape\nwait 1\nquit\n");
 			string next = stand.Play("wait 1\ntap 510 396\nwait 6\nuntil GUIWndActionsRoundabout\nscreen\ntap 1200 700\nwait 2\ntap 571 394\nwait 1\ntap 640 360\n"
 				+ "until GUIWndActionsRoundabout\nscreen\npress btnBuy\nwait 2\nscreen\nquit\n");
 			Assert.DoesNotContain("Exception", first + next);
@@ -234,6 +234,7 @@ public class RewardJobTests
 			Assert.Contains("label totalPrice: \" ( 4.99 ) \"", tools); // the smallest ruby pack above them (60)
 			Assert.Contains("button GUIToolsAction(Clone) [OnPress]", first);
 			Assert.Contains("window GUIErrorPopup", first);
+			Assert.Contains("label lblName: \"Fish pie\"", Window(first, "WndProcessing"));
 			string restored = next.Split("\nscene ")[1];
 			Assert.Matches("window GUIWndActionsRoundabout[^\n]*\n  label timer: \"5\\d:\\d\\d\"", restored);
 			Assert.Matches("label lblTime: \"5\\d:\\d\\d\"\n", restored); // its icon's
