@@ -50,8 +50,8 @@ public class ProductionJobTests
 	[Fact]
 	public void SellingWhatAnOrderNeedsAsksFirst()
 	{
-		string output = city.Job("press questPanelIcon\nwait 2\n" + QuestJobTests.TurnNewCards
-			+ "key Escape\nwait 2\ntap 157 45\nwait 2\ntap 100 510\nwait 1\nkey Escape\nwait 2\n"
+		string output = city.Job(QuestJobTests.TurnNewCards
+			+ "tap 157 45\nwait 2\ntap 100 510\nwait 1\nkey Escape\nwait 2\n"
 			+ "press btnSell\nwait 2\nscreen\npress btnSellProduct\nwait 2\n");
 		string caution = output.Substring(output.LastIndexOf("window WndProductSellCaution", StringComparison.Ordinal));
 		Assert.Contains("label lblProductCount: \"1/", caution); // the one held of what the order needs

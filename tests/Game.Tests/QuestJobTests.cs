@@ -54,8 +54,9 @@ public class LevelCity : IDisposable
 
 public class QuestJobTests
 {
-	// The all quests window's new cards, each turned (one of each kind that level 2 brings: at most six).
-	internal static readonly string TurnNewCards = string.Concat(Enumerable.Range(1, 6).Select(n => "press goNewMiniquestIcon " + n + "\nwait 1\n"));
+	// The all quests window opened from the HUD, its new cards each turned (one of each kind that level 2 brings: at most six), closed.
+	internal static readonly string TurnNewCards = "press questPanelIcon\nwait 2\n"
+		+ string.Concat(Enumerable.Range(1, 6).Select(n => "press goNewMiniquestIcon " + n + "\nwait 1\n")) + "key Escape\nwait 2\n";
 
 	[Fact]
 	public void TheMainQuestsExperienceRaisesTheLevelAndTheLevelUpWindowGivesItsReward()
@@ -125,8 +126,8 @@ public class QuestJobTests
 			// cancel button, then the cancelled card's speed-up. Then the garbage (571 394) cleared for its price: the garbage's
 			// quest, come by chance at a start's first tick (1 - 0.92^30: at the tutorial's end, at the city's next start, at
 			// this one), is done and waits in its card.
-			string output = copy.Play(TutorialCity.Start + "press questPanelIcon\nwait 2\n" + TurnNewCards
-				+ "key Escape\nwait 2\npress questPanelIcon\nwait 2\nscreen\npress goDenied\nwait 2\nscreen\npress goWaitForNewQuest\nwait 2\nscreen\n"
+			string output = copy.Play(TutorialCity.Start + TurnNewCards
+				+ "press questPanelIcon\nwait 2\nscreen\npress goDenied\nwait 2\nscreen\npress goWaitForNewQuest\nwait 2\nscreen\n"
 				+ "key Escape\nwait 1\ntap 571 394\nwait 1\ntap 640 360\nwait 1\npress questPanelIcon\nwait 2\nscreen\nquit\n");
 			Assert.DoesNotContain("Exception", output);
 			string[] screens = output.Split("\nscene ");
@@ -199,7 +200,7 @@ public class HappinessJobTests
 	{
 		using (var copy = TutorialCity.Shared.Copy())
 		{
-			string output = copy.Play(TutorialCity.Start + "press questPanelIcon\nwait 2\n" + QuestJobTests.TurnNewCards + "key Escape\nwait 2\n" + Unhappy + "wait 1\ntap 1000 360\nwait 1\ntap 640 374\nwait 2\nscreen\n"
+			string output = copy.Play(TutorialCity.Start + QuestJobTests.TurnNewCards + Unhappy + "wait 1\ntap 1000 360\nwait 1\ntap 640 374\nwait 2\nscreen\n"
 				+ "press btnShowDialog\nwait 3\ntap 640 360\nwait 8\ntap 640 374\nwait 4\ntap 640 374\nwait 2\nscreen\n"
 				+ "press btnUpgradeNow\nwait 1\ntap 640 374\nwait 1\npress btnFinishNow\nwait 1\ntap 640 374\nwait 2\ntap 640 374\nwait 2\nscreen\n"
 				+ "press btnShowDialog\nwait 3\ntap 640 360\nwait 8\ntap 640 374\nwait 2\npress btnToStore\nwait 2\nscreen\n"
@@ -229,8 +230,8 @@ public class HappinessJobTests
 			string later = "";
 			for (int start = 0; start < 3 && !Regex.IsMatch(later, HappinessQuest); start++)
 			{
-				later = copy.Play("wait 1\ntap 510 396\nwait 6\nscreen\npress questPanelIcon\nwait 2\n" + QuestJobTests.TurnNewCards
-					+ "key Escape\nwait 2\npress questPanelIcon\nwait 2\nscreen\nquit\n");
+				later = copy.Play("wait 1\ntap 510 396\nwait 6\nscreen\n" + QuestJobTests.TurnNewCards
+					+ "press questPanelIcon\nwait 2\nscreen\nquit\n");
 				Assert.DoesNotContain("Exception", later);
 			}
 			Assert.Matches(HappinessQuest, later);
