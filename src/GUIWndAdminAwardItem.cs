@@ -63,7 +63,7 @@ public class GUIWndAdminAwardItem : MonoBehaviour
     }
 
 	/// <summary>
-	/// Credits the award to the player. Xp has no case here and throws, as does any unknown type.
+	/// Credits the award to the player. An unknown type throws.
 	/// The analytics event is sent even when it throws.
 	/// </summary>
 	public static void Apply(AdminAwardData data)
@@ -90,6 +90,9 @@ public class GUIWndAdminAwardItem : MonoBehaviour
 					break;
 				case AdminAwardTypes.Product:
 					DataCore.AddProductToStorage(data.giftID, data.amount);
+					break;
+				case AdminAwardTypes.Xp:
+					DataCore.Instance.xp += data.amount;
 					break;
                 case AdminAwardTypes.WheelSpins:
                     DataCore.AddWheelSpins(data.amount);

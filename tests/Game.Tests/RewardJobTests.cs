@@ -59,13 +59,26 @@ public class RewardJobTests
 		Assert.Contains("no window open", Window(output));
 	}
 
+	// The experience of the save that a start loads.
+	static int Exp(string output) => int.Parse(System.Text.RegularExpressions.Regex.Match(output, @"LOCAL SAVE INFO: level=\d+ exp=(\d+)").Groups[1].Value);
+
 	[Fact]
-	public void TheServersAwardsOfFishAWrenchAndWheelSpinsAreTaken()
+	public void TheServersAwardsOfFishAWrenchWheelSpinsAndExperienceAreTaken()
 	{
-		// At level 5, where the wheel opens: the six awards (coins, rubies, holiday money, 2 fish, a wrench, 2 spins), the
-		// friends' windows closed, then the storage, its collections' tab and the wheel of fortune (529 374).
-		string output = LevelCity.Shared.Job("tap 592 45\n" + string.Concat(System.Linq.Enumerable.Repeat("until wndAdminAward\ntap 100 510\n", 6)) + Friends
-			+ "tap 157 45\nwait 2\nscreen\npress tabIconsInactive1\nwait 1\nscreen\nkey Escape\nwait 1\ntap 529 374\nuntil wndWOF\n", atLevelFive: true);
+		// At level 5, where the wheel opens: the seven awards (coins, rubies, holiday money, 2 fish, a wrench, 2 spins, 30
+		// experience), the friends' windows closed, then the storage, its collections' tab and the wheel of fortune (529 374).
+		// A later start loads the experience, and the friends button shows no award again.
+		string output, later;
+		using (var copy = TutorialCity.Copy(LevelCity.Shared.atFive.dataFolder))
+		{
+			output = copy.Play(TutorialCity.Start + SocialJobTests.Awards + Friends
+				+ "tap 157 45\nwait 2\nscreen\npress tabIconsInactive1\nwait 1\nscreen\nkey Escape\nwait 1\ntap 529 374\nuntil wndWOF\nscreen\nquit\n");
+			later = copy.Play("wait 1\ntap 510 396\nwait 6\ntap 592 45\nuntil wndSocialConnect\nscreen\nquit\n");
+		}
+		Assert.DoesNotContain("Exception", output + later);
+		Assert.Equal(Exp(output) + 30, Exp(later));
+		Assert.DoesNotContain("wndAdminAward", later);
+		Assert.Contains("window wndSocialConnect", later);
 		string[] screens = output.Split("\nscene ");
 		Assert.Contains("label textField: \"Fish\"\n  label lblCostMoney: \"40\"\n  label lblQuantity: \"2\"", screens[screens.Length - 3]);
 		Assert.Contains("label lblDescription: \"Wrench\"\n  label lblCount: \"1\"", screens[screens.Length - 2]); // the collections' tab
@@ -101,10 +114,10 @@ public class RewardJobTests
 	{
 		// Without holiday money the shop's second item (40) asks for more: its window offers to ask friends or to produce the
 		// holiday's products; it is closed with the shop. Then the awards (coins, rubies, 50 holiday money, fish, a wrench,
-		// spins), the friends' windows closed, and the shop again, which shows the holiday money before the purchase and after it.
+		// spins, experience), the friends' windows closed, and the shop again, which shows the holiday money before the purchase and after it.
 		// The cottage bought waits in the storage's buildings tab, whose place button places it.
 		string output = city.Job("tap 853 45\nwait 2\ntap 190 510\nwait 2\nscreen\ntap 1200 700\nwait 1\ntap 1200 700\nwait 1\n"
-			+ "tap 592 45\n" + string.Concat(System.Linq.Enumerable.Repeat("until wndAdminAward\ntap 100 510\n", 6)) + Friends
+			+ SocialJobTests.Awards + Friends
 			+ "tap 853 45\nwait 2\nscreen\ntap 190 510\nwait 2\ntap 853 45\nwait 2\nscreen\ntap 1200 700\nwait 1\ntap 157 45\nwait 2\npress tabIconsInactive2\nwait 2\n"
 			+ "screen\npress BtnPlace\nwait 2\ntap 535 252\nwait 2\n");
 		string notEnough = Window(output, "wndNotEnoughMoney");

@@ -11,9 +11,9 @@ public class SocialJobTests
 {
 	readonly TutorialCity city = TutorialCity.Shared;
 
-	// The friends button: the server's six awards taken, then Facebook joined from the connect window (the list opens);
+	// The friends button: the server's seven awards taken, then Facebook joined from the connect window (the list opens);
 	// each window comes with the server's reply.
-	static readonly string Awards = "tap 592 45\n" + string.Concat(Enumerable.Repeat("until wndAdminAward\ntap 100 510\n", 6));
+	internal static readonly string Awards = "tap 592 45\n" + string.Concat(Enumerable.Repeat("until wndAdminAward\ntap 100 510\n", 7));
 	static readonly string FacebookFromFriends = Awards + "until btnFBLogin\ntap 100 510\nuntil wndSocialFriends\n";
 	// The settings window's social tab, and Facebook's row's login.
 	const string FacebookFromSettings = "tap 418 45\nwait 2\ntap 370 510\nwait 1\ntap 370 435\nwait 4\n";
