@@ -94,7 +94,7 @@ namespace ALNOMEX
             // A completed call that never invoked onResult is treated as a failure.
             if ( mResult == null )
             {
-                throw new System.InvalidOperationException( "Success signal received, but data not set." );
+                Log.Error( "Success signal received, but data not set." );
             }
         }
 
