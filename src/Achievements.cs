@@ -141,7 +141,11 @@ public static class Achievements
             }
         if(achievements != null)
             foreach (string key in achievements)
+            {
                 DataVault.Remove(key);
+                if (sKeys.TryGetValue(key.Substring(NAME_PREFIX.Length), out AchievementKey achievementKey))
+                    achievementKey.ResetCachedValue();
+            }
     }
 
     #region Debug
@@ -209,6 +213,12 @@ public static class Achievements
             mAffectedEntries.Add(entry);
         }
 
+        internal void ResetCachedValue()
+        {
+            mCachedValue = null;
+            mAffectedEntries.ForEach(OnSetNewValue);
+        }
+
         internal void SetNewValue(int value)
         {
             ALNOMEX.Log.Write("Achievement", "Update value {0} {1} --> {2}", mKey, savedValue, value);
@@ -251,9 +261,9 @@ public static class Achievements
             GPGSId = node.Attribute("gpgs");
             if(string.IsNullOrEmpty(name))
                 throw new InvalidOperationException("Name not set:" + node.Text);
-            // With both from and to omitted they are 0 and 0, so this check rejects such nodes; a
-            // value-style entry still needs from below to.
-            if(from >= to)
+            // A value-style entry (value above 0) omits from and to; a ranged entry needs from
+            // below to.
+            if(this.value <= 0 && from >= to)
                 throw new InvalidOperationException("From greater or equal To in: " + name);
             if(this.value > 0 && (from != 0 || to != 0))
                 throw new InvalidOperationException("If you use 'value' then omit 'from' and 'to' on achievement: " + name);
