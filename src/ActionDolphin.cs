@@ -151,7 +151,9 @@ public sealed class ActionDolphin : AqAction
         ((GUIActionDolphinIcon)actionIcon).ready = timeLeft <= 0f;
         
         if (WindowsController.Instance.IsOpenedOrEnqueued(Prefabs.WndActionDolphinState)) {
-            (WindowsController.Instance.activeWindow as GUIWndDolphinActionState).SetData(this);
+            var wnd = WindowsController.Instance.GetIfOpened(Prefabs.WndActionDolphinState) as GUIWndDolphinActionState;
+            if (wnd != null)
+                wnd.SetData(this);
         }
     }
 	public override void Update() {
