@@ -116,6 +116,8 @@ public class AlignObjects : MonoBehaviour
         // edge, making the row centred on zero. For widths 2, 4, 2 and spacing 1, startPos is -4.
         if (alignType == AlignType.CENTER && sizes.Length > 0)
             startPos = -size / 2 + (sizes[0] / 2);
+        else
+            startPos = 0;
 
         if (back != null)
         {

@@ -34,8 +34,8 @@ public class VAlignObjects : MonoBehaviour {
 	}
 	
     /// <summary>
-    /// Only CENTER sets the start position, so TOP and BOTTOM keep whatever startPos already holds
-    /// (zero on the first call, the end position of the previous pass afterwards).
+    /// CENTER starts half the total below the origin; TOP and BOTTOM start from zero on every
+    /// pass.
     /// </summary>
     private void Align(){
         texts = new tk2dTextMesh[objects.Count];
@@ -89,6 +89,9 @@ public class VAlignObjects : MonoBehaviour {
             // The first item's centre sits half the total below the origin, raised by half its own
             // height; with the numbers above it gives -2.5 + 0.5 = -2.
             startPos = -backSize/2 + sizes[0]/2;
+        }
+        else{
+            startPos = 0;
         }
 
         if(back != null){
