@@ -38,8 +38,8 @@ public class AqHumanRegistryEntry
         set
         {
             mPrefab = value;
-            // Setting a null prefab throws here; EnsureCached handles null instead.
-            mAqHumanComponent = mPrefab.GetComponent<AqHuman>();
+            // A null prefab clears the cached component, as EnsureCached does.
+            mAqHumanComponent = mPrefab != null ? mPrefab.GetComponent<AqHuman>() : null;
         }
     }
 
