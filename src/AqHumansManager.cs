@@ -31,7 +31,7 @@ public class AqHumansManager : AqMonoBehaivourWithCustomInspector
                 sInstance = FindObjectOfType<AqHumansManager>();
                 
                 if (sInstance == null) {
-                    sInstance = new AqHumansManager();
+                    sInstance = new GameObject(typeof(AqHumansManager).Name).AddComponent<AqHumansManager>();
                     EnsureHumansRegistryCachedAtGameTime(sInstance.mHumansRegistry);
                     DontDestroyOnLoad(sInstance);
                 }
