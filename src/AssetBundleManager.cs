@@ -229,7 +229,7 @@ public class AssetBundleManager
                 }
                 var     asset       = assetFile.Bundle.mainAsset;
                 var     assetInst   = asset as GameObject;
-                tk2dSpriteCollectionData        scData      = assetInst.GetComponent<tk2dSpriteCollectionData>();
+                tk2dSpriteCollectionData        scData      = assetInst != null ? assetInst.GetComponent<tk2dSpriteCollectionData>() : null;
 
                 if(scData)
                 {
