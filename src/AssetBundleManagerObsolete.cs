@@ -243,7 +243,7 @@ public class AssetBundleManagerObsolete
                 UnityEngine.Object bundleObject = assetFile.Bundle.mainAsset;
                 GameObject bundleObjectGo = bundleObject as GameObject;
 
-                tk2dSpriteCollectionData spriteCollection = bundleObjectGo.GetComponent<tk2dSpriteCollectionData>();
+                tk2dSpriteCollectionData spriteCollection = bundleObjectGo != null ? bundleObjectGo.GetComponent<tk2dSpriteCollectionData>() : null;
                 if (spriteCollection)
                 {
                     foreach (Material material in spriteCollection.materials)
