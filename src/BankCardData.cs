@@ -66,7 +66,7 @@ public class BankCardData
         holidayBonus = data.Contains("holiday_bonus") ? (int)((long)data["holiday_bonus"]) : 0;
         productTitle = data.Contains("title") ? data["title"].ToString() : string.Empty;
         productTitleRU = data.Contains("title_ru") ? data["title_ru"].ToString() : string.Empty;
-        productDescription = data.Contains("description_ru") ? data["description_ru"].ToString() : string.Empty;
+        productDescription = data.Contains("description") ? data["description"].ToString() : string.Empty;
         productDescriptionRU = data.Contains("description_ru") ? data["description_ru"].ToString() : string.Empty;
     }
 
