@@ -473,7 +473,7 @@ public class BankCardsInfo
 		// int.
 		int paysCount = (int)(long)result["donate_count"];
 
-		if (result.Contains("promo"))
+		if (result.Contains("promo") && result["promo"] != null)
 		{
 			var promo = (IDictionary)result["promo"];
 			double period = (long)promo["period"];
