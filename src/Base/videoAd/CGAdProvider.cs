@@ -59,6 +59,7 @@ namespace Base.videoAd
       }
       else
       {
+        WindowsController.ShowLoading(false);
         onComplete.Fire(false);
         GUIErrorPopup.Show(Localize.Text("video_ad_error"));
       }
