@@ -306,10 +306,8 @@ public class BigStarageGemsTab : MonoBehaviour, IStorageTab
 								Analytics.GemStonePlaced(gemStone.GemClass.ToString(), gemStone.FirstPropertyType.ToString(), building.Name, gemStone.lifetime);
 								DataCore.Instance.TakeGemStoneFromStorage(gemStone);
 								gemsLeft.RemoveAt(i);
-								// The building leaves the list only when the last slot was filled;
-								// a building whose last slot was already full stays listed and can
-								// still take gems in earlier slots.
-								if (j == building.gemStones.Length - 1)
+								// The building leaves the list once none of its slots is empty.
+								if (!building.gemStones.Any(g => g == null))
 									availableTypes[availableType].Remove(building);
 								break;
 							}
