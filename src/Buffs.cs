@@ -55,9 +55,8 @@ public class Buffs
             }
         }
 
-        // The snapshot is rebuilt only when the counts differ, so a key added while another
-        // expired in the same frame could leave the count equal and the new key out of the
-        // snapshot.
+        // The snapshot is rebuilt only when the counts differ; UseBuff appends new keys to it
+        // directly, so a key added while another expired still makes the counts differ.
         if (activeBuffKeys.Count != activeBuffs.Count)
         {
             activeBuffKeys = new List<string>(activeBuffs.Keys);
@@ -307,6 +306,7 @@ public class Buffs
             else
             {
                 Instance.activeBuffs.Add(buff.name, buff.duration);
+                Instance.activeBuffKeys.Add(buff.name);
             }
 
             SceneControl.Instance.mainUIController.guiBuffsScroll.Reload();
