@@ -244,8 +244,8 @@ public class CGAdProvider : VideoAdProvider
 		}
 		else
 		{
-			// On a failed download the loading window stays open here, because ShowLoading(false)
-			// is only called on the success path.
+			// On a failed download the loading window is closed before the error is shown.
+			WindowsController.ShowLoading(false);
 			onComplete.Fire(false);
 			GUIErrorPopup.Show(Localize.Text("video_ad_error"), GUIWndSupport.SupportType.NONE);
 		}
