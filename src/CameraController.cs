@@ -306,8 +306,10 @@ public class CameraController : MonoBehaviour
                 record1 = records[i];
             }
             var deltaPos = records[0].Key - record1.Key;
-            // Two records with the same timestamp make this divide by zero.
-            var speed = deltaPos.magnitude / (float)(records[0].Value - record1.Value).TotalSeconds;
+            // Two records with the same timestamp give no measurable speed, so no coast is applied.
+            var seconds = (float)(records[0].Value - record1.Value).TotalSeconds;
+            if (seconds <= 0f) return true;
+            var speed = deltaPos.magnitude / seconds;
             var dir = deltaPos.normalized;
             vel = dir * speed;
             return true;
@@ -378,9 +380,8 @@ public class CameraController : MonoBehaviour
 		// Blocks windows 0.5 s past the 3 s tween, matching the delayed CinemaMode(false) below.
 		WindowsController.Instance.BlockForSeconds (3.5f);
 		
-		// Without onFinish, cinema mode and moovingToTurtle are never reset, so later Zoom and
-		// Move calls stay ignored.
-		if (onFinish != null) 
+		// Cinema mode and moovingToTurtle are reset after the tween, whether or not onFinish is
+		// given.
 		{
 			Timer.Delay(3f, () => 
 			           {
