@@ -201,7 +201,8 @@ class CoalescedConfig {
 			}
 		} catch(System.Exception e) {
 			LogMonitor.ReportError(e, false);
-			Precache(ta);
+			if (ta!=null)
+				Precache(ta);
 		}
 	}
 	void Save() {
