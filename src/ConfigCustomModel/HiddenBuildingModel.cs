@@ -212,12 +212,12 @@ namespace ConfigCustomModel
         }
 
         /// <summary>
-        /// The hash stays per-instance while Equals compares by value, so equal events land in
-        /// different hash buckets; dictionaries and sets keyed by events will not find a match.
+        /// The hash comes from id_type, the field Equals compares, so equal events land in the
+        /// same hash bucket.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode ();
+            return id_type.Value.GetHashCode ();
         }
     }
 
