@@ -233,6 +233,10 @@ public class DailyBonusLoader : MonoBehaviour
 					() => {
 						waitingOperation.Finish ();
 		                StopProgress( validCond );
+						WindowsController.Instance.RemoveFromQueue(Prefabs.WndDailyBonus);
+						var wnd = WindowsController.Instance.GetIfOpened(Prefabs.WndDailyBonus);
+						if( wnd != null )
+							wnd.CloseSelf();
 						FailShowWindow();
 					});
 				}, false);
