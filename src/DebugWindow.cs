@@ -31,6 +31,7 @@ public class DebugWindow : MonoBehaviour
 
 	private int selectedDeleteRow = -1;
 	private int selectedTerritoryRow = -1;
+	private int selectedLoadRow = -1;
 	private Vector2 scrollViewVector = Vector2.zero;
 
 	private void Awake ()
@@ -122,7 +123,7 @@ public class DebugWindow : MonoBehaviour
 		if (GUI.Button(new Rect(65f * SX, 30f * SY, 50f * SX, 15f * SY), "Game Saves")) {
 			visibleWndGameSaves = true;
 			selectedDeleteRow = -1;
-			selectedTerritoryRow = -1;
+			selectedLoadRow = -1;
 		}
 
 		if (GUI.Button(new Rect(65f * SX, 45f * SY, 50f * SX, 15f * SY), "Throw exception"))
@@ -205,7 +206,7 @@ public class DebugWindow : MonoBehaviour
 		scrollViewVector = GUI.BeginScrollView(new Rect(50f * SX, 10f * SY, 200f * SX, 60f * SY), scrollViewVector, new Rect(0f, 0f, 190f * SX, (cnt + 1) * 14 * SY));
 
 		float margin = 135f * SX;
-		selectedTerritoryRow = GUI.SelectionGrid(new Rect(0f * SX, 0f * SY, margin, cnt * 14 * SY), selectedTerritoryRow, saves.ToArray(), 1);
+		selectedLoadRow = GUI.SelectionGrid(new Rect(0f * SX, 0f * SY, margin, cnt * 14 * SY), selectedLoadRow, saves.ToArray(), 1);
 		selectedDeleteRow = GUI.SelectionGrid(new Rect(margin, 0f * SY, 50f * SX, cnt * 14 * SY), selectedDeleteRow, tmp, 1);
 
 		// A click on a delete button removes the file under persistentDataPath right away, with no
@@ -214,11 +215,11 @@ public class DebugWindow : MonoBehaviour
 			System.IO.File.Delete (System.IO.Path.Combine(Application.persistentDataPath, saves[selectedDeleteRow]));
 			selectedDeleteRow = -1;
 		}
-		if (selectedTerritoryRow > -1) {
+		if (selectedLoadRow > -1) {
       // The chosen save is stored as a one-time load context before the level reloads, so the
       // reload reads it.
-      SceneControl.SetLoadOnceContext(StateLoadContext.GetExternalSave(saves[selectedTerritoryRow]));
-			selectedTerritoryRow = -1;
+      SceneControl.SetLoadOnceContext(StateLoadContext.GetExternalSave(saves[selectedLoadRow]));
+			selectedLoadRow = -1;
 			LoadLevelTracker.instance.ReloadCurrentLevel();
 		}
 		GUI.EndScrollView();
