@@ -66,6 +66,8 @@ public class FBWebLogin : MonoBehaviour
 	public static void LogOut()
 	{
 		isLogined = false;
+		token = string.Empty;
+		PlayerPrefs.SetString(TOKEN_KEY, string.Empty);
 	}
 
 	string callbackId;
@@ -91,7 +93,7 @@ public class FBWebLogin : MonoBehaviour
 			}
 			else
 			{
-				Trace("TRY login with:" + token);
+				Trace("TRY login with stored token");
 				LoginWithPermissions(token);
 			}
 		}
@@ -121,7 +123,7 @@ public class FBWebLogin : MonoBehaviour
 				null,
 				x =>
 				{
-					Trace("success:" + x);
+					Trace("success");
 					if (x.Contains("token"))
 					{
 						token = x.GetString("token");
@@ -135,7 +137,7 @@ public class FBWebLogin : MonoBehaviour
 					if (token.Length > 10)
 					{
 						tokenGetterIsFinished = true;
-						Trace("token achieved:" + token);
+						Trace("token achieved");
 						LoginWithPermissions(token);
 					}
 					else if (errorDescr.Length > 0)
