@@ -17,8 +17,8 @@ public class FriendsHelpPanelHelped : FriendsHelpPanelCommon
 	{
 		get
 		{
-			// Exact equality: progress that goes past need does not count as repaired.
-			return askFriendData.progress == askFriendData.need;
+			// Progress that reaches or goes past need counts as repaired.
+			return askFriendData.progress >= askFriendData.need;
 		}
 	}
 }

@@ -56,7 +56,7 @@ public class GUIWndFriendsHelp : GUIWindow
 		helpPanel.UpdateProgress(progress);
 
 		//test: repair completed
-		if (helpPanel.isRepaired)
+		if (helpPanel.isRepaired && !repairCompleteAnimationRun)
 		{
 			repairCompleteAnimationRun = true;
 
