@@ -52,15 +52,24 @@ public class FriendsHolidayPanel : MonoBehaviour
 				tab = window.GetFriendsInviteTab(fbProvider.providerId);
 			}
 
+			if (loginTab != null)
+			{
+				loginTab.Logined -= loginHandler;
+			}
+
 			Action<FriendsInviteTab> onLogin = null;
 			// The handler removes itself after the first login so later logins do not start the
 			// activity again.
 			onLogin = (FriendsInviteTab sender) =>
 			{
 				sender.Logined -= onLogin;
+				loginTab = null;
+				loginHandler = null;
 				StartAskActivity();
 			};
 
+			loginTab = tab;
+			loginHandler = onLogin;
 			tab.Logined += onLogin;
 
 			tab.Connect();
@@ -75,4 +84,6 @@ public class FriendsHolidayPanel : MonoBehaviour
 	}
 
 	bool asked = false;
+	FriendsInviteTab loginTab;
+	Action<FriendsInviteTab> loginHandler;
 }
