@@ -90,7 +90,7 @@ public class FriendsList : MonoBehaviour
 
     void DelayedRefresh()
     {
-        if (isActive && _needRefresh)
+        if (isActive && _needRefresh && !isLoadingFriends)
             Refresh();
     }
 
@@ -152,6 +152,7 @@ public class FriendsList : MonoBehaviour
                                 GameFriendsManager.GetSocialFriends(vk, FriendType.NotUseApp,
                                     VKfriends =>
                                     {
+                                        if (this == null) return;
                                         var friends2 = GameFriendsManager.WrapNotAppFriends(VKfriends.Where(f => !f.hasApp).ToList());
                                         for (int i = 0; i < friends2.Count; i++)
                                         {
@@ -326,6 +327,9 @@ public class FriendsList : MonoBehaviour
         // Subscribers are fired once and then dropped. A later refresh needs new subscriptions.
         OnFillFinish.Fire();
         OnFillFinish = null;
+
+        if (_needRefresh)
+            Invoke("DelayedRefresh", 0.01f);
     }
 
     void slot_InviteAnyOfProvider(string providerId)
