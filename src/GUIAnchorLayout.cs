@@ -104,8 +104,8 @@ public class GUIAnchorLayout : MonoBehaviour
 					cb.center += c.transform.position;
 					b.Encapsulate(cb);
 				}
-				if (b.size.x > 0f)
-					result.x += b.size.x;
+				if (b.size.y > 0f)
+					result.y += b.size.y;
 			}
 		}
 		return result;
@@ -163,10 +163,10 @@ public class GUIAnchorLayout : MonoBehaviour
 			if (!stretchY)
 			{
 				if ((anchor.anchor & GUIAnchor.Anchors.Top) == GUIAnchor.Anchors.Top)
-					t.x -= deltaY * anchor.shiftFactor.x;
+					t.y += deltaY * anchor.shiftFactor.y;
 
 				if ((anchor.anchor & GUIAnchor.Anchors.Bottom) == GUIAnchor.Anchors.Bottom)
-					t.x += deltaY * anchor.shiftFactor.x;
+					t.y -= deltaY * anchor.shiftFactor.y;
 			}
 
 			anchor.GetComponent<Transform>().localPosition = t;
