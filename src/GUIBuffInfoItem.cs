@@ -68,7 +68,7 @@ public class GUIBuffInfoItem : GUIWindow
 				Utilities.setText(lbl_cost, string.Empty + bData.cost);
 			}
 		}
-		// Types not listed leave text empty; text is built but not assigned to a label here.
+		// Types not listed leave text empty; text is assigned to lbl_description after the switch.
 		string text = string.Empty;
 		switch (bData.type)
 		{
@@ -93,6 +93,7 @@ public class GUIBuffInfoItem : GUIWindow
 			text = text.Replace("[%ip]", buffData.percentIncrease + string.Empty);
 			break;
 		}
+		Utilities.setText(lbl_description, text);
 		Render.SwitchSprite(icon, buffData.image);
 		Utilities.FixSpriteScaleBasedOnBack(icon, iconBack, 1f, 1f);
 		// Realign after the buttons were toggled so the visible one is positioned correctly.
