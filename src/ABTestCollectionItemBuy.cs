@@ -114,12 +114,12 @@ public class ABTestCollectionItemBuy : GUIWindow
 		// showing "0".
 		if(dataCore.collectionStorage.ContainsKey(iData.Name) && dataCore.collectionStorage[iData.Name] != 0)
 		{
+			lbl_itemsCount.transform.parent.gameObject.SetActive(true);
 			Utilities.setText(lbl_itemsCount, string.Empty + dataCore.collectionStorage[iData.Name]);
 		}else
 		{
 			Utilities.setText(lbl_itemsCount, string.Empty);
-			// This hides the label's parent and nothing here shows it again; it stays hidden if
-			// this window is reused.
+			// This hides the label's parent; a later item with a count shows it again.
 			lbl_itemsCount.transform.parent.gameObject.SetActive(false);
 		}
 

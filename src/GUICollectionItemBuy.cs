@@ -93,6 +93,7 @@ public class GUICollectionItemBuy : GUIWindow
 
 		if(dataCore.collectionStorage.ContainsKey(iData.Name) && dataCore.collectionStorage[iData.Name] != 0)
 		{
+			lbl_itemsCount.transform.parent.gameObject.SetActive(true);
 			Utilities.setText(lbl_itemsCount, string.Empty + dataCore.collectionStorage[iData.Name]);
 		}else
 		{
