@@ -359,8 +359,8 @@ public class GUIQuests : MonoBehaviour
 
 		if (arrowsEnabled)
 		{
-			// Shows the last window of rows, counting the mini-quest icon as one page.
-			scroll.setToPage(items.Count + ((miniquestCounter > 0) ? 1 : 0) - pagesOnWindow);
+			// Shows the last window of rows, counting each button and the mini-quest icon as one page.
+			scroll.setToPage(itemsCount - pagesOnWindow);
 			ShowArrows(scroll.y + offset);
 			scroll.updateArrowsVisibility(scroll.currentPage);
 		}
@@ -440,7 +440,7 @@ public class GUIQuests : MonoBehaviour
 
 	/// <summary>
 	/// With arrows, only pages currentPage through currentPage + pagesOnWindow - 1 fade in and
-	/// accept input; index items.Count is the mini-quest icon slot.
+	/// accept input; the mini-quest icon slot follows the items and the UFO and lab buttons.
 	/// </summary>
 	private void SetItemsVisibility()
 	{
@@ -464,7 +464,8 @@ public class GUIQuests : MonoBehaviour
 			}
 			if (miniquestCounter > 0)
 			{
-				if (items.Count >= currentPage && items.Count < currentPage + pagesOnWindow)
+				int iconSlot = items.Count + (ufoQuestPresent ? 1 : 0) + (labQuestPresent ? 1 : 0);
+				if (iconSlot >= currentPage && iconSlot < currentPage + pagesOnWindow)
 				{
 					questPanelIcon.fadeInOut.alpha = 0;
 					questPanelIcon.fadeInOut.fadeIn();
