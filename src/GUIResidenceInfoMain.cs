@@ -134,6 +134,7 @@ public class GUIResidenceInfoMain : MonoBehaviour
 			if (UserProfile.BreakdownEnabled && i < tile.BuildData.Items.Count) {
 				bool isUnlocked = i <= tile.Level || tile.BuildData.Items.Count > tile.BuildData.Upgrades.Count;
 
+				itemIcons[i].gameObject.SetActive(true);
 				Render.SwitchSprite(itemIcons[i], DataCore.Instance.collectionData[tile.BuildData.Items[i]].Image);
 				Utilities.FixSpriteScaleByValue(itemIcons[i], 0.15f, 0.15f);
 				itemIcons[i].blackAndWhite = !isUnlocked;
