@@ -277,7 +277,7 @@ public class GUIWindow : MonoBehaviour {
         // but is still referenced.
         if(this != null){
             if(cbunch != null) cbunch.Cancel();
-            // isClosingPended is never reset, so CloseSelf works at most once per instance.
+            // isClosingPended is reset in Exit, so CloseSelf works once per closing.
             if(!isClosingPended) {
                 isClosingPended = true;
                 // Going through the controller keeps its window stack in step; it is expected to
@@ -317,6 +317,7 @@ public class GUIWindow : MonoBehaviour {
             handler(this);
         }
         isClosing = false;
+        isClosingPended = false;
         RaiseEvent_OnWindowClosed();
         // When AlwaysCreateWindow is false the window is only deactivated, so the same instance
         // can be reused.
