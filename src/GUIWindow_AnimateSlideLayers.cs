@@ -88,7 +88,7 @@ class GUIWindow_AnimateSlideLayers : MonoBehaviour
                         ChildToParentTransform.Add( Transform, new TransformContext( Transform.parent, Transform.localPosition ) );
                         // Converts the local position to world space before detaching, so the
                         // object stays where it is on screen once its parent becomes null.
-                        Transform.localPosition = Transform.parent.localToWorldMatrix.MultiplyPoint(Transform.localPosition);
+                        Transform.position = Transform.parent.localToWorldMatrix.MultiplyPoint(Transform.localPosition);
                         Transform.parent = null;
                     }
                 }
@@ -234,9 +234,10 @@ class GUIWindow_AnimateSlideLayers : MonoBehaviour
         float fixedScrHeightUnits = 0.25f;
         Vector3 offsetFrom;
         offsetFrom = new Vector3();
-        // Raises the window's wait counter for the whole hide; HideWindowComplete lowers it again
-        // only after every layer has finished.
-        GuiWndRef.WaitObjectsCounter++;
+        // Raises the window's wait counter for the whole hide when there are layers to animate;
+        // HideWindowComplete lowers it again only after every layer has finished.
+        if ( mTempContainers.Count > 0 )
+            GuiWndRef.WaitObjectsCounter++;
         foreach (var index in mTempContainers.Keys)
         {
             GameObject go = mTempContainers[index];
