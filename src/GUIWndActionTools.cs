@@ -185,13 +185,13 @@ public class GUIWndActionTools : ActionsRoundaboutItem
 
 	/// <summary>
 	/// Adds up the tools' real-money cost, then picks the full price from the store cards whose id
-	/// contains "rubies" and the promo price from the "tools" card. The loop reads exactly 10
+	/// contains "rubies" and the promo price from the "tools" card. The loop reads at most 10
 	/// tools.
 	/// </summary>
 	private void TryToReloadInfo(IParams parameters)
 	{
 		int num = 0;
-		for (int i = 0; i < 10; i++)
+		for (int i = 0; i < Mathf.Min(10, parameters.tools.Length); i++)
 		{
 			num += parameters.tools[i].CostRealMoney;
 		}
@@ -254,7 +254,7 @@ public class GUIWndActionTools : ActionsRoundaboutItem
 	private IEnumerator GetToolsRoutine1()
 	{
 		float delay = 0.1f;
-		for (int i = 0; i < toolIcons.Length; i++)
+		for (int i = 0; i < toolIcons.Length && toolIcons[i] != null; i++)
 		{
 			Vector2 startPosition = AqGameMap.WorldToGameMap(toolIcons[i].transform.position);
 			TilePickup tile = TilePickup.Factory.Create(toolNames[i], toolIcons[i].name, startPosition, TilePickup.eItemType.COLLECTION, 0, "GUI", true, null);
