@@ -301,7 +301,7 @@ public class GUIWndAutoQuestTasks : GUIWindow
     {
         base.Close();
 
-        if (quest.tasks[0].type == TaskData.eTaskType.miniQuestClickToComplete)
+        if (quest.tasks.Count > 0 && quest.tasks[0].type == TaskData.eTaskType.miniQuestClickToComplete)
         {
             WindowsController.EnqueueWindow(Prefabs.WndQuestCompleteLight, (object)quest, true, (Action<GUIWindow>)null, (Action<GUIWindow>)null);
         }
