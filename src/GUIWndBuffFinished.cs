@@ -20,6 +20,7 @@ public class GUIWndBuffFinished : GUIWindow
 		buffData = bData;
 		Render.SwitchSprite(icon, buffData.image);
 		Utilities.FixSpriteScaleBasedOnBack(icon, iconBack, 0.9f, 0.9f);
+		Utilities.setText(lbl_buffname, buffData.localizedName);
 		Utilities.setText(lbl_cost, string.Empty + buffData.cost);
 		alignObjectGroups();
 	}
