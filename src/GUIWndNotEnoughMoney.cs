@@ -150,16 +150,16 @@ public class GUIWndNotEnoughMoney : GUIWindow
             {
                 cardDatas.Add(new KeyValuePair<NotEnoughMoneyCard.States, object>(NotEnoughMoneyCard.States.AskFriends, null));
                 var techs = dataCore.technologies.Values.ToList();
-                // Keeps only "easter" products. techs[0] is read after sorting, so at least one
-                // such product must exist or this throws.
+                // Keeps only "easter" products. With none, the product card is left out.
                 techs.RemoveAll((tec) => DataCore.Instance.GetTechnologyProductData(tec.data.name).HolidayName != "easter");
                 techs.Sort((a, b) => a.data.level - b.data.level);
                 // The lowest-level product is kept before the level filter, so the card has
                 // something to show when every product is above the player's level.
-                List<Technology> inactualProducts = new List<Technology>() { techs[0] };
+                List<Technology> inactualProducts = techs.Take(1).ToList();
                 techs.RemoveAll((tec) => tec.data.level > dataCore.level);
 
-                cardDatas.Add(new KeyValuePair<NotEnoughMoneyCard.States, object>(NotEnoughMoneyCard.States.SellHolidayProduct, techs.Count > 0 ? techs : inactualProducts));
+                if (inactualProducts.Count > 0)
+                    cardDatas.Add(new KeyValuePair<NotEnoughMoneyCard.States, object>(NotEnoughMoneyCard.States.SellHolidayProduct, techs.Count > 0 ? techs : inactualProducts));
 
                 cardDatas.Shuffle();
             }
