@@ -219,8 +219,8 @@ public class GUIWndQuestComplete : GUIWndShareable
             Analytics.QuestComplete(quest != null ? quest.name : "undefined_quest");
         }
        
-        // This reads quest without the null check used above, so it throws when quest is null.
-        if (quest.isMiniQuest && quest.tasks[0].type != TaskData.eTaskType.miniQuestClickToComplete && quest.tasks[0].type != TaskData.eTaskType.miniQuestReachAnyHappiness)
+        // This reads quest with the same null check used above.
+        if (quest != null && quest.isMiniQuest && quest.tasks[0].type != TaskData.eTaskType.miniQuestClickToComplete && quest.tasks[0].type != TaskData.eTaskType.miniQuestReachAnyHappiness)
         {
             SceneControl.CloudSaveTrigger(CloudSaveTriggers.Types.autoQuest);
         }
