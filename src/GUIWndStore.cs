@@ -370,9 +370,9 @@ public class GUIWndStore : GUIWindow
             tabsOff[i].SetActive(!(i == cTab));
         }
 
-        // This reads the static last selection, so a tab must not be selected before a card has
-        // been chosen.
-        int page = cardsList[lastSelectedCardIndex].indexOfCardOnTab / CELLS_IN_WIDTH / CELLS_IN_HEIGHT;
+        // This reads the static last selection. Before any card has been chosen, the first page
+        // is used.
+        int page = lastSelectedCardIndex >= 0 ? cardsList[lastSelectedCardIndex].indexOfCardOnTab / CELLS_IN_WIDTH / CELLS_IN_HEIGHT : 0;
         CheckAndAddVisibleCards(page);
         CheckAndUpdateNewMarkers();
 
