@@ -219,7 +219,7 @@ public class GUIWndSupport : GUIWindow
         lblErrorEmailEmpty.gameObject.SetActive(false);
         lblErrorEmailWrong.gameObject.SetActive(false);
 
-        Regex regexEmail = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+        Regex regexEmail = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
 
 
         // Checks run in order: empty e-mail, then bad format, then empty message. Only the first
