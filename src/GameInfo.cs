@@ -234,6 +234,10 @@ public static class GameInfo
             {
                 ALNOMEX.PlayerPrefs.SetInt("userId", int32);
             }
+            else if (!string.IsNullOrEmpty(value))
+            {
+                ALNOMEX.PlayerPrefs.SetInt("userId", 0);
+            }
             if (!string.IsNullOrEmpty(value))
             {
                 ALNOMEX.PlayerPrefs.SetString("userId.str", value);
@@ -433,8 +437,10 @@ public static class GameInfo
 
     static GameInfo()
     {
+#if UNITY_ANDROID && !UNITY_EDITOR
         OnScreenLog.AddLine(StartReasonNotificationId.ToString());
         GetRefId();
+#endif
         IBackendProvider backendProvider = new BackendProviderCombined(new BackendProviderUnityEngine(), new BackendProvider());
         NetworkService.Init(backendProvider, Api2Url, 15000);
         AQUA_ICON_URL = GameUris.CompleteScheme("game-studio.example/img/aqua_icon.png", GameUris.Schemes.ValidOrDefault);
