@@ -60,9 +60,9 @@ public class GemsPanelFilter : MonoBehaviour
 	
 	public void SetBuilding(TileBuilding building)
 	{
-		// The shared static list is read here and, without breakdown, entries are removed from
-		// that list itself.
-		var types = GemsPanelFilter.GemTypesPerBuildingType[building.BuildType];
+		// The shared static list is copied here and, without breakdown, entries are removed from
+		// the copy only.
+		var types = new List<GemsData.PropertyType>(GemsPanelFilter.GemTypesPerBuildingType[building.BuildType]);
 		if (!UserProfile.BreakdownEnabled)
 		{
 			types.RemoveAll(t => t == GemsData.PropertyType.AllwaysGiveTool || t == GemsData.PropertyType.Protection);
