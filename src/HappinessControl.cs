@@ -26,6 +26,11 @@ public class HappinessControl : MonoBehaviour
             waitAndStartEffect = StartCoroutine(WaitAndStart());
     }
 
+    private void OnDisable()
+    {
+        waitAndStartEffect = null;
+    }
+
     System.Collections.IEnumerator WaitAndStart()
     {
         yield return new WaitForEndOfFrame();
