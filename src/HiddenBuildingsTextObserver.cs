@@ -139,7 +139,7 @@ public sealed class HiddenBuildingsTextObserver
 	{
 		TileLayer tileLayer = Render.Getlayer_Buildings();
 		ITileBuilding tileBuilding = tileLayer.FindFirstTile<ITileBuilding>((ITileBuilding t) => t.Name == eventBuildingLevel.Building);
-		if (tileBuilding.Level >= eventBuildingLevel.IdLevel)
+		if (tileBuilding != null && tileBuilding.Level >= eventBuildingLevel.IdLevel)
 		{
 			NotifyBuildingEvent(eventBuildingLevel);
 		}
