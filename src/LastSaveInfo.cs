@@ -19,7 +19,7 @@ public sealed class LastSaveInfo : ISaveInfo
 		
 		string saveDate = (string)saveInfo["save_date"];
 		// Invariant format info, so the device locale does not change how the date is read.
-		mInfo.lastChange = DateTime.Parse(saveDate, System.Globalization.NumberFormatInfo.InvariantInfo);
+		mInfo.lastChange = DateTime.Parse(saveDate, System.Globalization.DateTimeFormatInfo.InvariantInfo);
 		
 		string saveContent = (string)saveInfo["save_content"];
 		// The hash is checked only for non-empty content; empty content goes straight to Decode.
