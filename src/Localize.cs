@@ -98,7 +98,7 @@ public partial class Localize : ILoadingBundleClient
 	
 	public static string GetLocalizedDateTimeString(DateTime time)
 	{
-		string lang = Localize.instance.CurrentLanguage;
+		string lang = Localize.Instance.CurrentLanguage;
 		
 		CultureInfo culture = langInfos[0].cultureInfo;
 		foreach (var li in langInfos)
