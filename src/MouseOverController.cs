@@ -42,9 +42,16 @@ public class MouseOverController
     //---------------------------------------------------    
     public void RemoveOverSprite(SpriteMouseOver overSprite)
     {
-        // Removing does not adjust currentOverIdx, so it can point at a shifted or out-of-range
-        // entry until the hover is cleared.
-        overSprites.Remove(overSprite);
+        // Removing adjusts currentOverIdx so it keeps pointing at the hovered entry, or clears it
+        // when the hovered sprite itself is removed.
+        int idx = overSprites.IndexOf(overSprite);
+        if (idx < 0)
+            return;
+        overSprites.RemoveAt(idx);
+        if (idx == currentOverIdx)
+            currentOverIdx = -1;
+        else if (idx < currentOverIdx)
+            currentOverIdx--;
     }
 
     //---------------------------------------------------    
