@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 
 using UnityEngine;
 
@@ -18,7 +19,7 @@ public struct MovePointData
 	public eEaseType ease;
 	
 	/// <summary>
-	/// Absent fields stay 0. float.Parse follows the current culture's decimal separator.
+	/// Absent fields stay 0. Values are parsed with the invariant culture's decimal separator.
 	/// </summary>
 	public static MovePointData ParseMovePoint(Hashtable plist)
 	{
@@ -28,22 +29,22 @@ public struct MovePointData
 		
 		if (plist.ContainsKey("x"))
 		{
-			movePoint.x = float.Parse((plist["x"]).ToString());
+			movePoint.x = float.Parse(System.Convert.ToString(plist["x"], CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
 		}
 		
 		if (plist.ContainsKey("y"))
 		{
-			movePoint.y = float.Parse((plist["y"]).ToString());
+			movePoint.y = float.Parse(System.Convert.ToString(plist["y"], CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
 		}
 		
 		if (plist.ContainsKey("duration"))
 		{
-			movePoint.duration = float.Parse((plist["duration"]).ToString());
+			movePoint.duration = float.Parse(System.Convert.ToString(plist["duration"], CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
 		}
 		
 		if (plist.ContainsKey("delay"))
 		{
-			movePoint.delay = float.Parse((plist["delay"]).ToString());
+			movePoint.delay = float.Parse(System.Convert.ToString(plist["delay"], CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
 		}
 		
 		if (plist.ContainsKey("ease"))
