@@ -6,10 +6,10 @@ public class OSXCallbacksReceiver : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Parsed with the current culture; text that isn't a number throws here.
+	/// Parsed with the invariant culture; text that isn't a number throws here.
 	/// </summary>
 	public void MagicZoom(string param) {
-		float val = float.Parse(param);
+		float val = float.Parse(param, System.Globalization.CultureInfo.InvariantCulture);
 		SceneControl.Instance.ZoomPinch(val);
 	}
 }
