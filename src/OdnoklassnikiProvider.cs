@@ -79,21 +79,25 @@ public class OdnoklassnikiProvider : SocialProvider, ISocialGraph
 			// queue callbacks.
 			_InitializeCompleteHandler = () =>
 				{
-					IsInitialized = true;
 				};
 			SocialPlugins.OKSdk.GetCurrentUser(
 				_OKUserFields,
 				(JSONNode json) =>
 					{
 						_user = new OKUser(this, json.AsObject, true);
+						IsInitialized = true;
 						_InitializeCompleteHandler();
 						// Cleared after it runs, so later Login calls see IsInitialized instead.
-						// On an error the handler is never run, and queued logins wait forever.
+						// On an error the handler is also run, and queued logins are reported as failed.
 						_InitializeCompleteHandler = null;
 					},
 				(SocialPlugins.OKSdk.ErrorInfo error) =>
 				{
 					Trace("GetCurrentUser error: " + error);
+					var handler = _InitializeCompleteHandler;
+					_InitializeCompleteHandler = null;
+					if (handler != null)
+						handler();
 				}
 			);
 		}
@@ -162,11 +166,11 @@ public class OdnoklassnikiProvider : SocialProvider, ISocialGraph
 			}
 			else
 			{
-				// The login is deferred until the pending GetCurrentUser succeeds, and then
-				// reported as true.
+				// The login is deferred until the pending GetCurrentUser completes, and then
+				// reported as whether it succeeded.
 				_InitializeCompleteHandler += () =>
 					{
-						onLogin(true);
+						onLogin(IsInitialized);
 					};
 			}
 		}
