@@ -15,10 +15,10 @@ public class PartModule_BindPositionToTarget : MonoBehaviour
     public GetTargetDelegate GetTarget;
 
     /// <summary>
-    /// Converts the target's world position into this object's local space; used only when Target
+    /// Returns the target's world position; used only when Target
     /// is set before Awake.
     /// </summary>
-    Vector3 GetTargetDef()      { return transform.worldToLocalMatrix.MultiplyPoint(Target.position); }
+    Vector3 GetTargetDef()      { return Target.position; }
 
     void Awake()
     {
@@ -43,8 +43,8 @@ public class PartModule_BindPositionToTarget : MonoBehaviour
 
             if( GetComponent<ParticleSystem>().simulationSpace == ParticleSystemSimulationSpace.Local )
             {
-                // The target point is converted a second time here when the system simulates in
-                // Local space.
+                // The world-space target point is converted to local space here when the system
+                // simulates in Local space.
                 targetPos           = transform.worldToLocalMatrix.MultiplyPoint(targetPos);
             }
 
