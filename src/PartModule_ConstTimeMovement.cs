@@ -22,7 +22,7 @@ public class PartModule_ConstTimeMovement : MonoBehaviour
 
 
 
-    Vector3 GetTargetDef()      { return transform.worldToLocalMatrix.MultiplyPoint(Target.position); }
+    Vector3 GetTargetDef()      { return Target.position; }
 
     void Awake()
     {
