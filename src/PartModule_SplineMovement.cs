@@ -37,7 +37,7 @@ public class PartModule_SplineMovement : MonoBehaviour
         }
     }
 
-    Vector3 GetTargetDef()      { return transform.worldToLocalMatrix.MultiplyPoint(Target.position); }
+    Vector3 GetTargetDef()      { return Target.position; }
 
     void Awake()
     {
