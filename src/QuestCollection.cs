@@ -132,8 +132,10 @@ public class QuestCollection : IList<IQuest>
 			return _List[index];
 		}
 		set {
-			// Replaces the list entry only; the name map keeps its old entry.
+			// Replaces the list entry and moves the name map entry to the new item.
+			_Map.Remove(_List[index].name);
 			_List[index] = value;
+			_Map[value.name] = value;
 		}
 	}
 	#endregion
