@@ -195,12 +195,12 @@ public partial class QuestManager
 		// Only checks the first task of each completed quest; a friend quest done once is never
 		// offered again.
 		bool hadFriendQuest = completeQuests.Any(
-			( q ) => questDatas.ContainsKey( q ) && taskDatas.ContainsKey( questDatas[q].tasks[0] ) && taskDatas[questDatas[q].tasks[0]].type == TaskData.eTaskType.helpFriends );
+			( q ) => questDatas.ContainsKey( q ) && questDatas[q].tasks.Count > 0 && taskDatas.ContainsKey( questDatas[q].tasks[0] ) && taskDatas[questDatas[q].tasks[0]].type == TaskData.eTaskType.helpFriends );
 		if( hadFriendQuest ) // skip friends quest if we had them once
 			return;
 
 		// skip if friend quest not ready yet
-		if( quests.Any( ( q ) => ( q.tasks[0].type == TaskData.eTaskType.helpFriends ) ) )
+		if( quests.Any( ( q ) => ( q.tasks.Count > 0 && q.tasks[0].type == TaskData.eTaskType.helpFriends ) ) )
 			return;
 
 		// trigger if we have broken production building
