@@ -698,9 +698,11 @@ public partial class QuestManager {
                     (from b in DataCore.Instance.buildData.Values
                      where b.BuildType == BuildingTypeEnum.DECOR && b.AllowedByLevel 
                            && b.CostRealMoney == 0 && b.IsStoreVisible()
-                     select b).
+                     select b).DefaultIfEmpty().
                         Aggregate((buildingData1, building) => (buildingData1 == null || building.CostGameMoney >= buildingData1.CostGameMoney) ? building : buildingData1);
-                QuestTaskSpecial.ShowInStore(buildingData.Name);
+                if (buildingData != null) {
+                    QuestTaskSpecial.ShowInStore(buildingData.Name);
+                }
             }
 
             public override bool CanAdvance() {
