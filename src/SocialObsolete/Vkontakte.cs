@@ -5,7 +5,7 @@ using UnityEngine;
 namespace SocialObsolete
 {
     /// <summary>
-    /// iOS and Android native bridge for VKontakte SDK.
+    /// Android native bridge for VKontakte SDK.
     /// </summary>
     public class Vkontakte : MonoBehaviour
     {
@@ -89,7 +89,7 @@ namespace SocialObsolete
         {
             get
             {
-                return Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer;
+                return Application.platform == RuntimePlatform.Android;
             }
         }
 
