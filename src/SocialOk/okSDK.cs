@@ -418,7 +418,7 @@ namespace SocialOk
             {
                 Trace("WebCommunicator.ShowPermission");
 
-                var permStr = string.Format("[\"{0}\"]", OKSdk.ToString(permissions.Select(p => p.ToString())));
+                var permStr = string.Format("[\"{0}\"]", string.Join("\",\"", permissions.Select(p => p.ToString()).ToArray()));
 
                 Trace("WebCommunicator.ShowPermission permissions=" + permStr);
 
@@ -637,7 +637,7 @@ namespace SocialOk
                         {
                             // запрос разрешений показан, надо проверить что все разрешения получены
 
-                            HasPermission(permissions, onComplete);
+                            HasPermissions(permissions, onComplete);
                         }
                         else
                         {
