@@ -212,10 +212,10 @@ namespace SocialPlugins
                     //register callback
                     PermissionsShown += ok =>
                     {
-                        // Granting in the dialog is not trusted alone; the combined flags are
-                        // checked again through users.hasAppPermission before reporting success.
+                        // Granting in the dialog is not trusted alone; each flag is checked
+                        // again through users.hasAppPermission before reporting success.
                         if (ok)
-                            HasPermission(permissions, onComplete);
+                            HasPermissions(permissions, onComplete);
                         else
                             onComplete(false);
                     };
@@ -794,7 +794,7 @@ namespace SocialPlugins
             public void ShowPermission(IEnumerable<Permissions> permissions)
             {
                 OKSdk.Trace("WebCommunicator.ShowPermission");
-                var params_json = string.Format("[\"{0}\"]", OKSdk.ToString(permissions.Select(p => p.ToString())));
+                var params_json = string.Format("[\"{0}\"]", string.Join("\",\"", permissions.Select(p => p.ToString()).ToArray()));
                 OKSdk.Trace("WebCommunicator.ShowPermission permissions=" + params_json);
                 Application.ExternalCall("FAPI.UI.showPermissions", params_json);
             }
