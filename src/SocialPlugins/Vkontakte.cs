@@ -222,9 +222,8 @@ namespace SocialPlugins
 
 			void OnSuccess(string value)
 			{
-				// The pasted string is not parsed here; the token handed on is whatever the SDK
-				// currently holds.
-				VKAccessToken vkToken = VKSdk.instance.accessToken;
+				// The pasted string is parsed into the token handed on.
+				VKAccessToken vkToken = VKAccessToken.ParseAccessTokenData(value);
 				mOnSuccess.Fire(vkToken);
 			}
 
