@@ -242,7 +242,7 @@ public class SocialRelation : ISocialRelateService
 	void ISocialRelateService.Toggle( SocialProvider provider, bool enable, Action< bool > onComplete )
 	{
 		if( provider == null ) return;
-		TryNextTask( new Task{ type = TaskTypes.Toggle, provider = provider, onComplete = onComplete }, enable );
+		TryNextTask( new Task{ type = TaskTypes.Toggle, provider = provider, onComplete = onComplete, enable = enable }, enable );
 	}
 
 	#endregion //ISocialRelateService
@@ -319,6 +319,7 @@ public class SocialRelation : ISocialRelateService
 		public TaskTypes type;
 		public SocialProvider provider;
 		public Action< bool > onComplete;
+		public bool enable = true;
 
 		public enum SessionStartActions
 		{
@@ -398,7 +399,7 @@ public class SocialRelation : ISocialRelateService
 			// If the toggle logs the provider in from a logged-out state, completion is left to
 			// the LoginStateChanged path so the backend relation runs first. wasLogined is
 			// captured before the call for that reason.
-			currentTask.provider.Toggle( enable, (bool ok) => {
+			currentTask.provider.Toggle( currentTask.enable, (bool ok) => {
 				if( wasLogined || !currentTask.provider.IsLogined ) CompleteCurrentTask( ok );
 			} );
 			break;
