@@ -221,12 +221,12 @@ public class SpriteFadeInOut : BaseWndOpenCloseEffect
 	}
 
 	/// <summary>
-	/// The open effect also fades out from full alpha, the same as the close effect.
+	/// The open effect fades in from zero alpha up to maxAlpha.
 	/// </summary>
 	protected override void OnOpenEffect()
 	{
-		alpha = maxAlpha;
-		fadeOut();
+		alpha = 0;
+		fadeIn();
 	}
 
 	protected override void OnCloseEffect()
