@@ -33,12 +33,25 @@ public abstract class StoreKitWebGL : MonoBehaviour, IStoreKit {
 		{
 			mIsBusy = true;
 
-			// Inventory update does not call UpdateInventoryImplementation; it only holds the busy
-			// flag for one second and then reports completion.
+			// Inventory update runs UpdateInventoryImplementation; implementations that never report
+			// back are completed after one second. Only the first outcome is delivered.
+			bool done = false;
 			var completeAction = new Action(() => {
+				if (done) return;
+				done = true;
 				mIsBusy = false;
 				updCompleted.Fire();
 			});
+
+			var failAction = new Action<string>((reportMessage) => {
+				if (done) return;
+				done = true;
+				mIsBusy = false;
+				LogMonitor.ReportError(reportMessage);
+				updFailed.Fire();
+			});
+
+			UpdateInventoryImplementation(completeAction, failAction);
 
 			Timer.Delay(1f, completeAction);
 		}
