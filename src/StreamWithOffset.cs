@@ -82,7 +82,7 @@ public class StreamWithOffset : Stream
                 break;
 
             case SeekOrigin.End:
-                Position = Length - offset;
+                Position = Length + offset;
                 break;
 
             default:
