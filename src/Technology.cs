@@ -176,8 +176,7 @@ public class Technology
 
 	public static bool Load(BinaryReader Reader, out Technology res)
 	{
-		res = new Technology();
-		res.data.name = Reader.ReadString();
+		res = new Technology(TechnologyData.ObjectByName(Reader.ReadString()));
 		res.level = Reader.ReadInt16();
 		res.itemsProduced = Reader.ReadInt32();
 		res.locked = Reader.ReadBoolean();
