@@ -59,7 +59,7 @@ public class Tester:MonoBehaviour {
       urc = reader.Read<UsersGetResponseContainer>(data.response);
       gt.text = "<b>First Name:</b> "+urc.response[0].first_name +
                 "\n<b>LastName:</b> "+urc.response[0].last_name +
-                "\n<b>City:</b> "+urc.response[0].city.title;
+                "\n<b>City:</b> "+(urc.response[0].city != null ? urc.response[0].city.title : "");
       // Request code "01" tags this download so the handler applies only this texture to the
       // renderer.
       downl.download(urc.response[0].photo_50, "01");
