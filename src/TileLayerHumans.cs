@@ -242,7 +242,7 @@ public class TileLayerHumans : TileLayer
 
             if (human!= null)
             {
-                if ((human.SharedData.AqHumanType & AqHumanTypeEnum.HumanFlag) == AqHumanTypeEnum.HumanFlag)
+                if (human.Quest == null && (human.SharedData.AqHumanType & AqHumanTypeEnum.HumanFlag) == AqHumanTypeEnum.HumanFlag)
                 {
                     human.Position = position;
                 }
