@@ -517,7 +517,10 @@ public class TilePickup : TileSprite
 				layer.RemoveTile(this);
 				// Only the button is removed. The object itself is handed to CreateCustomItem to
 				// animate, not destroyed.
-				UnityEngine.Object.Destroy(Sprites[0].gameObject.GetComponent<SpriteButton>());
+				if (Sprites.Count > 0)
+				{
+					UnityEngine.Object.Destroy(Sprites[0].gameObject.GetComponent<SpriteButton>());
+				}
 
 				ResourceFlyEffect.CreateCustomItem(Transform.position, parent, Transform.gameObject, false, false, () =>
 					{
