@@ -150,6 +150,7 @@ public class TutorialOnlineListener : MonoBehaviour
 
         minTimeTaskValue = float.MaxValue;
         maxTimeTaskValue = 0;
+        maxTimeTask = null;
 
         foreach (var quest in dataCore.questManager.quests.Where(q => !q.isMiniQuest))
         {
@@ -176,8 +177,7 @@ public class TutorialOnlineListener : MonoBehaviour
             }
         }
         
-        // maxTimeTask is never cleared, so a task from an earlier call can make this true with no
-        // unfinished tasks now.
+        // maxTimeTask is cleared on each call, so this is true only when an unfinished task exists now.
         return maxTimeTask != null;
     }
 }
