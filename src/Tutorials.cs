@@ -445,7 +445,7 @@ public class Tutorials
 					quest.Destroy();
 
 				// Progress from the second quest onward is kept even when gems become unavailable.
-				if (task < Tasks.Q2T1)
+				if (activityState != ActivityStates.Finished && task < Tasks.Q2T1)
 				{
 					activityState = ActivityStates.NotStarted;
 					var build = GetBuilding();
