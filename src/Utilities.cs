@@ -389,7 +389,7 @@ public static class Utilities
                 int coordX = Mathf.RoundToInt(tile.Position.x);
                 // Positions are rounded without range checks, so every ground tile is assumed to
                 // lie inside the 100x100 grid.
-                if (arr[coordY][coordX] == V)
+                if (tile.BuildData.Id == DataCore.Instance.roadId && arr[coordY][coordX] == V)
                 {
                     // Walks back down the wave numbers to wave 1, preferring up, down, left, right
                     // in that order. The list runs from next to the road toward the building, and
@@ -588,12 +588,14 @@ public static class Utilities
                     }
                 }
 
-        // V has been incremented once more after the finishing pass, so the walk-back starts one
-        // wave above R, C's value. The first step moves to a neighbour of R, C that carries the
-        // previous number.
+        // V has been incremented once more after the finishing pass, so it is stepped back to
+        // R, C's value and R, C is added first. Each later step moves to a neighbour that carries
+        // the previous number.
         if (roadFound)
         {
             int coordY = R, coordX = C; //координаты дороги
+            V--;
+            path.Add(new Vector2(coordX, coordY));
             while (V > 1)
             {
                 V--;
@@ -1132,6 +1134,12 @@ public static class Utilities
 
             List<string> words = new List<string>();
             words = new List<string>(line.Split(new[] { " " }, StringSplitOptions.RemoveEmptyEntries));
+            if (ctext.Length > 0)
+            {
+                ctext += System.Environment.NewLine;
+                lines++;
+                summ = 0;
+            }
             for (int i = 0; i < words.Count;)
             {
                 // A special euro symbol is joined to the word before it, so it never wraps onto
@@ -1218,6 +1226,12 @@ public static class Utilities
 
             List<string> words = new List<string>();
             words = new List<string>(line.Split(new[] {" "}, StringSplitOptions.RemoveEmptyEntries));
+            if (ctext.Length > 0)
+            {
+                ctext += System.Environment.NewLine;
+                lines++;
+                summ = 0;
+            }
 
             for (int i = 0; i < words.Count;)
             {
