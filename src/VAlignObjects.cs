@@ -105,7 +105,7 @@ public class VAlignObjects : MonoBehaviour {
         }
 
         for(index = 0; index < objects.Count; index++){
-            if(back != null){
+            if(back != null && objects[index] != null){
                 // Re-parenting here places every listed object in the background's local space, so
                 // the y offsets computed below are relative to it.
                 objects[index].transform.parent = back.transform;
