@@ -182,14 +182,19 @@ public class WindowTransitionEffect : BaseWndOpenCloseEffect
 	{
 		Bounds windowContainerBounds;
 		windowContainerBounds = new Bounds ();
+		bool hasBounds = false;
 		Renderer[] XenderList = gameObject.GetComponentsInChildren<Renderer> ();
 		foreach ( var renderer in XenderList ) {
 			if ( renderer.gameObject.GetComponent<tk2dBaseSprite> () == null )
 				continue;
-			windowContainerBounds.Encapsulate ( renderer.bounds );
+			if ( !hasBounds ) {
+				windowContainerBounds = renderer.bounds;
+				hasBounds = true;
+			} else
+				windowContainerBounds.Encapsulate ( renderer.bounds );
 		}
 		// Offset from the bounds center of the tk2d sprites to the window origin. The bounds start
-		// at the origin with zero size, so the origin always counts in the result.
+		// from the first sprite, so only the sprites count in the result.
 		Vector2 t2DPosition = new Vector2(transform.position.x - windowContainerBounds.center.x, transform.position.y - windowContainerBounds.center.y);
 		return t2DPosition;
 	}
