@@ -33,7 +33,13 @@ public class StaticSceneAnimation: MonoBehaviour
         // With the dialog, onComplete runs only when the window closes; otherwise it runs at once.
         if(GUIWndNotificationConfirmation.needShow)
         {
-			GUIWindow control = WindowsController.InstantiateWindowPrefab(Prefabs.wndGetNotificationDlg).GetComponent<GUIWindow>();
+			GameObject dlg = WindowsController.InstantiateWindowPrefab(Prefabs.wndGetNotificationDlg);
+			if (dlg == null)
+			{
+				onComplete.Fire();
+				return;
+			}
+			GUIWindow control = dlg.GetComponent<GUIWindow>();
 			control.transform.position = Vector3.zero;
 			control.OnWindowClosed += (GUIWindow wnd) =>
 			{

@@ -196,7 +196,8 @@ public sealed class WindowsController
 			}
 			else if (prefab != 0)
 			{
-				gUIWindow = InstantiateWindowPrefab(prefab).GetComponent<GUIWindow>();
+				GameObject windowGO = InstantiateWindowPrefab(prefab);
+				gUIWindow = (windowGO == null) ? null : windowGO.GetComponent<GUIWindow>();
 			}
 			if (gUIWindow == null)
 			{
@@ -519,7 +520,12 @@ public sealed class WindowsController
 		}
 		if (gUIWindow == null)
 		{
-			gUIWindow = InstantiateWindowPrefab(prefabID).GetComponent<GUIWindow>();
+			GameObject windowGO = InstantiateWindowPrefab(prefabID);
+			if (windowGO == null)
+			{
+				return null;
+			}
+			gUIWindow = windowGO.GetComponent<GUIWindow>();
 			if (!gUIWindow.AlwaysCreateWindow)
 			{
 				windowsCache.Add(prefabID, gUIWindow);
@@ -678,7 +684,10 @@ public sealed class WindowsController
 		GameObject result = null;
 		if (wo.prefab != 0)
 		{
-			Instance.LoadWindow(wo.prefab);
+			if (Instance.LoadWindow(wo.prefab) == null)
+			{
+				return null;
+			}
 		}
 		else if (wo.prefabGO != null)
 		{
@@ -688,8 +697,8 @@ public sealed class WindowsController
 		}
 		if (instance.activeWindow != null)
 		{
-			// onClose is attached to the active window after loading. If loading failed,
-			// activeWindow is still the previous window and receives these hooks.
+			// onClose is attached to the active window after loading; a window that failed to
+			// load returned above.
 			instance.activeWindow.OnWindowClosed += delegate(GUIWindow wnd)
 			{
 				wo.onClose.Fire(wnd);
