@@ -124,6 +124,9 @@ namespace aqGUI.Friends {
                         IList<IGameFriend> inviteGameFriends = GameFriendsManager.WrapNotAppFriends(new List<ISocialFriend>(friends.Where(f => !f.hasApp)));
 
                         Action fillFriendsList = () => {
+                            if (this == null) {
+                                return;
+                            }
                             Fill(new List<IGameFriend>(gfriends), inviteGameFriends);
                             isLoadingFriends = false;
                             WindowsController.ShowLoading(false);
