@@ -192,6 +192,7 @@ namespace aqGUI.Friends
 					{
 						Log.Write("GUIWndSocialFriends", " Invite succeeded");
 						closingProhibited = false;
+						WindowsController.ShowLoading(false, null);
 
 						if (invitedIds.Count > 0)
 						{
