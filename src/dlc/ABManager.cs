@@ -590,8 +590,16 @@ namespace dlc
                 assetNames,
                 (bundleNames) =>
                 {
+                    if (bundleNames == null) return;
                     CheckBundles(bundleNames, (result) =>
                     {
+                        var checkStatus = result.GetStatus();
+                        if (checkStatus != BundleCheckResultStatus.CanProcess)
+                        {
+                            Debug.LogError("Cannot load assets, bundle check status: " + checkStatus);
+                            result.Dispose();
+                            return;
+                        }
                         foreach (var info in result.GetInfos())
                         {
                             foreach (var assetName in assetNames)
