@@ -210,6 +210,7 @@ public class tk2dABSwitcher : MonoBehaviour {
 						// No GameObjects arrived, so the entry is removed and Loaded listeners get
 						// null, which makes Apply load on its own.
 						if (state.objects == null) {
+							state.FireComplete(false);
 							state = null;
 							_PreloadedBundles.Remove(bundle);
 						}
@@ -221,6 +222,10 @@ public class tk2dABSwitcher : MonoBehaviour {
 				});
 			} else {
 				_PreloadedBundles.Remove(bundle);
+				var loaded = state.Loaded;
+				state.Loaded = null;
+				loaded.Fire(null);
+				state.Destroy();
 			}
 		});
 	}
@@ -333,8 +338,10 @@ public class tk2dABSwitcher : MonoBehaviour {
 			_state.OnLoadingComplete(bundleName, assetName, assetObj);
 			if (_assetCount == 0) {
 				_state.loaded = true;
-				_state.Loaded.Fire(_state);
-				_state.FireComplete(true);
+				if (_state.objects == null)
+					_PreloadedBundles.Remove(bundleName);
+				_state.Loaded.Fire(_state.objects != null ? _state : null);
+				_state.FireComplete(_state.objects != null);
 			}
 		}
 	}
