@@ -79,6 +79,7 @@ public class tkModAnimatedSprite
     // play the clip
     public void Play()
     {
+        paused = false;
         clipTime = 0.0f;
         previousFrame = -1;
         MakeVisible();
