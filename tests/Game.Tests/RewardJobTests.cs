@@ -110,6 +110,19 @@ public class RewardJobTests
 	}
 
 	[Fact]
+	public void ANewsItemsShopButtonOpensTheStoreAtItsPage()
+	{
+		// The stand-in's one news item leads to the store's businesses, the store's first opening of the run.
+		string data = Path.GetTempFileName();
+		var server = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "data", "server-data.json")));
+		server["news"] = System.Text.Json.Nodes.JsonNode.Parse("[{\"id\": 1, \"date\": 1765670400, \"header\": \"Shops\", \"text\": \"Open a cafe.\", \"image\": \"news.png\", \"shortcut\": \"Goto Shop BUSINESS\"}]");
+		File.WriteAllText(data, server.ToJsonString());
+		string output = TutorialCity.Job(city.stand.dataFolder, "tap 505 45\nuntil WndNews\ntap 190 510\nuntil WindowStore\n", data);
+		File.Delete(data);
+		Assert.Contains("window WindowStore", Window(output));
+	}
+
+	[Fact]
 	public void TheHolidayShopSellsADecorationForTheHolidayMoneyOfAnAward()
 	{
 		// Without holiday money the shop's second item (40) asks for more: its window offers to ask friends or to produce the

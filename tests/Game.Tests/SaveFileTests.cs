@@ -45,7 +45,11 @@ public class SaveFileTests
     {
         byte[] save = Encoding.UTF8.GetBytes(string.Concat(Enumerable.Repeat("city state ", 300)));
 
+        // On a phone set to another calendar the server's date still reads as it was sent.
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("th-TH");
         var info = new LastSaveInfo(CloudReply(save, null));
+        System.Globalization.CultureInfo.CurrentCulture = culture;
 
         Assert.Equal(save, info.data);
         Assert.Equal(12, info.info.playerLevel);

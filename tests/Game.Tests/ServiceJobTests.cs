@@ -119,11 +119,11 @@ public class ServiceJobTests
 			live.Send(ToSupportForm + "tap 280 510\nwait 1\n");
 			Assert.Contains("window WndSupport", live.Screen()); // the form stays, with its alert
 			Assert.Empty(live.ServerState()["tickets"].AsArray());
-			live.Send("tap 100 510\nwait 1\ntype The farm does not produce\ntap 190 510\nwait 1\ntype player@example.com\ntap 280 510\nwait 3\n");
+			live.Send("tap 100 510\nwait 1\ntype The farm does not produce\ntap 190 510\nwait 1\ntype player@example.info\ntap 280 510\nwait 3\n");
 			Assert.Contains("label lblMessage: \"Your message has been sent to support.\"", live.Quit());
 			JsonNode ticket = live.ServerState()["tickets"].AsArray().Single();
 			Assert.Equal("The farm does not produce", (string)ticket["description"]);
-			Assert.Equal("player@example.com", (string)ticket["email"]);
+			Assert.Equal("player@example.info", (string)ticket["email"]);
 			Assert.True((int)ticket["saveFileLength"] > 0);
 		}
 	}
