@@ -127,13 +127,13 @@ public class BuildingData
 		return new Price(MoneyType.COINS, CostGameMoney);
 	}
 
-	// The build price lowered by the running promo discount (a fraction of the price).
+	// The build price lowered by the running promo discount (a negative fraction of the price: -0.5 halves it).
 	public Price GetPriceIncludeDiscount()
 	{
 		Price price = GetBuildPrice();
 		float discount;
-		if (DataCore.Instance.promos != null && DataCore.Instance.promos.IsDiscounted(Name, out discount) && discount > 0f)
-			return new Price(price.moneyType, (int)Math.Ceiling(price.amount * (1f - discount)));
+		if (DataCore.Instance.promos != null && DataCore.Instance.promos.IsDiscounted(Name, out discount) && discount < 0f)
+			return new Price(price.moneyType, (int)Math.Ceiling(price.amount * (1f + discount)));
 		return price;
 	}
 
