@@ -34,8 +34,8 @@ public class VAlignObjects : MonoBehaviour {
 	}
 	
     /// <summary>
-    /// Only CENTER sets the start position, so TOP and BOTTOM keep whatever startPos already holds
-    /// (zero on the first call, the end position of the previous pass afterwards).
+    /// CENTER starts half the total below the origin; TOP and BOTTOM start from zero on every
+    /// pass.
     /// </summary>
     private void Align(){
         texts = new tk2dTextMesh[objects.Count];
@@ -90,6 +90,9 @@ public class VAlignObjects : MonoBehaviour {
             // height; with the numbers above it gives -2.5 + 0.5 = -2.
             startPos = -backSize/2 + sizes[0]/2;
         }
+        else{
+            startPos = 0;
+        }
 
         if(back != null){
             // The height is converted to texels, the slice borders are added, and the result is
@@ -102,7 +105,7 @@ public class VAlignObjects : MonoBehaviour {
         }
 
         for(index = 0; index < objects.Count; index++){
-            if(back != null){
+            if(back != null && objects[index] != null){
                 // Re-parenting here places every listed object in the background's local space, so
                 // the y offsets computed below are relative to it.
                 objects[index].transform.parent = back.transform;
