@@ -63,9 +63,9 @@ public class GUIWndStorage : GUIWindow
 		int nCount = 0;
 		
 		// удаляем бренды которые кончились
-		List<string> nullDelBrend = dataCore.productStorage.Where(pair => pair.Value <= 0).Select(pair=>pair.Key).ToList();
-		foreach (var VARIABLE in nullDelBrend)
-			dataCore.productStorage.Remove(VARIABLE);
+		List<string> emptyProducts = dataCore.productStorage.Where(pair => pair.Value <= 0).Select(pair=>pair.Key).ToList();
+		foreach (var productName in emptyProducts)
+			dataCore.productStorage.Remove(productName);
 		// сортируем по деньгам
 		List<KeyValuePair<string, int>> nProducts = dataCore.productStorage.ToList(); 
 		
@@ -195,7 +195,7 @@ public class GUIWndStorage : GUIWindow
 	
 	void AddCell(int num, string pName, int nProducts = 0)
 	{
-		GameObject go = Instantiate(productInfo.gameObject) as GameObject;
+		GameObject go = Instantiate(productInfo.gameObject);
 		productsInfo.Add(go.GetComponent<GUIProductionSellPresent>());
 
 		go.transform.parent = productInfo.transform.parent;
