@@ -136,9 +136,7 @@ public class GUIWndStore : GUIWindow
                     int ind = storeData[i].FindIndex(x => x.groupName == currentData.Group);
                     if (ind >= 0)
                     {
-                        CardItem data;
-                        data = storeData[i][ind];
-                        data.dataList.Add(currentData);
+                        storeData[i][ind].dataList.Add(currentData);
                     }
                     else
                     {
@@ -334,7 +332,7 @@ public class GUIWndStore : GUIWindow
         // later one in list order wins. If none qualifies, index 0 is returned, even when that
         // card is on another tab.
         int maxLevel = 0;
-        int lastL = 0;
+        int preferredIndex = 0;
         for (int i = 0; i < cardsList.Count; i++)
         {
             if (cardsList[i].dataList[0].BuildType == tabTypes[cTab])
@@ -342,11 +340,11 @@ public class GUIWndStore : GUIWindow
 				if (cardsList[i].dataList[0].MinLevel >= maxLevel && cardsList[i].dataList[0].MinLevel <= dataCore.level)
 				{
 					maxLevel = cardsList[i].dataList[0].MinLevel;
-					lastL = i;
+					preferredIndex = i;
 				}
 			}
         }
-        return lastL;
+        return preferredIndex;
     }
 
     void SelectTab(string tab)
@@ -394,38 +392,38 @@ public class GUIWndStore : GUIWindow
 
     void SelectCard(string btnParam)
     {
-        int court;
-        int.TryParse(btnParam, out court);
-        if (court == -1) return;
+        int cardIndex;
+        int.TryParse(btnParam, out cardIndex);
+        if (cardIndex == -1) return;
         // Clicks on cards outside the current scroll page are ignored. This stops taps on cards
         // that are only partly visible.
-        if (cardsList[court].indexOfCardOnTab < currentScrollPage * CELLS_IN_WIDTH * CELLS_IN_HEIGHT || cardsList[court].indexOfCardOnTab >= ((currentScrollPage + 1) * CELLS_IN_WIDTH * CELLS_IN_HEIGHT)) return;
-        if (cardsList[court].card != null)
+        if (cardsList[cardIndex].indexOfCardOnTab < currentScrollPage * CELLS_IN_WIDTH * CELLS_IN_HEIGHT || cardsList[cardIndex].indexOfCardOnTab >= ((currentScrollPage + 1) * CELLS_IN_WIDTH * CELLS_IN_HEIGHT)) return;
+        if (cardsList[cardIndex].card != null)
         {
-            cardsList[court].card.newMark.SetActive(false);
-            cardsList[court].ResetNewStatus();
+            cardsList[cardIndex].card.newMark.SetActive(false);
+            cardsList[cardIndex].ResetNewStatus();
         }
-        int index = 0;
+        int newCount = 0;
         // Live cards are counted by their visible new mark. Cards not built yet are counted from
         // the data core's new-building keys.
         for(int i = 0; i < cardsList.Count; ++i)
         {
             if(cardsList[i].dataList[0].BuildType.Equals(tabTypes[currentTab]))
             {
-                if (cardsList[i].card != null) index += cardsList[i].card.newMark.activeInHierarchy ? 1 : 0;
-                else index += dataCore.newBuildingsKeys.Contains(cardsList[i].dataList[0].Name) ? 1 : 0;
+                if (cardsList[i].card != null) newCount += cardsList[i].card.newMark.activeInHierarchy ? 1 : 0;
+                else newCount += dataCore.newBuildingsKeys.Contains(cardsList[i].dataList[0].Name) ? 1 : 0;
             }
         }
-        if (index > 0)
+        if (newCount > 0)
         {
-            lblNewMarkers[currentTab].text = index.ToString();
+            lblNewMarkers[currentTab].text = newCount.ToString();
         }
         else
         {
             newMarkers[currentTab].SetActive(false);
         }
         SceneControl.Instance.mainUIController.CheckAndUpdateNewMarkers();
-        SelectCardInt(court);
+        SelectCardInt(cardIndex);
     }
 
     void CheckAndAddVisibleCards(int page)
@@ -484,35 +482,33 @@ public class GUIWndStore : GUIWindow
         int y = i % cellsInBlock / CELLS_IN_WIDTH;
         int k = i / cellsInBlock;
        
-        GameObject go = Instantiate(cardInstance) as GameObject;
+        GameObject go = Instantiate(cardInstance);
         go.transform.parent = cardInstance.transform.parent;
         go.transform.localPosition = cardInstance.transform.localPosition + new Vector3(
             x * cardSizeX + k * cardSizeX * CELLS_IN_WIDTH, 
             -y * cardSizeY, 
             0);
 
-        WndStoreCard card = go.GetComponent<WndStoreCard>();
-
-        return card;
+        return go.GetComponent<WndStoreCard>();
     }
 
     public static AqBuilding MakeBuildImage(BuildingData bData, GameObject iconBG, int level = 0)
     {
         // The level parameter is set before the null check below.
-        AqBuilding details = AqBuildingsManager.Instance.SpawnBuilding(bData.Name);
+        AqBuilding building = AqBuildingsManager.Instance.SpawnBuilding(bData.Name);
         Renderer bgRenderer = iconBG.GetComponent<Renderer>();
         if (level > 0) {
-            details.SetAnimatorParam(AqBuilding.AnimationParamsEnum.Level, level);
+            building.SetAnimatorParam(AqBuilding.AnimationParamsEnum.Level, level);
         }
-        if (details != null) {
-            details.RootGameObject.SetLayerRecursively(iconBG.layer);
-			details.RootGameObject.transform.parent = iconBG.transform;
-            details.RootGameObject.transform.localPosition = Vector3.zero;
-            if(bgRenderer != null) details.EncapsulateInsideBounds(bgRenderer.bounds, level);
-			if(bData.BuildType == BuildingTypeEnum.PRODUCTION) details.SetAnimatorParam(AqBuilding.AnimationParamsEnum.BreakdownProtected, 0);
+        if (building != null) {
+            building.RootGameObject.SetLayerRecursively(iconBG.layer);
+			building.RootGameObject.transform.parent = iconBG.transform;
+            building.RootGameObject.transform.localPosition = Vector3.zero;
+            if(bgRenderer != null) building.EncapsulateInsideBounds(bgRenderer.bounds, level);
+			if(bData.BuildType == BuildingTypeEnum.PRODUCTION) building.SetAnimatorParam(AqBuilding.AnimationParamsEnum.BreakdownProtected, 0);
         }
       
-        return details;
+        return building;
     }
 
     void CheckAndUpdateNewMarkers()
@@ -637,7 +633,7 @@ public class WndStoreCard : MonoBehaviour
             {
                 Destroy(child.gameObject);
             }
-            AqBuilding details = GUIWndStore.MakeBuildImage(bData, icon);
+            AqBuilding building = GUIWndStore.MakeBuildImage(bData, icon);
             iconRuby.SetActive(pr.moneyType == MoneyType.RUBIES && cardActive);
             iconCoin.SetActive(pr.moneyType == MoneyType.COINS && cardActive);
             canEditIcon.SetActive(mData.Count > 1);
@@ -645,7 +641,7 @@ public class WndStoreCard : MonoBehaviour
             {
                 levelMark.SetActive(true);
                 lblLevel.text = bData.MinLevel.ToString();
-                details.GrayscaleRendering = true;
+                building.GrayscaleRendering = true;
                 // The level mark is kept in colour so the required level stays readable on a
                 // greyed card.
                 Render.MakeGray(gameObject, true, new List<string>() { levelMark.name });
