@@ -98,14 +98,14 @@ public class GUIWndAchievementsItem : MonoBehaviour
 	{
 		tk2dBaseSprite[] sprites = base.gameObject.GetComponentsInChildren<tk2dBaseSprite>();
 		for (int i = 0; i < sprites.Length; ++i) {
-			tk2dBaseSprite tk2dBaseSprite = sprites[i];
-			if(tk2dBaseSprite.name != "level_bg")
-				tk2dBaseSprite.blackAndWhite = gray;
+			tk2dBaseSprite sprite = sprites[i];
+			if(sprite.name != "level_bg")
+				sprite.blackAndWhite = gray;
 		}
 		tk2dTextMesh[] texts = base.gameObject.GetComponentsInChildren<tk2dTextMesh>();
 		for (int i = 0; i < texts.Length; ++i) {
-			tk2dTextMesh tk2dBaseSprite = texts[i];
-			tk2dBaseSprite.blackAndWhite = gray;
+			tk2dTextMesh text = texts[i];
+			text.blackAndWhite = gray;
 		}
 	}
 
