@@ -45,10 +45,10 @@ public class GUITutorialDialog : MonoBehaviour
         
         // Only a renderer whose object name contains "sprite" gives usable bounds; otherwise the
         // fixed offset is used.
-        Renderer tmp = charAbout.GetComponentInChildren<Renderer>();
-        bool condition = tmp == null ||
-                         !tmp.gameObject.name.ToLower().Contains("sprite");
-        if (condition)
+        Renderer charRenderer = charAbout.GetComponentInChildren<Renderer>();
+        bool isPrefabCharacter = charRenderer == null ||
+                         !charRenderer.gameObject.name.ToLower().Contains("sprite");
+        if (isPrefabCharacter)
         {
             charSize = PREFAB_CHARACTER_OFFSET;
             foreach (Renderer rend in charAbout.GetComponentsInChildren<Renderer>())
@@ -58,32 +58,32 @@ public class GUITutorialDialog : MonoBehaviour
                     rend.enabled = false;
             }
         } else
-        	charSize = tmp.bounds.size;
+        	charSize = charRenderer.bounds.size;
         
 
-        float charY = 0;
-        float blurY = 0;
+        float characterX = 0;
+        float characterY = 0;
 
         // The character sits flush against the left or right screen edge, and the text shifts a
         // quarter of its width away from it. On the right the character is mirrored by negating x
         // scale.
         if (alignLeft)
         {
-            charY = (offset.x + charSize.x/2);
+            characterX = (offset.x + charSize.x/2);
             textShift = charSize.x/4;
         }
         else
         {
-            charY = upperRightBorder.x - charSize.x/2;
+            characterX = upperRightBorder.x - charSize.x/2;
             Vector3 scale = charAbout.transform.localScale;
             charAbout.transform.localScale = new Vector3(-1*scale.x, scale.y, scale.z);
             textShift = -charSize.x/4;
         }
 
         // The character's bottom rests on the screen's lower edge.
-        blurY = 
+        characterY = 
 			(offset.y + charSize.y/2);
-        charAbout.transform.localPosition = new Vector3(charY, blurY, -0.3f);
+        charAbout.transform.localPosition = new Vector3(characterX, characterY, -0.3f);
 
         // Text wraps to the screen width minus the character and a 10 pixel border on each side.
         float textSize = 2*cam.orthographicSize*cam.aspect - charSize.x - TEXT_BORDER_X_SIZE*2*pixel.x;
