@@ -19,21 +19,21 @@ public class GUIWndNeedTerritory : GUIWindow
     void Buy()
 	{
 		// Searches run in order: the cheapest coin territory available at the player's level, then
-		// the cheapest ruby one that can be unlocked now, then the one with the lowest level. free
+		// the cheapest ruby one that can be unlocked now, then the one with the lowest level. minimum
 		// carries the running minimum, and a later search runs only when the earlier ones found
 		// nothing.
-		int free = int.MaxValue;
+		int minimum = int.MaxValue;
 		TerritoryData buyTerritory = null;
 
-        FindSmallerCoins(ref free, ref buyTerritory);
+        FindSmallerCoins(ref minimum, ref buyTerritory);
 
         if (buyTerritory == null)
         {
-            FindSmallerRubies(ref free, ref buyTerritory);
+            FindSmallerRubies(ref minimum, ref buyTerritory);
         }
         if (buyTerritory == null)
         {
-            FindSmallerLevel(ref free, ref buyTerritory);
+            FindSmallerLevel(ref minimum, ref buyTerritory);
         }
 
         if (buyTerritory != null)
@@ -51,7 +51,7 @@ public class GUIWndNeedTerritory : GUIWindow
         TerritoryData.ShowArrowTerritory(id);
     }
 
-    private void FindSmallerCoins(ref int maximal, ref TerritoryData outTerritory)
+    private void FindSmallerCoins(ref int minimum, ref TerritoryData outTerritory)
     {
         foreach (TerritoryData territory in DataCore.Instance.territories.Values)
         {
@@ -64,7 +64,7 @@ public class GUIWndNeedTerritory : GUIWindow
             {
                 continue;
             }
-            if (territory.costCoins >= maximal)
+            if (territory.costCoins >= minimum)
             {
                 continue;
             }
@@ -73,12 +73,12 @@ public class GUIWndNeedTerritory : GUIWindow
                 continue;
             }
 
-            maximal = territory.costCoins;
+            minimum = territory.costCoins;
             outTerritory = territory;
         }
     }
 
-    private void FindSmallerRubies(ref int maximal, ref TerritoryData outTerritory)
+    private void FindSmallerRubies(ref int minimum, ref TerritoryData outTerritory)
     {
         foreach (TerritoryData territory in DataCore.Instance.territories.Values)
         {
@@ -95,7 +95,7 @@ public class GUIWndNeedTerritory : GUIWindow
             {
                 continue;
             }
-            if (territory.costRubies >= maximal)
+            if (territory.costRubies >= minimum)
             {
                 continue;
             }
@@ -104,12 +104,12 @@ public class GUIWndNeedTerritory : GUIWindow
                 continue;
             }
 
-            maximal = territory.costRubies;
+            minimum = territory.costRubies;
             outTerritory = territory;
         }
     }
 
-    private void FindSmallerLevel(ref int maximal, ref TerritoryData outTerritory)
+    private void FindSmallerLevel(ref int minimum, ref TerritoryData outTerritory)
     {
         foreach (TerritoryData territory in DataCore.Instance.territories.Values)
         {
@@ -123,13 +123,13 @@ public class GUIWndNeedTerritory : GUIWindow
             }
             // No level check here; this search is the last resort and may pick a territory still
             // above the player's level.
-            if (territory.level >= maximal)
+            if (territory.level >= minimum)
             {
                 continue;
             }
 
             outTerritory = territory;
-            maximal = territory.level;
+            minimum = territory.level;
         }
     }
 
