@@ -24,19 +24,19 @@ public class GUIWndFAQ : GUIWindow
     {
         base.Start();
 
-        bool flag = true;
+        bool hasEntry = true;
         headers = new List<string>();
         messages = new List<string>();
 
         // Keys are read until a header or message key comes back untranslated, which ends the
         // list. Numbering must therefore have no gaps; anything after a gap is never shown.
-        for (int i = 0; flag; )
+        for (int i = 0; hasEntry; )
         {
             string header = Localize.Text(HEADER_PREFIX + i);
             string message = Localize.Text(MESSAGE_PREFIX + i);
 	        
-            flag = (header != (HEADER_PREFIX + i) && message != MESSAGE_PREFIX + i);
-            if (flag)
+            hasEntry = (header != (HEADER_PREFIX + i) && message != MESSAGE_PREFIX + i);
+            if (hasEntry)
             {
                 headers.Add(header);
                 messages.Add(message);
@@ -53,54 +53,54 @@ public class GUIWndFAQ : GUIWindow
 	    // therefore ends up at the top.
 	    for (int i = headers.Count - 1; i >= 0; i--) {
 
-		    tk2dTextMesh question =
+		    tk2dTextMesh messageLabel =
 			    GameObject.Instantiate(messageInstance.gameObject)
 				    .GetComponent<tk2dTextMesh>();
 
-		    question.transform.parent = messageInstance.transform.parent;
+		    messageLabel.transform.parent = messageInstance.transform.parent;
 
-		    Utilities.setText(question, messages[i]);
+		    Utilities.setText(messageLabel, messages[i]);
 
-		    question.transform.localPosition = new Vector3(
+		    messageLabel.transform.localPosition = new Vector3(
 				    messageInstance.transform.localPosition.x,
 				    curYPos,
 				    -0.1f
 			    );
 
-		    curYPos += question.GetComponent<Renderer>().bounds.size.y;
+		    curYPos += messageLabel.GetComponent<Renderer>().bounds.size.y;
 			
-		    tk2dTextMesh answerTitleBack =
+		    tk2dTextMesh headerLabel =
 			    GameObject.Instantiate(headerInstance.gameObject)
 				    .GetComponent<tk2dTextMesh>();
 
-		    answerTitleBack.transform.parent =
+		    headerLabel.transform.parent =
 			    headerInstance.transform.parent;
 
-		    Utilities.setText(answerTitleBack, headers[i]);
+		    Utilities.setText(headerLabel, headers[i]);
 
-		    answerTitleBack.transform.localPosition = new Vector3(
+		    headerLabel.transform.localPosition = new Vector3(
 				    headerInstance.transform.localPosition.x,
 				    curYPos,
 				    -0.1f
 			    );
 
 		    // Each header is drawn twice, once shifted by 0.003, to fake bold text.
-		    tk2dTextMesh answerTitle =
+		    tk2dTextMesh headerOutline =
 			    GameObject.Instantiate(headerInstance.gameObject)
 				    .GetComponent<tk2dTextMesh>();
 
-		    answerTitle.transform.parent =
+		    headerOutline.transform.parent =
 			    headerInstance.transform.parent;
 
-		    Utilities.setText(answerTitle, headers[i]);
+		    Utilities.setText(headerOutline, headers[i]);
 
-		    answerTitle.transform.localPosition = new Vector3(
+		    headerOutline.transform.localPosition = new Vector3(
 				    headerInstance.transform.localPosition.x + 0.003f,
 				    curYPos,
 				    -0.1f
 			    );
 		    
-		    curYPos += answerTitleBack.GetComponent<Renderer>().bounds.size.y;
+		    curYPos += headerLabel.GetComponent<Renderer>().bounds.size.y;
 
 		    if (i > 0) {
 			    // A 0.05 gap separates entries, with none above the first one.
