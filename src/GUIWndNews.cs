@@ -33,7 +33,7 @@ public class GUIWndNews : GUIWindow
 		// The template stays active while it is measured and cloned, and is hidden again
 		// afterwards.
 		itemInstance.SetActive(true);
-		var fb = data.news;
+		var news = data.news;
 		var update = data.update;
 		itemSize = itemInstance.GetComponent<Renderer>().bounds.size.x;
 		// Ratio of viewport width to item width, so items sit one viewport apart: a viewport of 4
@@ -44,12 +44,12 @@ public class GUIWndNews : GUIWindow
 		{
 			// Shifts every news item one page right, so the update item holds page 0.
 			offset = 1;
-			var forUpInst = Instantiate(itemInstance);
-			forUpInst.transform.parent = itemInstance.transform.parent;
-			forUpInst.transform.localPosition = Vector3.zero;
-			var forUpInstItem = forUpInst.GetComponent<GUIWndNewsItem>();
-			forUpInstItem.Init(this, update);
-			items.Add(forUpInstItem);
+			var updateObject = Instantiate(itemInstance);
+			updateObject.transform.parent = itemInstance.transform.parent;
+			updateObject.transform.localPosition = Vector3.zero;
+			var updateItem = updateObject.GetComponent<GUIWndNewsItem>();
+			updateItem.Init(this, update);
+			items.Add(updateItem);
 			// A mandatory update returns before any news item is built, so it shows alone and the
 			// scroll is never committed.
 			if (update.update_required)
@@ -61,18 +61,18 @@ public class GUIWndNews : GUIWindow
 				return;
 			}
 		}
-		for (var i = 0; i < fb.Count; i++)
+		for (var i = 0; i < news.Count; i++)
 		{
 			var inst = Instantiate(itemInstance);
 			inst.transform.parent = itemInstance.transform.parent;
 			inst.transform.localPosition = new Vector3(itemSpacing * itemSize * (i + offset), 0, 0);
 			var item = inst.GetComponent<GUIWndNewsItem>();
-			item.Init(this, fb[i]);
+			item.Init(this, news[i]);
 			items.Add(item);
 		}
 		itemInstance.SetActive(false);
 		scroll.onScrollToPage += onScrollToPage;
-		scroll.pagesCount = fb.Count + offset;
+		scroll.pagesCount = news.Count + offset;
 		scroll.pageSize = scroll.maskedCamera.objectFit.GetComponent<Renderer>().bounds.size.x / SceneControl.texelSize;
 		scroll.Commit();
 	}
