@@ -38,12 +38,12 @@ public class GUILabaratoryCargoBay : MonoBehaviour
     public void SetUpStates(GameObject[] gos)
     {
         // Copies keep the prefab names because state lookups go by name.
-        foreach (GameObject gameObject in gos)
+        foreach (GameObject statePrefab in gos)
         {
-            GameObject go = Instantiate(gameObject) as GameObject;
-            go.name = gameObject.name;
+            GameObject go = Instantiate(statePrefab);
+            go.name = statePrefab.name;
             // Only OpenFX sits directly under the bay; other states go under statesRoot.
-            if (gameObject.name == "OpenFX")
+            if (statePrefab.name == "OpenFX")
             {
                 go.transform.parent = transform;
             }
