@@ -18,9 +18,9 @@ public class GUIIconBankAction100 : MonoBehaviour
 	private void Update()
 	{
 		// Without bank info the bar shows full and the label shows dashes.
-		double? num = ((BankCardsInfo.Info != null) ? BankCardsInfo.Info.actionProgress : null);
+		double? progress = ((BankCardsInfo.Info != null) ? BankCardsInfo.Info.actionProgress : null);
 		TimeSpan? timeSpan = ((BankCardsInfo.Info != null) ? BankCardsInfo.Info.actionRemain : null);
-		if (!num.HasValue)
+		if (!progress.HasValue)
 		{
 			pBar.setValue(1f);
 		}
@@ -28,20 +28,20 @@ public class GUIIconBankAction100 : MonoBehaviour
 		{
 			// actionProgress is the elapsed fraction, so the bar shows the part left, e.g. 0.25
 			// shows 0.75.
-			pBar.setValue(1f - (float)num.Value);
+			pBar.setValue(1f - (float)progress.Value);
 		}
-		int num2 = (timeSpan.HasValue ? ((int)timeSpan.Value.TotalSeconds) : 0);
+		int remainSeconds = (timeSpan.HasValue ? ((int)timeSpan.Value.TotalSeconds) : 0);
 		// The label is rewritten only when the whole second changes; the int.MinValue start forces
 		// the first write.
-		if (num2 != _lastRemainSeconds)
+		if (remainSeconds != _lastRemainSeconds)
 		{
-			_lastRemainSeconds = num2;
-			string text = "--:--:--";
+			_lastRemainSeconds = remainSeconds;
+			string remainText = "--:--:--";
 			if (timeSpan.HasValue)
 			{
-				text = Utilities.timeFromInt(num2, Utilities.TimeFormat.HH_MM_SS);
+				remainText = Utilities.timeFromInt(remainSeconds, Utilities.TimeFormat.HH_MM_SS);
 			}
-			Utilities.setText(lblTimeRemain, text);
+			Utilities.setText(lblTimeRemain, remainText);
 		}
 	}
 
