@@ -39,30 +39,29 @@ public class GUIAdminMessage : GUIWindow
 	{
 		Utilities.setText(txtHeader, param.header ?? string.Empty);
 		Utilities.setText(txtMessage, param.message ?? string.Empty);
-		bool flag = false;
-		GUIAdminButtonSet[] array = buttonSets;
-		foreach (GUIAdminButtonSet gUIAdminButtonSet in array)
+		bool setFound = false;
+		foreach (GUIAdminButtonSet buttonSet in buttonSets)
 		{
-			if (gUIAdminButtonSet == null)
+			if (buttonSet == null)
 			{
 				continue;
 			}
-			gUIAdminButtonSet.gameObject.SetActive(gUIAdminButtonSet.buttons == param.buttons);
-			if (gUIAdminButtonSet.buttons == param.buttons)
+			buttonSet.gameObject.SetActive(buttonSet.buttons == param.buttons);
+			if (buttonSet.buttons == param.buttons)
 			{
-				gUIAdminButtonSet.buttonClicked += delegate(GUIAdminButtons btn)
+				buttonSet.buttonClicked += delegate(GUIAdminButtons btn)
 				{
 					closingProhibited = false;
 					result = btn;
 					CloseSelf();
 				};
-				flag = true;
+				setFound = true;
 				break;
 			}
 		}
 		// With no matching set nothing could close a modal window, so closing stays allowed and
 		// the error is logged.
-		if (!flag)
+		if (!setFound)
 		{
 			ALNOMEX.Log.Error("GUIAdminMessage button set {0} not found", param.buttons);
 		}
@@ -72,7 +71,7 @@ public class GUIAdminMessage : GUIWindow
 		}
 		// A modal message can be closed only through its button set, which clears this flag before
 		// closing.
-		closingProhibited = flag && param.modal;
+		closingProhibited = setFound && param.modal;
 	}
 
 	public static void ShowMessage(string message, string header = null, bool modal = false, GUIAdminButtons buttons = GUIAdminButtons.Ok, Action<GUIAdminButtons> onClose = null)
@@ -85,9 +84,9 @@ public class GUIAdminMessage : GUIWindow
 			buttons = buttons
 		}, modal, delegate(GUIWindow w)
 		{
-			GUIAdminMessage gUIAdminMessage = (GUIAdminMessage)w;
+			GUIAdminMessage adminMessage = (GUIAdminMessage)w;
 			// result stays None when the window was closed without any set button.
-			onClose.Fire(gUIAdminMessage.result);
+			onClose.Fire(adminMessage.result);
 		});
 	}
 }
