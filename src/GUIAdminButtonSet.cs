@@ -17,20 +17,20 @@ public class GUIAdminButtonSet : MonoBehaviour
 	{
 		get
 		{
-			GUIAdminButtons gUIAdminButtons = GUIAdminButtons.None;
+			GUIAdminButtons assignedButtons = GUIAdminButtons.None;
 			if (btnOk != null)
 			{
-				gUIAdminButtons |= GUIAdminButtons.Ok;
+				assignedButtons |= GUIAdminButtons.Ok;
 			}
 			if (btnCancle != null)
 			{
-				gUIAdminButtons |= GUIAdminButtons.Cancle;
+				assignedButtons |= GUIAdminButtons.Cancle;
 			}
 			if (btnSupport != null)
 			{
-				gUIAdminButtons |= GUIAdminButtons.Support;
+				assignedButtons |= GUIAdminButtons.Support;
 			}
-			return gUIAdminButtons;
+			return assignedButtons;
 		}
 	}
 
