@@ -103,14 +103,14 @@ public class GUIWndDolphinActionState : GUIWindow
 		productionProtectIcon.gameObject.SetActive(action.productionProtectPresent);
 		if (action.productionProtectPresent)
 		{
-			tk2dBaseSprite tk2dBaseSprite = null;
+			tk2dBaseSprite childSprite = null;
 			// The protect icon may carry a child sprite; it gets the same grey-out and half alpha
 			// so both parts match.
 			if (productionProtectIcon.transform.childCount > 0)
 			{
-				tk2dBaseSprite = productionProtectIcon.transform.GetChild(0).GetComponent<tk2dBaseSprite>();
-				tk2dBaseSprite.blackAndWhite = mAction.productionProtect <= 0;
-				new SpriteFadeInOut.AlphaSetter(tk2dBaseSprite.gameObject).SetAlpha(mAction.productionProtect > 0 ? 1f : 0.5f);
+				childSprite = productionProtectIcon.transform.GetChild(0).GetComponent<tk2dBaseSprite>();
+				childSprite.blackAndWhite = mAction.productionProtect <= 0;
+				new SpriteFadeInOut.AlphaSetter(childSprite.gameObject).SetAlpha(mAction.productionProtect > 0 ? 1f : 0.5f);
 			}
 			productionProtectIcon.blackAndWhite = mAction.productionProtect <= 0;
 			new SpriteFadeInOut.AlphaSetter(productionProtectIcon.gameObject).SetAlpha(mAction.productionProtect > 0 ? 1f : 0.5f);
@@ -118,15 +118,15 @@ public class GUIWndDolphinActionState : GUIWindow
 		friendHelpIcon.SetActive((mAction.friendsHelp > 1));
 		// True when the prize has no items, i.e. a daily coin or ruby prize rather than a weekly
 		// item prize.
-		bool flag = action.prizeItems.Count <= 0;
+		bool isDailyPrize = action.prizeItems.Count <= 0;
 		// Assumes weeklyGroups holds at least three entries and actionTypeIndex is below three.
 		for (int i = 0; i < 3; i++)
 		{
-			weeklyGroups[i].SetActive(i == action.actionTypeIndex && !flag && prizeReady);
+			weeklyGroups[i].SetActive(i == action.actionTypeIndex && !isDailyPrize && prizeReady);
 		}
-		daily1.SetActive(action.prizeCoins <= 0 && flag);
-		daily2.SetActive(action.prizeCoins > 0 && flag);
-		if (!flag && prizeReady)
+		daily1.SetActive(action.prizeCoins <= 0 && isDailyPrize);
+		daily2.SetActive(action.prizeCoins > 0 && isDailyPrize);
+		if (!isDailyPrize && prizeReady)
 		{
 			int num = 0;
 			GUICollectionItem[] componentsInChildren = GetComponentsInChildren<GUICollectionItem>();
@@ -145,20 +145,19 @@ public class GUIWndDolphinActionState : GUIWindow
 				num++;
 			}
 		}
-		weeklyCoinsAndRubies.SetActive(!flag && prizeReady && mAction.prizeCoins > 0);
-		weeklyRubies.SetActive(!flag && prizeReady && mAction.prizeCoins <= 0);
-		preWeeklyRubies.SetActive(!flag && !prizeReady && mAction.prizeCoins <= 0);
-		preWeeklyCoinsAndRubies.SetActive(!flag && !prizeReady && mAction.prizeCoins > 0);
+		weeklyCoinsAndRubies.SetActive(!isDailyPrize && prizeReady && mAction.prizeCoins > 0);
+		weeklyRubies.SetActive(!isDailyPrize && prizeReady && mAction.prizeCoins <= 0);
+		preWeeklyRubies.SetActive(!isDailyPrize && !prizeReady && mAction.prizeCoins <= 0);
+		preWeeklyCoinsAndRubies.SetActive(!isDailyPrize && !prizeReady && mAction.prizeCoins > 0);
 		SetReourcesCount();
 		dolphinChar.SetActive(prizeReady);
 		btnGetFinished.SetActive(false);
 		btnGetLoading.SetActive(false);
-		GameObject[] array = shinesArray;
 		// A shine is lit only when its parent is active, so it follows whichever prize group
 		// SetData just turned on.
-		foreach (GameObject gameObject in array)
+		foreach (GameObject shine in shinesArray)
 		{
-			gameObject.SetActive(prizeReady && gameObject.transform.parent.gameObject.activeInHierarchy);
+			shine.SetActive(prizeReady && shine.transform.parent.gameObject.activeInHierarchy);
 		}
 	}
 
@@ -213,15 +212,13 @@ public class GUIWndDolphinActionState : GUIWindow
 		{
 			btnGetLoading.SetActive(false);
 			btnGetFinished.SetActive(true);
-			tk2dSprite[] array = iconsForShading;
-			foreach (tk2dSprite tk2dSprite in array)
+			foreach (tk2dSprite icon in iconsForShading)
 			{
-				tk2dSprite.color = new Color(0f, 0f, 0f, 0.5f);
+				icon.color = new Color(0f, 0f, 0f, 0.5f);
 			}
-			GameObject[] array2 = objectsToHide;
-			foreach (GameObject gameObject in array2)
+			foreach (GameObject hidden in objectsToHide)
 			{
-				gameObject.SetActive(false);
+				hidden.SetActive(false);
 			}
 			// On success the window closes itself after two seconds; on failure it closes at once.
 			Timer.Delay(2f, CloseSelf);
