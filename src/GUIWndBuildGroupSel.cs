@@ -84,9 +84,9 @@ public class GUIWndBuildGroupSel : GUIWindow
 
 	public GameObject lblProductName;
 
-	private GameObject[] productIcons = new GameObject[6];
+	private GameObject[] productIcons = new GameObject[MAX_PRODUCTS];
 
-	private GameObject[] productLabels = new GameObject[6];
+	private GameObject[] productLabels = new GameObject[MAX_PRODUCTS];
 
 	public tk2dTextMesh lblResTimeToBuild;
 
@@ -96,9 +96,9 @@ public class GUIWndBuildGroupSel : GUIWindow
 
 	public GameObject lblCollectionItemName;
 
-	private GameObject[] collectionItemIcons = new GameObject[5];
+	private GameObject[] collectionItemIcons = new GameObject[MAX_COLLECTION_ITEMS];
 
-	private GameObject[] collectionItemLabels = new GameObject[5];
+	private GameObject[] collectionItemLabels = new GameObject[MAX_COLLECTION_ITEMS];
 
 	public GameObject resCollections;
 
@@ -292,10 +292,9 @@ public class GUIWndBuildGroupSel : GUIWindow
 		{
 			discountLabel.SetActive(false);
 		}
-		GameObject[] array = saleRibbons;
-		foreach (GameObject gameObject in array)
+		foreach (GameObject saleRibbon in saleRibbons)
 		{
-			gameObject.SetActive(false);
+			saleRibbon.SetActive(false);
 		}
 	}
 
@@ -340,20 +339,20 @@ public class GUIWndBuildGroupSel : GUIWindow
 				lastOpenedClass = BuildingTypeEnum.NONE;
 			}
 			tk2dBaseSprite[] componentsInChildren = businesTab.transform.GetComponentsInChildren<tk2dBaseSprite>(true);
-			foreach (tk2dBaseSprite tk2dBaseSprite2 in componentsInChildren)
+			foreach (tk2dBaseSprite sprite in componentsInChildren)
 			{
-				tk2dBaseSprite2.blackAndWhite = true;
+				sprite.blackAndWhite = true;
 			}
 			businesTabLock.SetActive(true);
 			componentsInChildren = businesTabLock.transform.GetComponentsInChildren<tk2dBaseSprite>(true);
-			foreach (tk2dBaseSprite tk2dBaseSprite3 in componentsInChildren)
+			foreach (tk2dBaseSprite lockSprite in componentsInChildren)
 			{
-				tk2dBaseSprite3.blackAndWhite = false;
+				lockSprite.blackAndWhite = false;
 			}
-			SpriteButton[] componentsInChildren2 = businesTab.transform.GetComponentsInChildren<SpriteButton>(true);
-			foreach (SpriteButton spriteButton in componentsInChildren2)
+			SpriteButton[] buttons = businesTab.transform.GetComponentsInChildren<SpriteButton>(true);
+			foreach (SpriteButton button in buttons)
 			{
-				spriteButton.selector = "ShowLevelAlert";
+				button.selector = "ShowLevelAlert";
 			}
 		}
 	}
@@ -458,12 +457,11 @@ public class GUIWndBuildGroupSel : GUIWindow
 		}
 		if (buildings.Count < 1)
 		{
-			GUIBuildBuyPresent[] array = poolBuildings;
-			foreach (GUIBuildBuyPresent gUIBuildBuyPresent in array)
+			foreach (GUIBuildBuyPresent pooled in poolBuildings)
 			{
-				buildings.Add(gUIBuildBuyPresent);
-				gUIBuildBuyPresent.buildData = null;
-				gUIBuildBuyPresent.gameObject.SetActive(false);
+				buildings.Add(pooled);
+				pooled.buildData = null;
+				pooled.gameObject.SetActive(false);
 			}
 		}
 		buildInstance.SetActive(true);
@@ -740,12 +738,11 @@ public class GUIWndBuildGroupSel : GUIWindow
 
 	private void ClearGameObjectsArray(GameObject[] goArray)
 	{
-		GameObject[] array = goArray;
-		foreach (GameObject gameObject in array)
+		foreach (GameObject go in goArray)
 		{
-			if (gameObject != null)
+			if (go != null)
 			{
-				Object.Destroy(gameObject);
+				Object.Destroy(go);
 			}
 		}
 	}
@@ -774,26 +771,26 @@ public class GUIWndBuildGroupSel : GUIWindow
 			// Clones from the previous selection are destroyed first so they do not pile up.
 			ClearGameObjectsArray(collectionItemIcons);
 			ClearGameObjectsArray(collectionItemLabels);
-			int num = 0;
+			int itemIndex = 0;
 			foreach (string item in bData.Items)
 			{
-				GameObject gameObject = Object.Instantiate(collectionItemIcon);
-				gameObject.SetActive(true);
-				GameObject gameObject2 = Object.Instantiate(lblCollectionItemName);
-				gameObject2.SetActive(true);
-				gameObject.transform.parent = collectionItemIcon.transform.parent;
-				gameObject2.transform.parent = collectionItemIcon.transform.parent;
-				tk2dSprite component = gameObject.GetComponent<tk2dSprite>();
-				Utilities.setText(gameObject2.GetComponent<tk2dTextMesh>(), DataCore.Instance.collectionData[item].localizedName);
-				Render.SwitchSprite(component, DataCore.Instance.collectionData[item].Image);
+				GameObject newIconGo = Object.Instantiate(collectionItemIcon);
+				newIconGo.SetActive(true);
+				GameObject newNameGo = Object.Instantiate(lblCollectionItemName);
+				newNameGo.SetActive(true);
+				newIconGo.transform.parent = collectionItemIcon.transform.parent;
+				newNameGo.transform.parent = collectionItemIcon.transform.parent;
+				tk2dSprite newIconSprite = newIconGo.GetComponent<tk2dSprite>();
+				Utilities.setText(newNameGo.GetComponent<tk2dTextMesh>(), DataCore.Instance.collectionData[item].localizedName);
+				Render.SwitchSprite(newIconSprite, DataCore.Instance.collectionData[item].Image);
 				// Collection icons are spaced 0.25 apart, starting one step left of the template.
 				// The arrays hold five, so a sixth item would overflow.
-				gameObject.transform.localPosition = new Vector3(collectionItemIcon.transform.localPosition.x + 0.25f * (float)(num - 1), 0f, collectionItemIcon.transform.localPosition.z);
-				gameObject2.transform.localPosition = new Vector3(collectionItemIcon.transform.localPosition.x + 0.25f * (float)(num - 1), -0.07f, collectionItemIcon.transform.localPosition.z);
-				Utilities.FixSpriteScaleByValue(component, 0.15f, 0.15f);
-				collectionItemIcons[num] = gameObject;
-				collectionItemLabels[num] = gameObject2;
-				num++;
+				newIconGo.transform.localPosition = new Vector3(collectionItemIcon.transform.localPosition.x + COL_STEP_BTW_VALUES * (float)(itemIndex - 1), 0f, collectionItemIcon.transform.localPosition.z);
+				newNameGo.transform.localPosition = new Vector3(collectionItemIcon.transform.localPosition.x + COL_STEP_BTW_VALUES * (float)(itemIndex - 1), -0.07f, collectionItemIcon.transform.localPosition.z);
+				Utilities.FixSpriteScaleByValue(newIconSprite, 0.15f, 0.15f);
+				collectionItemIcons[itemIndex] = newIconGo;
+				collectionItemLabels[itemIndex] = newNameGo;
+				itemIndex++;
 			}
 			collectionItemIcon.SetActive(false);
 			lblCollectionItemName.SetActive(false);
@@ -810,31 +807,31 @@ public class GUIWndBuildGroupSel : GUIWindow
 	{
 		ClearGameObjectsArray(productIcons);
 		ClearGameObjectsArray(productLabels);
-		int num = 0;
+		int itemIndex = 0;
 		foreach (string production in bData.Productions)
 		{
 			ProductData productData = DataCore.Instance.productData[production];
-			// Products whose holiday event filter rejects them are skipped, so num counts only the
+			// Products whose holiday event filter rejects them are skipped, so itemIndex counts only the
 			// icons shown. At most six fit in productIcons.
 			if (HolidayEvent.FilterByName(productData.HolidayName))
 			{
-				GameObject gameObject = Object.Instantiate(productIcon);
-				gameObject.SetActive(true);
-				GameObject gameObject2 = Object.Instantiate(lblProductName);
-				gameObject2.SetActive(false);
-				gameObject.transform.parent = productIcon.transform.parent;
-				gameObject2.transform.parent = productIcon.transform.parent;
-				tk2dSprite component = gameObject.GetComponent<tk2dSprite>();
-				Utilities.setText(gameObject2.GetComponent<tk2dTextMesh>(), productData.localizedName);
-				Render.SwitchSprite(component, productData.Image);
-				gameObject.transform.localPosition = new Vector3(productIcon.transform.localPosition.x + PROD_STEP_BTW_VALUES * (float)num, 0f, productIcon.transform.localPosition.z);
-				gameObject2.transform.localPosition = new Vector3(productIcon.transform.localPosition.x + PROD_STEP_BTW_VALUES * (float)num, -0.07f, productIcon.transform.localPosition.z);
+				GameObject newIconGo = Object.Instantiate(productIcon);
+				newIconGo.SetActive(true);
+				GameObject newNameGo = Object.Instantiate(lblProductName);
+				newNameGo.SetActive(false);
+				newIconGo.transform.parent = productIcon.transform.parent;
+				newNameGo.transform.parent = productIcon.transform.parent;
+				tk2dSprite newIconSprite = newIconGo.GetComponent<tk2dSprite>();
+				Utilities.setText(newNameGo.GetComponent<tk2dTextMesh>(), productData.localizedName);
+				Render.SwitchSprite(newIconSprite, productData.Image);
+				newIconGo.transform.localPosition = new Vector3(productIcon.transform.localPosition.x + PROD_STEP_BTW_VALUES * (float)itemIndex, 0f, productIcon.transform.localPosition.z);
+				newNameGo.transform.localPosition = new Vector3(productIcon.transform.localPosition.x + PROD_STEP_BTW_VALUES * (float)itemIndex, -0.07f, productIcon.transform.localPosition.z);
 				// Icon size follows the spacing, 60% of one step: 0.117 on tablets and 0.144 on
 				// phones.
-				Utilities.FixSpriteScaleByValue(component, PROD_STEP_BTW_VALUES * 0.6f, PROD_STEP_BTW_VALUES * 0.6f);
-				productIcons[num] = gameObject;
-				productLabels[num] = gameObject2;
-				num++;
+				Utilities.FixSpriteScaleByValue(newIconSprite, PROD_STEP_BTW_VALUES * 0.6f, PROD_STEP_BTW_VALUES * 0.6f);
+				productIcons[itemIndex] = newIconGo;
+				productLabels[itemIndex] = newNameGo;
+				itemIndex++;
 			}
 		}
 		productIcon.SetActive(false);
