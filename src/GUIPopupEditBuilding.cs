@@ -47,7 +47,7 @@ public class GUIPopupEditBuilding : MonoBehaviour
 	{
 		// The phone variant is a separate prefab with a _phone suffix.
 		GameObject original = (GameObject)CGResourceLoader.Load("PopupEditBuilding" + ((!Utilities.isDevicePhone()) ? string.Empty : "_phone"));
-		GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(original);
+		GameObject gameObject = UnityEngine.Object.Instantiate(original);
 		GUIPopupEditBuilding component = gameObject.GetComponent<GUIPopupEditBuilding>();
 		// Parented to the tile so the popup moves with it.
 		component.transform.parent = tile.Transform;
@@ -251,10 +251,10 @@ public class GUIPopupEditBuilding : MonoBehaviour
 
 	private void OnScreenSizeChanged()
 	{
-		SetSpriteToMM(btnLeftBottom, 7.43f, 1.121f);
-		SetSpriteToMM(btnLeftTop, 7.43f, 1.121f);
-		SetSpriteToMM(btnRightBottom, 7.43f, 1.121f);
-		SetSpriteToMM(btnRightTop, 7.43f, 1.121f);
+		SetSpriteToMM(btnLeftBottom, BUTTON_SIZE_mm, BUTTON_SPRITE_FACTOR);
+		SetSpriteToMM(btnLeftTop, BUTTON_SIZE_mm, BUTTON_SPRITE_FACTOR);
+		SetSpriteToMM(btnRightBottom, BUTTON_SIZE_mm, BUTTON_SPRITE_FACTOR);
+		SetSpriteToMM(btnRightTop, BUTTON_SIZE_mm, BUTTON_SPRITE_FACTOR);
 	}
 
 	public static void SetSpriteToMM(tk2dBaseSprite spr, float mm, float incFactor)
