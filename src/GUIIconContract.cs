@@ -18,7 +18,7 @@ public class GUIIconContract : MonoBehaviour
 		// Nothing updates once time runs out.
 		if (contract != null && contract.SecondsLeft > 0)
 		{
-            pBar.setValue((float) (contract.SecondsLeft/57600.0));
+            pBar.setValue((float) (contract.SecondsLeft / Contract.WaitTimeSeconds));
 			Utilities.setText(lblTimeRemain, Utilities.timeFromInt(Mathf.RoundToInt((float) contract.SecondsLeft),
 			                                                       Utilities.TimeFormat.HH_MM_SS));
 		}
