@@ -56,11 +56,11 @@ public class GUIWndActionStorage : ActionsRoundaboutItem
 		Utilities.setText(lblTotalRubies, windowParameters.rubiesCost.ToString());
 		Utilities.setText(lblPrice, Localize.Text("Buy for") + " " + windowParameters.discountPriceDisplayed);
 		// For example, 40 rubies give 20 / 40 - 1 = -50%.
-		float num = 20f / (float)windowParameters.rubiesCost - 1f;
-		Utilities.setText(lblDiscount, num.ToString("P0"));
+		float discount = RUBIES_PER_DOLLAR / (float)windowParameters.rubiesCost - 1f;
+		Utilities.setText(lblDiscount, discount.ToString("P0"));
 		// Dividing the promo price by (1 + discount) recovers the full price, e.g. 2.00 / 0.5 =
 		// 4.00.
-		Utilities.setText(lblTotalPrice, "( " + ActionsRoundaboutItem.makePriceString(ActionsRoundaboutItem.GetPriceValue(windowParameters.discountPriceDisplayed) / (1f + num), windowParameters.discountPriceDisplayed) + " )");
+		Utilities.setText(lblTotalPrice, "( " + ActionsRoundaboutItem.makePriceString(ActionsRoundaboutItem.GetPriceValue(windowParameters.discountPriceDisplayed) / (1f + discount), windowParameters.discountPriceDisplayed) + " )");
 		DataCore.Instance.promos.storage.isShown = true;
 		// The storage promo is marked as shown and its full-shown counter is reset.
 		DataCore.Instance.promos.storage.isFullShownTimes = 0;
