@@ -29,23 +29,23 @@ public class GUIWndActionSpin : GUIWindow
 	protected override void Start()
 	{
 		base.Start();
-		BankCardData bankCardData = null;
+		BankCardData spinsCard = null;
 		try
 		{
 			// The loop stops as soon as both cards are found, whichever comes first.
 			foreach (BankCardData card in StoreKit.cards)
 			{
-				if (card.productIDShort == "25wofspinspromo")
+				if (card.productIDShort == ACTION_CARD_ID)
 				{
 					bcdAction = card;
-					if (bankCardData != null)
+					if (spinsCard != null)
 					{
 						break;
 					}
 				}
-				if (card.productIDShort == "25wofspins")
+				if (card.productIDShort == SPINS_CARD_ID)
 				{
-					bankCardData = card;
+					spinsCard = card;
 					if (bcdAction != null)
 					{
 						break;
@@ -58,7 +58,7 @@ public class GUIWndActionSpin : GUIWindow
 			CloseSelf();
 			return;
 		}
-		if (bcdAction == null || bankCardData == null)
+		if (bcdAction == null || spinsCard == null)
 		{
 			CloseSelf();
 			ALNOMEX.Log.Warning("Action Spins: Bank cards not found!");
@@ -68,12 +68,12 @@ public class GUIWndActionSpin : GUIWindow
 		// player confirms.
 		closingProhibited = true;
 		Utilities.setText(lblBuyBtn, Localize.Text("Buy for") + " " + GUIWndBankCard.fixupPriceString(bcdAction.priceDisplayed));
-		Utilities.setText(lblPrice, " " + GUIWndBankCard.fixupPriceString(bankCardData.priceDisplayed + " "));
-		float priceValue = ActionsRoundaboutItem.GetPriceValue(bankCardData.priceDisplayed);
-		float priceValue2 = ActionsRoundaboutItem.GetPriceValue(bcdAction.priceDisplayed);
+		Utilities.setText(lblPrice, " " + GUIWndBankCard.fixupPriceString(spinsCard.priceDisplayed + " "));
+		float fullPrice = ActionsRoundaboutItem.GetPriceValue(spinsCard.priceDisplayed);
+		float promoPrice = ActionsRoundaboutItem.GetPriceValue(bcdAction.priceDisplayed);
 		// The discount is negative, e.g. a full price of 10 and a promo price of 4 give (4 - 10) /
 		// 10 = -60%.
-		Utilities.setText(lblDiscount, ((priceValue2 - priceValue) / priceValue).ToString("P0"));
+		Utilities.setText(lblDiscount, ((promoPrice - fullPrice) / fullPrice).ToString("P0"));
 		Analytics.ActionSpinsShown();
 		// The label's renderer bounds are read after the frame ends, once the text mesh has its
 		// final width, so the strike-through line matches it.
