@@ -73,14 +73,13 @@ public class GUIWndActionTools : ActionsRoundaboutItem
 	private void Awake()
 	{
 		windowInstance = this;
-		GameObject[] array = toolCrates;
-		foreach (GameObject gameObject in array)
+		foreach (GameObject toolCrate in toolCrates)
 		{
-			gameObject.transform.parent.gameObject.SetActive(false);
+			toolCrate.transform.parent.gameObject.SetActive(false);
 		}
 		toolIcons = new GameObject[10];
 		toolNames = new string[10];
-		bankCard = BankCardsInfo.Info.GetByIdShort("tools");
+		bankCard = BankCardsInfo.Info.GetByIdShort(SHORT_ACTION_TOOLS_ID);
 	}
 
 	/// <summary>
@@ -102,33 +101,32 @@ public class GUIWndActionTools : ActionsRoundaboutItem
 		}
 		startTime = @params.startTime;
 		onBuy = @params.onBuy;
-		int num = 0;
+		int totalRubies = 0;
 		for (int i = 0; i < Mathf.Min(toolCrates.Length, @params.tools.Length); i++)
 		{
 			toolNames[i] = @params.tools[i].Name;
-			num += @params.tools[i].CostRealMoney;
+			totalRubies += @params.tools[i].CostRealMoney;
 			toolCrates[i].transform.parent.gameObject.SetActive(true);
-			tk2dSprite tk2dSprite2 = Render.MakeEmptySprite();
-			Render.SwitchSprite(tk2dSprite2, @params.tools[i].Image);
-			tk2dSprite2.gameObject.SetLayerRecursively(LayerMask.NameToLayer("GUI"));
-			tk2dSprite2.transform.parent = toolCrates[i].transform.parent;
-			tk2dSprite2.transform.localPosition = new Vector3(0f, 0f, -0.1f);
-			Utilities.FixSpriteScaleBasedOnBack(tk2dSprite2, toolCrates[i].GetComponent<tk2dSlicedSprite>(), 0.8f, 0.8f);
-			toolIcons[i] = tk2dSprite2.gameObject;
+			tk2dSprite toolIcon = Render.MakeEmptySprite();
+			Render.SwitchSprite(toolIcon, @params.tools[i].Image);
+			toolIcon.gameObject.SetLayerRecursively(LayerMask.NameToLayer("GUI"));
+			toolIcon.transform.parent = toolCrates[i].transform.parent;
+			toolIcon.transform.localPosition = new Vector3(0f, 0f, -0.1f);
+			Utilities.FixSpriteScaleBasedOnBack(toolIcon, toolCrates[i].GetComponent<tk2dSlicedSprite>(), 0.8f, 0.8f);
+			toolIcons[i] = toolIcon.gameObject;
 			toolIcons[i].name = @params.tools[i].Image;
 		}
 		// The offer runs for one hour from startTime; the shown time is what remains of that hour.
 		Utilities.setText(timer, Utilities.timeFromInt((int)(startTime.AddHours(1.0) - DateTime.Now).TotalSeconds, Utilities.TimeFormat.HH_MM_SS));
-		Utilities.setText(lblTotalRubies, num);
-		float num2 = (float)extractFirstInteger(totalCost);
-		float num3 = extractFirstInteger(discountCost);
+		Utilities.setText(lblTotalRubies, totalRubies);
+		float fullPrice = (float)extractFirstInteger(totalCost);
+		float promoPrice = extractFirstInteger(discountCost);
 		// The discount comes from the first integer in each price string, e.g. "$6" and "$1" give
 		// (1 - 6) / 6 = -83%. It is zero when no full price could be read.
-		float f = ((num2 > 0f) ? ((num3 - num2) / num2) : 0f);
-		lblDiscount.text = f.ToString("P0");
-		string text = totalCost;
+		float discount = ((fullPrice > 0f) ? ((promoPrice - fullPrice) / fullPrice) : 0f);
+		lblDiscount.text = discount.ToString("P0");
 		// Short prices get padding spaces inside the brackets.
-		Utilities.setText(totalPrice, (text.Length <= 5) ? (" ( " + text + " ) ") : ("(" + text + ")"));
+		Utilities.setText(totalPrice, (totalCost.Length <= 5) ? (" ( " + totalCost + " ) ") : ("(" + totalCost + ")"));
 		if (discountCost.IsNullOrEmpty())
 		{
 			Utilities.setText(lblBtnBuy, Localize.Text("Buy"));
@@ -190,35 +188,35 @@ public class GUIWndActionTools : ActionsRoundaboutItem
 	/// </summary>
 	private void TryToReloadInfo(IParams parameters)
 	{
-		int num = 0;
+		int toolsRubies = 0;
 		for (int i = 0; i < Mathf.Min(10, parameters.tools.Length); i++)
 		{
-			num += parameters.tools[i].CostRealMoney;
+			toolsRubies += parameters.tools[i].CostRealMoney;
 		}
 		try
 		{
-			BankCardData bankCardData = null;
-			BankCardData bankCardData2 = null;
+			BankCardData toolsCard = null;
+			BankCardData rubiesCard = null;
 			foreach (BankCardData card in StoreKit.cards)
 			{
 				if (card.productIDShort.Contains("rubies"))
 				{
 					// Keeps the cheapest card whose value is still above the tools' total,
 					// starting from the first ruby card it meets.
-					if (bankCardData2 == null || (card.totalValue > num && card.totalValue < bankCardData2.totalValue))
+					if (rubiesCard == null || (card.totalValue > toolsRubies && card.totalValue < rubiesCard.totalValue))
 					{
-						bankCardData2 = card;
+						rubiesCard = card;
 					}
 				}
-				else if (card.productIDShort == "tools")
+				else if (card.productIDShort == SHORT_ACTION_TOOLS_ID)
 				{
-					bankCardData = card;
+					toolsCard = card;
 				}
 			}
-			totalCost = bankCardData2.priceDisplayed;
-			discountCost = bankCardData.priceDisplayed;
-			TestWndActionTools parameters2 = new TestWndActionTools(parameters.tools, parameters.startTime, parameters.onBuy, totalCost, discountCost);
-			GUIToolsActionIcon.SetData(parameters2);
+			totalCost = rubiesCard.priceDisplayed;
+			discountCost = toolsCard.priceDisplayed;
+			TestWndActionTools reloadedParams = new TestWndActionTools(parameters.tools, parameters.startTime, parameters.onBuy, totalCost, discountCost);
+			GUIToolsActionIcon.SetData(reloadedParams);
 		}
 		catch (Exception ex)
 		{
