@@ -47,7 +47,7 @@ public class GUIWndSnapShot : GUIWindow
         }
         TerritoryBannerVisuals.ShowBanners(false);
         AudioManager.PlaySound(AudioManager.SoundID.DB_OPEN_LOCK);
-        GameObject bannersOnShot = UnityEngine.Object.Instantiate(CGResourceLoader.Load("SnapShotBaners") as GameObject) as GameObject;
+        GameObject bannersOnShot = UnityEngine.Object.Instantiate(CGResourceLoader.Load("SnapShotBaners") as GameObject);
         yield return new WaitForEndOfFrame();
         // RGB24 with no mipmaps, at full screen size. Apply is needed before the texture can be
         // shown.
@@ -146,10 +146,10 @@ public class GUIWndSnapShot : GUIWindow
 		flash.gameObject.SetActive(true);
 		// Alpha fades linearly from 1 to 0 over FLASH_DURATION seconds, then the zoom animation
 		// starts.
-		float time = 1f;
+		float time = FLASH_DURATION;
 		while (time > 0f)
 		{
-			flash.color = new Color(1f, 1f, 1f, time / 1f);
+			flash.color = new Color(1f, 1f, 1f, time / FLASH_DURATION);
 			yield return new WaitForEndOfFrame();
 			time -= Time.deltaTime;
 		}
@@ -169,8 +169,7 @@ public class GUIWndSnapShot : GUIWindow
 		Action onError = delegate()
 		{
 			WindowsController.Instance.CloseAllWindows(false);
-			string key = "snapshot_save_error";
-			GUIErrorPopup.Show(Localize.Text(key), GUIWndSupport.SupportType.TECHNICAL, null, GUIErrorPopup.DecorType.none);
+			GUIErrorPopup.Show(Localize.Text("snapshot_save_error"), GUIWndSupport.SupportType.TECHNICAL, null, GUIErrorPopup.DecorType.none);
 		};
 		waitObject.SetActive(true);
 		// Two frames pass so the wait indicator is drawn before the blocking encode and write.
@@ -257,8 +256,7 @@ public class GUIWndSnapShot : GUIWindow
 		{
             ALNOMEX.Log.ReportException(e, false);
 			WindowsController.Instance.CloseAllWindows(false);
-			string key = "snapshot_share_error";
-			GUIErrorPopup.Show(Localize.Text(key), GUIWndSupport.SupportType.TECHNICAL, null, GUIErrorPopup.DecorType.none);
+			GUIErrorPopup.Show(Localize.Text("snapshot_share_error"), GUIWndSupport.SupportType.TECHNICAL, null, GUIErrorPopup.DecorType.none);
 		}
 		waitObject.SetActive(false);
 		yield break;
