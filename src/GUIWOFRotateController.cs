@@ -157,7 +157,7 @@ public class GUIWOFRotateController : MonoBehaviour
                 case eWheelMode.STOPPED:
                 {
                     // высчитываем сектор, куда остановилась рулетка
-                    int finalSector = (int) ((MAX_ROT_SPEED - (mAngle - BOBKA_START_ANGLE - 6)%MAX_ROT_SPEED)/36);
+                    int finalSector = (int) ((MAX_ROT_SPEED - (mAngle - BOBKA_START_ANGLE - 6)%MAX_ROT_SPEED)/SECTOR_ANGLE);
                     if (finalSector != targetSector)
                     {
                         ALNOMEX.Log.Error("[WOF] Bad stop sector. Expected {0}. Stopped {1}.", targetSector, finalSector);
