@@ -247,7 +247,7 @@ public class GUIWndDailyBonus : GUIWindow
 		}
 		else
 		{
-			go = Instantiate(dayCardInstance) as GameObject;
+			go = Instantiate(dayCardInstance);
 		}
 		
 		go.SetActive(true);
@@ -412,11 +412,11 @@ public class GUIWndDailyBonus : GUIWindow
 		{
 			GameObject go;
 			if (content[i].type == "blue_print")
-				go = Instantiate(prizeItemPuzzleInstance) as GameObject;
+				go = Instantiate(prizeItemPuzzleInstance);
 			else if (content[i].type == "level_up")
-				go = Instantiate(prizeItemUpgradeLeafInstance) as GameObject;
+				go = Instantiate(prizeItemUpgradeLeafInstance);
 			else
-				go = Instantiate(prizeItemInstance) as GameObject;
+				go = Instantiate(prizeItemInstance);
 			go.transform.parent = prizeItemInstance.transform.parent;
 			go.transform.position = prizeItemInstance.transform.position;
 			go.SetActive(true);
@@ -429,7 +429,7 @@ public class GUIWndDailyBonus : GUIWindow
 				item.SetData(content[i]);
 			
 			// Angle in radians, from -90 to +90 degrees around vertical.
-			var currentItemAngle = content.Count > 1 ? ((i*angleDelta - CONTENT_SECTOR_WIDE/2)*3.1415927f)/180.0f : 0;
+			var currentItemAngle = content.Count > 1 ? ((i*angleDelta - CONTENT_SECTOR_WIDE/2)*Mathf.PI)/180.0f : 0;
 			var destPosition = new Vector3(go.transform.position.x - CONTENT_SECTOR_RADIUS*Mathf.Sin(currentItemAngle),
 			                               go.transform.position.y + CONTENT_SECTOR_RADIUS*Mathf.Cos(currentItemAngle),
 			                               go.transform.position.z);
