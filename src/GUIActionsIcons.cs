@@ -96,7 +96,7 @@ public class GUIActionsIcons : MonoBehaviour
 	public GameObject AddItemWithName(string itemName, bool allwaysShown = false)
 	{
 		var item = ALNOMEX.AssetBundleLoader.TryLoadAsset<GameObject>(itemName + (Utilities.isDevicePhone() ? "_phone" : ""));
-		GameObject iconItem = Instantiate(item) as GameObject;
+		GameObject iconItem = Instantiate(item);
 		return AddItem(iconItem, allwaysShown);
 	}
 	

@@ -105,7 +105,7 @@ public class GUIUFOCargoBay : MonoBehaviour
 
 	public void ShowFireWorks(GameObject fw)
 	{
-		var fireWorks = GameObject.Instantiate(fw) as GameObject;
+		var fireWorks = GameObject.Instantiate(fw);
 		fireWorks.transform.parent = this.transform;
 		fireWorks.transform.localPosition = (Vector3.zero) + new Vector3(0, 0, fw.transform.localPosition.z);
 		fireWorks.SetActive(true);
@@ -159,7 +159,7 @@ public class GUIUFOCargoBay : MonoBehaviour
 	GameObject GetObjectLocalCopy(GameObject instanceGo, GameObject localGo, Transform parentTransform)
 	{
 		if ( localGo == null ) {
-			localGo = GameObject.Instantiate(instanceGo) as GameObject;
+			localGo = GameObject.Instantiate(instanceGo);
 			localGo.transform.parent = parentTransform;
 			localGo.transform.localPosition = (Vector3.zero) + new Vector3(0, 0, parentTransform.localPosition.z);
 		} 

@@ -109,7 +109,7 @@ public class GUIWndAchievements : GUIWindow
 
 	void AddCardImmediate(float posY, Technology tec)
 	{
-		GameObject instance = GameObject.Instantiate(this.card) as GameObject;
+		GameObject instance = GameObject.Instantiate(this.card);
         instance.SetActive(true);
 		instance.transform.parent = this.card.transform.parent;
 		instance.transform.localPosition = new Vector3(0f, posY, 0f);

@@ -57,7 +57,7 @@ public class GUIWndBank : GUIWindow
 		cardTemplate.gameObject.SetActive(false);
 		for (int i = 0; i < cards.Length; i++)
 		{
-			var go = (GameObject)Instantiate(cardTemplate.gameObject);
+			var go = Instantiate(cardTemplate.gameObject);
 			go.transform.parent = cardsRoot != null ? cardsRoot : cardTemplate.transform.parent;
 			go.transform.localPosition = cardTemplate.transform.localPosition + new Vector3(i * cardsSpacing, 0f, 0f);
 			go.SetActive(true);

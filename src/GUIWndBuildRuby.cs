@@ -44,7 +44,7 @@ public class GUIWndBuildRuby : MonoBehaviour
 		{
 			for(int c = 1; c < cardsQuantity; c++)
 			{
-				cards[c] = Instantiate(cardInstance) as GameObject;
+				cards[c] = Instantiate(cardInstance);
 				cards[c].transform.parent = transform;
 				cards[c].transform.localPosition = new Vector3(-cardSize * cardsQuantity * 0.5f * 0.003125f + cardSize * (0.5f + c) * 0.003125f, 0, 0);
 			}

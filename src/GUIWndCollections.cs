@@ -70,7 +70,7 @@ public class GUIWndCollections : GUIWindow
             
             for (int i = 0; i < pageAmount; i++)
             {
-                GameObject sDotGO = (GameObject)Instantiate(scrollDot);
+                GameObject sDotGO = Instantiate(scrollDot);
                 sDotGO.transform.parent = transform;
                 // Dots are spaced 20*0.003125 apart and centred on zero. For example, 3 pages put
                 // them at -0.0625, 0, and 0.0625.
@@ -125,7 +125,7 @@ public class GUIWndCollections : GUIWindow
 
     private void AddNewItem(CollectionData cItem, int i)
     {
-        GameObject newItem = (GameObject)Instantiate(collectionItem.gameObject);
+        GameObject newItem = Instantiate(collectionItem.gameObject);
         newItem.SetActive(true);
         newItem.transform.parent = scrollContainer.transform;
         newItem.layer = collectionItem.gameObject.layer;

@@ -55,8 +55,8 @@ public class GUIWndNewsUpdateItem : MonoBehaviour
 			foreach (var textClause in this.showContext.textClauses) {
 				if (textClause.IsNullOrEmpty()) continue;
 				
-				var wayPoint = (GameObject)GameObject.Instantiate(featureStarInstance);
-				var record = ((GameObject)GameObject.Instantiate( lblFeatureInstance.gameObject )).GetComponent<tk2dTextMesh>();
+				var wayPoint = GameObject.Instantiate(featureStarInstance);
+				var record = GameObject.Instantiate( lblFeatureInstance.gameObject ).GetComponent<tk2dTextMesh>();
 				
 				wayPoint.transform.parent = featureStarInstance.transform.parent;
 				record.transform.parent = lblFeatureInstance.transform.parent;

@@ -28,7 +28,7 @@ public class GUIWndPackStore : GUIWindow
 		int i = 0;
 		foreach (var kv in miniEvent.data.packs)
 		{
-			var go = (GameObject)Instantiate(slotTemplate.gameObject);
+			var go = Instantiate(slotTemplate.gameObject);
 			go.transform.parent = slotTemplate.transform.parent;
 			go.transform.localPosition = slotTemplate.transform.localPosition + new Vector3(i++ * slotsSpacing, 0f, 0f);
 			go.SetActive(true);

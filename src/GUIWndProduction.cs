@@ -52,7 +52,7 @@ public class GUIWndProduction : GUIWindow
       // 1: shifted right by b.size.x * spaceHorizontal and down by b.size.y * 1.11.
       if (idx > 0 && idx < 6)
       {
-        GameObject instance = Instantiate(productsInfo[0].gameObject) as GameObject;
+        GameObject instance = Instantiate(productsInfo[0].gameObject);
         productsInfo.Add(instance.GetComponent<GUIProductionBuyPresent>());
                             
         instance.transform.parent = productsInfo[0].transform.parent;

@@ -14,7 +14,7 @@ public class GUIWndPromosRoundabout : GUIWindow
 		pageTemplate.gameObject.SetActive(false);
 		foreach (var info in DataCore.Instance.blackFridayEvent.infos)
 		{
-			var go = (GameObject)Instantiate(pageTemplate.gameObject);
+			var go = Instantiate(pageTemplate.gameObject);
 			go.transform.parent = scroll.transform;
 			var page = go.GetComponent<GUIWndAutoPromoAction>();
 			page.roundabout = this;
