@@ -111,7 +111,7 @@ public class FriendsHelpListSlot : MonoBehaviour
 		// state records whether a button higher in the priority order is already visible, which
 		// hides every button below it.
 		btnConfirm.gameObject.SetActive(state = friend.helpedYou > 0);
-		tk2dTextMesh counter = btnConfirm.GetComponentInChildren(typeof(tk2dTextMesh)) as tk2dTextMesh;
+		tk2dTextMesh counter = btnConfirm.GetComponentInChildren<tk2dTextMesh>();
 		if (counter != null)
 		{
 			// Appends to whatever text the counter already holds, so calling SetupState again adds
@@ -250,7 +250,7 @@ public class FriendsHelpListSlot : MonoBehaviour
 		{
 			if (i < count - 1)
 			{
-				GameObject f = GameObject.Instantiate(flyHelp) as GameObject;
+				GameObject f = GameObject.Instantiate(flyHelp);
 				f.transform.parent = flyHelp.transform.parent;
 				f.transform.localPosition = flyHelp.transform.localPosition;
 				CoroutineHelper.StartCoroutineWrapper(AnimateFlyHelp(f, fromPos, toPos, onComplete, i * 0.25f));

@@ -198,7 +198,7 @@ public class FriendsListSlot : MonoBehaviour
 		{
 			state = States.ConfirmHelp;
 			Utilities.setText(lblConfirmHelp, isGiftAction ? Localize.Text("friends_help_ready_gift") : Localize.Text("friends_help_ready"));
-			var buttonText = btnConfirmHelp.gameObject.GetComponentInChildren(typeof(tk2dTextMesh)) as tk2dTextMesh;
+			var buttonText = btnConfirmHelp.gameObject.GetComponentInChildren<tk2dTextMesh>();
 			if (buttonText != null)
 			{
 				if (friend.friend.helpedYou > 1)

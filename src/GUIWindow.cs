@@ -337,7 +337,7 @@ public class GUIWindow : MonoBehaviour {
     /// Includes inactive children. A mesh named "loc_key" gets the text Localize.Text("key").
     /// </summary>
     private void AutoLocalizeWindow() {
-        var comps = gameObject.GetComponentsInChildren(typeof(tk2dTextMesh), true);
+        var comps = gameObject.GetComponentsInChildren<tk2dTextMesh>(true);
         foreach (tk2dTextMesh comp in comps) {
             if(comp.name.StartsWith(AUTO_LOCALIZE_PREFIX)) {
                 Utilities.setText(comp, Localize.Text(comp.name.Substring(AUTO_LOCALIZE_PREFIX.Length)));
