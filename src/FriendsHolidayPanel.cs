@@ -30,8 +30,8 @@ public class FriendsHolidayPanel : MonoBehaviour
 		{
 			FriendsInviteTab tab;
 
-			VkontakteProvider vkProvider = Core.SocialManager.GetProvider<VkontakteProvider>() as VkontakteProvider;
-			FacebookProvider fbProvider = Core.SocialManager.GetProvider<FacebookProvider>() as FacebookProvider;
+			VkontakteProvider vkProvider = Core.SocialManager.GetProvider<VkontakteProvider>();
+			FacebookProvider fbProvider = Core.SocialManager.GetProvider<FacebookProvider>();
 
 			// When no posting provider is logged in, the invite tab is chosen in this order: a
 			// provider used before, VK for Russian-language players, Facebook otherwise.

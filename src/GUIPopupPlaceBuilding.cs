@@ -70,7 +70,7 @@ public class GUIPopupPlaceBuilding : MonoBehaviour {
 	void Awake() {
 		instance = this;
 		dataCore = DataCore.Instance;
-		mainCamera = Camera.main as Camera;
+		mainCamera = Camera.main;
 		camSize = mainCamera.orthographicSize;
 		SceneControl.Instance.ScreenSizeChanged += OnScreenSizeChanged;
 
@@ -112,8 +112,8 @@ public class GUIPopupPlaceBuilding : MonoBehaviour {
 	/// orthographicSize changes.
 	/// </summary>
 	void Update() {
-		if ((mainCamera as Camera).orthographicSize != camSize) {
-			camSize = (mainCamera as Camera).orthographicSize;
+		if (mainCamera.orthographicSize != camSize) {
+			camSize = mainCamera.orthographicSize;
 			UpdatePositionAndScale();
 		}
 	}
@@ -187,8 +187,7 @@ public class GUIPopupPlaceBuilding : MonoBehaviour {
 	//--------------------------------------------
 	private void okCall() {
 
-		// tile is already ITileBuilding, so this cast keeps it unchanged.
-		ITileBuilding newTile = tile as ITileBuilding;
+		ITileBuilding newTile = tile;
 		string buildingFromStorageName = ((GameStateNewBuild)GameState.active).buildNameAtStartPlace;
 
 		string strTooltip;
@@ -384,7 +383,7 @@ public class GUIPopupPlaceBuilding : MonoBehaviour {
 		tile.Rotate();
 		TileLayerGround groundLayer = Render.Getlayer_Ground();
 		// The temporary road is shown only when the rotated building fits at this spot.
-		if (Utilities.AllowPutTile(tile as ITileSprite)) {
+		if (Utilities.AllowPutTile(tile)) {
 			groundLayer.BuildRoadTo(tile);
 		} else {
 			groundLayer.ClearRoadTmpSprites();
