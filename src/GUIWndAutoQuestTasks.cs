@@ -140,22 +140,22 @@ public class GUIWndAutoQuestTasks : GUIWindow
         // The same type lookup chooses the button label: the "_b" text once complete, the "_a"
         // text before.
         bool isVisible = ButtonAttrsByQuestType[taskData.type].IncompleteVisible;
-        string incompleteText = string.Empty;
+        string buttonText = string.Empty;
 
         if(taskCompleted)
         {
-            incompleteText = ButtonAttrsByQuestType[taskData.type].CompleteText;
+            buttonText = ButtonAttrsByQuestType[taskData.type].CompleteText;
         }
         else
         {
-            incompleteText = ButtonAttrsByQuestType[taskData.type].IncompleteText;
+            buttonText = ButtonAttrsByQuestType[taskData.type].IncompleteText;
         }
 
         lblButtonOkSell.transform.parent.gameObject.SetActive(isVisible);
 
         if (isVisible == true)
         {
-            lblButtonOkSell.updateText(incompleteText);
+            lblButtonOkSell.updateText(buttonText);
         }
 
         btnShowComixHappy.SetActive(taskData.type == TaskData.eTaskType.miniQuestReachAnyHappiness ||
@@ -303,7 +303,7 @@ public class GUIWndAutoQuestTasks : GUIWindow
 
         if (quest.tasks.Count > 0 && quest.tasks[0].type == TaskData.eTaskType.miniQuestClickToComplete)
         {
-            WindowsController.EnqueueWindow(Prefabs.WndQuestCompleteLight, (object)quest, true, (Action<GUIWindow>)null, (Action<GUIWindow>)null);
+            WindowsController.EnqueueWindow(Prefabs.WndQuestCompleteLight, quest, true, null, null);
         }
         else
         if (taskCompleted)
