@@ -93,8 +93,7 @@ public class GUIWindowNewLevel : GUIWndShareable
         // before any card is made.
         technologies.RemoveAll(tec =>
         {
-          var filtered = HolidayEvent.FilterByName(DataCore.Instance.GetTechnologyProductData(tec.data.name).HolidayName);
-          return !filtered;
+          return !HolidayEvent.FilterByName(DataCore.Instance.GetTechnologyProductData(tec.data.name).HolidayName);
         });
 
         // Cards are numbered in order: technologies, territories, then the building series;
@@ -108,9 +107,9 @@ public class GUIWindowNewLevel : GUIWndShareable
             }
         }
 
-        foreach (var i in DataCore.Instance.territories)
+        foreach (var territory in DataCore.Instance.territories)
         {
-            if (i.Value.level == level)
+            if (territory.Value.level == level)
             {
                 StartCoroutine(MakeCardRoutine(cardInstance, cardPos, CardType.Territory, null));
                 cardPos++;
@@ -132,12 +131,12 @@ public class GUIWindowNewLevel : GUIWndShareable
         MakeCardSerie(dataMaxCounting, ref cardPos);
 
         // all residential buildings that were unlocked at this level
-        var resis = allBuildings.Where(x => x.MinLevel == level && x.BuildType == BuildingTypeEnum.RESIDENCE && x.IsStoreVisible()).ToList();
-        MakeCardSerie(resis, ref cardPos);
+        var residences = allBuildings.Where(x => x.MinLevel == level && x.BuildType == BuildingTypeEnum.RESIDENCE && x.IsStoreVisible()).ToList();
+        MakeCardSerie(residences, ref cardPos);
 
         // all business buildings that were unlocked at this level
-        var bsnses = allBuildings.Where(x => x.MinLevel == level && x.BuildType == BuildingTypeEnum.BUSINESS && x.IsStoreVisible()).ToList();
-        MakeCardSerie(bsnses, ref cardPos);
+        var businesses = allBuildings.Where(x => x.MinLevel == level && x.BuildType == BuildingTypeEnum.BUSINESS && x.IsStoreVisible()).ToList();
+        MakeCardSerie(businesses, ref cardPos);
 
         // all decor buildings that were unlocked at this level
         var decors = allBuildings.Where(x => x.MinLevel == level && x.BuildType == BuildingTypeEnum.DECOR && x.IsStoreVisible()).ToList();
@@ -204,7 +203,7 @@ public class GUIWindowNewLevel : GUIWndShareable
     }
     GUIWindowNewLevelItem MakeCard(GameObject instance, int pos)
     {
-        GameObject go = Instantiate(instance) as GameObject;
+        GameObject go = Instantiate(instance);
         go.transform.parent = cardInstance.transform.parent;
         // The first card's left edge sits half the scroll width left of centre, plus half the 4%
         // gap; each later card moves one spaced width to the right.
@@ -288,7 +287,7 @@ public class GUIWindowNewLevel : GUIWndShareable
         {
             name = " ";
         }
-        GameObject go = Instantiate(cardInstance) as GameObject;
+        GameObject go = Instantiate(cardInstance);
         go.transform.parent = cardInstance.transform.parent;
         go.transform.localPosition = new Vector3(cardPos * cardWidth * cellsSpacing - scroll.width * 0.003125f / 2 + cardWidth / 2 + (cellsSpacing - 1f) * cardWidth / 2, 0, 0);
         GUIWindowNewLevelItem li = go.GetComponent<GUIWindowNewLevelItem>();
