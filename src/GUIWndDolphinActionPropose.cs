@@ -70,12 +70,11 @@ public class GUIWndDolphinActionPropose : GUIWindow
 
 	private void InfoShow()
 	{
-		GUIDolphinActionCard[] array = cards;
-		foreach (GUIDolphinActionCard gUIDolphinActionCard in array)
+		foreach (GUIDolphinActionCard card in cards)
 		{
-			if (gUIDolphinActionCard.isCurrent)
+			if (card.isCurrent)
 			{
-				gUIDolphinActionCard.InfoShow();
+				card.InfoShow();
 			}
 		}
 	}
@@ -88,10 +87,9 @@ public class GUIWndDolphinActionPropose : GUIWindow
 		SelnoMex.AqAction actionById = SelnoMex.Actions.GetActionById(SelnoMex.ActionType.ActionDolphinPropose);
 		if (actionById != null)
 		{
-			GUIDolphinActionCard[] array = cards;
-			foreach (GUIDolphinActionCard gUIDolphinActionCard in array)
+			foreach (GUIDolphinActionCard card in cards)
 			{
-				gUIDolphinActionCard.lblTimer.text = Utilities.timeFromInt(Mathf.RoundToInt(actionById.timeLeft), Utilities.TimeFormat.HH_MM_SS);
+				card.lblTimer.text = Utilities.timeFromInt(Mathf.RoundToInt(actionById.timeLeft), Utilities.TimeFormat.HH_MM_SS);
 			}
 		}
 		else
