@@ -158,8 +158,8 @@ public class GUIWndResidenceInfoAB : GUIWindow
 		else
 		{
 			// Пошел в генератор радости
-			int minCoinsBuilding = int.MinValue;
-			string m_btn = null;
+			int maxCost = int.MinValue;
+			string chosenBuild = null;
 			
 			// Search for business with minLevel<level and maxCoins
 			BuildingData curBuildingOpens; 
@@ -168,15 +168,15 @@ public class GUIWndResidenceInfoAB : GUIWindow
 				curBuildingOpens = building.Value; 
 				// Picks the unlocked business with the highest positive coin cost; ties keep the
 				// first one found.
-				if ((curBuildingOpens.BuildType == BuildingTypeEnum.BUSINESS) && (curBuildingOpens.MinLevel <= dataCore.level) && (curBuildingOpens.CostGameMoney > 0) && (curBuildingOpens.CostGameMoney > minCoinsBuilding))
+				if ((curBuildingOpens.BuildType == BuildingTypeEnum.BUSINESS) && (curBuildingOpens.MinLevel <= dataCore.level) && (curBuildingOpens.CostGameMoney > 0) && (curBuildingOpens.CostGameMoney > maxCost))
 				{
-					minCoinsBuilding = curBuildingOpens.CostGameMoney;
-					m_btn = building.Key;
+					maxCost = curBuildingOpens.CostGameMoney;
+					chosenBuild = building.Key;
 				}
 			}
 			
-			if (m_btn != null)
-				WindowsController.EnqueueWindow(Prefabs.WindowStore, m_btn, false);
+			if (chosenBuild != null)
+				WindowsController.EnqueueWindow(Prefabs.WindowStore, chosenBuild, false);
 			// /Пошел в генератор радости
 	    }
 	}
