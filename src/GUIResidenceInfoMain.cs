@@ -64,27 +64,27 @@ public class GUIResidenceInfoMain : MonoBehaviour
 	//-------------------------------------------------
 	private float getValuebyHappyValue( float val )
 	{
-		float res = 0;
+		float angle = 0;
 		if( val <= 0 )
 		{
-			res = ARROW_RED;
+			angle = ARROW_RED;
 		}else 
 		if( val < 0.2f )
 		{
 			float to = (val - 0) / 0.2f;
-			res = Mathf.Lerp( ARROW_RED_ORANGE, ARROW_ORANGE_YELLOW, to);
+			angle = Mathf.Lerp( ARROW_RED_ORANGE, ARROW_ORANGE_YELLOW, to);
 		}else 
 		if( val < 1 )
 		{
 			float to = (val - 0.2f) / (1f - 0.2f);
-			res = Mathf.Lerp( ARROW_ORANGE_YELLOW , ARROW_YELLOW_GREEN , to);
+			angle = Mathf.Lerp( ARROW_ORANGE_YELLOW , ARROW_YELLOW_GREEN , to);
 		}else
 		if( val >= 1 )
 		{
-			res = ARROW_GREEN ;
+			angle = ARROW_GREEN ;
 		}
 
-		return res;
+		return angle;
 	}
 
 	//-------------------------------------------------

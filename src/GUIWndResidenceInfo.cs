@@ -83,27 +83,27 @@ public class GUIWndResidenceInfo : GUIWindow
     /// Maps happiness to an arrow angle. Happiness below 0.2 covers -52 to -21 degrees and 0.2 to 1
     /// covers -21 to 51. For example, 0.6 gives -21 + 72 × 0.5 = 15.
     /// </summary>
-    private float getValuebyHappyValue(float val)
+    private float getValuebyHappyValue(float happiness)
     {
-        float val2 = 0f;
+        float angle = 0f;
 
-        if (val <= 0f)
+        if (happiness <= 0f)
         {
-            val2 = ARROW_RED;
+            angle = ARROW_RED;
         }
-        else if (val < 0.2f)
+        else if (happiness < 0.2f)
         {
-            val2 = Mathf.Lerp(ARROW_RED_ORANGE,ARROW_ORANGE_YELLOW,val / 0.2f);
+            angle = Mathf.Lerp(ARROW_RED_ORANGE,ARROW_ORANGE_YELLOW,happiness / 0.2f);
         }
-        else if (val < 1)
+        else if (happiness < 1)
         {
-            val2 = Mathf.Lerp(ARROW_ORANGE_YELLOW,ARROW_YELLOW_GREEN,(val - 0.2f) / 0.8f);
+            angle = Mathf.Lerp(ARROW_ORANGE_YELLOW,ARROW_YELLOW_GREEN,(happiness - 0.2f) / 0.8f);
         }
-        else if (val >= 1f)
+        else if (happiness >= 1f)
         {
-            val2 = ARROW_GREEN;
+            angle = ARROW_GREEN;
         }
-        return val2;
+        return angle;
     }
 
 	private void SetData(ITileBuilding tileSrc){
@@ -115,9 +115,9 @@ public class GUIWndResidenceInfo : GUIWindow
         // Upgrade details appear only when a next upgrade level exists.
         if (tile.BuildData.Upgrades.Count - 1 > tile.Level)
         {
-            float val = Utilities.GetRentForHappiness(1f, tile, tile.Level + 1);
+            float nextLevelRent = Utilities.GetRentForHappiness(1f, tile, tile.Level + 1);
 
-            Utilities.setText(lblNextLevelProfit, val);
+            Utilities.setText(lblNextLevelProfit, nextLevelRent);
             Utilities.setText(lblUpgradeCostCoins, (tile.BuildData.upgradeGameMoney(tile.Level)));
             upgradeNewTool.SetActive(UserProfile.BreakdownEnabled);
             if (UserProfile.BreakdownEnabled)
