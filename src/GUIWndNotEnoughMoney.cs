@@ -187,20 +187,20 @@ public class GUIWndNotEnoughMoney : GUIWindow
         holidayBankGroup.SetActive(false);
 
         // Any type that is neither coins nor gems falls through to gems.
-        var productionType = CurrencyType.CURRENCY_RUBIES;
+        var currencyType = CurrencyType.CURRENCY_RUBIES;
         switch (notEnough.type)
         {
             case MoneyType.COINS:
-                productionType = CurrencyType.CURRENCY_COINS;
+                currencyType = CurrencyType.CURRENCY_COINS;
                 break;
             case MoneyType.RUBIES:
-                productionType = CurrencyType.CURRENCY_RUBIES;
+                currencyType = CurrencyType.CURRENCY_RUBIES;
                 break;
         }
 
         foreach (var dat in bankCards)
         {
-            if (dat.active && dat.productType == productionType)
+            if (dat.active && dat.productType == currencyType)
             {
                 // The first matching pack always becomes topCard. After that, a pack replaces it
                 // only if it is smaller and still exceeds the shortfall.
@@ -227,7 +227,7 @@ public class GUIWndNotEnoughMoney : GUIWindow
                 }
             }
 
-            if (dat.active && dat.productType == productionType)
+            if (dat.active && dat.productType == currencyType)
             {
                 if (dat.totalValue > maxValue)
                 {
@@ -238,7 +238,7 @@ public class GUIWndNotEnoughMoney : GUIWindow
 
         foreach (var dat in bankCards)
         {
-            if (dat.active && dat.productType == productionType)
+            if (dat.active && dat.productType == currencyType)
             {
                 // Once bestCard is set, the last pack in list order that exceeds the shortfall and
                 // differs from topCard wins.
@@ -259,7 +259,7 @@ public class GUIWndNotEnoughMoney : GUIWindow
 
         foreach (var dat in bankCards)
         {
-            if (dat.active && dat.productType == productionType)
+            if (dat.active && dat.productType == currencyType)
             {
                 if (enoughCard == null || dat.totalValue > notEnough.count)
                 {
@@ -331,15 +331,15 @@ public class GUIWndNotEnoughMoney : GUIWindow
                     }
                 }
             }
-            int tmpValue = 0;
+            int storageSellValue = 0;
             // Sums the sell value of everything in storage. Every key must resolve to product
             // data.
             foreach (KeyValuePair<string, int> pair in DataCore.Instance.productStorage)
             {
-                tmpValue += ProductData.ObjectByName(pair.Key).getSellPrice() * pair.Value;
+                storageSellValue += ProductData.ObjectByName(pair.Key).getSellPrice() * pair.Value;
             }
 
-            if (tmpValue >= notEnough.count)
+            if (storageSellValue >= notEnough.count)
                 availableStates.Add(new KeyValuePair<NotEnoughMoneyCard.States, object>(NotEnoughMoneyCard.States.Storage, null));
         }
         else
