@@ -27,18 +27,18 @@ public class GUIWndActionProtect : ActionsRoundaboutItem
 
         Utilities.setText(lblBuyBtn, Localize.Text("Protect for") + " " + GUIWndBankCard.fixupPriceString(gParams.discountPriceDisplayed));
 
-        string s = GUIWndBankCard.fixupPriceString(gParams.totalPriceDisplayed);
+        string fullPrice = GUIWndBankCard.fixupPriceString(gParams.totalPriceDisplayed);
         // Short price strings get padded with spaces inside the parentheses.
-        if (s.Length <= 5)
-            Utilities.setText(lblPrice, " ( " + s + " )");
+        if (fullPrice.Length <= 5)
+            Utilities.setText(lblPrice, " ( " + fullPrice + " )");
         else
-            Utilities.setText(lblPrice, "(" + s + ")");
+            Utilities.setText(lblPrice, "(" + fullPrice + ")");
 
-        float f = GetPriceValue(gParams.totalPriceDisplayed);
-        float d = GetPriceValue(gParams.discountPriceDisplayed);
+        float fullPriceValue = GetPriceValue(gParams.totalPriceDisplayed);
+        float promoPriceValue = GetPriceValue(gParams.discountPriceDisplayed);
         // The saving is shown as a negative percentage. For example, total 10 and discount 7 give
         // (7-10)/10 = -0.3, shown as "-30 %" or similar depending on culture.
-        Utilities.setText(lblDiscount, ((d-f) / f).ToString("P0"));
+        Utilities.setText(lblDiscount, ((promoPriceValue-fullPriceValue) / fullPriceValue).ToString("P0"));
 
         // Renderer bounds reflect the new label text only after a frame, so the strike line is
         // placed then: at the price label's left edge, slightly in front on z.
@@ -50,14 +50,14 @@ public class GUIWndActionProtect : ActionsRoundaboutItem
 
     private void MakeBuildImage(string buildName)
     {
-        var go = AqBuildingsManager.Instance.SpawnBuilding(buildName);
+        var building = AqBuildingsManager.Instance.SpawnBuilding(buildName);
 
-        go.RootGameObject.transform.parent = buildPositor.transform;
+        building.RootGameObject.transform.parent = buildPositor.transform;
         // The building is fitted into the renderer bounds of buildPositor's parent.
-        go.EncapsulateInsideBounds(go.transform.parent.parent.GetComponent<Renderer>().bounds);
-        go.SetAnimatorParam(AqBuilding.AnimationParamsEnum.BreakdownProtected, 2);
+        building.EncapsulateInsideBounds(building.transform.parent.parent.GetComponent<Renderer>().bounds);
+        building.SetAnimatorParam(AqBuilding.AnimationParamsEnum.BreakdownProtected, 2);
 
-        UnityExtension.SetLayerRecursively(go.RootGameObject, LayerMask.NameToLayer("GUI"));
+        UnityExtension.SetLayerRecursively(building.RootGameObject, LayerMask.NameToLayer("GUI"));
     }
 
     void Buy()
