@@ -249,7 +249,7 @@ public class GUIQuests : MonoBehaviour
 		scroll.Commit();
 
 		// === Update quests and setup the positions. ===
-		var job_names = DataCore.tutorials.GetQuestNames().ToLookup(s => s);
+		var tutorialQuestNames = DataCore.tutorials.GetQuestNames().ToLookup(s => s);
 
 		// Without arrows the list is pushed up by the empty rows so items stay top-aligned; for
 		// example 5 rows with 3 items shifts by 2 item heights.
@@ -264,7 +264,7 @@ public class GUIQuests : MonoBehaviour
 			var quest = DataCore.questCore.quests[i];
 
 			if (quest.visible && !quest.isStoryQuest && !quest.isMiniQuest && (quest.timer > 0 || quest.isHoliday)
-				&& !job_names.Contains(quest.name))
+				&& !tutorialQuestNames.Contains(quest.name))
 			{
 				// Each phase continues the shared pos counter, so the phase order is the on-screen
 				// order starting from the bottom.
@@ -284,7 +284,7 @@ public class GUIQuests : MonoBehaviour
 			var looking_for_product = quest.tasks[0].type == TaskType.SecretLabProduct;
 
 			if (quest.visible && !quest.isStoryQuest && !quest.isMiniQuest && quest.timer <= 0
-				&& !quest.isHoliday && !job_names.Contains(quest.name) && !quest.isUFOQuest && !looking_for_product)
+				&& !quest.isHoliday && !tutorialQuestNames.Contains(quest.name) && !quest.isUFOQuest && !looking_for_product)
 			{
 				y_pos = offset + (pos + 0.5f) * itemSizeHeight;
 				AddQuestToScroll(quest, y_pos, saved_quests);
@@ -301,7 +301,7 @@ public class GUIQuests : MonoBehaviour
 
 			// Tutorial-named quests are placed regardless of visible or mini-quest flags, and
 			// every other phase excludes them so none appears twice.
-			if (job_names.Contains(quest.name))
+			if (tutorialQuestNames.Contains(quest.name))
 			{
 				y_pos = offset + (pos + 0.5f) * itemSizeHeight;
 				AddQuestToScroll(quest, y_pos, saved_quests);
@@ -317,7 +317,7 @@ public class GUIQuests : MonoBehaviour
 			var quest = DataCore.questCore.quests[i];
 
 			if (quest.visible && quest.isStoryQuest && !quest.isMiniQuest && quest.timer <= 0
-				&& !job_names.Contains(quest.name))
+				&& !tutorialQuestNames.Contains(quest.name))
 			{
 				y_pos = offset + (pos + 0.5f) * itemSizeHeight;
 				AddQuestToScroll(quest, y_pos, saved_quests);
@@ -393,7 +393,7 @@ public class GUIQuests : MonoBehaviour
 		var item = oldItems.Find(q => q.quest == quest);
 		if (!item)
 		{
-			var questItem = Instantiate(clonedItem) as GameObject;
+			var questItem = Instantiate(clonedItem);
 			questItem.name = "guiQuest_" + quest.name;
 			questItem.transform.parent = clonedItem.transform.parent;
 			item = questItem.GetComponent<GUIQuestInfo>();
