@@ -13,18 +13,18 @@ public class GUINewMarker : MonoBehaviour
 
     public void SetData(string count)
     {
-        float lbXSize = bg.GetComponent<Renderer>().bounds.size.x;
+        float bgWidth = bg.GetComponent<Renderer>().bounds.size.x;
 
         Utilities.setText(lblCount, count);
 
         // Width in texels is 60% of the current background width plus the label width, never below
         // initialSize, so longer counts widen the badge.
-        float  Xsize = (lbXSize * 0.6f + lblCount.GetComponent<Renderer>().bounds.size.x) / bg.CurrentSprite.texelSize.x;
+        float  width = (bgWidth * 0.6f + lblCount.GetComponent<Renderer>().bounds.size.x) / bg.CurrentSprite.texelSize.x;
 
-        if (Xsize < initialSize)
-            Xsize = initialSize;
+        if (width < initialSize)
+            width = initialSize;
 
-        bg.dimensions = new Vector2(Xsize, bg.dimensions.y);
+        bg.dimensions = new Vector2(width, bg.dimensions.y);
     }
 
     void Update()

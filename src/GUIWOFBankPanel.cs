@@ -103,12 +103,12 @@ public class GUIWOFBankPanel : MonoBehaviour
 		bankCards[1] = CopyAndReplaceGameObject(bankCards[1].gameObject, bankCards[0].gameObject).GetComponent<GUIWOFBankCard>();
 		bankCards[2] = CopyAndReplaceGameObject(bankCards[2].gameObject, bankCards[0].gameObject).GetComponent<GUIWOFBankCard>();
 
-		foreach (BankCardData i in cards)
+		foreach (BankCardData card in cards)
 		{
-			if (i.productType == CurrencyType.CURRENCY_SPINS)
+			if (card.productType == CurrencyType.CURRENCY_SPINS)
 			{
 				bankCards[cardIdx].gameObject.SetActive(true);
-				bankCards[cardIdx].SetData(i);
+				bankCards[cardIdx].SetData(card);
 				++cardIdx;
 
 				// At most three spin packs are shown; the rest are ignored.

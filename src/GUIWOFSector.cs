@@ -64,21 +64,21 @@ public class GUIWOFSector : MonoBehaviour
     public void SetData(iWOFSectorData sectorData)
     {
         Color32 bgColor1, bgColor2;
-        eItemType res = eItemType.NONE;
+        eItemType sectorType = eItemType.NONE;
         if (sectorData.items.Count == 0)
         {
         }
         else if (sectorData.items.Count == 1)
         {
-            res = sectorData.items[0].type;
+            sectorType = sectorData.items[0].type;
             Utilities.setText(lblValue, sectorData.items[0].count);            
         }
         else
         {
-            res = eItemType.MYSTERYBOX;
+            sectorType = eItemType.MYSTERYBOX;
         }
         
-        switch (res)
+        switch (sectorType)
         {
             case eItemType.COLLECTION:
                 bgColor1 = collectionItemColor1;
@@ -123,14 +123,14 @@ public class GUIWOFSector : MonoBehaviour
 				break;
 		}
 
-		rubySprite.SetActive(res == eItemType.RUBIES);
-		coinSprite.SetActive(res == eItemType.COINS);
-        mysterySprite.SetActive(res == eItemType.MYSTERYBOX);
-        spinSprite.SetActive(res == eItemType.SPIN);
-        holidaySprite.SetActive(res == eItemType.HOLIDAY);
-		decorSprite.SetActive(res == eItemType.DECORBOX);
+		rubySprite.SetActive(sectorType == eItemType.RUBIES);
+		coinSprite.SetActive(sectorType == eItemType.COINS);
+        mysterySprite.SetActive(sectorType == eItemType.MYSTERYBOX);
+        spinSprite.SetActive(sectorType == eItemType.SPIN);
+        holidaySprite.SetActive(sectorType == eItemType.HOLIDAY);
+		decorSprite.SetActive(sectorType == eItemType.DECORBOX);
         
-        icon.gameObject.SetActive(res == eItemType.COLLECTION || res == eItemType.PRODUCT);
+        icon.gameObject.SetActive(sectorType == eItemType.COLLECTION || sectorType == eItemType.PRODUCT);
                                 
         sectorBG1.color = bgColor1;
         sectorBG2.color = bgColor2;

@@ -414,8 +414,8 @@ public class GUIWndProcessing : GUIWindow
             return;
         // id is the ingredient index as text; it must parse as an integer within the selected
         // product's ingredient list.
-        int productId = int.Parse(id);
-        ShowProcessingResourceNeed(productId);
+        int ingredientIndex = int.Parse(id);
+        ShowProcessingResourceNeed(ingredientIndex);
     }
 
     private void ShowProcessingResourceNeed(int id)

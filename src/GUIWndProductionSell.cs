@@ -25,7 +25,7 @@ public class GUIWndProductionSell : GUIWindow
 
     public LocalizeTextField lblSellFor;
 
-    private SceneControl theModel;
+    private SceneControl sceneControl;
 
     int productQuantity = 1;
 
@@ -53,12 +53,12 @@ public class GUIWndProductionSell : GUIWindow
     protected override void Awake()
     {
         base.Awake();
-        theModel = SceneControl.Instance;
+        sceneControl = SceneControl.Instance;
 
         slider = new tk2dSlider(sliderBackground.gameObject, sliderHead, 0);
         slider.isGUI = true;
         // The slider is registered with the menu and removed again in OnDestroy.
-        theModel.menu.AddTkSlider(slider);
+        sceneControl.menu.AddTkSlider(slider);
 
         slider.updateEveryFrame = true;
         slider.setOnValueChange(gameObject, "sliderValueUpdate");
@@ -220,6 +220,6 @@ public class GUIWndProductionSell : GUIWindow
 
     void OnDestroy()
     {
-        theModel.menu.RemoveTkSlider(slider);
+        sceneControl.menu.RemoveTkSlider(slider);
     }
 }

@@ -51,21 +51,21 @@ public class GUIWndSocialChoice : GUIWindow
             Prefabs.WndSocialChoice,
             wnd =>
                 {
-                    var f = Core.SocialManager.GetProvider(providerIds[0]).locName;
-                    var s = Core.SocialManager.GetProvider(providerIds[1]).locName;
+                    var firstProviderName = Core.SocialManager.GetProvider(providerIds[0]).locName;
+                    var secondProviderName = Core.SocialManager.GetProvider(providerIds[1]).locName;
 
                     var wndData = new WndData(
                         new CardInfo[]
                             {
-                                new CardInfo(saveInfos[0], f),
-                                new CardInfo(saveInfos[1], s)
+                                new CardInfo(saveInfos[0], firstProviderName),
+                                new CardInfo(saveInfos[1], secondProviderName)
                             },
                         Localize.Text(
                             "social_ask_change_user", 
                             new
                             {
-                                first = f,
-                                second = s
+                                first = firstProviderName,
+                                second = secondProviderName
                             }
                             )
                         );

@@ -46,9 +46,9 @@ public class GUIWndSocialFriends : GUIWindow
 	{
 		base.Awake();
 
-		foreach (var provider in friendsInviteTabs)
+		foreach (var tab in friendsInviteTabs)
 		{
-			SetupTab(provider);
+			SetupTab(tab);
 		}
 		// Handlers are attached in Awake, before Start fills the list, so no early event is
 		// missed.
@@ -133,9 +133,9 @@ public class GUIWndSocialFriends : GUIWindow
 	{
 		HolidayEvent.StateChanged -= UpdateHolidayPanelVisibility;
 
-		foreach (var provider in friendsInviteTabs)
+		foreach (var tab in friendsInviteTabs)
 		{
-			provider.SetProvider(null);
+			tab.SetProvider(null);
 		}
 	}
 
