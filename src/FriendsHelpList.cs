@@ -69,7 +69,7 @@ public partial class FriendsHelpList : MonoBehaviour
 	void Fill(List<IGameFriend> gfriends)
     {
         // filter records
-        var inviteed = new Dictionary<IGameFriend, UserProfile.InviteBonus>();
+        var invitedFriends = new Dictionary<IGameFriend, UserProfile.InviteBonus>();
         foreach (var f in gfriends)
         {
             // Only the first matching bonus per friend is kept, and Dictionary.Add throws if the
@@ -78,7 +78,7 @@ public partial class FriendsHelpList : MonoBehaviour
             {
                 if (f.id == i.uid)
                 {
-                    inviteed.Add(f, i);
+                    invitedFriends.Add(f, i);
                     break;
                 }
             }
@@ -119,7 +119,7 @@ public partial class FriendsHelpList : MonoBehaviour
             ++counter;
         }
 
-        foreach (KeyValuePair<IGameFriend, UserProfile.InviteBonus> pair in inviteed)
+        foreach (KeyValuePair<IGameFriend, UserProfile.InviteBonus> pair in invitedFriends)
         {
             FriendsHelpListSlot slot = Instantiate(slotProto.gameObject).GetComponent<FriendsHelpListSlot>();
             slot.gameObject.SetActive(true);
@@ -134,7 +134,7 @@ public partial class FriendsHelpList : MonoBehaviour
         }
 
         scroll.pageSize = slotHeight / SceneControl.texelSize;
-        scroll.pagesCount = gfriends.Count + inviteed.Count;
+        scroll.pagesCount = gfriends.Count + invitedFriends.Count;
         scroll.Commit();
 
         slotsCount = slots.Count;

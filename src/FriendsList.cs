@@ -153,10 +153,10 @@ public class FriendsList : MonoBehaviour
                                     VKfriends =>
                                     {
                                         if (this == null) return;
-                                        var friends2 = GameFriendsManager.WrapNotAppFriends(VKfriends.Where(f => !f.hasApp).ToList());
-                                        for (int i = 0; i < friends2.Count; i++)
+                                        var vkInviteFriends = GameFriendsManager.WrapNotAppFriends(VKfriends.Where(f => !f.hasApp).ToList());
+                                        for (int i = 0; i < vkInviteFriends.Count; i++)
                                         {
-                                            invite_gfriends.Add(friends2[i]);
+                                            invite_gfriends.Add(vkInviteFriends[i]);
                                         }
                                         FillFriendsList();
                                     },
@@ -237,12 +237,12 @@ public class FriendsList : MonoBehaviour
             {
                 if (invite_friends.Count > 0) // Показать случайного друга_пользователя не в игре
                 {
-                    int inv_num = UnityEngine.Random.Range(0, invite_friends.Count);
-                    friendsData.Add(new FriendsListSlot.FriendData(invite_friends[inv_num], -1));
+                    int inviteIndex = UnityEngine.Random.Range(0, invite_friends.Count);
+                    friendsData.Add(new FriendsListSlot.FriendData(invite_friends[inviteIndex], -1));
                     // Picking and removing at random means the same invitee is never shown twice.
                     // It also empties the shared static invite_friends list, since that list is
                     // the same object as invite_gfriends.
-                    invite_friends.RemoveAt(inv_num);
+                    invite_friends.RemoveAt(inviteIndex);
                 }
                 else if (provider.graph.isInviteToApplicationModal == true)
                 {
@@ -277,9 +277,9 @@ public class FriendsList : MonoBehaviour
             {
                 if (invite_friends.Count > 0)
                 {
-                    int inv_num = UnityEngine.Random.Range(0, invite_friends.Count);
-                    friendsData.Add(new FriendsListSlot.FriendData(invite_friends[inv_num], -1));
-                    invite_friends.RemoveAt(inv_num);
+                    int inviteIndex = UnityEngine.Random.Range(0, invite_friends.Count);
+                    friendsData.Add(new FriendsListSlot.FriendData(invite_friends[inviteIndex], -1));
+                    invite_friends.RemoveAt(inviteIndex);
                 }
                 else
                 {
