@@ -57,8 +57,8 @@ public class FriendAvatarDownloader
 			Material newMat = new Material(avatar.sharedMaterial);
 			// Male uses 1 and female uses 2; any other gender picks 1, 2 or 3 at random, since the
 			// upper bound of Range is excluded.
-			int num = gender == UserGender.Male ? 1 : (gender == UserGender.Female ? 2 : UnityEngine.Random.Range(1, 4));
-			newMat.mainTexture = CGResourceLoader.Load("random_avatar0"+num) as Texture;
+			int stubIndex = gender == UserGender.Male ? 1 : (gender == UserGender.Female ? 2 : UnityEngine.Random.Range(1, 4));
+			newMat.mainTexture = CGResourceLoader.Load("random_avatar0"+stubIndex) as Texture;
             avatar.sharedMaterial = newMat;
             avatar.enabled = true;
             avatar.gameObject.SetActive(true);

@@ -64,7 +64,7 @@ public class GUIAdminNews : GUIWindow
 	/// </summary>
 	public static void ShowNews(string text, string header, string imageUrl, Action onComplete)
 	{
-		Action<bool> onComplete2 = delegate
+		Action<bool> enqueueWindow = delegate
 		{
 			WindowsController.EnqueueWindow(Prefabs.WndAdminNews, new WndParams
 			{
@@ -78,11 +78,11 @@ public class GUIAdminNews : GUIWindow
 		};
 		if (!string.IsNullOrEmpty(imageUrl))
 		{
-			CachedImageDownloader.Preload(imageUrl, GetCacheFileNameFromUrl(imageUrl), onComplete2);
+			CachedImageDownloader.Preload(imageUrl, GetCacheFileNameFromUrl(imageUrl), enqueueWindow);
 		}
 		else
 		{
-			onComplete2(false);
+			enqueueWindow(false);
 		}
 	}
 
@@ -92,8 +92,8 @@ public class GUIAdminNews : GUIWindow
 	/// </summary>
 	private static string GetCacheFileNameFromUrl(string imageUrl)
 	{
-		string[] array = imageUrl.Split('\\', '/');
-		string path = array[array.Length - 1];
-		return "AdminNews_" + path;
+		string[] segments = imageUrl.Split('\\', '/');
+		string fileName = segments[segments.Length - 1];
+		return "AdminNews_" + fileName;
 	}
 }

@@ -69,31 +69,31 @@ public class GUIBuffInfoItem : GUIWindow
 			}
 		}
 		// Types not listed leave text empty; text is assigned to lbl_description after the switch.
-		string text = string.Empty;
+		string description = string.Empty;
 		switch (bData.type)
 		{
 		case BuffData.eType.AUTO_FEE_COLLECT:
 			// The description reuses the already formatted working time, so lbl_working_time must
 			// be set before this switch.
-			text = Localize.Text("AutoFeeCollect").Replace("[%it]", lbl_working_time.text);
+			description = Localize.Text("AutoFeeCollect").Replace("[%it]", lbl_working_time.text);
 			break;
 		case BuffData.eType.PRODUCTION_BREAK_TIMEOUT:
-			text = Localize.Text("ProductionBreakTimeout").Replace("[%it]", lbl_working_time.text);
+			description = Localize.Text("ProductionBreakTimeout").Replace("[%it]", lbl_working_time.text);
 			break;
 		case BuffData.eType.XP_INCREASE:
-			text = Localize.Text("XPincrease").Replace("[%it]", lbl_working_time.text);
-			text = text.Replace("[%ip]", buffData.percentIncrease + string.Empty);
+			description = Localize.Text("XPincrease").Replace("[%it]", lbl_working_time.text);
+			description = description.Replace("[%ip]", buffData.percentIncrease + string.Empty);
 			break;
 		case BuffData.eType.COINS_INCREASE:
-			text = Localize.Text("CoinsIncrease").Replace("[%it]", lbl_working_time.text);
-			text = text.Replace("[%ip]", buffData.percentIncrease + string.Empty);
+			description = Localize.Text("CoinsIncrease").Replace("[%it]", lbl_working_time.text);
+			description = description.Replace("[%ip]", buffData.percentIncrease + string.Empty);
 			break;
 		case BuffData.eType.COLLECTION_DROP_INCREASE:
-			text = Localize.Text("CollectionDropIncrease").Replace("[%it]", lbl_working_time.text);
-			text = text.Replace("[%ip]", buffData.percentIncrease + string.Empty);
+			description = Localize.Text("CollectionDropIncrease").Replace("[%it]", lbl_working_time.text);
+			description = description.Replace("[%ip]", buffData.percentIncrease + string.Empty);
 			break;
 		}
-		Utilities.setText(lbl_description, text);
+		Utilities.setText(lbl_description, description);
 		Render.SwitchSprite(icon, buffData.image);
 		Utilities.FixSpriteScaleBasedOnBack(icon, iconBack, 1f, 1f);
 		// Realign after the buttons were toggled so the visible one is positioned correctly.

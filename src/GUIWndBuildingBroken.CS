@@ -23,27 +23,27 @@ public class GUIWndBuildingBroken : GUIWndShareable
 		this.lblCaption.updateText(tileBuilding.BreakdownName.ToUpper(Localize.GetCulture()));
 		int count = this.breakdownData.ItemsToRepair.Count;
 		this.items = new GUIWndBuildingBrokenElement[this.breakdownData.ItemsToRepair.Count];
-		float itemSpacing = ((Component)this.colectionDataInstance.iconBack).GetComponent<Renderer>().bounds.size.x * (float)((!Utilities.isDevicePhone()) ? 1.1 : 1.0);
+		float itemSpacing = this.colectionDataInstance.iconBack.GetComponent<Renderer>().bounds.size.x * (float)((!Utilities.isDevicePhone()) ? 1.1 : 1.0);
 		float itemPosX = this.colectionDataInstance.transform.localPosition.x - itemSpacing * ((float)count - 1f) / 2f;
 		int insufficientItemsCostRealMoney = this.tileBuilding.ActiveBreakdown.InsufficientItemsCostRealMoney;
 		this.btnBuyRepair.gameObject.SetActive(insufficientItemsCostRealMoney > 0);
 		this.btnRepair.gameObject.SetActive(insufficientItemsCostRealMoney <= 0);
 		Utilities.setText(this.lblBuyRepairCost, insufficientItemsCostRealMoney.ToString());
-		GUIWndBuildingBrokenElement guiwndBuildingBrokenElement = null;
+		GUIWndBuildingBrokenElement element = null;
 		for (int i = 0; i < count; i++)
 		{
 			if (i == 0)
 			{
-				guiwndBuildingBrokenElement = this.colectionDataInstance;
+				element = this.colectionDataInstance;
 			}
 			else
 			{
-				guiwndBuildingBrokenElement = ((GameObject)UnityEngine.Object.Instantiate(this.colectionDataInstance.gameObject)).GetComponent<GUIWndBuildingBrokenElement>();
-				guiwndBuildingBrokenElement.transform.parent = this.colectionDataInstance.transform.parent;
-				guiwndBuildingBrokenElement.transform.localPosition = this.colectionDataInstance.transform.localPosition;
+				element = UnityEngine.Object.Instantiate(this.colectionDataInstance.gameObject).GetComponent<GUIWndBuildingBrokenElement>();
+				element.transform.parent = this.colectionDataInstance.transform.parent;
+				element.transform.localPosition = this.colectionDataInstance.transform.localPosition;
 			}
-			this.items[i] = guiwndBuildingBrokenElement;
-			guiwndBuildingBrokenElement.gameObject.transform.Translate(itemPosX - guiwndBuildingBrokenElement.gameObject.transform.localPosition.x, 0f, 0f);
+			this.items[i] = element;
+			element.gameObject.transform.Translate(itemPosX - element.gameObject.transform.localPosition.x, 0f, 0f);
 			itemPosX += itemSpacing;
 		}
 		Utilities.setText(this.description, tileBuilding.BreakdownDescription);

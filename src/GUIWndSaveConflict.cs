@@ -112,28 +112,28 @@ public class GUIWndSaveConflict : GUIWindow
         {
             case "ru":
                 {
-                    var _CultureInfo = System.Globalization.CultureInfo.CreateSpecificCulture("ru-RU");
+                    var culture = System.Globalization.CultureInfo.CreateSpecificCulture("ru-RU");
                     // The genitive month names replace the culture's own, giving "5 Марта 2020,
                     // 14:07" for the fifth of March.
-                    _CultureInfo.DateTimeFormat.MonthNames = monthRU;
-                    localDT = String.Format(_CultureInfo, "{0:d MMMM yyyy, HH:mm}", this.localInfo.lastChange);
-                    cloudDT = String.Format(_CultureInfo, "{0:d MMMM yyyy, HH:mm}", this.cloudInfo.lastChange);
+                    culture.DateTimeFormat.MonthNames = monthRU;
+                    localDT = String.Format(culture, "{0:d MMMM yyyy, HH:mm}", this.localInfo.lastChange);
+                    cloudDT = String.Format(culture, "{0:d MMMM yyyy, HH:mm}", this.cloudInfo.lastChange);
                     break;
                 }
             case "es":
                 {
-                    var _CultureInfo = System.Globalization.CultureInfo.CreateSpecificCulture("es-ES");
-                    localDT = String.Format(_CultureInfo, "{0:d MMMM yyyy, HH:mm}", this.localInfo.lastChange);
-                    cloudDT = String.Format(_CultureInfo, "{0:d MMMM yyyy, HH:mm}", this.cloudInfo.lastChange);
+                    var culture = System.Globalization.CultureInfo.CreateSpecificCulture("es-ES");
+                    localDT = String.Format(culture, "{0:d MMMM yyyy, HH:mm}", this.localInfo.lastChange);
+                    cloudDT = String.Format(culture, "{0:d MMMM yyyy, HH:mm}", this.cloudInfo.lastChange);
                     break;
                 }
             case "en":
             // Any other language falls back to US order, month first: "March 5 2020, 14:07".
             default:
                 {
-                    var _CultureInfo = System.Globalization.CultureInfo.CreateSpecificCulture("en-US");
-                    localDT = String.Format(_CultureInfo, "{0:MMMM d yyyy, HH:mm}", this.localInfo.lastChange);
-                    cloudDT = String.Format(_CultureInfo, "{0:MMMM d yyyy, HH:mm}", this.cloudInfo.lastChange);
+                    var culture = System.Globalization.CultureInfo.CreateSpecificCulture("en-US");
+                    localDT = String.Format(culture, "{0:MMMM d yyyy, HH:mm}", this.localInfo.lastChange);
+                    cloudDT = String.Format(culture, "{0:MMMM d yyyy, HH:mm}", this.cloudInfo.lastChange);
                     break;
                 }
         }
