@@ -45,7 +45,7 @@ public class MapInfo {
 		if(data.MapRect.Contains(new Vector2(x, y))) {
 			// Tiles are stored row by row, 100 per row: (3, 2) reads index 203. Points outside
 			// MapRect return Unknown without indexing.
-			int id = data.tilesFill[y * 100 + x];
+			int id = data.tilesFill[y * DataCore.MAP_SIZE + x];
 			EBuildingGroup group;
 			if(_idToGroup.TryGetValue(id, out group)) {
 				return group;

@@ -645,20 +645,20 @@ public class Render
                 freeCells.Clear();
                 // Scans a 100 by 100 grid for cells where the whole footprint fits; a cell is
                 // packed as y*100+x, so cell 517 is x=17, y=5.
-                var freeCellsMaxX = 100 - xsize + 1;
-                var freeCellsMaxY = 100 - ysize + 1;
+                var freeCellsMaxX = DataCore.MAP_SIZE - xsize + 1;
+                var freeCellsMaxY = DataCore.MAP_SIZE - ysize + 1;
                 for(var x = 0; x < freeCellsMaxX; ++x)
                 {
                     for(var y = 0; y < freeCellsMaxY; ++y)
                     {
                         if(dataCore.IsMapRectEmptyUnsafe(x, y, xsize, ysize))
                         {
-                            freeCells.Add(y * 100 + x);
+                            freeCells.Add(y * DataCore.MAP_SIZE + x);
                         }
                     }
                 }
 
-                var layer = layers[1];
+                var layer = layers[(int)DataCore.Layer.BUILDINGS];
                 for(var i = 0; i < keys.Count; ++i)
                 {
                     if(freeCells.Count == 0)
@@ -668,8 +668,8 @@ public class Render
 
                     // Random.value can return 1.0, which would index one past the end.
                     var freeIndex = (int)(UnityEngine.Random.value * freeCells.Count);
-                    var randomRow = freeCells[freeIndex] / 100;
-                    var randomCol = freeCells[freeIndex] % 100;
+                    var randomRow = freeCells[freeIndex] / DataCore.MAP_SIZE;
+                    var randomCol = freeCells[freeIndex] % DataCore.MAP_SIZE;
                     // Rechecked with the bounds-checked test because flowers placed earlier in
                     // this loop may now cover the cell.
                     if(dataCore.IsMapRectEmpty(randomCol, randomRow, xsize, ysize))
@@ -750,12 +750,11 @@ public class Render
         if(labelsUpdateEnabled)
         {
             var holidayGUILabel = sceneControl.mainUIController.eventMoneyPanel.label;
-            var tmpLabel = holidayGUILabel;
             // The animated counter is used only when its object is active; otherwise the text is
             // set directly on the text mesh.
-            if(tmpLabel && tmpLabel.gameObject.activeInHierarchy)
+            if(holidayGUILabel && holidayGUILabel.gameObject.activeInHierarchy)
             {
-                tmpLabel.ShowNumber(dataCore.holidayMoney);
+                holidayGUILabel.ShowNumber(dataCore.holidayMoney);
             }
             else
             {
