@@ -72,16 +72,16 @@ internal class GooglePlayGamesProvider : SocialProvider, ISupportAchievements, I
 	{
 		// The service can invoke this callback more than once; the flag lets only the first token
 		// through to the caller.
-		var double_invoke_hotfix = false;
+		var tokenDelivered = false;
 
 		GooglePlayGames.PlayGamesPlatform.Instance.GetIdToken((string token) =>
 		{
-			if (double_invoke_hotfix)
+			if (tokenDelivered)
 			{
 				return;
 			}
 
-			double_invoke_hotfix = true;
+			tokenDelivered = true;
 
 			trace("GetServerAuthCode: token = {0}", token);
 
@@ -205,13 +205,12 @@ internal class GooglePlayGamesProvider : SocialProvider, ISupportAchievements, I
 			trace("Try silent authenticate.");
 			var askCounter = UnityEngine.PlayerPrefs.GetInt(GPGS_ASK_COUNTER_KEY, 0);
 			var ticks = long.Parse(UnityEngine.PlayerPrefs.GetString(LAST_LOGIN_GPGGS_TIME_KEY, "0"));
-			// Named hours, but TotalSeconds is what it holds, so the 2 * 60 * 60 threshold below
-			// is two hours in seconds (7200).
-			double elapsedHours = DateTime.Now.Subtract(DateTime.FromBinary(ticks)).TotalSeconds;
+			// The 2 * 60 * 60 threshold below is two hours in seconds (7200).
+			double elapsedSeconds = DateTime.Now.Subtract(DateTime.FromBinary(ticks)).TotalSeconds;
 			// Prompt with UI only when there is no recorded failed prompt (ticks == 0), or when
 			// the caller asks, more than two hours have passed since the last failed prompt, and
 			// fewer than two prompts have failed; otherwise stay silent.
-			var silent = !(ticks == 0 || needToTry && elapsedHours > 2 * 60 * 60 && askCounter < 2);
+			var silent = !(ticks == 0 || needToTry && elapsedSeconds > 2 * 60 * 60 && askCounter < 2);
 			trace("silent:" + silent);
 			GooglePlayGames.PlayGamesPlatform.Instance.Authenticate(success =>
 			{
@@ -312,8 +311,7 @@ internal class GooglePlayGamesProvider : SocialProvider, ISupportAchievements, I
 	{
 		get
 		{
-			var result = IsLoginedCore();
-			return result;
+			return IsLoginedCore();
 		}
 	}
 
