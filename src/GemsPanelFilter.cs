@@ -104,17 +104,17 @@ public class GemsPanelFilter : MonoBehaviour
 	/// </summary>
 	public void GetFilteredGems(List<GemStone> stones)
 	{
-		bool anyManagerSelected = false;
+		bool anyColorSelected = false;
 		for (int i = 0; i < colors.Length; i++)
 		{
 			if (colors[i].Selected)
 			{
-				anyManagerSelected = true;
+				anyColorSelected = true;
 				break;
 			}
 		}
 
-		if (anyManagerSelected)
+		if (anyColorSelected)
 		{
 			// Iterates backwards so RemoveAt does not shift indices still to be checked.
 			for (int i = stones.Count - 1; i >= 0; i--)

@@ -136,12 +136,12 @@ public class GemsPanelHint : MonoBehaviour
 		resetStoreHint(preferedCondition);
 	}
 
-	void ResetFrame(bool stone)
+	void ResetFrame(bool hasStone)
 	{
-		var maximumWarningHeight = maximumWarning.GetComponentInChildren<tk2dSprite>();
+		var maximumWarningSprite = maximumWarning.GetComponentInChildren<tk2dSprite>();
 		// The warning height only pushes the buttons down in place mode (no stone). In gem-detail
 		// mode it is treated as zero.
-		var warningHeight        = maximumWarning.activeSelf && (!stone) ? maximumWarningHeight.GetBounds().size.y : 0f;
+		var warningHeight        = maximumWarning.activeSelf && (!hasStone) ? maximumWarningSprite.GetBounds().size.y : 0f;
 		btnPlaceGem.transform.localPosition = new Vector3(placeButtonPos.x,
 		                                                  btnPlaceGem.transform.localPosition.y-warningHeight,
 		                                                  placeButtonPos.z);
@@ -152,7 +152,7 @@ public class GemsPanelHint : MonoBehaviour
 
 		// The frame height is taken from the lowest control. In detail mode that is the remove
 		// button's original position; otherwise it is the place button's current position.
-		float controlH = stone ? -removeButtonPos.y : -btnPlaceGem.transform.localPosition.y;
+		float controlH = hasStone ? -removeButtonPos.y : -btnPlaceGem.transform.localPosition.y;
 		
 		float sizeRescale = frame.CurrentSprite.texelSize.y;
 
@@ -229,12 +229,12 @@ public class GemsPanelHint : MonoBehaviour
 			{
 				lifetimeImmortal.SetActive(gemToPlace.IsImmortal);
 			}
-			GameObject tm = gemToPlace.IsImmortal? lifetimeImmortal:lifetimeTimed;
-			if (tm != null)
+			GameObject lifetimeGroup = gemToPlace.IsImmortal? lifetimeImmortal:lifetimeTimed;
+			if (lifetimeGroup != null)
 			{
 				// The lifetime text field is swapped to the label inside whichever lifetime group
 				// matches the gem.
-				storageGemLifetime = tm.GetComponentInChildren<tk2dTextMesh>();
+				storageGemLifetime = lifetimeGroup.GetComponentInChildren<tk2dTextMesh>();
 			}
 			storageGemLifetime.gameObject.SetActive(true);
 			
