@@ -47,7 +47,7 @@ public class GUIWndTasks : GUIWindow
         taskItems = new GUIWndTaskInfo[quest.tasks.Count];
         foreach (IQuestTask task in quest.tasks)
         {
-            GameObject go = UnityEngine.GameObject.Instantiate(taskItem) as GameObject;
+            GameObject go = UnityEngine.GameObject.Instantiate(taskItem);
             go.transform.parent = transform;
             // Rows are stacked downward from the template position, one taskGeometricSizeY apart.
             go.transform.localPosition = new Vector3(taskItem.transform.localPosition.x, taskItem.transform.localPosition.y - taskGeometricSizeY * count, -0.09f);

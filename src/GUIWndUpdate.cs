@@ -64,8 +64,8 @@ public class GUIWndUpdate : GUIWindow
 			// downward.
 			foreach (string s in showContext.textClauses)
 			{
-				GameObject sign = (GameObject) Instantiate(featureStarInstance);
-				tk2dTextMesh label = ((GameObject)Instantiate(lblFeatureInstance.gameObject)).GetComponent<tk2dTextMesh>();
+				GameObject sign = Instantiate(featureStarInstance);
+				tk2dTextMesh label = Instantiate(lblFeatureInstance.gameObject).GetComponent<tk2dTextMesh>();
 				sign.transform.parent = featureStarInstance.transform.parent;
 				label.transform.parent = lblFeatureInstance.transform.parent;
 				sign.transform.localPosition = new Vector3(featureStarInstance.transform.localPosition.x, curAddChildLocPosY,
@@ -74,9 +74,9 @@ public class GUIWndUpdate : GUIWindow
 						                                    lblFeatureInstance.transform.localPosition.z);
 				Utilities.setText(label, s);
 			
-				float optimalColldown = 0.13f;
-				curAddChildLabelPosY -= optimalColldown;
-				curAddChildLocPosY -= optimalColldown;
+				float rowStep = 0.13f;
+				curAddChildLabelPosY -= rowStep;
+				curAddChildLocPosY -= rowStep;
 			}
 			lblFeatureInstance.gameObject.SetActive(false);
 			featureStarInstance.gameObject.SetActive(false);

@@ -83,13 +83,13 @@ public class HolidayShopSlot : MonoBehaviour
             }
             if (happyRadius != null)
             {
-                Vector2dInt radiusOld = AqBuildingsManager.Instance.GetBuildingSize(bData.Name);
+                Vector2dInt buildingSize = AqBuildingsManager.Instance.GetBuildingSize(bData.Name);
                 // The happiness area adds twice each radius to the building footprint; the X
                 // radius pairs with size.y and the Y radius with size.x. A radius of 3 by 2 on a
                 // 2x4 footprint shows "10 x 6".
                 Utilities.setText(happyRadius,
-                    "" + (bData.HappinessRadiusX * 2 + radiusOld.y) +
-                    " x " + (bData.HappinessRadiusY * 2 + radiusOld.x));
+                    "" + (bData.HappinessRadiusX * 2 + buildingSize.y) +
+                    " x " + (bData.HappinessRadiusY * 2 + buildingSize.x));
             }
         }
         if (residentialGroupObj != null)

@@ -31,7 +31,7 @@ public class Pool
 		}
 		if (mContainer == null)
 			mContainer = new GameObject(mContainerName);
-		GameObject copy = (GameObject)Object.Instantiate(mPrototype);
+		GameObject copy = Object.Instantiate(mPrototype);
 		copy.transform.parent = mContainer.transform;
 		copy.SetActive(true);
 		return copy;
