@@ -32,8 +32,8 @@ static class GenericFileChecked
         // rejected.
         if (fileContent.Length > 8)
         {
-            var patterHeader = BitConverter.ToUInt32(fileContent, 0);
-            if (patterHeader == magic)
+            var header = BitConverter.ToUInt32(fileContent, 0);
+            if (header == magic)
             {
                 var checksum = BitConverter.ToUInt32(fileContent, fileContent.Length - 4);
                 var c = 4;
