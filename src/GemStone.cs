@@ -167,8 +167,7 @@ public class GemStone
 	public void SetIcon(tk2dSprite stoneIcon, bool needEffect = true)
 	{
 		// Old gem effects are finished first so repeated calls don't stack particles on the icon.
-		ParticlesEffect[] componentsInChildren = stoneIcon.GetComponentsInChildren<ParticlesEffect>();
-		foreach (ParticlesEffect particlesEffect in componentsInChildren)
+		foreach (ParticlesEffect particlesEffect in stoneIcon.GetComponentsInChildren<ParticlesEffect>())
 		{
 			if (particlesEffect.type == EffectsManager.EffectTypes.GemInfinite || particlesEffect.type == EffectsManager.EffectTypes.GemPassive)
 			{
@@ -179,15 +178,15 @@ public class GemStone
 		stoneIcon.scale = Vector3.one * this.ImageScale;
 		if (needEffect)
 		{
-			ParticlesEffect particlesEffect2 = EffectsManager.instance.StartEffect((!this.IsImmortal) ? EffectsManager.EffectTypes.GemPassive : EffectsManager.EffectTypes.GemInfinite) as ParticlesEffect;
-			UnityExtension.SetLayerRecursively(particlesEffect2.gameObject, stoneIcon.gameObject.layer);
-			particlesEffect2.transform.parent = stoneIcon.transform;
-			particlesEffect2.transform.localPosition = Vector3.zero;
+			ParticlesEffect gemEffect = EffectsManager.instance.StartEffect((!this.IsImmortal) ? EffectsManager.EffectTypes.GemPassive : EffectsManager.EffectTypes.GemInfinite) as ParticlesEffect;
+			UnityExtension.SetLayerRecursively(gemEffect.gameObject, stoneIcon.gameObject.layer);
+			gemEffect.transform.parent = stoneIcon.transform;
+			gemEffect.transform.localPosition = Vector3.zero;
 			// Immortal effects shrink by the square root of the icon scale, so a 0.35 icon gets
 			// about 0.59 instead of 0.35.
-			particlesEffect2.transform.localScale = Vector3.one * ((!this.IsImmortal) ? this.ImageScale : Mathf.Sqrt(this.ImageScale));
-			BuildingIcon.SetSortingOrderRecursive(particlesEffect2.gameObject, stoneIcon.SortingOrder);
-			particlesEffect2.PlayEffect();
+			gemEffect.transform.localScale = Vector3.one * ((!this.IsImmortal) ? this.ImageScale : Mathf.Sqrt(this.ImageScale));
+			BuildingIcon.SetSortingOrderRecursive(gemEffect.gameObject, stoneIcon.SortingOrder);
+			gemEffect.PlayEffect();
 		}
 	}
 
@@ -277,7 +276,7 @@ public class GemStone
 		{
 			throw new ArgumentException("No properties");
 		}
-		float num = 1f;
+		float costFactor = 1f;
 		GemsData.PropertyValues data = GemsData.GetData(gemClass, properties[0]);
 		if (data == null)
 		{
@@ -307,18 +306,18 @@ public class GemStone
 		// gives 1.125 × baseCost.
 		if (gemStone.lifetime > 0 && data.minLifeTime < data.maxLifeTime && data.minPropertyValue < data.maxPropertyValue)
 		{
-			num += ((2f * gemStone.mProperties[properties[0]] - data.maxPropertyValue - data.minPropertyValue) / (data.maxPropertyValue - data.minPropertyValue) / 8f);
-			num += ((2f * (float)gemStone.lifetime - (float)data.maxLifeTime - (float)data.minLifeTime) / ((float)data.maxLifeTime - (float)data.minLifeTime) / 8f);
+			costFactor += ((2f * gemStone.mProperties[properties[0]] - data.maxPropertyValue - data.minPropertyValue) / (data.maxPropertyValue - data.minPropertyValue) / 8f);
+			costFactor += ((2f * (float)gemStone.lifetime - (float)data.maxLifeTime - (float)data.minLifeTime) / ((float)data.maxLifeTime - (float)data.minLifeTime) / 8f);
 		}
 		else if (gemStone.lifetime > 0 && data.minLifeTime < data.maxLifeTime)
 		{
-			num += ((2f * (float)gemStone.lifetime - (float)data.maxLifeTime - (float)data.minLifeTime) / ((float)data.maxLifeTime - (float)data.minLifeTime) / 4f);
+			costFactor += ((2f * (float)gemStone.lifetime - (float)data.maxLifeTime - (float)data.minLifeTime) / ((float)data.maxLifeTime - (float)data.minLifeTime) / 4f);
 		}
 		else if (data.minPropertyValue < data.maxPropertyValue)
 		{
-			num += ((2f * gemStone.mProperties[properties[0]] - data.maxPropertyValue - data.minPropertyValue) / (data.maxPropertyValue - data.minPropertyValue) / 4f);
+			costFactor += ((2f * gemStone.mProperties[properties[0]] - data.maxPropertyValue - data.minPropertyValue) / (data.maxPropertyValue - data.minPropertyValue) / 4f);
 		}
-		gemStone.rubiesCost = Mathf.RoundToInt(num * (float)data.baseCost);
+		gemStone.rubiesCost = Mathf.RoundToInt(costFactor * (float)data.baseCost);
 		gemStone.GenerateName();
 		gemStone.isNew = true;
 		return gemStone;
@@ -360,9 +359,9 @@ public class GemStone
 			{
 				// Ecology gained is the building's ecology times the gem value, rounded;
 				// Deactivate subtracts the same formula, so both must stay in step.
-				int num = Mathf.RoundToInt((float)building.BuildData.Ecology * keyValuePair.Value);
-				DataCore.Instance.ecology += num;
-				ResourceFlyEffect.StartEffect(new Vector3?(SceneControl.Instance.touchPosUV), ResourceFlyEffect.ResourceType.ecology, num, string.Empty);
+				int ecologyGain = Mathf.RoundToInt((float)building.BuildData.Ecology * keyValuePair.Value);
+				DataCore.Instance.ecology += ecologyGain;
+				ResourceFlyEffect.StartEffect(new Vector3?(SceneControl.Instance.touchPosUV), ResourceFlyEffect.ResourceType.ecology, ecologyGain, string.Empty);
 				break;
 			}
 			case GemsData.PropertyType.Protection:
@@ -415,14 +414,13 @@ public class GemStone
 		if (!this.IsImmortal && this.lifetimeRemain.HasValue && DataCore.tutorials.GetTutor<Tutorials.GemsTutorial>().canDestructStones)
 		{
 			TimeSpan deltaTimeSpan = TimeSpan.FromSeconds((double)deltaTime);
-			TimeSpan? timeSpan = this.lifetimeRemain - deltaTimeSpan;
-			if (timeSpan != null && timeSpan.GetValueOrDefault() < TimeSpan.Zero)
+			TimeSpan? remainAfterTick = this.lifetimeRemain - deltaTimeSpan;
+			if (remainAfterTick != null && remainAfterTick.GetValueOrDefault() < TimeSpan.Zero)
 			{
-				TimeSpan? timeSpan2 = this.lifetimeRemain;
 				// Expiry is held off while the building waits for collection, so the boost covers
 				// the pending payout. After a long frame (over one second) only 0.1 s is left, so
 				// the gem ends on the next tick.
-				if (timeSpan2 != null && timeSpan2.GetValueOrDefault() > TimeSpan.Zero)
+				if (this.lifetimeRemain != null && this.lifetimeRemain.GetValueOrDefault() > TimeSpan.Zero)
 				{
 					BuildingState buildState = building.BuildState;
 					if (buildState == BuildingState.RENT_COLLECTION_COMPLETE || buildState == BuildingState.HAPPINESS_PRODUCTION_COMPLETE)
@@ -436,8 +434,8 @@ public class GemStone
 				}
 			}
 			// Stored even when negative; a negative remainder is what makes IsAlive false.
-			this.lifetimeRemain = timeSpan;
-			if (timeSpan != null && timeSpan.GetValueOrDefault() < TimeSpan.Zero)
+			this.lifetimeRemain = remainAfterTick;
+			if (remainAfterTick != null && remainAfterTick.GetValueOrDefault() < TimeSpan.Zero)
 			{
 				// The slot is cleared before Deactivate, so effect updates no longer see this gem
 				// on the building.
@@ -485,13 +483,13 @@ public class GemStone
 			// Remaining time is stored as ticks and omitted when the timer never started.
 			dictionary.Add("LR", this.lifetimeRemain.Value.Ticks);
 		}
-		Dictionary<int, float> dictionary2 = new Dictionary<int, float>();
+		Dictionary<int, float> propertyValues = new Dictionary<int, float>();
 		foreach (KeyValuePair<GemsData.PropertyType, float> keyValuePair in this.mProperties)
 		{
-			dictionary2.Add((int)keyValuePair.Key, keyValuePair.Value);
+			propertyValues.Add((int)keyValuePair.Key, keyValuePair.Value);
 		}
 		// Properties are a nested JSON string keyed by the enum's integer value.
-		dictionary.Add("P", MiniJSON.Json.Serialize(dictionary2));
+		dictionary.Add("P", MiniJSON.Json.Serialize(propertyValues));
 		return MiniJSON.Json.Serialize(dictionary);
 	}
 
@@ -514,16 +512,15 @@ public class GemStone
 			gemStone.lifetimeRemain = new TimeSpan?(TimeSpan.FromTicks((long)dictionary[shortKeys ? "LR" : "LifetimeRemain"]));
 		}
 		gemStone.mProperties = new Dictionary<GemsData.PropertyType, float>(GemsData.propertyTypeComparer);
-		object value = MiniJSON.Json.Deserialize((string)dictionary[shortKeys ? "P" : "Propetries"]);
-		IDictionary<string, object> dictionary2 = value as IDictionary<string, object>;
-		foreach (KeyValuePair<string, object> keyValuePair in dictionary2)
+		IDictionary<string, object> storedProperties = MiniJSON.Json.Deserialize((string)dictionary[shortKeys ? "P" : "Propetries"]) as IDictionary<string, object>;
+		foreach (KeyValuePair<string, object> keyValuePair in storedProperties)
 		{
-			int num;
-			if (int.TryParse(keyValuePair.Key, out num) && Enum.IsDefined(typeof(GemsData.PropertyType), num))
+			int propertyId;
+			if (int.TryParse(keyValuePair.Key, out propertyId) && Enum.IsDefined(typeof(GemsData.PropertyType), propertyId))
 			{
 				// MiniJSON gives whole numbers as long and others as double, so both are accepted.
-				float value2 = (keyValuePair.Value is long) ? ((float)((long)keyValuePair.Value)) : ((float)((double)keyValuePair.Value));
-				gemStone.mProperties.Add((GemsData.PropertyType)num, value2);
+				float propertyValue = (keyValuePair.Value is long) ? ((float)((long)keyValuePair.Value)) : ((float)((double)keyValuePair.Value));
+				gemStone.mProperties.Add((GemsData.PropertyType)propertyId, propertyValue);
 			}
 			else
 			{
