@@ -89,21 +89,21 @@ public sealed class HiddenBuildingsTextObserver
 
 	private void TestEvent(ConfigCustomModel.EventQuest eventQuest)
 	{
-		int num = DataCore.questCore.completeQuests.IndexOf(eventQuest.Name);
-		int num2 = DataCore.questCore.quests.FindIndex((IQuest quest) => quest.name == eventQuest.Name);
-		bool flag = false;
-		string text = eventQuest.Mark.ToLower();
-		if (text == "onstart")
+		int completeIndex = DataCore.questCore.completeQuests.IndexOf(eventQuest.Name);
+		int activeIndex = DataCore.questCore.quests.FindIndex((IQuest quest) => quest.name == eventQuest.Name);
+		bool fires = false;
+		string mark = eventQuest.Mark.ToLower();
+		if (mark == "onstart")
 		{
 			// "onstart" counts a quest that is active or already done; "onfinish" needs it done.
 			// Other marks never fire.
-			flag = (num2 != -1 || num != -1);
+			fires = (activeIndex != -1 || completeIndex != -1);
 		}
-		else if (text == "onfinish")
+		else if (mark == "onfinish")
 		{
-			flag = (num != -1);
+			fires = (completeIndex != -1);
 		}
-		if (flag)
+		if (fires)
 		{
 			NotifyBuildingEvent(eventQuest);
 		}
@@ -112,23 +112,23 @@ public sealed class HiddenBuildingsTextObserver
 	private void TestEvent(ConfigCustomModel.EventBuildingState eventBuildingState)
 	{
 		TileLayer tileLayer = Render.Getlayer_Buildings();
-		List<ITileSprite> list = tileLayer.AllTiles.Where((ITileSprite tile) => tile.Name == eventBuildingState.Building).ToList();
-		bool flag = false;
+		List<ITileSprite> matches = tileLayer.AllTiles.Where((ITileSprite tile) => tile.Name == eventBuildingState.Building).ToList();
+		bool reached = false;
 		// Fires only when exactly one building has that name.
-		if (list.Count == 1)
+		if (matches.Count == 1)
 		{
-			ITileBuilding tileBuilding = list[0] as ITileBuilding;
+			ITileBuilding tileBuilding = matches[0] as ITileBuilding;
 			if (eventBuildingState.ResearchMark == 0)
 			{
-				flag = (tileBuilding.Level >= eventBuildingState.IdLevel);
+				reached = (tileBuilding.Level >= eventBuildingState.IdLevel);
 			}
 			else if (eventBuildingState.ResearchMark == 1)
 			{
-				bool flag2 = tileBuilding.BuildState == BuildingState.RESEARCH;
+				bool isResearching = tileBuilding.BuildState == BuildingState.RESEARCH;
 				// Research mark 1 also counts a building researching at the target level.
-				flag = (tileBuilding.Level > eventBuildingState.IdLevel || (tileBuilding.Level == eventBuildingState.IdLevel && flag2));
+				reached = (tileBuilding.Level > eventBuildingState.IdLevel || (tileBuilding.Level == eventBuildingState.IdLevel && isResearching));
 			}
-			if (flag)
+			if (reached)
 			{
 				NotifyBuildingEvent(eventBuildingState);
 			}
@@ -155,13 +155,13 @@ public sealed class HiddenBuildingsTextObserver
 
 	private void TestEvent(ConfigCustomModel.EventTerritory eventTerritory)
 	{
-		DataCore instance = DataCore.Instance;
-		bool flag = false;
-		if (instance.territories.ContainsKey(eventTerritory.IdTerritory))
+		DataCore dataCore = DataCore.Instance;
+		bool purchased = false;
+		if (dataCore.territories.ContainsKey(eventTerritory.IdTerritory))
 		{
-			flag = instance.territories[eventTerritory.IdTerritory].purchased;
+			purchased = dataCore.territories[eventTerritory.IdTerritory].purchased;
 		}
-		if (flag)
+		if (purchased)
 		{
 			NotifyBuildingEvent(eventTerritory);
 		}
