@@ -194,7 +194,7 @@ public class GUIWndWOF : GUIWindow
 		wheel.OnChangeMode += OnWheelChngedMode;
 
         // Closing the loading overlay also closes this window.
-        WindowsController.ShowLoading(true, new System.Action(JustClose));
+        WindowsController.ShowLoading(true, JustClose);
         SetData();
 
 		if (dataCore.questManager.quests.Exists(x => x.name == "l5q8"))
@@ -345,7 +345,7 @@ public class GUIWndWOF : GUIWindow
 			float angle = 0;
 			for (int i = 0; i < NUM_SECTORS; i++)
 			{
-				GameObject sectorObject = UnityEngine.Object.Instantiate(sectorInstance) as GameObject;
+				GameObject sectorObject = UnityEngine.Object.Instantiate(sectorInstance);
 		        sectorObject.SetActive(true);
 				sectorObject.transform.parent = sectorInstance.transform.parent;
 				sectorObject.transform.localPosition = new Vector3(0, 0, sectorInstance.transform.localPosition.z);
@@ -376,7 +376,7 @@ public class GUIWndWOF : GUIWindow
         {   
             // A copy of each old wedge is laid on top and faded out, so the new data seems to
             // cross-fade in, one wedge every 0.05 s.
-            GameObject go = Instantiate(sectors[i].gameObject) as GameObject;
+            GameObject go = Instantiate(sectors[i].gameObject);
             GUIWOFSector tempSector = go.GetComponent<GUIWOFSector>();
             
             if (tempSector != null)
@@ -600,8 +600,7 @@ public class GUIWndWOF : GUIWindow
         }
 
         string id = dict.ContainsKey("id") && dict["id"] != null ?  dict["id"].ToString() : string.Empty;
-        var item = new WOFGameItem(type, count, resource, id, consumable);        
-        return item;
+        return new WOFGameItem(type, count, resource, id, consumable);
     }
 
     private void GetUserProfile(System.Action<UserProfile> onComplete)
@@ -663,7 +662,7 @@ public class GUIWndWOF : GUIWindow
 
             wo.RunNext(() =>
             {
-                var nCoarse = cbunch.Add<ALNOMEX.JsonObject, ALNOMEX.BackEndResult>(
+                var contentRequest = cbunch.Add<ALNOMEX.JsonObject, ALNOMEX.BackEndResult>(
                     json =>
                     {
                         wo.Finish();
@@ -675,8 +674,8 @@ public class GUIWndWOF : GUIWindow
                         beOperation.Fail();
                     });
 
-                BackEndRequest.CallWithSession("wheelFortune.content", Utilities.GetNeedItemsJson(), nCoarse.Succeed,
-                                                                                                     nCoarse.Fail);
+                BackEndRequest.CallWithSession("wheelFortune.content", Utilities.GetNeedItemsJson(), contentRequest.Succeed,
+                                                                                                     contentRequest.Fail);
             });
         }
     }
@@ -687,14 +686,14 @@ public class GUIWndWOF : GUIWindow
         iWOFSectorData[] wofSectorsData = new iWOFSectorData[NUM_SECTORS];
         // Free wheel data lists sectors under "wheel", server content under "sectors". Numbers are
         // one-based; numbers past ten are dropped.
-        IList array = freeRotation ? json.GetArray("wheel") : json.GetArray("sectors");
-        foreach (IDictionary<string, object> sector in array)
+        IList sectorList = freeRotation ? json.GetArray("wheel") : json.GetArray("sectors");
+        foreach (IDictionary<string, object> sector in sectorList)
         {
-            int num = int.Parse(sector["number"].ToString()) - 1;
+            int sectorIndex = int.Parse(sector["number"].ToString()) - 1;
             if (sector.ContainsKey("bonus"))
             {
-                var bonusData = ParseSector(ALNOMEX.JsonObject.FromObject(sector), num);
-                if (num < NUM_SECTORS) wofSectorsData[num] = bonusData;
+                var bonusData = ParseSector(ALNOMEX.JsonObject.FromObject(sector), sectorIndex);
+                if (sectorIndex < NUM_SECTORS) wofSectorsData[sectorIndex] = bonusData;
             }
         }
 
