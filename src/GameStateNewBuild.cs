@@ -236,7 +236,7 @@ public class GameStateNewBuild : GameState
             return FindPosition();
         }
 
-        TileLayerGround layerGround = Render.Getlayer_Ground() as TileLayerGround;
+        TileLayerGround layerGround = Render.Getlayer_Ground();
         layerGround.SetTerritoryHalfOpened(nearestTerrId);
 
         Vector2 pos = Utilities.InvalidFreePos;
@@ -249,17 +249,17 @@ public class GameStateNewBuild : GameState
             if (matchTiles == selectedTile.Size.x * selectedTile.Size.y)
                 break;
             var rect = new Rect(land.x, land.y, selectedTile.Size.x, selectedTile.Size.y);
-            int _mt = 0;
+            int coveredCells = 0;
             if (Utilities.AllowPutTile((RectInt)rect, true))
             {
                 foreach (var pos2check in dataCore.territories[nearestTerrId].lands)
                     if (rect.Contains(pos2check))
-                        _mt++;
+                        coveredCells++;
                         
-                if (_mt > matchTiles)
+                if (coveredCells > matchTiles)
                 {
                     pos = land;
-                    matchTiles = _mt;
+                    matchTiles = coveredCells;
                 }
             }
         }
@@ -271,18 +271,18 @@ public class GameStateNewBuild : GameState
             if (matchTiles == selectedTile.Size.x * selectedTile.Size.y)
                 break;
             var rotatedRect = new Rect(land.x, land.y, selectedTile.Size.y, selectedTile.Size.x);
-            int _mt = 0;
+            int coveredCells = 0;
             if (Utilities.AllowPutTile((RectInt)rotatedRect, true))
             {
                 foreach (var pos2check in dataCore.territories[nearestTerrId].lands)
                     if (rotatedRect.Contains(pos2check))
-                        _mt++;
+                        coveredCells++;
                         
-                if (_mt > matchTiles)
+                if (coveredCells > matchTiles)
                 {
                     pos = land;
                     needRotation = true;
-                    matchTiles = _mt;
+                    matchTiles = coveredCells;
                 }
             }
         }
