@@ -145,7 +145,7 @@ public class NotEnoughMoneyCard : MonoBehaviour
 
 	void Awake()
 	{
-		var newPos = iconHoliday.transform.localPosition = iconCoin.transform.localPosition = new Vector3(iconRuby.transform.localPosition.x, iconRuby.transform.localPosition.y, -0.1f);
+		iconHoliday.transform.localPosition = iconCoin.transform.localPosition = new Vector3(iconRuby.transform.localPosition.x, iconRuby.transform.localPosition.y, -0.1f);
 
 		iconCoin.gameObject.SetActive(false);
 		iconRuby.gameObject.SetActive(false);
@@ -332,7 +332,7 @@ public class NotEnoughMoneyCard : MonoBehaviour
 				{
 					WindowsController.Instance.CloseAllWindows();
 					SceneControl.Instance.MoveCamToPosition(new Vector2(tb.Transform.position.x, tb.Transform.position.y), 0);
-					Render.Instance.MakeArrowForTile(tb as ITileBuilding);
+					Render.Instance.MakeArrowForTile(tb);
 				};
 				break;
 				
