@@ -288,8 +288,7 @@ public class GUIWndSupport : GUIWindow
             var activity = clazz.GetStatic<AndroidJavaObject>("currentActivity");
             var resolver = activity.Call<AndroidJavaObject>("getContentResolver");
             var settings = new AndroidJavaClass("android.provider.Settings$Secure");
-            var id = settings.CallStatic<string>("getString", resolver, "android_id");
-            return id;
+            return settings.CallStatic<string>("getString", resolver, "android_id");
         } catch(Exception) {
             // pass
         }
@@ -312,8 +311,7 @@ public class GUIWndSupport : GUIWindow
             var accountArray = AndroidJNIHelper.ConvertFromJNIArray<AndroidJavaObject[]>(accounts.GetRawObject());
             if (accountArray.Length > 0)
             {
-                var accountName = accountArray[0].Get<string>("name");
-                return accountName;
+                return accountArray[0].Get<string>("name");
             }
         } catch (Exception) {
         }
@@ -327,7 +325,6 @@ public class GUIWndSupport : GUIWindow
         string strSaveFile64 = ALNOMEX.Digest.ToBase64(data);
         string languageShortCode = Localize.GetISO639_1_LanguageCode();
         string username = Core.SocialManager.GetUserName(null);
-        var androidEmail = defaultEmail;
         BackEndRequest.CallOneWay(
             "support.addTicket",
             new
@@ -338,7 +335,7 @@ public class GUIWndSupport : GUIWindow
                 saveFile64 = strSaveFile64,
                 userLang = languageShortCode,
                 userName = username,
-                androidEmail = androidEmail,
+                androidEmail = defaultEmail,
             }
         );
     }
