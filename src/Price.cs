@@ -90,15 +90,15 @@ public class Price {
         }
         switch (moneyType) {
             case MoneyType.COINS:
-                DataCore.AddCoins(amount, default(UnityEngine.Vector2?), true);
+                DataCore.AddCoins(amount, null, true);
                 AudioManager.PlaySound(AudioManager.SoundID.COIN_DROP, 1.0f);
                 break;
             case MoneyType.RUBIES:
-                DataCore.AddRubies(amount, true, default(UnityEngine.Vector2?));
+                DataCore.AddRubies(amount, true, null);
                 AudioManager.PlaySound(AudioManager.SoundID.RUBIES_SPENT, 1.0f);
                 break;
             case MoneyType.HOLIDAY:
-                DataCore.AddHolidayMoney(amount, default(UnityEngine.Vector2?), true);
+                DataCore.AddHolidayMoney(amount, null, true);
                 break;
         }
         alreadyGiveMoneyToPlayer = true;
