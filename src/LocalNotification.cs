@@ -257,10 +257,10 @@ public sealed class LocalNotification : IInfo
 			{
 				// Only finds the launching notification while it is still in the saved list, which
 				// is why this runs before UnsheduleCommon clears it.
-				var nficn = GetSheduledNotifications().FirstOrDefault(ln => ln.Id == reasonNotificationId);
-				if (nficn != null)
+				var launchingNotification = GetSheduledNotifications().FirstOrDefault(ln => ln.Id == reasonNotificationId);
+				if (launchingNotification != null)
 				{
-					Analytics.NotificationStatAcceptedClient (reasonNotificationId, (int)(now-nficn.When).TotalSeconds);
+					Analytics.NotificationStatAcceptedClient (reasonNotificationId, (int)(now-launchingNotification.When).TotalSeconds);
                     bNotificationStatAccepted = true;
                 }
             }

@@ -3191,7 +3191,7 @@ public class LocalNotificationSheduler
         UpdateConfig();
 
 		var now				= DateTime.Now;
-		var victim			= DateTime.MaxValue;
+		var earliestFallback			= DateTime.MaxValue;
 
 		// При уведомлениях в фоне таймер не сможет корректно таймаутить.
 		bool gameStarted	= SceneControl.Instance != null && !AquapolisGameRules.isLoading;
@@ -3203,9 +3203,9 @@ public class LocalNotificationSheduler
 			foreach (var shedule in context.GetSheduled())
 			{
 				shedule.Shedule();
-				if (shedule.When < victim)
+				if (shedule.When < earliestFallback)
 				{
-					victim					= shedule.When;
+					earliestFallback					= shedule.When;
 				}
 			}
 		}
@@ -3218,14 +3218,14 @@ public class LocalNotificationSheduler
 			}
 		}
 
-		if (victim == DateTime.MaxValue)
+		if (earliestFallback == DateTime.MaxValue)
 		{
-			victim		= now + TimeSpan.FromSeconds(60);
+			earliestFallback		= now + TimeSpan.FromSeconds(60);
 		}
 
 		// Rescheduling happens 10 seconds before the earliest fallback fires. If that is already
 		// past, the fallbacks are cleared and it is tried again in 10 seconds.
-		double timeLeft	= (victim - now - TimeSpan.FromSeconds(10)).TotalSeconds;
+		double timeLeft	= (earliestFallback - now - TimeSpan.FromSeconds(10)).TotalSeconds;
 		if (timeLeft <= 0)
 		{
 			UnsheduleCrashNotifications();
