@@ -181,10 +181,10 @@ public static class GameInfo
 
             #region 1. Сперва, пробуем прочитать из настроек игры (это приоритетный вариант)
 
-            int int32 = ALNOMEX.PlayerPrefs.GetInt("userId", 0);
-            if (int32 != 0)
+            int numericUserId = ALNOMEX.PlayerPrefs.GetInt("userId", 0);
+            if (numericUserId != 0)
             {
-                s = int32.ToString();
+                s = numericUserId.ToString();
             }
 
             if (s.IsNullOrEmpty())
@@ -229,10 +229,10 @@ public static class GameInfo
         {
             #region 1. Запись в игровые настройки
 
-            int int32;
-            if (int.TryParse(value, out int32))
+            int numericUserId;
+            if (int.TryParse(value, out numericUserId))
             {
-                ALNOMEX.PlayerPrefs.SetInt("userId", int32);
+                ALNOMEX.PlayerPrefs.SetInt("userId", numericUserId);
             }
             else if (!string.IsNullOrEmpty(value))
             {

@@ -54,9 +54,9 @@ public class RennezaPromoStarter : MonoBehaviour
 		BackEndRequest.CallWithSession("promos.slots.show", null, (x) => {
 			requestcomplete = true;
 			if (x.Contains("isShown") && x.GetBoolean("isShown")) {
-				var un = x.GetInt("promoid");
+				var promoId = x.GetInt("promoid");
 				promoEnabled = true;
-				promoType = un == (int)ActionValdeTra.SlotType.pirat ? ActionValdeTra.SlotType.pirat : ActionValdeTra.SlotType.egypt;
+				promoType = promoId == (int)ActionValdeTra.SlotType.pirat ? ActionValdeTra.SlotType.pirat : ActionValdeTra.SlotType.egypt;
 			}
 		});
 		
