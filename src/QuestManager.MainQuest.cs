@@ -364,8 +364,8 @@ partial class QuestManager
                     int productCount = UnityEngine.Random.Range(cnt == 0 ? 2 * buildCounts[product] + 1 : 1, 3 * buildCounts[product] + 1);
 
                     var miniQuest = manager.GetRandomProductionMiniQuestData(new[] { product });
-                    int reditedProductCount = (productCount + buildCounts[product] - 1) / buildCounts[product];
-                    int reditedProductCountPerBuilding = reditedProductCount * product.BuildingTime;
+                    int countPerBuilding = (productCount + buildCounts[product] - 1) / buildCounts[product];
+                    int productionTimePerBuilding = countPerBuilding * product.BuildingTime;
 
 
                     var taskData = new TaskData
@@ -413,7 +413,7 @@ partial class QuestManager
 
                     subDatas.Add(quest);
 
-                    timePerBuild -= reditedProductCountPerBuilding;
+                    timePerBuild -= productionTimePerBuilding;
                     if(timePerBuild <= 0)
                         break;
                 }
