@@ -938,22 +938,22 @@ public partial class QuestManager
 				if (string.IsNullOrEmpty(task.destID))
 				{
 					// выбираем самый дорогой валидный декор
-					BuildingData d = null;
+					BuildingData costliestDecor = null;
 					
-					foreach (var k in DataCore.Instance.buildData.Values)
+					foreach (var decor in DataCore.Instance.buildData.Values)
 					{
-						if (k.BuildType == BuildingTypeEnum.DECOR && k.VisibleDateEnd > DateTime.Now && k.AllowedByLevel &&
-							(d == null || k.CostGameMoney > d.CostGameMoney))
+						if (decor.BuildType == BuildingTypeEnum.DECOR && decor.VisibleDateEnd > DateTime.Now && decor.AllowedByLevel &&
+							(costliestDecor == null || decor.CostGameMoney > costliestDecor.CostGameMoney))
 						{
-							if (!AqBuildingsManager.Instance.DontGiveInMiniquestAndDiscount.Contains(k.Name))
+							if (!AqBuildingsManager.Instance.DontGiveInMiniquestAndDiscount.Contains(decor.Name))
 							{
-								d = k;
+								costliestDecor = decor;
 							}
 						}
 					}
 
-					// If no decor qualifies, d is null and this line throws.
-					ShowInStore(d.Name);
+					// If no decor qualifies, costliestDecor is null and this line throws.
+					ShowInStore(costliestDecor.Name);
 				}
 				else
 					ShowInStore(task.destID);
