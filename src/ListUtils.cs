@@ -18,10 +18,10 @@ public static class ListUtils
         int index = 0;
         while (index < count)   {
             if(UnityEngine.Random.Range( 0, count+1-index ) > 0)    {
-                int num2 = UnityEngine.Random.Range(index + 1, count+1);
+                int swapIndex = UnityEngine.Random.Range(index + 1, count+1);
                 T local = list[index];
-                list[index] = list[num2];
-                list[num2] = local;
+                list[index] = list[swapIndex];
+                list[swapIndex] = local;
             }
             index++;
         }
@@ -80,22 +80,22 @@ public static class ListUtils
     }
     
     public static List<List<T>> SequentialGroup<T> (this IEnumerable<T> list, Func<T, T, bool> match) {
-        List<List<T>> list2 = new List<List<T>>(1);
-        list2.Add(new List<T>(1));
-        foreach (T local in list)	{
-            List<T> item = list2[list2.Count - 1];
+        List<List<T>> groups = new List<List<T>>(1);
+        groups.Add(new List<T>(1));
+        foreach (T element in list)	{
+            List<T> currentGroup = groups[groups.Count - 1];
             // Each item is compared with the first item of the current run, not with the previous
             // item.
-            if((item.Count > 0) && !match(item[0], local))	{
-                list2.Add(item = new List<T>(1));
+            if((currentGroup.Count > 0) && !match(currentGroup[0], element))	{
+                groups.Add(currentGroup = new List<T>(1));
             }
-            item.Add(local);
+            currentGroup.Add(element);
         }
         // Empty input returns an empty list, not one empty group.
-        if(list2[0].Count == 0) {
-            list2.Clear();
+        if(groups[0].Count == 0) {
+            groups.Clear();
         }
-        return list2;
+        return groups;
     }
     
 }
