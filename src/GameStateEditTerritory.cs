@@ -120,7 +120,7 @@ public class GameStateEditTerritory : GameState
 			if (parameters.Length <= 2) continue;
 
 			Territory terr = new Territory();
-			int num = int.Parse(parameters[0]);
+			int territoryNum = int.Parse(parameters[0]);
 			terr.level = int.Parse(parameters[1]);
 			terr.costCoins = int.Parse(parameters[2]);
 			// Both rubies fields are parsed into the same member, so the second one wins; the file
@@ -129,11 +129,11 @@ public class GameStateEditTerritory : GameState
 			terr.costRubies = int.Parse(parameters[4]);
 			// A duplicate territory number replaces the earlier record in the dictionary, but its
 			// tiles are still queued and created.
-			dictTerritories [num] = terr;
+			dictTerritories [territoryNum] = terr;
 
 			TerritoryInfo tempInfo = new TerritoryInfo ();
 			tempInfo.territory = terr;
-			tempInfo.territoryNum = num;
+			tempInfo.territoryNum = territoryNum;
 
 			allInfo.Add (tempInfo);
 

@@ -68,8 +68,8 @@ public class GenericConfig
     {
         BinaryReader reader = context.reader;
         reader.ReadFence();
-        int num = reader.ReadInt32();
-        for (int i = 0; i != num; i++)
+        int count = reader.ReadInt32();
+        for (int i = 0; i != count; i++)
         {
             string name = reader.ReadString();
             string value = reader.ReadString();

@@ -721,20 +721,20 @@ public partial class QuestManager
             this.state = reader.ReadInt32();
             this.isMiniQuest = reader.ReadBoolean();
             this.bPreDialogueViewed = reader.ReadBoolean();
-            int num = reader.ReadInt32();
-            for (int i = 0; i < num; i++)
+            int entryCount = reader.ReadInt32();
+            for (int i = 0; i < entryCount; i++)
             {
                 string key = reader.ReadString();
                 bool value = reader.ReadBoolean();
                 this.tasks.Add(key, value);
             }
-            num = reader.ReadInt32();
+            entryCount = reader.ReadInt32();
             int j = 0;
-            while (j < num)
+            while (j < entryCount)
             {
-                string key2 = reader.ReadString();
-                int value2 = reader.ReadInt32();
-                this.taskProgress.Add(key2, value2);
+                string progressKey = reader.ReadString();
+                int progress = reader.ReadInt32();
+                this.taskProgress.Add(progressKey, progress);
                 j++;
             }
             if (this.isMiniQuest)
