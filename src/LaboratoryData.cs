@@ -12,96 +12,96 @@ public static class LaboratoryData
 		DataCore datacore = DataCore.Instance;
 		switch (n) {
 		case 30:
-			BaseConsumable[] ConsumableMoney = new BaseConsumable[6];
-			ConsumableMoney[0] = new ConsumableRubies(100);
-			ConsumableMoney[1] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.AdditionalProduct); 
-			ConsumableMoney[2] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseHappinessLosing); 
-			ConsumableMoney[3] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseProductionTime);
-			ConsumableMoney[4] = new ConsumableBuilding ("turkey_underwater", 1);
-			ConsumableMoney[5] = new ConsumableBuilding ("Cornucopia", 2);
+			BaseConsumable[] prizes = new BaseConsumable[6];
+			prizes[0] = new ConsumableRubies(100);
+			prizes[1] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.AdditionalProduct); 
+			prizes[2] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseHappinessLosing); 
+			prizes[3] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseProductionTime);
+			prizes[4] = new ConsumableBuilding ("turkey_underwater", 1);
+			prizes[5] = new ConsumableBuilding ("Cornucopia", 2);
 			
-			datacore.miniEvent.ProvideConsumables(ConsumableMoney);
+			datacore.miniEvent.ProvideConsumables(prizes);
 			return true;
 		case 35:
-			ConsumableMoney = new BaseConsumable[11];
-			ConsumableMoney[0] = new ConsumableRubies(1000);
-			ConsumableMoney[1] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.AdditionalProduct);
-			ConsumableMoney[2] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseHappinessLosing);
-			ConsumableMoney[3] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseProductionTime);
-			ConsumableMoney[4] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseRentCollectionTime);
-			ConsumableMoney[5] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.AllwaysGiveTool);
-			ConsumableMoney[6] = new ConsumableBuilding ("Christ", 1);
-			ConsumableMoney[7] = new ConsumableBuilding ("Mayflower", 1);
-			ConsumableMoney[8] = new ConsumableBuilding ("santa_house", 1);
-			ConsumableMoney[9] = new ConsumableBuilding ("easter_h_3",1);
-			ConsumableMoney[10] = new ConsumableBuilding ("d_Big_Ben",1);
+			prizes = new BaseConsumable[11];
+			prizes[0] = new ConsumableRubies(1000);
+			prizes[1] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.AdditionalProduct);
+			prizes[2] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseHappinessLosing);
+			prizes[3] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseProductionTime);
+			prizes[4] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseRentCollectionTime);
+			prizes[5] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.AllwaysGiveTool);
+			prizes[6] = new ConsumableBuilding ("Christ", 1);
+			prizes[7] = new ConsumableBuilding ("Mayflower", 1);
+			prizes[8] = new ConsumableBuilding ("santa_house", 1);
+			prizes[9] = new ConsumableBuilding ("easter_h_3",1);
+			prizes[10] = new ConsumableBuilding ("d_Big_Ben",1);
 			
-			datacore.miniEvent.ProvideConsumables(ConsumableMoney);
+			datacore.miniEvent.ProvideConsumables(prizes);
 			return true;
 		case 38:
-			ConsumableMoney = new BaseConsumable[8];
-			ConsumableMoney[0] = new ConsumableRubies(100);
-			ConsumableMoney[1] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.AdditionalProduct);
-			ConsumableMoney[2] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseHappinessLosing);
-			ConsumableMoney[3] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseProductionTime);
-			ConsumableMoney[4] = new ConsumableBuilding ("ghost_lighthouse", 1);
-			ConsumableMoney[5] = new ConsumableBuilding ("ghost_tree", 1);
-			ConsumableMoney[6] = new ConsumableBuilding ("witcher_cauldron", 1);
-			ConsumableMoney[7] = new ConsumableBuilding ("scarecrow", 1);
+			prizes = new BaseConsumable[8];
+			prizes[0] = new ConsumableRubies(100);
+			prizes[1] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.AdditionalProduct);
+			prizes[2] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseHappinessLosing);
+			prizes[3] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseProductionTime);
+			prizes[4] = new ConsumableBuilding ("ghost_lighthouse", 1);
+			prizes[5] = new ConsumableBuilding ("ghost_tree", 1);
+			prizes[6] = new ConsumableBuilding ("witcher_cauldron", 1);
+			prizes[7] = new ConsumableBuilding ("scarecrow", 1);
 			
-			datacore.miniEvent.ProvideConsumables(ConsumableMoney);
+			datacore.miniEvent.ProvideConsumables(prizes);
 			return true;
 		case 41:
-			ConsumableMoney = new BaseConsumable[7];
-			ConsumableMoney[0] = new ConsumableRubies(100);
-			ConsumableMoney[1] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.AdditionalProduct);
-			ConsumableMoney[2] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseHappinessLosing);
-			ConsumableMoney[3] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseProductionTime);
-			ConsumableMoney[4] = new ConsumableBuilding ("Olympic_flame", 1);
-			ConsumableMoney[5] = new ConsumableBuilding ("Olympian_disk", 1);
-			ConsumableMoney[6] = new ConsumableBuilding ("Olympian_spear", 1);
+			prizes = new BaseConsumable[7];
+			prizes[0] = new ConsumableRubies(100);
+			prizes[1] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.AdditionalProduct);
+			prizes[2] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseHappinessLosing);
+			prizes[3] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseProductionTime);
+			prizes[4] = new ConsumableBuilding ("Olympic_flame", 1);
+			prizes[5] = new ConsumableBuilding ("Olympian_disk", 1);
+			prizes[6] = new ConsumableBuilding ("Olympian_spear", 1);
 			
-			datacore.miniEvent.ProvideConsumables(ConsumableMoney);
+			datacore.miniEvent.ProvideConsumables(prizes);
 			return true;
 		case 50:
-			ConsumableMoney = new BaseConsumable[8];
-			ConsumableMoney[0] = new ConsumableRubies(100);
-			ConsumableMoney[1] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.AdditionalProduct);
-			ConsumableMoney[2] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseHappinessLosing);
-			ConsumableMoney[3] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseProductionTime);
-			ConsumableMoney[4] = new ConsumableBuilding ("christmas_fair", 1);
-			ConsumableMoney[5] = new ConsumableBuilding ("christmas_fir_tree", 1);
-			ConsumableMoney[6] = new ConsumableBuilding ("snowman", 1);
-			ConsumableMoney[7] = new ConsumableBuilding ("snow_fish", 1);
+			prizes = new BaseConsumable[8];
+			prizes[0] = new ConsumableRubies(100);
+			prizes[1] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.AdditionalProduct);
+			prizes[2] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseHappinessLosing);
+			prizes[3] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseProductionTime);
+			prizes[4] = new ConsumableBuilding ("christmas_fair", 1);
+			prizes[5] = new ConsumableBuilding ("christmas_fir_tree", 1);
+			prizes[6] = new ConsumableBuilding ("snowman", 1);
+			prizes[7] = new ConsumableBuilding ("snow_fish", 1);
 			
-			datacore.miniEvent.ProvideConsumables(ConsumableMoney);
+			datacore.miniEvent.ProvideConsumables(prizes);
 			return true;
 			//сиднейская опера
 		case 52:
-			ConsumableMoney = new BaseConsumable[7];
-			ConsumableMoney[0] = new ConsumableRubies(100);
-			ConsumableMoney[1] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.AdditionalProduct);
-			ConsumableMoney[2] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseHappinessLosing);
-			ConsumableMoney[3] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseProductionTime);
-			ConsumableMoney[4] = new ConsumableBuilding ("Sydney_Opera_House", 1);
-			ConsumableMoney[5] = new ConsumableBuilding ("tv_studio", 1);
-			ConsumableMoney[6] = new ConsumableBuilding ("roundabout", 1);
+			prizes = new BaseConsumable[7];
+			prizes[0] = new ConsumableRubies(100);
+			prizes[1] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.AdditionalProduct);
+			prizes[2] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseHappinessLosing);
+			prizes[3] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseProductionTime);
+			prizes[4] = new ConsumableBuilding ("Sydney_Opera_House", 1);
+			prizes[5] = new ConsumableBuilding ("tv_studio", 1);
+			prizes[6] = new ConsumableBuilding ("roundabout", 1);
 			
-			datacore.miniEvent.ProvideConsumables(ConsumableMoney);
+			datacore.miniEvent.ProvideConsumables(prizes);
 			return true;
 			//паска лаборатории
 		case 69:
-			ConsumableMoney = new BaseConsumable[8];
-			ConsumableMoney[0] = new ConsumableRubies(100);
-			ConsumableMoney[1] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.AdditionalProduct);
-			ConsumableMoney[2] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseHappinessLosing);
-			ConsumableMoney[3] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseProductionTime);
-			ConsumableMoney[4] = new ConsumableBuilding ("easter_h_1", 1);
-			ConsumableMoney[5] = new ConsumableBuilding ("easter_h_2", 1);
-			ConsumableMoney[6] = new ConsumableBuilding ("d_easter_chick", 1);
-			ConsumableMoney[7] = new ConsumableBuilding ("d_easter_rabbit", 1);
+			prizes = new BaseConsumable[8];
+			prizes[0] = new ConsumableRubies(100);
+			prizes[1] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.AdditionalProduct);
+			prizes[2] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseHappinessLosing);
+			prizes[3] = new ConsumableGem(GemsData.GemClass.immortal_1, GemsData.PropertyType.DecreaseProductionTime);
+			prizes[4] = new ConsumableBuilding ("easter_h_1", 1);
+			prizes[5] = new ConsumableBuilding ("easter_h_2", 1);
+			prizes[6] = new ConsumableBuilding ("d_easter_chick", 1);
+			prizes[7] = new ConsumableBuilding ("d_easter_rabbit", 1);
 			
-			datacore.miniEvent.ProvideConsumables(ConsumableMoney);
+			datacore.miniEvent.ProvideConsumables(prizes);
 			return true;
 		}
 		
