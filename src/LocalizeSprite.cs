@@ -16,8 +16,8 @@ public class LocalizeSprite : MonoBehaviour {
 			string curName = locSprite.GetCurrentSpriteDef ().name;
 			// The sprite name must contain "_"; everything from the last one on is replaced by the
 			// language code, so "btn_play_en" becomes "btn_play_ru" for Russian.
-			var new_name_p1 = curName.Remove (curName.LastIndexOf("_"));
-			locSprite.SetSprite (new_name_p1 + "_" + Localize.GetISO639_1_LanguageCode());
+			var baseName = curName.Remove (curName.LastIndexOf("_"));
+			locSprite.SetSprite (baseName + "_" + Localize.GetISO639_1_LanguageCode());
 		}
 	}
 }

@@ -57,12 +57,12 @@ public class NewsProcessor
         // news count plus one when an update is present.
         mDownloadedImages = 0;
 
-        var tmpnewssimple = new System.Collections.Generic.List<NewsEntry>();
+        var newsEntries = new System.Collections.Generic.List<NewsEntry>();
         // Throws if "news" is missing or a field has an unexpected type; the cast to long assumes
         // integer JSON values.
         foreach (System.Collections.IDictionary newsentry in (System.Collections.IList)result["news"])
         {
-            tmpnewssimple.Add(new NewsEntry()
+            newsEntries.Add(new NewsEntry()
             {
                 date = (int)(long)newsentry["date"],
                 header = (string)newsentry["header"],
@@ -73,23 +73,23 @@ public class NewsProcessor
             });
         }
 
-        mNewsSimple = tmpnewssimple.ToArray();
+        mNewsSimple = newsEntries.ToArray();
 
         if (result.Contains("update"))
         {
             {
                 var update = (System.Collections.IDictionary)result["update"];
-                var tmparr = new System.Collections.Generic.List<string>();
+                var textLines = new System.Collections.Generic.List<string>();
                 foreach (var txtLine in (System.Collections.IList)update["text"])
                 {
-                    tmparr.Add(txtLine.ToString());
+                    textLines.Add(txtLine.ToString());
                 }
 
                 mNewsUpdate = new UpdateNewsEntry()
                 {
                     date = (int)(long)update["date"],
                     header = (string)update["header"],
-                    text = tmparr.ToArray(),
+                    text = textLines.ToArray(),
                     image = (string)update["image"],
                     update_required = ((long)update["update_required"] != 0)
                 };

@@ -97,12 +97,12 @@ public class PartModule_SplineMovement : MonoBehaviour
                         particles[i].axisOfRotation = particles[i].position;
                     }
 
-                    var   lf1                               = particles[i].lifetime;
-                    var   t1                                = particles[i].startLifetime - lf1;
+                    var   remainingLifetime                 = particles[i].lifetime;
+                    var   elapsed                           = particles[i].startLifetime - remainingLifetime;
                     // Normalised progress one frame ahead: with a start lifetime of 2 s, 1 s
                     // elapsed and a 0.1 s frame this gives 0.55.
-                    var   t2                                = (t1 + deltaTime) / particles[i].startLifetime;
-                    var   t                                 = AqUtils.EaseOut(0, 1, t2, 1.5f);
+                    var   progress                          = (elapsed + deltaTime) / particles[i].startLifetime;
+                    var   t                                 = AqUtils.EaseOut(0, 1, progress, 1.5f);
 
                     p0      = particles[i].axisOfRotation;
                     // The control points bend the path: it lifts 0.5 along z at the start and
