@@ -183,8 +183,8 @@ public class WindowTransitionEffect : BaseWndOpenCloseEffect
 		Bounds windowContainerBounds;
 		windowContainerBounds = new Bounds ();
 		bool hasBounds = false;
-		Renderer[] XenderList = gameObject.GetComponentsInChildren<Renderer> ();
-		foreach ( var renderer in XenderList ) {
+		Renderer[] rendererList = gameObject.GetComponentsInChildren<Renderer> ();
+		foreach ( var renderer in rendererList ) {
 			if ( renderer.gameObject.GetComponent<tk2dBaseSprite> () == null )
 				continue;
 			if ( !hasBounds ) {
@@ -195,7 +195,6 @@ public class WindowTransitionEffect : BaseWndOpenCloseEffect
 		}
 		// Offset from the bounds center of the tk2d sprites to the window origin. The bounds start
 		// from the first sprite, so only the sprites count in the result.
-		Vector2 t2DPosition = new Vector2(transform.position.x - windowContainerBounds.center.x, transform.position.y - windowContainerBounds.center.y);
-		return t2DPosition;
+		return new Vector2(transform.position.x - windowContainerBounds.center.x, transform.position.y - windowContainerBounds.center.y);
 	}
 }
