@@ -63,7 +63,7 @@ public sealed class WindowsController
 	/// Z of the next window to open. It starts at -4.5 and drops by 1 per stacked window, so the
 	/// third window sits at -6.5.
 	/// </summary>
-	private float currentWindowPositionZ = -4.5f;
+	private float currentWindowPositionZ = WINDOW_POSITION_Z;
 
 	private ShadowSurface shadowSurface;
 
@@ -189,23 +189,23 @@ public sealed class WindowsController
 		// the origin and bypasses the queue and stacking entirely.
 		if (!isCreated && SceneControl.Instance == null)
 		{
-			GUIWindow gUIWindow = null;
+			GUIWindow window = null;
 			if (prefabGO != null)
 			{
-				gUIWindow = ((GameObject)UnityEngine.Object.Instantiate(prefabGO)).GetComponent<GUIWindow>();
+				window = UnityEngine.Object.Instantiate(prefabGO).GetComponent<GUIWindow>();
 			}
 			else if (prefab != 0)
 			{
 				GameObject windowGO = InstantiateWindowPrefab(prefab);
-				gUIWindow = (windowGO == null) ? null : windowGO.GetComponent<GUIWindow>();
+				window = (windowGO == null) ? null : windowGO.GetComponent<GUIWindow>();
 			}
-			if (gUIWindow == null)
+			if (window == null)
 			{
 				return;
 			}
-			gUIWindow.gameObject.SendMessage("SetData", windowParam, SendMessageOptions.DontRequireReceiver);
-			gUIWindow.transform.position = Vector3.zero;
-			gUIWindow.OnWindowClosed += onClose;
+			window.gameObject.SendMessage("SetData", windowParam, SendMessageOptions.DontRequireReceiver);
+			window.transform.position = Vector3.zero;
+			window.OnWindowClosed += onClose;
 		}
 		else
 		{
@@ -230,30 +230,30 @@ public sealed class WindowsController
 					// An urgent request goes on top only if every open window allows being covered
 					// by it. Otherwise everything closes, the urgent window is queued first, and
 					// the topmost non-closing window is re-queued after it so it reopens later.
-					bool flag = true;
+					bool canCoverAll = true;
 					foreach (GUIWindow windows in Instance.windowsList)
 					{
-						flag &= windows.IsCanCoveredBy(prefab);
+						canCoverAll &= windows.IsCanCoveredBy(prefab);
 					}
-					if (!flag)
+					if (!canCoverAll)
 					{
-						WindowObject item2 = default(WindowObject);
-						for (int num = Instance.windowsList.Count - 1; num >= 0; num--)
+						WindowObject topWindow = default(WindowObject);
+						for (int i = Instance.windowsList.Count - 1; i >= 0; i--)
 						{
-							if (!Instance.windowsList[num].isClosing)
+							if (!Instance.windowsList[i].isClosing)
 							{
-								item2 = (WindowObject)Instance.windowsList[num].internalContext;
+								topWindow = (WindowObject)Instance.windowsList[i].internalContext;
 								break;
 							}
 						}
 						Instance.CloseAllWindows();
 						list.Add(item);
-						// item2 stays default (prefab None) when every window is closing;
+						// topWindow stays default (prefab None) when every window is closing;
 						// re-queueing is then skipped. A window opened from prefabGO also has
 						// prefab None and is not restored.
-						if (item2.prefab != 0)
+						if (topWindow.prefab != 0)
 						{
-							list.Add(item2);
+							list.Add(topWindow);
 						}
 					}
 					else
@@ -276,18 +276,18 @@ public sealed class WindowsController
 
 	private static bool OpenWindowWithWindowObject(WindowObject windowObject)
 	{
-		GameObject gameObject = ShowWindow(windowObject);
-		if (gameObject == null)
+		GameObject windowGO = ShowWindow(windowObject);
+		if (windowGO == null)
 		{
 			ALNOMEX.Log.Warning("WINDOWS: Cant open window:" + windowObject.prefab);
 			return false;
 		}
-		GUIWindow component = gameObject.GetComponent<GUIWindow>();
-		component.internalContext = windowObject;
-		if ((component.Flags & GUIWindow.WindowFlags.SingleInstance) == GUIWindow.WindowFlags.SingleInstance)
+		GUIWindow window = windowGO.GetComponent<GUIWindow>();
+		window.internalContext = windowObject;
+		if ((window.Flags & GUIWindow.WindowFlags.SingleInstance) == GUIWindow.WindowFlags.SingleInstance)
 		{
 			// Once a SingleInstance window opens, queued duplicates of it are dropped.
-			Instance.RemoveFromQueue(component.prefabID);
+			Instance.RemoveFromQueue(window.prefabID);
 		}
 		return true;
 	}
@@ -418,18 +418,18 @@ public sealed class WindowsController
 		// Enqueued as urgent so the loading window appears over the current one.
 		if (Instance.activeWindowPrefab != Prefabs.loading)
 		{
-			Action onCancel2 = null;
+			Action closeThenCancel = null;
 			if (onCancel != null)
 			{
 				// The cancel callback first closes the loading window, then runs the caller's
 				// cancel.
-				onCancel2 = delegate
+				closeThenCancel = delegate
 				{
 					ShowLoading(false);
 					onCancel();
 				};
 			}
-			EnqueueWindow(Prefabs.loading, onCancel2, true);
+			EnqueueWindow(Prefabs.loading, closeThenCancel, true);
 		}
 		GUIWindow activeWindow = Instance.activeWindow;
 		// Returns the cbunch of whatever window is on top afterwards, which may not be the loading
@@ -448,8 +448,7 @@ public sealed class WindowsController
 	private GameObject LoadWindow(Prefabs prefabID)
 	{
 		InactiveLastWindow();
-		GameObject result = LoadWindowPrefab(prefabID);
-		return result;
+		return LoadWindowPrefab(prefabID);
 	}
 
 	private void InactiveLastWindow()
@@ -469,12 +468,12 @@ public sealed class WindowsController
 
 	public static GameObject InstantiateWindowPrefab(Prefabs prefabID)
 	{
-		GameObject gameObject = null;
-		string text = prefabID.ToString();
+		GameObject windowPrefab = null;
+		string assetName = prefabID.ToString();
 		// Under the "bank" A/B value "b", a different asset name is loaded for the bank window.
 		if (prefabID == Prefabs.WndBank && ABTester.GetValue("bank") == "b")
 		{
-			text = "WndBank_A";
+			assetName = "WndBank_A";
 		}
 		try
 		{
@@ -482,57 +481,57 @@ public sealed class WindowsController
 			// asset name is used instead.
 			if (Utilities.isDevicePhone())
 			{
-				gameObject = ALNOMEX.AssetBundleLoader.LoadAsset<GameObject>(text + "_phone");
+				windowPrefab = ALNOMEX.AssetBundleLoader.LoadAsset<GameObject>(assetName + "_phone");
 			}
 		}
 		catch (Exception ex)
 		{
 			ALNOMEX.Log.ReportException(ex);
 		}
-		if (gameObject == null)
+		if (windowPrefab == null)
 		{
 			try
 			{
-				gameObject = ALNOMEX.AssetBundleLoader.LoadAsset<GameObject>(text);
+				windowPrefab = ALNOMEX.AssetBundleLoader.LoadAsset<GameObject>(assetName);
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				ALNOMEX.Log.ReportException(ex2);
+				ALNOMEX.Log.ReportException(ex);
 			}
-			if (gameObject == null)
+			if (windowPrefab == null)
 			{
-				ALNOMEX.Log.Trace("WINDOWS:WindowsController:LoadWindowPrefab() error : Loading prefab with window:" + text);
+				ALNOMEX.Log.Trace("WINDOWS:WindowsController:LoadWindowPrefab() error : Loading prefab with window:" + assetName);
 				return null;
 			}
 		}
-		return (GameObject)UnityEngine.Object.Instantiate((UnityEngine.Object)gameObject);
+		return UnityEngine.Object.Instantiate(windowPrefab);
 	}
 
 	private GameObject LoadWindowPrefab(Prefabs prefabID)
 	{
-		GUIWindow gUIWindow = null;
+		GUIWindow window = null;
 		// A cached window is reused and reactivated. Windows marked AlwaysCreateWindow are
 		// instantiated every time and never cached.
 		if (windowsCache.ContainsKey(prefabID))
 		{
-			gUIWindow = windowsCache[prefabID];
-			gUIWindow.gameObject.SetActive(true);
+			window = windowsCache[prefabID];
+			window.gameObject.SetActive(true);
 		}
-		if (gUIWindow == null)
+		if (window == null)
 		{
 			GameObject windowGO = InstantiateWindowPrefab(prefabID);
 			if (windowGO == null)
 			{
 				return null;
 			}
-			gUIWindow = windowGO.GetComponent<GUIWindow>();
-			if (!gUIWindow.AlwaysCreateWindow)
+			window = windowGO.GetComponent<GUIWindow>();
+			if (!window.AlwaysCreateWindow)
 			{
-				windowsCache.Add(prefabID, gUIWindow);
+				windowsCache.Add(prefabID, window);
 			}
 		}
-		InitWindow(gUIWindow);
-		return gUIWindow.gameObject;
+		InitWindow(window);
+		return window.gameObject;
 	}
 
 	private void InitWindow(GUIWindow window)
@@ -542,8 +541,8 @@ public sealed class WindowsController
 		activeWindow.gameObject.transform.position = new Vector3(0f, 0f, currentWindowPositionZ);
 		// The shadow is placed 0.3 behind the new window, so it covers everything below it but not
 		// the window itself.
-		shadowSurface.SetSurfaceToZ(currentWindowPositionZ + 0.3f, window.layer);
-		currentWindowPositionZ -= 1f;
+		shadowSurface.SetSurfaceToZ(currentWindowPositionZ + WINDOW_SHADOW_OFFSET, window.layer);
+		currentWindowPositionZ -= WINDOW_OFFSET_Z;
 	}
 
 	public void BackWindow()
@@ -566,7 +565,7 @@ public sealed class WindowsController
 		if (windowsList.Count == 0)
 		{
 			// With no windows left the Z origin is reset, so the next stack again starts at -4.5.
-			currentWindowPositionZ = -4.5f;
+			currentWindowPositionZ = WINDOW_POSITION_Z;
 			shadowSurface.HideShadow();
 			SceneControl.Instance.ClosedAllGUIWindow();
 			GoogleAnalytics.ChangeScreen("Город");
@@ -588,8 +587,8 @@ public sealed class WindowsController
 	{
 		if (activeWindow != null)
 		{
-			WindowProhibitedClosing component = activeWindow.transform.GetComponent<WindowProhibitedClosing>();
-			if (component == null || !component.closingProhibited)
+			WindowProhibitedClosing prohibitedClosing = activeWindow.transform.GetComponent<WindowProhibitedClosing>();
+			if (prohibitedClosing == null || !prohibitedClosing.closingProhibited)
 			{
 				CloseActiveWindow();
 			}
@@ -648,8 +647,8 @@ public sealed class WindowsController
 			if (activeWindow != null)
 			{
 				currentWindowPositionZ = activeWindow.transform.position.z;
-				shadowSurface.SetSurfaceToZ(currentWindowPositionZ + 0.3f, LayerMask.LayerToName(activeWindow.gameObject.layer));
-				currentWindowPositionZ -= 1f;
+				shadowSurface.SetSurfaceToZ(currentWindowPositionZ + WINDOW_SHADOW_OFFSET, LayerMask.LayerToName(activeWindow.gameObject.layer));
+				currentWindowPositionZ -= WINDOW_OFFSET_Z;
 			}
 			processingCount--;
 			// Runs after processingCount is restored; it opens nothing unless the stack is now
@@ -669,13 +668,13 @@ public sealed class WindowsController
 		// The queue is cleared before closing, so the close callbacks cannot open queued windows.
 		// forceClose overrides closingProhibited.
 		windowsQueue.Clear();
-		for (int num = windowsList.Count - 1; num >= 0; num--)
+		for (int i = windowsList.Count - 1; i >= 0; i--)
 		{
 			if (forceClose)
 			{
-				windowsList[num].closingProhibited = false;
+				windowsList[i].closingProhibited = false;
 			}
-			windowsList[num].CloseSelf();
+			windowsList[i].CloseSelf();
 		}
 	}
 
@@ -692,8 +691,8 @@ public sealed class WindowsController
 		else if (wo.prefabGO != null)
 		{
 			Instance.InactiveLastWindow();
-			GUIWindow gUIWindow = ((GameObject)UnityEngine.Object.Instantiate(wo.prefabGO)).GetComponent<GUIWindow>();
-			Instance.InitWindow(gUIWindow);
+			GUIWindow window = UnityEngine.Object.Instantiate(wo.prefabGO).GetComponent<GUIWindow>();
+			Instance.InitWindow(window);
 		}
 		if (instance.activeWindow != null)
 		{
@@ -780,10 +779,10 @@ public sealed class WindowsController
 		}
 		else
 		{
-			GUIWindow gUIWindow = Instance.windowsList.Find((GUIWindow w) => w.prefabID == Prefabs.loading);
-			if (gUIWindow != null)
+			GUIWindow loadingWindow = Instance.windowsList.Find((GUIWindow w) => w.prefabID == Prefabs.loading);
+			if (loadingWindow != null)
 			{
-				Instance.CloseSpecificWindow(gUIWindow.gameObject);
+				Instance.CloseSpecificWindow(loadingWindow.gameObject);
 			}
 		}
 		Instance.isCloseLoadingIfPresent = false;
@@ -805,30 +804,30 @@ public sealed class WindowsController
 	public MoneyPanel GetMoneyPanel(MoneyType type)
 	{
 		MoneyPanel result = null;
-		GUIWindow gUIWindow = null;
+		GUIWindow window = null;
 		switch (type)
 		{
 		case MoneyType.COINS:
-			gUIWindow = windowsList.FindLast((GUIWindow w) => w.coinsPanel != null);
-			if (gUIWindow != null)
+			window = windowsList.FindLast((GUIWindow w) => w.coinsPanel != null);
+			if (window != null)
 			{
-				result = gUIWindow.coinsPanel;
+				result = window.coinsPanel;
 			}
 			break;
 		case MoneyType.RUBIES:
-			gUIWindow = windowsList.FindLast((GUIWindow w) => w.rubiesPanel != null);
-			if (gUIWindow != null)
+			window = windowsList.FindLast((GUIWindow w) => w.rubiesPanel != null);
+			if (window != null)
 			{
-				result = gUIWindow.rubiesPanel;
+				result = window.rubiesPanel;
 			}
 			break;
 		case MoneyType.HOLIDAY:
 			if (HolidayEvent.isStarted)
 			{
-				gUIWindow = windowsList.FindLast((GUIWindow w) => w.holidayMoneyPanel != null);
-				if (gUIWindow != null)
+				window = windowsList.FindLast((GUIWindow w) => w.holidayMoneyPanel != null);
+				if (window != null)
 				{
-					result = gUIWindow.holidayMoneyPanel;
+					result = window.holidayMoneyPanel;
 				}
 			}
 			break;
