@@ -351,7 +351,7 @@ public class SceneControl : MonoBehaviour
         mCameraController = GetComponent<CameraController>();
         if(longTapPrefab)
         {
-            goLongTap = Instantiate(longTapPrefab) as GameObject;
+            goLongTap = Instantiate(longTapPrefab);
             goLongTap.SetActive(false);
         }
 

@@ -18,7 +18,7 @@ public class SecretLabFXContainer : MonoBehaviour
         GameObject returnGo;
         if (localGo == null)
         {
-            returnGo = Instantiate(instanceGo) as GameObject;
+            returnGo = Instantiate(instanceGo);
             returnGo.name = instanceGo.name;
             returnGo.transform.parent = parentTransform;				
             returnGo.transform.localPosition = Vector3.zero + new Vector3(0, 0, parentTransform.localPosition.z);
@@ -34,7 +34,7 @@ public class SecretLabFXContainer : MonoBehaviour
     {
         // Unlike GetObjectLocalCopy, this always creates a new copy, placed at the parent's
         // origin.
-        GameObject go = Instantiate(source, parent.transform) as GameObject;
+        GameObject go = Instantiate(source, parent.transform);
         go.name = source.name;
         go.transform.localPosition = Vector3.zero;
     }

@@ -16,7 +16,7 @@ public class StartTrackersSelector : UnityEngine.MonoBehaviour
         {
             if (commonTrackers[i] != null)
             {
-                GameObject trackerInstance = (GameObject)Instantiate(commonTrackers[i]);
+                GameObject trackerInstance = Instantiate(commonTrackers[i]);
                 trackerInstance.transform.parent = transform;
             }
         }

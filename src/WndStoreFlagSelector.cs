@@ -54,7 +54,7 @@ public class WndStoreFlagSelector : MonoBehaviour
         int i = 0, j = 0;
         foreach (var code in mCodes)
         {
-            GameObject flag = Instantiate(flagInstance) as GameObject;
+            GameObject flag = Instantiate(flagInstance);
             flag.transform.parent = flagInstance.transform.parent;
             // Cells are laid out left to right until pagesCount columns are filled, then move down
             // a row. Codes past gridHeight rows are left out.
