@@ -81,10 +81,10 @@ public class WndBuffList : GUIWindow
 		}
 		items.Clear();
 		int matchingCount = 0;
-		foreach (KeyValuePair<string, BuffData> buffDatum in DataCore.Instance.buffData)
+		foreach (KeyValuePair<string, BuffData> buff in DataCore.Instance.buffData)
 		{
 			// Counted first so the starting height is known before any item is placed.
-			if (buffDatum.Value.type == (BuffData.eType)currentTabSelected || currentTabSelected == 5)
+			if (buff.Value.type == (BuffData.eType)currentTabSelected || currentTabSelected == 5)
 			{
 				matchingCount++;
 			}
@@ -95,21 +95,21 @@ public class WndBuffList : GUIWindow
 		// units.
 		float posY = (float)(rowsCount + 1) * itemSizeY - scroll.height * SceneControl.texelSize;
 		int itemIndex = 0;
-		foreach (KeyValuePair<string, BuffData> buffDatum2 in DataCore.Instance.buffData)
+		foreach (KeyValuePair<string, BuffData> buff in DataCore.Instance.buffData)
 		{
-			if (buffDatum2.Value.type != (BuffData.eType)currentTabSelected && currentTabSelected != 5)
+			if (buff.Value.type != (BuffData.eType)currentTabSelected && currentTabSelected != 5)
 			{
 				continue;
 			}
-			GameObject gameObject = UnityEngine.Object.Instantiate(buffInfoInstance);
-			gameObject.transform.parent = buffInfoInstance.transform.parent;
-			GUIBuffInfoItem component = gameObject.GetComponent<GUIBuffInfoItem>();
-			gameObject.SetActive(true);
+			GameObject itemObject = UnityEngine.Object.Instantiate(buffInfoInstance);
+			itemObject.transform.parent = buffInfoInstance.transform.parent;
+			GUIBuffInfoItem buffItem = itemObject.GetComponent<GUIBuffInfoItem>();
+			itemObject.SetActive(true);
 			// Even indices go left at -0.5 item widths, odd ones right at +0.5.
-			component.transform.localPosition = new Vector3(((float)(itemIndex % 2) - 0.5f) * itemSizeX, posY, buffInfoInstance.transform.localPosition.z);
-			component.setBuffData(buffDatum2.Value);
-			component.window = this;
-			items.Add(component);
+			buffItem.transform.localPosition = new Vector3(((float)(itemIndex % 2) - 0.5f) * itemSizeX, posY, buffInfoInstance.transform.localPosition.z);
+			buffItem.setBuffData(buff.Value);
+			buffItem.window = this;
+			items.Add(buffItem);
 			itemIndex++;
 			// Move down a row only after the right-hand column is filled.
 			if (itemIndex % 2 == 0)
@@ -173,39 +173,39 @@ public class WndBuffList : GUIWindow
 				}
 			}
 		}
-		string text = Localize.Text("BUFFS");
-		string str = string.Empty;
+		string caption = Localize.Text("BUFFS");
+		string tabName = string.Empty;
 		switch (currentTabSelected)
 		{
 		case 0:
-			str = Localize.Text("EXPIRIENCE");
+			tabName = Localize.Text("EXPIRIENCE");
 			break;
 		case 1:
-			str = Localize.Text("COINS");
+			tabName = Localize.Text("COINS");
 			break;
 		case 2:
-			str = Localize.Text("TIME");
+			tabName = Localize.Text("TIME");
 			break;
 		case 3:
-			str = Localize.Text("ITEMS");
+			tabName = Localize.Text("ITEMS");
 			break;
 		case 4:
-			str = Localize.Text("RANDOM");
+			tabName = Localize.Text("RANDOM");
 			break;
 		case 5:
-			str = Localize.Text("ALL");
+			tabName = Localize.Text("ALL");
 			break;
 		}
 		// Phones fold the category into the main caption; tablets have a separate tab label.
 		if (Utilities.isDevicePhone())
 		{
-			text = text + " - " + str;
+			caption = caption + " - " + tabName;
 		}
 		else
 		{
-			Utilities.setText(lblTabName, str);
+			Utilities.setText(lblTabName, tabName);
 		}
-		mainCaptionLocalizator.updateText(text);
+		mainCaptionLocalizator.updateText(caption);
 		RebuildBuffList();
 	}
 }
