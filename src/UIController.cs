@@ -585,15 +585,15 @@ public class UIController : MonoBehaviour, IMouseOver
 			return;
 		}
 		hidenBottom = hide;
-		foreach (GUIAlign curellement in hideBottomElements)
+		foreach (GUIAlign element in hideBottomElements)
 		{
 			if (hide)
 			{
-				curellement.HideElement();
+				element.HideElement();
 			}
 			else
 			{
-				curellement.ShowElement();
+				element.ShowElement();
 			}
 		}
 		iTween.MoveBy(btnHideBottom, iTween.Hash("amount", new Vector3(0, hide ? -hideBottomOffset : hideBottomOffset, 0), "time", 0.25f, "easetype", "linear"));
@@ -603,9 +603,9 @@ public class UIController : MonoBehaviour, IMouseOver
 
 	public bool IsChildOfBottomUI(GameObject obj)
 	{
-		foreach (GUIAlign curellement in hideBottomElements)
+		foreach (GUIAlign element in hideBottomElements)
 		{
-			if (obj.transform.IsChildOf(curellement.transform))
+			if (obj.transform.IsChildOf(element.transform))
 			{
 				return true;
 			}
@@ -668,40 +668,40 @@ public class UIController : MonoBehaviour, IMouseOver
 
 		editButton.transform.parent.gameObject.SetActive(true);
 
-		foreach (GUIAlign curellement in hideElementsAtEditMode)
+		foreach (GUIAlign element in hideElementsAtEditMode)
 		{
 			// Elements hidden by the bottom hider stay hidden here so the two hide mechanisms do
 			// not fight.
-			if (hidenBottom && hideBottomElements.Contains(curellement))
+			if (hidenBottom && hideBottomElements.Contains(element))
 			{
 				// do not change state, because it was hidden by bottomhider.
 				continue;
 			}
 			if (show)
 			{
-				if (!curellement.gameObject.activeInHierarchy)
+				if (!element.gameObject.activeInHierarchy)
 				{
-					curellement.gameObject.SetActive(true);
+					element.gameObject.SetActive(true);
 				}
-				curellement.ShowElement();
+				element.ShowElement();
 			}
 			else
 			{
 				// A bar with a pending delayed hide is left for its coroutine instead of hiding
 				// immediately.
-				if ((curellement == coinBar && coinHide != null) || (curellement == ecoBar && ecoHide != null))
+				if ((element == coinBar && coinHide != null) || (element == ecoBar && ecoHide != null))
 				{
 					continue;
 				}
 
-				curellement.HideElement();
+				element.HideElement();
 			}
 
 			// This element is matched by its scene object name; renaming it in the scene breaks
 			// this rule. It is shown only in edit modes other than new-build.
-			if (curellement.gameObject.name == "BottomRight3_roads")
+			if (element.gameObject.name == "BottomRight3_roads")
 			{
-				curellement.gameObject.SetActive(forMode != DataCore.Mode.NEW_BUILD && forMode != DataCore.Mode.PLAY);
+				element.gameObject.SetActive(forMode != DataCore.Mode.NEW_BUILD && forMode != DataCore.Mode.PLAY);
 			}
 		}
 	}
@@ -841,17 +841,17 @@ public class UIController : MonoBehaviour, IMouseOver
 					GUIHint.ShowHint(indicatorHappiness.lblValue.gameObject, hintHappyPosHelper.position, Localize.Text(indicatorHappiness.LocalizeHint()), () =>
 					{
 						// select a business available in game - the most expensive one here.
-						BuildingData d = null;
-						foreach (var p in DataCore.Instance.buildData.Values.Where(b => b.BuildType == BuildingTypeEnum.BUSINESS && b.AllowedByLevel && b.CostRealMoney == 0))
+						BuildingData mostExpensive = null;
+						foreach (var business in DataCore.Instance.buildData.Values.Where(b => b.BuildType == BuildingTypeEnum.BUSINESS && b.AllowedByLevel && b.CostRealMoney == 0))
 						{
 							// Using >= means that among equal prices the last one enumerated wins.
-							if (d == null || p.CostGameMoney >= d.CostGameMoney)
+							if (mostExpensive == null || business.CostGameMoney >= mostExpensive.CostGameMoney)
 							{
-								d = p;
+								mostExpensive = business;
 							}
 						}
-						// If no business building matches, d stays null here.
-						WindowsController.EnqueueWindow(Prefabs.WindowStore, d.Name);
+						// If no business building matches, mostExpensive stays null here.
+						WindowsController.EnqueueWindow(Prefabs.WindowStore, mostExpensive.Name);
 					}, Localize.Text("to_store"));
 				}
 				break;
@@ -889,9 +889,9 @@ public class UIController : MonoBehaviour, IMouseOver
 		bLandMarkMode = !bLandMarkMode;
 		showGridButton.state = bLandMarkMode;
 
-		TileLayerBuildings tlb = Render.Getlayer_Buildings();
+		TileLayerBuildings buildingsLayer = Render.Getlayer_Buildings();
 
-		IEnumerable<ITileBuilding> buildings = tlb.FindTiles<ITileBuilding>(
+		IEnumerable<ITileBuilding> buildings = buildingsLayer.FindTiles<ITileBuilding>(
 			tile =>
 			{
 				bool canHide = tile.BuildType != BuildingTypeEnum.CAR && tile.BuildType != BuildingTypeEnum.HUMAN && tile.BuildType != BuildingTypeEnum.SERVICE;
@@ -904,12 +904,12 @@ public class UIController : MonoBehaviour, IMouseOver
 
 		if (bLandMarkMode)
 		{
-			tlb.TileSelectionMode = TileLayer.ETileSelectionMode.TSM_Base;
+			buildingsLayer.TileSelectionMode = TileLayer.ETileSelectionMode.TSM_Base;
 			Render.Getlayer_Ground().showLandMarksMap();
 			foreach (ITileBuilding b in buildings)
 			{
 				// The selected building stays visible while the rest are hidden.
-				if (b != tlb.SelectedTile)
+				if (b != buildingsLayer.SelectedTile)
 				{
 					b.Visible = false;
 				}
@@ -917,7 +917,7 @@ public class UIController : MonoBehaviour, IMouseOver
 		}
 		else
 		{
-			tlb.TileSelectionMode = TileLayer.ETileSelectionMode.TSM_Outline;
+			buildingsLayer.TileSelectionMode = TileLayer.ETileSelectionMode.TSM_Outline;
 			Render.Getlayer_Ground().hideLandMarksMap();
 			foreach (ITileBuilding b in buildings)
 			{
