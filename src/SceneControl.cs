@@ -871,7 +871,7 @@ public class SceneControl : MonoBehaviour
             loadingController.SetActive(false);
         }
 
-        var messageWindow = WindowsController.InstantiateWindowPrefab(Prefabs.WndMandatoryUpdate);
+        WindowsController.InstantiateWindowPrefab(Prefabs.WndMandatoryUpdate);
     }
 
     void ThrowMandatoryUpdate(IStateLoadContext context)
@@ -1404,13 +1404,13 @@ public class SceneControl : MonoBehaviour
 
         bool isWofVisible = isWofShown || (dataCore != null && dataCore.level >= 7);
 
-        var wof_active_behavior =
+        var buildingsLayer =
             Render.Getlayer_Buildings();
 
-        if(wof_active_behavior != null)
+        if(buildingsLayer != null)
         {
             var wofBuilding =
-                wof_active_behavior.FindFirstTile<TileBuilding>
+                buildingsLayer.FindFirstTile<TileBuilding>
                 (tile => tile.Name == "quest_house23");
 
             if(wofBuilding != null)
@@ -1446,26 +1446,26 @@ public class SceneControl : MonoBehaviour
 
         _ProcessDeepLinks_IsBusy = true;
 
-        var DLs = profile.deepLinkings.ToList();
+        var deepLinks = profile.deepLinkings.ToList();
 
         Action doNextAction = null;
 
         doNextAction = () =>
         {
-            if(DLs.Count == 0)
+            if(deepLinks.Count == 0)
             {
                 _ProcessDeepLinks_IsBusy = false; // finished
                 return;
             }
 
-            DLs[0].action.Process(() =>
+            deepLinks[0].action.Process(() =>
             {
                 profile.acceptDeepLinking(new[]
                                           {
-                                              DLs[0].id },
+                                              deepLinks[0].id },
                                           () =>
                                           {
-                                              DLs.RemoveAt(0);
+                                              deepLinks.RemoveAt(0);
                                               doNextAction();
                                           }, () =>
                                           {
@@ -1481,7 +1481,7 @@ public class SceneControl : MonoBehaviour
     List<int> bonusIDs = new List<int>();
     public void CheckAndShowAdminAward(bool showLoading = false, Action<IList<IGameFriend>> onComplete = null)
     {
-        var waitingOperation = new WaitingOperation(showLoading ? 15 : 0);
+        var waitingOperation = new WaitingOperation(showLoading ? WaitingOperation.WAIT_SECONDS : 0);
         WindowsController.ShowLoading(showLoading, 
         ()=> { onComplete = null; waitingOperation.Cancel(); WindowsController.ShowLoading(false); });
 
@@ -1668,8 +1668,8 @@ public class SceneControl : MonoBehaviour
         }
         else
         {
-            var fbProdiver = Core.SocialManager.GetProvider<FacebookProvider>();
-            Core.SocialRelationService.Login(fbProdiver, (isOk) =>
+            var fbProvider = Core.SocialManager.GetProvider<FacebookProvider>();
+            Core.SocialRelationService.Login(fbProvider, (isOk) =>
             {
                 CoroutineHelper.StartCoroutineWrapper(PostScreenShotEnumerator());
             });
@@ -2353,8 +2353,7 @@ public class SceneControl : MonoBehaviour
     [DebugMenu("Tools/Storage", "Add 10 products")]
     void DebugMenu_AddProducts()
     {
-        int a = 10;
-        DataCore.AddProductToStorage("wheat_lotus", a);
+        DataCore.AddProductToStorage("wheat_lotus", 10);
     }
     
     [DebugMenu("Tools/Storage", "Fill storage", true)]
