@@ -14,8 +14,7 @@ public class TileLayerGround : TileLayer
     {
         internal static TileLayerGround Construct(Vector2 LayerPosition)
         {
-            TileLayerGround p = new TileLayerGround(LayerPosition);
-            return p;
+            return new TileLayerGround(LayerPosition);
         }
     }
 
@@ -549,12 +548,12 @@ public class TileLayerGround : TileLayer
     /// </summary>
     public int SelectedArea(Vector2 pos)
     {
-        int x2 = (int)pos.x;
-        int y2 = (int)pos.y;
-        foreach (KeyValuePair<int, TerritoryData> current in dataCore.territories)
+        int x = (int)pos.x;
+        int y = (int)pos.y;
+        foreach (KeyValuePair<int, TerritoryData> territory in dataCore.territories)
         {
-            if (current.Value.isConsist(x2, y2))
-                return current.Key;
+            if (territory.Value.isConsist(x, y))
+                return territory.Key;
         }
         return -1;
     }
@@ -583,11 +582,11 @@ public class TileLayerGround : TileLayer
         InitLandsForSale();
         BuildLandLimits();
 
-        TileLayer buildblingsLayer = Render.Getlayer_Buildings();
+        TileLayer buildingsLayer = Render.Getlayer_Buildings();
         // The cache is cleared before buildings recheck their quest state, so they see the new
         // territory.
         QuestBuildingData.ClearCache();
-        foreach (ITileBuilding building in buildblingsLayer.AllTiles)
+        foreach (ITileBuilding building in buildingsLayer.AllTiles)
         {
             building.UpdateQuestBuildingState();
         }
@@ -610,7 +609,7 @@ public class TileLayerGround : TileLayer
 
 
         ArrayList path = Utilities.RoadPath(tile);
-        TileLayer buildblingsLayer = Render.Getlayer_Buildings();
+        TileLayer buildingsLayer = Render.Getlayer_Buildings();
         foreach (Vector2 v in path)
         {
             ITileSprite roadTile = TileSprite.Factory.Create("Road", v);
@@ -620,7 +619,7 @@ public class TileLayerGround : TileLayer
             // list and keeps them on the map.
             tmpTileSprites.Add(roadTile);
         }
-        if (!buildblingsLayer.layerIsVisible)
+        if (!buildingsLayer.layerIsVisible)
         {
             showLandMarksMap();
         }
@@ -667,16 +666,16 @@ public class TileLayerGround : TileLayer
         if (x < 0 || y < 0 || x >= 100 || y >= 100 || roadTiles[x, y] == null)
             return;
 
-        List<Vector2> freeCellsPositions = new List<Vector2>();
+        List<Vector2> occupiedNeighbours = new List<Vector2>();
         foreach(Vector2 v in neighboursPositionOffsets)
         {
             if (!dataCore.EmptyCell((int)x + (int)v.x, (int)y + (int)v.y))
             {
-                freeCellsPositions.Add(new Vector2(x + (int)v.x, y + (int)v.y));
+                occupiedNeighbours.Add(new Vector2(x + (int)v.x, y + (int)v.y));
             }
         }
 
-        if (freeCellsPositions.Count < 2)
+        if (occupiedNeighbours.Count < 2)
         {
             if(roadTiles[x, y] != null)
             {
@@ -684,7 +683,7 @@ public class TileLayerGround : TileLayer
                 roadTiles[x, y] = null;
             }
             
-            foreach (Vector2 v in freeCellsPositions)
+            foreach (Vector2 v in occupiedNeighbours)
             {
                 ClearRoadCell((int)v.x, (int)v.y);
             }
