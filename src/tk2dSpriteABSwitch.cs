@@ -17,8 +17,8 @@ public class tk2dSpriteABSwitch : MonoBehaviour, ILoadingBundleClient  {
 	public bool switchOn { get { return stubSpriteId >= 0; } }
 
 	private void SwitchOn(tk2dSpriteCollectionData data) {
-		var switcher = gameObject.GetComponent<tk2dBaseSprite>();
-		switcher.SetSprite(data, spriteId);
+		var sprite = gameObject.GetComponent<tk2dBaseSprite>();
+		sprite.SetSprite(data, spriteId);
 		if (stubSpriteId >= 0) {
 			stubSpriteId = -1;
 		}
