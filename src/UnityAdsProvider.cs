@@ -14,7 +14,7 @@ public class UnityAdsProvider : VideoAdProvider
     public override string providerId
     {
         // string from UnityAds project
-        get { return "unityAds"; }
+        get { return VideoAdManager.UNITY_ADS_ID; }
     }
 
     public override void Initialize()
