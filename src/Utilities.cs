@@ -90,7 +90,7 @@ public static class Utilities
     public static bool AllowPutTile(ITileSprite tile)
     {
         DataCore dataCore = DataCore.Instance;
-        bool res =
+        return
             dataCore.TestMapRect(Mathf.RoundToInt(tile.Position.x), Mathf.RoundToInt(tile.Position.y), Mathf.RoundToInt(tile.Size.x),
                 Mathf.RoundToInt(tile.Size.y),
                 (id) =>
@@ -102,29 +102,26 @@ public static class Utilities
                     }
                     return false;
                 });
-        return res;
     }
 
     public static bool AllowPutTileWithReason(ITileSprite tile, out string reason)
     {
         DataCore dataCore = DataCore.Instance;
-        bool res =
+        return
             dataCore.TestMapRectWithReason(Mathf.RoundToInt(tile.Position.x), Mathf.RoundToInt(tile.Position.y), Mathf.RoundToInt(tile.Size.x),
                 Mathf.RoundToInt(tile.Size.y),out reason, tile);
-        return res;
     }
 
     public static bool AllowPutTile(RectInt rect, bool AllowBuildOnRoads = true)
     {
         DataCore dataCore = DataCore.Instance;
-        bool res =
+        return
             dataCore.TestMapRect(rect.Left, rect.Top, rect.Width, rect.Height,
                 (id) =>
                 {
                     MapInfo.EBuildingGroup bg = dataCore.mapInfo.BuildingTypeGroupById(id);
                     return allowedBuildOnto.Contains(bg) && (AllowBuildOnRoads || bg != MapInfo.EBuildingGroup.EBG_Roads);
                 });
-        return res;
     }
 
     public static void ClearSpaceFor(ITileSprite tile)
@@ -841,12 +838,12 @@ public static class Utilities
     /// </summary>
     public static string  timeFromInt (int time, TimeFormat format = TimeFormat.HH_MM_SS)
     {
-        if ((format & TimeFormat.Days) == TimeFormat.Days && time >= 86400)
+        if ((format & TimeFormat.Days) == TimeFormat.Days && time >= DataCore.SECONDS_IN_DAY)
         {
             format = TimeFormat.Days;
         }
 
-        else if ((format & TimeFormat.Days_Hours) == TimeFormat.Days_Hours && time >= 86400)
+        else if ((format & TimeFormat.Days_Hours) == TimeFormat.Days_Hours && time >= DataCore.SECONDS_IN_DAY)
         {
             format = TimeFormat.Days_Hours;
         }
@@ -865,10 +862,10 @@ public static class Utilities
         switch (format)
         {
             case TimeFormat.Days:
-                return Localize.Text("num_days", time / 86400);
+                return Localize.Text("num_days", time / DataCore.SECONDS_IN_DAY);
 
             case TimeFormat.Days_Hours:
-                return string.Format("{0}{1} {2}{3}", time / 86400, Localize.Text("d"), (time % 86400) / 3600, Localize.Text("h"));
+                return string.Format("{0}{1} {2}{3}", time / DataCore.SECONDS_IN_DAY, Localize.Text("d"), (time % DataCore.SECONDS_IN_DAY) / 3600, Localize.Text("h"));
 
             default:
             case TimeFormat.HH_MM_SS:
@@ -887,8 +884,8 @@ public static class Utilities
     /// </summary>
     public static string timeFromIntLetters (int time)
     {
-        int days = time / 86400;
-        int h = (time % 86400) / 3600;
+        int days = time / DataCore.SECONDS_IN_DAY;
+        int h = (time % DataCore.SECONDS_IN_DAY) / 3600;
         int m = (time % 3600) / 60;
         int s = time % 60;
 
@@ -932,14 +929,12 @@ public static class Utilities
     public static int GetTimeStamp ()
     {
         // Whole seconds since the Unix epoch, truncated into an int.
-        int timeStamp = (int) (DateTime.UtcNow - new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
-        return timeStamp;
+        return (int) (DateTime.UtcNow - new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
     }
 
     public static int GetTimeStamp (DateTime dt)
     {
-        int timeStamp = (int) (dt.ToUniversalTime() - new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
-        return timeStamp;
+        return (int) (dt.ToUniversalTime() - new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
     }
 
     public static DateTime FromTimeStampUtc (double unixtime)
@@ -1090,11 +1085,9 @@ public static class Utilities
         {
             case "ru":
                 cultureInfo = CultureInfo.CreateSpecificCulture("ru-RU");
-                text = text;
                 break;
             case "es":
                 cultureInfo = CultureInfo.CreateSpecificCulture("es-ES");
-                text = text;
                 break;
             default:
             case "en":
@@ -1110,8 +1103,7 @@ public static class Utilities
             int.TryParse(text, NumberStyles.Number,
                 CultureInfo.InvariantCulture, out numericValueInt))
         {
-            var tempText = (isPlus ? "+" : string.Empty) + numericValueInt.ToString("N0", cultureInfo);
-            text = tempText;
+            text = (isPlus ? "+" : string.Empty) + numericValueInt.ToString("N0", cultureInfo);
         }
         return text;
     }
@@ -1603,10 +1595,10 @@ public static class Utilities
 
     public static ALNOMEX.JsonObject GetNeedItemsJson()
     {
-        var jArray = new JsonObject();
+        var json = new JsonObject();
         Dictionary<string, int> neededItems = GetNeededElements();
-        jArray.Add("inventory_need", neededItems);
-        return jArray;
+        json.Add("inventory_need", neededItems);
+        return json;
     }
 
     /// <summary>
