@@ -86,7 +86,7 @@ public class Tutorial : MonoBehaviour
 	/// Analytics step numbers are offset by this value, so tutorial step 0 is reported as 16 and
 	/// step 39 as 55.
 	/// </summary>
-	static int initialTutorialAnalStep = 16;
+	static int initialTutorialAnalyticsStep = 16;
 
 	public static int step
 	{
@@ -612,7 +612,7 @@ public class Tutorial : MonoBehaviour
 			isAcceptable = true;
 			FinishTutorial();
 			break;
-		case 60:
+		case STEP60_SPECIAL_SPEEDUP:
             isAcceptable = true;
 			break;
 		case 61:
@@ -622,7 +622,7 @@ public class Tutorial : MonoBehaviour
 			// other cases do not.
 			FinishSpeedUp(button.name == "button_finish_now");
 			break;
-        case 69:
+        case STEP69_END:
 			FinishTutorial();
 			break;
 		case 71:
@@ -774,7 +774,7 @@ public class Tutorial : MonoBehaviour
 	{
 		// Reports the step as it stands when the action is accepted, which is before MakeNextStep
 		// moves it on. The number sent is step + 16.
-		Analytics.TutorialStep(step + initialTutorialAnalStep);
+		Analytics.TutorialStep(step + initialTutorialAnalyticsStep);
 	}
 
 	private ITileBuilding FindBuildingByName(string name)
@@ -842,7 +842,7 @@ public class Tutorial : MonoBehaviour
 		case 6:
 		case 7:
 		case 8:
-			Analytics.TutorialStep(initialTutorialAnalStep);
+			Analytics.TutorialStep(initialTutorialAnalyticsStep);
 			step = 1;
 			DataCore.questCore.quests[0].preDialogueViewed = false;
 			DataCore.questCore.quests[0].ShowDialog();
