@@ -13,8 +13,7 @@ public class TileLayerHumans : TileLayer
     {
         internal static TileLayerHumans Construct(Vector2 LayerPosition)
         {
-            TileLayerHumans p = new TileLayerHumans(LayerPosition);
-            return p;
+            return new TileLayerHumans(LayerPosition);
         }
     }
 
@@ -81,11 +80,11 @@ public class TileLayerHumans : TileLayer
         if(numNewHumans > 0)
         {
             List<int> emptyCells = new List<int>();
-            for(int i = 0; i < 100; ++i)
+            for(int i = 0; i < DataCore.MAP_SIZE; ++i)
             {
-                for (int j = 0; j < 100; ++j)
+                for (int j = 0; j < DataCore.MAP_SIZE; ++j)
                 {
-                    if (dataCore.EmptySpaceForHuman(i, j)) emptyCells.Add(j * 100 + i);
+                    if (dataCore.EmptySpaceForHuman(i, j)) emptyCells.Add(j * DataCore.MAP_SIZE + i);
                 }
             }
 
@@ -103,7 +102,7 @@ public class TileLayerHumans : TileLayer
                 // numCells shrinks each pass, but the chosen cell is not removed, so the same cell
                 // can be chosen again.
                 int p = Mathf.FloorToInt(UnityEngine.Random.value * numCells--);
-                Vector2 position = new Vector2(emptyCells[p] % 100, emptyCells[p] / 100);
+                Vector2 position = new Vector2(emptyCells[p] % DataCore.MAP_SIZE, emptyCells[p] / DataCore.MAP_SIZE);
                 AqHuman spawnedHuman = SpawnHumanInternal(position, true);
                 AddTile(spawnedHuman);
                 humansWithNoQuest.Add(spawnedHuman);
@@ -137,19 +136,17 @@ public class TileLayerHumans : TileLayer
 
         HideTiles();
         List<int> emptyCells = new List<int>();
-        for (int i = 0; i < 100; ++i)
+        for (int i = 0; i < DataCore.MAP_SIZE; ++i)
         {
-            for (int j = 0; j < 100; ++j)
+            for (int j = 0; j < DataCore.MAP_SIZE; ++j)
             {
                 if (dataCore.EmptySpaceForHuman(i, j))
-                    emptyCells.Add(j * 100 + i);
+                    emptyCells.Add(j * DataCore.MAP_SIZE + i);
             }
         }
 
         List<IQuest> humansQuests = new List<IQuest>(GetHumanQuests());
 
-        // TileLayerHumans
-        var layer = this;
         AqHuman human;
 
         // Scales spawn chance by free space: 5000 free cells give 0.5 * 10 * 3 = 15, above 1, so
@@ -193,7 +190,7 @@ public class TileLayerHumans : TileLayer
             if (!needRegenerateHumans || UnityEngine.Random.value <= probability)
             {
                 int p = Mathf.FloorToInt(UnityEngine.Random.value * numCells);
-                Vector2 position = new Vector2(emptyCells[p] % 100, emptyCells[p] / 100);
+                Vector2 position = new Vector2(emptyCells[p] % DataCore.MAP_SIZE, emptyCells[p] / DataCore.MAP_SIZE);
                 numCells--;
                 if (humansEnd >= 0)
                 {
@@ -220,7 +217,7 @@ public class TileLayerHumans : TileLayer
                     {
                         human = SpawnHumanInternal(position);
                     }
-                    layer.AddTile(human);
+                    AddTile(human);
                     human.ChangeDirection();
                 }
             }
@@ -232,7 +229,7 @@ public class TileLayerHumans : TileLayer
         while (numQuests > 0 && emptyCells.Count > 0)
         {
             int p = Mathf.FloorToInt(UnityEngine.Random.value * emptyCells.Count);
-            Vector2 position = new Vector2(emptyCells[p] % 100, emptyCells[p] / 100);
+            Vector2 position = new Vector2(emptyCells[p] % DataCore.MAP_SIZE, emptyCells[p] / DataCore.MAP_SIZE);
             human = null;
             if (humansEnd >= 0)
             {
@@ -255,7 +252,7 @@ public class TileLayerHumans : TileLayer
             if (human == null)
             {
                 human = SpawnHumanInternal(position, true);
-                layer.AddTile(human);
+                AddTile(human);
             }
 
             human.Quest = humansQuests[--numQuests];
