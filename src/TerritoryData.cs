@@ -29,8 +29,7 @@ public class TerritoryData {
 
     public static TerritoryData GetTerritoryFromScreen(Vector2 pos) {
         Vector2 gameMapPos = AqGameMap.WorldToGameMap(pos);
-        TerritoryData result = GetTerritory(gameMapPos);
-        return result;
+        return GetTerritory(gameMapPos);
     }
 
     public static TerritoryData GetTerritory(Vector2 pos) {
@@ -72,25 +71,25 @@ public class TerritoryData {
         List<TerritoryData> purchasedTerritories = new List<TerritoryData>(GetPurchasedTerritories());
 
         foreach (TerritoryData t in purchasedTerritories) {
-            foreach (TerritoryData t2 in t.GetNeighbors()) {
-                if (t2.purchased) {
+            foreach (TerritoryData neighbor in t.GetNeighbors()) {
+                if (neighbor.purchased) {
                     continue;
                 }
 
-                if (!resultTerritories.Contains(t2)) {
-                    resultTerritories.Add(t2);
+                if (!resultTerritories.Contains(neighbor)) {
+                    resultTerritories.Add(neighbor);
                 }
             }
         }
 
         // добавляем некупленные территории рядом с начальной точкой
-        foreach (TerritoryData t3 in GetTerritory(DataCore.Instance.territoriesNearInitialSpot)) {
-            if (t3.purchased) {
+        foreach (TerritoryData territory in GetTerritory(DataCore.Instance.territoriesNearInitialSpot)) {
+            if (territory.purchased) {
                 continue;
             }
 
-            if (!resultTerritories.Contains(t3)) {
-                resultTerritories.Add(t3);
+            if (!resultTerritories.Contains(territory)) {
+                resultTerritories.Add(territory);
             }
         }
 
@@ -167,14 +166,14 @@ public class TerritoryData {
     public Vector2 centerPos() {
         // This is the average of the cells, so it may not be a cell itself. For (0,0), (2,0) and
         // (2,2) the result is about (1.33, 0.67).
-        Vector2 tmp = Vector2.zero;
+        Vector2 sum = Vector2.zero;
         for (int i = 0, l = lands.Count; i < l; i++) {
             Vector2 land = lands[i];
-            tmp += land;
+            sum += land;
         }
 
-        tmp /= this.lands.Count;
-        return tmp;
+        sum /= this.lands.Count;
+        return sum;
     }
 
     public bool CanBuy() {
@@ -206,8 +205,8 @@ public class TerritoryData {
         // Valid map cells run from 0 to 99 on both axes.
         return p.x >= 0
             && p.y >= 0
-            && p.x < 100
-            && p.y < 100;
+            && p.x < AqGameMap.MAP_WIDTH
+            && p.y < AqGameMap.MAP_HEIGHT;
     }
 
     public List<TerritoryData> GetNeighbors() {
