@@ -503,9 +503,7 @@ public class TilePickup : TileSprite
 									? Camera.main.ScreenToWorldPoint(SceneControl.Instance.guiCamera.WorldToScreenPoint(Transform.position))
 									: Transform.position;
 
-				ResourceFlyEffect.ResourceType resourceType = moveType;
-				string resourceImgName = imageName;
-				ResourceFlyEffect.StartEffect(startPoint, resourceType, 1, resourceImgName);
+				ResourceFlyEffect.StartEffect(startPoint, moveType, 1, imageName);
 
 				layer.RemoveTile(this);
 				UnityEngine.Object.Destroy(Transform.gameObject);
