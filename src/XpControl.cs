@@ -26,11 +26,9 @@ public class XpControl : MonoBehaviour
             return;
         }
 
-        float f = percentNewVal;
-
         Hashtable parameters = iTween.Hash(
                 "from", percentBefore,
-                "to", f,
+                "to", percentNewVal,
                 "time", 0.5f,
                 "easetype", iTween.EaseType.easeOutQuad,
                 "onupdate", "OnItweenUpdate");
