@@ -63,9 +63,8 @@ public abstract class TileLayer
         writer.Write((int) this.layerType);
         writer.WriteVector3(this.transform.position);
         writer.WriteFence();
-        List<ITileSprite> list = this.listTiles;
-        writer.Write(list.Count);
-        foreach (ITileSprite tileSprite in list)
+        writer.Write(this.listTiles.Count);
+        foreach (ITileSprite tileSprite in this.listTiles)
         {
             tileSprite.Save(flow);
             writer.WriteFence();
@@ -88,9 +87,9 @@ public abstract class TileLayer
         Vector2 mapPos = AqGameMap.WorldToGameMap(worldPos);
         tiles.Sort(delegate(ITileSprite x, ITileSprite y)
         {
-            float sqrMagnitude = (x.Position - mapPos).sqrMagnitude;
-            float sqrMagnitude2 = (y.Position - mapPos).sqrMagnitude;
-            return (sqrMagnitude < sqrMagnitude2) ? -1 : ((sqrMagnitude > sqrMagnitude2) ? 1 : 0);
+            float xSqrDistance = (x.Position - mapPos).sqrMagnitude;
+            float ySqrDistance = (y.Position - mapPos).sqrMagnitude;
+            return (xSqrDistance < ySqrDistance) ? -1 : ((xSqrDistance > ySqrDistance) ? 1 : 0);
         });
     }
 
@@ -196,14 +195,14 @@ public abstract class TileLayer
             for (int k = outBuilding.Count - 1; k >= 0; k--)
             {
                 ITileBuilding tileBuilding = outBuilding[k];
-                Vector2 vector = Utilities.FindFreePos(tileBuilding.Size, false);
-                if (vector == Utilities.InvalidFreePos)
+                Vector2 freePos = Utilities.FindFreePos(tileBuilding.Size, false);
+                if (freePos == Utilities.InvalidFreePos)
                 {
                     UnityEngine.Object.Destroy(tileBuilding.Transform.gameObject);
                 }
                 else
                 {
-                    tileBuilding.Position = vector;
+                    tileBuilding.Position = freePos;
                     this.AddTile(tileBuilding);
                     this.dataCore.AddTile(tileBuilding, true);
                 }
@@ -418,20 +417,20 @@ public abstract class TileLayer
     /// </summary>
     public ITileSprite TouchedTileGon(bool priorityByZOnly)
     {
-        Vector2 vector = SceneControl.Instance.touchPosUV;
+        Vector2 touchPos = SceneControl.Instance.touchPosUV;
 
-        ITileSprite tileSprite1 = this.selectedTile ?? rememberedSelectedTile;
+        ITileSprite preferredTile = this.selectedTile ?? rememberedSelectedTile;
         rememberedSelectedTile = null;
 
         if (!priorityByZOnly)
         {
-            if (tileSprite1 != null && tileSprite1.HitTest(vector))
+            if (preferredTile != null && preferredTile.HitTest(touchPos))
             {
-                return tileSprite1;
+                return preferredTile;
             }
 
             GameStateNewBuild gameStateNewBuild = GameState.active as GameStateNewBuild;
-            if (gameStateNewBuild != null && gameStateNewBuild.SelectedTile.HitTest(vector))
+            if (gameStateNewBuild != null && gameStateNewBuild.SelectedTile.HitTest(touchPos))
             {
                 return gameStateNewBuild.SelectedTile;
             }
@@ -447,7 +446,7 @@ public abstract class TileLayer
                 continue;
             }
 
-            if (tileSprite.HitTest(vector))
+            if (tileSprite.HitTest(touchPos))
             {
                 if (!candidates.Contains(tileSprite))
                 {
@@ -653,8 +652,7 @@ public abstract class TileLayer
         this.dataCore = DataCore.Instance;
         // The GameObject name is "L_" followed by the layer's short name. The Position argument is
         // not used here, and the transform always starts at the origin.
-        GameObject gameObject = new GameObject(TileLayer.NAME_PREFIX + this.layerName);
-        this.transform = gameObject.transform;
+        this.transform = new GameObject(TileLayer.NAME_PREFIX + this.layerName).transform;
         this.transform.position = Vector3.zero;
         Render.RegisterLayer(this);
     }
