@@ -46,13 +46,11 @@ public class TileLayerBuildings : TileLayer
 	{
 		base.InitialFillLayer (StartPos);
 
-		TileLayer layer = this;
-
 		// Each hidden quest building is created at its stored position only when no tile of that
 		// name exists yet; an existing one is just moved there.
 		foreach (KeyValuePair<string, QuestBuildingData> kvp in dataCore.hiddenBuildData)
 		{
-			ITileBuilding building = layer.FindLastTile<ITileBuilding>(tile => tile.Name == kvp.Value.buildName);
+			ITileBuilding building = FindLastTile<ITileBuilding>(tile => tile.Name == kvp.Value.buildName);
 			ITileBuilding building_tmp = null;
 			if (building == null)
 			{
@@ -72,7 +70,7 @@ public class TileLayerBuildings : TileLayer
 				building_tmp.PostLoad ();
 				building_tmp.AsQuestBuilding(kvp.Key);
 
-				layer.AddTile(building_tmp);
+				AddTile(building_tmp);
 
 				dataCore.AddTile(building_tmp, true);
 			}
@@ -548,8 +546,7 @@ public class TileLayerBuildings : TileLayer
 		//--------------------------------------------------------------------------------------------
 		internal static TileLayerBuildings Construct( Vector2 LayerPosition )
 		{
-			TileLayerBuildings buildings = new TileLayerBuildings(LayerPosition);
-			return buildings;
+			return new TileLayerBuildings(LayerPosition);
 		}
 	}
 }

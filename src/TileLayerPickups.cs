@@ -7,8 +7,7 @@ public class TileLayerPickups : TileLayer
     {
         internal static TileLayerPickups Construct(Vector2 LayerPosition)
         {
-            var p = new TileLayerPickups(LayerPosition);
-            return p;
+            return new TileLayerPickups(LayerPosition);
         }
     }
 
