@@ -70,7 +70,7 @@ internal class TerritoryBannerVisuals {
     internal static Pool CreatePool() {
         // Phones load a separate prefab whose name ends in "_phone".
         return new Pool(
-            CGResourceLoader.Load("territoryMarkers" + (Utilities.isDevicePhone() ? "_phone" : string.Empty)) as GameObject,
+            CGResourceLoader.Load(ResourceName + (Utilities.isDevicePhone() ? "_phone" : string.Empty)) as GameObject,
             "Billboards"
         );
     }
@@ -84,8 +84,7 @@ internal class TerritoryBannerVisuals {
 
         var factory = CreatePool();
 
-        var instance = new TerritoryBannerVisuals(info, factory);
-        return instance;
+        return new TerritoryBannerVisuals(info, factory);
     }
 
     private void Subscribe() {
@@ -176,8 +175,8 @@ internal class TerritoryBannerVisuals {
             return null;
         }
 
-        GameObject gameObject = this._factory.Allocate();
-        badge = gameObject.GetComponent<TileHiddenTerritoryBannerTriState>();
+        GameObject bannerObject = this._factory.Allocate();
+        badge = bannerObject.GetComponent<TileHiddenTerritoryBannerTriState>();
         if (badge == null) {
             throw new InvalidOperationException();
         }
@@ -186,7 +185,7 @@ internal class TerritoryBannerVisuals {
 
         badge.Enabled = show;
         badge.Level = territory.level;
-        gameObject.name = "Level " + territory.level;
+        bannerObject.name = "Level " + territory.level;
         return badge;
     }
 
