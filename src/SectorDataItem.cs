@@ -22,13 +22,11 @@ public static class iWOFSectorDataExt
             bonus.Add(si);
         }
 
-        var sector = new ALNOMEX.JsonObject(new Dictionary<string, object>
+        return new ALNOMEX.JsonObject(new Dictionary<string, object>
         {
             { "number", data.number },
             { "bonus", bonus }
         });
-
-        return sector;
     }
 
     static string wofItemToServerType(eItemType item)

@@ -218,7 +218,7 @@ public class TaskData : IQuestTaskData, IInfo, IStateLoadable, IStateWritable {
 
 	public static TaskData GenerateMiniQuestTask(eTaskType taskType, string destId, string image, int count, int costSkip)
 	{
-		var result = new TaskData
+		return new TaskData
 		{
 			name = taskType.ToString(),
 			type = taskType,
@@ -227,8 +227,6 @@ public class TaskData : IQuestTaskData, IInfo, IStateLoadable, IStateWritable {
 			count = count,
 			costSkip = costSkip
 		};
-
-		return result;
 	}
 
 	#region IInfo implementation
