@@ -105,17 +105,17 @@ static class SavesDebugMenu
 	/// </summary>
 	public static string GetFileNameForCustomSave(int Level)
 	{
-		var str = System.IO.Path.GetInvalidFileNameChars();
+		var invalidChars = System.IO.Path.GetInvalidFileNameChars();
 
-		var strp = DateTime.Now.ToString();
-		for(var i = 0; i < str.Length; i++)
+		var timestamp = DateTime.Now.ToString();
+		for(var i = 0; i < invalidChars.Length; i++)
 		{
-			strp = strp.Replace(str[i], '_');
+			timestamp = timestamp.Replace(invalidChars[i], '_');
 		}
 		
 		return CustomSaveFilename_Prefix 
 			+ "l" + Level.ToString()
-			+ "_" + strp
+			+ "_" + timestamp
 			+ CustomSaveFilename_Postfix;
 	}
 }
