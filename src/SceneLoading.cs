@@ -102,26 +102,26 @@ public class SceneLoading : MonoBehaviour
        	Utilities.setText(lblDebug, "Loading Scene");
 		ALNOMEX.Log.Trace("Load GameScene: Start.");
         // Additive, so this loading screen stays until Disapear removes it.
-        AsyncOperation asynch = SceneManager.LoadSceneAsync("GameScene", LoadSceneMode.Additive);
+        AsyncOperation sceneLoad = SceneManager.LoadSceneAsync("GameScene", LoadSceneMode.Additive);
 
 		var sw = new Stopwatch();
 		sw.Start();
 		const double timeout = 10;
 		bool timeoutReport = true;
 
-		double progr = -1;
+		double lastProgress = -1;
 		string extra = string.Empty;
 
         yield return new WaitForEndOfFrame();
-		while (!asynch.isDone)
+		while (!sceneLoad.isDone)
 		{
             // Scene loading fills 5..15%; progress 0.5 shows 10%.
-            UpdatePercents(5 + asynch.progress * 10);
+            UpdatePercents(5 + sceneLoad.progress * 10);
 
-			if (progr != asynch.progress)
+			if (lastProgress != sceneLoad.progress)
 			{
-				progr = asynch.progress;
-				ALNOMEX.Log.Trace("Load GameScene: {0}%", (asynch.progress * 100));
+				lastProgress = sceneLoad.progress;
+				ALNOMEX.Log.Trace("Load GameScene: {0}%", (sceneLoad.progress * 100));
 			}
 
             yield return new WaitForEndOfFrame();
@@ -134,7 +134,7 @@ public class SceneLoading : MonoBehaviour
                     ALNOMEX.StartupLogger.Log("gameSceneTimeout");
 					timeoutReport = true;
 					ALNOMEX.Log.Warning("Load GameScene: Timeout!");
-					asynch.allowSceneActivation = true;
+					sceneLoad.allowSceneActivation = true;
 					extra = " With timeout.";
 					break;
 				}
@@ -142,11 +142,11 @@ public class SceneLoading : MonoBehaviour
 		}
 
 		// Waits for the remaining load when the loop was left early.
-		if (!asynch.isDone)
+		if (!sceneLoad.isDone)
 		{
 			ALNOMEX.Log.Trace("Load GameScene: Extra wait!");
-			asynch.allowSceneActivation = true;
-			yield return asynch;
+			sceneLoad.allowSceneActivation = true;
+			yield return sceneLoad;
 		}
 
 		ALNOMEX.Log.Trace("Load GameScene: Done!" + extra);

@@ -16,11 +16,11 @@ public class Tester:MonoBehaviour {
 	public Downloader downl;
 
   void Start () {
-    vkapi.VkAuthStateChanged += foo1;
-    vkapi.VkResponseRecieved += foo2;
+    vkapi.VkAuthStateChanged += OnAuthStateChanged;
+    vkapi.VkResponseRecieved += OnResponseReceived;
   }
 
-  private void foo1(object sender, VKAuthStateArgs data) {
+  private void OnAuthStateChanged(object sender, VKAuthStateArgs data) {
     gt.text = data.astate.tokenRecieved.ToString();
   }
 
@@ -35,8 +35,8 @@ public class Tester:MonoBehaviour {
     if (GUI.Button (new Rect (10,120,200,30), "Call UserGet"))
     {
       
-      // fields must list city and photo_50 because foo2 reads city.title and photo_50 from the
-      // first result.
+      // fields must list city and photo_50 because OnResponseReceived reads city.title and
+      // photo_50 from the first result.
       string url = "https://api.vk.com/method/users.get?" +
                    "user_id="+VkApi.currentToken.user_id+
                    "&v="+"5.23" +
@@ -51,7 +51,7 @@ public class Tester:MonoBehaviour {
   }
 
 
-  private void foo2(object sender, VkResponseArgs data) {
+  private void OnResponseReceived(object sender, VkResponseArgs data) {
 
     Debug.Log("123 foo2 has been called");
     if(!doesResponseContainError(data.response) && data.method == VkApiMethods.users_get) {
