@@ -1,4 +1,4 @@
-// The mini quest generators that QuestManager.2.cs/.3.cs name but do not hold, and the missing halves of two of them.
+// The mini quest generators that QuestManager.Quests.cs/.GeneratorsAndTasks.cs name but do not hold, and the missing halves of two of them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +8,7 @@ public partial class QuestManager
 {
     abstract partial class MiniQuestGenerator
     {
-        // Coin rewards are multiplied by MAX_AUTOQUEST_COUNT in price group "b", as in the generators of QuestManager.3.cs.
+        // Coin rewards are multiplied by MAX_AUTOQUEST_COUNT in price group "b", as in the generators of QuestManager.GeneratorsAndTasks.cs.
         protected static int PriceFactor()
         {
             return ABTester.GetValue("price").ToLower().Equals("b") ? MAX_AUTOQUEST_COUNT : 1;
