@@ -1,6 +1,6 @@
 // Needs (first commit): TerritoryBannerInfo.cs, AssetFileInfo.cs, dlc/BaseStorageInfo.cs, dlc/LocalStorageInfo.cs,
 // dlc/BundleConfig.cs, dlc/BundleMeta.cs, dlc/ABManager.cs, dlc/RemoteStorageInfo.cs, Localize.cs (for the last test),
-// and their dependencies (GameInfo, StringConverter, Mono.Xml stand-in); plus issue 15's CGResourceLoader,
+// and their dependencies (GameInfo, StringConverter, Mono.Xml stand-in); plus CGResourceLoader,
 // ALNOMEX.AssetBundleLoader, AssetFileInfo.Remote.cs.
 using System;
 using System.IO;

@@ -1,6 +1,6 @@
 // Needs (first-commit code): CoalescedConfig.cs's plist shape via stubs/PList/PListManager.cs, TaskData.cs, QuestExtensions.cs,
 // QuestManager*.cs, IQuestData.cs, QItemType.cs, StringConverter.cs, ABTester.cs, Localize.cs; the CanRun test also needs
-// DataCore (Instance, level, gemsOFF) and QuestManager.LoadData, i.e. the DataCore issue.
+// DataCore (Instance, level, gemsOFF) and QuestManager.LoadData.
 using System;
 using System.Collections;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Draft tests for issue 10 (DataCore). Needs the first-commit files DataCore uses (QuestManager*.cs, QuestCollection.cs,
+// DataCore. Needs the first-commit files DataCore uses (QuestManager*.cs, QuestCollection.cs,
 // PromoActions.cs, MiniEvent.cs, Tutorials.cs, Buffs.cs, Technology*.cs, TerritoryData.cs, Contract.cs, GemStone.cs, GemsData.cs,
 // StateWriteFlow.cs, IStateLoadContext.cs, BinarySaveFormat.cs, UnityExtension.cs, Inventory.cs, EncodedInt32.cs, Price.cs, MoneyType.cs)
 // plus src/DataCore.cs; the level-up test also needs WindowsController/Prefabs (the window is only queued when SceneControl.Instance exists).

@@ -1,4 +1,4 @@
-// Needs: SelnoMex/Actions.cs, SelnoMex/AqAction.cs (h13) and first-commit SelnoMex/IAction.cs, SelnoMex/ActionType.cs,
+// Needs: SelnoMex/Actions.cs, SelnoMex/AqAction.cs and first-commit SelnoMex/IAction.cs, SelnoMex/ActionType.cs,
 // IActionIcon.cs, IInfo.cs/IInfoStorage.cs/DataVault.cs, PersistentGameObject.cs. Actions.cs names ActionDolphin
 // (CountBonusProtectBuilding), so ActionDolphin.cs and what it needs (DataCore, GUIActionDolphinIcon ...) must compile.
 // No scene: AqAction makes no icon while SceneControl.Instance is null.

@@ -1,7 +1,7 @@
-// Draft (h8, issue 8): the game's save path keeps DataVault, and a save with a broken CRC gives way to the backup.
+// The game's save path keeps DataVault, and a save with a broken CRC gives way to the backup.
 // Needs first-commit files StateWriteFlow.cs, StateWriteStringMap.cs, StateWriteContext.cs, LocalSaveFile.cs,
 // SaveFileInfo.cs (which needs LogMonitor.cs -> Utilities.cs), Saving.cs, StateLoadContext.cs, StreamWithOffset.cs,
-// StateLoadStringMap.cs, SaveFileEncoder.cs, and issue 8's DataVault, DataVaultBinaryStorage, InfoStorage, BinarySaveFormat.
+// StateLoadStringMap.cs, SaveFileEncoder.cs, and DataVault, DataVaultBinaryStorage, InfoStorage, BinarySaveFormat.
 using System;
 using System.IO;
 using UnityEngine;

@@ -1,7 +1,7 @@
 // Map buildings: placing through the layers, production, save and load.
 // Needs first-commit files: TileLayer.cs, TileLayerBuildings.cs, Render.cs, Utilities.cs (AllowPutTile/ClearSpaceFor),
 // AqGameMap.cs, TilePickup.cs, TileSpecialBuilding.cs, BuildingData.cs, ProductData.cs, UnityExtension.cs (fences),
-// plus TileSprite/TileBuilding/TileData (issue 11) and DataCore (issue 10).
+// plus TileSprite/TileBuilding/TileData and DataCore.
 using System.Collections;
 using System.IO;
 using UnityEngine;
