@@ -64,7 +64,7 @@ public class AqBuilding : MonoBehaviour {
 
 
     Coroutine checkCanAsleepRoutine;
-    WaitForSeconds wait1 = new WaitForSeconds(1.5f);
+    WaitForSeconds sleepCheckDelay = new WaitForSeconds(1.5f);
     bool firstSpawn = true;
     const AnimatorCullingMode defaultMode = AnimatorCullingMode.AlwaysAnimate;
 
@@ -92,9 +92,9 @@ public class AqBuilding : MonoBehaviour {
 	public void FixFlipAnimation() {
 	    
 		Animator anim = animatorBuilding;
-		int LayersCount = anim.layerCount;
-		if (LayersCount != 1) return;
-		for (int layer = 0; layer < LayersCount; layer++) {
+		int layersCount = anim.layerCount;
+		if (layersCount != 1) return;
+		for (int layer = 0; layer < layersCount; layer++) {
 			if (anim.GetLayerName(layer) != "Layer_Flip") continue;
 			anim.Stop();
 			anim.enabled = false;
@@ -134,9 +134,9 @@ public class AqBuilding : MonoBehaviour {
     /// </summary>
     IEnumerator CheckCanAsleep()
     {
-        // wait1 is a cached WaitForSeconds, reused across runs to avoid allocating a new one each
+        // sleepCheckDelay is a cached WaitForSeconds, reused across runs to avoid allocating a new one each
         // time.
-        yield return wait1;
+        yield return sleepCheckDelay;
 
         bool bCanSleep = true;
 
@@ -319,13 +319,13 @@ public class AqBuilding : MonoBehaviour {
 			// time to be removed before AddComponent adds the new one.
 			yield return new WaitForEndOfFrame();
 
-			mAnimator = (Animator) go.AddComponent<Animator>();
+			mAnimator = go.AddComponent<Animator>();
 			mAnimator.runtimeAnimatorController = controller;
 
-			mAnimator.SetBool(sAnimationIds[3].Value, mLegacyBuildingRef.Rotated);
+			mAnimator.SetBool(sAnimationIds[(int)AnimationParamsEnum.Flip].Value, mLegacyBuildingRef.Rotated);
 			if (mLegacyBuildingRef.BuildType == BuildingType.Building)
 			{
-				mAnimator.SetInteger(sAnimationIds[0].Value, mLegacyBuildingRef.Level);
+				mAnimator.SetInteger(sAnimationIds[(int)AnimationParamsEnum.Level].Value, mLegacyBuildingRef.Level);
 			}
 
 			// A small forced step applies the restored parameters immediately rather than on the
@@ -384,7 +384,7 @@ public class AqBuilding : MonoBehaviour {
 			yield break;
 
 		if (active && scafoldingObject == null) {
-			scafoldingObject = Instantiate(mScafoldingPrefab) as GameObject;
+			scafoldingObject = Instantiate(mScafoldingPrefab);
 			scafoldingObject.name = mScafoldingPrefab.name;
 			scafoldingObject.transform.parent = mScafoldingPlaceholder.transform.parent;
 			scafoldingObject.transform.localPosition = mScafoldingPlaceholder.transform.localPosition;
@@ -431,7 +431,7 @@ public class AqBuilding : MonoBehaviour {
 
 		if (active && protectObject == null)
 		{
-			protectObject = Instantiate(AqBuildingsManager.Instance.productionProtectPrefab) as GameObject;
+			protectObject = Instantiate(AqBuildingsManager.Instance.productionProtectPrefab);
 			protectObject.name = "AqBuildingsProtection";
 			protectObject.transform.parent = mProtectPlaceholder.transform.parent;
 			protectObject.transform.localPosition = mProtectPlaceholder.transform.localPosition;
