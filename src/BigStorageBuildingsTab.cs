@@ -33,10 +33,10 @@ public class BigStorageBuildingsTab : MonoBehaviour, IStorageTab
 
 	public tk2dTextMesh lblEcoValue;
 
-	GameObject[] productIcons = new GameObject[6];
+	GameObject[] productIcons = new GameObject[MAX_PRODUCTS];
 	const int MAX_COLLECTION_ITEMS = 5;
 	const int MAX_PRODUCTS = 6;
-	GameObject[] productLabels = new GameObject[6];
+	GameObject[] productLabels = new GameObject[MAX_PRODUCTS];
 	float PROD_STEP_BTW_VALUES = 0.195f;
 
 	GameObject[] collectionItemIcons = new GameObject[MAX_COLLECTION_ITEMS];
@@ -199,11 +199,11 @@ public class BigStorageBuildingsTab : MonoBehaviour, IStorageTab
         // The template is briefly enabled so its renderer bounds can be read for the card width.
         buildInstance.SetActive(true);
         scroll.width = scroll.maskedCamera.objectFit.GetComponent<Renderer>().bounds.size.x/SceneControl.texelSize;
-        var grBuildInstance = buildInstance.GetComponent<Renderer>();
-        var sBuildInstance = grBuildInstance.bounds.size.x;
+        var templateRenderer = buildInstance.GetComponent<Renderer>();
+        var templateWidth = templateRenderer.bounds.size.x;
         // Card width in texels is the template width scaled up for spacing: 1.1 × 0.94 on phones,
         // 1.19 × 0.95 otherwise.
-        itemWidth = sBuildInstance * (Utilities.isDevicePhone() ? 1.1f : 1.19f) *(Utilities.isDevicePhone() ? 0.94f : 0.95f)/SceneControl.texelSize;
+        itemWidth = templateWidth * (Utilities.isDevicePhone() ? 1.1f : 1.19f) *(Utilities.isDevicePhone() ? 0.94f : 0.95f)/SceneControl.texelSize;
         buildInstance.SetActive(false);
 
 
@@ -265,7 +265,7 @@ public class BigStorageBuildingsTab : MonoBehaviour, IStorageTab
 	void BuildItem(int n, BuildingData bData, int count, bool isNew = false) {
 		// Reuses the card at slot n when there is one, and creates a new one only past the end of
 		// the list.
-		GameObject newGO = n < buildings.Count? buildings[n].gameObject : Instantiate(buildInstance) as GameObject;
+		GameObject newGO = n < buildings.Count? buildings[n].gameObject : Instantiate(buildInstance);
 		newGO.SetActive(true);
 		newGO.transform.position = buildInstance.transform.position;
         newGO.transform.parent = scrollContainer.transform;
@@ -325,10 +325,10 @@ public class BigStorageBuildingsTab : MonoBehaviour, IStorageTab
             //make new sprites and labels with item names
             foreach (var itemName in bData.Items)
             {
-                var newIconGo = Instantiate(collectionItemIcon) as GameObject;
+                var newIconGo = Instantiate(collectionItemIcon);
                 newIconGo.SetActive(true);
 
-                var newNameGo = Instantiate(lblCollectionItemName) as GameObject;
+                var newNameGo = Instantiate(lblCollectionItemName);
                 newNameGo.SetActive(true);
 
                 newIconGo.transform.parent = collectionItemIcon.transform.parent;
@@ -372,10 +372,10 @@ public class BigStorageBuildingsTab : MonoBehaviour, IStorageTab
 		var i = 0;
 		foreach (string itemName in bData.Productions)
 		{
-		    var newIconGo = Instantiate(productIcon) as GameObject;
+		    var newIconGo = Instantiate(productIcon);
 		    newIconGo.SetActive(true);
 
-		    var newNameGo = Instantiate(lblProductName) as GameObject;
+		    var newNameGo = Instantiate(lblProductName);
 		    // Product names are created but stay hidden; only the icons are shown.
 		    newNameGo.SetActive(false);
 
