@@ -246,9 +246,8 @@ public class AqHuman : AqMonoBehaivourWithCustomInspector, ITileSprite, ITileObj
         writer.Write(mName);
         writer.WriteVector2(Position);
         writer.WriteFence();
-        bool b = false;
 
-        writer.Write(b);
+        writer.Write(false);
 
         writer.Write(timeFromProcessing);
         writer.Write(velocityMultiplier);
@@ -297,8 +296,8 @@ public class AqHuman : AqMonoBehaivourWithCustomInspector, ITileSprite, ITileObj
     bool JumpToFreeCell()
     {
         List<Vector2dInt> freeCells = new List<Vector2dInt>();
-        for (int x = 0; x < 100; ++x)
-            for (int y = 0; y < 100; ++y)
+        for (int x = 0; x < AqGameMap.MAP_WIDTH; ++x)
+            for (int y = 0; y < AqGameMap.MAP_HEIGHT; ++y)
             {
                 if (dataCore.EmptySpaceForHuman(x, y))
                 {
@@ -501,8 +500,7 @@ public class AqHuman : AqMonoBehaivourWithCustomInspector, ITileSprite, ITileObj
         // a bounds centre y of 0.5 with height 1 and a balloon 0.4 tall gives y = 0.5 + 0.5 + 0.2
         // = 1.2.
         float y = SharedData.Bounds.center.y + SharedData.Bounds.size.y / 2f + mBaloon.sprite.GetBounds().size.y / 2f;
-        float z = 0f;
-        mBaloon.transform.localPosition = new Vector3(0f, y, z - 0.01f);
+        mBaloon.transform.localPosition = new Vector3(0f, y, -0.01f);
     }
 
     private bool AllowCrossRoadCheck(float delta)
