@@ -40,7 +40,7 @@ public abstract class DeepLinkAction
             case DeepLinkActionBonus.ACTION_ID:
                 // Bonus reads the whole params array as consumables rather than only its first
                 // element.
-                return new DeepLinkActionBonus(BaseConsumable.Factory.Create((JsonArray)p).ToArray());
+                return new DeepLinkActionBonus(BaseConsumable.Factory.Create(p).ToArray());
         }
         Log.Warning($"Undefined DeepLinking action_id={action_id}");
         // Unknown ids return null, so callers must check before calling Process.
@@ -60,10 +60,10 @@ public abstract class DeepLinkAction
             // updated profile data yet.
             onComplete.Fire(true);
             UserProfile.Request();
-        }, (fatalError) =>
+        }, (result) =>
         {
-            if(!ShowPromoError(fatalError.fatalError.Code, promo_id))
-                ALNOMEX.Log.Error("SceneControl.OnDeepLink promos.deepLinking.get error message:" + fatalError.fatalError.Message);
+            if(!ShowPromoError(result.fatalError.Code, promo_id))
+                ALNOMEX.Log.Error("SceneControl.OnDeepLink promos.deepLinking.get error message:" + result.fatalError.Message);
             // Failure is always reported, whether or not a popup was shown.
             onComplete.Fire(false);
         });
