@@ -40,16 +40,16 @@ namespace ALNOMEX
 					{
 						// Throws if the response or command failed, which ends the whole coroutine
 						// rather than retrying.
-						CommandResult data = StartupLogger.extractCommandResult(request, startCommandId);
-						JsonObject data_data = data.data;
+						CommandResult startResult = StartupLogger.extractCommandResult(request, startCommandId);
+						JsonObject startData = startResult.data;
 						object game_start_id_key = "game_start_id";
-						if (data_data == null || !data_data.Contains(game_start_id_key))
+						if (startData == null || !startData.Contains(game_start_id_key))
 						{
 							yield return new WaitForSeconds(5f);
 						}
 						else
 						{
-							startId = (long)data_data[game_start_id_key];
+							startId = (long)startData[game_start_id_key];
 						}
 					}
 				}
@@ -109,8 +109,8 @@ namespace ALNOMEX
 					yield return new WaitForEndOfFrame();
 					continue;
 				}
-				long unused;
-				WWW finish = StartupLogger.createRequest("systemCommands.gameLoading.finish", new { startId = startId }, out unused);
+				long finishCmdId;
+				WWW finish = StartupLogger.createRequest("systemCommands.gameLoading.finish", new { startId = startId }, out finishCmdId);
 				yield return finish;
 				if (!finish.error.IsNullOrEmpty())
 				{
@@ -118,7 +118,7 @@ namespace ALNOMEX
 				}
 				// Throws if the finish command was not SUCCESS, after the request already went
 				// through.
-				StartupLogger.extractCommandResult(finish, unused);
+				StartupLogger.extractCommandResult(finish, finishCmdId);
 				break;
 			}
 		}
@@ -168,18 +168,15 @@ namespace ALNOMEX
 		{
 			Command command = new Command(name, data);
 			id = command.Id;
-			CommandsPack data2 = new CommandsPack(new Command[]
+			CommandsPack pack = new CommandsPack(new Command[]
 			{
 				command
 			});
 			JsonObject jsonObject = new JsonObject();
 			// Local time in round-trip ("o") format with invariant formatting.
 			jsonObject["time"] = DateTime.Now.ToString("o", NumberFormatInfo.InvariantInfo);
-			jsonObject["commands"] = data2;
-			string s = jsonObject.ToString();
-			byte[] bytes = Encoding.UTF8.GetBytes(s);
-			WWW result = new WWW(GameInfo.Api2Url, bytes);
-			return result;
+			jsonObject["commands"] = pack;
+			return new WWW(GameInfo.Api2Url, Encoding.UTF8.GetBytes(jsonObject.ToString()));
 		}
 
 		private static string GetInternetState()
