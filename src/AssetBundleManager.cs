@@ -88,15 +88,13 @@ public class AssetBundleManager
     /// </summary>
     public static  int          GetAssetFilesVersion(int defValue)
     {
-        var     val     = GetUpdateFilesVersion();
-        return  Mathf.Max(val, defValue);
+        return  Mathf.Max(GetUpdateFilesVersion(), defValue);
     }
 
     static int          GetUpdateFilesVersion()
     {
         var     savePath    = Path.Combine(Application.persistentDataPath, SaveFile_AssetFilesCurrent);
-        var     val         = AssetFileList.GetHeaderVersion(savePath);
-        return  val;
+        return  AssetFileList.GetHeaderVersion(savePath);
     }
 
     static void         InitInstance()
@@ -139,13 +137,13 @@ public class AssetBundleManager
 
     bool IsFileAcceptable(AssetFileInfo assetFile)
     {
-        bool          bAcceptable     = false;
+        bool          bRejected       = false;
         // Rejects bundles built for the other resolution: a "1x" platform skips "@2x" files and a
         // "2x" platform skips "@1x" files.
-        bAcceptable                   = bAcceptable || (tk2dSystem.CurrentPlatform == "1x" && assetFile.FileName.Contains("@2x"));
-        bAcceptable                   = bAcceptable || (tk2dSystem.CurrentPlatform == "2x" && assetFile.FileName.Contains("@1x"));
+        bRejected                     = bRejected || (tk2dSystem.CurrentPlatform == "1x" && assetFile.FileName.Contains("@2x"));
+        bRejected                     = bRejected || (tk2dSystem.CurrentPlatform == "2x" && assetFile.FileName.Contains("@1x"));
 
-        return !bAcceptable;
+        return !bRejected;
     }
 
     public IEnumerator  AssetsPreloadRoutine(bool bRequestUpdates = true)
