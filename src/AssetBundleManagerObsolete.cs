@@ -24,20 +24,20 @@ public class AssetBundleManagerObsolete
     /// </summary>
     public AssetBundleManagerObsolete()
     {
-        AssetFileList updt = null;
+        AssetFileList savedCopy = null;
 
 		string fileName = Path.Combine(Application.persistentDataPath, SaveFile_AssetFilesCurrent); 
 		if ( File.Exists(fileName) )
 		{
 			if ( GetUpdateFilesVersion() > GameInfo.AppContentVersionDefault )
 			{
-				updt = AssetFileList.ReadFrom(fileName,false);
+				savedCopy = AssetFileList.ReadFrom(fileName,false);
 			}
 		}
         
-        if (updt != null)
+        if (savedCopy != null)
         {
-            AssetFilesCurrent = new AssetFileList(updt);
+            AssetFilesCurrent = new AssetFileList(savedCopy);
             Log.Trace("AssetBundleManager::AssetFilesCurrent loaded");
         }
         else
@@ -53,8 +53,7 @@ public class AssetBundleManagerObsolete
     /// </summary>
     public static int GetAssetFilesVersion(int defValue)
     {
-        int updateFiles = GetUpdateFilesVersion();
-        return Mathf.Max(updateFiles,defValue);
+        return Mathf.Max(GetUpdateFilesVersion(), defValue);
     }
     private static int GetUpdateFilesVersion()
     {
@@ -152,11 +151,11 @@ public class AssetBundleManagerObsolete
 
     private bool IsFileAcceptable(AssetFileInfo assetFile)
     {
-        bool bAcceptable = false;
-        bAcceptable = bAcceptable || (tk2dSystem.CurrentPlatform == "1x" && assetFile.FileName.Contains("@2x"));
-        bAcceptable = bAcceptable || (tk2dSystem.CurrentPlatform == "2x" && assetFile.FileName.Contains("@1x"));
+        bool bRejected = false;
+        bRejected = bRejected || (tk2dSystem.CurrentPlatform == "1x" && assetFile.FileName.Contains("@2x"));
+        bRejected = bRejected || (tk2dSystem.CurrentPlatform == "2x" && assetFile.FileName.Contains("@1x"));
 
-        return !bAcceptable;
+        return !bRejected;
     }
     /// <summary>
     /// Update packages are merged and saved only if every one preloaded without error. The saved
