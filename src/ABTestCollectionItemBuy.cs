@@ -123,13 +123,12 @@ public class ABTestCollectionItemBuy : GUIWindow
 			lbl_itemsCount.transform.parent.gameObject.SetActive(false);
 		}
 
-        bool iswerehouse = true;
-        iswerehouse =  dataCore.TestResidencesFactor(foundBuildingID,itemLevel);
+        bool stillToBuildOrUpgrade = dataCore.TestResidencesFactor(foundBuildingID,itemLevel);
  
 
         // The first item of a residence means the building must be built. An in-progress
         // construction is looked up so the player can be sent to it.
-        if (itemLevel == 0 && iswerehouse)               ////     FIRST LEVEL   -   BUILD
+        if (itemLevel == 0 && stillToBuildOrUpgrade)               ////     FIRST LEVEL   -   BUILD
         {
             tileBuilding = Render.Getlayer_Buildings().FindFirstTile<ITileBuilding>(t =>
                                                                                         t.Name == foundBuildingID &&
@@ -137,7 +136,7 @@ public class ABTestCollectionItemBuy : GUIWindow
             SetUpBuild();
 
         }
-        else if (itemLevel > 0 && iswerehouse)          
+        else if (itemLevel > 0 && stillToBuildOrUpgrade)          
         {
             //PREVIOUS  LEVEL  -  UPGRADE
             tileBuilding = Render.Getlayer_Buildings().FindFirstTile<ITileBuilding>(
