@@ -8,7 +8,7 @@ public class ComixFlashing : MonoBehaviour
 	public float flashAlphaTo=1;
 	public float ratio=1;
 	public float phase;
-	private int recursionCondom=0;
+	private int visitedObjectCount=0;
 	private System.Collections.Generic.List<tk2dBaseSprite> sprites;
 	private System.Collections.Generic.List<tk2dTextMesh> textMeshes;
 	private float randomPeriodCounter;
@@ -44,8 +44,8 @@ public class ComixFlashing : MonoBehaviour
 	{
 		// The counter is never reset and grows once per visited object, so at most 100 objects in
 		// the whole hierarchy are collected, however shallow it is.
-		recursionCondom++;
-		if(recursionCondom >100)
+		visitedObjectCount++;
+		if(visitedObjectCount >100)
 		{
 			ALNOMEX.Log.Trace("ERROR: recursion infinite for:"+go.name);
 			return;
