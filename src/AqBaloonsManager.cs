@@ -9,9 +9,7 @@ public class AqBaloonsManager : MonoBehaviour
   /// </summary>
   public AqBaloon SpawnBaloon()
   {
-    GameObject go = Instantiate(BaloonPrefab.gameObject) as GameObject;
-    AqBaloon aqBaloon = go.GetComponent<AqBaloon>();
-
-    return aqBaloon;
+    GameObject go = Instantiate(BaloonPrefab.gameObject);
+    return go.GetComponent<AqBaloon>();
   }
 }
