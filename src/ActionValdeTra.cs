@@ -52,7 +52,7 @@ public class ActionValdeTra : AqAction
 	{
 		// The icon is instantiated from the promo bundle instead of the shared prefabs, so it is
 		// set up before base.Init.
-		GameObject iconObj = GameObject.Instantiate( promoBundle.LoadAsset<GameObject>(iconPrefabName) ) as GameObject;
+		GameObject iconObj = GameObject.Instantiate( promoBundle.LoadAsset<GameObject>(iconPrefabName) );
 		
 		actionIcon = UIController.AddActionIcon( iconObj ).GetComponent<IActionIcon>();
 		actionIcon.OnIconPressed += OnIconPress;

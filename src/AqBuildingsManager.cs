@@ -168,7 +168,7 @@ public class AqBuildingsManager : MonoBehaviour
     /// </summary>
     void Spawn(GameObject prefab, out GameObject goSpawned, out GameObject goSpawnedRoot, out AqBuilding aqBuildingComponent)
     {
-        goSpawned = (GameObject)Instantiate(prefab.gameObject);
+        goSpawned = Instantiate(prefab.gameObject);
 
         aqBuildingComponent = goSpawned.GetComponent<AqBuilding>();
         

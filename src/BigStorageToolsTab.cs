@@ -95,7 +95,7 @@ public class BigStorageToolsTab : MonoBehaviour, IStorageTab
 
   void AddNewItem(CollectionData cItem, int i)
   {
-    GameObject newObj = (GameObject)GameObject.Instantiate(collectionItem.gameObject);
+    GameObject newObj = GameObject.Instantiate(collectionItem.gameObject);
     newObj.SetActive(true);
     newObj.transform.parent = scrollContainer.transform;
     newObj.layer = collectionItem.gameObject.layer;

@@ -24,7 +24,7 @@ public static class CharacterData
 		GameObject character;
 		GameObject prefab = CGResourceLoader.Load(image) as GameObject;
 		if (prefab != null)
-			character = (GameObject)Object.Instantiate(prefab);
+			character = Object.Instantiate(prefab);
 		else
 		{
 			tk2dSprite sprite = Render.MakeSpriteForImageName(image);
