@@ -100,8 +100,8 @@ public class BigStarageGemsTab : MonoBehaviour, IStorageTab
 
 		// Each shelf is split into COLS equal cells; startX is the centre of the first cell. With
 		// a shelf 2.0 wide at x 0 and COLS 5: stepX 0.4, startX -0.8.
-		stepX = (float)shelfs[0].GetComponent<Renderer>().bounds.size.x/COLS;
-		startX = shelfs[0].transform.localPosition.x - (float)shelfs[0].GetComponent<Renderer>().bounds.size.x/2 + stepX/2;
+		stepX = shelfs[0].GetComponent<Renderer>().bounds.size.x/COLS;
+		startX = shelfs[0].transform.localPosition.x - shelfs[0].GetComponent<Renderer>().bounds.size.x/2 + stepX/2;
 
 		// Every card keeps the same vertical offset above its shelf that the template card has
 		// above the first shelf.
@@ -146,9 +146,9 @@ public class BigStarageGemsTab : MonoBehaviour, IStorageTab
 			btnConfirm.SetActive(false);
 	}
 
-	void AddNewItem(GemStone cItem, int i)
+	void AddNewItem(GemStone stone, int i)
 	{
-		var newGO = Instantiate(collectionItem.gameObject) as GameObject;
+		var newGO = Instantiate(collectionItem.gameObject);
 		newGO.SetActive(true);
 		newGO.transform.parent = scrollContainer.transform;
 		newGO.layer = collectionItem.gameObject.layer;
@@ -156,8 +156,8 @@ public class BigStarageGemsTab : MonoBehaviour, IStorageTab
 
 		items.Add(newGO.GetComponent<GuiGemStarageItem>());
 
-		if (cItem != null)
-			items.Last().SetItem(cItem, 1);
+		if (stone != null)
+			items.Last().SetItem(stone, 1);
 	}
 
 	Vector3 GetItemPosFromIndex (int index)
