@@ -76,9 +76,9 @@ public class BigStorageProductionTab : MonoBehaviour, IStorageTab
     // Keys with zero or negative counts are collected first and removed afterwards, so the storage
     // is not changed while it is being enumerated.
     var nullCells = dataCore.productStorage.Where(pair => pair.Value <= 0).Select(pair => pair.Key).ToList();
-    foreach (var pair in nullCells)
+    foreach (var productName in nullCells)
     {
-      dataCore.productStorage.Remove(pair, 1);
+      dataCore.productStorage.Remove(productName, 1);
     }
 
     // Sort key is sell price times count. Unsellable products get int.MinValue / 2 added, which
@@ -211,7 +211,7 @@ public class BigStorageProductionTab : MonoBehaviour, IStorageTab
   /// </summary>
   void AddCell(int num, string pName, int nProducts = 0)
   {
-    GameObject newCell = GameObject.Instantiate(productInfo.gameObject) as GameObject;
+    GameObject newCell = GameObject.Instantiate(productInfo.gameObject);
     productsInfo.Add(newCell.GetComponent<GUIProductionSellPresent>());
     newCell.transform.parent = productInfo.transform.parent;
     newCell.transform.localPosition = new Vector3(
