@@ -48,15 +48,14 @@ public class BuildingIcon : MonoBehaviour
 			{
 				aqBuilding.RootGameObject.SetLayerRecursively(base.gameObject.layer);
 				aqBuilding.RootGameObject.transform.parent = base.gameObject.gameObject.transform;
-				tk2dSlicedSprite component = base.gameObject.GetComponent<tk2dSlicedSprite>();
-				Bounds bounds = component.boxCollider.bounds;
-				aqBuilding.EncapsulateInsideBounds(bounds);
+				tk2dSlicedSprite iconSprite = base.gameObject.GetComponent<tk2dSlicedSprite>();
+				aqBuilding.EncapsulateInsideBounds(iconSprite.boxCollider.bounds);
 				// Pulled slightly toward the camera so it draws in front of the backing sprite.
 				aqBuilding.RootGameObject.transform.localPosition += new Vector3(0f, 0f, -0.1f);
 				buildingRoot = aqBuilding.RootGameObject;
 				// Sorting order copied from the sprite so the model draws on the same layer as the
 				// icon.
-				SetSortingOrderRecursive(buildingRoot, component.SortingOrder);
+				SetSortingOrderRecursive(buildingRoot, iconSprite.SortingOrder);
 			}
 			else
 			{
@@ -71,13 +70,13 @@ public class BuildingIcon : MonoBehaviour
 	/// </summary>
 	public static void SetSortingOrderRecursive(GameObject root, int sortingOrder)
 	{
-		Renderer[] componentsInChildren = root.GetComponentsInChildren<Renderer>();
-		foreach (Renderer renderer in componentsInChildren)
+		Renderer[] renderers = root.GetComponentsInChildren<Renderer>();
+		foreach (Renderer renderer in renderers)
 		{
 			renderer.sortingOrder = sortingOrder;
 		}
-		ParticleSystem[] componentsInChildren2 = root.GetComponentsInChildren<ParticleSystem>();
-		foreach (ParticleSystem particleSystem in componentsInChildren2)
+		ParticleSystem[] particleSystems = root.GetComponentsInChildren<ParticleSystem>();
+		foreach (ParticleSystem particleSystem in particleSystems)
 		{
 			if (particleSystem.shape.meshRenderer != null)
 			{
