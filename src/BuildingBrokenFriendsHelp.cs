@@ -20,8 +20,7 @@ public class BuildingBrokenFriendsHelp : MonoBehaviour
 		}
 		else
 		{
-			CancelableBehaviour cancelableBehaviour2 = this.gameObject.AddComponent<CancelableBehaviour>();
-			cancelableBunch = cancelableBehaviour2.bunch;
+			cancelableBunch = this.gameObject.AddComponent<CancelableBehaviour>().bunch;
 		}
 		this.cbunch = cancelableBunch;
 		this.askMiniLoading = new MiniLoadingAnimation(this.btnAsk.gameObject, false);
@@ -137,14 +136,14 @@ public class BuildingBrokenFriendsHelp : MonoBehaviour
 				}
 				else
 				{
-					AskFriendData currentAskFriendData2 = GameFriendsManager.CurrentAskFriendData;
+					AskFriendData currentAskFriendData = GameFriendsManager.CurrentAskFriendData;
 					// Ask is shown when this building has help data that is not the one currently
 					// being asked about. Remind or the timer is shown only when it is the current
 					// one.
-					this.btnAsk.gameObject.SetActive(logined && this.askFriendData.building != null && this.askFriendData.building != currentAskFriendData2.building);
-					this.btnRemind.gameObject.SetActive(GameFriendsManager.CanRemindHelp && logined && this.askFriendData.building != null && this.askFriendData.building == currentAskFriendData2.building);
-					this.btnAskLater.gameObject.SetActive(!GameFriendsManager.CanRemindHelp && logined && this.askFriendData.building != null && this.askFriendData.building == currentAskFriendData2.building);
-					this.SetProgress(logined && this.askFriendData.building != null && this.askFriendData.building == currentAskFriendData2.building);
+					this.btnAsk.gameObject.SetActive(logined && this.askFriendData.building != null && this.askFriendData.building != currentAskFriendData.building);
+					this.btnRemind.gameObject.SetActive(GameFriendsManager.CanRemindHelp && logined && this.askFriendData.building != null && this.askFriendData.building == currentAskFriendData.building);
+					this.btnAskLater.gameObject.SetActive(!GameFriendsManager.CanRemindHelp && logined && this.askFriendData.building != null && this.askFriendData.building == currentAskFriendData.building);
+					this.SetProgress(logined && this.askFriendData.building != null && this.askFriendData.building == currentAskFriendData.building);
 				}
 			}
 		}
