@@ -509,8 +509,7 @@ namespace ConfigCustomModel
         {
             foreach (SecurityElement xmlNode in nodesList)
             {
-                var ws = new WindowStyle(xmlNode);
-                windowStyles.Add (ws);
+                windowStyles.Add (new WindowStyle(xmlNode));
             }
         }
         
@@ -518,8 +517,7 @@ namespace ConfigCustomModel
         {
             foreach (SecurityElement xmlNode in nodesList)
             {
-                var h = new Building(xmlNode);
-                this.buildings.Add (h);
+                this.buildings.Add (new Building(xmlNode));
             }
         }
         
@@ -529,14 +527,14 @@ namespace ConfigCustomModel
         [System.Diagnostics.Conditional("UNITY_EDITOR")]
         void Dump()
         {
-            using (ALNOMEX.Log.LogContext HiddenBuildingsModel = ALNOMEX.Log.Enter ("HiddenBuildingsModel")) 
+            using (ALNOMEX.Log.LogContext log = ALNOMEX.Log.Enter ("HiddenBuildingsModel")) 
             {
-                HiddenBuildingsModel.AppendFormat ("\n-- buildings -- \n\tcount={0}\n", buildings.Count);
+                log.AppendFormat ("\n-- buildings -- \n\tcount={0}\n", buildings.Count);
                 foreach (Building h in this.buildings) 
                 {
-                    HiddenBuildingsModel.AppendFormat ("  {0}\n", h.ToString ());
+                    log.AppendFormat ("  {0}\n", h.ToString ());
                 }
-                HiddenBuildingsModel.AppendLine ("-----------");
+                log.AppendLine ("-----------");
             }
         }
     }
@@ -598,8 +596,7 @@ namespace ConfigCustomModel
         {
             foreach (SecurityElement xmlNode in nodesList)
             {
-                var c = new SavePatch0EntryModel(xmlNode);
-                this.entries.Add (c);
+                this.entries.Add (new SavePatch0EntryModel(xmlNode));
             }
         }
     }
