@@ -73,10 +73,10 @@ public class AqHumansManager : AqMonoBehaivourWithCustomInspector
     {
         GameObject Prefab = null;
 
-        int num = HumansRegistry.FindIndex(e => e.Name == Name);
-        if (num != -1)
+        int index = HumansRegistry.FindIndex(e => e.Name == Name);
+        if (index != -1)
         {
-            Prefab = HumansRegistry[num].Prefab;
+            Prefab = HumansRegistry[index].Prefab;
         }
 
         return Prefab;
