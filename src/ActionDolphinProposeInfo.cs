@@ -33,10 +33,10 @@ public sealed class ActionDolphinProposeInfo : IInfo
 		{
 			for(int i=0;i<count ;i++)
 			{
-				ActionDolphinProposeCard eventInfo = new ActionDolphinProposeCard();
-				eventInfo.Restore( storage.GetChild("card"+i,true) );
+				ActionDolphinProposeCard card = new ActionDolphinProposeCard();
+				card.Restore( storage.GetChild("card"+i,true) );
 
-				cards.Add(eventInfo);
+				cards.Add(card);
 			}
 		}
 	}
