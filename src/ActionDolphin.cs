@@ -165,9 +165,9 @@ public sealed class ActionDolphin : AqAction
         }
     }
 
-    private void UpdateInfo(IDolphinActionInfo i) {
-        mInfo = i;
-        timeLeft = i.timeRemain;
+    private void UpdateInfo(IDolphinActionInfo info) {
+        mInfo = info;
+        timeLeft = info.timeRemain;
         
         // Updating data in widget
         if (WindowsController.Instance.IsOpenedOrEnqueued(Prefabs.WndActionDolphinState)) {
