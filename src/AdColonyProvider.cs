@@ -60,9 +60,9 @@ public class AdColonyProvider : VideoAdProvider
 
 	public override bool IsAdAvailable()
 	{
-		bool flag = AdColony.IsVideoAvailable(mCurrentZoneId);
-		Trace("video avail:" + flag);
-		return flag;
+		bool available = AdColony.IsVideoAvailable(mCurrentZoneId);
+		Trace("video avail:" + available);
+		return available;
 	}
 
 	public override void FetchAd()
