@@ -151,13 +151,13 @@ public class DebugWindow : MonoBehaviour
 
 		if (Render.Instance != null)
 		{
-			TileLayer[] Layers = Render.GetLayers();
+			TileLayer[] layers = Render.GetLayers();
 
-			for (int i = 0; i < Layers.Length; i++)
+			for (int i = 0; i < layers.Length; i++)
 			{
 				// Rows are 10 units apart starting at 140, and the index is cast to DataCore.Layer
 				// only to print its name.
-				GUI.Label(new Rect(10f * SX, (140 + i * 10) * SY, 130f * SX, 10f * SY), "Layer " + (DataCore.Layer)i + " tiles : " + Layers[i].TilesCount);
+				GUI.Label(new Rect(10f * SX, (140 + i * 10) * SY, 130f * SX, 10f * SY), "Layer " + (DataCore.Layer)i + " tiles : " + layers[i].TilesCount);
 			}
 		}
 		GUILayout.BeginArea(new Rect(10f * SX, 190f * SY, 130f * SX, 90f * SY));
@@ -188,11 +188,11 @@ public class DebugWindow : MonoBehaviour
 		string[] saveFiles = SavesDebugMenu.GetSaveFiles (null, null);
 		List<string> saves = new List<string> (saveFiles);
 		// One "X" button per save, used as the delete column next to the names.
-		string[] tmp = new string[saveFiles.Length];
+		string[] deleteMarks = new string[saveFiles.Length];
 		int cnt = saves.Count;
 		for (int i = 0; i < cnt; ++i)
-			tmp [i] = "X";
-		// Only the names are sorted; tmp holds the same mark in every row, so delete row i matches
+			deleteMarks [i] = "X";
+		// Only the names are sorted; deleteMarks holds the same mark in every row, so delete row i matches
 		// name row i.
 		saves.Sort ();
 
@@ -207,7 +207,7 @@ public class DebugWindow : MonoBehaviour
 
 		float margin = 135f * SX;
 		selectedLoadRow = GUI.SelectionGrid(new Rect(0f * SX, 0f * SY, margin, cnt * 14 * SY), selectedLoadRow, saves.ToArray(), 1);
-		selectedDeleteRow = GUI.SelectionGrid(new Rect(margin, 0f * SY, 50f * SX, cnt * 14 * SY), selectedDeleteRow, tmp, 1);
+		selectedDeleteRow = GUI.SelectionGrid(new Rect(margin, 0f * SY, 50f * SX, cnt * 14 * SY), selectedDeleteRow, deleteMarks, 1);
 
 		// A click on a delete button removes the file under persistentDataPath right away, with no
 		// confirmation, and the row is reset so it runs only once.
