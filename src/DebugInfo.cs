@@ -17,17 +17,17 @@ public class DebugInfo : MonoBehaviour
     [DebugMenu("Debug Info")]
     public static string[] Info(string unused)
     {
-        var Strings = new List<string>();
-        Strings.Add("UserId: " + GameInfo.UserId);
-        Strings.Add("IsPayer: " + DataCore.isPayer);
-        Strings.Add("DeviceId: " + GameInfo.DeviceId);
-        Strings.Add("LogMonUrl:" + LogMonitor.UrlSendLog);
-        Strings.Add("LogMonPending:" + LogMonitor.GetPendingFiles().Length);
-        Strings.Add("WasteFilesSize: " + WasteFilesSize);
-        Strings.Add("NWaste: " + nWaste);
-        Strings.Add("DevicePushId: " + CloudMessaging.registrationId);
-        Strings.Add("FromVKCatalog: "+SocialPlugins.Vkontakte.instaledFromCatalog);
-        return Strings.ToArray();
+        var lines = new List<string>();
+        lines.Add("UserId: " + GameInfo.UserId);
+        lines.Add("IsPayer: " + DataCore.isPayer);
+        lines.Add("DeviceId: " + GameInfo.DeviceId);
+        lines.Add("LogMonUrl:" + LogMonitor.UrlSendLog);
+        lines.Add("LogMonPending:" + LogMonitor.GetPendingFiles().Length);
+        lines.Add("WasteFilesSize: " + WasteFilesSize);
+        lines.Add("NWaste: " + nWaste);
+        lines.Add("DevicePushId: " + CloudMessaging.registrationId);
+        lines.Add("FromVKCatalog: "+SocialPlugins.Vkontakte.instaledFromCatalog);
+        return lines.ToArray();
     }
 
     bool WasteFreeSpace {get;set;}
