@@ -155,19 +155,19 @@ public class CachedImageDownloader
             WWW www = new WWW(sUrl);
             yield return www;
 
-            bool Success = true;
+            bool success = true;
             if (www.error != null)
             {
                 ALNOMEX.Log.Trace("WWW DownloadImage :" + www.error);
-                Success = false;
+                success = false;
             }
             else if (www.texture == null)
             {
                 ALNOMEX.Log.Trace("WWW DownloadImage : texture null " + url);
-                Success = false;
+                success = false;
             }
 
-            if (Success)
+            if (success)
             {
                 texture = www.texture;
                 if (File.Exists(fullCachePath))
