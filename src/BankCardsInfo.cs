@@ -184,7 +184,7 @@ public class BankCardsInfo
 					// Maps the saved keys back to server key names so the same BankCardData
 					// constructor reads both sources; "priceDiscount" holds priceBase, hence the
 					// swap with "price".
-					var C = new Dictionary<string, object>
+					var serverCard = new Dictionary<string, object>
 					{
 						{"type", card["productType"]},
 						{"value", card["totalValue"]},
@@ -198,7 +198,7 @@ public class BankCardsInfo
 						{"holiday_bonus", card.ContainsKey("holidayBonus")?card["holidayBonus"]:0},
 					};
 
-					var bankCardData = new BankCardData(C, false);
+					var bankCardData = new BankCardData(serverCard, false);
 					list.Add(bankCardData);
 				}
 
