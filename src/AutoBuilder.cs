@@ -61,26 +61,26 @@ public class AutoBuilder
 				tryCount			+= 1;
 
 				// создаем здание
-				ITileBuilding	b	= TileBuilding.Factory.CreateTest(buildList[ UnityEngine.Random.Range(0, buildList.Count)], Vector2.zero);
+				ITileBuilding	building	= TileBuilding.Factory.CreateTest(buildList[ UnityEngine.Random.Range(0, buildList.Count)], Vector2.zero);
 
 				// размещаем
-				Vector2			pos	= Utilities.FindFreePos(b.Size, false);
+				Vector2			pos	= Utilities.FindFreePos(building.Size, false);
 
 				if(pos != Utilities.InvalidFreePos)
 				{
-					layer.AddTile(b);
-					dataCore.AddTile(b, false);
-					b.Position	= pos;
+					layer.AddTile(building);
+					dataCore.AddTile(building, false);
+					building.Position	= pos;
 					buildOk		= true;
 
-					BuildRoadTo(b);
+					BuildRoadTo(building);
 				}
 				else
 				{
 					// A building that could not be placed is dismantled so no orphan object stays
 					// in the scene.
-					b.ClearSprites();
-					Object.Destroy(b.Transform.gameObject);
+					building.ClearSprites();
+					Object.Destroy(building.Transform.gameObject);
 				}
 			}
 		}
