@@ -110,7 +110,7 @@ public class BreakdownData
     /// <summary>
     /// Yields each item with its shortfall, e.g. 5 required and 2 stored gives 3.
     /// </summary>
-    public IEnumerable<KeyValuePair<CollectionData, int>> GetInsufficientItems() { foreach (RepairItemEntry i in this.itemsToRepair) { int cas = DataCore.CountCollectionItemInStorage(i.RepairItem.Name); if (cas < i.Count) yield return new KeyValuePair<CollectionData, int>(i.RepairItem, i.Count - cas); } }
+    public IEnumerable<KeyValuePair<CollectionData, int>> GetInsufficientItems() { foreach (RepairItemEntry i in this.itemsToRepair) { int storedCount = DataCore.CountCollectionItemInStorage(i.RepairItem.Name); if (storedCount < i.Count) yield return new KeyValuePair<CollectionData, int>(i.RepairItem, i.Count - storedCount); } }
     public int InsufficientItemsCostRealMoney { get { int s = 0; foreach (KeyValuePair<CollectionData, int> i in GetInsufficientItems()) s += i.Key.CostRealMoney * i.Value; return s; } }
 
     public bool CanFixBrokenProduction
