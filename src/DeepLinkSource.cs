@@ -33,16 +33,16 @@ public class DeepLinkSource
     /// </summary>
     public bool DismissLink(LinkEntry link)
     {
-        List<LinkEntry> res = GetSavedLinks().ToList();
+        List<LinkEntry> savedLinks = GetSavedLinks().ToList();
         Log.Trace(string.Format("DeepLinkSource.SaveLinks try to remove link '{0}'", link));
 
         // List.Remove uses LinkEntry.Equals, so this removes the first entry with the same key and
         // value.
-        if (res.Remove(link))
+        if (savedLinks.Remove(link))
         {
             Log.Trace(string.Format("DeepLinkSource.SaveLinks link '{0}' removed", link));
             _removed.Add(link);
-            SaveLinks(res);
+            SaveLinks(savedLinks);
             return true;
         }
 
@@ -155,28 +155,28 @@ public class DeepLinkSource
     /// </summary>
     IEnumerable<LinkEntry> GetNativeLinks()
     {
-        AndroidJavaClass cls = new AndroidJavaClass("com.ixvevik.aquapolisgame.AquapolisNativeActivityProxy");
+        AndroidJavaClass activityProxy = new AndroidJavaClass("com.ixvevik.aquapolisgame.AquapolisNativeActivityProxy");
 
-        string dl;
+        string deepLink;
         int index = 0;
         do
         {
             try
             {
-                dl = cls.CallStatic<string>("GetLaunchedDeepLink", index);
+                deepLink = activityProxy.CallStatic<string>("GetLaunchedDeepLink", index);
             }
             catch (System.Exception e)
             {
                 Log.ReportException(e, false);
-                dl = string.Empty;
+                deepLink = string.Empty;
             }
 
-            if (!dl.IsNullOrEmpty())
+            if (!deepLink.IsNullOrEmpty())
             {
-                Log.Write("DeepLinkSource", "DeepLink got: \"" + dl + "\"");
+                Log.Write("DeepLinkSource", "DeepLink got: \"" + deepLink + "\"");
 
                 LinkEntry link;
-                if (TryParseMobileKey(dl, "promo", out link))
+                if (TryParseMobileKey(deepLink, "promo", out link))
                     yield return link;
 
                 // The index advances for every non-empty link, including ones that are not promo
@@ -184,7 +184,7 @@ public class DeepLinkSource
                 ++index;
             }
         }
-        while (!dl.IsNullOrEmpty());
+        while (!deepLink.IsNullOrEmpty());
     }
 
     public class LinkEntry : System.IEquatable<LinkEntry>
