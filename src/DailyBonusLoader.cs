@@ -489,10 +489,10 @@ public class DailyBonusLoader : MonoBehaviour
             // own day counters.
             if(profile.dailyBonusDay > 0)
             {
-                int cIndex = profile.dailyBonusDay - 1;
-                int nIndex = profile.nextDailyBonusDay - 1;
+                int currentDayIndex = profile.dailyBonusDay - 1;
+                int nextDayIndex = profile.nextDailyBonusDay - 1;
 
-                ServerData.GetData(obj => { OnTotalDailyBonusData(obj, profile, cIndex, nIndex, validCond); }, true, onError);
+                ServerData.GetData(obj => { OnTotalDailyBonusData(obj, profile, currentDayIndex, nextDayIndex, validCond); }, true, onError);
             }
             else
                 StopProgress(validCond);
