@@ -73,7 +73,7 @@ namespace ALNOMEX
 
         void Update()
         {
-            float tt = Time.realtimeSinceStartup;
+            float now = Time.realtimeSinceStartup;
 
             // Also returns when LODObjects is null, which DisableAllIfLowMem sets just before the
             // component is destroyed.
@@ -89,14 +89,14 @@ namespace ALNOMEX
                 // The first counted frame only records the start time of the sample window.
                 if (mFrames == 1)
                 {
-                    mTime = tt;
+                    mTime = now;
                 }
                 else
                 {
                     if (mWarming)
                     {
                         // don't make LOD switch during the warming interval
-                        if (mTime + warmingInterval <= tt)
+                        if (mTime + warmingInterval <= now)
                         {
                             mWarming = false;
                             mFrames = 0;
@@ -104,13 +104,13 @@ namespace ALNOMEX
                     }
                     else
                     {
-                        if (mTime + interval <= tt)
+                        if (mTime + interval <= now)
                         {
                             // Frames divided by the nominal interval, not the real elapsed time;
                             // 30 frames over a 0.5 s interval gives 60 fps.
                             float fps = mFrames / interval;
                             mFrames = 0;
-                            mTime = tt;
+                            mTime = now;
                             if (fps < MinFPS)
                             {
                                 // When nothing is left to disable, the next check waits 30 seconds
