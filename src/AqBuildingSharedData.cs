@@ -70,13 +70,11 @@ public class AqBuildingSharedData : ScriptableObject {
 		[HideInInspector]
 		public TransformAttributeEntry this[BuildingUsingTargetEnum target] {
 			set {
-				int tarI = (int)target;
-				mAllTransformAttributes[tarI] = value;
+				mAllTransformAttributes[(int)target] = value;
 			}
 
 			get {
-				int tarI = (int)target;
-				return mAllTransformAttributes[tarI];
+				return mAllTransformAttributes[(int)target];
 			}
 		}
 
