@@ -98,8 +98,7 @@ public static class Achievements
     /// </summary>
     private static void OnSetNewValue(AchievementEntry entry)
     {
-        int value = entry.key.savedValue;
-        entry.savedValue = value;
+        entry.savedValue = entry.key.savedValue;
         mVersion++;
     }
 

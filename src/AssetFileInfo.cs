@@ -271,7 +271,6 @@ public partial class AssetFileInfo
         // type from the name prefix again.
         FileTypeEnum fileType = (FileTypeEnum)Reader.ReadInt32();
 
-        AssetFileInfo result = new AssetFileInfo(fileName, filePath, fileVersion, isLocal);
-        return result;
+        return new AssetFileInfo(fileName, filePath, fileVersion, isLocal);
     }
 }

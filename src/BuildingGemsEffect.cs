@@ -31,8 +31,7 @@ public class BuildingGemsEffect : MonoBehaviour
 				effect.transform.parent = building.Transform;
 			}
 			
-			var pos = building.BaloonPosition;
-			effect.transform.localPosition = pos;
+			effect.transform.localPosition = building.BaloonPosition;
 			
 			effect.SetData(building);
 		}
