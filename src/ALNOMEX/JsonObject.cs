@@ -86,9 +86,9 @@ namespace ALNOMEX
 			if (value is bool)
 				return (bool)value;
 			var text = value as string;
-			bool flag;
-			if (text != null && bool.TryParse(text.Trim(), out flag))
-				return flag;
+			bool parsed;
+			if (text != null && bool.TryParse(text.Trim(), out parsed))
+				return parsed;
 			double number;
 			return TryGetNumber(value, out number) ? number != 0 : defaultValue;
 		}
