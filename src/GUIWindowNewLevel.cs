@@ -47,11 +47,8 @@ public class GUIWindowNewLevel : GUIWndShareable
     int coinsRewardValue;
     int rubiesRewardValue;
 
-    private DateTime openedTimestamp;
-
     private void SetData(string lvl)
     {
-        openedTimestamp = DateTime.UtcNow;
         level = Int32.Parse(lvl);
 
         // Reward lists start at level 2, so level 2 reads index 0 and level 5 reads index 3; a
@@ -343,14 +340,7 @@ public class GUIWindowNewLevel : GUIWndShareable
             WindowsController.EnqueueWindow(Prefabs.wndGetNotificationDlg);
         }
 
-        var currentTime = DateTime.UtcNow;
-        var diff = currentTime - openedTimestamp;
-
-        // only send when window is open for a significant amount of time
-        if (diff.TotalSeconds > 0.3)
-        {
-            UserLevelUp();
-        }
+        UserLevelUp();
 
         DailyBonusLoader.CheckAndShowDailyBonus();
         base.Close();

@@ -11,14 +11,14 @@ using Xunit;
 // quest (build a house), is then open. Each stage runs against a stand-in of its own, as a job's copy does.
 public class LevelCity : IDisposable
 {
-	// A level-up window closed; the next comes at the game's next check (every 2 s), and a window open for less
-	// than 0.3 s (real time) would give no reward.
+	// A level-up window closed; the next comes at the game's next check (every 2 s).
 	const string NextLevel = "tap 100 510\nwait 2.5\n";
 
 	// From the tutorial city to level 5: the quest's go button to the technology tree (at fish baking), its research, the tree
-	// closed, the quest's window, the rating's question declined, then level 3 (shown before and after its window is closed), 4 and 5.
+	// closed, the quest's window, the rating's question declined, then level 3 (its window closed as soon as it is open, the
+	// screen shown before and after), 4 and 5.
 	internal const string ToFive = "press guiQuest_l2q1\nwait 2\npress button_go_l2q1_task1\nwait 3\npress btnResearch_fish_baking\nwait 2\nkey Escape\nwait 2\n"
-		+ "tap 100 510\nwait 3\ntap 190 510\nwait 2.5\nscreen\ntap 100 510\nwait 0.5\nscreen\nwait 2\n" + NextLevel + NextLevel;
+		+ "tap 100 510\nwait 3\ntap 190 510\nuntil WindowNewLevel\nscreen\ntap 100 510\nwait 0.5\nscreen\nwait 2\n" + NextLevel + NextLevel;
 
 	public readonly Stand atFive = new Stand(ownServer: true), atTop = new Stand(ownServer: true);
 	public readonly string toFive, toTop;
