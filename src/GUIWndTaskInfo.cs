@@ -200,13 +200,13 @@ public class GUIWndTaskInfo : MonoBehaviour
             WindowsController.Instance.CloseAllWindows();                
         }
 
+        // Reaching a coin total has no place on the map to show.
+        if (task.type == TaskData.eTaskType.reach && task.destID == "coins") return;
+
         // One-shot guard: only the first go press per window navigates, so repeated taps do
         // nothing.
         if (!wnd.enabledGoToTaskDestination) return;
         wnd.enabledGoToTaskDestination = false;
-
-        // Reaching a coin total has no place on the map to show.
-        if (task.type == TaskData.eTaskType.reach && task.destID == "coins") return;
 
         wnd.CloseSelf();
 
