@@ -25,9 +25,8 @@ public class GameProgress
 		
 		foreach (var pair in manager.questDatas)
 		{
-			// Ends up holding the highest level of any UFO quest, not the lowest; -1 when there
-			// are none.
-			if (pair.Value.isUFOQuest && levelUFOQuestsStart < pair.Value.level) levelUFOQuestsStart = pair.Value.level;
+			// Ends up holding the lowest level of any UFO quest; -1 when there are none.
+			if (pair.Value.isUFOQuest && (levelUFOQuestsStart < 0 || pair.Value.level < levelUFOQuestsStart)) levelUFOQuestsStart = pair.Value.level;
 			
 			if (pair.Value.earnExp <= 0) continue;
 			
@@ -78,7 +77,7 @@ public class GameProgress
 		
 		// At or past the UFO start level every level costs a flat 30000, and no quest table is
 		// consulted.
-		if (level>= levelUFOQuestsStart)
+		if (levelUFOQuestsStart > 0 && level >= levelUFOQuestsStart)
 		{
 			return UFO_XP_PER_LEVEL;
 		}
@@ -155,7 +154,7 @@ public class GameProgress
 			return (mCurrentLevelXP ?? (mCurrentLevelXP = new CachedValue<int, int>(
 				()=>
 					{
-						if (level>= levelUFOQuestsStart)
+						if (levelUFOQuestsStart > 0 && level >= levelUFOQuestsStart)
 						{
 							return UFO_XP_PER_LEVEL;
 						}
@@ -180,7 +179,7 @@ public class GameProgress
 				()=>
 				{
 
-					if (level>= levelUFOQuestsStart)
+					if (levelUFOQuestsStart > 0 && level >= levelUFOQuestsStart)
 					{
 						// In the UFO range, earned experience is the secret-lab and UFO total
 						// minus 30000 for each level already passed since the UFO start level.
