@@ -16,7 +16,6 @@ public struct BuffData
 		PRODUCTION_BREAK_TIMEOUT,
 		AUTO_FEE_COLLECT,
 		COLLECTION_DROP_INCREASE,
-		INSTANT_RW_REWARD_INCREASE,
 	}
 	
 	public string name;

@@ -139,7 +139,7 @@ public class Buffs
             float result = 1f;
             foreach (string key in activeBuffKeys)
             {
-                if (dataCore.buffData[key].type == BuffData.eType.INSTANT_RW_REWARD_INCREASE && activeBuffs[key] > 0f)
+                if (dataCore.buffData[key].type == BuffData.eType.XP_INCREASE && activeBuffs[key] > 0f)
                 {
                     result += dataCore.buffData[key].percentIncrease/100f;
                 }
