@@ -123,6 +123,7 @@ public class Notifications
     ln.Repeating = bRepeating;
     // Milliseconds are truncated to whole seconds, e.g. 90500 gives 90.
     ln.RepeatingIntervalSeconds = (int)(repeatIntervalMs / 1000);
+    ln.Shedule();
   }
 
   static void CancelLocalNotificationExplicit(int idNotification)
