@@ -60,11 +60,11 @@ public class WndBuffList : GUIWindow
 	{
 		base.Start();
 		// The template is hidden and only used as a clone source; sizes are read from its renderer
-		// after deactivation.
-		buffInfoInstance.SetActive(false);
+		// before deactivation, since an inactive renderer's bounds are empty.
 		items = new List<GUIBuffInfoItem>();
 		itemSizeY = buffInfoInstance.GetComponent<Renderer>().bounds.size.y * itemsSpacingY;
 		itemSizeX = buffInfoInstance.GetComponent<Renderer>().bounds.size.x * itemsSpacingX;
+		buffInfoInstance.SetActive(false);
 		// Tab 0 is selected on open, which also builds the first list.
 		SelectTab("0");
 	}
