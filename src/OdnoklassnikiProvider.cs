@@ -320,7 +320,8 @@ public class OdnoklassnikiProvider : SocialProvider, ISocialGraph
 	
 	public override void UploadImage(UnityEngine.Texture2D image, ALNOMEX.AsyncCallback callback = null, string fileName = "ScreenShot.png")
 	{
-		// Callback is used without a null check, though its parameter defaults to null.
+		// With no callback given (its parameter defaults to null), the results go to one that does nothing.
+		if (callback == null) callback = new ALNOMEX.AsyncCallback(null);
 		SocialPlugins.OKSdk.RequestPermissions(
 			SocialPlugins.OKSdk.Permissions.PHOTO_CONTENT, 
 			(granted) => {

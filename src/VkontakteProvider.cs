@@ -455,6 +455,8 @@ public class VkontakteProvider : SocialProvider, ISocialGraph
     public override void UploadImage(Texture2D image, ALNOMEX.AsyncCallback callback, string fileName)
     {
         trace("UploadImage " + fileName);
+        // Called through SocialProvider, callback defaults to null: the results then go to one that does nothing.
+        if (callback == null) callback = new ALNOMEX.AsyncCallback(null);
         // RequestSettings runs the continuation straight away without asking for any permission.
         RequestSettings(VKSettings.VK_PER_PHOTOS, () => UploadImageInternal(image, callback, fileName));
     }
