@@ -144,11 +144,12 @@ public class TilePickup : TileSprite
 	 			                                                "easetype", "linear", "movetopath", false, "oncomplete", "anicomplete"));
 				break;
 			case eItemType.ACTION_ITEM:
-				// ACTION_ITEM relies on tile, which must be non-null here. It gets no button and
-				// no timed pickup, so it stays until PickUp is called from outside.
+				// ACTION_ITEM stands at its tile's balloon; a loaded one has no tile (it is not saved)
+				// and keeps its position. It gets no button and no timed pickup, so it stays until
+				// PickUp is called from outside.
 				Render.Getlayer_Pickups().AddTile(this);
 				
-				Transform.position = tile.Transform.position + tile.BaloonPosition;
+				if (tile != null) Transform.position = tile.Transform.position + tile.BaloonPosition;
 				Transform.localScale = Vector3.one;
 
 				var sparkleEffect = UnityEngine.Object.Instantiate(CGResourceLoader.Load("ActionActivate" + (Utilities.isDevicePhone() ? "_phone" : string.Empty))) as GameObject;
