@@ -49,14 +49,15 @@ internal class OSXFacebook : EditorFacebook
 	public override void FeedShare(string toId, Uri link, string linkName, string linkCaption, string linkDescription, Uri picture,
 			string mediaSource, FacebookDelegate<IShareResult> callback)
 	{
-		// The shared link is the picture URL; the passed callback is not called, only the log
-		// delegate.
+		// The shared link is the link given; the post's result goes to the log delegate, then to
+		// the caller's callback.
 		var parameters = new Dictionary<string, string>{
-				{ "link",  picture.ToString() },
+				{ "link",  link != null ? link.ToString() : string.Empty },
 				{ "message", linkDescription }
 			};
 
-		FB.API("me/feed", HttpMethod.POST, feedShareResult, parameters);
+		string callbackId = CallbackManager.AddFacebookDelegate(callback);
+		FB.API("me/feed", HttpMethod.POST, x => { feedShareResult(x); OnShareLinkComplete(Answer(x, callbackId)); }, parameters);
 	}
 
 
@@ -65,6 +66,17 @@ internal class OSXFacebook : EditorFacebook
 			FacebookDelegate<IAppRequestResult> callback)
 	{
 		var parameters = new Dictionary<string, string>{{"message", message}};
-		FB.API("me/apprequests", HttpMethod.POST, appRequestResult, parameters);
+		// A request to no one sends no recipients.
+		if (to != null) parameters["to"] = string.Join(",", to);
+		string callbackId = CallbackManager.AddFacebookDelegate(callback);
+		FB.API("me/apprequests", HttpMethod.POST, x => { appRequestResult(x); OnAppRequestsComplete(Answer(x, callbackId)); }, parameters);
+	}
+
+	// A Graph answer as the answer to the caller's call, for CallbackManager to hand to its delegate.
+	static ResultContainer Answer(IGraphResult result, string callbackId)
+	{
+		var answer = new Dictionary<string, object>(result.ResultDictionary);
+		answer[Constants.CallbackIdKey] = callbackId;
+		return new ResultContainer(answer);
 	}
 }

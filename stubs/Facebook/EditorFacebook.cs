@@ -77,6 +77,10 @@ namespace Facebook.Unity.Editor
             CallbackManager.OnFacebookResponse(resultContainer);
         }
 
+        // The platform's answer to a share or an app request: the caller's delegate gets it.
+        public void OnShareLinkComplete(ResultContainer resultContainer) => CallbackManager.OnFacebookResponse(resultContainer);
+        public void OnAppRequestsComplete(ResultContainer resultContainer) => CallbackManager.OnFacebookResponse(resultContainer);
+
         static void Answer<T>(FacebookDelegate<T> callback, Dictionary<string, object> answer) where T : IResult
         {
             var container = answer == null ? FB.Error("The user is not signed in.") : FB.Reply(answer);
